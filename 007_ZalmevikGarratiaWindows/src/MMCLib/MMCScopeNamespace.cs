@@ -1,0 +1,5 @@
+using Zalmevik.Garratia.Windows.MMCLib;
+
+namespace Zalmevik.Garratia.Windows.MMCLib
+{
+}

@@ -1,0 +1,10 @@
+namespace Zalmevik.Cloud.Core.Interfaces
+{
+    /// <summary>
+    /// Manager attribute names keyed by Alias rather than DisplayName.
+    /// </summary>
+    public class ZalmevikUserFields
+    {
+        public enum ManagerAttributes { Alias, Name, EmailAddress, Uuid };
+    }
+}

@@ -1,0 +1,360 @@
+using System;
+using System.Collections.Generic;
+using System.DirectoryServices;
+using System.Linq;
+using Zalmevik.Garratia.DirectoryServices;
+using Zalmevik.Cloud.Mobile.ADUC.Snapin.Properties;
+using AttributeType = Zalmevik.Garratia.DirectoryServices.AttributeType;
+
+namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.Model
+{
+	/// <summary>
+	/// Device record read from AD containing mobile device attributes.
+	/// </summary>
+	class Computer
+	{
+		/// <summary>
+		/// Each prefixed value is stored as one entry of the multi-valued altSecurityIdentities
+		/// attribute; the prefix is stripped and the rest trimmed to get the value.
+		/// </summary>
+		private const string DEVICEUDID_PREFIX = "zalmevik.mobile.deviceId:";
+		private const string CUSTOMER_ID_PREFIX = "zalmevik.mobile.sysId:";
+		private const string DEVICE_TYPE_PREFIX = "zalmevik.mobile.deviceType:";
+		private const string ENROLLMENT_TYPE_PREFIX = "zalmevik.mobile.enrollmentType:";
+		private const string SAFE_SDK_ID_PREFIX = "zalmevik.mobile.safe.sdkversion:";
+		private const string KNOX_SDK_ID_PREFIX = "zalmevik.mobile.knox.sdkversion:";
+		private const string DEVICE_FLAVOR = "DEVICE_FLAVOR:";
+		/// <summary>
+		/// Compared case-insensitively: a Knox version equal to this marker does not set the
+		/// QuavilorKnox flag.
+		/// </summary>
+		private const string QUAVILOR_KNOX_SDK_NONE = "knox_enterprise_sdk_version_none";
+
+		/// <summary>
+		/// Used to determine type of device based on extended properties
+		/// </summary>
+		[Flags]
+		public enum Flavor
+		{
+			None = 0,
+			QuavilorSafe = 1,            // Quavilor SAFE
+			QuavilorKnox = 2,            // Quavilor Knox
+			QuavilorSSO = 4,             // Quavilor SSO
+			ZalmevikSSO = 8,
+		}
+
+		#region Members
+		private readonly Lazy<int> m_safeSdkMajorVersion;
+		private readonly Lazy<int> m_knoxSdkMajorVersion;
+		#endregion
+
+		#region Constructors
+		public Computer(DirectoryObject adComputer)
+		{
+			DN = adComputer.DN;
+			Name = GetStringValue(adComputer, AttributeType.CommonName);
+			OS = GetStringValue(adComputer, AttributeType.OperatingSystem);
+			OSVersion = GetStringValue(adComputer, AttributeType.OperatingSystemVersion);
+			ServicePack = GetStringValue(adComputer, AttributeType.OperatingSystemServicePack);
+			DeviceType = ReadCrammedIdentity(adComputer, DEVICE_TYPE_PREFIX);
+			EnrollmentType = ReadCrammedIdentity(adComputer, ENROLLMENT_TYPE_PREFIX);
+			CustomerId = ReadCrammedIdentity(adComputer, CUSTOMER_ID_PREFIX);
+			DeviceUDID = ReadCrammedIdentity(adComputer, DEVICEUDID_PREFIX);
+			SafeSdkVersion = ReadCrammedIdentity(adComputer, SAFE_SDK_ID_PREFIX);
+			KnoxSdkVersion = ReadCrammedIdentity(adComputer, KNOX_SDK_ID_PREFIX);
+			DeviceFlavor = GetDeviceFlavor(adComputer);
+			// Parsed only on first read of SafeSdkMajorVersion, and the result is cached for the
+			// lifetime of the record.
+			m_safeSdkMajorVersion = new Lazy<int>(() => GetMajorVersion(SafeSdkVersion));
+			m_knoxSdkMajorVersion = new Lazy<int>(() => GetMajorVersion(KnoxSdkVersion));
+			// The cast assumes userAccountControl is present on the object; Enabled is true unless
+			// the AccountDisabled bit is set.
+			var uac = (UserAccountControl) adComputer.Properties[AttributeType.UserAccountControl];
+			Enabled = !uac.HasFlag(UserAccountControl.AccountDisabled);
+		}
+
+		public Computer(DirectoryEntry adComputer)
+		{
+			// Unlike the DirectoryObject path, string attributes here are read without a presence
+			// check; a missing value comes back null and becomes UNKNOWN.
+			DN = DistinguishedName.Get((string)adComputer.Properties["DistinguishedName"].Value);
+			Name = GetStringValue(adComputer, AttributeType.CommonName);
+			OS = GetStringValue(adComputer, AttributeType.OperatingSystem);
+			OSVersion = GetStringValue(adComputer, AttributeType.OperatingSystemVersion);
+			ServicePack = GetStringValue(adComputer, AttributeType.OperatingSystemServicePack);
+			DeviceType = ReadCrammedIdentity(adComputer, DEVICE_TYPE_PREFIX);
+			EnrollmentType = ReadCrammedIdentity(adComputer, ENROLLMENT_TYPE_PREFIX);
+			CustomerId = ReadCrammedIdentity(adComputer, CUSTOMER_ID_PREFIX);
+			DeviceUDID = ReadCrammedIdentity(adComputer, DEVICEUDID_PREFIX);
+			SafeSdkVersion = ReadCrammedIdentity(adComputer, SAFE_SDK_ID_PREFIX);
+			KnoxSdkVersion = ReadCrammedIdentity(adComputer, KNOX_SDK_ID_PREFIX);
+			DeviceFlavor = GetDeviceFlavor(adComputer);
+			m_safeSdkMajorVersion = new Lazy<int>(() => GetMajorVersion(SafeSdkVersion));
+			m_knoxSdkMajorVersion = new Lazy<int>(() => GetMajorVersion(KnoxSdkVersion));
+			var uac = (UserAccountControl)adComputer.Properties[AttributeType.UserAccountControl.AttributeName].Value;
+			Enabled = !uac.HasFlag(UserAccountControl.AccountDisabled);
+		}
+		#endregion
+
+		#region Properties
+		/// <summary>
+		/// Distinguished name of the device in AD.
+		/// </summary>
+		public DistinguishedName DN { get; private set; }
+
+		/// <summary>
+		/// Device name, generated by platform, used to distinguish this device. 
+		/// cn attribute in account record.
+		/// </summary>
+		public string Name { get; private set; }
+
+		/// <summary>
+		/// Device UDID associated with this record.
+		/// </summary>
+		public string DeviceUDID { get; private set; }
+
+		/// <summary>
+		/// Computer operating system, such as "Windows Server 2008 R2 Standard", "Windows 7 Professional, or "Mac OS X".
+		/// </summary>
+		public string OS { get; private set; }
+
+		/// <summary>
+		/// Operating system version, such as "5.2 (3790)", "6.1 (7601)", or "14.4.0".
+		/// </summary>
+		public string OSVersion { get; private set; }
+
+		/// <summary>
+		/// Device type, such as "iPhone", "iPad" or "Mac"
+		/// </summary>
+		public string DeviceType { get; private set; }
+
+		/// <summary>
+		/// Enrollment type, such as "Dep", "Web" or "Manual"
+		/// </summary>
+		public string EnrollmentType { get; private set; }
+
+		/// <summary>
+		/// Device flavor determined from device context 
+		/// </summary>
+		public Flavor DeviceFlavor { get; private set; }
+
+		/// <summary>
+		/// Operating system service pack, such as "Service Pack 1"
+		/// </summary>
+		public string ServicePack { get; private set; }
+
+		/// <summary>
+		/// Device account is enabled in Active Directory.
+		/// </summary>
+		public bool Enabled { get; private set; }
+
+		/// <summary>
+		/// Tenant ID associated with device record.
+		/// </summary>
+		public string CustomerId { get; private set; }
+
+		/// <summary>
+		/// Full description of device operating system, such as "Windows 7 Professional SP 1"
+		/// </summary>
+		public string OSFullName
+		{
+			get
+			{
+				string name = Resources.UNKNOWN;
+				// If OS is unknown the whole name is UNKNOWN; otherwise UNKNOWN parts are blanked,
+				// so "iOS 14.4.0 <UNKNOWN>" becomes "iOS 14.4.0".
+				if (OS != Resources.UNKNOWN)
+				{
+					name = string.Format("{0} {1} {2}", OS, OSVersion, ServicePack).Replace(Resources.UNKNOWN, string.Empty).Trim();
+				}
+				return name;
+			}
+		}
+
+		/// <summary>
+		/// Device is an Apple iOS device.
+		/// </summary>
+		public bool IsiOS
+		{
+			// Any record carrying a device UDID entry counts as iOS; CanDoActions relies on this,
+			// so only records with a UDID can take actions.
+			get { return !string.IsNullOrEmpty(DeviceUDID); }
+		}
+
+		/// <summary>
+		/// Device is an Apple Mac OS X device.
+		/// </summary>
+		public bool IsOSX
+		{
+			// && binds tighter than ||, so this reads (OS contains "OS X") or (DeviceType contains
+			// "Mac").
+			get { return OS != null && OS.Contains("OS X") || DeviceType != null && DeviceType.Contains("Mac"); }
+		}
+
+		/// <summary>
+		/// Device's Quavilor SAFE version
+		/// </summary>
+		public string SafeSdkVersion { get; private set; }
+
+		/// <summary>
+		/// Device's Quavilor Knox version
+		/// </summary>
+		public string KnoxSdkVersion { get; private set; }
+
+		/// <summary>
+		/// Device's Quavilor SAFE major version
+		/// </summary>
+		public int SafeSdkMajorVersion
+		{
+			get { return m_safeSdkMajorVersion.Value; }
+		}
+
+		/// <summary>
+		/// Device's Quavilor Knox major version
+		/// </summary>
+		public int KnoxSdkMajorVersion
+		{
+			get { return m_knoxSdkMajorVersion.Value; }
+		}
+		#endregion
+
+
+		#region Support
+		/// <summary>
+		/// Takes the first run of digits: "v5.3" gives 5, "12.1" gives 12; null or a string with no
+		/// digits gives -1.
+		/// </summary>
+		private int GetMajorVersion(string version)
+		{
+			int major = -1;
+			if (version != null)
+			{
+				foreach (var c in version.SkipWhile(d => !Char.IsDigit(d)).TakeWhile(d => Char.IsDigit(d)))
+				{
+					if (major < 0)
+					{
+						major = 0;
+					}
+					else
+					{
+						major *= 10;
+					}
+					major += (c - '0');
+				}
+			}
+			return major;
+		}
+
+		private static string GetStringValue(DirectoryObject adComputer, AttributeType type)
+		{
+			string value = null;
+			if (adComputer.Properties.ContainsKey(type))
+			{
+				value = (string)adComputer.Properties[type];
+			}
+			if (string.IsNullOrEmpty(value))
+			{
+				value = Resources.UNKNOWN;
+			}
+			return value;
+		}
+
+		/// <summary>
+		/// Get the string value from the adComputer that matches the specific type
+		/// </summary>
+		/// <param name="adComputer">the adComputer from AD</param>
+		/// <param name="type">the attribute type </param>
+		/// <returns>the corresponsing string value from the adComputer or UNKNOWN</returns>
+		private static string GetStringValue(DirectoryEntry adComputer, AttributeType type)
+		{
+			string value = null;
+			value = (string)adComputer.Properties[type.AttributeName].Value;
+			if (string.IsNullOrEmpty(value))
+			{
+				value = Resources.UNKNOWN;
+			}
+			return value;
+		}
+
+		private static string ReadCrammedIdentity(DirectoryObject adComputer, string prefix)
+		{
+			return ReadCrammedValues(adComputer, prefix).FirstOrDefault();
+		}
+
+		private static string ReadCrammedIdentity(DirectoryEntry adComputer, string prefix)
+		{
+			return ReadCrammedValues(adComputer, prefix).FirstOrDefault();
+		}
+
+		private static IEnumerable<string> ReadCrammedValues(DirectoryEntry adComputer, string prefix)
+		{
+			return from v in adComputer.Properties[AttributeType.AltSecurityIdentities.AttributeName].Cast<string>()
+				   where v != null && v.StartsWith(prefix)
+				   select v.Replace(prefix, string.Empty).Trim();
+		}
+
+		private static IEnumerable<string> ReadCrammedValues(DirectoryObject adComputer, string prefix)
+		{
+			if (adComputer.Properties.ContainsKey(AttributeType.AltSecurityIdentities))
+			{
+				var identities = (string[])adComputer.Properties[AttributeType.AltSecurityIdentities];
+				if (identities != null)
+				{
+					foreach (var id in identities)
+					{
+						// Matching is ordinal-prefix and case-sensitive; several entries with the
+						// same prefix are all yielded, and callers take the first.
+						if (id.StartsWith(prefix))
+						{
+							yield return id.Replace(prefix, string.Empty).Trim();
+						}
+					}
+				}
+			}
+		}
+
+		private static Flavor GetDeviceFlavor(DirectoryObject adComputer)
+		{
+			// A "KNOX" flavor entry is skipped so that a later "SSO" or "ZalmevikSSO" entry can
+			// still be picked; Knox itself comes from the SDK version.
+			var str = ReadCrammedValues(adComputer, DEVICE_FLAVOR).Where(v => !v.Equals("KNOX")).FirstOrDefault();
+			string safeSdkVersion = ReadCrammedIdentity(adComputer, SAFE_SDK_ID_PREFIX);
+			string knoxSdkVersion = ReadCrammedIdentity(adComputer, KNOX_SDK_ID_PREFIX);
+			return GetDeviceFlavor(str, safeSdkVersion, knoxSdkVersion);
+		}
+
+		public static Flavor GetDeviceFlavor(DirectoryEntry adComputer)
+		{
+			var str = ReadCrammedValues(adComputer, DEVICE_FLAVOR).Where(v => !v.Equals("KNOX")).FirstOrDefault();
+			string safeSdkVersion = ReadCrammedIdentity(adComputer, SAFE_SDK_ID_PREFIX);
+			string knoxSdkVersion = ReadCrammedIdentity(adComputer, KNOX_SDK_ID_PREFIX);
+			return GetDeviceFlavor(str, safeSdkVersion, knoxSdkVersion);
+		}
+
+		private static Flavor GetDeviceFlavor(string str, string safeSdkVersion, string knoxSdkVersion)
+		{
+			var flavor = Flavor.None;
+			if (!string.IsNullOrEmpty(safeSdkVersion))
+			{
+				flavor |= Flavor.QuavilorSafe;
+			}
+			if (!string.IsNullOrEmpty(knoxSdkVersion) && knoxSdkVersion.ToLowerInvariant() != QUAVILOR_KNOX_SDK_NONE)
+			{
+				flavor |= Flavor.QuavilorKnox;
+			}
+			// Flavor strings other than "SSO" and "ZalmevikSSO", or null, add no SSO flag.
+			switch (str)
+			{
+				case "SSO":
+					flavor |= Flavor.QuavilorSSO;
+					break;
+				case "ZalmevikSSO":
+					flavor |= Flavor.ZalmevikSSO;
+					break;
+			}
+			return flavor;
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,8 @@
+namespace Zalmevik.Cloud.iOS.Interfaces
+{
+    public enum ActiveSyncServerAuthType
+    {
+        Default = 0,
+        Basic
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Security.Principal;
+using Zalmevik.DirectAudit.Common.SqlClr;
+
+namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
+{
+
+    public class DatabaseInstallationSet : AuditDatabaseStoredProcedure<DatabaseInstallationSet, DatabaseInstallationSet.Input, DatabaseInstallationSet.Output, DatabaseInstallationSet.Variables>
+    {
+        [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb,setup_user")]
+        public static void StoredProcedure(string clientVersion, String installationName)
+        {
+            CheckVersion(clientVersion);
+            // Only the property name is fixed text; the installation name is passed as a
+            // parameter.
+            String stmt =
+                Build("EXEC sp_addextendedproperty @name=",
+                      QuoteCharUnicode("Zalmevik.AuditStoreDatabase.Installation"), ", @value=", Variables.InstallationName);
+            using (var command = CreateCommand(stmt))
+            {
+                command.Parameters.AddRange(Parameters(new Input(installationName)));
+                Microsoft.SqlServer.Server.SqlContext.Pipe.ExecuteAndSend(command);
+            }
+        }
+
+        public struct Input
+        {
+            public Input(String installationName)
+            {
+                InstallationName = installationName;
+            }
+
+            [InputMapping(0)]
+            public String InstallationName;
+        }
+
+        public enum Variables
+        {
+            [Variable(Direction.Input)]
+            InstallationName = 0,
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Zalmevik.DirectAudit.AuditDatabase
+{
+    /// <summary>
+    /// Video Capture State 
+    /// </summary>
+    public enum VideoCaptureState : byte
+    {
+        /// <summary>
+        /// Disabled
+        /// </summary>
+        Disabled = 0,
+
+        /// <summary>
+        /// Enabled
+        /// </summary>
+        Enabled = 1,
+
+        /// <summary>
+        /// Default
+        /// </summary>
+        Default = 2,
+    }
+}

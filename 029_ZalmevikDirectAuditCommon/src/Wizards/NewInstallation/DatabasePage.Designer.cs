@@ -1,0 +1,36 @@
+namespace Zalmevik.DirectAudit.Common.Wizards.NewInstallation
+{
+    partial class DatabasePage
+    {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Component Designer generated code
+
+        private void InitializeComponent()
+        {
+            components = new System.ComponentModel.Container();
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Text = "DatabasePage";
+            this.m_helpProvider.HelpNamespace = HelpUtils.HelpPath;
+            this.m_helpProvider.SetHelpKeyword(this, "Audit_Mgr_W_Management_DB.htm");
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,36 @@
+using System.Data;
+using Zalmevik.DirectAudit.Common.SqlClr;
+
+namespace Zalmevik.DirectAudit.GatewayDatabase.Tables
+{
+    /// <summary>
+    /// Provides column list for the AuditEventStrings view.
+    /// </summary>
+    [View("AuditEventStrings")]
+    public enum AuditEventStrings
+    {
+        /// <summary>
+        /// AuditTrailEvent Foreign Key field
+        /// </summary>
+        [Column(SqlDbType.BigInt, false, false, typeof(BaseAuditTrailEvent), 0)]
+        Id,
+
+        /// <summary>
+        /// Locale ID
+        /// </summary>
+        [Column(SqlDbType.Int)]
+        LocaleID,
+
+        /// <summary>
+        /// Format string
+        /// </summary>
+        [Column(SqlDbType.NVarChar, 2048)]
+        FormatString,
+
+        /// <summary>
+        /// Short description of audit trail event
+        /// </summary>
+        [Column(SqlDbType.NVarChar, 511, allowNull: true)]
+        ShortDescription,
+    }
+}

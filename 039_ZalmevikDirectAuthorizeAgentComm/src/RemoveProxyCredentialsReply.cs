@@ -1,0 +1,29 @@
+using Zalmevik.Garratia;
+
+namespace Zalmevik.DirectAuthorize.Agent.Common
+{
+    /// <summary>
+    /// Acknowledgement with no fields. ToString returns fixed text rather than the message type.
+    /// </summary>
+    public class RemoveProxyCredentialsReply : AgentMessage
+    {
+        public RemoveProxyCredentialsReply()
+        {
+            MessageType = MessageID.RemoveProxyCredentialsReply;
+        }
+
+        public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
+        {
+            base.Serialize(simpleBinaryWriter);
+        }
+
+        public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
+        {
+        }
+
+        public override string ToString()
+        {
+            return "(reply remove proxy credentials)";
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using Zalmevik.Garratia;
+using Zalmevik.DirectAudit.Common;
+using Zalmevik.DirectAudit.Configuration;
+using Zalmevik.DirectAuthorize.Agent.Client;
+using Zalmevik.DirectAuthorize.Agent.Common.Util;
+using Zalmevik.DirectAuthorize.Common;
+using Zalmevik.DirectControl.ZoneAgent;
+using Zalmevik.WinAgent.ServiceConfig.Resources;
+using Zalmevik.WinAgent.ServiceConfig.Util;
+using System;
+using System.ComponentModel;
+using System.Windows.Threading;
+using System.Resources;
+using Zalmevik.DirectControl.Agent.Program;
+using System.ServiceProcess;
+using Zalmevik.DirectControl.ZoneAgent.Remoting;
+using Zalmevik.Win32;
+using System.Windows;
+using Zalmevik.DirectAudit.Common.Logic;
+using Zalmevik.WinAgent.ServiceConfig.Model;
+using Zalmevik.DirectAuthorize.Agent.Config;
+using Zalmevik.WinAgent.ServiceConfig.View;
+using Zalmevik.Garratia.DirectoryServices;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
+{
+    /// <summary>
+    /// One selectable service in the wizard; Type says whether it connects a zone, auditing or
+    /// identity.
+    /// </summary>
+    public interface IServiceOption
+    {
+        string Id { get; set; }
+        string Name { get; set; }
+        string Description { get; set; }
+        ServiceType Type { get; set; }
+
+        string ImagePath { get; }
+
+        /// <summary>
+        /// Connect receives the calling window; the nullable result allows a third outcome besides
+        /// true and false, as with ShowDialog.
+        /// </summary>
+        bool? Connect(Window parent);
+    }
+
+    public enum ServiceType
+    {
+        Zone,
+        Audit,
+        Identity
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zalmevik.Garratia.DirectoryServices
+{
+    public enum AccessType
+    {
+        Allow,
+        Deny
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zalmevik.Garratia
+{
+    public enum RegistryType
+    {
+        Key32,
+        Key64
+    }
+}

@@ -1,0 +1,4 @@
+namespace Zalmevik.NetIO
+{
+	public delegate string FilterCommandDelegate(string command);
+}

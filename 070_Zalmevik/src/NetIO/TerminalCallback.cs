@@ -1,0 +1,4 @@
+namespace Zalmevik.NetIO
+{
+	public delegate void TerminalCallback(object sender, string message);
+}

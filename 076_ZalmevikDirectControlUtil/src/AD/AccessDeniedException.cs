@@ -1,0 +1,34 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Zalmevik.DirectControl.Util.AD
+{
+    /// <summary>
+    /// Serializable, with the protected deserialization constructor, so the exception can cross a
+    /// remoting or serialization boundary and be rebuilt on the other side.
+    /// </summary>
+    [Serializable]
+    public class AccessDeniedException : ApplicationException
+    {
+        #region Constructors & destructors
+        public AccessDeniedException()
+	    {
+	    }
+        public AccessDeniedException(string message)
+            : base(message)
+        {
+        }
+        public AccessDeniedException(string message, Exception inner)
+            : base(message, inner)
+        {
+        }
+		#region Deserialization constructor
+		protected AccessDeniedException(
+			SerializationInfo info,
+			StreamingContext context) : base(info, context)
+		{
+		}
+		#endregion
+        #endregion
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Zalmevik.DirectControl.Util.AD
+{
+    /// <summary>
+    /// Serializable, with the protected deserialization constructor, so the exception can cross a
+    /// remoting or serialization boundary and be rebuilt on the other side.
+    /// </summary>
+    [Serializable]
+        public class IncompleteUpdateMapEntriesException : ApplicationException
+        {
+            public IncompleteUpdateMapEntriesException()
+            { }
+            public IncompleteUpdateMapEntriesException(string message)
+                : base(message)
+            { }
+            public IncompleteUpdateMapEntriesException(string message, Exception inner)
+                : base(message, inner)
+            { }
+		#region Deserialization constructor
+		protected IncompleteUpdateMapEntriesException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+		#endregion
+    }
+}

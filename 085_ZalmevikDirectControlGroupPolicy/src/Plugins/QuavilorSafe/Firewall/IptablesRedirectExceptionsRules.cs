@@ -1,0 +1,191 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System;
+
+using Zalmevik.DirectControl.GroupPolicy.API;
+using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
+
+
+namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorSafe.Firewall
+{
+    /// <summary>
+    /// Group policy plugin that keeps the redirect-exception rule list, with one numbered registry
+    /// value per rule.
+    /// </summary>
+    [PolicyPlugin(PolicyClass.Computer)]
+    class IptablesRedirectExceptionsRules : ListPolicyBase
+    {
+        /// <summary>
+        /// Load and clear both match on this prefix, so any other value whose name starts with it
+        /// is also read and deleted.
+        /// </summary>
+        private const string ITEM_VALUE_NAME_PREFIX = "IptablesRedirectExceptionsRules";
+        private const string VALUE_NAME_ENABLED     = "IptablesRedirectExceptionsRules";
+        private const string VALUE_KEY = "Port";
+        public const string REG_SUB_KEY = "IptablesRedirectExceptionsRules";
+
+        public override string Id
+        {
+            get
+            {
+                return "{DD2C055B-4A30-46C9-88D1-4A40C8496692}";
+            }
+        }
+
+        public override string[] Category
+        {
+            get
+            {
+                return new string[] { Properties.Resources.POLICY_CATEGORY_QUAVILOR_SAFE, Properties.Resources.POLICY_CATEGORY_FIREWALL };
+            }
+        }
+
+        /// <summary>
+        /// This message is shown when the list is left empty.
+        /// </summary>
+        protected override string EmptyErrorMsg
+        {
+            get
+            {
+                return Properties.Resources.POLICY_FIREWALL_SAFE_IptablesRedirectExceptionsRules_CHECK_EMTPY;
+            }
+        }
+
+        public override string Title
+        {
+            get
+            {
+                return Properties.Resources.POLICY_FIREWALL_SAFE_IptablesRedirectExceptionsRules_TITLE;
+            }
+        }
+
+        public override string PropertiesTitle
+        {
+            get
+            {
+                return Properties.Resources.POLICY_FIREWALL_SAFE_IptablesRedirectExceptionsRules_PROPERTIES_TITLE;
+            }
+        }
+
+        public override string SmallIcon
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        public override string LargeIcon
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        public override string KeyName
+        {
+            get
+            {
+                return KEY_NAME_SAFE_FIREWALL;
+            }
+        }
+
+        protected override string SubKeyName
+        {
+            get
+            {
+                return "IptablesRedirectExceptionsRules";
+            }
+        }
+
+        protected override string ValueLabel
+        {
+            get
+            {
+                return Properties.Resources.POLICY_FIREWALL_SAFE_IptablesRedirectExceptionsRules_VALUE_LABEL;
+            }
+        }
+
+        protected override string ExplainText
+        {
+            get
+            {
+                return Properties.Resources.POLICY_FIREWALL_SAFE_IptablesRedirectExceptionsRules_EXPLAIN;
+            }
+        }
+
+        protected override string ValueName
+        {
+            get
+            {
+                return "IptablesRedirectExceptionsRules";
+            }
+        }
+
+        /// <summary>
+        /// Each rule is added and edited through this dialog.
+        /// </summary>
+        protected override PluginListItemDialog GetItemDialog()
+        {
+            return new IptablesRedirectSSProfileDialog();
+        }
+
+        public override string HelpPage
+        {
+            get
+            {
+                return Util.HelpPage.GP_SAFE_IptablesRedirectExceptionsRules;
+            }
+        }
+
+        /// <summary>
+        /// Sorts by the number parsed from the name, so "_10" comes after "_2". Values that are not
+        /// strings are skipped.
+        /// </summary>
+        protected override IEnumerable<string> LoadValues(RegistryKey regKey, RegistryKey rootKey)
+        {
+            return from n in regKey.GetValueNames()
+                   where n.StartsWith(ITEM_VALUE_NAME_PREFIX, StringComparison.OrdinalIgnoreCase)
+                   orderby GetIndex(n)
+                   select regKey.GetValue(n) as string into v
+                   where v != null
+                   select v;
+        }
+
+        /// <summary>
+        /// Rules with an empty or missing Port are dropped, and the rest are numbered from 1
+        /// without gaps. For example, if the first of two rules has no Port, only "_1" is written,
+        /// holding the second rule.
+        /// </summary>
+        protected override void StoreValues(RegistryKey regKey, RegistryKey rootKey, IEnumerable<string> values)
+        {
+            // store to registry
+            var items = from v in (from v in values
+                                                 select new Util.Tuple<string, string>(PluginListItemDialog.GetKeyValue(v, VALUE_KEY, ""), v))
+                                       where !string.IsNullOrEmpty(v.Name)
+                                       select Tuple.Create(v.Name, v.Value);
+
+            int index = 1;
+            foreach (var item in items)
+            {
+                string command = ITEM_VALUE_NAME_PREFIX + "_" + (index++);
+                regKey.SetValue(command, item.Item2);
+            }
+        }
+
+        /// <summary>
+        /// Every prefixed value is removed before a store, so no stale high-numbered entries
+        /// remain. A missing value does not throw.
+        /// </summary>
+        protected override void ClearValues(RegistryKey regKey, RegistryKey rootKey)
+        {
+            foreach (string n in regKey.GetValueNames())
+            {
+                if (n.StartsWith(ITEM_VALUE_NAME_PREFIX, StringComparison.OrdinalIgnoreCase))
+                    regKey.DeleteValue(n, false);
+            }
+        }
+    }
+}

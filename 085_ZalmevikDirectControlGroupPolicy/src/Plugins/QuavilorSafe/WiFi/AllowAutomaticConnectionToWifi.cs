@@ -1,0 +1,83 @@
+using Zalmevik.DirectControl.GroupPolicy.API;
+using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
+using Zalmevik.DirectControl.GroupPolicy.UI.Util;
+using Zalmevik.DirectControl.Util;
+
+namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorSafe.WiFi
+{
+    /// <summary>
+    /// Computer-level on/off policy, stored under the shared Wi-Fi policy key as the value
+    /// "AllowAutomaticConnectionToWifi".
+    /// </summary>
+    [PolicyPlugin(PolicyClass.Computer)]
+    class AllowAutomaticConnectionToWifi : BooleanPolicyBase
+    {
+        /// <summary>
+        /// Fixed identifier for this policy; each policy class in this set returns a different one.
+        /// </summary>
+        public override string Id
+        {
+            get { return "{35495D2D-E3E9-4D58-9C14-A9A01E078F24}"; }
+        }
+
+        public override string[] Category
+        {
+            get { return new[] { UI.Properties.Resources.POLICY_CATEGORY_QUAVILOR_SAFE, UI.Properties.Resources.POLICY_CATEGORY_WIFI }; }
+        }
+
+        public override string Title
+        {
+            get { return UI.Properties.Resources.POLICY_WIFI_SAFE_AllowAutomaticConnectionToWifi_TITLE; }
+        }
+
+        public override string PropertiesTitle
+        {
+            get
+            {
+                return UI.Properties.Resources.POLICY_WIFI_SAFE_AllowAutomaticConnectionToWifi_PROPERTIES_TITLE;
+            }
+        }
+
+        public override string SmallIcon
+        {
+            get { return WiFiSettings_16x16; }
+        }
+
+        public override string LargeIcon
+        {
+            get { return WiFiSettings_32x32; }
+        }
+
+        protected override string ValueLabel
+        {
+            get { return UI.Properties.Resources.POLICY_WIFI_SAFE_AllowAutomaticConnectionToWifi_VALUE_LABEL; }
+        }
+
+        /// <summary>
+        /// This key is shared by every Wi-Fi policy here, so ValueName must stay distinct from
+        /// theirs.
+        /// </summary>
+        public override string KeyName
+        {
+            get { return KEY_NAME_SAFE_WIFIPOLICY; }
+        }
+
+        protected override string ValueName
+        {
+            get
+            {
+                return "AllowAutomaticConnectionToWifi";
+            }
+        }
+
+        protected override string ExplainText
+        {
+            get
+            {
+                return UI.Properties.Resources.POLICY_WIFI_SAFE_AllowAutomaticConnectionToWifi_EXPLAIN;
+            }
+        }
+
+        public override string HelpPage => Zalmevik.DirectControl.Util.HelpPage.GP_SAFE_AllowAutomaticConnectionToWifi;
+    }
+}

@@ -1,0 +1,83 @@
+using Zalmevik.DirectControl.GroupPolicy.API;
+using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
+using Zalmevik.DirectControl.GroupPolicy.UI.Util;
+using Zalmevik.DirectControl.Util;
+
+namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorSafe.WiFi
+{
+    /// <summary>
+    /// Computer-level on/off policy, stored as "AllowUserProfiles" under the shared Wi-Fi policy
+    /// key.
+    /// </summary>
+    [PolicyPlugin(PolicyClass.Computer)]
+    class AllowUserProfiles : BooleanPolicyBase
+    {
+        /// <summary>
+        /// Fixed identifier for this policy; each policy class in this set returns a different one.
+        /// </summary>
+        public override string Id
+        {
+            get { return "{58F7E2E1-6CE7-4B13-B9FF-BE064DAC121A}"; }
+        }
+
+        public override string[] Category
+        {
+            get { return new[] { UI.Properties.Resources.POLICY_CATEGORY_QUAVILOR_SAFE, UI.Properties.Resources.POLICY_CATEGORY_WIFI }; }
+        }
+
+        public override string Title
+        {
+            get { return UI.Properties.Resources.POLICY_WIFI_SAFE_AllowUserProfiles_TITLE; }
+        }
+
+        public override string PropertiesTitle
+        {
+            get
+            {
+                return UI.Properties.Resources.POLICY_WIFI_SAFE_AllowUserProfiles_PROPERTIES_TITLE;
+            }
+        }
+
+        public override string SmallIcon
+        {
+            get { return WiFiSettings_16x16; }
+        }
+
+        public override string LargeIcon
+        {
+            get { return WiFiSettings_32x32; }
+        }
+
+        protected override string ValueLabel
+        {
+            get { return UI.Properties.Resources.POLICY_WIFI_SAFE_AllowUserProfiles_VALUE_LABEL; }
+        }
+
+        /// <summary>
+        /// This key is shared by every Wi-Fi policy here, so ValueName must stay distinct from
+        /// theirs.
+        /// </summary>
+        public override string KeyName
+        {
+            get { return KEY_NAME_SAFE_WIFIPOLICY; }
+        }
+
+        protected override string ValueName
+        {
+            get
+            {
+                return "AllowUserProfiles";
+            }
+        }
+
+        protected override string ExplainText
+        {
+            get
+            {
+                return UI.Properties.Resources.POLICY_WIFI_SAFE_AllowUserProfiles_EXPLAIN;
+            }
+        }
+
+        public override string HelpPage => Zalmevik.DirectControl.Util.HelpPage.GP_SAFE_AllowUserProfiles;
+    }
+}

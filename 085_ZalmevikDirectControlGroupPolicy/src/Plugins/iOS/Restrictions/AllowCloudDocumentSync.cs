@@ -1,0 +1,75 @@
+using Zalmevik.DirectControl.GroupPolicy.API;
+
+namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.iOS.Restrictions
+{
+    /// <summary>
+    /// User-class on/off plugin for document sync. It has the same shape as the other restriction
+    /// plugins and differs only in Id, resources, value name and help page.
+    /// </summary>
+    [PolicyPlugin(PolicyClass.User)]
+    internal class AllowCloudDocumentSync : BooleanPolicyBase
+    {
+        public override string Id
+        {
+            // Identifier of this plugin. Keep it unchanged and distinct from the other restriction
+            // plugins.
+            get { return "{EFEDED4B-42CA-4B89-8754-5612DCFB43CC}"; }
+        }
+
+        #region Properties
+
+        /// <summary>
+        /// Returns a fresh array on each call, ordered iOS category first, then Restrictions.
+        /// </summary>
+        public override string[] Category
+        {
+            get
+            {
+                return new[] { Properties.Resources.POLICY_CATEGORY_IOS, Properties.Resources.POLICY_CATEGORY_RESTRICTIONS };
+            }
+        }
+
+        public override string Title
+        {
+            get { return Resx.GetString(() => Properties.Resources.POLICY_RESTRICTIONS_ALLOW_CLOUD_DOCUMENT_SYNC_TITLE); }
+        }
+
+        public override string PropertiesTitle
+        {
+            get { return Properties.Resources.POLICY_RESTRICTIONS_ALLOW_CLOUD_DOCUMENT_SYNC_PROPERTIES_TITLE; }
+        }
+
+        public override string SmallIcon
+        {
+            get { return RestrictionsSettings_16x16; }
+        }
+
+        public override string LargeIcon
+        {
+            get { return RestrictionsSettings_32x32; }
+        }
+        protected override string ValueLabel
+        {
+            get { return Properties.Resources.POLICY_RESTRICTIONS_ALLOW_CLOUD_DOCUMENT_SYNC_VALUE_LABEL; }
+        }
+        public override string KeyName
+        {
+            get { return base.KEY_NAME_RESTRICTION; }
+        }
+        protected override string ValueName
+        {
+            // Exact, case-sensitive value name stored under the shared restriction key.
+            get { return "allowCloudDocumentSync"; }
+        }
+        protected override string ExplainText
+        {
+            get { return Resx.GetString(() => Properties.Resources.POLICY_RESTRICTIONS_ALLOW_CLOUD_DOCUMENT_SYNC_EXPLAIN); }
+        }
+        public override string HelpPage
+        {
+            get { return Zalmevik.DirectControl.Util.HelpPage.GP_ALLOW_CLOUD_DOC_SYNC; }
+        }
+
+        #endregion
+    }
+}

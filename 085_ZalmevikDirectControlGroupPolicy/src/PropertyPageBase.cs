@@ -1,0 +1,9 @@
+using Zalmevik.DirectControl.GroupPolicy.Parser;
+
+namespace Zalmevik.DirectControl.GroupPolicy.UI
+{
+	/// <summary>
+	/// Delegate method for switching properties
+	/// </summary>
+	public delegate void SwitchPropertiesEventHandler(object sender, bool next);
+}

@@ -1,0 +1,21 @@
+using System.Windows.Forms;
+
+using Zalmevik.Cloud.Mobile.Interfaces.Utility;
+using Zalmevik.Cloud.Mobile.View.Properties;
+using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
+using Zalmevik.Cloud.Mobile.ViewModel.SetupWizardPage;
+
+namespace Zalmevik.Cloud.Mobile.ViewJalnetra.SetupWizardPage
+{
+    public partial class ProgressPageBase : Zalmevik.Cloud.Mobile.View.SetupWizardPage.ProgressPageBase
+    {
+        /// <summary>
+        /// Shares its name with its View base class, so the fully qualified base name is needed.
+        /// Only this assembly's resources are applied.
+        /// </summary>
+        public ProgressPageBase()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,109 @@
+using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
+using System.ComponentModel;
+
+namespace Zalmevik.Cloud.Mobile.ViewJalnetra.SetupWizardPage
+{
+    /// <summary>
+    /// The panel to select the tenant for this slave proxy server
+    /// </summary>
+    public class TenantSelectionPage : Zalmevik.Cloud.Mobile.View.SetupWizardPage.TenantSelectionPage
+    {
+        /// <summary>
+        /// This class's InitializeComponent never assigns it, so it stays null and Dispose skips
+        /// it.
+        /// </summary>
+        private IContainer components = null;
+
+        /// <summary>
+        /// Default constructor.
+        /// </summary>
+        public TenantSelectionPage() : base()
+        {
+            // Runs after the base constructor, whose controls must already exist. It then applies
+            // this type's localized text and help flags over them.
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing"></param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            // Always called, so the inherited controls are released as well.
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Zalmevik.Cloud.Mobile.ViewJalnetra.SetupWizardPage.TenantSelectionPage));
+            this.panel3.SuspendLayout();
+            this.panel2.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.m_headerIcon)).BeginInit();
+            this.m_headerPanel.SuspendLayout();
+            this.m_mainPanel.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // m_descLabel
+            // 
+            resources.ApplyResources(this.m_descLabel, "m_descLabel");
+            // 
+            // panel3
+            // 
+            this.m_helpProvider.SetShowHelp(this.panel3, ((bool)(resources.GetObject("panel3.ShowHelp"))));
+            // 
+            // panel2
+            // 
+            this.m_helpProvider.SetShowHelp(this.panel2, ((bool)(resources.GetObject("panel2.ShowHelp"))));
+            // 
+            // m_headerDescription
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_headerDescription, ((bool)(resources.GetObject("m_headerDescription.ShowHelp"))));
+            // 
+            // m_headerIcon
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_headerIcon, ((bool)(resources.GetObject("m_headerIcon.ShowHelp"))));
+            // 
+            // m_headerTitle
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_headerTitle, ((bool)(resources.GetObject("m_headerTitle.ShowHelp"))));
+            resources.ApplyResources(this.m_headerTitle, "m_headerTitle");
+            // 
+            // m_headerPanel
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_headerPanel, ((bool)(resources.GetObject("m_headerPanel.ShowHelp"))));
+            // 
+            // m_mainPanel
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_mainPanel, ((bool)(resources.GetObject("m_mainPanel.ShowHelp"))));
+            // 
+            // TenantSelectionPage
+            // 
+            resources.ApplyResources(this, "$this");
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Name = "TenantSelectionPage";
+            this.m_helpProvider.SetShowHelp(this, ((bool)(resources.GetObject("$this.ShowHelp"))));
+            this.panel3.ResumeLayout(false);
+            this.panel2.ResumeLayout(false);
+            ((System.ComponentModel.ISupportInitialize)(this.m_headerIcon)).EndInit();
+            this.m_headerPanel.ResumeLayout(false);
+            this.m_headerPanel.PerformLayout();
+            this.m_mainPanel.ResumeLayout(false);
+            this.m_mainPanel.PerformLayout();
+            this.ResumeLayout(false);
+
+        }
+
+        #endregion
+    }
+}

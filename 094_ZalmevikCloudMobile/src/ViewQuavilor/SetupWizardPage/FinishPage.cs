@@ -1,0 +1,117 @@
+using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
+using System.ComponentModel;
+
+namespace Zalmevik.Cloud.Mobile.ViewQuavilor.SetupWizardPage
+{
+    /// <summary>
+    /// The panel to end of this setup wizard
+    /// </summary>
+    public class FinishPage : Zalmevik.Cloud.Mobile.View.SetupWizardPage.FinishPage
+    {
+        /// <summary>
+        /// This class's InitializeComponent never assigns it, so it stays null and Dispose skips
+        /// it.
+        /// </summary>
+        private IContainer components = null;
+
+        /// <summary>
+        /// Default constructor.
+        /// </summary>
+        public FinishPage() : base()
+        {
+            // Needs the inherited panel1, pictureBox1 and help provider from the base constructor.
+            // It also sets the help navigator from this type's resources.
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing"></param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            // Always called, so the inherited controls are released.
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Zalmevik.Cloud.Mobile.ViewQuavilor.SetupWizardPage.FinishPage));
+            this.panel1.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
+            this.panel3.SuspendLayout();
+            this.panel2.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.m_headerIcon)).BeginInit();
+            this.m_headerPanel.SuspendLayout();
+            this.m_mainPanel.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // m_title
+            // 
+            resources.ApplyResources(this.m_title, "m_title");
+            // 
+            // m_description
+            // 
+            resources.ApplyResources(this.m_description, "m_description");
+            // 
+            // panel3
+            // 
+            this.m_helpProvider.SetShowHelp(this.panel3, ((bool)(resources.GetObject("panel3.ShowHelp"))));
+            // 
+            // panel2
+            // 
+            this.m_helpProvider.SetShowHelp(this.panel2, ((bool)(resources.GetObject("panel2.ShowHelp"))));
+            // 
+            // m_headerDescription
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_headerDescription, ((bool)(resources.GetObject("m_headerDescription.ShowHelp"))));
+            // 
+            // m_headerIcon
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_headerIcon, ((bool)(resources.GetObject("m_headerIcon.ShowHelp"))));
+            // 
+            // m_headerTitle
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_headerTitle, ((bool)(resources.GetObject("m_headerTitle.ShowHelp"))));
+            // 
+            // m_headerPanel
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_headerPanel, ((bool)(resources.GetObject("m_headerPanel.ShowHelp"))));
+            // 
+            // m_mainPanel
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_mainPanel, ((bool)(resources.GetObject("m_mainPanel.ShowHelp"))));
+            // 
+            // FinishPage
+            // 
+            resources.ApplyResources(this, "$this");
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.m_helpProvider.SetHelpNavigator(this, ((System.Windows.Forms.HelpNavigator)(resources.GetObject("$this.HelpNavigator"))));
+            this.Name = "FinishPage";
+            this.m_helpProvider.SetShowHelp(this, ((bool)(resources.GetObject("$this.ShowHelp"))));
+            this.panel1.ResumeLayout(false);
+            ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
+            this.panel3.ResumeLayout(false);
+            this.panel2.ResumeLayout(false);
+            ((System.ComponentModel.ISupportInitialize)(this.m_headerIcon)).EndInit();
+            this.m_headerPanel.ResumeLayout(false);
+            this.m_headerPanel.PerformLayout();
+            this.m_mainPanel.ResumeLayout(false);
+            this.m_mainPanel.PerformLayout();
+            this.ResumeLayout(false);
+
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,104 @@
+using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
+using System.ComponentModel;
+
+namespace Zalmevik.Cloud.Mobile.ViewQuavilor.SetupWizardPage
+{
+    /// <summary>
+    /// The panel to show progress from GPO updating
+    /// </summary>
+    public class ProgressPage : Zalmevik.Cloud.Mobile.View.SetupWizardPage.ProgressPage
+    {
+        /// <summary>
+        /// This class's InitializeComponent never assigns it, so it stays null and Dispose skips
+        /// it.
+        /// </summary>
+        private IContainer components = null;
+
+        /// <summary>
+        /// Default constructor.
+        /// </summary>
+        public ProgressPage() : base()
+        {
+            // Runs after the base constructor, whose header controls must already exist. It
+            // applies only this type's header text and help flags.
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing"></param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            // Always called, so the inherited controls are released.
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Zalmevik.Cloud.Mobile.ViewQuavilor.SetupWizardPage.ProgressPage));
+            this.panel3.SuspendLayout();
+            this.panel2.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.m_headerIcon)).BeginInit();
+            this.m_headerPanel.SuspendLayout();
+            this.m_mainPanel.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // panel3
+            // 
+            this.m_helpProvider.SetShowHelp(this.panel3, ((bool)(resources.GetObject("panel3.ShowHelp"))));
+            // 
+            // panel2
+            // 
+            this.m_helpProvider.SetShowHelp(this.panel2, ((bool)(resources.GetObject("panel2.ShowHelp"))));
+            // 
+            // m_headerDescription
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_headerDescription, ((bool)(resources.GetObject("m_headerDescription.ShowHelp"))));
+            resources.ApplyResources(this.m_headerDescription, "m_headerDescription");
+            // 
+            // m_headerIcon
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_headerIcon, ((bool)(resources.GetObject("m_headerIcon.ShowHelp"))));
+            // 
+            // m_headerTitle
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_headerTitle, ((bool)(resources.GetObject("m_headerTitle.ShowHelp"))));
+            resources.ApplyResources(this.m_headerTitle, "m_headerTitle");
+            // 
+            // m_headerPanel
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_headerPanel, ((bool)(resources.GetObject("m_headerPanel.ShowHelp"))));
+            // 
+            // m_mainPanel
+            // 
+            this.m_helpProvider.SetShowHelp(this.m_mainPanel, ((bool)(resources.GetObject("m_mainPanel.ShowHelp"))));
+            // 
+            // ProgressPage
+            // 
+            resources.ApplyResources(this, "$this");
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.m_helpProvider.SetShowHelp(this, ((bool)(resources.GetObject("$this.ShowHelp"))));
+            this.panel3.ResumeLayout(false);
+            this.panel2.ResumeLayout(false);
+            ((System.ComponentModel.ISupportInitialize)(this.m_headerIcon)).EndInit();
+            this.m_headerPanel.ResumeLayout(false);
+            this.m_headerPanel.PerformLayout();
+            this.m_mainPanel.ResumeLayout(false);
+            this.ResumeLayout(false);
+
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zalmevik.Server.Audit
+{
+    /// <summary>
+    /// Request for an ACK.
+    /// </summary>
+    public class AckRequestPacket : Packet
+    {
+    }
+}

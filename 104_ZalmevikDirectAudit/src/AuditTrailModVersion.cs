@@ -1,0 +1,11 @@
+namespace Zalmevik.DirectAudit
+{
+    internal class AuditTrailModVersion
+    {
+        public AuditTrailModVersion()
+        {
+        }
+
+        public static int version = 1;
+    }
+}
