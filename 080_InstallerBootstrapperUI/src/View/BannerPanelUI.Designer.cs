@@ -63,7 +63,7 @@ namespace InstallerBootstrapperUI.View
             // 
             // m_banner
             // 
-            this.m_banner.BackgroundImage = global::InstallerBootstrapperUI.View.Resources.Banner;
+            this.m_banner.BackgroundImage = global::InstallerBootstrapperUI.Resources.Banner;
             this.m_banner.Controls.Add(m_title);
             this.m_banner.Controls.Add(m_description);
             this.m_banner.Location = new System.Drawing.Point(0, 0);

@@ -42,7 +42,7 @@ namespace InstallerBootstrapperUI.View
             // 
             // m_picture
             // 
-            this.m_picture.Image = global::InstallerBootstrapperUI.View.Resources.SidePanel;
+            this.m_picture.Image = global::InstallerBootstrapperUI.Resources.SidePanel;
             this.m_picture.Location = new System.Drawing.Point(0, 0);
             this.m_picture.Name = "m_picture";
             this.m_picture.Size = new System.Drawing.Size(150, 304);

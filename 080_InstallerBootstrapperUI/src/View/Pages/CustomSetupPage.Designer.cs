@@ -29,7 +29,7 @@ namespace InstallerBootstrapperUI.View.Pages
         private void InitializeComponent()
         {
             this.m_btnReset = new System.Windows.Forms.Button();
-            this.m_featureSelection = new InstallerBootstrapperUI.View.Pages.FeatureSelectionTree();
+            this.m_featureSelection = new InstallerBootstrapperUI.View.FeatureSelectionTree();
             this.m_btnBrowse = new System.Windows.Forms.Button();
             this.m_lblInstallPath = new System.Windows.Forms.Label();
             this.lbl_location = new System.Windows.Forms.Label();
@@ -118,7 +118,7 @@ namespace InstallerBootstrapperUI.View.Pages
         #endregion
 
         private System.Windows.Forms.Button m_btnReset;
-        private InstallerBootstrapperUI.View.Pages.FeatureSelectionTree m_featureSelection;
+        private InstallerBootstrapperUI.View.FeatureSelectionTree m_featureSelection;
         private System.Windows.Forms.Button m_btnBrowse;
         private System.Windows.Forms.Label m_lblInstallPath;
         private System.Windows.Forms.Label lbl_location;

@@ -19,7 +19,7 @@ namespace InstallerBootstrapperUI.View.Pages
             // Next stays disabled until the agreement box is checked, so the page cannot be passed
             // without agreeing.
             this.m_btnNext.Enabled = this.m_cbAgree.Checked;
-            this.m_licenseRtf.Rtf = Properties.Resources.License;
+            this.m_licenseRtf.Rtf = Resources.License;
 
             this.m_btnPrint.Click += new System.EventHandler(this.HandlePrintClick);
         }
