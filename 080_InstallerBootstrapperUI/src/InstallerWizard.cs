@@ -266,7 +266,8 @@ namespace InstallerBootstrapperUI
         /// </summary>
         protected virtual void HandleLicensePageNext(object sender, EventArgs e)
         {
-            ShowPage(m_readyPage);
+            // The location page plans the install; the ready page's Next waits for that plan.
+            ShowPage(m_locationPage);
         }
 
         private void SetupMaintenancePage()
