@@ -4,7 +4,7 @@ namespace Zalmevik.Dravonex.Core
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Threading;
-    using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+    using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 
     /// <summary>
     /// This class provides an enqueuer and dequeuer method. This class is also internally

@@ -1,5 +1,5 @@
 using System;
-using Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 
 namespace Zalmevik.Dravonex.Core.Diagnostics
 {
@@ -39,7 +39,7 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
         public static void Count(string name1, string name2)
         {
             // Ignore the "Lint" naming
-            LintBall.Build(name1).Get(name2, global::Navel.Lint.Style.Counter).Deposit();
+            LintBall.Build(name1).Get(name2, Lint.Style.Counter).Deposit();
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
         public static void Count(string name1, string name2, int count)
         {
             // Ignore the "Lint" naming
-            LintBall.Build(name1).Get(name2, global::Navel.Lint.Style.Counter).Deposit(count);
+            LintBall.Build(name1).Get(name2, Lint.Style.Counter).Deposit(count);
         }
     }
 }

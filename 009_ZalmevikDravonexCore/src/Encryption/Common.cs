@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Dravonex.Core.Extensions;
 using Zalmevik.Dravonex.Core.WindowsApi;
 

@@ -1,4 +1,4 @@
-using Zalmevik.Dravonex.Core.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 
 namespace Zalmevik.Dravonex.Core.WindowsApi
 {
