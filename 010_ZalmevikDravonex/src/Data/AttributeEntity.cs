@@ -2,12 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Zalmevik.Dravonex.Core.Serialization;
 using System.Security.Permissions;
-using Zalmevik.Dravonex.Core.ExtensionMethods;
-using Zalmevik.Dravonex.Core.Validations;
 using System.Security.Cryptography.X509Certificates;
-using Zalmevik.Dravonex.Data.Attributes;
 
 namespace Zalmevik.Dravonex.Data
 {

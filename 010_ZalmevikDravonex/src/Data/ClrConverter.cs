@@ -5,16 +5,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Jint.Expressions;
 using Zalmevik.Dravonex.Core.Exceptions;
-using Zalmevik.Dravonex.Core.Serialization;
 using System.Reflection;
 using Newtonsoft.Json.Converters;
-using Zalmevik.Dravonex.Core.ExtensionMethods;
-using Zalmevik.Dravonex.Core.Types;
-using Zalmevik.Dravonex.Core.DataModel;
-using Zalmevik.Dravonex.Core.l10n;
-using Zalmevik.Dravonex.Core.Enums;
 using Zalmevik.Dravonex.Core.Encryption;
 
 namespace Zalmevik.Dravonex.Data

@@ -98,7 +98,7 @@ namespace Zalmevik.Dravonex.Data
 
             if (filter != null)
             {
-                var part = filter.Traverse((f, lhs, rhs) =>
+                var part = filter.Traverse<string>((f, lhs, rhs) =>
                 {
                     if (f.IsClause())
                     {

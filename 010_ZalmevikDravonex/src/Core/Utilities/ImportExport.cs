@@ -290,10 +290,13 @@ namespace Zalmevik.Dravonex.Core.Utilities
             int rowCount = 0;
             // CsvReader takes the first record as the header row, so the rows read here and
             // counted against the limit are data rows only.
+            // CsvHelper 3+ no longer takes the header row on the first Read by itself.
+            if (reader.Read())
+                reader.ReadHeader();
             while (reader.Read())
             {
-                row = reader.CurrentRecord;
-                resultRows.Add(ConvertCsvRowToDataEntity(row, reader.FieldHeaders, colMap, columnTypesMap));
+                row = reader.Context.Record;
+                resultRows.Add(ConvertCsvRowToDataEntity(row, reader.Context.HeaderRecord, colMap, columnTypesMap));
                 ++rowCount;
 
                 // The row is added before the check, so exactly limit rows are allowed and the
