@@ -4,7 +4,6 @@ using Quartz.Impl;
 using System.Collections.Generic;
 using Quartz;
 using Quartz.Impl.Matchers;
-using Quartz.Util;
 
 namespace Zalmevik.Dravonex.Helpers.Quartz
 {
