@@ -34,7 +34,9 @@ namespace Zalmevik.Dravonex.ServiceModel.Hosting
             LocalService,
             NetworkService,
             LocalSystem,
-            User
+            User,
+            // the service's own virtual account, "NT SERVICE\<service name>"
+            NT_SERVICE
         }
 
         public enum Mode
@@ -273,7 +275,7 @@ namespace Zalmevik.Dravonex.ServiceModel.Hosting
             ServiceInstaller serviceInstaller = new ServiceInstaller();
 
             processInstaller.Account = AccountTypeToServiceAccount(this.Account);
-            processInstaller.Username = this.Username;
+            processInstaller.Username = this.Account == AccountType.NT_SERVICE ? @"NT SERVICE\" + this.ServiceName : this.Username;
             processInstaller.Password = this.Password;
 
             serviceInstaller.StartType = ModeToStartType(this.StartType);
@@ -325,6 +327,7 @@ namespace Zalmevik.Dravonex.ServiceModel.Hosting
                 case Cfw2ServiceHost.AccountType.NetworkService:
                     return ServiceAccount.NetworkService;
                 case Cfw2ServiceHost.AccountType.User:
+                case Cfw2ServiceHost.AccountType.NT_SERVICE:
                     return ServiceAccount.User;
                 // Unknown values fall back to the most privileged built-in account, matching the
                 // constructor default.
