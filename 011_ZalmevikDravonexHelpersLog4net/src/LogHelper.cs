@@ -21,6 +21,14 @@ namespace Zalmevik.Dravonex.Helpers.Log4net
             return logger.Logger.IsEnabledFor(Level.Verbose);
         }
 
+        public static void VerboseDebug(this ILog logger, object message)
+        {
+            if (logger.IsVerboseEnabled())
+            {
+                logger.Logger.Log(typeof(LogHelper), Level.Debug, message, null);
+            }
+        }
+
         public static void VerboseDebugFormat(this ILog logger, string format, params object[] args)
         {
             VerboseLog(logger, Level.Debug, format, args);

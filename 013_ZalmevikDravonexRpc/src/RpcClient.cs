@@ -12,10 +12,11 @@ using System.ServiceModel;
 using System.Security.Principal;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Dravonex.Helpers.Log4net;
 using Timing = Zalmevik.Dravonex.Core.Timing;
 using System.Reflection;
+using ThreadContext = Zalmevik.Dravonex.Core.ThreadContext;
 
 namespace Zalmevik.Dravonex.Rpc
 {

@@ -1,5 +1,5 @@
 using Zalmevik.Dravonex.Core;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Dravonex.Core.Exceptions;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Helpers.Log4net;
@@ -11,6 +11,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Navel = Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using ThreadContext = Zalmevik.Dravonex.Core.ThreadContext;
 
 namespace Zalmevik.Dravonex.Rpc
 {

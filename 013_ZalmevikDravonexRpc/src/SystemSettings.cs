@@ -1,4 +1,4 @@
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using System.Net;
 using System.Net.Security;
 using System.Security;

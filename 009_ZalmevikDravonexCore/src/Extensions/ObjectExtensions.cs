@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 
 namespace Zalmevik.Dravonex.Core.Extensions
 {
@@ -22,6 +23,18 @@ namespace Zalmevik.Dravonex.Core.Extensions
         public static TValue AddOrUpdate<TKey, TValue>(this ConcurrentDictionary<TKey, TValue> dictionary, TKey key, TValue value)
         {
             return dictionary.AddOrUpdate(key, value, (k, old) => value);
+        }
+    }
+
+    public static class DictionaryExtensions
+    {
+        /// <summary>
+        /// The value under the key, or <paramref name="defaultValue"/> when the key is absent.
+        /// </summary>
+        public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue = default(TValue))
+        {
+            TValue value;
+            return dictionary.TryGetValue(key, out value) ? value : defaultValue;
         }
     }
 
