@@ -28,6 +28,26 @@ namespace Zalmevik.Dravonex.Core
 
         public int SlabCount { get; private set; }
 
+        /// <summary>
+        /// Switches to a new block size: free blocks are dropped, and blocks of the old size that
+        /// come back later are not pooled again.
+        /// </summary>
+        public void ReInit(int blockSize, int blocksPerSlab)
+        {
+            if (blockSize <= 0)
+                throw new ArgumentOutOfRangeException(nameof(blockSize));
+            if (blocksPerSlab <= 0)
+                throw new ArgumentOutOfRangeException(nameof(blocksPerSlab));
+            lock (m_growLock)
+            {
+                BlockSize = blockSize;
+                BlocksPerSlab = blocksPerSlab;
+                Slab.Block dropped;
+                while (m_freeBlocks.TryTake(out dropped)) { }
+                SlabCount = 0;
+            }
+        }
+
         public Slab.Block GetBlock()
         {
             Slab.Block block;
@@ -49,7 +69,7 @@ namespace Zalmevik.Dravonex.Core
 
         public void FreeBlock(Slab.Block block)
         {
-            if (block != null)
+            if (block != null && block.Length == BlockSize)
                 m_freeBlocks.Add(block);
         }
 

@@ -139,7 +139,7 @@ namespace Zalmevik.Dravonex.TcpRelay.Host
                     // create operation
                     switch (message.MessageType)
                     {
-                        case ControlMessage.MessageTypeEnum.Control_Data:
+                        case ControlMessage.MessageTypeEnum.Data:
                             switch (m_dequeueMode)
                             {
                                 case DequeueThreadMode.QueueUserWorkItem:
