@@ -71,6 +71,6 @@ namespace Zalmevik.Cloud.Core.Interfaces.Mail
         /// If multiple recipients are in <see cref="Cc"/> or <see cref="Bcc"/> then 
         /// they are each added to their corresponding MailMessage address collection.
         /// </remarks>
-        MailMessage ToMailMessage();
+        System.Net.Mail.MailMessage ToMailMessage();
     }
 }
