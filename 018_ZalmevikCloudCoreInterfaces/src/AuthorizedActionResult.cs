@@ -17,7 +17,13 @@ namespace Zalmevik.Cloud.Core.Interfaces
             UnknownFailure,
             UnknownCustomerId,
             CommunicationFailure,
-            OperationTimeout
+            OperationTimeout,
+            // The cloud call failed: generic, RPC transport, timeout, not authenticated, invalid operation.
+            Cloud_Error,
+            Cloud_Error_RpcFailed,
+            Cloud_Error_Timeout,
+            Cloud_Error_NotAuthenticated,
+            Cloud_Error_AppRequestFailed_InvalidOperation
         };
 
         ///

@@ -40,6 +40,16 @@ namespace Zalmevik.Cloud.Core.Interfaces
         /// Artificial code indicating that we have not yet done
         /// a GetDirectoryObjects call.  
         /// </summary>
-        NotYetLookedUp = 5
+        NotYetLookedUp = 5,
+
+        /// <summary>
+        /// The lookup took longer than allowed and was given up.
+        /// </summary>
+        TimeThresholdPassed = 6,
+
+        /// <summary>
+        /// The object lies in another forest and was not found there by its SID.
+        /// </summary>
+        ForeignObjectNotFoundBySid = 7
     }
 }

@@ -27,6 +27,46 @@ namespace Zalmevik.Cloud.Core.Interfaces
 
         GlobalAndUniversalSecurityAndDirectGroups = 4,
 
-        TokenGroups = 5
+        TokenGroups = 5,
+
+        // The connector's lookup modes (AD.GroupsLookupMode), by how groups are read.
+
+        GetAuthorizationGroups = 6,
+
+        GetTokenGroupsDirectly = 7,
+
+        GetTokenGroupsForUserObject = 8,
+
+        GetTokenGroupsForSyntheticUserObject = 9,
+
+        All = 10,
+
+        AllUsingRecursiveSearch = 11,
+
+        AllUsingTokenGroups = 12,
+
+        AllNestedUsingTokenGroups = 13,
+
+        GlobalAndUniversalUsingTokenGroups = 14,
+
+        NestingOnlyUniversalGroups = 15,
+
+        NoNesting = 16,
+
+        DirectAndIndirect = 17,
+
+        PartitionOnly = 18,
+
+        PartitionAndDCs = 19,
+
+        SpecifiedDCsOnly = 20,
+
+        AllZonesSchemaOutOfZone = 21,
+
+        AllZonesAdaptive = 22,
+
+        TransitiveClosure = 23,
+
+        TransitiveClosureWithoutDataCollectionEnabled = 24
     }
 }

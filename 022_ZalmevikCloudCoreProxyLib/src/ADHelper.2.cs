@@ -1,5 +1,3 @@
-using Zalmevik.Garratia.Core;
-using Zalmevik.Dravonex.Core.Authentication;
 using Zalmevik.Dravonex.Core.WindowsApi;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Helpers;

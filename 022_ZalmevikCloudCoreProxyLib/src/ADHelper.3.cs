@@ -534,7 +534,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                         s_logger.DebugFormat("GetDirectoryObjects: " + errorMessage);
                         result.Errors.Add(objectKey, new GetDirectoryObjectErrorInfo
                         {
-                            ErrorCode = GetDirectoryObjectErrorCode.NotFound,
+                            ErrorCode = GetDirectoryObjectErrorCode.ObjectNotFound,
                             ErrorDetails = errorMessage
                         });
                     }
@@ -544,7 +544,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                     s_logger.WarnFormat("GetObjects: Error occured and swallowed objectKey={0}: {1}", objectKey, exception);
                     result.Errors.Add(objectKey, new GetDirectoryObjectErrorInfo
                     {
-                        ErrorCode = GetDirectoryObjectErrorCode.Unknown,
+                        ErrorCode = GetDirectoryObjectErrorCode.GenericError,
                         ErrorDetails = exception.Message
                     });
                 }

@@ -6,14 +6,11 @@ using System.DirectoryServices.ActiveDirectory;
 using System.Linq;
 using System.Net.NetworkInformation;
 using Zalmevik.Dravonex.Core;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
-using Zalmevik.Dravonex.Core.Security;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Dravonex.Data;
-using Zalmevik.Dravonex.Data.Enum;
 using Zalmevik.Dravonex.Helpers.Log4net;
 using Zalmevik.Cloud.Core.Interfaces;
 using log4net;
-using Zalmevik.Cloud.Core.ProxyLib.Interfaces;
 using Domain = System.DirectoryServices.ActiveDirectory.Domain;
 
 namespace Zalmevik.Cloud.Core.ProxyLib

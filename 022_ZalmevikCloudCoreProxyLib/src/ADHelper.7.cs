@@ -1,7 +1,6 @@
 using System;
 using Zalmevik.Dravonex.Core;
 using Zalmevik.Dravonex.Data;
-using Zalmevik.Cloud.Core.Cache;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.DirectoryServices;
@@ -11,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Threading;
-using Zalmevik.Cloud.Core.Interfaces.Principal;
 using log4net;
 
 using SearchResultCollection = System.DirectoryServices.SearchResultCollection;
@@ -171,10 +169,6 @@ namespace Zalmevik.Cloud.Core.ProxyLib {
       }
     }
 
-    private class DomainPolicyCache {
-      public TimeSpan MaxPwdAge { get; set; }
-      public TimeSpan LockoutDuration { get; set; }
-    }
 
     private class SearchOptions {
       private ICollection<string> m_propertiesToLoad;

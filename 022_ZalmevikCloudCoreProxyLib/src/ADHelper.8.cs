@@ -9,15 +9,12 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Text;
 using System.Threading;
-using Zalmevik.Dravonex.Core.Services.Utilities;
 using Zalmevik.Dravonex.Core.Utilities;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.ServiceModel.Service;
 using Zalmevik.Cloud.Core.Interfaces;
-using Zalmevik.Cloud.Core.ProxyLib.AD;
 using log4net;
 using Newtonsoft.Json;
-using Zalmevik.Dravonex.Data.Extensions;
 
 namespace Zalmevik.Cloud.Core.ProxyLib
 {

@@ -10,7 +10,7 @@ using System.Runtime.InteropServices;
 using Zalmevik.Cloud.Core.Interfaces;
 
 using Zalmevik.Dravonex.Core;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Dravonex.Core.WindowsApi;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Helpers.Log4net;

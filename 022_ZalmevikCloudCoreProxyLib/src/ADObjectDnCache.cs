@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using log4net;
 using Zalmevik.Dravonex.Core;
-using Zalmevik.Dravonex.Core.Resources;
 
 namespace Zalmevik.Cloud.Core.ProxyLib
 {

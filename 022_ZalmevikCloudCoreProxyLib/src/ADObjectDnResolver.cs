@@ -3,8 +3,7 @@ using System.DirectoryServices;
 using System.Linq;
 using System.Text;
 using Zalmevik.Dravonex.Core.Diagnostics;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
-using Zalmevik.Dravonex.Core.Resources;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Dravonex.Core.Utilities;
 using log4net;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using log4net;
 using System.DirectoryServices.Protocols;
 using System.Security.Principal;
-using Zalmevik.Cloud.Core.Interfaces.ProxyLib;
 using Microsoft.CSharp.RuntimeBinder;
 using System.Collections.Concurrent;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using log4net;
 using System.DirectoryServices.Protocols;
 using System.Security.Principal;
-using Zalmevik.Cloud.Core.Interfaces.ProxyLib;
 using Microsoft.CSharp.RuntimeBinder;
 using System.Collections.Concurrent;
 using Zalmevik.Dravonex.Core;

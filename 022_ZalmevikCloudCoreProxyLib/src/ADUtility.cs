@@ -1,5 +1,3 @@
-using Zalmevik.Garratia.Core;
-using Zalmevik.Dravonex.ExceptionManagement;
 using log4net;
 using System;
 using System.Collections.Generic;

@@ -139,7 +139,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                     Continues = false,
                     GroupGuid = GroupGuid,
                     GroupDn = GroupDn,
-                    ErrorCode = PagedADGroupMemberSearchErrorCode.Exception,
+                    ErrorCode = PagedADGroupMemberSearchErrorCode.GenericError,
                     ErrorDetails = e.Message,
                     MemberDns = new List<string>()
                 };

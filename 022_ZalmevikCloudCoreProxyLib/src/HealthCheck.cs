@@ -1,6 +1,5 @@
 using System;
 using System.DirectoryServices.ActiveDirectory;
-using Zalmevik.Garratia.Core;
 using Newtonsoft.Json;
 
 namespace Zalmevik.Cloud.Core.ProxyLib

@@ -1,6 +1,4 @@
 using System.Security.Cryptography.X509Certificates;
-using Zalmevik.Garratia.Core;
-using Zalmevik.Garratia.Core.Logging;
 using Zalmevik.Dravonex.Core;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Rpc;

@@ -1,4 +1,3 @@
-using Zalmevik.Garratia;
 using log4net;
 using System.Reflection;
 

@@ -118,7 +118,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
 
             if (regResult == null)
             {
-                return RegistrationResultv3.ResultCode.Error;
+                return RegistrationResultv3.ResultCode.UnknownError;
             }
 
             if (regResult.Code != RegistrationResultv3.ResultCode.Success)
@@ -155,7 +155,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
 
             if (regResult == null)
             {
-                return RegistrationResultv4.ResultCode.Error;
+                return RegistrationResultv4.ResultCode.UnknownError;
             }
 
             if (regResult.Code != RegistrationResultv4.ResultCode.Success)

@@ -4,8 +4,6 @@ using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
 using System.DirectoryServices.Protocols;
 using System.Security.Principal;
-using Zalmevik.Garratia.Core;
-using Zalmevik.Garratia.Core.Logging;
 using Zalmevik.Dravonex.Rpc;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Core;

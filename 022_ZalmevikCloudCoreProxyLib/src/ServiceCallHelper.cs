@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
 
-using Zalmevik.Dravonex.Log;
 using Zalmevik.Cloud.Core.Interfaces;
 
 using log4net;

@@ -1,7 +1,5 @@
 namespace Zalmevik.Cloud.Core
 {
-    using Zalmevik.Garratia;
-    using Zalmevik.Garratia.DirectoryServices;
     using Zalmevik.Dravonex.Core;
     using Zalmevik.Dravonex.Data;
     using Zalmevik.Dravonex.Rpc;
@@ -90,14 +88,14 @@ namespace Zalmevik.Cloud.Core
                     // A null result means the action never ran or returned nothing. Both a null
                     // result and a non-success code fall through to the handler, which may throw.
                     // If it does not throw, the loop moves on to the next proxy.
-                    if (result != null && result.Code == AuthorizedActionResult.ResultCode.SUCCESS)
+                    if (result != null && result.Code == AuthorizedActionResult.ResultCode.Success)
                     {
                         // The call was successful, return its result.
                         return result;
                     }
 
                     // The action was not successful, let the handler report the result code.
-                    ProxyExceptionHandler.HandleAuthorizedActionResult(result == null ? AuthorizedActionResult.ResultCode.UNKNOWN : result.Code);
+                    ProxyExceptionHandler.HandleAuthorizedActionResult(result == null ? AuthorizedActionResult.ResultCode.UnknownFailure : result.Code);
                 }
                 catch (ProxyClientException)
                 {
