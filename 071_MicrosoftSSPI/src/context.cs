@@ -153,7 +153,7 @@ namespace Microsoft.SSPI
 
 	}
 
-	public class ClientContext : Context
+	public partial class ClientContext : Context
 	{
 		/// <summary>
 		/// Client-side return flags. These values must match the bits the native call writes into
@@ -194,7 +194,8 @@ namespace Microsoft.SSPI
 			None,
 			Delegate                = 0x00000001,
 			Identify                = 0x00000002,
-			MutualAuthentication    = 0x00000004,
+			MutualAuth              = 0x00000004,
+			ReplayDetect            = 0x00000008,
 		}
 
 		private string m_serverPrincipalName;

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.IO;
 using System.Diagnostics;
+using Microsoft.SSPI;
 
 namespace Zalmevik.Garratia
 {

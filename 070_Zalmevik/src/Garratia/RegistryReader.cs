@@ -23,7 +23,7 @@ namespace Zalmevik.Garratia
             IntPtr handle = IntPtr.Zero;
 
             // If any failure to open registry (like file not found, access denied, etc.), an error will return.
-            if (NativeMethods.RegOpenKeyEx(new IntPtr(NativeMethods.HKEY_LOCAL_MACHINE), keyname, 0, NativeMethods.KEY_QUERY_VALUE | (type == RegistryType.Normal ? NativeMethods.KEY_WOW64_32KEY : NativeMethods.KEY_WOW64_64KEY), ref handle) != 0)
+            if (NativeMethods.RegOpenKeyEx(new IntPtr(NativeMethods.HKEY_LOCAL_MACHINE), keyname, 0, NativeMethods.KEY_QUERY_VALUE | (type == RegistryType.Key32 ? NativeMethods.KEY_WOW64_32KEY : NativeMethods.KEY_WOW64_64KEY), ref handle) != 0)
             {
                 // Readable only because the import declares SetLastError = true.
                 Int32 lastError = Marshal.GetLastWin32Error();

@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
-using Zalmevik.Garratia.Logging;
 using System;
 using System.Threading;
 using System.ComponentModel;

@@ -134,7 +134,7 @@ namespace Zalmevik.NetIO
 		/// </summary>
 		/// <param name="exprs">Array of possible matches</param>
 		/// <returns>integer specifying the index of the match in expr.</returns>
-		public int Expect(Regex[] exprs)
+		public int Expect(params Regex[] exprs)
 		{
 			return Expect(exprs, true);
 		}

@@ -527,7 +527,7 @@ namespace Zalmevik.NetIO
 			afterCommandAction();
 			// Line endings are normalised. Each line goes out with the shell's own line
 			// terminator, whatever the source used.
-			using (StreamReader sr = new StreamReader(stream))
+			using (System.IO.StreamReader sr = new System.IO.StreamReader(stream))
 			{
 				while (true)
 				{

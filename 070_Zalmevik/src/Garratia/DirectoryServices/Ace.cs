@@ -161,9 +161,9 @@ namespace Zalmevik.Garratia.DirectoryServices
 					thisObject = false;
 			}
 
-			m_scope |= thisObject ? AccessScope.Object : ( AccessScope ) 0;
-			m_scope |= immediateChildren ? AccessScope.ImmediateChildren : ( AccessScope ) 0;
-			m_scope |= allChildren ? AccessScope.AllChildren : ( AccessScope ) 0;
+			m_scope |= thisObject ? AccessScope.ThisObjectOnly : ( AccessScope ) 0;
+			m_scope |= immediateChildren ? AccessScope.Children : ( AccessScope ) 0;
+			m_scope |= allChildren ? AccessScope.DescendentsOfChildren : ( AccessScope ) 0;
 
 			m_calculatedScope = true;
 		}

@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.Diagnostics;
 using System.Globalization;
 using System.Collections.Generic;
 

@@ -2,12 +2,11 @@ using System;
 using System.Text;
 using System.IO;
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.Model;
 
 using Granados.SSHC;
 using Granados.SSHCV2;
 using Zalmevik.NetIO.Ssh;
-using NetShellBase;
+using static Zalmevik.NetIO.NetShellBase;
 using Zalmevik.Util;
 
 namespace Zalmevik.NetIO.Ssh
@@ -108,7 +107,7 @@ namespace Zalmevik.NetIO.Ssh
                     // Lines may end in CRLF, LF or CR and are rewritten with LF only, so the size
                     // sent can be smaller than the source. Disposing the reader also closes the
                     // caller's stream.
-                    using (StreamReader sr = new StreamReader(stream)) {
+                    using (System.IO.StreamReader sr = new System.IO.StreamReader(stream)) {
                         // ASCII turns any non-ASCII character into '?'.
                         using (StreamWriter sw = new StreamWriter(tempfile, false, Encoding.ASCII)) {
                             sw.NewLine = "\n";
@@ -201,7 +200,7 @@ namespace Zalmevik.NetIO.Ssh
                 // The password prompt is looked for on stderr (extended data). The password is
                 // sent only if the pattern matches within promptWaitTime; otherwise the transfer
                 // goes on without it.
-                if (expect.ExpectOrNothing(new System.Text.RegularExpressions.Regex(promptPattern), promptWaitTime) == 0) {
+                if (expect.ExpectOrNothing(new[] { new System.Text.RegularExpressions.Regex(promptPattern) }, promptWaitTime) == 0) {
                     String passwordWithNewline = String.Format("{0}\n", password);
                     channel.Transmit(Encoding.ASCII.GetBytes(passwordWithNewline));
                 }
@@ -235,7 +234,7 @@ namespace Zalmevik.NetIO.Ssh
             return GetFile(input, stream, output, conn, text, fpd, hdlr, filterCommandFunc, ((channel, handler) => {
                 handler.WaitReady(10000);
                 Expector expect = new Expector(handler.ExtendedStream, TextWriter.Null);
-                if (expect.ExpectOrNothing(new System.Text.RegularExpressions.Regex(promptPattern), promptWaitTime) == 0) {
+                if (expect.ExpectOrNothing(new[] { new System.Text.RegularExpressions.Regex(promptPattern) }, promptWaitTime) == 0) {
                     String passwordWithNewline = String.Format("{0}\n", password);
                     channel.Transmit(Encoding.ASCII.GetBytes(passwordWithNewline));
                 }

@@ -61,7 +61,7 @@ namespace Zalmevik.NetIO.Ssh
         {
             if (showInLog)
             {
-                Log.Trace("Sending data...\n" + message);
+                Zalmevik.Garratia.Log.Trace("Sending data...\n" + message);
             }
             // ASCII encoding turns non-ASCII characters into '?'.
             byte[] ba = Encoding.ASCII.GetBytes(message);
