@@ -501,7 +501,7 @@ namespace Microsoft.SSPI
 
 namespace Zalmevik.Garratia
 {
-	public class TSSessionInfo
+	public partial class TSSessionInfo
 	{
 		/// <summary>
 		/// Returns the terminal session number attached to the physical console, as a signed value.

@@ -145,5 +145,82 @@ namespace Zalmevik.Garratia
 	{
 		[DllImport("kernel32.dll")]
 		internal static extern UInt32 WTSGetActiveConsoleSessionId();
+
+		[DllImport("wtsapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+		internal static extern bool WTSQuerySessionInformation(IntPtr server, int sessionId, int infoClass, out IntPtr buffer, out int bytes);
+
+		[DllImport("wtsapi32.dll")]
+		internal static extern void WTSFreeMemory(IntPtr memory);
+	}
+
+	public partial class TSSessionInfo
+	{
+		private const int WTSConnectState = 8;
+		private const int WTSClientName = 10;
+		private const int WTSClientProductId = 12;
+		private const int WTSClientAddress = 14;
+		private const int WTSClientProtocolType = 16;
+		private const int AF_INET = 2;
+		private const int CitrixProductId = 1;
+
+		private static byte[] Query(int sessionId, int infoClass)
+		{
+			IntPtr buffer;
+			int bytes;
+			if (!UnsafeNativeMethods.WTSQuerySessionInformation(IntPtr.Zero, sessionId, infoClass, out buffer, out bytes))
+			{
+				throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+			}
+			try
+			{
+				byte[] data = new byte[bytes];
+				Marshal.Copy(buffer, data, 0, bytes);
+				return data;
+			}
+			finally
+			{
+				UnsafeNativeMethods.WTSFreeMemory(buffer);
+			}
+		}
+
+		/// <summary>
+		/// The session's WTS_CONNECTSTATE_CLASS value.
+		/// </summary>
+		public static int GetState(int sessionId)
+		{
+			return BitConverter.ToInt32(Query(sessionId, WTSConnectState), 0);
+		}
+
+		/// <summary>
+		/// True when the session's client connects over RDP or ICA rather than the console.
+		/// </summary>
+		public static bool IsRemote(int sessionId)
+		{
+			return BitConverter.ToUInt16(Query(sessionId, WTSClientProtocolType), 0) != 0;
+		}
+
+		public static bool IsCitrixSession(int sessionId)
+		{
+			return BitConverter.ToUInt16(Query(sessionId, WTSClientProductId), 0) == CitrixProductId;
+		}
+
+		public static string GetClientName(int sessionId)
+		{
+			return System.Text.Encoding.Unicode.GetString(Query(sessionId, WTSClientName)).TrimEnd('\0');
+		}
+
+		/// <summary>
+		/// The client's IPv4 address as text; null when the client gives no IPv4 address.
+		/// </summary>
+		public static string GetClientAddress(int sessionId)
+		{
+			byte[] data = Query(sessionId, WTSClientAddress);
+			// WTS_CLIENT_ADDRESS: DWORD AddressFamily, BYTE Address[20]; IPv4 sits at offset 2.
+			if (BitConverter.ToInt32(data, 0) != AF_INET)
+			{
+				return null;
+			}
+			return string.Format("{0}.{1}.{2}.{3}", data[6], data[7], data[8], data[9]);
+		}
 	}
 }
