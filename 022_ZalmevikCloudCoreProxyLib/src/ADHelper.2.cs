@@ -1,3 +1,4 @@
+using Zalmevik.Garratia.Core;
 using Zalmevik.Dravonex.Core.WindowsApi;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Helpers;

@@ -80,7 +80,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                                 ProxyOperationContext.Current.CancellationToken);
                         using (
                             var adHelper = new GroupMemberSearcher(new AbstractDirectoryEntry(de),
-                                cancelTokenSource.Token, AdAttributes.ATTR_distinguishedName))
+                                cancelTokenSource.Token, ADConsts.ATTR_distinguishedName))
                         {
                             // The cache is replaced for every recursive search, and once set,
                             // IsUserPrincipalInGroup answers later groups from it instead of
@@ -93,7 +93,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                                 // Comparison ignores case because DN casing returned by the
                                 // directory need not match the group's DN as read from the
                                 // principal.
-                                if (groupDn.Equals(g.Properties[AdAttributes.ATTR_distinguishedName].OfType<string>().FirstOrDefault(), StringComparison.OrdinalIgnoreCase))
+                                if (groupDn.Equals(g.Properties[ADConsts.ATTR_distinguishedName].OfType<string>().FirstOrDefault(), StringComparison.OrdinalIgnoreCase))
                                 {
                                     groupFound = true;
 
@@ -160,8 +160,8 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                         // they will exist in a FSP in this group.
 
                         string filter = String.Format("(|" + memberFormat + foreignMemberFormat + ")",
-                            Cfw2.Core.Utilities.ADUtils.EscapeSearchFilterLiteral(userDn), sid,
-                            Cfw2.Core.Utilities.ADUtils.EscapeSearchFilterLiteral(ncName));
+                            Zalmevik.Dravonex.Core.Utilities.ADUtils.EscapeSearchFilterLiteral(userDn), sid,
+                            Zalmevik.Dravonex.Core.Utilities.ADUtils.EscapeSearchFilterLiteral(ncName));
                         var items = ADHelper.SearchFromDomainController(
                             SearchProtocol.Ldap,
                             dcInfo => ADHelper.IsDomainControllerInDomain(dcInfo, groupFqdn),
@@ -174,7 +174,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                                 // itself, so any result at all means the user is a (nested)
                                 // member.
                                 searcher.SearchScope = SearchScope.Base;
-                                searcher.PropertiesToLoad.Add(AdAttributes.ATTR_distinguishedName);
+                                searcher.PropertiesToLoad.Add(ADConsts.ATTR_distinguishedName);
                             });
                         return items.Any();
                     }
@@ -192,7 +192,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             {
                 // These attributes are loaded so the UserPrincipal can be rebuilt from the
                 // serialized entry without another directory read.
-                var propertiesToLoad = new[] { AdAttributes.ATTR_distinguishedName, AdAttributes.ATTR_userPrincipalName, "samAccountName" };
+                var propertiesToLoad = new[] { ADConsts.ATTR_distinguishedName, ADConsts.ATTR_userPrincipalName, "samAccountName" };
                 using (var directoryEntry = FindUserObject(m_user, propertiesToLoad).GetDirectoryEntry())
                 {
 
@@ -569,10 +569,10 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                 // primaryGroupID holds only the group's RID; the full SID is the domain SID plus
                 // "-" and that RID, e.g. domain S-1-5-21-1-2-3 with RID 513 gives
                 // S-1-5-21-1-2-3-513.
-                var groupId = entry.GetValue<object>(AdAttributes.ATTR_primaryGroupID);
+                var groupId = entry.GetValue<object>(ADConsts.ATTR_primaryGroupID);
                 if (groupId == null)
                 {
-                    if (entry.GetValues<string>(AdAttributes.ATTR_objectClass).Contains("user", StringComparer.OrdinalIgnoreCase))
+                    if (entry.GetValues<string>(ADConsts.ATTR_objectClass).Contains("user", StringComparer.OrdinalIgnoreCase))
                     {
                         s_logger.InfoFormat("No primary group ID for user {0}", entry.Path);
                     }
@@ -699,7 +699,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                 }
                 // Each unit is escaped before insertion so DN or SID characters such as
                 // parentheses cannot change the filter's structure.
-                var escaped = units.Select(Cfw2.Core.Utilities.ADUtils.EscapeSearchFilterLiteral).ToList();
+                var escaped = units.Select(Zalmevik.Dravonex.Core.Utilities.ADUtils.EscapeSearchFilterLiteral).ToList();
                 if (escaped.Count == 1)
                 {
                     return String.Format(format, String.Format(unitFormat, escaped[0]));

@@ -289,9 +289,9 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                 // and are rejected whatever their scope. For example, a global security group has
                 // this bit set together with the global scope bit.
                 bool isSecurityGroup = (groupType & 0x80000000) != 0;
-                bool isFlagGlobal = (groupType & (int)GroupType.GlobalGroup) != 0;
-                bool isFlagLocal = (groupType & (int)GroupType.LocalGroup) != 0;
-                bool isFlagUniversal = (groupType & (int)GroupType.UniversalGroup) != 0;
+                bool isFlagGlobal = (groupType & (int)ADS_GROUP_TYPE.GLOBAL_GROUP) != 0;
+                bool isFlagLocal = (groupType & (int)ADS_GROUP_TYPE.LOCAL_GROUP) != 0;
+                bool isFlagUniversal = (groupType & (int)ADS_GROUP_TYPE.UNIVERSAL_GROUP) != 0;
                 
                 // Domain local groups are excluded here even if they are security groups.
                 if (isSecurityGroup && (isFlagGlobal || isFlagUniversal))
@@ -322,9 +322,9 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             public static bool IsGroupDomainLocalOrUniversalOrGlobalSecurityGroup(string groupDn, long groupType)
             {
                 bool isSecurityGroup = (groupType & 0x80000000) != 0;
-                bool isFlagGlobal = (groupType & (int)GroupType.GlobalGroup) != 0;
-                bool isFlagLocal = (groupType & (int)GroupType.LocalGroup) != 0;
-                bool isFlagUniversal = (groupType & (int)GroupType.UniversalGroup) != 0;
+                bool isFlagGlobal = (groupType & (int)ADS_GROUP_TYPE.GLOBAL_GROUP) != 0;
+                bool isFlagLocal = (groupType & (int)ADS_GROUP_TYPE.LOCAL_GROUP) != 0;
+                bool isFlagUniversal = (groupType & (int)ADS_GROUP_TYPE.UNIVERSAL_GROUP) != 0;
                 
                 // Same test as IsGroupUniversalOrGlobalSecurityGroup, but domain local scope is
                 // also accepted.

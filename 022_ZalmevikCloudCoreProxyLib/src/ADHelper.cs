@@ -16,6 +16,7 @@ using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Helpers.Log4net;
 
 using log4net;
+using Zalmevik.Garratia.DirectoryServices;
 using Newtonsoft.Json;
 
 namespace Zalmevik.Cloud.Core.ProxyLib
@@ -353,11 +354,11 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                  * ADS_UF_SERVER_TRUST_ACCOUNT
                  * ADS_UF_INTERDOMAIN_TRUST_ACCOUNT
                  */
-                if (Convert.ToBoolean(userAccountControl & (int)UserAccountControlFlags.ADS_UF_DONT_EXPIRE_PASSWD
-                                                         | userAccountControl & (int)UserAccountControlFlags.ADS_UF_SMARTCARD_REQUIRED
-                                                         | userAccountControl & (int)UserAccountControlFlags.ADS_UF_WORKSTATION_TRUST_ACCOUNT
-                                                         | userAccountControl & (int)UserAccountControlFlags.ADS_UF_SERVER_TRUST_ACCOUNT
-                                                         | userAccountControl & (int)UserAccountControlFlags.ADS_UF_INTERDOMAIN_TRUST_ACCOUNT))
+                if (Convert.ToBoolean(userAccountControl & (int)UserAccountControl.ADS_UF_DONT_EXPIRE_PASSWD
+                                                         | userAccountControl & (int)UserAccountControl.ADS_UF_SMARTCARD_REQUIRED
+                                                         | userAccountControl & (int)UserAccountControl.ADS_UF_WORKSTATION_TRUST_ACCOUNT
+                                                         | userAccountControl & (int)UserAccountControl.ADS_UF_SERVER_TRUST_ACCOUNT
+                                                         | userAccountControl & (int)UserAccountControl.ADS_UF_INTERDOMAIN_TRUST_ACCOUNT))
                 {
                     return fileTime;
                 }
@@ -463,7 +464,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                         int userAccountControlComputed = (int)userObject.Properties[ADHelper.ATTR_msDS_User_Account_Control_Computed].Value;
 
                         // Check for locked account
-                        if (Convert.ToBoolean(userAccountControlComputed & (int)UserAccountControlFlags.ADS_UF_LOCKOUT))
+                        if (Convert.ToBoolean(userAccountControlComputed & (int)UserAccountControl.ADS_UF_LOCKOUT))
                         {
                             s_logger.DebugFormat("User account is locked, msDS-User-Account-Control-Computed value: {0}", userAccountControlComputed);
 
@@ -472,7 +473,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                         }
 
                         // Check for expired password
-                        if (Convert.ToBoolean(userAccountControlComputed & (int)UserAccountControlFlags.ADS_UF_PASSWORD_EXPIRED))
+                        if (Convert.ToBoolean(userAccountControlComputed & (int)UserAccountControl.ADS_UF_PASSWORD_EXPIRED))
                         {
                             // The expired bit is trusted only on 2008-level DCs; older levels, and
                             // a DC whose level is unknown (taken as 2000), fall through to the
@@ -607,7 +608,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                         int userAccountControlComputed = (int)userObject.Properties[ADHelper.ATTR_msDS_User_Account_Control_Computed].Value;
 
                         // Check for locked account
-                        if (Convert.ToBoolean(userAccountControlComputed & (int)UserAccountControlFlags.ADS_UF_LOCKOUT))
+                        if (Convert.ToBoolean(userAccountControlComputed & (int)UserAccountControl.ADS_UF_LOCKOUT))
                         {
                             s_logger.DebugFormat("User account is locked, msDS-User-Account-Control-Computed value: {0}", userAccountControlComputed);
 
@@ -616,7 +617,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                         }
 
                         // Check for expired password
-                        if (Convert.ToBoolean(userAccountControlComputed & (int)UserAccountControlFlags.ADS_UF_PASSWORD_EXPIRED))
+                        if (Convert.ToBoolean(userAccountControlComputed & (int)UserAccountControl.ADS_UF_PASSWORD_EXPIRED))
                         {
                             if (GetDomainController(userObject.Options.GetCurrentServerName()).Get(DomainControllerFields.FunctionalityLevel, DomainControllerFunctionalLevel.DS_BEHAVIOR_WIN2000) >= DomainControllerFunctionalLevel.DS_BEHAVIOR_WIN2008)
                             {

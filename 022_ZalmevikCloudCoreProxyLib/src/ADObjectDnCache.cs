@@ -28,7 +28,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         /// </summary>
         private static readonly KeyedObjectCache<string, GenericKeyedObjectCacheEntry<ADObjectDnCacheEntry>> s_dnCache =
             new KeyedObjectCache<string, GenericKeyedObjectCacheEntry<ADObjectDnCacheEntry>>(
-                maxAge: TimeSpan.FromSeconds(5), maxCount: s_cacheSizeLimit);
+                sweepTime: TimeSpan.FromSeconds(5), sizeLimit: s_cacheSizeLimit);
 
         // 24h time to live
         private static readonly TimeSpan s_cacheEntryTtl = TimeSpan.FromMinutes(

@@ -162,8 +162,8 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             // Only the first hit is used, so when several objects match the filter the DN returned
             // depends on search order. A page size of 1 keeps each request small.
             SearchResult result = ADHelper.SearchForMultiple(
-                filter: filter, attributes: s_attributes, searchRoot: domainName, includeFSPs: false, searchScope: SearchScope.Subtree,
-                pageSize: 1, useServersAccount: true).FirstOrDefault();
+                searchFilter: filter, attributes: s_attributes, searchRoot: domainName, tombstone: false, searchScope: SearchScope.Subtree,
+                sizeLimit: 1).FirstOrDefault();
             if (result != null)
             {
                 // Get the first result.

@@ -478,7 +478,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             return m_forestCache
                 .Values
                 .Where(predicate)
-                .Select(v => new DataEntity(v))
+                .Select(v => new DataEntity(v.Properties))
                 .OrderBy(v => v, Comparer<DataEntity>.Create(CompareForests))
                 .ToList();
         }
@@ -488,7 +488,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             return m_domainCache
                 .Values
                 .Where(predicate)
-                .Select(v => new DataEntity(v))
+                .Select(v => new DataEntity(v.Properties))
                 .OrderBy(v => v, Comparer<DataEntity>.Create(CompareDomains))
                 .ToList();
         }
@@ -510,7 +510,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         {
             return m_domainControllerCache.Values
                 .Where(predicate)
-                .Select(v => new DataEntity(v))
+                .Select(v => new DataEntity(v.Properties))
                 .OrderBy(v => v, Comparer<DataEntity>.Create(CompareDomainControllers))
                 .ToArray();
         }
@@ -577,7 +577,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             // create a deep copy of our 'working' DataEntity objects to return to the caller
             var result = onlineDCs.Concat(offlineDCs)
                     .Distinct()
-                    .Select(v => new DataEntity(v))
+                    .Select(v => new DataEntity(v.Properties))
                     .ToArray();
 
             if (Settings.GetBool("AD.DumpResultControllerList", false))

@@ -1,3 +1,4 @@
+using Zalmevik.Garratia.Core;
 using log4net;
 using System;
 using System.Collections.Generic;

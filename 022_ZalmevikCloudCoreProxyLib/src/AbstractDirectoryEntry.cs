@@ -25,6 +25,11 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             m_result = result;
         }
 
+        public static implicit operator AbstractDirectoryEntry(DirectoryEntry entry)
+        {
+            return entry == null ? null : new AbstractDirectoryEntry(entry);
+        }
+
         public string Path
         {
             get { return m_entry != null ? m_entry.Path : m_result.Path; }

@@ -1,5 +1,6 @@
 using System;
 using System.DirectoryServices.ActiveDirectory;
+using Zalmevik.Garratia.Core;
 using Newtonsoft.Json;
 
 namespace Zalmevik.Cloud.Core.ProxyLib

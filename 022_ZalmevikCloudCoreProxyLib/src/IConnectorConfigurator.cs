@@ -1,4 +1,5 @@
 using System.Security.Cryptography.X509Certificates;
+using Zalmevik.Garratia.Core;
 using Zalmevik.Dravonex.Core;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Rpc;

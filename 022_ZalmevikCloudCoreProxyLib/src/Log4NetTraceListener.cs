@@ -1,3 +1,4 @@
+using Zalmevik.Garratia;
 using log4net;
 using System.Reflection;
 
@@ -19,7 +20,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
 
             switch (tracingEventType)
             {
-                case TracingEventType.Fatal:
+                case TracingEventType.Critical:
                     if (log.IsFatalEnabled)
                     {
                         // Passing the text as an argument to "{0}" keeps braces in the message
@@ -35,14 +36,14 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                     }
                     break;
 
-                case TracingEventType.Warn:
+                case TracingEventType.Warning:
                     if (log.IsWarnEnabled)
                     {
                         log.WarnFormat("{0}", SafeFormat.Format(format, args));
                     }
                     break;
 
-                case TracingEventType.Info:
+                case TracingEventType.Information:
                     if (log.IsInfoEnabled)
                     {
                         log.InfoFormat("{0}", SafeFormat.Format(format, args));
@@ -52,7 +53,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                 // Verbose and unknown event types log at Debug so no message is dropped for lack
                 // of a level.
                 case TracingEventType.Verbose:
-                case TracingEventType.Debug:
+                case TracingEventType.Trace:
                 default:
                     if (log.IsDebugEnabled)
                     {
@@ -72,16 +73,16 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                 return LoggingLevel.Verbose;
 
             if (logger.IsInfoEnabled)
-                return LoggingLevel.Info;
+                return LoggingLevel.Information;
 
             if (logger.IsWarnEnabled)
-                return LoggingLevel.Warn;
+                return LoggingLevel.Warning;
 
             if (logger.IsErrorEnabled)
                 return LoggingLevel.Error;
 
             if (logger.IsFatalEnabled)
-                return LoggingLevel.Fatal;
+                return LoggingLevel.Critical;
 
             return LoggingLevel.Off;
         }

@@ -44,9 +44,9 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         private static string EvalLint(string ballName, LintCounterItem lint)
         {
             var lintData = new Dictionary<string, object>();
-            lintData.Set("B", ballName);
-            lintData.Set("V", LINTBALL_VERSION);
-            lintData.Set("L", lint);
+            lintData["B"] = ballName;
+            lintData["V"] = LINTBALL_VERSION;
+            lintData["L"] = lint;
             return $"LINT: {DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss,fff")} [{s_tenantId}-{s_proxyId}-{s_name}] {JsonConvert.SerializeObject(lintData, s_serializerSettings)}";
         }
 

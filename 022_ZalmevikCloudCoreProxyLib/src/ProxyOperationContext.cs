@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Zalmevik.Dravonex.Core;
 using log4net;
+using ThreadContext = Zalmevik.Dravonex.Core.ThreadContext;
 
 namespace Zalmevik.Cloud.Core.ProxyLib
 {

@@ -4,6 +4,7 @@ using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
 using System.DirectoryServices.Protocols;
 using System.Security.Principal;
+using Zalmevik.Garratia.Core;
 using Zalmevik.Dravonex.Rpc;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Core;
@@ -45,7 +46,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
     /// <summary>
     /// Ldap searches a single domain, while GC searches the global catalog across the forest.
     /// </summary>
-    public enum SearchProtocol { Ldap, GC };
+    public enum SearchProtocol { Ldap, GC, Auto };
 
     public enum SiteLinkFields
     {

@@ -163,7 +163,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             bool shouldContinue = true;
             LdapConnection ldapConnection = null;
 
-            string server = dcInfo.Get(DomainControllerFields.Name, null);
+            string server = dcInfo.Get(DomainControllerFields.Name, (string)null);
 
             try
             {
@@ -619,10 +619,10 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             var results = ADUtility.Environment.GetDomains((v) => true);
             foreach (var domain in results)
             {
-                string fqdn = domain.Get(DomainFields.Fqdn, null);
+                string fqdn = domain.Get(DomainFields.Fqdn, (string)null);
                 if (domainName == null || string.Equals(fqdn, domainName))
                 {
-                    string namingContext = domain.Get(DomainFields.NamingContext, null);
+                    string namingContext = domain.Get(DomainFields.NamingContext, (string)null);
 
                     if (useDomainRootDnFunc(namingContext)) break;
                 }
@@ -925,8 +925,8 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             forestName = null;
             var domain =
                 ADUtility.Environment.GetDomains(
-                    d => StringComparer.OrdinalIgnoreCase.Equals(domainName, d.Get(DomainFields.Fqdn, null)))
-                    .Select(d => new Tuple<string, string>(d.Get(DomainFields.NetBiosName, null), d.Get(DomainFields.ForestName, null)))
+                    d => StringComparer.OrdinalIgnoreCase.Equals(domainName, d.Get(DomainFields.Fqdn, (string)null)))
+                    .Select(d => new Tuple<string, string>(d.Get(DomainFields.NetBiosName, (string)null), d.Get(DomainFields.ForestName, (string)null)))
                     .FirstOrDefault();
             if (domain != null)
             {

@@ -156,7 +156,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                 return;
             }
 
-            CrammedAttributes.SetKeywordAttribute(m_entry, attributeName, value);
+            CrammedAttributes.SetKeywordAttribute(m_entry, attributeName, value, false);
             s_logger.DebugFormat(@"Setting SCP {0}: {1} -> {2}", attributeName, oldValue, value);
             m_dirty = true;
         }

@@ -660,7 +660,7 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
 
         #region Help Structs
         public enum SampleType { Normal, Perfmon };
-        public enum SampleFrequency { High, Low, Demand };
+        public enum SampleFrequency { High, Low, Demand, Med };
         public enum LintFields { N = 0, TC, C, CC, MCC, AT, ATM, TT, ST, TTT, V, Bu, TDL };
 
         public class LintCounterItem
@@ -685,7 +685,7 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
         public class Lint
         {
             [Flags]
-            public enum Style { Counter = 1, Concurrent = 2, Times = 4, TimerList = 8, All = 255, Count = Counter, Latency = Counter | Times, TimerDict = TimerList }
+            public enum Style { Counter = 1, Concurrent = 2, Times = 4, TimerList = 8, All = 255, Count = Counter, Latency = Counter | Times, TimerDict = TimerList, Event = Counter, Completion = Counter }
 
             string m_name;
             Action<LintCounterItem> m_considerAction;

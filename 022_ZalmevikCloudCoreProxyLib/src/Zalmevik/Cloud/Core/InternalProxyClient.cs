@@ -1,5 +1,7 @@
 namespace Zalmevik.Cloud.Core
 {
+    using Zalmevik.Garratia;
+    using Zalmevik.Garratia.DirectoryServices;
     using Zalmevik.Dravonex.Core;
     using Zalmevik.Dravonex.Data;
     using Zalmevik.Dravonex.Rpc;
@@ -433,7 +435,7 @@ namespace Zalmevik.Cloud.Core
                     UserAccountControl uac = (UserAccountControl) searchResult.GetDirectoryEntry().Parent.Properties["userAccountControl"].Value;
                     // A disabled computer account is skipped. Because of the continue, a
                     // disabled-only result set still leaves proxyServiceExists false.
-                    if ((uac & UserAccountControl.ACCOUNTDISABLE) == UserAccountControl.ACCOUNTDISABLE)
+                    if ((uac & UserAccountControl.ADS_UF_ACCOUNTDISABLE) == UserAccountControl.ADS_UF_ACCOUNTDISABLE)
                     {
                         // Skip if the computer is disabled.
                         continue;
