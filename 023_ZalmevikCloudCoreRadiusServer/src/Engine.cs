@@ -24,7 +24,7 @@ namespace Zalmevik.Cloud.Core.RadiusServer
 
         public DataEntity GetClient(IPAddress address)
         {
-            return m_server.Clients.Where(c => address.ToString().Equals(c.Get(RadiusConfig.Fields.IPAddress, string.Empty)))
+            return m_server.Clients.Where(c => address.ToString().Equals(c.Get(RadiusConfig.Fields.ClientAddress, string.Empty)))
                                    .FirstOrDefault();
         }
 

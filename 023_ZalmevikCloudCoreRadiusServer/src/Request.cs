@@ -47,7 +47,7 @@ namespace Zalmevik.Cloud.Core.RadiusServer
                     return null;
                 }
 
-                string secret = m_client.Get(RadiusConfig.Fields.Secret);
+                string secret = m_client.Get(RadiusConfig.Fields.ClientSecret);
                 if (string.IsNullOrEmpty(secret))
                 {
                     m_server.m_logger.WarnFormat("Request: client {0} has no secret; request discarded: {1}",
@@ -125,7 +125,7 @@ namespace Zalmevik.Cloud.Core.RadiusServer
 
             ulong requestHash = HashRequest(request);
 
-            var password = DecodePassword(passwordArg.Blob, request.Authenticator, client.Get(RadiusConfig.Fields.Secret, string.Empty));
+            var password = DecodePassword(passwordArg.Blob, request.Authenticator, client.Get(RadiusConfig.Fields.ClientSecret, string.Empty));
             DataEntity cloudResult = null;
             var stateArg = request.Args.Find(avp => avp.Type == AvpId.State) as AVPText;
             if (stateArg != null)
@@ -153,7 +153,7 @@ namespace Zalmevik.Cloud.Core.RadiusServer
 
             m_server.m_logger.DebugFormat("AccessRequest: result: {0}", cloudResult.Dump());
             RadiusOperation reply = null;
-            var command = cloudResult.Get<RadiusCommand>(RadiusReply.Fields.Command, RadiusCommand.AccessReject);
+            var command = cloudResult.Get<RadiusCommand>(RadiusReply.Fields.ReplyCommand, RadiusCommand.AccessReject);
             switch (command)
             {
                 case RadiusCommand.AccessAccept:
@@ -183,7 +183,7 @@ namespace Zalmevik.Cloud.Core.RadiusServer
 
             if (cloudResult != null)
             {
-                if (cloudResult.Has(RadiusReply.Fields.Message))
+                if (cloudResult.Has(RadiusReply.Fields.ReplyMsg))
                 {
                     reply.Args.Add(new AVPText 
                     {
@@ -234,7 +234,7 @@ namespace Zalmevik.Cloud.Core.RadiusServer
 
             if (cloudResult != null)
             {
-                if (cloudResult.Has(RadiusReply.Fields.Message))
+                if (cloudResult.Has(RadiusReply.Fields.ReplyMsg))
                 {
                     reply.Args.Add(new AVPText 
                     {
@@ -256,19 +256,19 @@ namespace Zalmevik.Cloud.Core.RadiusServer
                 reply.Args.Add(new AVPText
                 {
                     Type = AvpId.State,
-                    Text = cloudResult.Get<string>(RadiusReply.Fields.ChallengeID, string.Empty)
+                    Text = cloudResult.Get<string>(RadiusReply.Fields.ChallengeState, string.Empty)
                 });
 
-                if (cloudResult.Has(RadiusReply.Fields.ChallengeTimeoutSeconds))
+                if (cloudResult.Has(RadiusReply.Fields.ChallengeTimeout))
                 {
                     reply.Args.Add(new AVPInteger
                     {
                         Type = AvpId.SessionTimeout,
-                        Value = (uint)cloudResult.Get<int>(RadiusReply.Fields.ChallengeTimeoutSeconds)
+                        Value = (uint)cloudResult.Get<int>(RadiusReply.Fields.ChallengeTimeout)
                     });
                 }
 
-                if (cloudResult.Has(RadiusReply.Fields.Message))
+                if (cloudResult.Has(RadiusReply.Fields.ReplyMsg))
                 {
                     reply.Args.Add(new AVPText
                     {
@@ -283,10 +283,10 @@ namespace Zalmevik.Cloud.Core.RadiusServer
 
         private string GetDoctoredReplyMessage(DataEntity cloudResult)
         {
-            if (cloudResult.Has(RadiusReply.Fields.Message))
+            if (cloudResult.Has(RadiusReply.Fields.ReplyMsg))
             {
-                string replyMessage = cloudResult.Get(RadiusReply.Fields.Message);
-                if (m_client != null && !m_client.Get(RadiusConfig.Fields.NewLineSupported, true))
+                string replyMessage = cloudResult.Get(RadiusReply.Fields.ReplyMsg);
+                if (m_client != null && !m_client.Get(RadiusConfig.Fields.ClientAllowNewLinesInPrompts, true))
                 {
                     replyMessage = replyMessage.Replace("\n", "  ");
                 }

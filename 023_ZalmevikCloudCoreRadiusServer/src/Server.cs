@@ -56,7 +56,7 @@ namespace Zalmevik.Cloud.Core.RadiusServer
                 lock (m_lock)
                 {
                     // Have to do the ToList due to the lock
-                    return m_config.GetIEnumerable<DataEntity>(RadiusConfig.Fields.ClientsKey).ToList();
+                    return m_config.GetIEnumerable<DataEntity>(RadiusConfig.Fields.Clients.ToString()).ToList();
                 }
             }
         }
@@ -255,7 +255,7 @@ namespace Zalmevik.Cloud.Core.RadiusServer
 
         private int GetRecvTimeout(DataEntity config)
         {
-            int timeout = config.Get(RadiusConfig.Fields.RecvTimeout, 0);
+            int timeout = config.Get(RadiusConfig.Fields.ReceiveTimeout, 0);
 
             // The timeout is in milliseconds and becomes the socket ReceiveTimeout. It bounds how
             // long the receive loop can go without checking cancellation.

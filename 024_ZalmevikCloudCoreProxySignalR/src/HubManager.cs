@@ -9,7 +9,7 @@ using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.Core.Interfaces;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Helpers.Log4net;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Settings = Zalmevik.Cloud.Core.ProxyLib.Settings;
 using System.Threading;
 using System.Threading.Tasks;

@@ -685,7 +685,7 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
         public class Lint
         {
             [Flags]
-            public enum Style { Counter = 1, Concurrent = 2, Times = 4, TimerList = 8, All = 255, Count = Counter, Latency = Counter | Times, TimerDict = TimerList, Event = Counter, Completion = Counter }
+            public enum Style { Counter = 1, Concurrent = 2, Times = 4, TimerList = 8, All = 255, Count = Counter, Latency = Counter | Times, TimerDict = TimerList, Event = Counter, Completion = Counter, Cavity = Counter, INCREMENTING = Counter, TotalDelta = Counter }
 
             string m_name;
             Action<LintCounterItem> m_considerAction;

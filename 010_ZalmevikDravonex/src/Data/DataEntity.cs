@@ -45,14 +45,15 @@ namespace Zalmevik.Dravonex.Data
 
         #region Get / Set
 
-        public void Set(string name, object value)
+        public DataEntity Set(string name, object value)
         {
             m_properties[name] = value;
+            return this;
         }
 
-        public void Set(Enum name, object value)
+        public DataEntity Set(Enum name, object value)
         {
-            Set(name.ToString(), value);
+            return Set(name.ToString(), value);
         }
 
         public bool Has(string name)
