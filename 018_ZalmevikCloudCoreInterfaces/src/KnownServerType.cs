@@ -25,6 +25,8 @@ namespace Zalmevik.Cloud.Core.Interfaces
         OpenLDAP = 3,
 
         //DO NOT change
-        Other = 4
+        Other = 4,
+
+        ActiveDirectory = 5
     }
 }

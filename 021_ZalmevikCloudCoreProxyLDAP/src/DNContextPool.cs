@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.DirectoryServices.Protocols;
 using System.Runtime.CompilerServices;
 using Zalmevik.Cloud.Core.Interfaces;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Cloud.Core.ProxyLib;
 using log4net;
 using static Zalmevik.Dravonex.Core.Diagnostics.Navel.LintBall;

@@ -159,7 +159,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
             var hmm = Config.AuthMechanism;
             switch (hmm)
             {
-                case LDAPAuthenticationMechanism.LAMSecureSimple:
+                case LDAPAuthenticationMechanism.SimpleSSL:
                     m_connection.SessionOptions.SecureSocketLayer = true;
                     break;
                 default:

@@ -8,7 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Zalmevik.Dravonex.Core;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Dravonex.Core.Extensions;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Cloud.Core.Interfaces;
@@ -216,7 +216,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                     }
 
                     var dn = path.Substring(rdnIndex);
-                    var poco = GetEntityByDN(directoryServiceUuid, dn, SearchType.Entity);
+                    var poco = GetEntityByDN(directoryServiceUuid, dn, SearchType.All);
 
                     s_Logger.DebugFormat(poco == null ? "Failure to retrieve entity by path: {0}" : "Successfully retrieved by path: {0}", directoryServiceUuid);
 
@@ -307,7 +307,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
 
         public LDAPSerializedDirectoryServiceEntity GetEntityByUuid(string directoryServiceUuid, string uuid, bool refresh)
         {
-            return GetEntityByUuid(directoryServiceUuid, uuid, refresh, SearchType.Entity);
+            return GetEntityByUuid(directoryServiceUuid, uuid, refresh, SearchType.All);
         }
 
         private LDAPSerializedDirectoryServiceEntity GetEntityByUuid(string directoryServiceUuid, string uuid, bool refresh, SearchType searchType)
@@ -679,13 +679,13 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                 {
                     var objectClass = objectClasses[index].ToString();
 
-                    if (searchType == SearchType.Group || (searchType == SearchType.Entity && Zalmevik.Dravonex.Data.LDAPQueryUtils.GetGroupObjectClassesArrayStopGap(s_configCache[ctx.DirectoryServiceUuid].AdvancedConfigurations.Get("Core.LDAP.Search.ObjectClasses.Group")).Contains(objectClass, StringComparer.InvariantCultureIgnoreCase)))
+                    if (searchType == SearchType.Group || (searchType == SearchType.All && Zalmevik.Dravonex.Data.LDAPQueryUtils.GetGroupObjectClassesArrayStopGap(s_configCache[ctx.DirectoryServiceUuid].AdvancedConfigurations.Get("Core.LDAP.Search.ObjectClasses.Group")).Contains(objectClass, StringComparer.InvariantCultureIgnoreCase)))
                     {
                         entity = CreateGroupFromSearchResult(ctx, result, shallow);
                         break;
                     }
 
-                    if (searchType == SearchType.User || (searchType == SearchType.Entity && Zalmevik.Dravonex.Data.LDAPQueryUtils.GetUserObjectClassesArrayStopGap(s_configCache[ctx.DirectoryServiceUuid].AdvancedConfigurations.Get("Core.LDAP.Search.ObjectClasses.User")).Contains(objectClass, StringComparer.InvariantCultureIgnoreCase)))
+                    if (searchType == SearchType.User || (searchType == SearchType.All && Zalmevik.Dravonex.Data.LDAPQueryUtils.GetUserObjectClassesArrayStopGap(s_configCache[ctx.DirectoryServiceUuid].AdvancedConfigurations.Get("Core.LDAP.Search.ObjectClasses.User")).Contains(objectClass, StringComparer.InvariantCultureIgnoreCase)))
                     {
                         entity = CreateUserFromSearchResult(ctx, result, shallow);
                         break;
@@ -1051,13 +1051,13 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
             {
                 s_Logger.DebugFormat("Changing Password for DN {0} on DirSvc {1}", DN, directoryServiceUuid);
 
-                var passwordChangeResult = new ChangePasswordResult() { ErrorCode = PasswordChangeErrorCode.INVALID_PARAMETER };
+                var passwordChangeResult = new ChangePasswordResult() { ErrorCode = PasswordChangeErrorCode.OtherError };
 
                 try
                 {
                     if (oldPass == newPass)
                     {
-                        passwordChangeResult.ErrorCode = PasswordChangeErrorCode.PASSWORD_TOO_SHORT;
+                        passwordChangeResult.ErrorCode = PasswordChangeErrorCode.NewSameAsOld;
                     }
                     else
                     {
@@ -1085,7 +1085,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
             {
                 s_Logger.DebugFormat("Resetting Password for DN {0} on DirSvc {1}", DN, directoryServiceUuid);
 
-                var passwordChangeResult = new ChangePasswordResult() { ErrorCode = PasswordChangeErrorCode.INVALID_PARAMETER };
+                var passwordChangeResult = new ChangePasswordResult() { ErrorCode = PasswordChangeErrorCode.OtherError };
 
                 try
                 {
@@ -1144,7 +1144,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                             if (ageInDays < Convert.ToDouble(minDays))
                             {
                                 s_Logger.DebugFormat("There are {0} days since the last password change. The LDAP server requires you keep this password for {1} days.", ageInDays, minDays);
-                                throw new LDAPException(LDAPException.Reasons.NotYetTime, ageInDays.ToString(), minDays.ToString());
+                                throw new LDAPException(LDAPException.Reasons.PassChangeTooEarly, ageInDays.ToString(), minDays.ToString());
                             }
                         }
 
@@ -1251,27 +1251,27 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
             switch (passwordChangeResult)
             {
                 case ResultCode.Success:
-                    result.ErrorCode = PasswordChangeErrorCode.SUCCESS;
+                    result.ErrorCode = PasswordChangeErrorCode.OK;
                     break;
 
                 case ResultCode.UnwillingToPerform:
-                    result.ErrorCode = PasswordChangeErrorCode.WEAKPASSWORD;
+                    result.ErrorCode = PasswordChangeErrorCode.NewPasswordNotComplex;
                     break;
 
                 case ResultCode.ConfidentialityRequired:
-                    result.ErrorCode = PasswordChangeErrorCode.CONFIDENTIALITY_REQUIRED;
+                    result.ErrorCode = PasswordChangeErrorCode.NotAllowed;
                     break;
 
                 case ResultCode.NoSuchObject:
-                    result.ErrorCode = PasswordChangeErrorCode.NO_SUCH_OBJECT;
+                    result.ErrorCode = PasswordChangeErrorCode.NoSuchUser;
                     break;
 
                 default:
-                    result.ErrorCode = PasswordChangeErrorCode.INVALID_PARAMETER;
+                    result.ErrorCode = PasswordChangeErrorCode.OtherError;
                     break;
             }
 
-            if (result.ErrorCode == PasswordChangeErrorCode.SUCCESS)
+            if (result.ErrorCode == PasswordChangeErrorCode.OK)
             {
                 s_Logger.Debug("Success modifying password");
             }
@@ -1334,13 +1334,13 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                             case ResultCode.ReferralV2:
                             case ResultCode.Referral:
                             case ResultCode.NoSuchObject:
-                                throw new LDAPException(LDAPException.Reasons.VerifyConfigNoConfigEntry, new[] { config.BaseDN });
+                                throw new LDAPException(LDAPException.Reasons.DNNotFound, new[] { config.BaseDN });
 
                             case ResultCode.Success:
                                 break;
 
                             default:
-                                throw new LDAPException(LDAPException.Reasons.VerifyConfigConnectionFailed, new[] { response.ErrorMessage });
+                                throw new LDAPException(LDAPException.Reasons.CannotConnectToServer, new[] { response.ErrorMessage });
                         }
                     }
                 }
@@ -1369,17 +1369,17 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
 
                     if (serverAttributes.UsePagedSearch)
                     {
-                        serverAttributes.ServerType = config.ServerType == KnownServerType.None ? KnownServerType.ActiveDirectory : config.ServerType;
+                        serverAttributes.ServerType = config.ServerType == KnownServerType.Unknown ? KnownServerType.ActiveDirectory : config.ServerType;
                     }
                     else
                     {
                         if (serverAttributes.UniqueIdentifier.Equals("dominounid", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            serverAttributes.ServerType = KnownServerType.LotusDomino;
+                            serverAttributes.ServerType = KnownServerType.Domino654Plus;
                         }
                         else
                         {
-                            serverAttributes.ServerType = config.ServerType == KnownServerType.None ? KnownServerType.OpenLdap : config.ServerType;
+                            serverAttributes.ServerType = config.ServerType == KnownServerType.Unknown ? KnownServerType.OpenLDAP : config.ServerType;
                         }
                     }
 
@@ -1443,7 +1443,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                 if (result == null || !result.Any())
                 {
                     s_Logger.Debug("No results were returned trying to determine the directory uniqueIdentifying attribute.");
-                    throw new LDAPException(LDAPException.Reasons.VerifyConfigNoKnownUniqueIdentifer, knownUniqueIdentifers);
+                    throw new LDAPException(LDAPException.Reasons.UnsupportedUniqueIdentifier, knownUniqueIdentifers);
                 }
 
                 var attrs = result.First().Attributes.AttributeNames.OfType<string>().Where(attrName => knownUniqueIdentifers.Contains(attrName, StringComparer.InvariantCultureIgnoreCase));
@@ -1458,7 +1458,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                     knownIdNames = knownIdNames.TrimEnd(new[] { ',', ' ' });
                     s_Logger.WarnFormat("LDAP Server does not support our supported unique identifiers: {0}", knownIdNames);
 
-                    throw new LDAPException(LDAPException.Reasons.VerifyConfigNoKnownUniqueIdentifer, knownIdNames);
+                    throw new LDAPException(LDAPException.Reasons.UnsupportedUniqueIdentifier, knownIdNames);
                 }
 
                 foreach (var knownName in knownUniqueIdentifers)
@@ -1487,7 +1487,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
         /// <param name="entity">the entity (User or Group without its children)</param>
         private static void CacheEntity(string uniqueifier, LDAPSerializedDirectoryServiceEntity entity)
         {
-            var entryUuid = ((DataEntity)entity.Entity).GetFirst("entryUuid", string.Empty);
+            var entryUuid = entity.GetFirstEntryOrDefault("entryUuid") ?? string.Empty;
 
             if (!string.IsNullOrWhiteSpace(entryUuid))
             {
@@ -1652,7 +1652,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                                     {
                                         for (int index = range.Item1; index < range.Item2; index++)
                                         {
-                                            var entity = CreateEntityFromSearchResult(partCtx, responseArray[index], SearchType.Entity, false);
+                                            var entity = CreateEntityFromSearchResult(partCtx, responseArray[index], SearchType.All, false);
 
                                             if (entity != null)
                                             {
