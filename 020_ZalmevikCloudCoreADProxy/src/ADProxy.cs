@@ -81,7 +81,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
                             {
                                 case PSMemberTypes.Property:
                                     {
-                                        eo.Set(pinfo.Name, pinfo.Value);
+                                        ((IDictionary<string, object>)eo)[pinfo.Name] = pinfo.Value;
                                         break;
                                     }
                                 default: break;

@@ -67,12 +67,11 @@ namespace Zalmevik.Cloud.Core.ADProxy
             m_logger = LogManager.GetLogger("ADService");
 
             // Only add related handlers
-            Cfw.Log.RawTraceListeners += ProxyLib.Log4NetTraceListener.LogMessage;
-            Cfw.Log.LoggingLevel = LoggingLevel.Verbose |
-                                           LoggingLevel.ExtremelyVerbose |
-                                           LoggingLevel.Debug |
-                                           LoggingLevel.Info |
-                                           LoggingLevel.Warn |
+            Zalmevik.Garratia.Log.RawTraceListeners += ProxyLib.Log4NetTraceListener.LogMessage;
+            Zalmevik.Garratia.Log.LoggingLevel = LoggingLevel.Verbose |
+                                           LoggingLevel.Trace |
+                                           LoggingLevel.Information |
+                                           LoggingLevel.Warning |
                                            LoggingLevel.Error;
         }
 

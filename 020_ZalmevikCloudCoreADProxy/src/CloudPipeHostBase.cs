@@ -10,7 +10,7 @@ using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Dravonex.TcpRelay;
 using Zalmevik.Dravonex.TcpRelay.Common;
 using Zalmevik.Dravonex.TcpRelay.Host;
-using Zalmevik.Dravonex.TcpRelay.Host.Interfaces;
+// using Zalmevik.Dravonex.TcpRelay.Host.Interfaces; (a namespace no part holds; nothing from it is used)
 
 namespace Zalmevik.Cloud.Core.ADProxy
 {

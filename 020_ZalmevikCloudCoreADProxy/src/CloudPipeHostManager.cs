@@ -13,7 +13,7 @@ using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.Core.ADProxy.Properties;
 using Zalmevik.Dravonex.TcpRelay.Common;
 using Zalmevik.Dravonex.TcpRelay.Host;
-using Zalmevik.Dravonex.TcpRelay.Host.Interfaces;
+// using Zalmevik.Dravonex.TcpRelay.Host.Interfaces; (a namespace no part holds; nothing from it is used)
 using Zalmevik.Dravonex.TcpRelay;
 using System.ServiceModel.Security;
 using Zalmevik.Dravonex.Rpc;
@@ -21,7 +21,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel.Description;
 using Zalmevik.Dravonex.Helpers.Quartz;
 using Zalmevik.Dravonex.Data;
-using Zalmevik.Dravonex.ServiceModel.Service.Contracts.TenantOwned;
+// using Zalmevik.Dravonex.ServiceModel.Service.Contracts.TenantOwned; (a namespace no part holds; nothing from it is used)
 
 namespace Zalmevik.Cloud.Core.ADProxy
 {

@@ -219,7 +219,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
 
         private void UpdateLog4NetConfig()
         {
-            if (!s_settings.Has(CoreProxySettings.Log4Config))
+            if (!s_settings.Has(CoreProxySettings.Log4NetConfig))
             {
                 return;
             }
@@ -231,7 +231,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
                 string log4NetFilePath = Path.Combine(EnvironmentConfig.DefaultWorkingFolder, "log4net.config");
                 XDocument log4netConfig = XDocument.Load(log4NetFilePath);
 
-                var log4NetSettings = s_settings.Get<DataEntity>(CoreProxySettings.Log4Config);
+                var log4NetSettings = s_settings.Get<DataEntity>(CoreProxySettings.Log4NetConfig);
                 foreach (string xpath in log4NetSettings.PropertyNames)
                 {
                     // Each key is an XPath into log4net.config, and the element it selects must
@@ -266,7 +266,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
             {
                 // An absent section is treated as empty, so every flag and list falls back to the
                 // local Settings defaults.
-                var rpcSettings = s_settings.Get<DataEntity>(CoreProxySettings.RpcConfigSettings, new DataEntity());
+                var rpcSettings = s_settings.Get<DataEntity>(CoreProxySettings.RpcSettings, new DataEntity());
                 s_logger.DebugFormat("Received RPC settings config: {0}", rpcSettings.Dump());
 
                 SystemSettings.WhitelistDeserializationSend = rpcSettings.Get<bool>("WhitelistTypesSend", Settings.RpcWhitelistTypesSend);
@@ -304,7 +304,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
         private void UpdateRegistrySetting()
         {
             DataEntity registrySetting;
-            if (!s_settings.TryGet(CoreProxySettings.RegistrySetting, out registrySetting))
+            if (!s_settings.TryGet(CoreProxySettings.RegistryConfig, out registrySetting))
             {
                 return;
             }
@@ -356,7 +356,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
             {
                 // An absent or empty list leaves the existing LDAP configs untouched; nothing is
                 // removed.
-                var LdapSettings = s_settings.Get<List<DataEntity>>(CoreProxySettings.LDAPConfigSettings, new List<DataEntity>());
+                var LdapSettings = s_settings.Get<List<DataEntity>>(CoreProxySettings.LdapSettings, new List<DataEntity>());
                 if (LdapSettings.Count() > 0)
                 {
                     var ldapService = new ProxyLDAPRpcService();
@@ -395,7 +395,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
         {
             // Before any push arrives, s_settings is empty, so each getter returns its default;
             // here the tenant is treated as enabled.
-            return GetSettings().Get<bool>(CoreProxySettings.IsTenantEnabled, true);
+            return GetSettings().Get<bool>(CoreProxySettings.TenantEnabled, true);
         }
 
         public static int GetWebProxyPort()

@@ -16,7 +16,7 @@ using System.Web;
 using System.Xml;
 using System.Xml.Serialization;
 using log4net;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Dravonex.Helpers.Log4net;
 using System.Collections.Specialized;
 using System.Security.Policy;
@@ -32,14 +32,14 @@ namespace Zalmevik.Cloud.Core.ADProxy
     public interface IOnPremiseWindowsAuthService
     {
         [OperationContract]
-        [WebGet(UriTemplate = "Core/Ping", RequestFormat = WebMessageFormat.Raw, ResponseFormat = WebMessageFormat.Raw)]
+        [WebGet(UriTemplate = "Core/Ping")]
         Message Ping();
         [OperationContract]
-        [WebGet(UriTemplate = "Core/PingJsonp?jsoncallback={jsoncallback}", RequestFormat = WebMessageFormat.Raw, ResponseFormat = WebMessageFormat.Raw)]
+        [WebGet(UriTemplate = "Core/PingJsonp?jsoncallback={jsoncallback}")]
         Message PingJsonp();
 
         [OperationContract]
-        [WebGet(UriTemplate = "Core/RedirectToCloud?refUrl={refUrl}", RequestFormat = WebMessageFormat.Raw, ResponseFormat = WebMessageFormat.Raw)]
+        [WebGet(UriTemplate = "Core/RedirectToCloud?refUrl={refUrl}")]
         Message RedirectToCloud();
 
         [XmlSerializerFormat]
@@ -53,7 +53,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
         Message WindowsTrust2005V2();
 
         [OperationContract]
-        [WebGet(UriTemplate = "Core/SiteCheck?jsoncallback={jsoncallback}", RequestFormat = WebMessageFormat.Raw, ResponseFormat = WebMessageFormat.Raw)]
+        [WebGet(UriTemplate = "Core/SiteCheck?jsoncallback={jsoncallback}")]
         Message SiteCheck();
 
         [OperationContract]
@@ -65,7 +65,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
         Message Default();
 
         [OperationContract]
-        [WebInvoke(Method = "POST", UriTemplate = "Core/WriteEvent", RequestFormat = WebMessageFormat.Raw, ResponseFormat = WebMessageFormat.Raw)]
+        [WebInvoke(Method = "POST", UriTemplate = "Core/WriteEvent")]
         Message WriteEvent();
     }
 

@@ -206,7 +206,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
                 }
 
                 const string logComplete = "Pull complete, id: {0}, sending finished with state: {1}";
-                PullLogState resultState = cancelToken.IsCancellationRequested ? PullLogState.Cancelled : PullLogState.Complete;
+                PullLogState resultState = cancelToken.IsCancellationRequested ? PullLogState.Canceled : PullLogState.Complete;
                 s_logger.DebugFormat(logComplete, id, resultState);
                 ServiceCallHelper.ExecuteCloudRpc<ICoreService>((channel) =>
                 {
@@ -225,7 +225,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
                     // timeout.
                     ServiceCallHelper.ExecuteCloudRpc<ICoreService>((channel) =>
                     {
-                        channel.PullLogData(Settings.ProxyGuid, id, PullLogState.Cancelled, null);
+                        channel.PullLogData(Settings.ProxyGuid, id, PullLogState.Canceled, null);
                     });
                 }
                 catch
@@ -276,7 +276,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
 
             ServiceCallHelper.ExecuteCloudRpc<ICoreService>((channel) =>
             {
-                channel.PullLogData(Settings.ProxyGuid, id, PullLogState.MoreData, sendData);
+                channel.PullLogData(Settings.ProxyGuid, id, PullLogState.InProgress, sendData);
             });
         }
     }

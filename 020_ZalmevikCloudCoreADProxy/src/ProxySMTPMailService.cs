@@ -21,11 +21,11 @@ namespace Zalmevik.Cloud.Core.ADProxy
             client.Host = host;
             client.Port = port;
 
-            client.EnableSsl = options.Get<bool>(SmtpOptionFields.EnableSSL);
-            string DeliveryMethod = options.Get(SmtpOptionFields.DeliveryMethod);
+            client.EnableSsl = options.Get<bool>(SmtpOptionFields.EnableSsl);
+            string DeliveryMethod = options.Get(SmtpOptionFields.SmtpDeliveryMethod);
             client.DeliveryMethod = (SmtpDeliveryMethod)System.Enum.Parse(typeof(SmtpDeliveryMethod), DeliveryMethod);
 
-            string username = options.Get(SmtpOptionFields.Username);
+            string username = options.Get(SmtpOptionFields.UserName);
             string password = options.Get(SmtpOptionFields.Password);
             client.Credentials = new NetworkCredential(username, password);
         }
@@ -38,7 +38,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
             System.Net.Mail.MailMessage mime = message.ToMailMessage();
 
             // Get the number of tries
-            int max_tries = options.Get<int>(SmtpOptionFields.Tries);
+            int max_tries = options.Get<int>(SmtpOptionFields.MaxRetires);
             // If Tries is zero or negative the loop never runs, nothing is sent and no exception
             // is thrown.
             int num_tries = 0;

@@ -11,7 +11,7 @@ using log4net;
 using Newtonsoft.Json;
 using System.Text;
 using System.Security.Cryptography.X509Certificates;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 
 namespace Zalmevik.Cloud.Core.ADProxy
 {
@@ -88,7 +88,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
                     }
 
                     // Always deserializing strings as they come from CfwPublicApi/Client service to the client
-                    string json_result = RpcHostEndpointRegistrar.Endpoint.ExecuteJsonMethod(
+                    string json_result = ((RpcHostEndpointRegistrar)RpcHostEndpointRegistrar.Endpoint).ExecuteJsonMethod(
                         apiCallData.Get("Method"),
                         apiCallData.Get("CallInfo"),
                         apiCallData.Get("Args"),

@@ -5,7 +5,7 @@ using System;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Dispatcher;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using System.ServiceModel.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;

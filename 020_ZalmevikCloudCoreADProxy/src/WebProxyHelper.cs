@@ -218,10 +218,10 @@ namespace Zalmevik.Cloud.Core.ADProxy
 
                     // Update IWA
                     DataEntity settings = CoreProxy.GetSettings();
-                    scpCore.SetValue(s_iwaEnabledAttribute, settings.Get(CoreProxySettings.WebProxyUseIwa, false).ToString());
-                    scpCore.SetValue(s_iwaHttpPortAttribute, settings.Get(CoreProxySettings.WebProxyIwaHttpPort, 0).ToString());
-                    scpCore.SetValue(s_iwaHttpsPortAttribute, settings.Get(CoreProxySettings.WebProxyIwaHttpsPort, 0).ToString());
-                    scpCore.SetValue(s_iwaUseHttpsAttribute, settings.Get(CoreProxySettings.WebProxyUseHttpsForIwa, false).ToString());
+                    scpCore.SetValue(s_iwaEnabledAttribute, settings.Get(CoreProxySettings.IwaEnabled, false).ToString());
+                    scpCore.SetValue(s_iwaHttpPortAttribute, settings.Get(CoreProxySettings.IwaHttpPort, 0).ToString());
+                    scpCore.SetValue(s_iwaHttpsPortAttribute, settings.Get(CoreProxySettings.IwaHttpsPort, 0).ToString());
+                    scpCore.SetValue(s_iwaUseHttpsAttribute, settings.Get(CoreProxySettings.IwaUsesHttps, false).ToString());
                     // The configured hostname is written as is, possibly empty, unlike the SCP
                     // value above, which falls back to the machine name.
                     scpCore.SetValue(s_iwaHostnameAttribute, CoreProxy.GetWebProxyHostname());

@@ -23,5 +23,14 @@ namespace Zalmevik.Dravonex.Core.Extensions
             using (var sha = SHA512.Create())
                 return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(value)));
         }
+    
+        /// <summary>
+        /// The string's UTF-8 bytes in base64 that can stand in a URL or header: '-' and '_' for
+        /// '+' and '/', no '=' padding.
+        /// </summary>
+        public static string ToUriSafeBase64String(this string value)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(value)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+        }
     }
 }
