@@ -7,7 +7,7 @@ using System.Threading;
 using Zalmevik.Cloud.Core.Interfaces;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Newtonsoft.Json;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using static Zalmevik.Dravonex.Core.Diagnostics.Navel.LintBall;
 using static Zalmevik.Cloud.Core.DsService.TempPersistedStorageHelper;
 
@@ -930,31 +930,31 @@ namespace Zalmevik.Cloud.Core.DsService
 
             switch (pendingNotification.ADObjectChangeType )
             {
-                case ADObjectChangeType.NEW:
+                case ADObjectChangeType.Added:
                     if (ADObjectAdded != null)
                     {
-                        var args = new ADObjectChangedEventArgs(ADObjectChangeType.NEW, entryNew, null);
+                        var args = new ADObjectChangedEventArgs(ADObjectChangeType.Added, entryNew, null);
                         ADObjectAdded?.Invoke(this, args);
                         eventHandled = args.Success;
                     }
 
                     MessageHub.OnADObjectAdded(this, entryNew);
                     break;
-                case ADObjectChangeType.DELETED:
+                case ADObjectChangeType.Removed:
                     if (ADObjectRemoved != null)
                     {
                         // For DELETED the deleted entry travels in EntryNew, and EntryOld is null.
-                        var args = new ADObjectChangedEventArgs(ADObjectChangeType.DELETED, entryNew, null);
+                        var args = new ADObjectChangedEventArgs(ADObjectChangeType.Removed, entryNew, null);
                         ADObjectRemoved?.Invoke(this, args);
                         eventHandled = args.Success;
                     }
 
                     MessageHub.OnADObjectRemoved(this, entryNew);
                     break;
-                case ADObjectChangeType.CHANGED:
+                case ADObjectChangeType.Changed:
                     if (ADObjectChanged != null)
                     {
-                        var args = new ADObjectChangedEventArgs(ADObjectChangeType.CHANGED, entryNew, entryOld);
+                        var args = new ADObjectChangedEventArgs(ADObjectChangeType.Changed, entryNew, entryOld);
                         ADObjectChanged?.Invoke(this, args);
                         eventHandled = args.Success;
                     }
@@ -1161,7 +1161,7 @@ namespace Zalmevik.Cloud.Core.DsService
                     // The DELETED notification carries the tombstone, not the stored copy.
                     ccc.PendingNotificationQueue.Enqueue(new PendingNotification()
                     {
-                        ADObjectChangeType = ADObjectChangeType.DELETED,
+                        ADObjectChangeType = ADObjectChangeType.Removed,
                         EntryNew = entry,
                         EntryOld = null
                     });
@@ -1182,7 +1182,7 @@ namespace Zalmevik.Cloud.Core.DsService
                 }
                 ccc.PendingNotificationQueue.Enqueue(new PendingNotification()
                 {
-                    ADObjectChangeType = ADObjectChangeType.DELETED,
+                    ADObjectChangeType = ADObjectChangeType.Removed,
                     EntryNew = entry,
                     EntryOld = null
                 });
@@ -1260,7 +1260,7 @@ namespace Zalmevik.Cloud.Core.DsService
                     }
                     ccc.PendingNotificationQueue.Enqueue(new PendingNotification()
                     {
-                        ADObjectChangeType = ADObjectChangeType.NEW,
+                        ADObjectChangeType = ADObjectChangeType.Added,
                         EntryNew = entry,
                         EntryOld = null
 
@@ -1297,7 +1297,7 @@ namespace Zalmevik.Cloud.Core.DsService
                     }
                     ccc.PendingNotificationQueue.Enqueue(new PendingNotification()
                     {
-                        ADObjectChangeType = ADObjectChangeType.CHANGED,
+                        ADObjectChangeType = ADObjectChangeType.Changed,
                         EntryNew = entry,
                         EntryOld = ConvertToSerializedDirectoryEntry(existingEntry)
                     });
@@ -1413,7 +1413,7 @@ namespace Zalmevik.Cloud.Core.DsService
                 {
                     ccc.PendingNotificationQueue.Enqueue(new PendingNotification()
                     {
-                        ADObjectChangeType = ADObjectChangeType.NEW,
+                        ADObjectChangeType = ADObjectChangeType.Added,
                         EntryNew = entry,
                         EntryOld = null
                     });
@@ -1438,7 +1438,7 @@ namespace Zalmevik.Cloud.Core.DsService
                 {
                     ccc.PendingNotificationQueue.Enqueue(new PendingNotification()
                     {
-                        ADObjectChangeType = ADObjectChangeType.CHANGED,
+                        ADObjectChangeType = ADObjectChangeType.Changed,
                         EntryNew = entry,
                         EntryOld = ConvertToSerializedDirectoryEntry(existingEntry)
                     });

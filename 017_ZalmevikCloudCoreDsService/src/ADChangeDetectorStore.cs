@@ -7,7 +7,7 @@ using Microsoft.Isam.Esent.Collections.Generic;
 using Newtonsoft.Json;
 using Zalmevik.Cloud.Core.Interfaces;
 using System.IO;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Microsoft.Database.Isam.Config;
 using System.Threading;
 using Zalmevik.Cloud.Core.ProxyLib;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Linq;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel.Lint;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel.Lint;
 using Zalmevik.Cloud.Core.Interfaces;
 using log4net;
 

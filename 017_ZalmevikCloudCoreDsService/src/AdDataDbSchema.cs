@@ -1,5 +1,5 @@
 using System;
-using Esent.Isam;
+// using Esent.Isam; (ManagedEsent's ISAM layer; nothing from it is used)
 
 namespace Zalmevik.Cloud.Core.DsService
 {

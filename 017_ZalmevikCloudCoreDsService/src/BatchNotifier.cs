@@ -116,17 +116,17 @@ namespace Zalmevik.Cloud.Core.DsService
 
         private void ADObjectAdded(object sender, ADObjectChangedEventArgs e)
         {
-            AddNotificationMessage(e, new Tuple<ADObjectChangeType, SerializedDirectoryEntry, SerializedDirectoryEntry>(ADObjectChangeType.ADObjectAdded, e.NewEntry, null));
+            AddNotificationMessage(e, new Tuple<ADObjectChangeType, SerializedDirectoryEntry, SerializedDirectoryEntry>(ADObjectChangeType.Added, e.NewEntry, null));
         }
         private void ADObjectChanged(object sender, ADObjectChangedEventArgs e)
         {
-            AddNotificationMessage(e, new Tuple<ADObjectChangeType, SerializedDirectoryEntry, SerializedDirectoryEntry>(ADObjectChangeType.AdObjectChanged, e.NewEntry, e.OldEntry));
+            AddNotificationMessage(e, new Tuple<ADObjectChangeType, SerializedDirectoryEntry, SerializedDirectoryEntry>(ADObjectChangeType.Changed, e.NewEntry, e.OldEntry));
         }
         private void ADObjectRemoved(object sender, ADObjectChangedEventArgs e)
         {
             // A removal carries its entry in the second item, like an addition, and leaves the
             // third item null.
-            AddNotificationMessage(e, new Tuple<ADObjectChangeType, SerializedDirectoryEntry, SerializedDirectoryEntry>(ADObjectChangeType.AdObjectRemoved, e.NewEntry, null));
+            AddNotificationMessage(e, new Tuple<ADObjectChangeType, SerializedDirectoryEntry, SerializedDirectoryEntry>(ADObjectChangeType.Removed, e.NewEntry, null));
         }
         private void ADObjectCompleted(object sender, ADObjectChangeNotificationCompletedEventArgs e)
         {

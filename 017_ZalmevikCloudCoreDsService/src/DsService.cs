@@ -17,7 +17,7 @@ using Random = Zalmevik.Dravonex.Core.Random;
 
 namespace Zalmevik.Cloud.Core.DsService
 {
-    public class DsService : Cfw2.ServiceModel.Service.ICfw2Service
+    public class DsService : Zalmevik.Dravonex.ServiceModel.Service.ICfw2Service
     {
         static readonly ILog s_logger = LogManager.GetLogger("DsService");
 
@@ -122,11 +122,11 @@ namespace Zalmevik.Cloud.Core.DsService
                     .Where((x) => x.Item1 == ADObjectChangeType.Added)
                     .Select((x) => x.Item2).ToList();
                 var removed = eventArgs.Batch
-                    .Where((x) => x.Item1 == ADObjectChangeType.Deleted)
+                    .Where((x) => x.Item1 == ADObjectChangeType.Removed)
                     .Select((x) => x.Item2)
                     .ToList();
                 var changed = eventArgs.Batch
-                    .Where((tuple) => tuple.Item1 == ADObjectChangeType.Mod)
+                    .Where((tuple) => tuple.Item1 == ADObjectChangeType.Changed)
                     .Select((tuple) => new Tuple<SerializedDirectoryEntry, SerializedDirectoryEntry>(tuple.Item2,
                         tuple.Item3))
                     .ToList();

@@ -3,7 +3,7 @@ using Zalmevik.Cloud.Core.Interfaces;
 using Zalmevik.Cloud.Core.ProxyLib;
 using log4net;
 using Newtonsoft.Json;
-using Quartz.Util;
+// using Quartz.Util; (Quartz 2's utility namespace; nothing from it is used)
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -456,7 +456,7 @@ namespace Zalmevik.Cloud.Core.DsService
             // The hash is SHA-512 over the UTF-8 bytes of compact JSON, rendered as hex text;
             // equal hashes stand in for structural equality.
             var obj_str = JsonConvert.SerializeObject(obj, Formatting.None);
-            using (var h = Cfw2.Core.Encryption.AlgorithmHelper.GetSha512())
+            using (var h = Zalmevik.Dravonex.Core.Encryption.AlgorithmHelper.GetSha512())
             {
                 return new System.Runtime.Remoting.Metadata.W3cXsd2001.SoapHexBinary(h.ComputeHash(Encoding.UTF8.GetBytes(obj_str))).ToString();
             }

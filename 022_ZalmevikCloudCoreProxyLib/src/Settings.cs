@@ -278,6 +278,11 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             return value == null ? defaultValue : Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
+        public static string GetString(string name)
+        {
+            return GetString(name, null);
+        }
+
         public static void SetString(string name, string value)
         {
             OpenKeyForWrite();
@@ -296,6 +301,20 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             if (value is string && int.TryParse((string)value, NumberStyles.Integer, CultureInfo.InvariantCulture, out parsed))
                 return parsed;
             return defaultValue;
+        }
+
+        /// <summary>
+        /// The number set under the name, or null when none is.
+        /// </summary>
+        public static int? GetInt(string name)
+        {
+            object value = GetValue(name);
+            if (value is int)
+                return (int)value;
+            int parsed;
+            if (value is string && int.TryParse((string)value, NumberStyles.Integer, CultureInfo.InvariantCulture, out parsed))
+                return parsed;
+            return null;
         }
 
         public static void SetInt(string name, int value)

@@ -46,7 +46,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
             this.Base = args.Base;
             // A null scope becomes Subtree here, which is why NextPage can read SearchScope.Value
             // safely.
-            this.SearchScope = args.SearchScope ?? SearchScope.Subtree;
+            this.SearchScope = args.SearchScope ?? System.DirectoryServices.SearchScope.Subtree;
             this.SearchGCOnly = args.SearchGCOnly;
             this.LastIndex = 0;
             s_logger.DebugFormat("Created CachedPagedActiveDirectorySearch: SearchId={0}, Base={1}, Filter={2}, SearchScope={3}, ContinueAt={4}, PageSize={5}, Attributes={6}, SearchGCOnly={7}, Tombstone={8}, ttl={9}",
@@ -64,7 +64,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                 Enumerator = ADHelper.SearchForMultiple(
                     this.Filter, this.Attributes, this.Base, 
                     this.Tombstone, this.SearchScope.Value, 
-                    SearchGCOnly: this.SearchGCOnly
+                    sizeLimit: null, searchGCOnly: this.SearchGCOnly
                     ).GetEnumerator();
 
                 // An empty search returns Continues = false with Results left null, not an empty
@@ -97,7 +97,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                     Enumerator = ADHelper.SearchForMultiple(
                         this.Filter, this.Attributes, this.Base,
                         this.Tombstone, this.SearchScope.Value,
-                        SearchGCOnly: this.SearchGCOnly
+                        sizeLimit: null, searchGCOnly: this.SearchGCOnly
                         ).GetEnumerator();
 
                     if (Enumerator.MoveNext() == false)

@@ -41,7 +41,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
         /// <param name="password">The password of the user</param>
         /// <param name="requestType">RequestType</param>
         /// <returns>The verify result</returns>
-        public VerifyResult VerifyUser(string username, string password, RequestType requestType = RequestType.Authentication)
+        public VerifyResult VerifyUser(string username, string password, RequestType requestType = RequestType.DEFAULT)
         {
             VerifyResult verifyResult = new VerifyResult();
             if (username == null)
@@ -178,7 +178,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
         /// <param name="password">The password of the user</param>
         /// <param name="requestType">RequestType</param>
         /// <returns>The verify result</returns>
-        public VerifyResult VerifyUserV2(ADUserDescriptor userDesc, string password, RequestType requestType = RequestType.Authentication)
+        public VerifyResult VerifyUserV2(ADUserDescriptor userDesc, string password, RequestType requestType = RequestType.DEFAULT)
         {
             VerifyResult verifyResult = new VerifyResult();
             string name = userDesc.UserPrincipalName;
@@ -934,16 +934,16 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                             writeable.CommitChanges();
                             m_logger.DebugFormat("Account unlocked");
                             return new DataEntity()
-                                .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultSuucess, true);
+                                .Set(SelfServiceUnlockResultFields.Success, true);
                         }
                     }
                     m_logger.WarnFormat(
                         "No writeable object found, unable to unlock user. Permission issue? Invalid uuid ({0})?", targetUser);
                     return new DataEntity()
-                        .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultSuucess, false)
-                        .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultError,
-                             UnlockAcocuntErrorCode.NoWriteableObjectFound)
-                        .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultErrorDescription,
+                        .Set(SelfServiceUnlockResultFields.Success, false)
+                        .Set(SelfServiceUnlockResultFields.ErrorCode,
+                             UnlockAcocuntErrorCode.OtherFailure)
+                        .Set(SelfServiceUnlockResultFields.ErrorMessage,
                              "No writeable object found, unable to unlock user. Permission issue? Invalid uuid?");
                 }
 
@@ -983,7 +983,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                                                 new DataEntity()
                                                     .Set(
                                                         SelfServiceUnlockResultFields
-                                                            .SelfServiceUnlockResultSuucess, true);
+                                                            .Success, true);
                                         }
                                         else
                                         {
@@ -992,14 +992,14 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                                                 new DataEntity()
                                                     .Set(
                                                         SelfServiceUnlockResultFields
-                                                            .SelfServiceUnlockResultSuucess, false)
+                                                            .Success, false)
                                                     .Set(
                                                         SelfServiceUnlockResultFields
-                                                            .SelfServiceUnlockResultError,
-                                                        UnlockAcocuntErrorCode.AccessDenied)
+                                                            .ErrorCode,
+                                                        UnlockAcocuntErrorCode.Unauthorized)
                                                     .Set(
                                                         SelfServiceUnlockResultFields
-                                                            .SelfServiceUnlockResultErrorDescription,
+                                                            .ErrorMessage,
                                                         $"Impersonating {adAdmin}, user is unathorized to unlock accounts");
                                         }
                                     }
@@ -1008,14 +1008,14 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                                 return new DataEntity()
                                        .Set(
                                            SelfServiceUnlockResultFields
-                                               .SelfServiceUnlockResultSuucess, false)
+                                               .Success, false)
                                        .Set(
                                            SelfServiceUnlockResultFields
-                                               .SelfServiceUnlockResultError,
-                                           UnlockAcocuntErrorCode.NoWriteableObjectFound)
+                                               .ErrorCode,
+                                           UnlockAcocuntErrorCode.OtherFailure)
                                        .Set(
                                            SelfServiceUnlockResultFields
-                                               .SelfServiceUnlockResultErrorDescription,
+                                               .ErrorMessage,
                                            $"Impersonating {adAdmin}, user may not have permission to unlock accounts");
                         });
                     }
@@ -1023,20 +1023,20 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                 m_logger.ErrorFormat(
                     "Unable to find admin {0}, cannot unlock user {1}", adAdmin, targetUser);
                 return new DataEntity()
-                    .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultSuucess, false)
-                    .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultError,
-                        UnlockAcocuntErrorCode.CannotFindSpecifiedAdAccount)
-                    .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultErrorDescription,
+                    .Set(SelfServiceUnlockResultFields.Success, false)
+                    .Set(SelfServiceUnlockResultFields.ErrorCode,
+                        UnlockAcocuntErrorCode.NoSuchUser)
+                    .Set(SelfServiceUnlockResultFields.ErrorMessage,
                         $"Cannot find account '{adAdmin}' to use for inpersonation");
             }
             catch (UnauthorizedAccessException ue)
             {
                 m_logger.ErrorFormat("Unauthorized Access Exception, unable to unlock account, ensure admin has {0} write privs", "lockoutTime");
                 return new DataEntity()
-                    .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultSuucess, false)
-                    .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultError,
-                        UnlockAcocuntErrorCode.AccessDenied)
-                    .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultErrorDetails,
+                    .Set(SelfServiceUnlockResultFields.Success, false)
+                    .Set(SelfServiceUnlockResultFields.ErrorCode,
+                        UnlockAcocuntErrorCode.Unauthorized)
+                    .Set(SelfServiceUnlockResultFields.Exception,
                         ue.Message);
             }
             catch (Win32Exception we)
@@ -1044,20 +1044,20 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                 m_logger.WarnFormat(
                     "Unable to validate {0} for account unlock. Error code = {1}, Error = {2}", adAdmin, we.NativeErrorCode, we);
                 return new DataEntity()
-                    .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultSuucess, false)
-                    .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultError,
-                        UnlockAcocuntErrorCode.AccessDenied)
-                    .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultErrorDetails,
+                    .Set(SelfServiceUnlockResultFields.Success, false)
+                    .Set(SelfServiceUnlockResultFields.ErrorCode,
+                        UnlockAcocuntErrorCode.Unauthorized)
+                    .Set(SelfServiceUnlockResultFields.Exception,
                         we.Message);
             }
             catch (Exception e)
             {
                 m_logger.ErrorFormat("Unable to unlock account: {0}", e);
                 return new DataEntity()
-                    .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultSuucess, false)
-                    .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultError,
-                        UnlockAcocuntErrorCode.NoWriteableObjectFound)
-                    .Set(SelfServiceUnlockResultFields.SelfServiceUnlockResultErrorDetails,
+                    .Set(SelfServiceUnlockResultFields.Success, false)
+                    .Set(SelfServiceUnlockResultFields.ErrorCode,
+                        UnlockAcocuntErrorCode.OtherFailure)
+                    .Set(SelfServiceUnlockResultFields.Exception,
                         e.Message);
             }
         }
@@ -1084,7 +1084,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
             // Any error code other than ChangePasswordNoError, including an unrecognised one,
             // collapses to false.
             var resetResult = ResetUserPasswordV2(username, oldPassword, newPassword);
-            if (resetResult.ErrorCode == PasswordChangeErrorCode.ChangePasswordNoError)
+            if (resetResult.ErrorCode == PasswordChangeErrorCode.OK)
                 return true;
             else
                 return false;
@@ -1100,31 +1100,31 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
             switch (errCode)
             {
                 case 0:
-                    return PasswordChangeErrorCode.ChangePasswordNoError;
+                    return PasswordChangeErrorCode.OK;
                 case 1:
-                    return PasswordChangeErrorCode.DS_E_CONSTRAINT_VIOLATION;
+                    return PasswordChangeErrorCode.NewPasswordNotComplex;
                 case 2:
-                    return PasswordChangeErrorCode.ERROR_INFORMATION_DISK_FULL;
+                    return PasswordChangeErrorCode.OtherError;
                 case 3:
-                    return PasswordChangeErrorCode.DS_E_PASSWORD_RESTRICTION;
+                    return PasswordChangeErrorCode.NewPasswordNotComplex;
                 case 5:
-                    return PasswordChangeErrorCode.DS_E_ACCESS_DENIED;
+                    return PasswordChangeErrorCode.AccessDenied;
                 case 1317:
-                    return PasswordChangeErrorCode.NoSuchObject;
+                    return PasswordChangeErrorCode.NoSuchUser;
                 case 1326:
-                    return PasswordChangeErrorCode.ADH_INVALID_PASSWORD;
+                    return PasswordChangeErrorCode.OldPasswordWrong;
                 case 1330:
-                    return PasswordChangeErrorCode.ERROR_PASSWORD_EXPIRED;
+                    return PasswordChangeErrorCode.PasswordExpired;
                 case 1907:
-                    return PasswordChangeErrorCode.ERROR_PASSWORD_MUST_CHANGE;
+                    return PasswordChangeErrorCode.ValidPasswordMustChange;
                 case 0x80004005:
-                    return PasswordChangeErrorCode.Unknown;
+                    return PasswordChangeErrorCode.OtherError;
                 case 0x80070005:
-                    return PasswordChangeErrorCode.ERROR_ACCESS_DENIED;
+                    return PasswordChangeErrorCode.AccessDenied;
                 case 0x800708C5:
-                    return PasswordChangeErrorCode.DS_E_UNWILLING_TO_PERFORM;
+                    return PasswordChangeErrorCode.NotAllowed;
                 default:
-                    return PasswordChangeErrorCode.UnrecognizedErrorCode;
+                    return PasswordChangeErrorCode.OtherError;
             }
         }
 
@@ -1147,12 +1147,12 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                         if (targetUserObj == null)
                         {
                             m_logger.WarnFormat("Unable to find {0} for reset password.", targetUser);
-                            result.ErrorCode = PasswordChangeErrorCode.NoSuchObject;
+                            result.ErrorCode = PasswordChangeErrorCode.NoSuchUser;
                         }
                         else
                         {
                             action(targetUserObj);
-                            result.ErrorCode = PasswordChangeErrorCode.ChangePasswordNoError;
+                            result.ErrorCode = PasswordChangeErrorCode.OK;
                         }
                     }
                     return result;
@@ -1175,7 +1175,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                                 if (string.Equals(username, targetUser, StringComparison.OrdinalIgnoreCase))
                                 {
                                     action(userObj);
-                                    result.ErrorCode = PasswordChangeErrorCode.ChangePasswordNoError;
+                                    result.ErrorCode = PasswordChangeErrorCode.OK;
                                 }
                                 else
                                 {
@@ -1185,12 +1185,12 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                                         if (targetUserObj == null)
                                         {
                                             m_logger.WarnFormat("Unable to find {0} for reset password.", targetUser);
-                                            result.ErrorCode = PasswordChangeErrorCode.NoSuchObject;
+                                            result.ErrorCode = PasswordChangeErrorCode.NoSuchUser;
                                         }
                                         else
                                         {
                                             action(targetUserObj);
-                                            result.ErrorCode = PasswordChangeErrorCode.ChangePasswordNoError;
+                                            result.ErrorCode = PasswordChangeErrorCode.OK;
                                         }
                                     }
                                 }
@@ -1198,7 +1198,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                         return result;
                     }
                     m_logger.WarnFormat("Unable to find {0} for reset password.", username);
-                    result.ErrorCode = PasswordChangeErrorCode.NoSuchObject;
+                    result.ErrorCode = PasswordChangeErrorCode.NoSuchUser;
                     return result;
                 }
             }
@@ -1222,18 +1222,18 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                 {
                     m_logger.WarnFormat("Failed to reset password for {0} due to violating password history or constrains: {1}.", 
                                          targetUser, response.ErrorMessage);
-                    result.ErrorCode = PasswordChangeErrorCode.DS_E_UNWILLING_TO_PERFORM;
+                    result.ErrorCode = PasswordChangeErrorCode.NotAllowed;
                     return result;
                 }
                 else if (response.ResultCode == ResultCode.InsufficientAccessRights)
                 {
                     m_logger.WarnFormat("Failed to reset password for {0} due to insufficent access rights: {1}.", 
                                         targetUser, response.ErrorMessage);
-                    result.ErrorCode = PasswordChangeErrorCode.ERROR_ACCESS_DENIED;
+                    result.ErrorCode = PasswordChangeErrorCode.AccessDenied;
                     return result;
                 }
                 m_logger.WarnFormat("Failed to reset password for {0} : {1}.", targetUser, response.ErrorMessage);
-                result.ErrorCode = PasswordChangeErrorCode.Unknown;
+                result.ErrorCode = PasswordChangeErrorCode.OtherError;
                 return result;
             }
             catch (System.Reflection.TargetInvocationException ex)
@@ -1242,7 +1242,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                 // error code lives in the inner exception.
                 if (ex.InnerException is UnauthorizedAccessException)
                 {
-                    result.ErrorCode = PasswordChangeErrorCode.ERROR_ACCESS_DENIED;
+                    result.ErrorCode = PasswordChangeErrorCode.AccessDenied;
                     m_logger.WarnFormat("Failed to reset password for {0}, ErrorCode: {1} UnauthorizedAccess", targetUser, result.ErrorCode);
                     return result;
                 }
@@ -1255,7 +1255,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                 // 0x80004005 appears only in the log text here. The result code is set to Unknown
                 // regardless.
                 m_logger.ErrorFormat("Failed to reset password for {0}: {1}. ErrorCode: {2}", targetUser, ex, 0x80004005u);
-                result.ErrorCode = PasswordChangeErrorCode.Unknown;
+                result.ErrorCode = PasswordChangeErrorCode.OtherError;
                 return result;
             }
             catch (Exception e)
@@ -1267,7 +1267,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                     return result;
                 }
                 m_logger.ErrorFormat("Failed to reset password for {0}: {1}", targetUser, e);
-                result.ErrorCode = PasswordChangeErrorCode.Unknown;
+                result.ErrorCode = PasswordChangeErrorCode.OtherError;
                 return result;
             }
         }
