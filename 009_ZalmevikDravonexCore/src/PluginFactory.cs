@@ -53,8 +53,16 @@ namespace Zalmevik.Dravonex.Core
                 {
                     foreach (Type type in GetLoadableTypes(assembly))
                     {
-                        if (type.IsClass && !type.IsAbstract && typeof(T).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null && !types.Contains(type))
-                            types.Add(type);
+                        try
+                        {
+                            if (type.IsClass && !type.IsAbstract && typeof(T).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null && !types.Contains(type))
+                                types.Add(type);
+                        }
+                        catch (TypeLoadException ex)
+                        {
+                            // A type whose fields need an assembly this runtime lacks is passed over.
+                            s_logger.DebugFormat("Skipping type {0}: {1}", type.FullName, ex.Message);
+                        }
                     }
                 }
                 return types;
