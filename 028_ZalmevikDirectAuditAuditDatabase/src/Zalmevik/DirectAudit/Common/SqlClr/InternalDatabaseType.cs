@@ -6,6 +6,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
     public enum InternalDatabaseType
     {
         Management,
-        Audit
+        Audit,
+        ReportingDatabase
     }
 }

@@ -879,7 +879,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             sql.Append("GRANT EXECUTE ON [dbo].");
             sql.Append(typeName);
             sql.Append(" TO ");
-            if(databaseType == InternalDatabaseType.Config){
+            if(databaseType == InternalDatabaseType.Management){
 				sql.AppendLine("[user]");
 			} else {
             	sql.AppendLine("[collector],[managementdb],[setup_user]");
@@ -1656,7 +1656,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
         }
         public static string GenerateAuditTrailScripts(InternalDatabaseType databaseType)
         {
-            var copy = databaseType == InternalDatabaseType.Config ? "Copy" : string.Empty;
+            var copy = databaseType == InternalDatabaseType.Management ? "Copy" : string.Empty;
             var scriptForInsert = new StringBuilder();
 
             // Load xml configuration
