@@ -28,7 +28,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
     /// <summary>
     /// Maps a field of a procedure's Input struct to the variable (parameter) with the given id.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter)]
     public sealed class InputMappingAttribute : Attribute
     {
         public InputMappingAttribute()
@@ -63,11 +63,16 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
     /// <summary>
     /// Maps a field of a procedure's Output struct to the OUTPUT parameter with the given id.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter)]
     public sealed class OutputMappingAttribute : Attribute
     {
         public OutputMappingAttribute()
         {
+        }
+
+        public OutputMappingAttribute(int index)
+        {
+            Variable = index;
         }
 
         public OutputMappingAttribute(int index, SqlDbType dataType)
@@ -344,6 +349,14 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
         {
             Ascending,
             Descending
+        }
+
+        public UniqueIndexAttribute(int[] columns, int[] includedColumns, bool ignoreDuplicateKey)
+        {
+            Columns = new List<int>(columns);
+            SortOrders = new List<SortOrder>();
+            IncludedColumns = new List<int>(includedColumns);
+            IgnoreDuplicateKey = ignoreDuplicateKey;
         }
 
         public UniqueIndexAttribute(int[] columns, SortOrder[] sortOrders, bool ignoreDuplicateKey)

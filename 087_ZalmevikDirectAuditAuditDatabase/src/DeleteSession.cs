@@ -110,10 +110,10 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 
         public enum Variables
         {
-            [Variable(Direction.I)]
+            [Variable(Direction.Input)]
             SessionId,
 
-            [Variable(Direction.O)]
+            [Variable(Direction.Output)]
             Count
         }
     }

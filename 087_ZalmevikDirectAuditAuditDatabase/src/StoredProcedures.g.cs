@@ -5,6 +5,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
     public class X11SessionAddEvent :
         Zalmevik.DirectAudit.AuditDatabase.AuditDatabaseStoredProcedure<StoredProcedures.X11SessionAddEvent, StoredProcedures.X11SessionAddEvent.Input, StoredProcedures.X11SessionAddEvent.Output, StoredProcedures.X11SessionAddEvent.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// SQL stored procedure "X11SessionAddEvent".
         /// </summary>

@@ -11,6 +11,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {
     public class UnixSessionList : AuditDatabaseStoredProcedure<UnixSessionList, UnixSessionList.Input, UnixSessionList.Output, UnixSessionList.Variables>
     {
+        public struct Input { }
+        public enum Variables { }
         [StoredProcedure(ExecuteAs = System.Security.Principal.WellKnownSidType.LocalSystemSid, ExecuteBy = "collector")]
         public static void StoredProcedure(string clientVersion)
         {
@@ -18,12 +20,12 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 
             // Returns every row of the Session table with no filter, so callers get all sessions,
             // not just Unix ones.
-            string command = StoredProcedure.Build(
+            string command = Build(
                 "SELECT", AllColumns,
                 "FROM", typeof (Session)
             );
 
-            using (var sqlCommand = StoredProcedure.CreateCommand(command))
+            using (var sqlCommand = CreateCommand(command))
             {
                 SqlContext.Pipe.ExecuteAndSend(sqlCommand);
             }
@@ -35,52 +37,52 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         /// </summary>
         public struct Output
         {
-            [ColumnMapping(typeof(Session), (int)Session.Columns.SessionId)]
+            [ColumnMapping(typeof(Session), (int)Session.SessionId)]
             public Guid SessionId;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.MachineName)]
+            [ColumnMapping(typeof(Session), (int)Session.MachineName)]
             public string MachineName;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.MachineAddress)]
+            [ColumnMapping(typeof(Session), (int)Session.MachineAddress)]
             public long MachineAddress;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.MachinePrincipal)]
+            [ColumnMapping(typeof(Session), (int)Session.MachinePrincipal)]
             public string MachinePrincipal;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.StartTime)]
+            [ColumnMapping(typeof(Session), (int)Session.StartTime)]
             public DateTime StartTime;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.UserName)]
+            [ColumnMapping(typeof(Session), (int)Session.UserName)]
             public string UserName;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.UnixName)]
+            [ColumnMapping(typeof(Session), (int)Session.UnixName)]
             public string UnixName;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.DisplayName)]
+            [ColumnMapping(typeof(Session), (int)Session.DisplayName)]
             public string DisplayName;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.IsAdUser)]
+            [ColumnMapping(typeof(Session), (int)Session.IsAdUser)]
             public bool IsAdUser;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.AdUserSid)]
+            [ColumnMapping(typeof(Session), (int)Session.AdUserSid)]
             public byte[] AdUserSid;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.Tty)]
+            [ColumnMapping(typeof(Session), (int)Session.Tty)]
             public string Tty;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.ClientName)]
+            [ColumnMapping(typeof(Session), (int)Session.ClientName)]
             public string ClientName;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.ClientAddress)]
+            [ColumnMapping(typeof(Session), (int)Session.ClientAddress)]
             public long ClientAddress;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.State)]
+            [ColumnMapping(typeof(Session), (int)Session.State)]
             public SessionState State;
             
             /// <summary>
             /// EndTime is nullable because a session that is still open has no end time.
             /// </summary>
-            [ColumnMapping(typeof(Session), (int)Session.Columns.EndTime)]
+            [ColumnMapping(typeof(Session), (int)Session.EndTime)]
             public DateTime? EndTime;
         }
     }

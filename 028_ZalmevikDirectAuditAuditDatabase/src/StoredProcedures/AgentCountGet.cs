@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Common.SqlClr;
+using SqlClr = Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.AuditDatabase.Tables;
 using System.Security.Cryptography;
 using System.Security.AccessControl;
@@ -69,7 +70,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         /// <param name="collectorSid"></param>
         /// <param name="connectedCount"></param>
         /// <param name="disconnectedCount"></param>
-        [SqlClr.StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
+        [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion, byte[] collectorSid, out Int32 connectedCount, out Int32 disconnectedCount)
         {
             CheckVersion(clientVersion);
@@ -78,12 +79,12 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             string Query =
                 " SELECT " +
                 SqlClr.StoredProcedure<AgentCountGet, Input, Output, Variables>.Variable(Variables.ConnectedCount) + " = COUNT(" + Agent.AuditMachineName + ") " + " " +
-                "FROM " + Agent.Source + " " +
+                "FROM " + SqlHelper.Build(typeof(Agent)) + " " +
                 "WHERE " + Agent.CollectorSid+ " = @" + Variables.CollectorSid + " " +
                 "AND DATEDIFF(second, " + Agent.LastUpdateTime + ", GETUTCDATE()) <= " + Agent.UpdateInterval +
                 " SELECT " +
                 SqlClr.StoredProcedure<AgentCountGet, Input, Output, Variables>.Variable(Variables.DisconnectedCount) + " = COUNT(" + Agent.AuditMachineName + ") " + " " +
-                "FROM " + Agent.Source + " " +
+                "FROM " + SqlHelper.Build(typeof(Agent)) + " " +
                 "WHERE " + Agent.CollectorSid + " = @" + Variables.CollectorSid + " " +
                 "AND DATEDIFF(second, " + Agent.LastUpdateTime + ", GETUTCDATE()) > " + Agent.UpdateInterval;
 

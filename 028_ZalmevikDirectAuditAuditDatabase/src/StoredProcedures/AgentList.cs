@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Common.SqlClr;
+using SqlClr = Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.AuditDatabase.Tables;
 using System.Security.Cryptography;
 using System.Security.AccessControl;
@@ -39,22 +40,22 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         /// </summary>
         public struct Output                    // Output struct
         {
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.AgentSid)]
+            [ColumnMapping(typeof(Agent), (int)Agent.AgentSid)]
             public byte[] AgentSid;        // [Agent].[AgentSid]
 
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.AuditMachineName)]
+            [ColumnMapping(typeof(Agent), (int)Agent.AuditMachineName)]
             public string AuditMachineName;    // [Agent].[AuditMachineName] 
 
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.IPAddress)]
+            [ColumnMapping(typeof(Agent), (int)Agent.IPAddress)]
             public string IPAddress;    // [Agent].[IPAddress] 
 
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.UpdateInterval)]
+            [ColumnMapping(typeof(Agent), (int)Agent.UpdateInterval)]
             public Int32 UpdateInterval;        // [Agent].[UpdateInterval] 
 
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.StartupTime)]
+            [ColumnMapping(typeof(Agent), (int)Agent.StartupTime)]
             public DateTime StartupTime;        // [Agent].[StartupTime] 
 
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.LastUpdateTime)]
+            [ColumnMapping(typeof(Agent), (int)Agent.LastUpdateTime)]
             public DateTime LastUpdateTime;        // [Agent].[LastUpdateTime] 
 
             /// <summary>
@@ -63,11 +64,11 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             /// </summary>
             [ColumnMapping]
             public DateTime CurrentTime;            // GETUTCDATE()
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.State)]
+            [ColumnMapping(typeof(Agent), (int)Agent.State)]
             public AgentState State;        // [Agent].[State] 
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.StateDescription)]
+            [ColumnMapping(typeof(Agent), (int)Agent.StateDescription)]
             public String StateDescription; // [Agent].[StateDescription]
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.AgentType)]
+            [ColumnMapping(typeof(Agent), (int)Agent.AgentType)]
             public AgentType AgentType;        // [Agent].[AgentType] 
         }
 
@@ -85,7 +86,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         /// </summary>
         /// <param name="clientVersion"></param>
         /// <param name="collectorSid"></param>
-        [SqlClr.StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
+        [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion, byte[] collectorSid)
         {
             // Checks the client version before any query runs.

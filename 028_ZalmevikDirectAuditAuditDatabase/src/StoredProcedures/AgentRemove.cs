@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Common.SqlClr;
+using SqlClr = Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.AuditDatabase.Tables;
 using System.Security.Cryptography;
 using System.Security.AccessControl;
@@ -68,7 +69,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         /// <param name="agentSid"></param>
         /// <param name="collectorSid"></param>
         /// <param name="count"></param>
-        [SqlClr.StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
+        [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion, byte[] agentSid, byte[] collectorSid, out Int32 count)
         {
             CheckVersion(clientVersion);
@@ -76,7 +77,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             // command
             string Query =
                 " DELETE " +
-                " FROM  " + Agent.Source + " " +
+                " FROM  " + SqlHelper.Build(typeof(Agent)) + " " +
                 " WHERE " + Agent.AgentSid + " = @" + Variables.AgentSid +
 
                 // Get number of affected rows

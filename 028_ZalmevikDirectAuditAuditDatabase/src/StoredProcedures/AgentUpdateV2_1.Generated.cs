@@ -7,8 +7,6 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     using System.Data.SqlTypes;
     using Microsoft.SqlServer.Server;
     using System.Security.Principal;
-    using Zalmevik.DirectAudit.AuditDatabase.Functions;
-    using Zalmevik.DirectAudit.AuditDatabase.TableValuedFunctions;
     using Zalmevik.DirectAudit.Common.SqlClr;
     using Zalmevik.DirectAudit.AuditDatabase;
     using System.Transactions;

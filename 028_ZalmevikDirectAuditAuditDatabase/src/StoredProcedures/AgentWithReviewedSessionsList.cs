@@ -2,6 +2,7 @@ using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Common.SqlClr;
+using SqlClr = Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.AuditDatabase.Tables;
 using System.Security.Cryptography;
 using System.Security.AccessControl;
@@ -26,7 +27,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         /// </summary>
         public struct Output                    // Output struct
         {
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.AgentSid)]
+            [ColumnMapping(typeof(Agent), (int)Agent.AgentSid)]
             public byte[] AgentSid;        // [Agent].[AgentSid]
         }
 
@@ -41,7 +42,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         /// 
         /// </summary>
         /// <param name="clientVersion"></param>
-        [SqlClr.StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
+        [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion)
         {
             CheckVersion(clientVersion);

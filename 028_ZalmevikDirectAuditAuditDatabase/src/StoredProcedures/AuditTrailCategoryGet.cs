@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Common.SqlClr;
+using SqlClr = Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.AuditDatabase.Tables;
 
 namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
@@ -63,7 +64,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         /// <param name="category"></param>
         /// <param name="categoryID"></param>
         [Microsoft.SqlServer.Server.SqlProcedure(Name = "AuditTrailCategoryGet")]
-        [SqlClr.StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb,collector")]
+        [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb,collector")]
         public static void StoredProcedure(string clientVersion, string product, string category, out int categoryID)
         {
             CheckVersion(clientVersion);

@@ -7,8 +7,6 @@ using System.Xml.Serialization;
 using System.Xml.Schema;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.Database;
-using Zalmevik.DirectAudit.DataStorage;
 using Zalmevik.DirectAudit.AuditDatabase;
 using Zalmevik.DirectAudit.AuditDatabase.Tables;
 
@@ -17,6 +15,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {
     public partial class AuditTrailEventAddToSpool : AuditDatabaseStoredProcedure<AuditTrailEventAddToSpool,AuditTrailEventAddToSpool.Input,AuditTrailEventAddToSpool.Output,AuditTrailEventAddToSpool.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Names the procedure's input variables; every one is an input, so the procedure returns
         /// no output variables.

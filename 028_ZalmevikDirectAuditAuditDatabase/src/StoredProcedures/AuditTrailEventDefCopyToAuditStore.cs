@@ -17,6 +17,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         : AuditDatabaseStoredProcedure<
              AuditTrailEventDefCopyToAuditStore, AuditTrailEventDefCopyToAuditStore.Input, AuditTrailEventDefCopyToAuditStore.Output, AuditTrailEventDefCopyToAuditStore.Variables>
     {
+        public struct Output { }
         #region Constants
 
         /// <summary>

@@ -9,6 +9,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public partial class BigIntToDateTimeFunction : AuditDatabaseStoredProcedure<BigIntToDateTimeFunction, BigIntToDateTimeFunction.Input, BigIntToDateTimeFunction.Output, BigIntToDateTimeFunction.Variables>
     {
+        public struct Output { }
         [SqlFunction(Name = "BigIntToDateTimeFunction")]
         [Common.SqlClr.StoredProcedureAttribute(ExecuteAs = System.Security.Principal.WellKnownSidType.LocalSystemSid, ExecuteBy="managementdb", AsFunction=true, ReturnType="DateTime")]
         public static DateTime StoredProcedure(long timeTicks)

@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Common.SqlClr;
+using SqlClr = Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.AuditDatabase.Tables;
 using System.Security.Cryptography;
 using System.Security.AccessControl;
@@ -39,27 +40,27 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         /// </summary>
         public struct Output                    // Output struct
         {
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.AgentSid)]
+            [ColumnMapping(typeof(Agent), (int)Agent.AgentSid)]
             public byte[] AgentSid;        // [Agent].[AgentSid]
 
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.AuditMachineName)]
+            [ColumnMapping(typeof(Agent), (int)Agent.AuditMachineName)]
             public string AuditMachineName;    // [Agent].[AuditMachineName] 
 
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.IPAddress)]
+            [ColumnMapping(typeof(Agent), (int)Agent.IPAddress)]
             public string IPAddress;    // [Agent].[IPAddress] 
 
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.UpdateInterval)]
+            [ColumnMapping(typeof(Agent), (int)Agent.UpdateInterval)]
             public Int32 UpdateInterval;        // [Agent].[UpdateInterval] 
 
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.StartupTime)]
+            [ColumnMapping(typeof(Agent), (int)Agent.StartupTime)]
             public DateTime StartupTime;        // [Agent].[StartupTime] 
 
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.LastUpdateTime)]
+            [ColumnMapping(typeof(Agent), (int)Agent.LastUpdateTime)]
             public DateTime LastUpdateTime;        // [Agent].[LastUpdateTime] 
 
             [ColumnMapping]
             public DateTime CurrentTime;            // GETUTCDATE()
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.AgentType)]
+            [ColumnMapping(typeof(Agent), (int)Agent.AgentType)]
             public AgentType AgentType;        // [Agent].[AgentType] 
         }
 
@@ -77,7 +78,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         /// </summary>
         /// <param name="clientVersion"></param>
         /// <param name="collectorSid"></param>
-        [SqlClr.StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
+        [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion, byte[] collectorSid)
         {
             // Output field order must match this SELECT list; unlike AgentList, it has no State or
@@ -95,7 +96,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 Agent.LastUpdateTime + ", " +     // When was the last update (UTC)
                 "GETUTCDATE()" + ", " +            // Current Time on Server
                 Agent.AgentType + " " +          // Agent Type.
-                "FROM " + Agent.Source + " " +
+                "FROM " + SqlHelper.Build(typeof(Agent)) + " " +
                 "WHERE " + Agent.CollectorSid + " = @" + Variables.CollectorSid + " " +
                 "AND " + Agent.IsGatewayBased + " = 1";
 

@@ -10,6 +10,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     public class CollectorAccountList : AuditDatabaseStoredProcedure<CollectorAccountList, CollectorAccountList.Input, CollectorAccountList.Output,
                                               CollectorAccountList.Variables>
     {
+        public struct Input { }
+        public enum Variables { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion)
         {

@@ -6,8 +6,6 @@ using System.Security.Principal;
 using Zalmevik.DirectAudit.Common;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Microsoft.SqlServer.Server;
-using SqlParameterAttribute = Zalmevik.DirectAudit.Common.SqlClr.SqlParameterAttribute;
-using Variable = Zalmevik.DirectAudit.Common.SqlClr.VariableAttribute;
 using Zalmevik.DirectAudit.AuditDatabase;
 namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {
@@ -38,6 +36,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     [Obsolete("19.92.0.0")]
     public partial class CollectorCountGet : AuditDatabaseStoredProcedure<CollectorCountGet, CollectorCountGet.Input, CollectorCountGet.Output, CollectorCountGet.Variables>
     {
+        public struct Input { }
         /// <summary>
         /// There are no input variables here, so the outputs start at ordinal 0.
         /// </summary>

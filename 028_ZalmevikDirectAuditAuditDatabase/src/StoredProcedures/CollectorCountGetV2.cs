@@ -12,6 +12,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     public class CollectorCountGetV2 : AuditDatabaseStoredProcedure<CollectorCountGetV2, CollectorCountGetV2.Input, CollectorCountGetV2.Output,
                                               CollectorCountGetV2.Variables>
     {
+        public struct Input { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion, out int connectedCount, out int disconnectedCount)
         {

@@ -7,8 +7,6 @@ using System.Security.Principal;
 using Zalmevik.DirectAudit.Common;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Microsoft.SqlServer.Server;
-using SqlParameterAttribute = Zalmevik.DirectAudit.Common.SqlClr.SqlParameterAttribute;
-using Variable = Zalmevik.DirectAudit.Common.SqlClr.VariableAttribute;
 using Zalmevik.DirectAudit.AuditDatabase;
 namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {

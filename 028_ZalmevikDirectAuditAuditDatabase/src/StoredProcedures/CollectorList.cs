@@ -14,6 +14,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class CollectorList : AuditDatabaseStoredProcedure<CollectorList, CollectorList.Input, CollectorList.Output, CollectorList.Variables>
     {
+        public struct Input { }
+        public enum Variables { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion)
         {

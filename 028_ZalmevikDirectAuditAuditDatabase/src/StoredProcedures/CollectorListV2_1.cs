@@ -13,6 +13,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class CollectorListV2_1 : AuditDatabaseStoredProcedure<CollectorListV2_1, CollectorListV2_1.Input, CollectorListV2_1.Output, CollectorListV2_1.Variables>
     {
+        public struct Input { }
+        public enum Variables { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using Zalmevik.DirectAudit.Common.SqlClr;
+using SqlClr = Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.AuditDatabase.Tables;
 using System.Security.Principal;
 using Microsoft.SqlServer.Server;
@@ -33,7 +34,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         /// </summary>
         public struct Output                    // Output struct
         {
-            [ColumnMapping(typeof(Agent), (int)Agent.Columns.AgentSid)]
+            [ColumnMapping(typeof(Agent), (int)Agent.AgentSid)]
             public byte[] AgentSid;        // [Agent].[AgentSid]
         }
 
@@ -46,7 +47,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             AgentType,        // @AgentType
         }
 
-        [SqlClr.StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
+        [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion, Int32 agentType)
         {
             CheckVersion(clientVersion);
@@ -55,7 +56,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             string Query =
                 " SELECT " +
                 Agent.AgentSid + " " +
-                "FROM " + Agent.Source + " " +
+                "FROM " + SqlHelper.Build(typeof(Agent)) + " " +
                 "WHERE " + Agent.AgentType + " = @" + Variables.AgentType + " " +
                 "AND DATEDIFF(second, " + Agent.LastUpdateTime + ", GETUTCDATE()) <= " + Agent.UpdateInterval;
 

@@ -10,6 +10,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     public class DatabaseAccountList : AuditDatabaseStoredProcedure<DatabaseAccountList, DatabaseAccountList.Input, DatabaseAccountList.Output,
                                               DatabaseAccountList.Variables>
     {
+        public struct Input { }
+        public enum Variables { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion)
         {

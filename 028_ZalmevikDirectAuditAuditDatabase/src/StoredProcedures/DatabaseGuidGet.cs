@@ -9,6 +9,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 
     public class DatabaseGuidGet : AuditDatabaseStoredProcedure<DatabaseGuidGet, DatabaseGuidGet.Input, DatabaseGuidGet.Output, DatabaseGuidGet.Variables>
     {
+        public struct Input { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb,setup_user")]
         public static void StoredProcedure(out Guid guid)
         {

@@ -7,6 +7,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 
     public class DatabaseGuidSet : AuditDatabaseStoredProcedure<DatabaseGuidSet, DatabaseGuidSet.Input, DatabaseGuidSet.Output, DatabaseGuidSet.Variables>
     {
+        public struct Output { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb,setup_user")]
         public static void StoredProcedure(string clientVersion, Guid guid)
         {

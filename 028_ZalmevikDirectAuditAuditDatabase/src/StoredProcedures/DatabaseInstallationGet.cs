@@ -8,6 +8,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {
     public class DatabaseInstallationGet : AuditDatabaseStoredProcedure<DatabaseInstallationGet, DatabaseInstallationGet.Input, DatabaseInstallationGet.Output, DatabaseInstallationGet.Variables>
     {
+        public struct Input { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb,setup_user")]
         public static void StoredProcedure(out String installationName)
         {

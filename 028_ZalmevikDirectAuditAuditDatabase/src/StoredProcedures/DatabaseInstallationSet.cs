@@ -7,6 +7,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 
     public class DatabaseInstallationSet : AuditDatabaseStoredProcedure<DatabaseInstallationSet, DatabaseInstallationSet.Input, DatabaseInstallationSet.Output, DatabaseInstallationSet.Variables>
     {
+        public struct Output { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb,setup_user")]
         public static void StoredProcedure(string clientVersion, String installationName)
         {

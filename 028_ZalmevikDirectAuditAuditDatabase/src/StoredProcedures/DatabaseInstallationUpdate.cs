@@ -7,6 +7,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 
     public class DatabaseInstallationUpdate : AuditDatabaseStoredProcedure<DatabaseInstallationUpdate, DatabaseInstallationUpdate.Input, DatabaseInstallationUpdate.Output, DatabaseInstallationUpdate.Variables>
     {
+        public struct Output { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb,setup_user")]
         public static void StoredProcedure(string clientVersion, String installationName)
         {

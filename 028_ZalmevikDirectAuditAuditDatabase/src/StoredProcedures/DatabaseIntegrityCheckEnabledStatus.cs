@@ -14,6 +14,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 	/// </summary>
     public class DatabaseIntegrityCheckEnabledStatusGet : AuditDatabaseStoredProcedure<DatabaseIntegrityCheckEnabledStatusGet, DatabaseIntegrityCheckEnabledStatusGet.Input, DatabaseIntegrityCheckEnabledStatusGet.Output, DatabaseIntegrityCheckEnabledStatusGet.Variables>
     {
+        public struct Input { }
         public struct Output
         {
             [OutputMapping(0, System.Data.SqlDbType.Bit)]
@@ -69,6 +70,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 	/// </summary>
 	public class DatabaseIntegrityCheckEnabledStatusSet : AuditDatabaseStoredProcedure<DatabaseIntegrityCheckEnabledStatusSet, DatabaseIntegrityCheckEnabledStatusSet.Input, DatabaseIntegrityCheckEnabledStatusSet.Output, DatabaseIntegrityCheckEnabledStatusSet.Variables>
     {
+	    public struct Output { }
         public struct Input
         {
             [InputMapping(0)]

@@ -10,6 +10,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 
     public class DatabaseOwnerGet : AuditDatabaseStoredProcedure<DatabaseOwnerGet, DatabaseOwnerGet.Input, DatabaseOwnerGet.Output, DatabaseOwnerGet.Variables>
     {
+        public struct Input { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion, out byte[] ownerSid, out int count)
         {

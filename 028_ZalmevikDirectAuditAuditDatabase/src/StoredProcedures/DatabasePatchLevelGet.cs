@@ -14,6 +14,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class DatabasePatchLevelGet : AuditDatabaseStoredProcedure<DatabasePatchLevelGet, DatabasePatchLevelGet.Input, DatabasePatchLevelGet.Output, DatabasePatchLevelGet.Variables>
     {
+        public struct Input { }
         public struct Output
         {
             [OutputMapping(0, System.Data.SqlDbType.Int)]
@@ -50,7 +51,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                     {
                         // A value that does not convert to INT makes the SQL CONVERT fail, and
                         // that error is not caught here.
-                        patchLevel = Convert.ToInt32(v);
+                        patchLevel = System.Convert.ToInt32(v);
                     }
                 }
             }

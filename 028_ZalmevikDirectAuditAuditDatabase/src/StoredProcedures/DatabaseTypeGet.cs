@@ -13,6 +13,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class DatabaseTypeGet : AuditDatabaseStoredProcedure<DatabaseTypeGet, DatabaseTypeGet.Input, DatabaseTypeGet.Output, DatabaseTypeGet.Variables>
     {
+        public struct Input { }
         public struct Output
         {
             [OutputMapping(0, System.Data.SqlDbType.Int)]

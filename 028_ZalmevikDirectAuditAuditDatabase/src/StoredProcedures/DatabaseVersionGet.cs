@@ -15,6 +15,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class DatabaseVersionGet : AuditDatabaseStoredProcedure<DatabaseVersionGet, DatabaseVersionGet.Input, DatabaseVersionGet.Output, DatabaseVersionGet.Variables>
     {
+        public struct Input { }
+        public enum Variables { }
         public struct Output
         {
             [ColumnMapping(typeof(DatabaseVersionGetResultset), 0)]

@@ -12,6 +12,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public partial class DeleteDuplicatedSessions : AuditDatabaseStoredProcedure<DeleteDuplicatedSessions, DeleteDuplicatedSessions.Input, DeleteDuplicatedSessions.Output, DeleteDuplicatedSessions.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Delete data from Session where IsDuplicated = 1 and State is 1 or 3
         /// </summary>

@@ -12,6 +12,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 	/// </summary>
 	public class DiskUsageGet : AuditDatabaseStoredProcedure<DiskUsageGet, DiskUsageGet.Input, DiskUsageGet.Output, DiskUsageGet.Variables>
 	{
+	    public struct Input { }
 		// ReSharper disable PartialTypeWithSinglePart
 		/// <summary>
 		/// Variables for use in the command.

@@ -12,6 +12,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 	/// </summary>
 	public class DiskUsageGetUnallocated : AuditDatabaseStoredProcedure<DiskUsageGetUnallocated, DiskUsageGetUnallocated.Input, DiskUsageGetUnallocated.Output, DiskUsageGetUnallocated.Variables>
 	{
+	    public struct Input { }
 		// ReSharper disable PartialTypeWithSinglePart
 		/// <summary>
 		/// Variables for use in the command.

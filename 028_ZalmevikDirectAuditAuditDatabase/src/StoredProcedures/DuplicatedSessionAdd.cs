@@ -10,6 +10,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {
     public partial class DuplicatedSessionAdd : AuditDatabaseStoredProcedure<DuplicatedSessionAdd, DuplicatedSessionAdd.Input, DuplicatedSessionAdd.Output, DuplicatedSessionAdd.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Records one agent/cps session pair; a later MarkDuplicatedSessions run decides what
         /// happens to it.

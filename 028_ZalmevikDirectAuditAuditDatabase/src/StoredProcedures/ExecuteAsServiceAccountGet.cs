@@ -13,6 +13,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 	/// </summary>
 	public class ExecuteAsServiceAccountGet : AuditDatabaseStoredProcedure<ExecuteAsServiceAccountGet, ExecuteAsServiceAccountGet.Input, ExecuteAsServiceAccountGet.Output, ExecuteAsServiceAccountGet.Variables>
 	{
+	    public struct Input { }
 		// ReSharper disable PartialTypeWithSinglePart
 		/// <summary>
 		/// Variables for use in the command.

@@ -9,6 +9,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {
     public partial class IsAwsRdsSqlServer : AuditDatabaseStoredProcedure<IsAwsRdsSqlServer, IsAwsRdsSqlServer.Input, IsAwsRdsSqlServer.Output, IsAwsRdsSqlServer.Variables>
     {
+        public struct Input { }
         /// <summary>
         /// DoNotRegister keeps this out of the registered procedure set while code in this assembly
         /// can still call it.

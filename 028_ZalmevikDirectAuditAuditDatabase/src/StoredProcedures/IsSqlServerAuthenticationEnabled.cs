@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public partial class IsSqlServerAuthenticationEnabled : AuditDatabaseStoredProcedure<IsSqlServerAuthenticationEnabled, IsSqlServerAuthenticationEnabled.Input, IsSqlServerAuthenticationEnabled.Output, IsSqlServerAuthenticationEnabled.Variables>
     {
+        public struct Input { }
         [StoredProcedureAttribute(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion, out bool result)
         {
@@ -35,7 +36,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 // Out parameter gets a value first so it is assigned on every path.
                 result = false;
 
-                SqlHelper.GetValue<bool>(cmd, Variables.Result, out result);
+                SqlHelper.GetValue<bool>(cmd, Variables.Result, ref result);
             }
         }
         

@@ -14,6 +14,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class IsV1DirectAuditDatabase : AuditDatabaseStoredProcedure<IsV1DirectAuditDatabase, IsV1DirectAuditDatabase.Input, IsV1DirectAuditDatabase.Output, IsV1DirectAuditDatabase.Variables>
     {
+        public struct Input { }
         public struct Output
         {
             [OutputMapping(0, System.Data.SqlDbType.Bit)]

@@ -15,6 +15,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 	/// </summary>
 	public class NewestRecordGet : AuditDatabaseStoredProcedure<NewestRecordGet, NewestRecordGet.Input, NewestRecordGet.Output, NewestRecordGet.Variables>
 	{
+	    public struct Input { }
 		// ReSharper disable PartialTypeWithSinglePart
 		/// <summary>
 		/// Variables for use in the command.

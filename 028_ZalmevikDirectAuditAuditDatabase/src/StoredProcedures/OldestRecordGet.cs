@@ -15,6 +15,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 	/// </summary>
 	public class OldestRecordGet : AuditDatabaseStoredProcedure<OldestRecordGet, OldestRecordGet.Input, OldestRecordGet.Output, OldestRecordGet.Variables>
 	{
+	    public struct Input { }
 		// ReSharper disable PartialTypeWithSinglePart
 		/// <summary>
 		/// Variables for use in the command.

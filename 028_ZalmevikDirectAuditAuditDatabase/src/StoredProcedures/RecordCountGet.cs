@@ -12,6 +12,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public partial class RecordCountGet : AuditDatabaseStoredProcedure<RecordCountGet, RecordCountGet.Input, RecordCountGet.Output, RecordCountGet.Variables>
     {
+        public struct Input { }
         /// <summary>
         /// Gets the count of rows in the Session table.
         /// </summary>

@@ -11,6 +11,9 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 	/// </summary>
 	public class RethrowError : AuditDatabaseStoredProcedure<RethrowError, RethrowError.Input, RethrowError.Output, RethrowError.Variables>
 	{
+	    public struct Input { }
+	    public struct Output { }
+	    public enum Variables { }
 		/// <summary>
 		/// Re-raises the error in the calling scope.
 		/// </summary>

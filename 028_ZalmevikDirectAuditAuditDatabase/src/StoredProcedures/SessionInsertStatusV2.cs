@@ -68,7 +68,7 @@ SET @Count=@@rowcount
                     new SqlParameter[]
                     {
                         InputParameter(Variables.SessionId, sessionId),
-                        InputParameter(Variables.Status, (Enum.SessionStatus)status),
+                        InputParameter(Variables.Status, (SessionStatus)status),
                         InputParameter(Variables.Time, time),
                         InputParameter(Variables.AuditorSid, auditorSid),
                         InputParameter(Variables.Comment, comment),
@@ -79,7 +79,7 @@ SET @Count=@@rowcount
                 SqlContext.Pipe.ExecuteAndSend(cmd);
 
                 // parse output parameters
-                SqlHelper.GetValue<int>(cmd, Variables.Count, out count);
+                SqlHelper.GetValue<int>(cmd, Variables.Count, ref count);
 
             }
         }
@@ -98,7 +98,7 @@ SET @Count=@@rowcount
             /// <param name="time">The UTC time of the new Status of the session.</param>
             /// <param name="auditorSid">The SID of the Auditor.</param>
             /// <param name="comment">The comment if any the auditor has for this session.</param>
-            public Input(Guid sessionId, Enum.SessionStatus status, DateTime time, string auditorSid, string comment)
+            public Input(Guid sessionId, SessionStatus status, DateTime time, string auditorSid, string comment)
             {
                 // A struct constructor must assign every field before it returns, so each new
                 // field added to this struct needs a line here.
@@ -118,7 +118,7 @@ SET @Count=@@rowcount
             /// The Status value that the session is being updated to.
             /// </summary>
             [InputMapping((int)Variables.Status)]
-            public Enum.SessionStatus Status;
+            public SessionStatus Status;
 
             /// <summary>
             /// The UTC time of the new Status of the session.

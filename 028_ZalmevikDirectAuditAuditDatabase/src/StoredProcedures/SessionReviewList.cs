@@ -59,14 +59,14 @@ ORDER BY [Status].[Time] DESC";
         /// </summary>
         public struct Output
         {
-            [ColumnMapping(typeof(Tables.Status), Tables.Status.Session_Id)]
+            [ColumnMapping(typeof(Tables.Status), Tables.Status.SessionId)]
             public Guid SessionId;
 
             [ColumnMapping(typeof(Tables.Status), Tables.Status.Auditor)]
             public string Auditor;
 
             [ColumnMapping(typeof(Tables.Status), Tables.Status.State)]
-            public Enum.SessionStatus State;
+            public SessionStatus State;
 
             [ColumnMapping(typeof(Tables.Status), Tables.Status.Time)]
             public DateTime Time;

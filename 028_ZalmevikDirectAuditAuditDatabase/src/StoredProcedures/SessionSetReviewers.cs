@@ -13,6 +13,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     public partial class SessionSetReviewers : AuditDatabaseStoredProcedure<
         SessionSetReviewers, SessionSetReviewers.Input, SessionSetReviewers.Output, SessionSetReviewers.Variables>
     {
+        public struct Output { }
         public enum Variables
         {
             [Variable(Direction.Input)]

@@ -15,6 +15,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class UnixSessionSetTerminated : AuditDatabaseStoredProcedure<UnixSessionSetTerminated, UnixSessionSetTerminated.Input, UnixSessionSetTerminated.Output, UnixSessionSetTerminated.Variables>
     {
+        public struct Output { }
         public struct Input
         {
             [InputMapping(0)]
@@ -98,6 +99,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class UnixSessionSetUserName : AuditDatabaseStoredProcedure<UnixSessionSetUserName, UnixSessionSetUserName.Input, UnixSessionSetUserName.Output, UnixSessionSetUserName.Variables>
     {
+        public struct Output { }
         public struct Input
         {
             [InputMapping(0)]
@@ -168,6 +170,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class UnixSessionSetDiscardMode : AuditDatabaseStoredProcedure<UnixSessionSetDiscardMode, UnixSessionSetDiscardMode.Input, UnixSessionSetDiscardMode.Output, UnixSessionSetDiscardMode.Variables>
     {
+        public struct Output { }
         public struct Input
         {
             [InputMapping(0)]

@@ -7,7 +7,6 @@ using System.Security.Principal;
 using Microsoft.SqlServer.Server;
 using System.Transactions;
 using Zalmevik.DirectAudit.AuditDatabase.Tables;
-using Zalmevik.DirectAudit.Common.Sessions;
 using Zalmevik.DirectAudit.Common.SqlClr;
 
 namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
@@ -152,7 +151,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                     // The order of the tables below is part of the hash. Each table's thumbprints
                     // are folded into finalThumbprint in turn, so reordering these blocks changes
                     // the final value even when every row is intact.
-                    if (sessionType == (byte)SessionType.UnixSession)
+                    if (sessionType == (byte)SessionType.Unix)
                     {
                         // Hash Raw Data objects
                         const string rawDataMergeSql = "SELECT [RawData].[Id], [RawData].[SessionId] ,  [RawData].[Sequence] ,  [RawData].[CapturedTime] ,  [RawData].[TimeStamp] ,  [RawData].[Type] ,  [RawData].[TerminalData] ,  [RawData].[Tag] ,  [RawData].[LineNumber] ,  [RawData].[IsEnterCommand] ,  [RawData].[IsSkipped] , [RawData].[Thumbprint] FROM [RawData] WHERE [RawData].[SessionId] = '{0}' ORDER BY [Id]";

@@ -8,6 +8,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {
     public partial class SqlInstanceGetRequiredSPNs : AuditDatabaseStoredProcedure<SqlInstanceGetRequiredSPNs, SqlInstanceGetRequiredSPNs.Input, SqlInstanceGetRequiredSPNs.Output, SqlInstanceGetRequiredSPNs.Variables>
     {
+        public struct Input { }
+        public enum Variables { }
         [StoredProcedureAttribute(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb,setup_user")]
         public static void StoredProcedure(string clientVersion)
         {

@@ -9,6 +9,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {
     public partial class SqlLoginAdd : AuditDatabaseStoredProcedure<SqlLoginAdd, SqlLoginAdd.Input, SqlLoginAdd.Output, SqlLoginAdd.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Creates a SQL login on the SQL server instance.     
         /// </summary>

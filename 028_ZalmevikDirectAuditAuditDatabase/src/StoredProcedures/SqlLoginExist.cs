@@ -46,7 +46,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 exist = false;
                 // Exist is set on both branches of the IF, so the out value is always 0 or 1 after
                 // the batch runs.
-                SqlHelper.GetValue<bool>(cmd, Variables.Exist, out exist);
+                SqlHelper.GetValue<bool>(cmd, Variables.Exist, ref exist);
 
             }
         }

@@ -8,6 +8,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {
     public partial class SqlLoginList : AuditDatabaseStoredProcedure<SqlLoginList, SqlLoginList.Input, SqlLoginList.Output, SqlLoginList.Variables>
     {
+        public struct Input { }
+        public enum Variables { }
         /// <summary>
         /// Lists all SQL logins on the SQL server instance.     
         /// </summary>

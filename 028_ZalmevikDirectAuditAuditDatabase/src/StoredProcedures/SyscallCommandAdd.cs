@@ -17,6 +17,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class SyscallCommandAdd : AuditDatabaseStoredProcedure<SyscallCommandAdd, SyscallCommandAdd.Input, SyscallCommandAdd.Output, SyscallCommandAdd.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Field order must match the InputMapping indexes and the procedure's parameters after
         /// clientVersion.
@@ -208,7 +209,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 {
                     // Parameter names must match the placeholders in the INSERT text exactly. Size
                     // and Thumbprint are computed here and never supplied by the caller.
-                    cmd.Parameters.AddRange(
+                    cmd.Parameters.AddRange(new[] {
                         InputParameter("@SessionId", typeof(Guid), sessionId),
                         InputParameter("@CapturedTime", typeof(DateTime), capturedTime),
                         InputParameter("@MachineName", typeof(string), machineName),
@@ -227,7 +228,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                         InputParameter("@ExitCode", typeof(int), exitCode),
                         InputParameter("@Succeeded", typeof(bool), succeeded),
                         InputParameter("@Size", typeof(int), size),
-                        InputParameter("@Thumbprint", typeof(string), thumbprint));
+                        InputParameter("@Thumbprint", typeof(string), thumbprint) });
                     SqlContext.Pipe.ExecuteAndSend(cmd);
                 }
             }

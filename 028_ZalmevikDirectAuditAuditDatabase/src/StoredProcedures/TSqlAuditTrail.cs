@@ -10,7 +10,6 @@ using System.Text;
 using System.Xml;
 using Zalmevik.DirectAudit.AuditDatabase.Tables;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.Common.SqlClr.Functions;
 using Microsoft.SqlServer.Server;
 
 namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
@@ -19,6 +18,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         AuditTrailEventDefCopyToAuditStoreV2.Input, AuditTrailEventDefCopyToAuditStoreV2.Output,
         AuditTrailEventDefCopyToAuditStoreV2.Variables>
     {
+        public struct Output { }
         private const Int32 status_Success = 0;
         private const Int32 status_NoProductID = -1;
         private const Int32 status_ParametersMismatch = -2;
@@ -219,6 +219,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         AuditTrailFormat.Input, AuditTrailFormat.Output,
         AuditTrailFormat.Variables>
     {
+        public struct Output { }
         public AuditTrailFormat() { }
 
         public struct Input

@@ -14,6 +14,9 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     public class TraceDisable :
         AuditDatabaseStoredProcedure<TraceDisable, TraceDisable.Input, TraceDisable.Output, TraceDisable.Variables>
     {
+        public struct Input { }
+        public struct Output { }
+        public enum Variables { }
         /// <summary>
         /// Disable tracing on the database.
         /// </summary>

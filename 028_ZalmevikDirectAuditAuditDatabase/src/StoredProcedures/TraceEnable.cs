@@ -10,6 +10,9 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {
     public partial class TraceEnable : AuditDatabaseStoredProcedure<TraceEnable, TraceEnable.Input, TraceEnable.Output, TraceEnable.Variables>
     {
+        public struct Input { }
+        public struct Output { }
+        public enum Variables { }
         [StoredProcedureAttribute(ExecuteAs = WellKnownSidType.LocalSystemSid,
         NoExecuteAsOnRds = true, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion)

@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     public class TraceExport :
         AuditDatabaseStoredProcedure<TraceExport, TraceExport.Input, TraceExport.Output, TraceExport.Variables>
     {
+        public struct Output { }
         /// <summary>Input values.</summary>
         public struct Input
         {

@@ -10,6 +10,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     public class TraceFileAdd :
         AuditDatabaseStoredProcedure<TraceFileAdd, TraceFileAdd.Input, TraceFileAdd.Output, TraceFileAdd.Variables>
     {
+        public struct Output { }
         /// <summary>Input values.</summary>
         public struct Input
         {

@@ -10,6 +10,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     public class TraceGetFiles :
         AuditDatabaseStoredProcedure<TraceGetFiles, TraceGetFiles.Input, TraceGetFiles.Output, TraceGetFiles.Variables>
     {
+        public struct Input { }
+        public enum Variables { }
         /// <summary>Output values.</summary>
         public struct Output
         {

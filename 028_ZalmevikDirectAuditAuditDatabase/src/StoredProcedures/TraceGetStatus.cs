@@ -16,6 +16,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         AuditDatabaseStoredProcedure<TraceGetStatus, TraceGetStatus.Input, TraceGetStatus.Output,
             TraceGetStatus.Variables>
     {
+        public struct Input { }
         /// <summary>Output values.</summary>
         public struct Output
         {

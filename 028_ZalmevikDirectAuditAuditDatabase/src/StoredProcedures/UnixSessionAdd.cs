@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlTypes;
 using System.Security.Principal;
-using Zalmevik.DirectAudit.Common.Database;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Microsoft.SqlServer.Server;
 
@@ -14,6 +13,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         AuditDatabaseStoredProcedure<UnixSessionAdd, UnixSessionAdd.Input, UnixSessionAdd.Output,
             UnixSessionAdd.Variables>
     {
+        public struct Output { }
         /// <summary>Input values.</summary>
         public struct Input
         {

@@ -15,6 +15,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public partial class UnixSessionAddArgument : AuditDatabaseStoredProcedure<UnixSessionAddArgument, UnixSessionAddArgument.Input, UnixSessionAddArgument.Output, UnixSessionAddArgument.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Synopsis.
         /// <para>SprocName: T_Unix_Session_AddArgument.</para>

@@ -17,6 +17,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public partial class UnixSessionAddData : AuditDatabaseStoredProcedure<UnixSessionAddData, UnixSessionAddData.Input, UnixSessionAddData.Output, UnixSessionAddData.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Synopsis.
         /// <para>SprocName: T_Unix_Session_AddData.</para>

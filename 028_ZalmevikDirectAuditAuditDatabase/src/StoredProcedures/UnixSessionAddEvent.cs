@@ -9,6 +9,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     public partial class UnixSessionAddEvent :
         AuditDatabaseStoredProcedure<UnixSessionAddEvent, UnixSessionAddEvent.Input, UnixSessionAddEvent.Output, UnixSessionAddEvent.Variables>
     {
+        public struct Output { }
         #region Stored Procedure
 
         /// <summary>

@@ -16,6 +16,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public partial class UnixSessionAddEventV2 : AuditDatabaseStoredProcedure<UnixSessionAddEventV2, UnixSessionAddEventV2.Input, UnixSessionAddEventV2.Output, UnixSessionAddEventV2.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Synopsis.
         /// <para>SprocName: T_Unix_Session_AddEventV2.</para>

@@ -17,6 +17,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public partial class UnixSessionAddSnapshot : AuditDatabaseStoredProcedure<UnixSessionAddSnapshot, UnixSessionAddSnapshot.Input, UnixSessionAddSnapshot.Output, UnixSessionAddSnapshot.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Synopsis.
         /// <para>SprocName: T_Unix_Session_AddSnapshot.</para>

@@ -10,6 +10,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     public partial class UnixSessionAppendTag
         : AuditDatabaseStoredProcedure<UnixSessionAppendTag, UnixSessionAppendTag.Input, UnixSessionAppendTag.Output, UnixSessionAppendTag.Variables>
     {
+        public struct Output { }
         #region Stored Procedure
 
         /// <summary>

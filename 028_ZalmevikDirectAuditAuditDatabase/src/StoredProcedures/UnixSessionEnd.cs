@@ -9,6 +9,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     public partial class UnixSessionEnd :
         AuditDatabaseStoredProcedure<UnixSessionEnd, UnixSessionEnd.Input, UnixSessionEnd.Output, UnixSessionEnd.Variables>
     {
+        public struct Output { }
         #region Stored Procedure
 
         /// <summary>

@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         AuditDatabaseStoredProcedure<UnixSessionSetClientName, UnixSessionSetClientName.Input,
             UnixSessionSetClientName.Output, UnixSessionSetClientName.Variables>
     {
+        public struct Output { }
         public enum Variables
         {
             [Variable(Direction.Input)] SessionId = 0,

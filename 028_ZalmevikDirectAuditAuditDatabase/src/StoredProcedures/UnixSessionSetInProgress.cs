@@ -10,6 +10,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         AuditDatabaseStoredProcedure<UnixSessionSetInProgress, UnixSessionSetInProgress.Input,
             UnixSessionSetInProgress.Output, UnixSessionSetInProgress.Variables>
     {
+        public struct Output { }
         public enum Variables
         {
             [Variable(Direction.Input)] SessionId = 0

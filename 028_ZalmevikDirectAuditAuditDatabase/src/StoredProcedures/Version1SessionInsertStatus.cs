@@ -55,14 +55,14 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 // init input parameters
                 cmd.Parameters.AddRange( Parameters(
                     new Input(
-                        sessionId, (Enum.SessionStatus)status, time, auditorSid)
+                        sessionId, (SessionStatus)status, time, auditorSid)
                         ));
 
                 // execute command
                 SqlContext.Pipe.ExecuteAndSend(cmd);
 
                 // parse output parameters
-                SqlHelper.GetValue<int>(cmd, Variables.Count, out count);
+                SqlHelper.GetValue<int>(cmd, Variables.Count, ref count);
             }
         }
         
@@ -74,7 +74,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         {
             public Input(
                 Guid sessionId,
-                Enum.SessionStatus status,
+                SessionStatus status,
                 DateTime time,
                 string auditorSid)
             {
@@ -88,7 +88,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             public Guid SessionId;
 
             [InputMapping((int)Variables.Status)]
-            public Enum.SessionStatus Status;
+            public SessionStatus Status;
 
             [InputMapping((int)Variables.Time)]
             public DateTime Time;

@@ -69,12 +69,12 @@ ORDER BY [status].[Time] DESC";
             public string Auditor;
 
             [ColumnMapping(typeof(Tables.UStatus), Tables.UStatus.State)]
-            public Enum.SessionStatus State;
+            public SessionStatus State;
 
             [ColumnMapping(typeof(Tables.UStatus), Tables.UStatus.Time)]
             public DateTime Time;
 
-            [ColumnMapping(typeof(Tables.UStatus), Tables.UStatus.Comment)]
+            [ColumnMapping]
             public string Comment;
         }
 

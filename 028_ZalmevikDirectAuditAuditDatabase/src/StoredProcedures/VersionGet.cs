@@ -13,6 +13,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class VersionGet  : AuditDatabaseStoredProcedure<VersionGet, VersionGet.Input, VersionGet.Output, VersionGet.Variables>
     {
+        public struct Input { }
         public struct Output
         {
             [OutputMapping(0, System.Data.SqlDbType.NVarChar, 10)]

@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class WindowsDesktopInfoAdd : AuditDatabaseStoredProcedure<WindowsDesktopInfoAdd, WindowsDesktopInfoAdd.Input, WindowsDesktopInfoAdd.Output, WindowsDesktopInfoAdd.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// This procedure records information from Desktop.
         /// </summary>

@@ -10,6 +10,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     
     public partial class WindowsSessionAdd : AuditDatabaseStoredProcedure<WindowsSessionAdd, WindowsSessionAdd.Input, WindowsSessionAdd.Output, WindowsSessionAdd.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Parameter layout of the procedure. The explicit 0 on SessionId and the declaration order
         /// matter, because Input maps each field through (int)Variables, so inserting or reordering

@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     [Obsolete("19.35.0.0")]
     public partial class WindowsSessionAddData : AuditDatabaseStoredProcedure<WindowsSessionAddData, WindowsSessionAddData.Input, WindowsSessionAddData.Output, WindowsSessionAddData.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Layout of the older data call, without a desktop. The explicit 0 and the member order
         /// determine the Input mappings.

@@ -9,6 +9,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 
     public partial class WindowsSessionAddDataV2_1 : AuditDatabaseStoredProcedure<WindowsSessionAddDataV2_1, WindowsSessionAddDataV2_1.Input, WindowsSessionAddDataV2_1.Output, WindowsSessionAddDataV2_1.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Parameter layout for one chunk of recorded session data with an optional desktop. The
         /// explicit 0 and the member order determine the Input mappings.

@@ -14,6 +14,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class WindowsSessionAddWashSession : AuditDatabaseStoredProcedure<WindowsSessionAddWashSession, WindowsSessionAddWashSession.Input, WindowsSessionAddWashSession.Output, WindowsSessionAddWashSession.Variables>
     {
+        public struct Output { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "collector")]
         public static void StoredProcedure(string clientVersion, Guid sessionId, byte pixelFormat, [SqlFacet(IsNullable = true)]SqlBinary colorMap)
         {

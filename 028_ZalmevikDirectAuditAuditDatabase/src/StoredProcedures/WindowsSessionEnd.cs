@@ -12,6 +12,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class WindowsSessionEnd : AuditDatabaseStoredProcedure<WindowsSessionEnd, WindowsSessionEnd.Input, WindowsSessionEnd.Output, WindowsSessionEnd.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// This procedure ends a session by specified identifier for the specified sensor.
         /// </summary>

@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class WindowsSessionSetClientName : AuditDatabaseStoredProcedure<WindowsSessionSetClientName, WindowsSessionSetClientName.Input, WindowsSessionSetClientName.Output, WindowsSessionSetClientName.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// This procedure sets the name of the client that starts the session.
         /// </summary>

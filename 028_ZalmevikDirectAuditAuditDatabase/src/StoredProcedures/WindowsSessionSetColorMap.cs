@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class WindowsSessionSetColorMap : AuditDatabaseStoredProcedure<WindowsSessionSetColorMap, WindowsSessionSetColorMap.Input, WindowsSessionSetColorMap.Output, WindowsSessionSetColorMap.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// This procedure sets color map for the session specified by identifier.
         /// </summary>

@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class WindowsSessionSetPixelFormat : AuditDatabaseStoredProcedure<WindowsSessionSetPixelFormat, WindowsSessionSetPixelFormat.Input, WindowsSessionSetPixelFormat.Output, WindowsSessionSetPixelFormat.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// This procedure sets the pixel format value in the record of table WashSession w.r.t. specified session.
         /// </summary>

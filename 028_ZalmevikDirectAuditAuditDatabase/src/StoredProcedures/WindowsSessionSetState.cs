@@ -12,6 +12,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     /// </summary>
     public class WindowsSessionSetState : AuditDatabaseStoredProcedure<WindowsSessionSetState, WindowsSessionSetState.Input, WindowsSessionSetState.Output, WindowsSessionSetState.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// This procedure sets the state for the session specified by identifier.
         /// </summary>

@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
 
     public partial class X11SessionAdd : AuditDatabaseStoredProcedure<X11SessionAdd, X11SessionAdd.Input, X11SessionAdd.Output, X11SessionAdd.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Runs as the local system account and may be called only by the "collector" role, so the
         /// agent never needs direct insert rights on the Session table.
@@ -191,7 +192,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
             /// <summary>
             /// Parameter State for Stored Procedure [X11SessionAdd]
             /// </summary>
-            [InputMapping(16)] public global::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures.SessionState State;
+            [InputMapping(16)] public global::Zalmevik.DirectAudit.AuditDatabase.SessionState State;
 
             /// <summary>
             /// Parameter EndTime for Stored Procedure [X11SessionAdd]

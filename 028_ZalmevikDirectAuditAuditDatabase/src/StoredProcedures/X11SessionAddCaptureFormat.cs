@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
 
     public partial class X11SessionAddCaptureFormat : AuditDatabaseStoredProcedure<X11SessionAddCaptureFormat, X11SessionAddCaptureFormat.Input, X11SessionAddCaptureFormat.Output, X11SessionAddCaptureFormat.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Same execution identity and caller restriction as the other X11 procedures, so only the
         /// collector can write capture formats.

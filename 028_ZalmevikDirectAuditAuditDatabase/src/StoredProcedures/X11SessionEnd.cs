@@ -12,6 +12,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
 
     public partial class X11SessionEnd : AuditDatabaseStoredProcedure<X11SessionEnd, X11SessionEnd.Input, X11SessionEnd.Output, X11SessionEnd.Variables>
     {
+        public struct Output { }
         /// <summary>
         /// Only the collector can close a session, and it runs under the local system account.
         /// </summary>

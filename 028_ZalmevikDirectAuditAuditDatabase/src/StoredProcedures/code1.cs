@@ -9,9 +9,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
     using System.Security.Principal;
     using System.Data.SqlTypes;
     using Microsoft.SqlServer.Server;
-    using Zalmevik.DirectAudit.ItemTypes;
     using Zalmevik.DirectAudit.Common.SqlClr;
-    using Zalmevik.DirectAudit.Common.DBTools;
 
     /// <summary>
     /// Stored procedure wrapper for action SyscallFilemonAdd
@@ -25,6 +23,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             , SyscallFilemonAdd.Variables
             >
     {
+        public struct Output { }
         /// <summary>
         /// Stored procedure definition of action SyscallFilemonAdd
         /// 

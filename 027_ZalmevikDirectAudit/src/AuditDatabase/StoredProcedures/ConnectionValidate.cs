@@ -9,6 +9,9 @@ using Microsoft.SqlServer.Server;
     /// client version. It has no outputs; failing CheckVersion is the result.
     /// </summary>
     public class ConnectionValidate : AuditDatabaseStoredProcedure<ConnectionValidate, ConnectionValidate.Input, ConnectionValidate.Output, ConnectionValidate.Variables> {
+        public struct Input { }
+        public struct Output { }
+        public enum Variables { }
         [Zalmevik.DirectAudit.Common.SqlClr.StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "managementdb")]
         public static void StoredProcedure(string clientVersion) {
             CheckVersion(clientVersion);

@@ -9,6 +9,7 @@ using Microsoft.SqlServer.Server;
     /// Reports whether the caller owns the audit database. Runs as LocalSystem.
     /// </summary>
     public class IsDatabaseOwner : AuditDatabaseStoredProcedure<IsDatabaseOwner, IsDatabaseOwner.Input, IsDatabaseOwner.Output, IsDatabaseOwner.Variables> {
+        public struct Input { }
         [Microsoft.SqlServer.Server.SqlProcedure(Name = "IsDatabaseOwner")]
         [Zalmevik.DirectAudit.Common.SqlClr.StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid)]
         public static void StoredProcedure(string clientVersion, out bool result) {

@@ -52,6 +52,33 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             }
         }
 
+        /// <summary>
+        /// Connection string of the connection a procedure runs in.
+        /// </summary>
+        public static string ContextConnectionString
+        {
+            get
+            {
+                return CONTEXT_CONNECTION;
+            }
+        }
+
+        /// <summary>
+        /// Table name in brackets, as Build writes a table type.
+        /// </summary>
+        public static string WrapTable(string table)
+        {
+            return " [" + table + "] ";
+        }
+
+        /// <summary>
+        /// Table-qualified column name in brackets, as Build writes a column.
+        /// </summary>
+        public static string WrapColumn(string table, string column)
+        {
+            return " [" + table + "].[" + column + "] ";
+        }
+
         #region Build SQL statement
         /// <summary>
         /// Builds SQL string that includes table, view, variable, column, properties, and other primitive metadata

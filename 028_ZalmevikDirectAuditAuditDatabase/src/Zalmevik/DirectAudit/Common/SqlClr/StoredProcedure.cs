@@ -124,6 +124,29 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             return parameter;
         }
 
+        protected static SqlParameter InputParameter(TVariables variable, object value)
+        {
+            return InputParameter("@" + variable, value == null ? typeof(object) : value.GetType(), value);
+        }
+
+        protected static SqlParameter OutputParameter(TVariables variable, SqlDbType dbType)
+        {
+            return OutputParameter("@" + variable, dbType, 0);
+        }
+
+        protected static SqlParameter OutputParameter(string parameterName, SqlDbType dbType)
+        {
+            return OutputParameter(parameterName, dbType, 0);
+        }
+
+        /// <summary>
+        /// The SQL variable of a procedure variable: @Name.
+        /// </summary>
+        protected static string Variable(TVariables variable)
+        {
+            return "@" + variable;
+        }
+
         protected static SqlParameter OutputParameter(string parameterName, SqlDbType dbType, int size)
         {
             SqlParameter parameter = new SqlParameter(parameterName, dbType, size);
@@ -644,6 +667,14 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             }
 
             return versionParameter;
+        }
+
+        /// <summary>
+        /// Runs a procedure that takes no input.
+        /// </summary>
+        public static TOutput ExecuteNonQuery(string connectionString)
+        {
+            return ExecuteNonQuery(connectionString, new TInput());
         }
 
         [SuppressMessage("Microsoft.Design", "CA1000:DoNotDeclareStaticMembersOnGenericTypes")]
