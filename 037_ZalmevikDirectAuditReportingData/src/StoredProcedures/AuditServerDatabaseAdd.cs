@@ -124,9 +124,9 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
                 // Defaine parameters
                 command.Parameters.AddRange
                 (
-                    DefineReferenceTableColumn
+                    SqlHelper.DefineReferenceTableColumn
                     (
-                        DefineReferenceTableColumn
+                        SqlHelper.DefineReferenceTableColumn
                         (
                             Parameters
                             (
@@ -138,14 +138,14 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
                 SqlContext.Pipe.ExecuteAndSend(command);
 
                 // Get output
-                GetValue(command, Variables.Count, ref count);
+                SqlHelper.GetValue(command, Variables.Count, ref count);
 
                 // SCOPE_IDENTITY only holds this insert's identity when a row was actually
                 // inserted, so Id is read only then and otherwise stays -1.
                 if (count > 0)
                 {
                     // Get generated identity value
-                    GetValue(command, Variables.Id, ref id);
+                    SqlHelper.GetValue(command, Variables.Id, ref id);
                 }
             }
         }

@@ -124,7 +124,7 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
                 SqlContext.Pipe.ExecuteAndSend(command);
 
                 // Get output
-                GetValue(command, Variables.Exists, ref exists);
+                SqlHelper.GetValue(command, Variables.Exists, ref exists);
             }
         }
     }

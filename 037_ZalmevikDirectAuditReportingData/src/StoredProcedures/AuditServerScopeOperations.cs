@@ -17,6 +17,8 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
     /// </summary>
     public class AuditServerScopeList : ReportingStoredProcedure<AuditServerScopeList, AuditServerScopeList.Input, AuditServerScopeList.Output, AuditServerScopeList.Variables>
     {
+        public struct Input { }
+        public enum Variables { }
         public struct Output
         {
             /// <summary>
@@ -130,9 +132,9 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
                 // Defaine parameters
                 command.Parameters.AddRange
                 (
-                    DefineReferenceTableColumn
+                    SqlHelper.DefineReferenceTableColumn
                     (
-                        DefineReferenceTableColumn
+                        SqlHelper.DefineReferenceTableColumn
                         (
                             Parameters
                             (
@@ -148,7 +150,7 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
                 count = 0;
 
                 // Get output
-                GetValue(command, Variables.Count, ref count);
+                SqlHelper.GetValue(command, Variables.Count, ref count);
             }
         }
     }
@@ -234,7 +236,7 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
                 SqlContext.Pipe.ExecuteAndSend(command);
 
                 // Get output
-                GetValue(command, Variables.Count, ref count);
+                SqlHelper.GetValue(command, Variables.Count, ref count);
             }
         }
     }

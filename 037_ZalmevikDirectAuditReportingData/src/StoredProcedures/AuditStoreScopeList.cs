@@ -8,6 +8,8 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
 {
 	public class AuditStoreScopeList : ReportingStoredProcedure<AuditStoreScopeList, AuditStoreScopeList.Input, AuditStoreScopeList.Output, AuditStoreScopeList.Variables>
 	{
+	    public struct Input { }
+	    public enum Variables { }
 		public struct Output
 		{
 			[ColumnMapping(typeof(AuditStoreScope), 0)]

@@ -32,12 +32,12 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
 
 		public enum Variables
 		{
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			AuditStoreId,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			ScopeBuffer,
 
-			[Variable(Direction.OutOnly)]
+			[Variable(Direction.Output)]
 			Count
 		}
 

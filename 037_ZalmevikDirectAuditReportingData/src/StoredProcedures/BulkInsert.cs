@@ -13,6 +13,7 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
 {
 	public class BulkInsert : ReportingStoredProcedure<BulkInsert, BulkInsert.Input, BulkInsert.Output, BulkInsert.Variables>
 	{
+	    public struct Output { }
 		public struct Input
 		{
 			[InputMapping(0)]
@@ -35,13 +36,13 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
 
 		public enum Variables
 		{
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			Table,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			Format,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			Data,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			ReportingEngine,
 		}
 

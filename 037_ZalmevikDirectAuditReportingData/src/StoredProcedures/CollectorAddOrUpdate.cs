@@ -56,28 +56,28 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
 
 		public enum Variables
 		{
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			CollectorSid,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			CollectorName,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			IPAddress,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			PortNumber,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			UpdateInterval,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			StartupTime,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			LastUpdateTime,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			State,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			StateDescription,
-			[Variable(Direction.InOnly)]
+			[Variable(Direction.Input)]
 			AuditStoreDatabaseId,
 
-			[Variable(Direction.OutOnly)]
+			[Variable(Direction.Output)]
 			Count,
 			
 		}

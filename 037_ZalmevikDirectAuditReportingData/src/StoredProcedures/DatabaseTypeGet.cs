@@ -13,6 +13,7 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
     public class DatabaseTypeGet : ReportingStoredProcedure<DatabaseTypeGet,
         DatabaseTypeGet.Input, DatabaseTypeGet.Output, DatabaseTypeGet.Variables>
     {
+        public struct Input { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid)]//Don't Change Execute As property, rbac dependent on it.
         public static void StoredProcedure(out int type)
         {

@@ -15,6 +15,8 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
     public class DatabaseVersionGet : ReportingStoredProcedure<DatabaseVersionGet,
         DatabaseVersionGet.Input, DatabaseVersionGet.Output, DatabaseVersionGet.Variables>
     {
+        public struct Input { }
+        public enum Variables { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "reportingengine")]
         public static void StoredProcedure()
         {

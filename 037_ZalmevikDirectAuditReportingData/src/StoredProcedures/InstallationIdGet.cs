@@ -10,6 +10,7 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
 {
     public class InstallationIdGet : ReportingStoredProcedure<InstallationIdGet, InstallationIdGet.Input, InstallationIdGet.Output, InstallationIdGet.Variables>
     {
+        public struct Input { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid)]
         public static void StoredProcedure(string clientVersion, out Guid installationId)
         {

@@ -10,6 +10,7 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
 {
     public class InstallationIdSet : ReportingStoredProcedure<InstallationIdSet, InstallationIdSet.Input, InstallationIdSet.Output, InstallationIdSet.Variables>
     {
+        public struct Output { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid)]
         public static void StoredProcedure(string clientVersion, Guid installationId)
         {

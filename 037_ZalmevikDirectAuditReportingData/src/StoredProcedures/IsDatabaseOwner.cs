@@ -12,6 +12,7 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
     public class IsDatabaseOwner : ReportingStoredProcedure<IsDatabaseOwner, IsDatabaseOwner.Input, IsDatabaseOwner.Output,
             IsDatabaseOwner.Variables>
     {
+        public struct Input { }
         /// <summary>
         /// The explicit SQL name keeps the procedure callable as IsDatabaseOwner, since the method
         /// is named StoredProcedure like every other procedure here.

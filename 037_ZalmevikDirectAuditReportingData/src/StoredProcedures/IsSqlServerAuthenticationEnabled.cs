@@ -10,6 +10,7 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
     /// </summary>
     public partial class IsSqlServerAuthenticationEnabled : ReportingStoredProcedure<IsSqlServerAuthenticationEnabled, IsSqlServerAuthenticationEnabled.Input, IsSqlServerAuthenticationEnabled.Output, IsSqlServerAuthenticationEnabled.Variables>
     {
+        public struct Input { }
         /// <summary>
         /// StoredProcedure
         /// </summary>

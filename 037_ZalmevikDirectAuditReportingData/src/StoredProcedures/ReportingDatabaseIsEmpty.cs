@@ -9,6 +9,7 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
 {
     public class ReportingDatabaseIsEmpty : ReportingStoredProcedure<ReportingDatabaseIsEmpty, ReportingDatabaseIsEmpty.Input, ReportingDatabaseIsEmpty.Output, ReportingDatabaseIsEmpty.Variables>
     {
+        public struct Input { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "reportingengine")]
         public static void StoredProcedure(string clientVersion, out bool empty)
         {

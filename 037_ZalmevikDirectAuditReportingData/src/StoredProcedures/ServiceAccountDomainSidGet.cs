@@ -10,6 +10,7 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
 {
     public class ServiceAccountDomainSidGet : ReportingStoredProcedure<ServiceAccountDomainSidGet, ServiceAccountDomainSidGet.Input, ServiceAccountDomainSidGet.Output, ServiceAccountDomainSidGet.Variables>
     {
+        public struct Input { }
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "reportingengine")]
         public static void StoredProcedure(string clientVersion, out Byte[] sid)
         {

@@ -1263,6 +1263,30 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
         ///<param name="assembly">Assembly to produce the script</param>
         ///<param name="assemblyStream">Stream for the same assembly</param>
         ///<returns>The script in string</returns>
+        /// <summary>
+        /// Setup of the Reporting database: no catalogue data, no custom EXECUTE AS account, no
+        /// Amazon RDS and no integrity check flag.
+        /// </summary>
+        public static string GenerateSetupDatabaseScript(Assembly assembly, Stream assemblyStream, string databaseName, InternalDatabaseType databaseType)
+        {
+            return GenerateSetupDatabaseScript(assembly, assemblyStream, databaseName, databaseType, false, null, false, null);
+        }
+
+        public static string GenerateUpgradeDatabaseScript(Assembly assembly, Stream assemblyStream, string databaseName, bool isV1DirectAuditDatabase, InternalDatabaseType databaseType)
+        {
+            return GenerateUpgradeDatabaseScript(assembly, assemblyStream, databaseName, isV1DirectAuditDatabase, databaseType, null, false);
+        }
+
+        public static string GenerateDatabaseStoredProcedureScript(Assembly assembly, Stream assemblyStream, string databaseName, InternalDatabaseType databaseType)
+        {
+            return GenerateDatabaseStoredProcedureScript(assembly, assemblyStream, databaseName, databaseType, null, false, null);
+        }
+
+        public static string GenerateDatabaseTableScript(Assembly assembly, Stream assemblyStream, InternalDatabaseType databaseType)
+        {
+            return GenerateDatabaseTableScript(assembly, assemblyStream, databaseType, false);
+        }
+
         public static string GenerateAssemblySymbolScript(Assembly assembly, Stream assemblyStream)
         {
             // The file attached to the assembly is always named "<assembly name>.pdb", which is

@@ -1,0 +1,4 @@
+-- Reporting database views. {{0}} database.
+USE [{0}]
+GO
+
