@@ -1121,10 +1121,9 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
 
             GenerateSetCustomExecuteAsScript(sql, customExecuteAs);
 
-            // Each type's table and procedures are emitted together, in the order GetTypes returns
-            // the types. A foreign key to a table whose type comes later would refer to a table
-            // that does not exist yet.
-            foreach (Type type in assembly.GetTypes())
+            // Each type's table and procedures are emitted together, a table after the tables its
+            // foreign keys reference.
+            foreach (Type type in GetTypesInCreationOrder(assembly))
             {
                 GenerateTableScript(sql, type);
                 GenerateStoredProcedureScript(sql, type, assemblyName, customExecuteAs, isAwsRds);
@@ -1240,7 +1239,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
         {
             StringBuilder sql = new StringBuilder();
 
-            foreach (Type type in assembly.GetTypes())
+            foreach (Type type in GetTypesInCreationOrder(assembly))
             {
                 GenerateTableScript(sql, type);
             }
@@ -1380,6 +1379,41 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
         private static string EscapeSqlIdentifier(string value)
         {
             return value == null ? null : value.Replace("]", "]]");
+        }
+
+        /// <summary>
+        /// The assembly's types, each table after the tables its columns reference (ForeignTable),
+        /// so that every FOREIGN KEY refers to a table already created.
+        /// </summary>
+        private static List<Type> GetTypesInCreationOrder(Assembly assembly)
+        {
+            List<Type> ordered = new List<Type>();
+            List<Type> visiting = new List<Type>();
+            foreach (Type type in assembly.GetTypes())
+            {
+                AddInCreationOrder(ordered, visiting, type);
+            }
+            return ordered;
+        }
+
+        private static void AddInCreationOrder(List<Type> ordered, List<Type> visiting, Type type)
+        {
+            if (ordered.Contains(type) || visiting.Contains(type))
+            {
+                return;
+            }
+
+            visiting.Add(type);
+            foreach (FieldInfo fi in type.GetFields())
+            {
+                ColumnAttribute ca = Attribute.GetCustomAttribute(fi, typeof(ColumnAttribute), false) as ColumnAttribute;
+                if (ca != null && ca.ForeignTable != null)
+                {
+                    AddInCreationOrder(ordered, visiting, ca.ForeignTable);
+                }
+            }
+            visiting.Remove(type);
+            ordered.Add(type);
         }
 
         /// <summary>
