@@ -23,7 +23,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             return Invoke("ExecuteNonQuery", connectionString, input);
         }
 
-        private static object Invoke(string method, string connectionString, object input)
+        internal static object Invoke(string method, string connectionString, object input)
         {
             Type procedure = typeof(P);
             Type baseType = procedure.BaseType;
@@ -47,6 +47,22 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             {
                 throw e.InnerException;
             }
+        }
+    }
+
+    /// <summary>
+    /// The same shorthand with P's Input type named: StoredProcedure&lt;P, P.Input&gt;.
+    /// </summary>
+    public static class StoredProcedure<P, TInput>
+    {
+        public static dynamic Execute(string connectionString, TInput input)
+        {
+            return StoredProcedure<P>.Invoke("Execute", connectionString, input);
+        }
+
+        public static dynamic ExecuteNonQuery(string connectionString, TInput input)
+        {
+            return StoredProcedure<P>.Invoke("ExecuteNonQuery", connectionString, input);
         }
     }
 }
