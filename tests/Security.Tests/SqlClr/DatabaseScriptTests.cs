@@ -156,6 +156,29 @@ namespace Security.Tests.SqlClr
             Assert.Empty(forward);
         }
 
+        /// <summary>
+        /// Every GRANT EXECUTE must go to a role the script itself creates.
+        /// </summary>
+        [Theory]
+        [MemberData(nameof(SetupScripts))]
+        public void ProceduresAreGrantedOnlyToRolesTheScriptCreates(string database)
+        {
+            string script = database == "audit" ? AuditSetup() : ReportingSetup();
+
+            var roles = new HashSet<string>(Regex.Matches(script, @"CREATE ROLE \[(\w+)\]").Cast<Match>().Select(m => m.Groups[1].Value));
+            var granted = new HashSet<string>();
+            foreach (Match match in Regex.Matches(script, @"GRANT EXECUTE ON \[dbo\]\.\w+ TO ([^\r\n]+)"))
+            {
+                foreach (Match role in Regex.Matches(match.Groups[1].Value, @"\[(\w+)\]"))
+                {
+                    granted.Add(role.Groups[1].Value);
+                }
+            }
+
+            Assert.NotEmpty(granted);
+            Assert.Subset(roles, granted);
+        }
+
         [Fact]
         public void ScriptsNeedTheAssemblyStream()
         {

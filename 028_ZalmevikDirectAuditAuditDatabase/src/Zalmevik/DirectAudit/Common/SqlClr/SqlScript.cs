@@ -815,7 +815,8 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
         /// <summary>
         /// Emits ResetTrustworthy and its grant. With alterIfExists the procedure is altered or
         /// created. Otherwise it is dropped and created in a new batch. The grantees are fixed:
-        /// [user] for Config, and [collector], [managementdb] and [setup_user] for any other type.
+        /// [user] for Management, [reportingengine] for ReportingDatabase, and [collector], [managementdb]
+        /// and [setup_user] for any other type.
         /// </summary>
         private static void GenerateResetTrustworthyStoredProcedureScript(StringBuilder sql, string databaseName, InternalDatabaseType databaseType, bool alterIfExists, bool isAwsRds)
         {
@@ -881,6 +882,8 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             sql.Append(" TO ");
             if(databaseType == InternalDatabaseType.Management){
 				sql.AppendLine("[user]");
+			} else if(databaseType == InternalDatabaseType.ReportingDatabase){
+				sql.AppendLine("[reportingengine]");
 			} else {
             	sql.AppendLine("[collector],[managementdb],[setup_user]");
         	}
