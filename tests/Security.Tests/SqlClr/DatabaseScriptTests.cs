@@ -78,6 +78,7 @@ namespace Security.Tests.SqlClr
 
             Assert.Contains("USE [AuditStore1]", script);
             Assert.Contains("CREATE ASSEMBLY [Zalmevik.DirectAudit.AuditDatabase.19.216.0.0]", script);
+            Assert.Contains("WITH PERMISSION_SET = EXTERNAL_ACCESS", script);
             Assert.Contains("0x" + BitConverter.ToString(bytes).Replace("-", ""), script);
             Assert.Contains("CREATE TABLE Session", script);
             Assert.Contains("CREATE FULLTEXT INDEX ON Command([Command]) KEY INDEX [PK_Command]", script);
