@@ -246,7 +246,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
     /// <summary>
     /// Column definition of a table member. MaxLength -1 stands for MAX.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter)]
     public sealed class ColumnAttribute : Attribute
     {
         public ColumnAttribute(SqlDbType type, bool allowNull = false, bool isIdentity = false, Type references = null, int foreignKey = 0)
