@@ -90,6 +90,10 @@ namespace Security.Tests.SqlClr
             // The procedure runs as LocalSystem and is granted to the roles its ExecuteBy names.
             Assert.Matches(@"CREATE PROCEDURE \[dbo\]\.DatabaseAccountAdd\s+@clientVersion NVarChar \(255\) = NULL,\s+@username NVarChar \(MAX\),\s+@isWindowsAuthentication Bit,\s+@count Int OUTPUT\s+WITH EXECUTE AS ''NT AUTHORITY\\SYSTEM''", script);
             Assert.Matches(@"GRANT EXECUTE ON \[dbo\]\.DatabaseAccountAdd TO \[managementdb\]\s", script);
+
+            // DatabaseVersionGet is not registered as CLR (DoNotRegister); the T-SQL template gives it.
+            Assert.DoesNotContain("[Zalmevik.DirectAudit.AuditDatabase.StoredProcedures.DatabaseVersionGet]", script);
+            Assert.Matches(@"CREATE PROCEDURE \[dbo\]\.\[DatabaseVersionGet\]\s+AS\s+SELECT N'19\.216\.0\.0' AS \[Version\]", script);
         }
 
         [Fact]

@@ -1,6 +1,14 @@
--- The CLR procedures run as {0}; schema version {1}.
-DECLARE @IsAwsRds BIT = {2}
-IF @IsAwsRds = 0 AND NOT EXISTS(SELECT 1 FROM sys.database_principals WHERE name = N'{0}')
-    EXEC(N'CREATE USER [{0}] FROM LOGIN [{0}]')
+-- T-SQL procedures of the audit database. {{0}} the account the CLR procedures run as, {{1}} the
+-- schema version of this assembly, {{2}} 1 on Amazon RDS SQL Server.
+-- DatabaseVersionGet returns the schema version as a one-row result set (its CLR class is not
+-- registered: DoNotRegister).
+IF OBJECT_ID(N'[dbo].[DatabaseVersionGet]') IS NOT NULL
+    DROP PROCEDURE [dbo].[DatabaseVersionGet]
+GO
+CREATE PROCEDURE [dbo].[DatabaseVersionGet]
+AS
+SELECT N'{1}' AS [Version]
+GO
+GRANT EXECUTE ON [dbo].[DatabaseVersionGet] TO [collector],[managementdb],[setup_user]
 GO
 
