@@ -80,7 +80,13 @@ namespace Quartz
 
         public void AddJobListener(IJobListener listener) => m_served.ListenerManager.AddJobListener(new JobListenerAdapter(listener));
 
-        public IJobListener GetJobListener(string name) => (m_served.ListenerManager.GetJobListener(name) as JobListenerAdapter)?.Listener;
+        /// <summary>
+        /// Null when no listener has that name (Quartz 3 throws instead).
+        /// </summary>
+        public IJobListener GetJobListener(string name)
+        {
+            return m_served.ListenerManager.GetJobListeners().OfType<JobListenerAdapter>().FirstOrDefault(l => l.Name == name)?.Listener;
+        }
     }
 }
 

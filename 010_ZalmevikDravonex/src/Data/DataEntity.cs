@@ -23,8 +23,6 @@ namespace Zalmevik.Dravonex.Data
     [JsonConverter(typeof(DataEntityJsonConverter))]
     public class DataEntity : ICloneable, ISerializable
     {
-        private const string SerializationKey = "Properties";
-
         protected ConcurrentDictionary<string, object> m_properties;
 
         public DataEntity()
@@ -379,16 +377,26 @@ namespace Zalmevik.Dravonex.Data
 
         #region Serialization
 
+        /// <summary>
+        /// One serialization entry per property (JSON values read back as for the JSON converter).
+        /// </summary>
         protected DataEntity(SerializationInfo info, StreamingContext context)
         {
-            var props = (Dictionary<string, object>)info.GetValue(SerializationKey, typeof(Dictionary<string, object>));
-            m_properties = new ConcurrentDictionary<string, object>(props ?? new Dictionary<string, object>());
+            m_properties = new ConcurrentDictionary<string, object>();
+            foreach (SerializationEntry entry in info)
+            {
+                JToken token = entry.Value as JToken;
+                m_properties[entry.Name] = token != null ? DataEntityJsonConverter.ToClr(token, JsonSerializer.CreateDefault()) : entry.Value;
+            }
         }
 
         [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.SerializationFormatter)]
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            info.AddValue(SerializationKey, new Dictionary<string, object>(m_properties));
+            foreach (var kv in m_properties)
+            {
+                info.AddValue(kv.Key, kv.Value);
+            }
         }
 
         #endregion
@@ -409,6 +417,13 @@ namespace Zalmevik.Dravonex.Data
         {
             var entity = (DataEntity)value;
             writer.WriteStartObject();
+            if ((serializer.TypeNameHandling & (TypeNameHandling.Objects | TypeNameHandling.Auto)) != 0)
+            {
+                // Callers that keep type names (RPC results typed object) get the entity back as one.
+                Type type = value.GetType();
+                writer.WritePropertyName("$type");
+                writer.WriteValue(type.FullName + ", " + type.Assembly.GetName().Name);
+            }
             foreach (var kv in entity.Properties)
             {
                 writer.WritePropertyName(kv.Key);
@@ -421,7 +436,23 @@ namespace Zalmevik.Dravonex.Data
         {
             if (reader.TokenType == JsonToken.Null)
                 return null;
-            JObject obj = JObject.Load(reader);
+            JObject obj;
+            if (reader.TokenType == JsonToken.PropertyName)
+            {
+                // The serializer has already read this object's "$type" and hands over the rest.
+                obj = new JObject();
+                while (reader.TokenType == JsonToken.PropertyName)
+                {
+                    string name = (string)reader.Value;
+                    reader.Read();
+                    obj[name] = JToken.ReadFrom(reader);
+                    reader.Read();
+                }
+            }
+            else
+            {
+                obj = JObject.Load(reader);
+            }
             DataEntity entity = objectType == typeof(DataEntity) || objectType.IsAbstract ? new DataEntity() : (DataEntity)Activator.CreateInstance(objectType);
             foreach (var prop in obj.Properties())
             {
@@ -432,7 +463,7 @@ namespace Zalmevik.Dravonex.Data
             return entity;
         }
 
-        private static object ToClr(JToken token, JsonSerializer serializer)
+        internal static object ToClr(JToken token, JsonSerializer serializer)
         {
             switch (token.Type)
             {
