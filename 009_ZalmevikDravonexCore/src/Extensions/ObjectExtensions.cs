@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Text;
 
 namespace Zalmevik.Dravonex.Core.Extensions
 {
@@ -12,6 +13,14 @@ namespace Zalmevik.Dravonex.Core.Extensions
         public static bool EqualsIgnoreCase(this string value, string other)
         {
             return string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    public static class StringBuilderExtensions
+    {
+        public static StringBuilder AppendLine(this StringBuilder builder, string format, params object[] args)
+        {
+            return builder.AppendFormat(format, args).AppendLine();
         }
     }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Zalmevik.Dravonex.Core.Extensions;
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 using System.Runtime.InteropServices;
 
 namespace Zalmevik.Dravonex.Core.WindowsApi
@@ -160,7 +160,7 @@ namespace Zalmevik.Dravonex.Core.WindowsApi
                     {
                         return;
                     }
-                    else if (sr == Win32ErrorCodes.ERROR_ALREADY_EXISTS)
+                    else if (sr == ErrorCodes.ERROR_ALREADY_EXISTS)
                     {
                         s_logger.DebugFormat("Url acl already exists, will delete and recreate");
                         sr = SafeNativeMethods.HttpDeleteServiceConfiguration(IntPtr.Zero, SafeNativeMethods.HTTP_SERVICE_CONFIG_ID.HttpServiceConfigUrlAclInfo,
@@ -211,8 +211,8 @@ namespace Zalmevik.Dravonex.Core.WindowsApi
                    parms.Item1, parms.Item2, IntPtr.Zero);
                 // Deleting a reservation that is not there is treated as success, as it is for
                 // HTTPS bindings.
-                if (r != Win32ErrorCodes.ERROR_SUCCESS && //Successfully deleted
-                    r != Win32ErrorCodes.ERROR_FILE_NOT_FOUND && //The binding was not present
+                if (r != ErrorCodes.ERROR_SUCCESS && //Successfully deleted
+                    r != ErrorCodes.ERROR_FILE_NOT_FOUND && //The binding was not present
                     r != 259) //ERROR_NO_MORE_ITEMS
                     {
                         HttpApiHelpers.ThrowWin32ExceptionIfError(r);

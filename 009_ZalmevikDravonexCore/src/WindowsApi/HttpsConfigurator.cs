@@ -1,4 +1,4 @@
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -361,8 +361,8 @@ namespace Zalmevik.Dravonex.Core.WindowsApi
                     uint r = SafeNativeMethods.HttpDeleteServiceConfiguration(IntPtr.Zero, setDetails.Item1, setDetails.Item2, setDetails.Item3, IntPtr.Zero);
                     // Not-found and no-more-items count as success, so deleting a binding that
                     // does not exist does not throw.
-                    if (r != Win32ErrorCodes.ERROR_SUCCESS && //Successfully deleted
-                        r != Win32ErrorCodes.ERROR_FILE_NOT_FOUND && //The binding was not present
+                    if (r != ErrorCodes.ERROR_SUCCESS && //Successfully deleted
+                        r != ErrorCodes.ERROR_FILE_NOT_FOUND && //The binding was not present
                         r != 259) //ERROR_NO_MORE_ITEMS
                     {
                         HttpApiHelpers.ThrowWin32ExceptionIfError(r);
