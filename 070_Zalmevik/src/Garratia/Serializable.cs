@@ -224,7 +224,7 @@ namespace Zalmevik.Garratia
     /// <summary>
     /// A SecurityIdentifier that travels through SimpleBinaryWriter as its SDDL string.
     /// </summary>
-    public class SerializableSid : Serializable, IEquatable<SerializableSid>
+    public class SerializableSid : Serializable, IEquatable<SerializableSid>, ICloneable
     {
         private SecurityIdentifier m_sid;
 
@@ -242,19 +242,19 @@ namespace Zalmevik.Garratia
             m_sid = sid;
         }
 
-        public SecurityIdentifier Sid
+        public SecurityIdentifier Value
         {
             get { return m_sid; }
         }
 
-        public string Value
+        public object Clone()
         {
-            get { return m_sid == null ? null : m_sid.Value; }
+            return new SerializableSid(m_sid);
         }
 
         public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
         {
-            simpleBinaryWriter.Write(Value);
+            simpleBinaryWriter.Write(m_sid == null ? null : m_sid.Value);
         }
 
         public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
@@ -290,7 +290,7 @@ namespace Zalmevik.Garratia
 
         public override string ToString()
         {
-            return Value;
+            return m_sid == null ? null : m_sid.Value;
         }
     }
 }

@@ -105,6 +105,28 @@ namespace Zalmevik.Garratia
             return list == null ? "<null>" : "(" + string.Join(", ", System.Linq.Enumerable.Select(list, x => x == null ? "<null>" : x.ToString())) + ")";
         }
 
+        /// <summary>
+        /// As ListToString, with at most maxItems items and "..." after them.
+        /// </summary>
+        public static string ListToString<T>(this IEnumerable<T> list, int maxItems)
+        {
+            if (list == null)
+            {
+                return "<null>";
+            }
+            List<T> items = new List<T>(list);
+            string text = ListToString(items.GetRange(0, Math.Min(maxItems, items.Count)));
+            return items.Count > maxItems ? text.Insert(text.Length - 1, ", ...") : text;
+        }
+
+        /// <summary>
+        /// A new list holding a clone of each item.
+        /// </summary>
+        public static List<T> Clone<T>(this List<T> list) where T : ICloneable
+        {
+            return list.ConvertAll(item => item == null ? item : (T)item.Clone());
+        }
+
         public static void Write(this SimpleBinaryWriter writer, Luid luid)
         {
             writer.Write(luid.LowPart);
