@@ -27,6 +27,8 @@ namespace Zalmevik.Garratia
     public enum DBQ_FIFO_MODE
     {
         live,
-        orphan
+        orphan,
+        First = live,
+        ReadOnly = orphan
     }
 }

@@ -36,7 +36,11 @@ namespace Zalmevik.Garratia
             /// <summary>No encryption. Just sign all transactions for anti-tampering. </summary>
             Signed = 0x02,
             /// <summary>Use symmetric encryption rather than per packet sealing</summary>
-            Symmetric = 0x04
+            Symmetric = 0x04,
+            /// <summary>Sealed with the stream's symmetric algorithm (asked for as RC4)</summary>
+            AnyRC4 = Sealed | Symmetric,
+            /// <summary>Sealed with the stream's symmetric algorithm (asked for as AES)</summary>
+            AnyAES = Sealed | Symmetric
         }
 
         /// <summary>
