@@ -30,7 +30,7 @@ namespace Zalmevik.Garratia.Vegas.Common
             m_path = spoolFileSet.Values[0];
             m_sessionGuid = new Guid(Path.GetFileNameWithoutExtension(m_path));
             m_mode = mode;
-            m_file = new FileStream(m_path, mode == DBQ_FIFO_MODE.First ? FileMode.OpenOrCreate : FileMode.Open, FileAccess.ReadWrite, FileShare.Read);
+            m_file = new FileStream(m_path, mode == DBQ_FIFO_MODE.First ? FileMode.OpenOrCreate : FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
         }
 
         /// <summary>
