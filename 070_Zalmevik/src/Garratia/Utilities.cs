@@ -203,12 +203,4 @@ namespace Zalmevik.Garratia
             return SafeFormat.Format("0x{0:X8}:{1:X8}", HighPart, LowPart);
         }
     }
-
-    /// <summary>
-    /// Lets a long operation be cancelled from outside.
-    /// </summary>
-    public interface ICancellationToken
-    {
-        void ThrowIfCancellationRequested();
-    }
 }

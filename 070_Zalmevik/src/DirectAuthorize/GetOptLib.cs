@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Zalmevik.Garratia
+namespace Zalmevik.DirectAuthorize.Common
 {
     /// <summary>
     /// Whether a command-line option takes a value. The several spellings are the ones the
