@@ -139,6 +139,17 @@ namespace Security.Tests.Garratia
             }
         }
 
+        [Fact]
+        public void SecureStream_RefusesDataBlocksBeforeAuthentication()
+        {
+            using (var stream = new SecureStream(new MemoryStream()))
+            {
+                Assert.False(stream.IsAuthenticated);
+                Assert.Throws<InvalidOperationException>(() => stream.WriteDataBlock(new byte[] { 1 }));
+                Assert.Throws<InvalidOperationException>(() => stream.ReadDataBlock());
+            }
+        }
+
         [Theory]
         [InlineData("example.test", true)]
         [InlineData("other.test", false)]
