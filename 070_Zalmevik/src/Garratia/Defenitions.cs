@@ -21,7 +21,15 @@ namespace Zalmevik.Garratia
         Information = 0x0F,
         Verbose = 0x1F,
         Trace = 0x3F,
-        All = Trace
+        All = Trace,
+        // Older names of the same levels, still used by callers.
+        DefaultError = Error,
+        Warn = Warning,
+        Event = Information,
+        Info = Information,
+        Debug = Verbose,
+        Raw = Trace,
+        ALL = All
     }
 
     public enum DBQ_FIFO_MODE

@@ -17,6 +17,7 @@ namespace Zalmevik.Garratia
         private static readonly TraceListenerCollection s_listeners = CreateListenerCollection();
         private static LoggingLevel s_loggingLevel = LoggingLevel.Error;
         private static readonly object s_lock = new object();
+        private static readonly int s_processId = Process.GetCurrentProcess().Id;
 
         /// <summary>
         /// Handlers called with every enabled trace, before it is formatted.
@@ -163,7 +164,7 @@ namespace Zalmevik.Garratia
 
             string message = (args == null || args.Length == 0) ? format : SafeFormat.Format(format, args);
             string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}:{2}] {3,-11} {4}{5}{6}",
-                DateTime.Now, Process.GetCurrentProcess().Id, Thread.CurrentThread.ManagedThreadId, type,
+                DateTime.Now, s_processId, Thread.CurrentThread.ManagedThreadId, type,
                 method == null ? string.Empty : method.DeclaringType == null ? method.Name + ": " : method.DeclaringType.Name + "." + method.Name + ": ",
                 operationId == null ? string.Empty : "(" + operationId + ") ",
                 message);
