@@ -265,16 +265,50 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
         }
 
         /// <summary>
+        /// DNS name of the forest (its root domain).
+        /// </summary>
+        public string Name
+        {
+            get { return RootDomain.DnsName; }
+        }
+
+        private System.DirectoryServices.ActiveDirectory.DirectoryContext ForestContext
+        {
+            get
+            {
+                return UserName == null
+                    ? new System.DirectoryServices.ActiveDirectory.DirectoryContext(System.DirectoryServices.ActiveDirectory.DirectoryContextType.Forest, Name)
+                    : new System.DirectoryServices.ActiveDirectory.DirectoryContext(System.DirectoryServices.ActiveDirectory.DirectoryContextType.Forest, Name, UserName, Password);
+            }
+        }
+
+        /// <summary>
+        /// The trusts of this forest with other forests.
+        /// </summary>
+        public ICollection<ADForestTrustRelation> TrustRelations
+        {
+            get
+            {
+                List<ADForestTrustRelation> trusts = new List<ADForestTrustRelation>();
+                using (System.DirectoryServices.ActiveDirectory.Forest forest = System.DirectoryServices.ActiveDirectory.Forest.GetForest(ForestContext))
+                {
+                    foreach (System.DirectoryServices.ActiveDirectory.ForestTrustRelationshipInformation trust in forest.GetAllTrustRelationships())
+                    {
+                        trusts.Add(new ADForestTrustRelation(trust, this));
+                    }
+                }
+                return trusts;
+            }
+        }
+
+        /// <summary>
         /// A global catalog server of the forest, chosen by the locator.
         /// </summary>
         public string DefaultGlobalCatalog
         {
             get
             {
-                System.DirectoryServices.ActiveDirectory.DirectoryContext context = UserName == null
-                    ? new System.DirectoryServices.ActiveDirectory.DirectoryContext(System.DirectoryServices.ActiveDirectory.DirectoryContextType.Forest, RootDomain.DnsName)
-                    : new System.DirectoryServices.ActiveDirectory.DirectoryContext(System.DirectoryServices.ActiveDirectory.DirectoryContextType.Forest, RootDomain.DnsName, UserName, Password);
-                using (System.DirectoryServices.ActiveDirectory.GlobalCatalog gc = System.DirectoryServices.ActiveDirectory.GlobalCatalog.FindOne(context))
+                using (System.DirectoryServices.ActiveDirectory.GlobalCatalog gc = System.DirectoryServices.ActiveDirectory.GlobalCatalog.FindOne(ForestContext))
                 {
                     return gc.Name;
                 }
