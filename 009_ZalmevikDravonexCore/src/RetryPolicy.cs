@@ -5,33 +5,55 @@ using Zalmevik.Dravonex.Core.Interfaces;
 namespace Zalmevik.Dravonex.Core
 {
     /// <summary>
-    /// Runs an action again while it throws an exception the strategy calls transient, up to
-    /// retryCount more times, waiting retryInterval between tries (the first retry at once when
-    /// FastFirstRetry). A non-transient exception, or the last one, goes to the caller.
+    /// Runs an action again when it fails with an error the detection strategy calls transient,
+    /// up to RetryCount more times, waiting a fixed interval or an exponential back-off between tries.
     /// </summary>
-    public class RetryPolicy<T> where T : ITransientErrorDetectionStrategy, new()
+    public class RetryPolicy
     {
-        private readonly T m_strategy = new T();
-        private readonly int m_retryCount;
-        private readonly TimeSpan m_retryInterval;
+        public static readonly TimeSpan DefaultRetryInterval = TimeSpan.FromSeconds(1);
 
-        public RetryPolicy(int retryCount) : this(retryCount, TimeSpan.FromSeconds(1))
+        private readonly ITransientErrorDetectionStrategy m_strategy;
+        private readonly Func<int, TimeSpan> m_delay;
+
+        /// <summary>
+        /// (retry number starting at 1, the exception that caused it, the wait before it).
+        /// </summary>
+        public event Action<int, Exception, TimeSpan> RetryOccurred;
+
+        public RetryPolicy(ITransientErrorDetectionStrategy strategy, int retryCount)
+            : this(strategy, retryCount, DefaultRetryInterval)
         {
         }
 
-        public RetryPolicy(int retryCount, TimeSpan retryInterval)
+        public RetryPolicy(ITransientErrorDetectionStrategy strategy, int retryCount, TimeSpan retryInterval)
+            : this(strategy, retryCount, n => retryInterval)
         {
-            m_retryCount = retryCount;
-            m_retryInterval = retryInterval;
+        }
+
+        /// <summary>
+        /// Exponential back-off: minBackoff + (2^(n-1) - 1) * deltaBackoff, at most maxBackoff.
+        /// </summary>
+        public RetryPolicy(ITransientErrorDetectionStrategy strategy, int retryCount, TimeSpan minBackoff, TimeSpan maxBackoff, TimeSpan deltaBackoff)
+            : this(strategy, retryCount, n => TimeSpan.FromMilliseconds(Math.Min(maxBackoff.TotalMilliseconds, minBackoff.TotalMilliseconds + (Math.Pow(2, n - 1) - 1) * deltaBackoff.TotalMilliseconds)))
+        {
+        }
+
+        private RetryPolicy(ITransientErrorDetectionStrategy strategy, int retryCount, Func<int, TimeSpan> delay)
+        {
+            if (retryCount < 0)
+                throw new ArgumentOutOfRangeException(nameof(retryCount));
+            m_strategy = strategy ?? throw new ArgumentNullException(nameof(strategy));
+            RetryCount = retryCount;
+            m_delay = delay;
             FastFirstRetry = true;
         }
 
-        public bool FastFirstRetry { get; set; }
+        public int RetryCount { get; private set; }
 
         /// <summary>
-        /// Raised before each retry with the retry number (from 1), the exception and the delay.
+        /// When true (the default) the first retry runs at once, without waiting.
         /// </summary>
-        public event Action<int, Exception, TimeSpan> RetryOccurred;
+        public bool FastFirstRetry { get; set; }
 
         public void ExecuteAction(Action action)
         {
@@ -40,22 +62,42 @@ namespace Zalmevik.Dravonex.Core
 
         public TResult ExecuteAction<TResult>(Func<TResult> func)
         {
-            for (int retry = 0; ; retry++)
+            int retry = 0;
+            while (true)
             {
                 try
                 {
                     return func();
                 }
-                catch (Exception ex) when (retry < m_retryCount && m_strategy.IsTransient(ex))
+                catch (Exception ex)
                 {
-                    var delay = retry == 0 && FastFirstRetry ? TimeSpan.Zero : m_retryInterval;
-                    var handler = RetryOccurred;
-                    if (handler != null)
-                        handler(retry + 1, ex, delay);
+                    if (retry >= RetryCount || !m_strategy.IsTransient(ex))
+                        throw;
+                    retry++;
+                    TimeSpan delay = (retry == 1 && FastFirstRetry) ? TimeSpan.Zero : m_delay(retry);
+                    RetryOccurred?.Invoke(retry, ex, delay);
                     if (delay > TimeSpan.Zero)
                         Thread.Sleep(delay);
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// A retry policy whose transient errors are those a new T calls transient.
+    /// </summary>
+    public class RetryPolicy<T> : RetryPolicy where T : ITransientErrorDetectionStrategy, new()
+    {
+        public RetryPolicy(int retryCount) : base(new T(), retryCount)
+        {
+        }
+
+        public RetryPolicy(int retryCount, TimeSpan retryInterval) : base(new T(), retryCount, retryInterval)
+        {
+        }
+
+        public RetryPolicy(int retryCount, TimeSpan minBackoff, TimeSpan maxBackoff, TimeSpan deltaBackoff) : base(new T(), retryCount, minBackoff, maxBackoff, deltaBackoff)
+        {
         }
     }
 }

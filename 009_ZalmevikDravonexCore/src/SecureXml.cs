@@ -1,19 +1,14 @@
+using System;
 using System.IO;
 using System.Xml;
 
 namespace Zalmevik.Dravonex.Core
 {
     /// <summary>
-    /// XML read without DTD processing or external resolution, so untrusted documents cannot
-    /// pull in entities or files.
+    /// XML documents and readers that resolve no external entities and process no DTDs.
     /// </summary>
     public static class SecureXml
     {
-        private static XmlReaderSettings ReaderSettings()
-        {
-            return new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-        }
-
         public static XmlDocument CreateBlankXmlDocument()
         {
             return new XmlDocument { XmlResolver = null };
@@ -21,13 +16,14 @@ namespace Zalmevik.Dravonex.Core
 
         public static XmlReader GetXmlReader(string xml)
         {
-            return XmlReader.Create(new StringReader(xml), ReaderSettings());
+            var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
+            return XmlReader.Create(new StringReader(xml), settings);
         }
 
         public static XmlDocument ReadXmlDocument(string xml)
         {
-            var document = CreateBlankXmlDocument();
-            using (var reader = GetXmlReader(xml))
+            XmlDocument document = CreateBlankXmlDocument();
+            using (XmlReader reader = GetXmlReader(xml))
             {
                 document.Load(reader);
             }

@@ -1,11 +1,11 @@
+using System;
 using System.IO;
 using System.IO.Compression;
 
 namespace Zalmevik.Dravonex.Core
 {
     /// <summary>
-    /// GZip for message payloads. UnZipIf inflates only data that starts with the gzip magic
-    /// number and hands anything else back as it is, so senders may compress or not.
+    /// GZip compression of message buffers; a receiver unzips only what is zipped.
     /// </summary>
     public static class Zipper
     {
@@ -21,16 +21,28 @@ namespace Zalmevik.Dravonex.Core
             }
         }
 
-        public static byte[] UnZipIf(byte[] data)
+        public static byte[] UnZip(byte[] data)
         {
-            if (data == null || data.Length < 2 || data[0] != 0x1f || data[1] != 0x8b)
-                return data;
-            using (var input = new GZipStream(new MemoryStream(data), CompressionMode.Decompress))
+            using (var input = new MemoryStream(data, false))
+            using (var gzip = new GZipStream(input, CompressionMode.Decompress))
             using (var output = new MemoryStream())
             {
-                input.CopyTo(output);
+                gzip.CopyTo(output);
                 return output.ToArray();
             }
+        }
+
+        /// <summary>
+        /// The unzipped bytes when the data starts with the GZip header, else the data as it is.
+        /// </summary>
+        public static byte[] UnZipIf(byte[] data)
+        {
+            return IsZipped(data) ? UnZip(data) : data;
+        }
+
+        public static bool IsZipped(byte[] data)
+        {
+            return data != null && data.Length >= 3 && data[0] == 0x1f && data[1] == 0x8b && data[2] == 0x08;
         }
     }
 }

@@ -6,20 +6,20 @@ using System.Linq;
 namespace Zalmevik.Dravonex.Data
 {
     /// <summary>
-    /// Compares two DataEntity bags by content: the same property names (less the ignored
-    /// ones) holding equal values. Nested entities and lists are compared by content too.
+    /// Compares two entities by content: the same property names (apart from the ignored ones)
+    /// with equal values, nested entities and lists compared the same way.
     /// </summary>
     public class DataEntityEquater : IEqualityComparer<DataEntity>
     {
         private readonly HashSet<string> m_ignored;
 
-        public DataEntityEquater() : this(new string[] { })
+        public DataEntityEquater() : this(new string[0])
         {
         }
 
         public DataEntityEquater(IEnumerable<string> ignoredProperties)
         {
-            m_ignored = new HashSet<string>(ignoredProperties ?? new string[] { });
+            m_ignored = new HashSet<string>(ignoredProperties ?? new string[0]);
         }
 
         public bool Equals(DataEntity x, DataEntity y)
@@ -37,24 +37,20 @@ namespace Zalmevik.Dravonex.Data
 
         private bool ValuesEqual(object a, object b)
         {
-            if (ReferenceEquals(a, b))
-                return true;
-            if (a == null || b == null)
-                return false;
-            if (a is DataEntity && b is DataEntity)
-                return Equals((DataEntity)a, (DataEntity)b);
-            if (!(a is string) && a is IEnumerable && !(b is string) && b is IEnumerable)
+            if (a is DataEntity || b is DataEntity)
+                return Equals(a as DataEntity, b as DataEntity);
+            if (a is IEnumerable && b is IEnumerable && !(a is string) && !(b is string))
             {
-                var la = ((IEnumerable)a).Cast<object>().ToList();
-                var lb = ((IEnumerable)b).Cast<object>().ToList();
-                return la.Count == lb.Count && la.Zip(lb, ValuesEqual).All(e => e);
+                var aItems = ((IEnumerable)a).Cast<object>().ToList();
+                var bItems = ((IEnumerable)b).Cast<object>().ToList();
+                return aItems.Count == bItems.Count && aItems.Zip(bItems, ValuesEqual).All(e => e);
             }
-            return a.Equals(b);
+            return object.Equals(a, b);
         }
 
         public int GetHashCode(DataEntity obj)
         {
-            return obj == null ? 0 : obj.PropertyNames.Count(n => !m_ignored.Contains(n));
+            return obj == null ? 0 : obj.PropertyNames.Where(n => !m_ignored.Contains(n)).Count();
         }
     }
 }

@@ -815,7 +815,8 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
         /// <summary>
         /// Emits ResetTrustworthy and its grant. With alterIfExists the procedure is altered or
         /// created. Otherwise it is dropped and created in a new batch. The grantees are fixed:
-        /// [user] for Config, and [collector], [managementdb] and [setup_user] for any other type.
+        /// [user] for Management, [reportingengine] for ReportingDatabase, and [collector], [managementdb]
+        /// and [setup_user] for any other type.
         /// </summary>
         private static void GenerateResetTrustworthyStoredProcedureScript(StringBuilder sql, string databaseName, InternalDatabaseType databaseType, bool alterIfExists, bool isAwsRds)
         {
@@ -879,8 +880,10 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             sql.Append("GRANT EXECUTE ON [dbo].");
             sql.Append(typeName);
             sql.Append(" TO ");
-            if(databaseType == InternalDatabaseType.Config){
+            if(databaseType == InternalDatabaseType.Management){
 				sql.AppendLine("[user]");
+			} else if(databaseType == InternalDatabaseType.ReportingDatabase){
+				sql.AppendLine("[reportingengine]");
 			} else {
             	sql.AppendLine("[collector],[managementdb],[setup_user]");
         	}
@@ -1121,10 +1124,9 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
 
             GenerateSetCustomExecuteAsScript(sql, customExecuteAs);
 
-            // Each type's table and procedures are emitted together, in the order GetTypes returns
-            // the types. A foreign key to a table whose type comes later would refer to a table
-            // that does not exist yet.
-            foreach (Type type in assembly.GetTypes())
+            // Each type's table and procedures are emitted together, a table after the tables its
+            // foreign keys reference.
+            foreach (Type type in GetTypesInCreationOrder(assembly))
             {
                 GenerateTableScript(sql, type);
                 GenerateStoredProcedureScript(sql, type, assemblyName, customExecuteAs, isAwsRds);
@@ -1240,7 +1242,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
         {
             StringBuilder sql = new StringBuilder();
 
-            foreach (Type type in assembly.GetTypes())
+            foreach (Type type in GetTypesInCreationOrder(assembly))
             {
                 GenerateTableScript(sql, type);
             }
@@ -1263,6 +1265,30 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
         ///<param name="assembly">Assembly to produce the script</param>
         ///<param name="assemblyStream">Stream for the same assembly</param>
         ///<returns>The script in string</returns>
+        /// <summary>
+        /// Setup of the Reporting database: no catalogue data, no custom EXECUTE AS account, no
+        /// Amazon RDS and no integrity check flag.
+        /// </summary>
+        public static string GenerateSetupDatabaseScript(Assembly assembly, Stream assemblyStream, string databaseName, InternalDatabaseType databaseType)
+        {
+            return GenerateSetupDatabaseScript(assembly, assemblyStream, databaseName, databaseType, false, null, false, null);
+        }
+
+        public static string GenerateUpgradeDatabaseScript(Assembly assembly, Stream assemblyStream, string databaseName, bool isV1DirectAuditDatabase, InternalDatabaseType databaseType)
+        {
+            return GenerateUpgradeDatabaseScript(assembly, assemblyStream, databaseName, isV1DirectAuditDatabase, databaseType, null, false);
+        }
+
+        public static string GenerateDatabaseStoredProcedureScript(Assembly assembly, Stream assemblyStream, string databaseName, InternalDatabaseType databaseType)
+        {
+            return GenerateDatabaseStoredProcedureScript(assembly, assemblyStream, databaseName, databaseType, null, false, null);
+        }
+
+        public static string GenerateDatabaseTableScript(Assembly assembly, Stream assemblyStream, InternalDatabaseType databaseType)
+        {
+            return GenerateDatabaseTableScript(assembly, assemblyStream, databaseType, false);
+        }
+
         public static string GenerateAssemblySymbolScript(Assembly assembly, Stream assemblyStream)
         {
             // The file attached to the assembly is always named "<assembly name>.pdb", which is
@@ -1356,6 +1382,41 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
         private static string EscapeSqlIdentifier(string value)
         {
             return value == null ? null : value.Replace("]", "]]");
+        }
+
+        /// <summary>
+        /// The assembly's types, each table after the tables its columns reference (ForeignTable),
+        /// so that every FOREIGN KEY refers to a table already created.
+        /// </summary>
+        private static List<Type> GetTypesInCreationOrder(Assembly assembly)
+        {
+            List<Type> ordered = new List<Type>();
+            List<Type> visiting = new List<Type>();
+            foreach (Type type in assembly.GetTypes())
+            {
+                AddInCreationOrder(ordered, visiting, type);
+            }
+            return ordered;
+        }
+
+        private static void AddInCreationOrder(List<Type> ordered, List<Type> visiting, Type type)
+        {
+            if (ordered.Contains(type) || visiting.Contains(type))
+            {
+                return;
+            }
+
+            visiting.Add(type);
+            foreach (FieldInfo fi in type.GetFields())
+            {
+                ColumnAttribute ca = Attribute.GetCustomAttribute(fi, typeof(ColumnAttribute), false) as ColumnAttribute;
+                if (ca != null && ca.ForeignTable != null)
+                {
+                    AddInCreationOrder(ordered, visiting, ca.ForeignTable);
+                }
+            }
+            visiting.Remove(type);
+            ordered.Add(type);
         }
 
         /// <summary>
@@ -1656,7 +1717,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
         }
         public static string GenerateAuditTrailScripts(InternalDatabaseType databaseType)
         {
-            var copy = databaseType == InternalDatabaseType.Config ? "Copy" : string.Empty;
+            var copy = databaseType == InternalDatabaseType.Management ? "Copy" : string.Empty;
             var scriptForInsert = new StringBuilder();
 
             // Load xml configuration
