@@ -11,7 +11,7 @@ using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Zalmevik.Dravonex.Core;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.ReverseProxy.Interfaces;
 using Zalmevik.Dravonex.Core.Interfaces;
