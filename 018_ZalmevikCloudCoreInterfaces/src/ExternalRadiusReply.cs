@@ -18,7 +18,8 @@ namespace Zalmevik.Cloud.Core.Interfaces
             /// </summary>
             ReplyResult = 0, // Will be set from ExternalRadiusResult below.
             ReplyMessage = 1, // Optionally set by the customer's server.
-            ReplyId = 2 // The ID the Tenant set in the request.
+            ReplyId = 2, // The ID the Tenant set in the request.
+            ResponseToken = 3 // The server's State of a challenge, to send back with the answer.
         }
     }
 }

@@ -61,17 +61,17 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
 
             s_logger.DebugFormat("SetServerConfig called with config: {0}", SanitizedConfigDump(config));
 
-            ClientServiceEnabled = config.Get(RadiusConfig.Fields.ClientServiceEnabled, false);
+            ClientServiceEnabled = config.Get(RadiusConfig.Fields.HostExternalRadiusEnabled, false);
             if (config.Has(RadiusConfig.Fields.Servers))
             {
                 s_servers.Clear();
                 foreach (DataEntity server in config.Get<List<DataEntity>>(RadiusConfig.Fields.Servers))
                 {
                     s_logger.DebugFormat("Setting RADIUS server config for \"{0}\", using host at {1}",
-                        server.Get<string>(RadiusConfig.ServerFields.Name),
-                        server.Get<string>(RadiusConfig.ServerFields.Host));
+                        server.Get<string>(RadiusConfig.ServerFields.HostDisplayName),
+                        server.Get<string>(RadiusConfig.ServerFields.HostAddress));
 
-                    s_servers.Add(server.Get<string>(RadiusConfig.ServerFields.Name), server);
+                    s_servers.Add(server.Get<string>(RadiusConfig.ServerFields.HostDisplayName), server);
                 }
             }
             else
@@ -87,7 +87,7 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
         public DataEntity AuthenticateUserByPasscode(string radiusName, string userId, string passcode)
         {
             var result = AuthenticateUserByPasscodeAsync(radiusName, userId, passcode).Result;
-            result.Remove(ExternalRadiusReply.Fields.ResponseToken); // sessionInfo not needed for V1 authentication.
+            result.Remove(ExternalRadiusReply.Fields.ResponseToken.ToString()); // sessionInfo not needed for V1 authentication.
             return result;
         }
 
@@ -99,18 +99,18 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
             if (!ClientServiceEnabled)
             {
                 s_logger.Debug("Authentication called while service is disabled, returning authentication failure.");
-                externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Failed);
-                externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Failed");
+                externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.AuthenticationFailed);
+                externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Failed");
                 return externalRadiusReply;
             }
 
             if (s_servers.ContainsKey(radiusName))
             {
                 var server = s_servers[radiusName];
-                m_host = server.Get(RadiusConfig.ServerFields.Host, "");
-                m_sharedSecret = server.Get(RadiusConfig.ServerFields.SharedSecret, "");
-                m_port = server.Get<uint>(RadiusConfig.ServerFields.Port, 1812);
-                m_recvTimeoutMillis = server.Get(RadiusConfig.ServerFields.RecvTimeoutMillis, 5000);
+                m_host = server.Get(RadiusConfig.ServerFields.HostAddress, "");
+                m_sharedSecret = server.Get(RadiusConfig.ServerFields.HostSharedSecret, "");
+                m_port = server.Get<uint>(RadiusConfig.ServerFields.HostPort, 1812);
+                m_recvTimeoutMillis = server.Get(RadiusConfig.ServerFields.ReceiveTimeout, 5000);
                 m_maxAttempts = server.Get(RadiusConfig.ServerFields.MaxAttempts, 1);
                 s_logger.DebugFormat("Looked up RADIUS server info using name \"{0}\": actual host is {1}", radiusName, m_host);
             }
@@ -140,8 +140,8 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
             // or that transient failures can't recover within the window given.
             if (response == null)
             {
-                externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Unreachable);
-                externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Unreachable");
+                externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.ServerUnreachable);
+                externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Unreachable");
                 s_logger.WarnFormat("External RADIUS server named {0} is currently unreachable or not responding.", radiusName);
                 return externalRadiusReply;
             }
@@ -153,22 +153,22 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
                     {
                         // The passcode is valid.
                         s_logger.DebugFormat("Authentication successful for username {0} on server {1}", userId, radiusName);
-                        externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Passed);
+                        externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.AuthenticationSuccessful);
                     }
                     else
                     {
                         // The accept could not be verified, so surface it as "Unreachable", since the backend failed.
                         s_logger.WarnFormat("Authenticator check for RADIUS server named {0} failed. Ensure the shared secret is configured correctly.", radiusName);
-                        externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Failed);
-                        externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Unreachable");
+                        externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.AuthenticationFailed);
+                        externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Unreachable");
                     }
                     break;
 
                 case RadiusCode.ACCESS_CHALLENGE:
                     // The RADIUS Server requires authentication via direct challenge.
                     LogStringifiedAuthMsg(radiusName, userId, response);
-                    externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Challenge);
-                    externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Challenge");
+                    externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.AuthenticationIncomplete);
+                    externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Challenge");
                     break;
 
                 case RadiusCode.ACCESS_REJECT:
@@ -176,24 +176,24 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
                     LogStringifiedAuthMsg(radiusName, userId, response);
                     // If we're able to verify the authenticator signature, then the rejection is reported as a failure, otherwise
                     // we report it with the Unreachable message.
-                    externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Failed);
+                    externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.AuthenticationFailed);
                     if (rc.VerifyAuthenticator(authPacket, response) == true)
                     {
                         // If the message is valid, then the info that was returned inside matters.
-                        externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Failed");
+                        externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Failed");
                     }
                     else
                     {
                         // Otherwise, surface it as "Unreachable", since the backend failed.
                         s_logger.WarnFormat("Authenticator check for RADIUS server named {0} failed. Ensure the shared secret is configured correctly.", radiusName);
-                        externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Unreachable");
+                        externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Unreachable");
                     }
 
                     break;
 
                 default:
-                    externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Failed);
-                    externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Failed");
+                    externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.AuthenticationFailed);
+                    externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Failed");
                     break;
             }
             return externalRadiusReply;
@@ -214,18 +214,18 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
             if (!ClientServiceEnabled)
             {
                 s_logger.Debug("Authentication called while service is disabled, returning authentication failure.");
-                externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Failed);
-                externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Failed");
+                externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.AuthenticationFailed);
+                externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Failed");
                 return externalRadiusReply;
             }
 
             if (s_servers.ContainsKey(radiusName))
             {
                 var server = s_servers[radiusName];
-                m_host = server.Get(RadiusConfig.ServerFields.Host, "");
-                m_sharedSecret = server.Get(RadiusConfig.ServerFields.SharedSecret, "");
-                m_port = server.Get<uint>(RadiusConfig.ServerFields.Port, 1812);
-                m_recvTimeoutMillis = server.Get(RadiusConfig.ServerFields.RecvTimeoutMillis, 5000);
+                m_host = server.Get(RadiusConfig.ServerFields.HostAddress, "");
+                m_sharedSecret = server.Get(RadiusConfig.ServerFields.HostSharedSecret, "");
+                m_port = server.Get<uint>(RadiusConfig.ServerFields.HostPort, 1812);
+                m_recvTimeoutMillis = server.Get(RadiusConfig.ServerFields.ReceiveTimeout, 5000);
                 m_maxAttempts = server.Get(RadiusConfig.ServerFields.MaxAttempts, 1);
                 s_logger.DebugFormat("Looked up RADIUS server info using name \"{0}\": actual host is {1}", radiusName, m_host);
             }
@@ -271,8 +271,8 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
             // or that transient failures can't recover within the window given.
             if (response == null)
             {
-                externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Unreachable);
-                externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Unreachable");
+                externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.ServerUnreachable);
+                externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Unreachable");
                 s_logger.WarnFormat("External RADIUS server named {0} is currently unreachable or not responding.", radiusName);
                 return externalRadiusReply;
             }
@@ -287,13 +287,13 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
                     {
                         // The passcode is valid.
                         s_logger.DebugFormat("Authentication successful for username {0} on server {1}", userId, radiusName);
-                        externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Passed);
+                        externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.AuthenticationSuccessful);
                     }
                     else
                     {
                         s_logger.WarnFormat("Authenticator check for RADIUS server named {0} failed. Ensure the shared secret is configured correctly.", radiusName);
-                        externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Failed);
-                        externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Rejected");
+                        externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.AuthenticationFailed);
+                        externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Rejected");
                     }
                     break;
 
@@ -306,13 +306,13 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
 
                     s_logger.DebugFormat("Authentication challenge for username {0} on server {1}", userId, radiusName);
 
-                    externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Challenge);
-                    externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Challenge");
+                    externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.AuthenticationIncomplete);
+                    externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Challenge");
 
                     foreach (var attribute in response.Attributes)
                     {
                         if (attribute.Type==RadiusAttributeType.REPLY_MESSAGE)
-                            externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, attribute.Value.Trim());
+                            externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, attribute.Value.Trim());
                         else if (attribute.Type==RadiusAttributeType.STATE)
                         {
                             var base64AttrValue = Convert.ToBase64String(attribute.Data);
@@ -325,23 +325,23 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
                 case RadiusCode.ACCESS_REJECT:
                     // The passcode isn't valid.
                     s_logger.DebugFormat("Authentication reject for username {0} on server {1}", userId, radiusName);
-                    externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Failed);
+                    externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.AuthenticationFailed);
                     if (rc.VerifyAuthenticator(authPacket, response))
                     {
                         // If the message is valid, then the info that was returned inside matters.
-                        externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Failed");
+                        externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Failed");
                     }
                     else
                     {
                         s_logger.WarnFormat("Authenticator check for RADIUS server named {0} failed. Ensure the shared secret is configured correctly.", radiusName);
-                        externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Rejected");
+                        externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Rejected");
                     }
                     break;
 
                 default:
                     s_logger.DebugFormat("Unexpected authentication response for username {0} on server {1}: {2}", userId, radiusName, response.PacketType);
-                    externalRadiusReply.Set(ExternalRadiusReply.Fields.Result, ExternalRadiusResult.Failed);
-                    externalRadiusReply.Set(ExternalRadiusReply.Fields.Message, "_I18N_ExternalRadius_Unexpected");
+                    externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyResult, ExternalRadiusResult.AuthenticationFailed);
+                    externalRadiusReply.Set(ExternalRadiusReply.Fields.ReplyMessage, "_I18N_ExternalRadius_Unexpected");
                     break;
             }
             return externalRadiusReply;
@@ -390,9 +390,9 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
 
             foreach (var entry in sanitized.Get<List<DataEntity>>(RadiusConfig.Fields.Servers))
             {
-                if (entry.Has(RadiusConfig.ServerFields.SharedSecret))
+                if (entry.Has(RadiusConfig.ServerFields.HostSharedSecret))
                 {
-                    entry.Set(RadiusConfig.ServerFields.SharedSecret, "<redacted>");
+                    entry.Set(RadiusConfig.ServerFields.HostSharedSecret, "<redacted>");
                 }
             }
             return sanitized.Dump();

@@ -32,5 +32,13 @@ namespace Zalmevik.Dravonex.Core.Extensions
         {
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(value)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
         }
+    
+        /// <summary>
+        /// The bytes as hex pairs separated by spaces ("01 ab ff"); null is "null".
+        /// </summary>
+        public static string ToHexDump(this byte[] data)
+        {
+            return data == null ? "null" : BitConverter.ToString(data).Replace('-', ' ');
+        }
     }
 }
