@@ -118,8 +118,17 @@ namespace Zalmevik.Dravonex.Data
                 value = default(T);
                 return false;
             }
-            value = (T)ConvertValue(raw, typeof(T));
-            return true;
+            try
+            {
+                value = (T)ConvertValue(raw, typeof(T));
+                return true;
+            }
+            catch (Exception e) when (e is InvalidCastException || e is FormatException || e is ArgumentException || e is JsonException)
+            {
+                // A value of another kind (a string asked for as a list) is no value of type T.
+                value = default(T);
+                return false;
+            }
         }
 
         public bool TryGet<T>(Enum name, out T value)
