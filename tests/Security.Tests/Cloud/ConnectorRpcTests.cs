@@ -31,7 +31,7 @@ namespace Security.Tests.Cloud
             GC.KeepAlive(new[]
             {
                 typeof(Zalmevik.Cloud.Core.ADProxy.ADProxy), typeof(Zalmevik.Cloud.Core.RadiusServer.RadiusToProxy),
-                typeof(Zalmevik.Cloud.Core.ProxyExternalRadius.ExternalRadius)
+                typeof(Zalmevik.Cloud.Core.ProxyExternalRadius.ExternalRadius), typeof(Zalmevik.Cloud.Core.DsService.DsInternalProxy)
             });
         }
 
@@ -112,6 +112,16 @@ namespace Security.Tests.Cloud
             var status = Call("Zalmevik.Cloud.Core.ProxyLib.IInternalProxy", "GetCloudStatus", c => c.Username = "EXAMPLE\\admin");
             Assert.Equal(JTokenType.Null, status["Exception"].Type);
             Assert.NotNull(status["Result"]);
+        }
+
+        [Fact]
+        public void LocalToolsAskWhetherTheDirectoryServiceCanBeFound()
+        {
+            var status = Call("Zalmevik.Cloud.Core.ProxyLib.IDsInternalProxy", "GetProxyVisibilityStatus", c => c.Username = "EXAMPLE\\admin");
+
+            Assert.True(status["Exception"].Type == JTokenType.Null, status.ToString());
+            // Not yet known: the directory service did not start its SCP check without a domain.
+            Assert.Equal(JTokenType.Null, status["Result"]["ProxyCanBeFound"].Type);
         }
     }
 }
