@@ -31,7 +31,8 @@ namespace Security.Tests.Cloud
             GC.KeepAlive(new[]
             {
                 typeof(Zalmevik.Cloud.Core.ADProxy.ADProxy), typeof(Zalmevik.Cloud.Core.RadiusServer.RadiusToProxy),
-                typeof(Zalmevik.Cloud.Core.ProxyExternalRadius.ExternalRadius), typeof(Zalmevik.Cloud.Core.DsService.DsInternalProxy)
+                typeof(Zalmevik.Cloud.Core.ProxyExternalRadius.ExternalRadius), typeof(Zalmevik.Cloud.Core.DsService.DsInternalProxy),
+                typeof(Zalmevik.Cloud.ReverseProxy.ProxyService.ReverseProxyRpcController)
             });
         }
 
