@@ -9,6 +9,7 @@ using Microsoft.Win32;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Wrapper.Common;
 using Log = Zalmevik.Garratia.Log;
+using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Wrapper.Install.Common
 {
