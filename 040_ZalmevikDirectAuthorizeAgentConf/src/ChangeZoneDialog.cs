@@ -295,7 +295,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
 					if (!Zalmevik.Garratia.Core.WindowsApi.NamedPipeDoesNotExist("DirectAuthorizeUser", AgentSettings.ConnectAgentTimeout))
 					{
 						string error = Zalmevik.DirectAuthorize.Agent.Client.Client.NotifyChangeZone(
-							Zalmevik.DirectAuthorize.Agent.Common.ZoneChangeType.Join);
+							Zalmevik.DirectAuthorize.Agent.Common.ZoneChangeType.JoinZone);
 						if (!string.IsNullOrEmpty(error))
 						{
 							MessageBox.ShowError(error);

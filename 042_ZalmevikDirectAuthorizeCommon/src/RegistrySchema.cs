@@ -319,9 +319,9 @@ namespace Zalmevik.DirectAuthorize.Common
             public const string NEW_DESKTOP_STARTUP_SCRIPT_DEFAULT = @"";
             public const bool NEW_DESKTOP_STARTUP_SCRIPT_GP = true;
             public const string OFFLINE_MFA_MODE = "OfflineMfaMode";
-            public const string OFFLINE_MFA_MODE_DEFAULT = @"";
+            public const string OFFLINE_MFA_MODE_DEFAULT = @"Optional";
             public const string OFFLINE_MFA_MODE_DZDO = "OfflineMfaModeDzdo";
-            public const string OFFLINE_MFA_MODE_DZDO_DEFAULT = @"";
+            public const string OFFLINE_MFA_MODE_DZDO_DEFAULT = @"Optional";
             public const bool OFFLINE_MFA_MODE_DZDO_GP = true;
             public const bool OFFLINE_MFA_MODE_GP = true;
             public const string OFFLINE_NOTIFICATION_TEXT = "OfflineNotificationText";
