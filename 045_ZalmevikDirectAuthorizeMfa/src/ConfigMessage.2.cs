@@ -28,6 +28,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
             DiagnosticsIdentityConnRequest = 8,
             DiagnosticsRolePermRequest = 9,
             DiagnosticsConnectorRequest = 10,
+            DiagnosticsEndpointPermRequest = 11,
             DiagnosticsOfflineMfaRequest = 12,
             GetHierarchicalZoneInfoRequest = 13,
             GetDAInstallationInfoRequest = 14,
@@ -55,6 +56,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
             DiagnosticsIdentityConnReply = ReplyFlag | 8,
             DiagnosticsRolePermReply = ReplyFlag | 9,
             DiagnosticsConnectorReply = ReplyFlag | 10,
+            DiagnosticsEndpointPermReply = ReplyFlag | 11,
             DiagnosticsOfflineMfaReply = ReplyFlag | 12,
             GetHierarchicalZoneInfoReply = ReplyFlag | 13,
             GetDAInstallationInfoReply = ReplyFlag | 14,
@@ -106,6 +108,10 @@ namespace Zalmevik.DirectAuthorize.Mfa
                     return new DiagnosticsConnectorRequest();
                 case MessageID.DiagnosticsConnectorReply:
                     return new DiagnosticsConnectorReply();
+                case MessageID.DiagnosticsEndpointPermRequest:
+                    return new DiagnosticsEndpointPermRequest();
+                case MessageID.DiagnosticsEndpointPermReply:
+                    return new DiagnosticsEndpointPermReply();
                 case MessageID.DiagnosticsOfflineMfaRequest:
                     return new DiagnosticsOfflineMfaRequest();
                 case MessageID.DiagnosticsOfflineMfaReply:
