@@ -465,6 +465,9 @@ namespace Zalmevik.DirectAuthorize.Agent.Common {
             case MessageID.SaveMfaReply:
                 agentMessage = new SaveMfaReply();
                 break;
+            case MessageID.SaveMfaRequest:
+                agentMessage = new SaveMfaRequest();
+                break;
             case MessageID.SaveYubiKeyInfoRequest:
                 agentMessage = new SaveYubiKeyInfoRequest();
                 break;
