@@ -499,6 +499,9 @@ namespace Zalmevik.DirectAuthorize.Common
             public static readonly string DESKTOP_KEY = Path.Combine(PRODUCT_NAME, "Desktop");
             public static readonly string NETWORK_ROLE_KEY = Path.Combine(DESKTOP_KEY, "NetworkRole");
             public static readonly string DZ_SESSION_AND_SYSTEM_TRAY_KEY = Path.Combine(PRODUCT_NAME, "DzSessionAndSystemTray");
+            public const string AUTO_DESKTOP_DELAY = "AutoDesktopDelay";
+            public const int AUTO_DESKTOP_DELAY_DEFAULT = 2;
+            public const bool AUTO_DESKTOP_DELAY_GP = true;
             public const string ALLOW_DESTKOP_LOCAL_ROLE_DEFAULT = "AllowDestkopLocalRoleDefault";
             public const bool ALLOW_DESTKOP_LOCAL_ROLE_DEFAULT_DEFAULT = false;
             public const bool ALLOW_DESTKOP_LOCAL_ROLE_DEFAULT_GP = true;
