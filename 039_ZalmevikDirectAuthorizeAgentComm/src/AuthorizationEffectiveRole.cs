@@ -8,7 +8,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
     /// The AuthorizationEffectiveRole passes information about an effective membership for
     /// the authorized user.
     /// </summary>
-    /// <seealso cref="Zalmevik.Cfw.Serializable" />
+    /// <seealso cref="Zalmevik.Garratia.Serializable" />
     public class AuthorizationEffectiveRole : Serializable
     {
         public RoleReference RoleReference { get; set; }

@@ -7,7 +7,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
     /// <summary>
     /// Use to send Role information from the Login Service data store to the Standalone Server which will return an Authorization
     /// </summary>
-    /// <seealso cref="Zalmevik.Cfw.Serializable" />
+    /// <seealso cref="Zalmevik.Garratia.Serializable" />
     public class AuthorizationRight : Serializable
     {
         public RightReference RightReference { get; set; }

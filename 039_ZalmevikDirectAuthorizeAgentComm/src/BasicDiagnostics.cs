@@ -1,6 +1,7 @@
 using System;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Common;
+using Cfw = Zalmevik.Garratia;
 
 /**
  * Diagnostics - Agent basic diagnostics data

@@ -1,5 +1,6 @@
 using Zalmevik.Garratia;
 using System.Collections.Generic;
+using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Common;
+using Cfw = Zalmevik.Garratia;
 
 /**
  * Diagnostics - Agent mfa diagnostics data

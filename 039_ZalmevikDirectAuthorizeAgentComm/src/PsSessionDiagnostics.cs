@@ -1,5 +1,6 @@
 using System;
 using Zalmevik.Garratia;
+using Cfw = Zalmevik.Garratia;
 
 /**
  * Diagnostics - Powershell sessions diagnostics data

@@ -3,6 +3,7 @@ using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Common;
 using static Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
 using System.Collections.Generic;
+using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common
 {

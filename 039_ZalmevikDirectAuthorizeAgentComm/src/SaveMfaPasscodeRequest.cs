@@ -1,4 +1,5 @@
 using Zalmevik.Garratia;
+using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common
 {

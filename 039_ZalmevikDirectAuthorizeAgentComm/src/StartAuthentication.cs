@@ -1,6 +1,7 @@
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Common.RestPost;
 using Zalmevik.DirectAuthorize.Common.RestResponses;
+using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common
 {

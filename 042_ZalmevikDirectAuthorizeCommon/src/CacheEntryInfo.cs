@@ -1,4 +1,5 @@
 using System;
+using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Common
 {

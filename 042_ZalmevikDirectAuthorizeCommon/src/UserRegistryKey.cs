@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.Win32;
+using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Common
 {

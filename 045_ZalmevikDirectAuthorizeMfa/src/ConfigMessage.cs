@@ -4,6 +4,7 @@ using System.Security;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAudit.Common.Logic;
+using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Mfa
 {

@@ -1,3 +1,4 @@
+using Cfw = Zalmevik.Garratia;
 namespace Zalmevik.DirectAuthorize.Mdm
 {
     using Agent.Common;
