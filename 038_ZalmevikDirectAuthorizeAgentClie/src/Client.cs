@@ -13,7 +13,7 @@ using Zalmevik.Garratia.Core;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
-using Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
+using static Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
 
 namespace Zalmevik.DirectAuthorize.Agent.Client
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Common;
-using Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
+using static Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common
 {

@@ -1,6 +1,6 @@
 using Zalmevik.Garratia;
-using Zalmevik.DirectAuthorize.Common.RestPost;
-using Zalmevik.DirectAuthorize.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestPost;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Zalmevik.Garratia;
-using Zalmevik.DirectAuthorize.Agent.Common.RestPost;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestPost;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using System.Security;
 using System.Threading;
 

@@ -1,5 +1,5 @@
 using Zalmevik.Garratia;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using Zalmevik.DirectAuthorize.Mfa.Properties;
 using System;
 using System.Collections.Generic;

@@ -11,7 +11,7 @@ using System.Threading;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.AuditTrail;
 using Zalmevik.DirectAuthorize.Agent.Common;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using Zalmevik.DirectAuthorize.Common;
 using Newtonsoft.Json;
 

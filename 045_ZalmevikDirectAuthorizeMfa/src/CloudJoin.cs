@@ -7,8 +7,7 @@ using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Mdm;
-using Zalmevik.DirectAuthorize.Agent.Common.RestRequest;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using Zalmevik.Garratia.DirectoryServices;
 
 namespace Zalmevik.DirectAuthorize.Mfa

@@ -2,9 +2,9 @@ using System;
 using System.Threading;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Agent.Common;
-using Zalmevik.DirectAuthorize.Agent.Common.RestPost;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestPost;
 using Zalmevik.DirectAuthorize.Agent.Client;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 
 namespace Zalmevik.DirectAuthorize.Mfa
 {

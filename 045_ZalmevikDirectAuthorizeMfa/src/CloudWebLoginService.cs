@@ -1,6 +1,6 @@
 using Zalmevik.DirectAuthorize.Agent.Common;
-using Zalmevik.DirectAuthorize.Agent.Common.RestPost;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestPost;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using Zalmevik.DirectAuthorize.Common;
 using Newtonsoft.Json;
 using System;

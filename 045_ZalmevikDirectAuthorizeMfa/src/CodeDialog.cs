@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Security;
 using System.ComponentModel;
 using System.Threading;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 
 namespace Zalmevik.DirectAuthorize.Mfa
 {

@@ -1,8 +1,8 @@
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Agent.Common;
-using Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData;
-using Zalmevik.DirectAuthorize.Agent.Common.OfflineMfaDiagnostics;
+using static Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData;
+using static Zalmevik.DirectAuthorize.Agent.Common.OfflineMfaDiagnostics;
 using Zalmevik.DirectAuthorize.Common;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using System.Net.Http;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Agent.Common;
-using Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData;
+using static Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Mdm;
 

@@ -1,5 +1,5 @@
 using Zalmevik.Garratia;
-using Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData;
+using static Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData;
 using System;
 
 namespace Zalmevik.DirectAuthorize.Mfa

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 
 namespace Zalmevik.DirectAuthorize.Mfa
 {

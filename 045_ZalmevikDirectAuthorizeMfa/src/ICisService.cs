@@ -1,8 +1,8 @@
 using System;
 using System.Threading;
-using Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData;
-using Zalmevik.DirectAuthorize.Agent.Common.RestPost;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestPost;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using Zalmevik.DirectAuthorize.Common;
 using Response = Zalmevik.DirectAuthorize.Agent.Common.RestResponses.Response;
 using DiagnosticsResponse = Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData.Response;

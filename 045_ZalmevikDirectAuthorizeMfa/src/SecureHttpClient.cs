@@ -11,7 +11,7 @@ using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Mdm;
 using Zalmevik.DirectAuthorize.Mfa;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using Zalmevik.DirectAuthorize.Mfa.Properties;
 using Newtonsoft.Json;
 

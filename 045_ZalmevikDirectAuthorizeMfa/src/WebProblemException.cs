@@ -4,7 +4,7 @@ using System.Net.Http;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Zalmevik.DirectAuthorize.Common;
-using Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData;
+using static Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData;
 
 namespace Zalmevik.DirectAuthorize.Mfa
 {

@@ -1,6 +1,6 @@
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Agent.Client;
-using Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData;
+using static Zalmevik.DirectAuthorize.Agent.Common.DiagnosticsData;
 using Zalmevik.DirectAuthorize.Common;
 using FP.Radius;
 using System;

@@ -3,7 +3,7 @@ using System.Net.Http;
 using System.Text;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Agent.Common;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using Zalmevik.DirectAuthorize.Mfa;
 using Newtonsoft.Json;
 
