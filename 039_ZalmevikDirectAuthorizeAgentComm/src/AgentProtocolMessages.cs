@@ -697,7 +697,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         }
     }
 
-    public class AccountOperationRequest : AgentMessage
+    public class AccountOperationRequest : AgentMessage, IUserName
     {
         public enum OperationType { ForgotPassword, Unlock }
 

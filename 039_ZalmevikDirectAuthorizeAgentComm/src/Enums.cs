@@ -102,3 +102,72 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         Leave
     }
 }
+
+namespace Zalmevik.DirectAuthorize.Agent.Common
+{
+    /// <summary>
+    /// What the agent asks of the user before it elevates: flags, sent as a ushort. The agent
+    /// names Windows re-authentication Password, WindowsAuth or Windows; the dialogs use the
+    /// upper-case names.
+    /// </summary>
+    [System.Flags]
+    public enum AuthenticationType : ushort
+    {
+        None = 0,
+        NONE = None,
+        Password = 1,
+        PASSWORD = Password,
+        WindowsAuth = Password,
+        Windows = Password,
+        Mfa = 2,
+        MFA = Mfa,
+        PasswordMfa = Password | Mfa
+    }
+
+    /// <summary>
+    /// State of a zone-managed local group, stored by name in the zone's keywords
+    /// </summary>
+    public enum LocalGroupState
+    {
+        NotCompleted,
+        Enabled,
+        Removed
+    }
+
+    /// <summary>
+    /// State of a zone-managed local user, stored by name in the zone's keywords
+    /// </summary>
+    public enum LocalUserState
+    {
+        NotCompleted,
+        Enabled,
+        Disabled,
+        Removed
+    }
+
+    [System.Flags]
+    public enum PasswordOption
+    {
+        None = 0,
+        UserMustChangePasswordAtNextLogon = 1,
+        UserCannotChangePassword = 2,
+        PasswordNeverExpires = 4
+    }
+
+    /// <summary>
+    /// A request naming a user as typed, as resolved, and by SID
+    /// </summary>
+    public interface IUserName
+    {
+        string UserName { get; }
+        string OriginalUserName { get; }
+        Zalmevik.Garratia.SerializableSid UserSid { get; }
+    }
+
+    /// <summary>
+    /// A request body the cloud REST API takes as JSON
+    /// </summary>
+    public interface IRestJsonRequest
+    {
+    }
+}
