@@ -94,7 +94,7 @@ namespace Zalmevik.DirectAudit.AuditTrail
                     Initialized = true;
                     // Handshake: message byte, then our version, then one int read back from the
                     // agent. The order must match the agent's reader.
-                    tcpConnection.Write((Byte)TransportMessage.AuditTrailVersionCheckBackReply);
+                    tcpConnection.Write((Byte)AuditTrailMessage.VersionExchange);
                     tcpConnection.Write(Version.version);
                     tcpConnection.WriteFlush();
                     m_WdadVersion = tcpConnection.ReadInt();
@@ -130,7 +130,7 @@ namespace Zalmevik.DirectAudit.AuditTrail
                 {
                     // Field order and types must match what the agent reads. Send errors are only
                     // logged, and the method returns true either way.
-                    tcpConnection.Write((Byte)TransportMessage.TransferAuditTrailEvent);
+                    tcpConnection.Write((Byte)AuditTrailMessage.AddAuditTrail);
 
                     tcpConnection.WriteFlush();
                     tcpConnection.Write(eventObject.Product);

@@ -67,7 +67,11 @@ namespace Zalmevik.Garratia
             /// <summary>
             /// Notify the caller of changes to the security descriptor of the key.
             /// </summary>
-            Security = 8
+            Security = 8,
+            /// <summary>
+            /// Every change a Windows Server 2003 key notification can report.
+            /// </summary>
+            Windows2003Mask = Key | Attribute | Value | Security
         }
 
         /// <summary>
