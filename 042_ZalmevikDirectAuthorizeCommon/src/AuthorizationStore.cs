@@ -6,8 +6,6 @@ using System.Security.Principal;
 using Zalmevik.Garratia;
 using System.Collections.Generic;
 using Zalmevik.DirectAuthorize.Common.Properties;
-using Zalmevik.Garratia.PowerShell;
-using Zalmevik.Garratia.AuditTrail;
 using System.Management;
 using System.Linq;
 

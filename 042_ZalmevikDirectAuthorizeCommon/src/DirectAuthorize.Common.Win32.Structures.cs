@@ -123,6 +123,21 @@ namespace Zalmevik.DirectAuthorize.Common
 namespace Interop.MSClusterLib
 {
 	/// <summary>
+	/// Collections the cluster objects above hand out; nothing here walks them, so they carry no members.
+	/// </summary>
+	public interface ClusResources
+	{
+	}
+
+	public interface ClusProperties
+	{
+	}
+
+	public interface ClusResType
+	{
+	}
+
+	/// <summary>
 	/// The Guid and DispIds must match the cluster automation type library. Calls are bound by
 	/// them, not by member names.
 	/// </summary>

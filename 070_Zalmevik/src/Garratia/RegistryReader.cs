@@ -128,6 +128,24 @@ namespace Zalmevik.Garratia
         {
             return GetObjectOrDefault(GetValue(Registry.LocalMachine, name, value, policy), defval);
         }
+        /// <summary>
+        /// As GetMachineInt; with acceptString a REG_SZ holding a number counts as well.
+        /// </summary>
+        public static Int32 GetMachineInt(string name, string value, bool policy, Int32 defval, bool acceptString)
+        {
+            object o = GetValue(Registry.LocalMachine, name, value, policy);
+            int parsed;
+            if (acceptString && o is string && Int32.TryParse((string)o, out parsed))
+                return parsed;
+            return GetObjectOrDefault(o, defval);
+        }
+        /// <summary>
+        /// A REG_MULTI_SZ value of the settings path only; null when absent.
+        /// </summary>
+        public static string[] GetMachineMultiString(string name, string value)
+        {
+            return GetMachineMultiString(name, value, false, null);
+        }
         public static string[] GetMachineMultiString(string name, string value, bool policy, string[] defval)
         {
             // REG_MULTI_SZ values come back as string[]. Any other type gives defval.

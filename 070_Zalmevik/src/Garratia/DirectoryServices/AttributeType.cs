@@ -175,6 +175,7 @@ namespace Zalmevik.Garratia.DirectoryServices
         private const string ATTR_OS_SERVICE_PACK = "operatingSystemServicePack";
         private const string ATTR_OS_HOTFIX = "operatingSystemHotfix";
         private const string ATTR_KEYWORDS = "keywords";
+        private const string ATTR_POSTAL_ADDRESS = "postalAddress";
         private const string ATTR_MANAGED_BY = "managedBy";
         private const string ATTR_SERVICE_BINDING_INFORMATION = "serviceBindingInformation";
         private const string ATTR_MSDS_APPLICATION_NAME = "msDS-AzApplicationName";
@@ -1772,6 +1773,17 @@ namespace Zalmevik.Garratia.DirectoryServices
             g_attributesByName.Add(attr.AttributeName, attr);
             g_attributesBySchemaId.Add(attr.SchemaGuid, attr);
 
+            // Computer: multi-valued "key:value" data (join time, license type, ...); known
+            // by name only
+            attr = new AttributeType();
+            attr.m_name = ATTR_POSTAL_ADDRESS;
+            attr.m_guid = Guid.Empty;
+            attr.m_type = typeof(string[]);
+            attr.m_nativeType = typeof(string[]);
+            attr.m_isComputed = false;
+
+            g_attributesByName.Add(attr.AttributeName, attr);
+
             attr = new AttributeType();
             attr.m_name = ATTR_MANAGED_BY;
             attr.m_guid = new Guid("0296c120-40da-11d1-a9c0-0000f80367c1");
@@ -2766,6 +2778,12 @@ namespace Zalmevik.Garratia.DirectoryServices
         }
 
         // for site
+        // for computer
+        public static AttributeType PostalAddress
+        {
+            get { return g_attributesByName[ATTR_POSTAL_ADDRESS]; }
+        }
+
         public static AttributeType Keywords
         {
             get { return g_attributesByName[ATTR_KEYWORDS]; }

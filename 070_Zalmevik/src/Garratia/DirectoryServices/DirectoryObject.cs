@@ -1050,6 +1050,28 @@ namespace Zalmevik.Garratia.DirectoryServices
 			return newObj;
 		}
 
+		/// <summary>
+		/// Sets one "key:value" entry of a multi-valued attribute that holds such entries (other
+		/// keys stay) and commits the object.
+		/// </summary>
+		public virtual void SetCrammedData(string key, string value, AttributeType attribute)
+		{
+			ThrowIfDisposed();
+			var entries = new System.Collections.Generic.List<string>();
+			foreach (object entry in this.Properties[attribute])
+			{
+				string text = entry as string;
+				int pos = text == null ? -1 : text.IndexOf(':');
+				if (pos >= 0 && string.Equals(text.Substring(0, pos), key, StringComparison.OrdinalIgnoreCase))
+					continue;
+				if (text != null)
+					entries.Add(text);
+			}
+			entries.Add(key + ":" + value);
+			this.Properties[attribute].Set(entries.ToArray());
+			Commit();
+		}
+
 		[SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
 		public virtual void Commit()
 		{
