@@ -1,4 +1,5 @@
 using Zalmevik.Garratia.DirectoryServices;
+using SearchScope = Zalmevik.Garratia.DirectoryServices.SearchScope;
 using System;
 using System.DirectoryServices;
 using System.DirectoryServices.ActiveDirectory;

@@ -1,5 +1,6 @@
 using System;
 using Cfw = Zalmevik.Garratia;
+using Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Common
 {

@@ -228,7 +228,7 @@ namespace Zalmevik.DirectAuthorize.Common
                     {
                         // Members returns native member objects. Each one is wrapped to read its
                         // path and is disposed straight after the Remove call.
-                        foreach (object member in directoryEntry.Invoke("Members"))
+                        foreach (object member in (System.Collections.IEnumerable)directoryEntry.Invoke("Members"))
                         {
                             using (DirectoryEntry entry = new DirectoryEntry(member))
                             {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Common
 {

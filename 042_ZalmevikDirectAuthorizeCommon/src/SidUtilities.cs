@@ -1,5 +1,6 @@
 using System.Security.Principal;
 using Zalmevik.Garratia.DirectoryServices;
+using Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Common
 {

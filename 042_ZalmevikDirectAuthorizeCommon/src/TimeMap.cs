@@ -1,4 +1,5 @@
 using System;
+using Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Common
 {
