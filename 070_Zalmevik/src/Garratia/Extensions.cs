@@ -18,6 +18,27 @@ namespace Zalmevik.Garratia
             return "[" + string.Join(", ", list.Select(item => item == null ? "<null>" : item.ToString())) + "]";
         }
 
+        /// <summary>
+        /// As ListToString, showing at most maxItems items and then "..."
+        /// </summary>
+        public static string ListToString<T>(this IEnumerable<T> list, int maxItems)
+        {
+            if (list == null)
+                return "<none>";
+            var items = list.Take(maxItems + 1).Select(item => item == null ? "<null>" : item.ToString()).ToList();
+            if (items.Count > maxItems)
+                items[maxItems] = "...";
+            return "[" + string.Join(", ", items) + "]";
+        }
+
+        /// <summary>
+        /// A copy of the list with each item cloned
+        /// </summary>
+        public static List<T> Clone<T>(this List<T> list) where T : System.ICloneable
+        {
+            return list == null ? null : list.Select(item => item == null ? item : (T)item.Clone()).ToList();
+        }
+
         public static string NoneIfNullOrEmpty(this string value)
         {
             return Utilities.NoneIfNullOrEmpty(value);

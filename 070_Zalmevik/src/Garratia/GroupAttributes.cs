@@ -20,5 +20,9 @@ namespace Zalmevik.Garratia
         /// </summary>
         SE_GROUP_LOGON_ID = unchecked((uint)0xC0000000),
         SE_GROUP_RESOURCE = 0x20000000,
+        Mandatory = SE_GROUP_MANDATORY,
+        EnabledByDefault = SE_GROUP_ENABLED_BY_DEFAULT,
+        Enabled = SE_GROUP_ENABLED,
+        Owner = SE_GROUP_OWNER,
     }
 }

@@ -20,6 +20,15 @@ namespace Zalmevik.Garratia
         {
         }
 
+        /// <summary>
+        /// True for a class that is one of several serialized under a common base (its readers
+        /// must know the concrete class).
+        /// </summary>
+        public virtual bool IsInClassHierarchy
+        {
+            get { return false; }
+        }
+
         public static byte[] Serialize(Serializable value)
         {
             using (MemoryStream stream = new MemoryStream())
@@ -224,7 +233,7 @@ namespace Zalmevik.Garratia
     /// <summary>
     /// A SecurityIdentifier that travels through SimpleBinaryWriter as its SDDL string.
     /// </summary>
-    public class SerializableSid : Serializable, IEquatable<SerializableSid>
+    public class SerializableSid : Serializable, IEquatable<SerializableSid>, ICloneable
     {
         private SecurityIdentifier m_sid;
 
@@ -261,6 +270,11 @@ namespace Zalmevik.Garratia
         {
             string value = simpleBinaryReader.ReadString();
             m_sid = value == null ? null : new SecurityIdentifier(value);
+        }
+
+        public object Clone()
+        {
+            return MemberwiseClone();
         }
 
         public static implicit operator SecurityIdentifier(SerializableSid sid)
