@@ -674,9 +674,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
             base.Serialize(simpleBinaryWriter);
             simpleBinaryWriter.Write(LastOnlineMfaSuccess);
             simpleBinaryWriter.Write(OfflineTokenExists);
-            simpleBinaryWriter.Write(OfflineTokenLastUpdate.HasValue);
-            if (OfflineTokenLastUpdate.HasValue)
-                simpleBinaryWriter.Write(OfflineTokenLastUpdate.Value);
+            simpleBinaryWriter.Write(OfflineTokenLastUpdate);
             simpleBinaryWriter.Write((int)OfflineMfaMode);
             simpleBinaryWriter.Write(YubiKeySecretExists);
         }
@@ -685,7 +683,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         {
             LastOnlineMfaSuccess = simpleBinaryReader.ReadBool();
             OfflineTokenExists = simpleBinaryReader.ReadBool();
-            OfflineTokenLastUpdate = simpleBinaryReader.ReadBool() ? simpleBinaryReader.ReadDateTime() : (DateTime?)null;
+            OfflineTokenLastUpdate = simpleBinaryReader.ReadDateTime();
             OfflineMfaMode = (OfflineMfaState)simpleBinaryReader.ReadInt32();
             YubiKeySecretExists = simpleBinaryReader.ReadBool();
         }

@@ -3,7 +3,7 @@ using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Common;
 using System;
 using System.Collections.Generic;
-using Extensions = Zalmevik.DirectAuthorize.Common.Extensions;
+using Extensions = Zalmevik.Garratia.Extensions;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common
 {

@@ -1,6 +1,6 @@
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.Tracing;
 using Zalmevik.DirectAuthorize.Common;
+using static Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
 
 /*
  * Sections:

@@ -29,9 +29,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
                 simpleBinaryWriter.Write(Username);
                 simpleBinaryWriter.Write(ConfigurationType);
                 simpleBinaryWriter.Write(DeviceType);
-                simpleBinaryWriter.Write(LastUpdate.HasValue);
-                if (LastUpdate.HasValue)
-                    simpleBinaryWriter.Write(LastUpdate.Value);
+                simpleBinaryWriter.Write(LastUpdate);
                 simpleBinaryWriter.Write(SerializedData);
                 simpleBinaryWriter.Write(ExpirationTime);
             }
@@ -42,9 +40,9 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
                 Username = simpleBinaryReader.ReadString();
                 ConfigurationType = simpleBinaryReader.ReadString();
                 DeviceType = simpleBinaryReader.ReadString();
-                LastUpdate = simpleBinaryReader.ReadBool() ? simpleBinaryReader.ReadDateTime() : (DateTime?)null;
+                LastUpdate = simpleBinaryReader.ReadDateTime();
                 SerializedData = simpleBinaryReader.ReadString();
-                ExpirationTime = simpleBinaryReader.ReadDateTime();
+                ExpirationTime = simpleBinaryReader.ReadDateTime() ?? DateTime.MinValue;
             }
 
             public override string ToString()

@@ -5,7 +5,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
     using System.IO;
     using System.Linq;
     using System.Security.Principal;
-    using Cfw = Zalmevik.Garratia;
+    using Zalmevik.Garratia;
     using Microsoft.Win32;
     using DirectAuthorize.Common;
 

@@ -1,5 +1,4 @@
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.Security;
 using Zalmevik.DirectAuthorize.Common;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common

@@ -44,6 +44,31 @@ namespace Zalmevik.Garratia
             return Utilities.NoneIfNullOrEmpty(value);
         }
 
+        /// <summary>
+        /// The bytes the action writes
+        /// </summary>
+        public static byte[] Serialize(this System.Action<SimpleBinaryWriter> write)
+        {
+            using (var stream = new System.IO.MemoryStream())
+            {
+                var writer = new SimpleBinaryWriter(stream);
+                write(writer);
+                writer.Flush();
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Reads a value back from bytes with the given reader function
+        /// </summary>
+        public static T Deserialize<T>(this byte[] bytes, System.Func<SimpleBinaryReader, T> read)
+        {
+            using (var stream = new System.IO.MemoryStream(bytes, false))
+            {
+                return read(new SimpleBinaryReader(stream));
+            }
+        }
+
         public static void Write(this SimpleBinaryWriter writer, Luid value)
         {
             writer.Write(value.ToInt64());

@@ -120,6 +120,24 @@ namespace Zalmevik.Garratia
         /// <param name="policy">True is policy values are to be used</param>
         /// <param name="defval">Default value</param>
         /// <returns></returns>
+        /// <summary>
+        /// A machine string of another company's settings (Software[\Policies]\{company}\{name});
+        /// the policy value wins when policy is set.
+        /// </summary>
+        public static string GetMachineString(string company, string name, string value, bool policy, string defval)
+        {
+            object retval = null;
+            foreach (string root in policy ? new[] { "Software\\Policies\\", "Software\\" } : new[] { "Software\\" })
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(root + company + "\\" + name))
+                {
+                    retval = key == null ? null : key.GetValue(value);
+                }
+                if (retval != null)
+                    break;
+            }
+            return GetObjectOrDefault(retval, defval);
+        }
         public static string GetMachineString(string name, string value, bool policy, string defval)
         {
             return GetObjectOrDefault(GetValue(Registry.LocalMachine, name, value, policy), defval);

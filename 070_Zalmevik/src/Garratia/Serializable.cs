@@ -71,7 +71,19 @@ namespace Zalmevik.Garratia
         public void Write(long value) { m_writer.Write(value); }
         public void Write(ulong value) { m_writer.Write(value); }
         public void Write(Guid value) { m_writer.Write(value.ToByteArray()); }
-        public void Write(DateTime value) { m_writer.Write(value.ToBinary()); }
+        public void Write(DateTime value) { Write((DateTime?)value); }
+
+        /// <summary>
+        /// A presence flag, then the time (DateTime.ToBinary), so null comes back as null.
+        /// </summary>
+        public void Write(DateTime? value)
+        {
+            m_writer.Write(value.HasValue);
+            if (value.HasValue)
+            {
+                m_writer.Write(value.Value.ToBinary());
+            }
+        }
         public void Write(TimeSpan value) { m_writer.Write(value.Ticks); }
 
         public void Write(string value)
@@ -159,7 +171,7 @@ namespace Zalmevik.Garratia
         public uint ReadUInt32() { return m_reader.ReadUInt32(); }
         public long ReadInt64() { return m_reader.ReadInt64(); }
         public Guid ReadGuid() { return new Guid(ReadExactly(16)); }
-        public DateTime ReadDateTime() { return DateTime.FromBinary(m_reader.ReadInt64()); }
+        public DateTime? ReadDateTime() { return m_reader.ReadBoolean() ? DateTime.FromBinary(m_reader.ReadInt64()) : (DateTime?)null; }
         public TimeSpan ReadTimeSpan() { return new TimeSpan(m_reader.ReadInt64()); }
 
         private byte[] ReadExactly(int count)
