@@ -14,6 +14,7 @@ using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
 using static Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
+using LogonType = Zalmevik.DirectAuthorize.Agent.Common.LogonType;
 
 namespace Zalmevik.DirectAuthorize.Agent.Client
 {
@@ -361,7 +362,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Client
                 {
                     case StartPrivilegeElevationReply.ErrorTypeEnum.RoleNotFound:
                         throw new RoleNotFoundException(reply.ErrorMessage);
-                    case StartPrivilegeElevationReply.ErrorTypeEnum.AuthenticationFailure:
+                    case StartPrivilegeElevationReply.ErrorTypeEnum.AuthenticateFails:
                         // For AuthenticationFailure, ErrorMessage carries a numeric error code.
                         // Text that does not parse leaves lastError at 0: "5" gives 5, while
                         // "denied" gives 0.

@@ -4,6 +4,8 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Common;
 using static Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
+using LocalGroupState = Zalmevik.DirectAuthorize.Agent.Common.LocalObjectState;
+using LocalUserState = Zalmevik.DirectAuthorize.Agent.Common.LocalObjectState;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common
 {

@@ -19,7 +19,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         public string UserName { get; set; }
         public SerializableSid UserSid { get; set; }
         public List<SidAndAttributes> GroupSids { get; set; }
-        public AuthenticationPackage.LogonType LogonType { get; set; }
+        public LogonType LogonType { get; set; }
 
         public IsLogonPermittedRequest()
         {
@@ -40,7 +40,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
             UserName = simpleBinaryReader.ReadString();
             UserSid = simpleBinaryReader.Read<SerializableSid>();
             GroupSids = simpleBinaryReader.ReadList<SidAndAttributes>();
-            LogonType = (AuthenticationPackage.LogonType)simpleBinaryReader.ReadInt32();
+            LogonType = (LogonType)simpleBinaryReader.ReadInt32();
         }
 
         public override string ToString()

@@ -3,7 +3,6 @@ using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Common;
 using System.Collections.Generic;
 using System.Linq;
-using static Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common
 {

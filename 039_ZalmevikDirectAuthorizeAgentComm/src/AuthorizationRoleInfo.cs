@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Zalmevik.Garratia;
-using static Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common
 {

@@ -125,20 +125,12 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
     }
 
     /// <summary>
-    /// State of a zone-managed local group, stored by name in the zone's keywords
+    /// State of a zone-managed local user or group, stored by name in the zone's keywords
+    /// (LocalUserState and LocalGroupState name it too)
     /// </summary>
-    public enum LocalGroupState
+    public enum LocalObjectState
     {
-        NotCompleted,
-        Enabled,
-        Removed
-    }
-
-    /// <summary>
-    /// State of a zone-managed local user, stored by name in the zone's keywords
-    /// </summary>
-    public enum LocalUserState
-    {
+        Unset,
         NotCompleted,
         Enabled,
         Disabled,
@@ -169,5 +161,24 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
     /// </summary>
     public interface IRestJsonRequest
     {
+    }
+}
+
+namespace Zalmevik.DirectAuthorize.Agent.Common
+{
+    /// <summary>
+    /// The kinds of logon a role permits (flags); the Authorization Center names them
+    /// LogonTypeLocal, LogonTypeDesktop and LogonTypePs
+    /// </summary>
+    [System.Flags]
+    public enum LogonType
+    {
+        NotSet = 0,
+        Console = 1,
+        LogonTypeLocal = Console,
+        Remote = 2,
+        LogonTypeDesktop = Remote,
+        PowerShellRemote = 4,
+        LogonTypePs = PowerShellRemote
     }
 }

@@ -1,6 +1,5 @@
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Common;
-using static Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
 
 /*
  * Sections:

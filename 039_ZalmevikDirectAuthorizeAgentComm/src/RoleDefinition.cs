@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Common;
-using static Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common
 {

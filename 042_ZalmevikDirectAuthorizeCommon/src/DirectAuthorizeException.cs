@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using Zalmevik.Garratia.DirectoryServices;
 
 namespace Zalmevik.DirectAuthorize.Common
 {
@@ -33,7 +34,7 @@ namespace Zalmevik.DirectAuthorize.Common
     [Serializable]
     public class AuthenticationFailureException : DirectAuthorizeException
     {
-        public AuthenticationFailureException(string user, int errorCode, ushort authType, string sessionId, AuthenticationPackage.EncryptProperty encryptProperty)
+        public AuthenticationFailureException(SamName user, int errorCode, ushort authType, string sessionId, AuthenticationPackage.EncryptProperty encryptProperty)
             : base(string.Format("Authentication of '{0}' failed (error {1})", user, errorCode))
         {
             User = user;
@@ -43,7 +44,7 @@ namespace Zalmevik.DirectAuthorize.Common
             EncryptProperty = encryptProperty;
         }
 
-        public string User { get; private set; }
+        public SamName User { get; private set; }
         public int ErrorCode { get; private set; }
         /// <summary>
         /// The AuthenticationType flags the agent requires, as a number

@@ -7,7 +7,7 @@ namespace Zalmevik.Garratia
     /// A Windows locally unique identifier (LUID), such as a logon session id
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
-    public struct Luid : IEquatable<Luid>
+    public struct Luid : IEquatable<Luid>, IComparable<Luid>
     {
         public uint LowPart;
         public int HighPart;
@@ -38,6 +38,11 @@ namespace Zalmevik.Garratia
         public override int GetHashCode()
         {
             return ToInt64().GetHashCode();
+        }
+
+        public int CompareTo(Luid other)
+        {
+            return ToInt64().CompareTo(other.ToInt64());
         }
 
         public static bool operator ==(Luid a, Luid b) { return a.Equals(b); }

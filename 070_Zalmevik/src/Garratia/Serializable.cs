@@ -24,6 +24,14 @@ namespace Zalmevik.Garratia
         /// True for a class that is one of several serialized under a common base (its readers
         /// must know the concrete class).
         /// </summary>
+        /// <summary>
+        /// The bytes Serialize writes
+        /// </summary>
+        public byte[] ToByteArray()
+        {
+            return Serialize(this);
+        }
+
         public virtual bool IsInClassHierarchy
         {
             get { return false; }

@@ -1,0 +1,34 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
+
+namespace Zalmevik.Garratia
+{
+    /// <summary>
+    /// Small Win32 helpers
+    /// </summary>
+    public static class WindowsApi
+    {
+        private const int ERROR_FILE_NOT_FOUND = 2;
+        private const int ERROR_SEM_TIMEOUT = 121;
+
+        /// <summary>
+        /// True when no server has created the named pipe (within the timeout); false when an
+        /// instance exists, even if all instances are busy
+        /// </summary>
+        public static bool NamedPipeDoesNotExist(string pipeName, TimeSpan timeout)
+        {
+            if (WaitNamedPipe(@"\\.\pipe\" + pipeName, (uint)timeout.TotalMilliseconds))
+                return false;
+            int error = Marshal.GetLastWin32Error();
+            if (error == ERROR_FILE_NOT_FOUND)
+                return true;
+            if (error == ERROR_SEM_TIMEOUT)
+                return false;
+            throw new Win32Exception(error);
+        }
+
+        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+        private static extern bool WaitNamedPipe(string name, uint timeout);
+    }
+}
