@@ -1,4 +1,3 @@
-using System.IO;
 using Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Common
@@ -17,20 +16,20 @@ namespace Zalmevik.DirectAuthorize.Common
         /// <summary>
         /// Relative to Software or Software\Policies
         /// </summary>
-        public static readonly string DIRECT_AUTHORIZE_KEY = Path.Combine(ZalmevikCommonSettings.COMPANY_NAME, PRODUCT_NAME);
-        public static readonly string DIRECT_AUTHORIZE_REG_KEY = Path.Combine(ZalmevikCommonSettings.SOFTWARE, DIRECT_AUTHORIZE_KEY);
+        public static readonly string DIRECT_AUTHORIZE_KEY = ZalmevikCommonSettings.COMPANY_NAME + "\\" + PRODUCT_NAME;
+        public static readonly string DIRECT_AUTHORIZE_REG_KEY = ZalmevikCommonSettings.SOFTWARE + "\\" + DIRECT_AUTHORIZE_KEY;
 
         /// <summary>
         /// Settings of the agent service and its tools, under AGENT_KEY (machine)
         /// </summary>
         public static class Agent
         {
-            public static readonly string AGENT_KEY = Path.Combine(PRODUCT_NAME, AGENT_NAME);
-            public static readonly string AGENT_REG_KEY = Path.Combine(DIRECT_AUTHORIZE_REG_KEY, AGENT_NAME);
+            public static readonly string AGENT_KEY = PRODUCT_NAME + "\\" + AGENT_NAME;
+            public static readonly string AGENT_REG_KEY = DIRECT_AUTHORIZE_REG_KEY + "\\" + AGENT_NAME;
             /// <summary>
             /// The DirectAudit agent's key, where it lists the audited sessions
             /// </summary>
-            public static readonly string DIRECT_AUDIT_AGENT_KEY = Path.Combine("DirectAudit", "Agent");
+            public static readonly string DIRECT_AUDIT_AGENT_KEY = @"DirectAudit\Agent";
             public const string LSA_KEY = @"SYSTEM\CurrentControlSet\Control\Lsa";
             public const string LSA_NTLM_KEY = @"SYSTEM\CurrentControlSet\Control\Lsa\MSV1_0";
             public const string ACCESS_TOKEN_REFRESH_AGE = "AccessTokenRefreshAge";
@@ -485,7 +484,7 @@ namespace Zalmevik.DirectAuthorize.Common
         /// </summary>
         public static class Client
         {
-            public static readonly string CLIENT_KEY = Path.Combine(PRODUCT_NAME, "Client");
+            public static readonly string CLIENT_KEY = PRODUCT_NAME + "\\" + "Client";
             public const string SIMPLE_APP_TIMESTAMP = "SimpleAppTimestamp";
             public const string SIMPLE_APP_TIMESTAMP_DEFAULT = @"";
             public const bool SIMPLE_APP_TIMESTAMP_GP = true;
@@ -496,9 +495,9 @@ namespace Zalmevik.DirectAuthorize.Common
         /// </summary>
         public static class Desktop
         {
-            public static readonly string DESKTOP_KEY = Path.Combine(PRODUCT_NAME, "Desktop");
-            public static readonly string NETWORK_ROLE_KEY = Path.Combine(DESKTOP_KEY, "NetworkRole");
-            public static readonly string DZ_SESSION_AND_SYSTEM_TRAY_KEY = Path.Combine(PRODUCT_NAME, "DzSessionAndSystemTray");
+            public static readonly string DESKTOP_KEY = PRODUCT_NAME + "\\" + "Desktop";
+            public static readonly string NETWORK_ROLE_KEY = DESKTOP_KEY + "\\" + "NetworkRole";
+            public static readonly string DZ_SESSION_AND_SYSTEM_TRAY_KEY = PRODUCT_NAME + "\\" + "DzSessionAndSystemTray";
             public const string AUTO_DESKTOP_DELAY = "AutoDesktopDelay";
             public const int AUTO_DESKTOP_DELAY_DEFAULT = 2;
             public const bool AUTO_DESKTOP_DELAY_GP = true;

@@ -21,14 +21,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.Common
         private readonly IEnumMibAdapters m_mibAdapters;
         private readonly IEnumNetInfoAdapters m_netinfoAdapters;
         private readonly IEnumRegistryAdapters m_regAdapters;
-
-        /// <summary>
-        /// Status text as the Network Connections folder shows it
-        /// </summary>
-        private static IEnumerable<IShellAdapter> ShellAdapters
-        {
-            get { return new EnumShellAdapters().GetAdapters(); }
-        }
+        private IEnumShellAdapters m_shellAdapters;
 
         private Adapter(IEnumWmiAdapters wmiAdapters, IEnumMibAdapters mibAdapters, IEnumNetInfoAdapters netinfoAdapters, IEnumRegistryAdapters regAdapters)
         {
@@ -56,7 +49,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.Common
         /// </summary>
         public static IEnumerable<IAdapter> GetAdapters(params NetworkType[] nettypes)
         {
-            return GetAdapters(new WmiAdapters(), new MibAdapters(), new NetInfoAdapters(), new RegistryAdapters(), nettypes);
+            return GetAdapters(new WmiAdapters(), new MibAdapters(), new NetInfoAdapters(), new RegistryAdapters(), new EnumShellAdapters(), nettypes);
         }
 
         /// <summary>
@@ -64,13 +57,24 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.Common
         /// </summary>
         public static IEnumerable<IAdapter> GetAdapters(IEnumWmiAdapters wmiAdapters, IEnumMibAdapters mibAdapters, IEnumNetInfoAdapters netinfoAdapters, IEnumRegistryAdapters regAdapters, params NetworkType[] nettypes)
         {
+            return GetAdapters(wmiAdapters, mibAdapters, netinfoAdapters, regAdapters, null, nettypes);
+        }
+
+        /// <summary>
+        /// With a shell source the status is the Network Connections folder's text; without one it
+        /// is worked out from the WMI state.
+        /// </summary>
+        private static IEnumerable<IAdapter> GetAdapters(IEnumWmiAdapters wmiAdapters, IEnumMibAdapters mibAdapters, IEnumNetInfoAdapters netinfoAdapters, IEnumRegistryAdapters regAdapters, IEnumShellAdapters shellAdapters, NetworkType[] nettypes)
+        {
             var result = new List<IAdapter>();
+            var shells = shellAdapters == null ? new List<IShellAdapter>() : shellAdapters.GetAdapters().ToList();
             var netinfos = netinfoAdapters.GetAdapters().ToList();
             var regs = regAdapters.GetAdapters().ToList();
             foreach (var wmi in wmiAdapters.GetAdapters())
             {
                 var adapter = new Adapter(wmiAdapters, mibAdapters, netinfoAdapters, regAdapters);
-                adapter.Fill(wmi, mibAdapters.GetAdapter((int)wmi.InterfaceIndex));
+                adapter.m_shellAdapters = shellAdapters;
+                adapter.Fill(wmi, mibAdapters.GetAdapter((int)wmi.InterfaceIndex), shells);
                 if (nettypes != null && nettypes.Length > 0 ? !nettypes.Contains(adapter.NetworkType) : adapter.NetworkType == NetworkType.Unknown)
                 {
                     Log.Verbose("Skip adapter {0} of type {1}", adapter.Name, adapter.NetworkType);
@@ -82,7 +86,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.Common
             return result;
         }
 
-        private void Fill(IWmiAdapter wmi, IMibAdapter mib)
+        private void Fill(IWmiAdapter wmi, IMibAdapter mib, IEnumerable<IShellAdapter> shells)
         {
             Id = wmi.Id;
             Index = wmi.InterfaceIndex;
@@ -91,7 +95,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.Common
             IsEnabled = wmi.IsEnabled;
             IsDisconnected = wmi.IsDisconnected;
             NetworkType = GetNetworkType(mib);
-            var shell = ShellAdapters.FirstOrDefault(a => string.Equals(a.Name, Name, StringComparison.OrdinalIgnoreCase));
+            var shell = shells.FirstOrDefault(a => string.Equals(a.Name, Name, StringComparison.OrdinalIgnoreCase));
             Status = shell != null ? shell.Status : !IsEnabled ? "Disabled" : IsDisconnected ? "Network cable unplugged" : "Enabled";
         }
 
@@ -166,7 +170,8 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.Common
             var wmi = m_wmiAdapters.GetAdapters().FirstOrDefault(a => a.Id == Id);
             if (wmi == null)
                 throw new InvalidOperationException(string.Format("Adapter '{0}' no longer exists", Name));
-            Fill(wmi, m_mibAdapters.GetAdapter((int)wmi.InterfaceIndex));
+            Fill(wmi, m_mibAdapters.GetAdapter((int)wmi.InterfaceIndex),
+                m_shellAdapters == null ? Enumerable.Empty<IShellAdapter>() : m_shellAdapters.GetAdapters());
         }
 
         public void RefreshIpSettings()

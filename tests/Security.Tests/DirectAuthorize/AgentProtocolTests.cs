@@ -51,8 +51,8 @@ namespace Security.Tests.DirectAuthorize
             {
                 object expected = property.GetValue(sent);
                 object actual = property.GetValue(received);
-                if (expected is IEnumerable && !(expected is string))
-                    Assert.Equal(((IEnumerable)expected).Cast<object>().Select(o => o?.ToString()), ((IEnumerable)actual).Cast<object>().Select(o => o?.ToString()));
+                if ((expected ?? actual) is IEnumerable && !((expected ?? actual) is string))
+                    Assert.Equal(Items(expected), Items(actual));
                 else
                     Assert.Equal(expected?.ToString(), actual?.ToString());
             }
@@ -64,6 +64,14 @@ namespace Security.Tests.DirectAuthorize
             var bytes = BitConverter.GetBytes((ushort)0x7777);
             var ex = Assert.Throws<Exception>(() => AgentMessage.DeserializeMessage(new MemoryStream(bytes)));
             Assert.Contains("Unknown message type", ex.Message);
+        }
+
+        /// <summary>
+        /// A list's items as text; a message may send a null list as an empty one
+        /// </summary>
+        private static IEnumerable<string> Items(object list)
+        {
+            return list == null ? Enumerable.Empty<string>() : ((IEnumerable)list).Cast<object>().Select(o => o?.ToString()).ToList();
         }
 
         private static IEnumerable<PropertyInfo> WritableProperties(Type type)
