@@ -8,8 +8,7 @@ using System.Web;
 using System.Reflection;
 using System.Threading;
 
-using Zalmevik.DirectControl.Util.Branding;
-using Zalmevik.DirectControl.Util.ActiveDirectory;
+using Branding = Zalmevik.Garratia.Windows.Branding;
 
 namespace Zalmevik.DirectControl.Util
 {
@@ -129,7 +128,7 @@ namespace Zalmevik.DirectControl.Util
                     // allowed, since a web process cannot show dialogs.
                     if (HttpContext.Current == null && m_isUiSupported)
                     {
-                        MessageBox.Show(Properties.Resources.ERROR_EMPTY_LOG_FILE_PATH, String.Format("{0} Support Log", Branding.Resources.CompanyName), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        System.Windows.Forms.MessageBox.Show(Properties.Resources.ERROR_EMPTY_LOG_FILE_PATH, String.Format("{0} Support Log", Branding.Resources.CompanyName), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
                 }
             }
@@ -138,7 +137,7 @@ namespace Zalmevik.DirectControl.Util
                 System.Diagnostics.Trace.WriteLine(String.Format("Can not open log file {0}\nReason: {1}", logPath, e));
                 if (HttpContext.Current == null && m_isUiSupported)
                 {
-                    MessageBox.Show(String.Format("Cannot open or create log file '{0}', the support log will not be saved.\nReason: {1}", logPath, e.Message), String.Format("{0} Support Log", Branding.Resources.CompanyName), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    System.Windows.Forms.MessageBox.Show(String.Format("Cannot open or create log file '{0}', the support log will not be saved.\nReason: {1}", logPath, e.Message), String.Format("{0} Support Log", Branding.Resources.CompanyName), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
             catch (UnauthorizedAccessException e)
@@ -146,7 +145,7 @@ namespace Zalmevik.DirectControl.Util
                 System.Diagnostics.Trace.WriteLine("Insufficient access rights to open log file.\n" + e.ToString());
                 if (HttpContext.Current == null && m_isUiSupported)
                 {
-                    MessageBox.Show(String.Format("Insufficient access rights to open or create log file '{0}', the support log will not be saved.\nReason: {1}", logPath, e.Message),
+                    System.Windows.Forms.MessageBox.Show(String.Format("Insufficient access rights to open or create log file '{0}', the support log will not be saved.\nReason: {1}", logPath, e.Message),
                                     String.Format("{0} Support Log", Branding.Resources.CompanyName), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
@@ -155,7 +154,7 @@ namespace Zalmevik.DirectControl.Util
                 System.Diagnostics.Trace.WriteLine("Illegal charaters in the folder path.\n" + e.ToString());
                 if (HttpContext.Current == null && m_isUiSupported)
                 {
-                    MessageBox.Show(String.Format("Illegal charaters in the folder path '{0}', the support log will not be saved.\nReason: {1}", logPath, e.Message),
+                    System.Windows.Forms.MessageBox.Show(String.Format("Illegal charaters in the folder path '{0}', the support log will not be saved.\nReason: {1}", logPath, e.Message),
                                     String.Format("{0} Support Log", Branding.Resources.CompanyName), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }

@@ -81,6 +81,24 @@ namespace Zalmevik.DirectControl.Util
             }
         }
 
+        /// <summary>
+        /// GetCurrentUserInfo; with throwOnError false a failure leaves both values unchanged.
+        /// </summary>
+        public static void GetCurrentUserInfo(bool throwOnError, ref string strUser, ref string strDomain)
+        {
+            try
+            {
+                GetCurrentUserInfo(ref strUser, ref strDomain);
+            }
+            catch (Exception)
+            {
+                if (throwOnError)
+                {
+                    throw;
+                }
+            }
+        }
+
         #endregion
     }
 }

@@ -22,7 +22,7 @@ namespace Zalmevik.DirectControl.Util
         }
 
         // Moved to the code to disallow derived classes to change the class member.
-        private static string CAPTION = Zalmevik.DirectControl.Util.Branding.Resources.CompanyName;
+        private static string CAPTION = Zalmevik.Garratia.Windows.Branding.Resources.CompanyName;
 
         private static string m_caption = String.Empty;
         /// <summary>

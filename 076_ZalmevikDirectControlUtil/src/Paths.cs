@@ -13,7 +13,7 @@ namespace Zalmevik.DirectControl.Util
     public static class Paths
     {
         private const string PRODUCT_NAME = "DirectControl";
-        private static string COMPANY_NAME = Zalmevik.DirectControl.Util.Branding.Resources.CompanyName;
+        private static string COMPANY_NAME = Zalmevik.Garratia.Windows.Branding.Resources.CompanyName;
         private const string MYDOC_PATH = "My DirectControl Files";
         /// <summary>
         /// Empty value name, so InstallPath reads the default value of the product root key.

@@ -19,7 +19,7 @@ namespace Zalmevik.DirectControl.Util
         private const string AUTH_NAME = "SmtpAuthName";
         private const string AUTH_SSL = "SmtpAuthSsl";
         private const string SUPPORT_EMAIL = "SmtpZalmevikSupport";
-        private static string SUPPORT_DEFAULT = Zalmevik.DirectControl.Util.Branding.Resources.SupportMail;
+        private static string SUPPORT_DEFAULT = Zalmevik.Garratia.Windows.Branding.Resources.SupportMail;
 
         private static object g_lock = new object();
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.Win32;
 
-using Zalmevik.DirectControl.Util.Branding;
+using Branding = Zalmevik.Garratia.Windows.Branding;
 
 namespace Zalmevik.DirectControl.Util
 {
@@ -66,7 +66,7 @@ namespace Zalmevik.DirectControl.Util
         {
             T result = defaultValue;
             // Opened read-only under HKEY_LOCAL_MACHINE; a missing key returns the default.
-            Microsoft.Win32.RegistryKey key = Registry.LocalMachine.OpenSubKey(subkey, false);
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subkey, false);
             if (key != null)
             {
                 ///

@@ -1,5 +1,5 @@
 using System;
-using Ironring.Management.MMC;
+using Zalmevik.Garratia.Windows.MMCLib;
 using System.Collections;
 
 namespace Zalmevik.DirectControl.Util

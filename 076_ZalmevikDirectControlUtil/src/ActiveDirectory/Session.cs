@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.DirectoryServices.ActiveDirectory;
 using System.DirectoryServices;
 using System.Runtime.InteropServices;
 using System.Security.Principal;

@@ -1,6 +1,7 @@
 using System;
 using System.DirectoryServices;
 using System.Collections.Generic;
+using System.DirectoryServices.ActiveDirectory;
 using System.Security.Principal;
 using System.Runtime.InteropServices;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.DirectoryServices.ActiveDirectory;
 
 namespace Zalmevik.DirectControl.Util.ActiveDirectory
 {

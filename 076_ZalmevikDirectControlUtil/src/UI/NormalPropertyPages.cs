@@ -67,7 +67,7 @@ namespace Zalmevik.DirectControl.Util.UI
 		/// </summary>
 		public override void Show()
 		{
-			if (PageType.WinForm == m_type)
+			if (SheetType.WinForm == m_type)
 			{
 				ShowWinFormPropertyPages();
 			}

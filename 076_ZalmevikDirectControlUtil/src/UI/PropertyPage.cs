@@ -462,7 +462,7 @@ namespace Zalmevik.DirectControl.Util.UI
                     System.Windows.Forms.MessageBox.Show(
                         string.Format(Zalmevik.DirectControl.Util.Properties.Resources.STRING_AS_ERROR_OCCURRED,
                         e.InnerException == null ? e.Message : e.InnerException.Message),
-                        Zalmevik.DirectControl.Util.Branding.Resources.DirectControl,
+                        Zalmevik.Garratia.Windows.Branding.Resources.DirectControl,
                         System.Windows.Forms.MessageBoxButtons.OK,
                         System.Windows.Forms.MessageBoxIcon.Error);
                     Trace.Error("Unable to display error message box for exception\n{0}", e);
@@ -491,7 +491,7 @@ namespace Zalmevik.DirectControl.Util.UI
                     System.Windows.Forms.MessageBox.Show(
                         string.Format(Zalmevik.DirectControl.Util.Properties.Resources.STRING_AS_ERROR_OCCURRED, 
                         e.InnerException == null ? e.Message : e.InnerException.Message),
-                        Zalmevik.DirectControl.Util.Branding.Resources.DirectControl,
+                        Zalmevik.Garratia.Windows.Branding.Resources.DirectControl,
                         System.Windows.Forms.MessageBoxButtons.OK,
                         System.Windows.Forms.MessageBoxIcon.Error);
                     Trace.Error("Unable to display error message box for exception\n{0}", e);
@@ -529,7 +529,7 @@ namespace Zalmevik.DirectControl.Util.UI
                     System.Windows.Forms.MessageBox.Show(
                         string.Format(Zalmevik.DirectControl.Util.Properties.Resources.STRING_AS_ERROR_OCCURRED,
                         e.InnerException == null ? e.Message : e.InnerException.Message),
-                        Zalmevik.DirectControl.Util.Branding.Resources.DirectControl,
+                        Zalmevik.Garratia.Windows.Branding.Resources.DirectControl,
                         System.Windows.Forms.MessageBoxButtons.OK,
                         System.Windows.Forms.MessageBoxIcon.Error);
                     Trace.Error("Unable to display error message box for exception\n{0}", e);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
-using Ironring.Management.MMC;
+using Zalmevik.Garratia.Windows.MMCLib;
 
 namespace Zalmevik.DirectControl.Util.UI
 {

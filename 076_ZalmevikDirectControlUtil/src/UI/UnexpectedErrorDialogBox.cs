@@ -1,4 +1,5 @@
 using System;
+using Branding = Zalmevik.Garratia.Windows.Branding;
 using System.Reflection;
 using System.Diagnostics;
 using System.Windows.Forms;

@@ -1,4 +1,5 @@
 using System;
+using Branding = Zalmevik.Garratia.Windows.Branding;
 using System.Drawing;
 using System.Windows.Forms;
 namespace Zalmevik.DirectControl.Util.UI

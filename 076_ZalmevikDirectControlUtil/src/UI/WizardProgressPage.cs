@@ -222,6 +222,8 @@ namespace Zalmevik.DirectControl.Util.UI
         }
     }
 
+    public delegate void ProgressEventHandler(object sender, ProgressEventArgs args);
+
     public class ProgressEventArgs : EventArgs
     {
         // Value is set between minimum and maximum

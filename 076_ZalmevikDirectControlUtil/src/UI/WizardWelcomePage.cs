@@ -1,3 +1,4 @@
+using Branding = Zalmevik.Garratia.Windows.Branding;
 using System.Drawing;
 using System.Windows.Forms;
 namespace Zalmevik.DirectControl.Util.UI
