@@ -1,5 +1,7 @@
 using System;
 using Zalmevik.Garratia.Windows.MMCLib;
+using FORMATETC = System.Runtime.InteropServices.ComTypes.FORMATETC;
+using STGMEDIUM = System.Runtime.InteropServices.ComTypes.STGMEDIUM;
 using System.Collections;
 
 namespace Zalmevik.DirectControl.Util

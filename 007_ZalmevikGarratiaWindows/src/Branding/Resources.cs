@@ -8,7 +8,7 @@ namespace Zalmevik.Garratia.Windows.Branding
 	/// Branding strings, images and colours, read from the Zalmevik.Resources resources for the
 	/// current thread's culture.
 	/// </summary>
-	internal class Resources
+	public class Resources
     {
         static ResourceManager m_gResourceManager;
 
@@ -60,6 +60,13 @@ namespace Zalmevik.Garratia.Windows.Branding
 			get
 			{
 				return GetString("DirectControl");
+			}
+		}
+		public static string DirectManage
+		{
+			get
+			{
+				return GetString("DirectManage");
 			}
 		}
 		public static string SupportMail

@@ -73,7 +73,7 @@ public struct PROPSHEETPAGE
 	/// The delegate is marshalled as a function pointer; the managed delegate must stay referenced
 	/// for the page's lifetime or it may be collected while native code still calls it.
 	/// </summary>
-	public DialogProc     pfnDlgProc;
+	public PropertyPage.PropertyPage.DialogProc pfnDlgProc;
 
 	//
     // This fields are valid if PSP_USECALLBACK is set

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using SYSTEMTIME          = System.Runtime.InteropServices.ComTypes.SYSTEMTIME;
 
 namespace Zalmevik.Garratia.Windows.MMCLib
 {

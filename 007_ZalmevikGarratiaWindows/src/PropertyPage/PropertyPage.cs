@@ -144,7 +144,7 @@ namespace Zalmevik.Garratia.Windows.PropertyPage
         /// <summary>
         /// A delegate used as a prototype for the DialogProc() method of the PropertyPage.
         /// </summary>
-        internal delegate bool DialogProc(IntPtr hwndDlg, uint uMsg, IntPtr wParam, IntPtr lParam);
+        public delegate bool DialogProc(IntPtr hwndDlg, uint uMsg, IntPtr wParam, IntPtr lParam);
 
         /// <summary>
         /// The delegate prototype for Property Sheet Page Procedure
