@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
 using Zalmevik.Garratia.Core;
+using Zalmevik.DirectControl.Util;
 
 namespace Zalmevik.Garratia.Windows.Wizard
 {
