@@ -11,6 +11,7 @@ using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
 using Log = Zalmevik.Garratia.Log;
 using Zalmevik.Garratia.Windows.Properties;
 using Zalmevik.Garratia.Core;
+using Zalmevik.DirectControl.Util;
 
 
 namespace Zalmevik.Garratia.Windows

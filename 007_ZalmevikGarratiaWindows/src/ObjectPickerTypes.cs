@@ -12,6 +12,54 @@ namespace Zalmevik.Garratia.Windows
 		private class DSObjectPicker
 		{
 		}
+
+		private static class NativeMethods
+		{
+			[DllImport("kernel32.dll")]
+			public static extern IntPtr GlobalLock(IntPtr hMem);
+
+			[DllImport("kernel32.dll")]
+			[return: MarshalAs(UnmanagedType.Bool)]
+			public static extern bool GlobalUnlock(IntPtr hMem);
+		}
+
+		/// <summary>
+		/// A native array of LPWSTR (DSOP_INIT_INFO.apwzAttributeNames), freed on Dispose.
+		/// </summary>
+		private sealed class StringArray : IDisposable
+		{
+			private readonly IntPtr[] m_strings;
+			private IntPtr m_array;
+
+			public StringArray(string[] strings)
+			{
+				m_strings = new IntPtr[strings.Length];
+				m_array = Marshal.AllocHGlobal(IntPtr.Size * Math.Max(strings.Length, 1));
+				for (int i = 0; i < strings.Length; i++)
+				{
+					m_strings[i] = Marshal.StringToHGlobalUni(strings[i]);
+					Marshal.WriteIntPtr(m_array, i * IntPtr.Size, m_strings[i]);
+				}
+			}
+
+			public IntPtr ToIntPtr()
+			{
+				return m_array;
+			}
+
+			public void Dispose()
+			{
+				foreach (IntPtr s in m_strings)
+				{
+					Marshal.FreeHGlobal(s);
+				}
+				if (m_array != IntPtr.Zero)
+				{
+					Marshal.FreeHGlobal(m_array);
+					m_array = IntPtr.Zero;
+				}
+			}
+		}
 	}
 
 	/// <summary>

@@ -18,7 +18,7 @@ namespace Zalmevik.Garratia.Windows.Branding
         static ResourceManager GetResourceManager()
         {
 			if( m_gResourceManager == null )
-				m_gResourceManager = new ResourceManager(typeof(Zalmevik.Resources));
+				m_gResourceManager = new ResourceManager("Zalmevik.Resources", typeof(Resources).Assembly);
             return m_gResourceManager;
         }
 

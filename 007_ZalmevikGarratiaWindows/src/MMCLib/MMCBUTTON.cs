@@ -32,7 +32,7 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 		{
 			this.nBitmap = nBitmap;
 			this.idCommand = idCommand;
-			fsState = (Byte)TBSTATE.TBSTATE_ENABLED;
+			fsState = (Byte)TBSTATE.ENABLED;
 			fsType = 4;
 			this.lpButtonText = lpButtonText;
 			this.lpTooltipText = lpTooltipText;

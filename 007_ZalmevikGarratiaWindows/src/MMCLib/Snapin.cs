@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Runtime.InteropServices;
 
 namespace Zalmevik.Garratia.Windows.MMCLib
@@ -99,7 +98,7 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 			cMask = 0;
 		}
 
-		private Icon GetIcon(string name)
+		private System.Drawing.Icon GetIcon(string name)
 		{
 			if (String.IsNullOrEmpty(name))
 			{
@@ -107,19 +106,19 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 			}
 			using (System.IO.Stream stream = GetType().Assembly.GetManifestResourceStream(name))
 			{
-				return stream == null ? null : new Icon(stream);
+				return stream == null ? null : new System.Drawing.Icon(stream);
 			}
 		}
 
 		private IntPtr LoadIcon(string name)
 		{
-			Icon icon = GetIcon(name);
+			System.Drawing.Icon icon = GetIcon(name);
 			return icon == null ? IntPtr.Zero : icon.Handle;
 		}
 
 		private IntPtr LoadBitmap(string name)
 		{
-			Icon icon = GetIcon(name);
+			System.Drawing.Icon icon = GetIcon(name);
 			return icon == null ? IntPtr.Zero : icon.ToBitmap().GetHbitmap();
 		}
 	}

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using Zalmevik.Garratia.Windows.CCW;
 
 namespace Zalmevik.Garratia.Windows.PropertyPage {
     public class ModelessPropertyPage<T> : PropertyPage where T : PropertyPage {
@@ -62,15 +61,15 @@ namespace Zalmevik.Garratia.Windows.PropertyPage {
                             nm = (NMHDR)Marshal.PtrToStructure(lParam, nm.GetType());
 
                             Log.Trace("NMHDR.code: {0}", nm.code.ToString("D"));
-                            if (nm.code == (uint)(int)PSN.KILLACTIVE) {
+                            if (nm.code == PSN.KILLACTIVE) {
                                 // Validate data
                                 // FALSE Indicates Success
                                 // TRUE indicates failure
                                 // 1 means disable page change
-                                SetWindowLong(hwndDlg, (int)DWLP.MSGRESULT, 0);
+                                SetWindowLong(hwndDlg, DWL_MSGRESULT, 0);
 
                                 return true;
-                            } else if (nm.code == (uint)(int)PSN.APPLY) {
+                            } else if (nm.code == PSN.APPLY) {
                                 PSNRET ApplyResult;
 
                                 if (InternalValidateData()) {
@@ -83,7 +82,7 @@ namespace Zalmevik.Garratia.Windows.PropertyPage {
                                     ApplyResult = PSNRET.INVALID_NOCHANGEPAGE;
                                 }
 
-                                SetWindowLong(hwndDlg, (int)DWLP.MSGRESULT, (int)ApplyResult);
+                                SetWindowLong(hwndDlg, DWL_MSGRESULT, (int)ApplyResult);
 
                                 return true;
                             }

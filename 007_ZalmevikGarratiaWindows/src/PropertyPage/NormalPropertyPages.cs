@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Zalmevik.Garratia.Windows.CCW;
 using System.Runtime.InteropServices;
 
 namespace Zalmevik.Garratia.Windows.PropertyPage {
@@ -36,7 +35,7 @@ namespace Zalmevik.Garratia.Windows.PropertyPage {
         #region Override
 
         override public void Show() {
-            if (m_type == PropPageType.WinFormPropPage) {
+            if (m_type == SheetType.WinForm) {
                     ShowWinFormPropertyPages();
             } else {
                 ShowWin32PropertyPages();

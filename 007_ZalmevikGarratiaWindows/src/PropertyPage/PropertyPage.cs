@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using Zalmevik.Garratia.Windows;
+using Zalmevik.DirectControl.Util;
 
 namespace Zalmevik.Garratia.Windows.PropertyPage
 {
