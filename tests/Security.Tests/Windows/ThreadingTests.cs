@@ -10,47 +10,71 @@ namespace Security.Tests.Windows
     [Collection("UI")]
     public class ThreadingTests
     {
-        [Fact]
-        public void Worker_PostsItsStatusToTheListeningControl_AndHandsBackItsError()
+        private class Worker : WorkerThread
         {
-            WorkerThreadStatus status = new WorkerThreadStatus();
-            WorkerThreadListeners listeners = new WorkerThreadListeners();
-            WorkerThreadDataWithProgress progress = new WorkerThreadDataWithProgress(2);
+            public Action Job;
+            public readonly WorkerThreadDataWithProgress Progress = new WorkerThreadDataWithProgress(3);
+
+            public override string Name { get { return "Loading zones"; } }
+
+            public override void Run()
+            {
+                Job();
+            }
+        }
+
+        private static List<WorkerThreadStatusCode> RunToEnd(Worker worker, out bool onUiThread)
+        {
             List<WorkerThreadStatusCode> received = new List<WorkerThreadStatusCode>();
             int uiThread = Thread.CurrentThread.ManagedThreadId;
-            bool onUiThread = true;
-
+            bool sameThread = true;
             using (Form form = new Form())
             {
-                form.CreateControl();
                 IntPtr handle = form.Handle;
-                listeners.Add(form, code => { received.Add(code); onUiThread &= Thread.CurrentThread.ManagedThreadId == uiThread; });
-
-                Thread worker = new Thread(() =>
-                {
-                    status.Code = WorkerThreadStatusCode.Running;
-                    listeners.FireStatusCallback(status.Code);
-                    progress.CompleteOneInput();
-                    progress.CompleteOneInput();
-                    status.LastError = new InvalidOperationException("zone not found");
-                    status.Code = WorkerThreadStatusCode.Error;
-                    listeners.FireStatusCallback(status.Code);
-                }) { Name = "Zalmevik worker thread 1" };
+                worker.Listeners.Add(form, code => { received.Add(code); sameThread &= Thread.CurrentThread.ManagedThreadId == uiThread; });
                 worker.Start();
-                worker.Join();
-
-                DateTime until = DateTime.Now.AddSeconds(5);
-                while (received.Count < 2 && DateTime.Now < until)
+                DateTime until = DateTime.Now.AddSeconds(10);
+                while (!(worker.IsTerminated() && received.Count > 0 && received[received.Count - 1] == worker.Status.Code) && DateTime.Now < until)
                 {
                     Application.DoEvents();
+                    Thread.Sleep(10);
                 }
             }
+            onUiThread = sameThread;
+            return received;
+        }
 
-            Assert.Equal(new[] { WorkerThreadStatusCode.Running, WorkerThreadStatusCode.Error }, received.ToArray());
+        [Fact]
+        public void Worker_PostsItsStatusToTheListeningControl()
+        {
+            Worker worker = new Worker();
+            worker.Job = () =>
+            {
+                worker.Progress.CompleteOneInput();
+                worker.Progress.CompleteOneInput();
+                worker.Progress.ProgressStatus = "2 of 3 zones";
+            };
+            bool onUiThread;
+
+            List<WorkerThreadStatusCode> received = RunToEnd(worker, out onUiThread);
+
+            Assert.Equal(new[] { WorkerThreadStatusCode.Start, WorkerThreadStatusCode.Finish }, received.ToArray());
             Assert.True(onUiThread);
-            Assert.Equal(WorkerThreadStatusCode.Error, status.Code);
-            Assert.Equal("zone not found", status.LastError.Message);
-            Assert.Equal(3, progress.ProgressVal);
+            Assert.Equal(3, worker.Progress.ProgressVal);
+            Assert.Equal("2 of 3 zones", worker.Progress.ProgressStatus);
+        }
+
+        [Fact]
+        public void FailingWorker_EndsWithErrorAndHandsBackTheException()
+        {
+            Worker worker = new Worker();
+            worker.Job = () => { throw new InvalidOperationException("zone not found"); };
+            bool onUiThread;
+
+            List<WorkerThreadStatusCode> received = RunToEnd(worker, out onUiThread);
+
+            Assert.Equal(WorkerThreadStatusCode.Error, received[received.Count - 1]);
+            Assert.Equal("zone not found", worker.Status.LastError.Message);
         }
 
         [Fact]
