@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using Zalmevik.DirectControl.Util;
 
 namespace Zalmevik.Garratia.Windows.PropertyPage {
     public class ModelessPropertyPage<T> : PropertyPage where T : PropertyPage {
