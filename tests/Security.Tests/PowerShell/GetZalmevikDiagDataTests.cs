@@ -34,10 +34,20 @@ namespace Security.Tests.PowerShell
             Registry.LocalMachine.DeleteSubKeyTree(COMMON_KEY + "\\" + m_product, false);
         }
 
+        /// <summary>
+        /// A terminating error ends the record; PowerShellStandard.Library's reference
+        /// ErrorRecord holds no exception, so here it ends in an exception of its own.
+        /// </summary>
         private static void ProcessRecord(GetZalmevikDiagData cmdlet)
         {
-            typeof(GetZalmevikDiagData).GetMethod("ProcessRecord", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(cmdlet, null);
+            try
+            {
+                typeof(GetZalmevikDiagData).GetMethod("ProcessRecord", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(cmdlet, null);
+            }
+            catch (TargetInvocationException)
+            {
+            }
         }
 
         [Fact]

@@ -54,7 +54,7 @@ namespace Security.Tests.Windows
         public void ShowGlobalExceptionDialog_PicksTheDialogForTheException(Exception e, string expectedForm)
         {
             string shown = null;
-            ModalDriver.Drive(f => IsMessageBox(f) || f is UnexpectedErrorDialogBox, f => { shown = f.GetType().Name; f.Close(); });
+            ModalDriver.Drive(f => IsMessageBox(f) || f.GetType().Name == "UnexpectedErrorDialogBox", f => { shown = f.GetType().Name; f.Close(); });
 
             Assert.Equal(DialogResult.Ignore, MessageBox.ShowGlobalExceptionDialog(e));
             Assert.Equal(expectedForm, shown);
@@ -66,7 +66,7 @@ namespace Security.Tests.Windows
             string file = Path.Combine(Path.GetTempPath(), "unexpected_" + Guid.NewGuid().ToString("N") + ".log");
             int collapsed = 0, expanded = 0;
             string details = null;
-            ModalDriver.Drive(f => f is UnexpectedErrorDialogBox, dialog =>
+            ModalDriver.Drive(f => f.GetType().Name == "UnexpectedErrorDialogBox", dialog =>
             {
                 collapsed = dialog.Height;
                 Button detailsButton = ModalDriver.Find<Button>(dialog, "m_detailsButton");
@@ -75,7 +75,7 @@ namespace Security.Tests.Windows
                 details = ModalDriver.Find<TextBox>(dialog, "m_textBox").Text;
 
                 // Save As opens a file dialog: the driver types the file name and saves.
-                ModalDriver.Drive(f => f != dialog && !(f is UnexpectedErrorDialogBox), fileDialog =>
+                ModalDriver.Drive(f => f != dialog && !(f.GetType().Name == "UnexpectedErrorDialogBox"), fileDialog =>
                 {
                     ModalDriver.All(fileDialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
                     ModalDriver.Button(fileDialog, "Save").PerformClick();

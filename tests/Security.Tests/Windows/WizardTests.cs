@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using Zalmevik.Garratia.Windows.Wizard;
@@ -8,13 +9,24 @@ namespace Security.Tests.Windows
     [Collection("UI")]
     public class WizardTests
     {
+        /// <summary>
+        /// A wizard as the programs write one: it moves on when its progress page completes.
+        /// </summary>
+        private class ConfigureWizard : Wizard
+        {
+            public ConfigureWizard(WizardProgressPage progress) : base("Configure the agent")
+            {
+                progress.Completed += (s, e) => StepNext();
+            }
+        }
+
         private static Wizard Build(out List<string> seen, out WizardPage[] pages)
         {
-            Wizard wizard = new Wizard("Configure the agent");
             WizardWelcomePage welcome = new WizardWelcomePage("Welcome", "This wizard configures the agent.");
             WizardSummaryPage summary = new WizardSummaryPage("Zone: Global\r\nAudit store: Main");
             WizardProgressPage progress = new WizardProgressPage();
             WizardFinalPage final = new WizardFinalPage();
+            Wizard wizard = new ConfigureWizard(progress);
             welcome.NextPage = summary;
             summary.NextPage = progress;
             progress.NextPage = final;
@@ -37,7 +49,8 @@ namespace Security.Tests.Windows
             WizardPage[] pages;
             Wizard wizard = Build(out seen, out pages);
             string lastCaption = null;
-            bool backOnFinal = true;
+            bool backOnFinal = true, progressNext = true;
+            string[] walked = null;
 
             ModalDriver.Drive(f => f == wizard, f =>
             {
@@ -47,18 +60,23 @@ namespace Security.Tests.Windows
                 next.PerformClick();          // progress
                 back.PerformClick();          // summary
                 next.PerformClick();          // progress
-                ((WizardProgressPage)pages[2]).ProgressHandler(this, new ProgressEventArgs("Saving", 50));
-                next.PerformClick();          // final
+                WizardProgressPage progress = (WizardProgressPage)pages[2];
+                progressNext = next.Enabled;
+                progress.ProgressHandler(this, new ProgressEventArgs(0, 2));
+                progress.ProgressHandler(this, new ProgressEventArgs("Saving", true));
+                progress.ProgressHandler(this, ProgressEventArgs.Increment);   // completed: final
                 lastCaption = next.Text;
                 backOnFinal = back.Enabled;
+                walked = seen.ToArray();
                 next.PerformClick();          // Finish
             });
 
             Assert.Equal(DialogResult.OK, wizard.ShowWizardDialog());
             Assert.Equal(new[] { "WizardSummaryPage", "WizardProgressPage", "WizardSummaryPage", "WizardProgressPage", "WizardFinalPage" },
-                seen.GetRange(seen.Count - 5, 5).ToArray());
+                walked.Skip(walked.Length - 5).ToArray());
             Assert.Equal("&Finish", lastCaption);
             Assert.False(backOnFinal);
+            Assert.False(progressNext);
             Assert.Equal("Saving", ((WizardProgressPage)pages[2]).Status);
         }
 
