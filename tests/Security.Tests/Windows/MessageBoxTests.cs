@@ -68,10 +68,10 @@ namespace Security.Tests.Windows
             string details = null;
             ModalDriver.Drive(f => f.GetType().Name == "UnexpectedErrorDialogBox", dialog =>
             {
-                collapsed = dialog.Height;
+                collapsed = dialog.MaximumSize.Height;
                 Button detailsButton = ModalDriver.Find<Button>(dialog, "m_detailsButton");
                 detailsButton.PerformClick();
-                expanded = dialog.Height;
+                expanded = dialog.MaximumSize.Height;
                 details = ModalDriver.Find<TextBox>(dialog, "m_textBox").Text;
 
                 // Save As opens a file dialog: the driver types the file name and saves.
