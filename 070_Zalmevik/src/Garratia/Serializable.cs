@@ -21,10 +21,6 @@ namespace Zalmevik.Garratia
         }
 
         /// <summary>
-        /// True for a class that is one of several serialized under a common base (its readers
-        /// must know the concrete class).
-        /// </summary>
-        /// <summary>
         /// The bytes Serialize writes
         /// </summary>
         public byte[] ToByteArray()
@@ -32,6 +28,10 @@ namespace Zalmevik.Garratia
             return Serialize(this);
         }
 
+        /// <summary>
+        /// True for a class that is one of several serialized under a common base (its readers
+        /// must know the concrete class).
+        /// </summary>
         public virtual bool IsInClassHierarchy
         {
             get { return false; }
@@ -271,30 +271,25 @@ namespace Zalmevik.Garratia
             m_sid = sid;
         }
 
-        public SecurityIdentifier Sid
+        public SecurityIdentifier Value
         {
             get { return m_sid; }
         }
 
-        public string Value
+        public object Clone()
         {
-            get { return m_sid == null ? null : m_sid.Value; }
+            return new SerializableSid(m_sid);
         }
 
         public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
         {
-            simpleBinaryWriter.Write(Value);
+            simpleBinaryWriter.Write(m_sid == null ? null : m_sid.Value);
         }
 
         public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
         {
             string value = simpleBinaryReader.ReadString();
             m_sid = value == null ? null : new SecurityIdentifier(value);
-        }
-
-        public object Clone()
-        {
-            return MemberwiseClone();
         }
 
         public static implicit operator SecurityIdentifier(SerializableSid sid)
@@ -324,7 +319,7 @@ namespace Zalmevik.Garratia
 
         public override string ToString()
         {
-            return Value;
+            return m_sid == null ? null : m_sid.Value;
         }
     }
 }

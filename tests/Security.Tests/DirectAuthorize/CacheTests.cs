@@ -47,7 +47,7 @@ namespace Security.Tests.DirectAuthorize
                 Assert.Equal(new[] { "alice", "bob" }, keys);
                 SerializableSid sid;
                 Assert.True(tree.TryGetValue("bob", out sid));
-                Assert.Equal("S-1-5-21-1-2-3-1002", sid.Value);
+                Assert.Equal("S-1-5-21-1-2-3-1002", sid.ToString());
                 Assert.False(tree.ContainsKey("carol"));
             }
         }
@@ -85,7 +85,7 @@ namespace Security.Tests.DirectAuthorize
             });
 
             Assert.True(cache.TryGetValue("alice", TimeSpan.FromMinutes(5), TimeSpan.FromSeconds(1), out value));
-            Assert.Equal("S-1-5-21-1-2-3-1001", value.Value);
+            Assert.Equal("S-1-5-21-1-2-3-1001", value.ToString());
             var ex = Assert.Throws<Exception>(() => cache.TryGetValue("ghost", TimeSpan.FromMinutes(5), TimeSpan.FromSeconds(1), out value));
             Assert.Equal("no such user", ex.Message);
             Assert.Equal(2, cache.DumpCache().Count);
