@@ -35,17 +35,31 @@ namespace Security.Tests.DirectAuthorize
         {
             var type = Protocol.GetType("Zalmevik.DirectAuthorize.Agent.Common." + name);
             var sent = (AgentMessage)Activator.CreateInstance(type);
-            int seed = 1;
-            foreach (var property in WritableProperties(type))
-            {
-                object value = Sample(property.PropertyType, seed++);
-                if (value != null)
-                    property.SetValue(sent, value);
-            }
+            Fill(sent);
 
             byte[] bytes = sent.ToByteArray();
             var received = AgentMessage.DeserializeMessage(new MemoryStream(bytes));
 
+            AssertSameMessage(sent, received);
+        }
+
+        /// <summary>
+        /// Sets every simple-typed property to a distinct value
+        /// </summary>
+        internal static void Fill(object message)
+        {
+            int seed = 1;
+            foreach (var property in WritableProperties(message.GetType()))
+            {
+                object value = Sample(property.PropertyType, seed++);
+                if (value != null)
+                    property.SetValue(message, value);
+            }
+        }
+
+        internal static void AssertSameMessage(object sent, object received)
+        {
+            var type = sent.GetType();
             Assert.IsType(type, received);
             foreach (var property in WritableProperties(type))
             {
