@@ -1,4 +1,5 @@
 using Zalmevik.Garratia.DirectoryServices;
+using SearchScope = Zalmevik.Garratia.DirectoryServices.SearchScope;
 using System;
 using System.DirectoryServices;
 using System.DirectoryServices.ActiveDirectory;
@@ -6,8 +7,6 @@ using System.Security.Principal;
 using Zalmevik.Garratia;
 using System.Collections.Generic;
 using Zalmevik.DirectAuthorize.Common.Properties;
-using Zalmevik.Garratia.PowerShell;
-using Zalmevik.Garratia.AuditTrail;
 using System.Management;
 using System.Linq;
 

@@ -1,12 +1,13 @@
 using Zalmevik.DirectAuthorize.Agent.Common;
-using Zalmevik.DirectAuthorize.Agent.Common.RestPost;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestPost;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using Zalmevik.DirectAuthorize.Common;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
+using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Mfa
 {

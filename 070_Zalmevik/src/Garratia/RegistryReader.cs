@@ -120,6 +120,24 @@ namespace Zalmevik.Garratia
         /// <param name="policy">True is policy values are to be used</param>
         /// <param name="defval">Default value</param>
         /// <returns></returns>
+        /// <summary>
+        /// A machine string of another company's settings (Software[\Policies]\{company}\{name});
+        /// the policy value wins when policy is set.
+        /// </summary>
+        public static string GetMachineString(string company, string name, string value, bool policy, string defval)
+        {
+            object retval = null;
+            foreach (string root in policy ? new[] { "Software\\Policies\\", "Software\\" } : new[] { "Software\\" })
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(root + company + "\\" + name))
+                {
+                    retval = key == null ? null : key.GetValue(value);
+                }
+                if (retval != null)
+                    break;
+            }
+            return GetObjectOrDefault(retval, defval);
+        }
         public static string GetMachineString(string name, string value, bool policy, string defval)
         {
             return GetObjectOrDefault(GetValue(Registry.LocalMachine, name, value, policy), defval);
@@ -127,6 +145,24 @@ namespace Zalmevik.Garratia
         public static Int32 GetMachineInt(string name, string value, bool policy, Int32 defval)
         {
             return GetObjectOrDefault(GetValue(Registry.LocalMachine, name, value, policy), defval);
+        }
+        /// <summary>
+        /// As GetMachineInt; with acceptString a REG_SZ holding a number counts as well.
+        /// </summary>
+        public static Int32 GetMachineInt(string name, string value, bool policy, Int32 defval, bool acceptString)
+        {
+            object o = GetValue(Registry.LocalMachine, name, value, policy);
+            int parsed;
+            if (acceptString && o is string && Int32.TryParse((string)o, out parsed))
+                return parsed;
+            return GetObjectOrDefault(o, defval);
+        }
+        /// <summary>
+        /// A REG_MULTI_SZ value of the settings path only; null when absent.
+        /// </summary>
+        public static string[] GetMachineMultiString(string name, string value)
+        {
+            return GetMachineMultiString(name, value, false, null);
         }
         public static string[] GetMachineMultiString(string name, string value, bool policy, string[] defval)
         {
