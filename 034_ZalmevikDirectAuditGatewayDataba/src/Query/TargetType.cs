@@ -687,6 +687,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
         }
 
         protected internal abstract string GetSqlStatement();
+        protected internal abstract string GetSqlStatement(string additionalWhereClause);
+        protected internal abstract string GetSqlStatement(bool displayTotalLogonTime, string additionalWhereClause);
         protected internal abstract Enum[] AvailableFromColumns { get; }
     }
 }

@@ -11,11 +11,8 @@ using Zalmevik.DirectAudit.Common.SqlClr;
 using System.Reflection;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 using Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes;
-using Zalmevik.DirectAudit.Common.SqlClr.FormatStringProcessor;
-using Zalmevik.DirectAudit.Common.SqlClr.FormatStringProcessor.Tokens;
 using System.Security.Permissions;
 using System.Security.Principal;
-using Zalmevik.DirectAudit.Common.SqlClr.ActiveView;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

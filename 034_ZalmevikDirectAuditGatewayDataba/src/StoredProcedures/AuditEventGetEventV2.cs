@@ -1,6 +1,5 @@
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Queries;
 using Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 using Microsoft.SqlServer.Server;

@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using System.Transactions;
 using Zalmevik.DirectAudit.Common;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.DataTypes;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

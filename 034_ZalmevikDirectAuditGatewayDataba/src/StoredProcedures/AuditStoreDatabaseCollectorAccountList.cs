@@ -99,7 +99,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         public enum Variables
         {
             /// <summary>Database ID.</summary>
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             DatabaseId,
         };
     }

@@ -115,15 +115,15 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         public enum Variables
         {
             /// <summary>Database ID.</summary>
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             DatabaseId,
 
             /// <summary>User name.</summary>
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             UserName,
 
             /// <summary>Number of account.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
         };
     }

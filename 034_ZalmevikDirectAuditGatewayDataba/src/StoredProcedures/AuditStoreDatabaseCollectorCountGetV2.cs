@@ -112,15 +112,15 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         public enum Variables
         {
             /// <summary>Database ID.</summary>
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             DatabaseId,
 
             /// <summary>Conneted count.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             ConnectedCount,
 
             /// <summary>Disonneted count.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             DisconnectedCount,
         };
     }

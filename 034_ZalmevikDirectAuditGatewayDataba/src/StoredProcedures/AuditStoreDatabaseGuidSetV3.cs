@@ -86,5 +86,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [Zalmevik.DirectAudit.Common.SqlClr.Variable(Zalmevik.DirectAudit.Common.SqlClr.Direction.Input)]
             AuditStoreId
         }	
+        public struct Output { }
     }
 }

@@ -104,15 +104,15 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         public enum Variables
         {
             /// <summary>Server name.</summary>
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             ServerName,
 
             /// <summary>Database name.</summary>
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             DatabaseName,
 
             /// <summary>Number of records.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
         };
     }

@@ -99,11 +99,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         public enum Variables
         {
             /// <summary>Database ID.</summary>
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             DatabaseId,
 
             /// <summary>Number of records.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
         };
     }

@@ -135,5 +135,6 @@ using (SqlCommand command = CreateCommand(connection, "SqlLoginAdd", true))
             [VariableAttribute(Direction.Input)]
             Password = 2,
         }
+        public struct Output { }
     }
 }

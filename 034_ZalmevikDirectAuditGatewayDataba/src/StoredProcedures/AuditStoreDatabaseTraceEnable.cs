@@ -100,5 +100,6 @@ using (SqlCommand command = CreateCommand(connection, "TraceEnable", true))
             [VariableAttribute(Direction.Input)]
             DatabaseId = 0,
         }
+        public struct Output { }
     }
 }

@@ -174,5 +174,6 @@ using (SqlCommand command = CreateCommand(connection, "TraceExport", true))
             [VariableAttribute(Direction.Input)]
             HostNames = 5,
         }
+        public struct Output { }
     }
 }

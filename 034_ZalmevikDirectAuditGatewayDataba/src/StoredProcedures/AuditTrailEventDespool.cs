@@ -195,5 +195,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
         }
+        public struct Input { }
+        public struct Output { }
+        public enum Variables { }
     }
 }

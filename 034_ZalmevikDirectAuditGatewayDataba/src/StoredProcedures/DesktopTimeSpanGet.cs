@@ -67,9 +67,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public enum Variables
         {
-            [Variable(Direction.InAndOut)]
+            [Variable(Direction.Input)]
             SessionId,
-            [Variable(Direction.InAndOut)]
+            [Variable(Direction.Input)]
             AuditDatabaseId
         }
 
@@ -78,13 +78,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         /// </summary>
         public struct Output
         {
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Columns.TimeStamp)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.TimeStamp)]
             public long TimeStamp;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Columns.IsAudit)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.IsAudit)]
             public Boolean Audited;
-            [ColumnMapping(typeof(DesktopInfo), (int)DesktopInfo.Columns.DesktopGuid)]
+            [ColumnMapping(typeof(DesktopInfo), (int)DesktopInfo.DesktopGuid)]
             public System.Guid DesktopGuid;
-            [ColumnMapping(typeof(DesktopInfo), (int)DesktopInfo.Columns.DesktopName)]
+            [ColumnMapping(typeof(DesktopInfo), (int)DesktopInfo.DesktopName)]
             public string DesktopName;
         }
         #endregion DataObjects

@@ -78,9 +78,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public enum Variables
         {
-            [Variable(Direction.InAndOut)]
+            [Variable(Direction.Input)]
             SessionId,
-            [Variable(Direction.InAndOut)]
+            [Variable(Direction.Input)]
             AuditDatabaseId            
         }
 
@@ -90,11 +90,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         /// </summary>
         public struct Output
         {
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Columns.SystemTime)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.SystemTime)]
             public long SystemTime;
-            [ColumnMapping(typeof(DesktopInfo), (int)DesktopInfo.Columns.DesktopName)]
+            [ColumnMapping(typeof(DesktopInfo), (int)DesktopInfo.DesktopName)]
             public string DesktopName;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Columns.IsAudit)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.IsAudit)]
             public Boolean Audited;
         }               
 #endregion DataObjects

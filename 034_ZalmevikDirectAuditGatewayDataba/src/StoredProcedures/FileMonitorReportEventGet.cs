@@ -13,8 +13,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     using System.Reflection;
 
     using Microsoft.SqlServer.Server;
-    using Zalmevik.DirectAudit.GatewayDatabase.DataAccess;
-    using Zalmevik.DirectAudit.GatewayDatabase.DataAccess.StoredProcedures;
     using Zalmevik.DirectAudit.Common.SqlClr;
 
     [ContainsStoredProcedure]

@@ -1,7 +1,5 @@
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
-using Zalmevik.DirectAudit.GatewayDatabase.Report;
-using Zalmevik.DirectAudit.GatewayDatabase.Report.Contracts;
 using Microsoft.SqlServer.Server;
 using System;
 using System.Collections.Generic;

@@ -63,5 +63,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         }
 
         #endregion
+        public struct Input { }
     }
 }

@@ -7,8 +7,6 @@ using System.Text;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Joins;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Orders;
 using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.CaseExpressions;
 using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 using Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;

@@ -12,7 +12,6 @@ using Zalmevik.DirectAudit.GatewayDatabase.Query;
 using SqlDataReader = System.Data.SqlClient.SqlDataReader;
 using SqlConnection = System.Data.SqlClient.SqlConnection;
 using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Sort;
 using Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes;
 using static Zalmevik.DirectAudit.Common.SqlClr.SqlHelper;
 

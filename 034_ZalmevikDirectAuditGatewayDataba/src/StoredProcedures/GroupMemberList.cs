@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
-using Zalmevik.DirectAudit.GatewayDatabase.Views;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures

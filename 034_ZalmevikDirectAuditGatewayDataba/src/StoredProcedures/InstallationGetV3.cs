@@ -207,5 +207,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [OutputMapping(11, SqlDbType.Int)]
             public int Count;
         }
+        public struct Input { }
     }
 }

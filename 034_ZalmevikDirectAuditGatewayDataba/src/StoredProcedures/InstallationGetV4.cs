@@ -238,5 +238,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [OutputMapping(12, SqlDbType.Int)]
             public int Count;
         }
+        public struct Input { }
     }
 }

@@ -161,49 +161,49 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         public enum Variables
         {
             /// <summary>System name.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Name,
             /// <summary>System version.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Version,
             /// <summary>Last Update time.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             LastUpdateTime,            
             /// <summary>Reporting Database Server.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             ReportingDatabaseServer,
             /// <summary>Reporting Database name.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             ReportingDatabaseName,
             /// <summary>Reporting Database Engine.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             ReportingEngine,
             /// <summary>Popup Message.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             PopupMessage,
             /// <summary>Popup Message File.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             PopupMessageFile,
             /// <summary>Popup Image File.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             PopupImageFile,
             /// <summary>Popup Image.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             PopupImage,
             /// <summary>Popup enabled.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             PopupEnabled,
             /// <summary>Disable video replay audit.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             DisableVideoAudit,
             /// <summary>Disable self review.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             DisableSelfReview,
             /// <summary>Disable self delete.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             DisableSelfDelete,    
             /// <summary>Count.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count
         }
         #endregion
@@ -260,5 +260,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             public int Count;
         }
         #endregion
+        public struct Input { }
     }
 }

@@ -41,12 +41,14 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			/// Each mapping ties an output field to a named table column, so columns added to the
 			/// table but not mapped here are not described by Output.
 			/// </summary>
-			[ColumnMapping(typeof(Tables.InstallationPermission), Tables.InstallationPermission.Column.TrusteeSid)]
+			[ColumnMapping(typeof(Tables.InstallationPermission), Tables.InstallationPermission.TrusteeSid)]
 			public byte[] TrusteeSid;
-			[ColumnMapping(typeof(Tables.InstallationPermission), Tables.InstallationPermission.Column.TrusteeType)]
+			[ColumnMapping(typeof(Tables.InstallationPermission), Tables.InstallationPermission.TrusteeType)]
 			public int TrusteeType;
-			[ColumnMapping(typeof(Tables.InstallationPermission), Tables.InstallationPermission.Column.AccessRight)]
+			[ColumnMapping(typeof(Tables.InstallationPermission), Tables.InstallationPermission.AccessRight)]
 			public int AccessRight;
 		}
+	    public struct Input { }
+	    public enum Variables { }
 	}
 }

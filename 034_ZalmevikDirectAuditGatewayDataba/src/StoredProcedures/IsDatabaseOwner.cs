@@ -32,5 +32,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // base class.
             result = IsDatabaseOwner;
         }
+        public struct Input { }
     }
 }

@@ -32,5 +32,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // check.
             result = IsUser;
         }
+        public struct Input { }
     }
 }

@@ -22,13 +22,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             /// <summary>
             /// The matching license key file content
             /// </summary>
-            [ColumnMapping(typeof (License), (int) License.Columns.LicenseKey)]
+            [ColumnMapping(typeof (License), (int) License.LicenseKey)]
             public String LicenseKey;
 
             /// <summary>
             /// The matching license import time
             /// </summary>
-            [ColumnMapping(typeof(License), (int)License.Columns.ImportTime)]
+            [ColumnMapping(typeof(License), (int)License.ImportTime)]
             public DateTime ImportTime;
         }
 
@@ -61,5 +61,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 SqlContext.Pipe.ExecuteAndSend(command);
             }
         }
+        public struct Input { }
+        public enum Variables { }
     }
 }

@@ -63,9 +63,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public enum Variables
         {
-            [Variable(Direction.In)]                                Server,
-            [Variable(Direction.In)]                                Database,
-            [Variable(Direction.Out)]                               Exists,
+            [Variable(Direction.Input)]                                Server,
+            [Variable(Direction.Input)]                                Database,
+            [Variable(Direction.Output)]                               Exists,
         }
     }
 }

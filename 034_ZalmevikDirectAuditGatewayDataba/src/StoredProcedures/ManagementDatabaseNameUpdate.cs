@@ -58,8 +58,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public enum Variables
         {
-            [Variable(Direction.In)]                                Name,
-            [Variable(Direction.Out)]                               Count,
+            [Variable(Direction.Input)]                                Name,
+            [Variable(Direction.Output)]                               Count,
         }
     }
 }

@@ -30,5 +30,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [ColumnMapping(typeof(ManagementDatabasePermission), (int)ManagementDatabasePermission.AccessRight)]
             public int AccessRight;
         }
+        public struct Input { }
+        public enum Variables { }
     }
 }

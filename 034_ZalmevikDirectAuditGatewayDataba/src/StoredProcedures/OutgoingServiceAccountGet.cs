@@ -43,5 +43,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             username = SqlInstance.Current.ServiceAccountName;
             userSid = SqlInstance.Current.ServiceAccountSid;
         }
+        public struct Input { }
     }
 }

@@ -16,22 +16,22 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         /// </summary>
         public struct Output
         {
-            [ColumnMapping(typeof(Query), 0)]
+            [ColumnMapping(typeof(Tables.Query), 0)]
             public int Id;
 
-            [ColumnMapping(typeof(Query), 1)]
+            [ColumnMapping(typeof(Tables.Query), 1)]
             public byte[] OwnerSid;
 
-            [ColumnMapping(typeof(Query), 2)]
+            [ColumnMapping(typeof(Tables.Query), 2)]
             public string Name;
 
-            [ColumnMapping(typeof(Query), 3)]
+            [ColumnMapping(typeof(Tables.Query), 3)]
             public string Description;
 
-            [ColumnMapping(typeof(Query), 4)]
+            [ColumnMapping(typeof(Tables.Query), 4)]
             public string Definition;
 
-            [ColumnMapping(typeof(Query), 5)]
+            [ColumnMapping(typeof(Tables.Query), 5)]
             public bool IsPredefined;
         }
 
@@ -149,5 +149,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 SqlContext.Pipe.ExecuteAndSend(command);
             }
         }
+        public struct Input { }
+        public enum Variables { }
     }
 }

@@ -75,5 +75,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 RaiseError(sqlEx);
             }
         }
+        public struct Input { }
     }
 }

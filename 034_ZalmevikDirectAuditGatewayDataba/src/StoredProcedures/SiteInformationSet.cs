@@ -63,5 +63,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 SqlContext.Pipe.ExecuteAndSend(cmd);
             }
         }
+        public struct Output { }
     }
 }

@@ -45,13 +45,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         /// </summary>
         public enum Variables
         {
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             Id,
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             Name,
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             Version,
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
         }
 
@@ -126,9 +126,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         }
         public enum Variables
         {
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             Name,
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
         }
 
@@ -191,15 +191,15 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         }
         public enum Variables
         {
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             Id,
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             ReportingDatabaseServer,
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             ReportingDatabaseName,
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             ReportingEngine,
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
         }
 
@@ -271,17 +271,17 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         }
         public enum Variables
         {
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             PopupMessage,
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             PopupMessageFile,
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             PopupImageFile,
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             PopupImage,
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             PopupEnabled,
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
         }
 
@@ -343,9 +343,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         }
         public enum Variables
         {
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             DisableVideoAudit,
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
         }
 

@@ -58,5 +58,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
         }
+        public struct Input { }
     }
 }

@@ -17,8 +17,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     {
         public enum Variables
         {
-            [Variable(Direction.In)] SessionId,
-            [Variable(Direction.In)] AuditDatabaseId
+            [Variable(Direction.Input)] SessionId,
+            [Variable(Direction.Input)] AuditDatabaseId
         }
         public struct Input
         {

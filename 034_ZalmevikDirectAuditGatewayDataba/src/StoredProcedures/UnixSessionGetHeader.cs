@@ -18,12 +18,12 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     {
         public enum Variables
         {
-            [Variable(Direction.In)] SessionId,
-            [Variable(Direction.In)] AuditDatabaseId,
-            [Variable(Direction.Out)] User,
-            [Variable(Direction.Out)] Machine,
-            [Variable(Direction.Out)] StartTime,
-            [Variable(Direction.Out)] EndTime
+            [Variable(Direction.Input)] SessionId,
+            [Variable(Direction.Input)] AuditDatabaseId,
+            [Variable(Direction.Output)] User,
+            [Variable(Direction.Output)] Machine,
+            [Variable(Direction.Output)] StartTime,
+            [Variable(Direction.Output)] EndTime
         }
         public struct Input
         {

@@ -30,58 +30,58 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public struct Output
         {
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.Id)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Id)]
             public long Id;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.SessionId)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.SessionId)]
             public Guid SessionId;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.CapturedTime)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.CapturedTime)]
             public DateTime CapturedTime;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.MachineName)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.MachineName)]
             public string MachineName;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.UserName)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.UserName)]
             public string UserName;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.RunAsUserName)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.RunAsUserName)]
             public string RunAsUserName;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.GroupId)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.GroupId)]
             public string GroupId;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.EffectiveUserId)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.EffectiveUserId)]
             public string EffectiveUserId;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.SyscallName)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.SyscallName)]
             public string SyscallName;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.Command)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Command)]
             public string Command;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.IsMonitored)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.IsMonitored)]
             public bool IsMonitored;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.NumberOfArguments)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.NumberOfArguments)]
             public int NumberOfArguments;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.Arguments)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Arguments)]
             public string Arguments;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.WorkingDirectory)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.WorkingDirectory)]
             public string WorkingDirectory;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.ProcessId)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.ProcessId)]
             public int ProcessId;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.ParentProcessId)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.ParentProcessId)]
             public int ParentProcessId;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.ExitCode)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.ExitCode)]
             public int ExitCode;
 
-            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Columns.Succeeded)]
+            [ColumnMapping(typeof(SyscallCommand), (int)SyscallCommand.Succeeded)]
             public bool Succeeded;
         }
 

@@ -9,7 +9,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 	using Zalmevik.DirectAudit.Common.SqlClr;
 	using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 	using Zalmevik.DirectAudit.GatewayDatabase.Tables;
-	using Zalmevik.DirectAudit.GatewayDatabase.Views;
 	using Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes;
 
 	/// <summary>

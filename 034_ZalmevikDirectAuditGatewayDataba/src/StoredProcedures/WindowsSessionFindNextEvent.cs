@@ -129,31 +129,31 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             /// <summary>
             /// The fields must stay in result-set column order, as the note above says.
             /// </summary>
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.SessionId)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.SessionId)]
             public Guid SessionId;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.SequenceNumber)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.SequenceNumber)]
             public int SequenceNumber;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.SystemTime)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.SystemTime)]
             public long SystemTime;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.TimeStamp)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.TimeStamp)]
             public long TimeStamp;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.Event)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Event)]
             public int Event;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.Pid)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Pid)]
             public int Pid;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.WindowId)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.WindowId)]
             public long WindowId;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.Module)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Module)]
             public string Module;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.Text)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Text)]
             public string Text;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.X)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.X)]
             public int X;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.Y)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Y)]
             public int Y;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.Width)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Width)]
             public int Width;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.Height)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Height)]
             public int Height;
         }
         #endregion

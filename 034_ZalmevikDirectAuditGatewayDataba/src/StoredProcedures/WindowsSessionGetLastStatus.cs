@@ -91,7 +91,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             /// <summary>
             /// State is the only output column, so this one field must map to it.
             /// </summary>
-            [ColumnMapping(typeof(Status), (int)Status.Column.State)]
+            [ColumnMapping(typeof(Status), (int)Status.State)]
             public SessionStatus State;
         }
         #endregion

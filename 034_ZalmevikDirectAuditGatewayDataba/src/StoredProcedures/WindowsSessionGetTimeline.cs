@@ -115,11 +115,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             /// The fields follow the column order of the result set; reordering them changes the
             /// mapping.
             /// </summary>
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.SystemTime)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.SystemTime)]
             public long SystemTime;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.TimeStamp)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.TimeStamp)]
             public long TimeStamp;
-            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.Event)]
+            [ColumnMapping(typeof(WashEvent), (int)WashEvent.Event)]
             public WashEventType Event;
         }
         #endregion

@@ -2,7 +2,6 @@
 
 using System;
 
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.QueryRun;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 
 #endregion

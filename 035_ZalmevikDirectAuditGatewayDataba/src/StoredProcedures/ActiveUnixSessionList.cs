@@ -32,42 +32,42 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 		/// </summary>
 		public struct Output
 		{
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.SessionId)]
+			[ColumnMapping(typeof(Session), (int)Session.SessionId)]
 			public Guid SessionId;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.Zone)]
+			[ColumnMapping(typeof(Session), (int)Session.Zone)]
 			public Guid Zone;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.MachineName)]
+			[ColumnMapping(typeof(Session), (int)Session.MachineName)]
 			public string MachineName;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.MachineAddress)]
+			[ColumnMapping(typeof(Session), (int)Session.MachineAddress)]
 			public Int64 MachineAddress;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.MachinePrincipal)]
+			[ColumnMapping(typeof(Session), (int)Session.MachinePrincipal)]
 			public string MachinePrincipal;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.AgentSid)]
+			[ColumnMapping(typeof(Session), (int)Session.AgentSid)]
 			public byte[] AgentSid;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.StartTime)]
+			[ColumnMapping(typeof(Session), (int)Session.StartTime)]
 			public DateTime StartTime;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.UserName)]
+			[ColumnMapping(typeof(Session), (int)Session.UserName)]
 			public string UserName;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.UnixName)]
+			[ColumnMapping(typeof(Session), (int)Session.UnixName)]
 			public string UnixName;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.DisplayName)]
+			[ColumnMapping(typeof(Session), (int)Session.DisplayName)]
 			public string DisplayName;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.IsAdUser)]
+			[ColumnMapping(typeof(Session), (int)Session.IsAdUser)]
 			public Boolean IsAdUser;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.AdUserSid)]
+			[ColumnMapping(typeof(Session), (int)Session.AdUserSid)]
 			public byte[] AdUserSid;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.Tty)]
+			[ColumnMapping(typeof(Session), (int)Session.Tty)]
 			public string Tty;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.ClientName)]
+			[ColumnMapping(typeof(Session), (int)Session.ClientName)]
 			public string ClientName;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.ClientAddress)]
+			[ColumnMapping(typeof(Session), (int)Session.ClientAddress)]
 			public Int64 ClientAddress;
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.State)]
+			[ColumnMapping(typeof(Session), (int)Session.State)]
 			public int State;
 			/// <summary>
 			/// Nullable because in-progress sessions can still have no end time.
 			/// </summary>
-			[ColumnMapping(typeof(Session), (int)Session.TableColumns.EndTime)]
+			[ColumnMapping(typeof(Session), (int)Session.EndTime)]
 			public DateTime? EndTime;
 		};
 

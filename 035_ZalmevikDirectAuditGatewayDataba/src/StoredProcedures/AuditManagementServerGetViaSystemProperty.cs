@@ -60,5 +60,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [Variable(Direction.Output)]
             Count
         }
+        public struct Input { }
     }
 }

@@ -1,7 +1,6 @@
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
     using Zalmevik.DirectAudit.Common.SqlClr;
-    using Zalmevik.DirectAudit.Common.SqlClr.SqlString;
     using Zalmevik.DirectAudit.GatewayDatabase.Tables;
     using Microsoft.SqlServer.Server;
     using System;

@@ -25,9 +25,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 		public struct Output
 		{
-			[ColumnMapping(typeof(AuditStoreActiveDatabaseHistory), (int)AuditStoreActiveDatabaseHistory.TableColumns.Guid)]
+			[ColumnMapping(typeof(AuditStoreActiveDatabaseHistory), (int)AuditStoreActiveDatabaseHistory.Guid)]
 			public Guid Guid;
-			[ColumnMapping(typeof(AuditStoreActiveDatabaseHistory), (int)AuditStoreActiveDatabaseHistory.TableColumns.ActiveTime)]
+			[ColumnMapping(typeof(AuditStoreActiveDatabaseHistory), (int)AuditStoreActiveDatabaseHistory.ActiveTime)]
 			public DateTime ActiveTime;
 		}
 

@@ -6,10 +6,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Xml.XPath;
 using Zalmevik.DirectAudit.Common;
-using Zalmevik.DirectAudit.Common.Validation;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.Framework;
-using Zalmevik.DirectAudit.GatewayDatabase.Functions;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures

@@ -2,8 +2,6 @@ using System;
 using System.Data.SqlClient;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.SqlClr;
-using Zalmevik.DirectAudit.Common.SqlClr.DatabaseVersion;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
@@ -37,7 +35,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public struct Output
         {
-            [ColumnMapping(typeof(DatabaseVersionGetResultset), 0)]
+            [ColumnMapping(typeof(DatabaseVersion.DatabaseVersionGetResultset), 0)]
             public string Version;
         }
 

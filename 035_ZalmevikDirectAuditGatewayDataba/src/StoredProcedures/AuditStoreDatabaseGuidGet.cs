@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.SqlClr;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.SqlClr;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
@@ -74,5 +73,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 RaiseError(ex);
             }
         }
+        public struct Output { }
     }
 }

@@ -2,7 +2,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.CommonMessages.DataContracts;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
@@ -161,5 +160,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [Variable(Direction.Input)]
             InstallationName,
         }
+        public struct Output { }
     }
 }

@@ -120,5 +120,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [Variable(Direction.Input)]
             InstallationName = 3
         };
+        public struct Output { }
     }
 }

@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.CommonMessages.DataContracts;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
@@ -102,5 +101,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [Variable(Direction.Input)]
             Enabled,
         }
+        public struct Output { }
     }
 }

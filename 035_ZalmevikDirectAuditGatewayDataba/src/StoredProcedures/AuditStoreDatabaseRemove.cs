@@ -1,7 +1,6 @@
 using System.Data.SqlClient;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures

@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.SqlClr;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

@@ -36,26 +36,28 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         /// </summary>
         public struct Output
         {
-            [ColumnMapping(typeof(AuditStore), (int)AuditStore.Columns.Id)]
+            [ColumnMapping(typeof(AuditStore), (int)AuditStore.Id)]
             public int Id;
 
-            [ColumnMapping(typeof(AuditStore), (int)AuditStore.Columns.Guid)]
+            [ColumnMapping(typeof(AuditStore), (int)AuditStore.Guid)]
             public Guid Guid;
 
-            [ColumnMapping(typeof(AuditStore), (int)AuditStore.Columns.Name)]
+            [ColumnMapping(typeof(AuditStore), (int)AuditStore.Name)]
             public string Name;
 
-            [ColumnMapping(typeof(AuditStore), (int)AuditStore.Columns.TrustedAgentEnabled)]
+            [ColumnMapping(typeof(AuditStore), (int)AuditStore.TrustedAgentEnabled)]
             public bool TrustedAgentEnabled;
 
-            [ColumnMapping(typeof(AuditStore), (int)AuditStore.Columns.TrustedCollectorEnabled)]
+            [ColumnMapping(typeof(AuditStore), (int)AuditStore.TrustedCollectorEnabled)]
             public bool TrustedCollectorEnabled;
 
-            [ColumnMapping(typeof(AuditStore), (int)AuditStore.Columns.ActiveDatabaseId)]
+            [ColumnMapping(typeof(AuditStore), (int)AuditStore.ActiveDatabaseId)]
             public int ActiveDatabaseId;
 
-            [ColumnMapping(typeof(AuditStore), (int)AuditStore.Columns.IsReportingEnabled)]
+            [ColumnMapping(typeof(AuditStore), (int)AuditStore.IsReportingEnabled)]
             public bool IsReportingEnabled;
         }
+        public struct Input { }
+        public enum Variables { }
     }
 }

@@ -10,13 +10,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     {
         public struct Output
         {
-            [ColumnMapping(typeof(AuditStoreSite), (int)AuditStoreSite.Variables.AuditStoreId)]
+            [ColumnMapping(typeof(AuditStoreSite), (int)AuditStoreSite.AuditStoreId)]
             public int AuditStoreId;
 
-            [ColumnMapping(typeof(AuditStoreSite), (int)AuditStoreSite.Variables.Name)]
+            [ColumnMapping(typeof(AuditStoreSite), (int)AuditStoreSite.Name)]
             public string Name;
 
-            [ColumnMapping(typeof(AuditStoreSite), (int)AuditStoreSite.Variables.Type)]
+            [ColumnMapping(typeof(AuditStoreSite), (int)AuditStoreSite.Type)]
             public int Type;
         }
 
@@ -48,5 +48,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 SqlContext.Pipe.ExecuteAndSend(command);
             }
         }
+        public struct Input { }
+        public enum Variables { }
     }
 }

@@ -29,7 +29,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public struct Output
         {
-            [ColumnMapping(typeof(AuditStoreTrustedAgent), (int)AuditStoreTrustedAgent.Variables.Id)]
+            [ColumnMapping(typeof(AuditStoreTrustedAgent), (int)AuditStoreTrustedAgent.Id)]
             public string Id;
         }
 

@@ -23,5 +23,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             CheckVersion(clientVersion);
             result = true;
         }
+        public struct Input { }
     }
 }

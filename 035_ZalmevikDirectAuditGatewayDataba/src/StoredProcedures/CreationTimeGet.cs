@@ -53,5 +53,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [OutputMapping((int)Variables.CreationTime, System.Data.SqlDbType.DateTime)]
             public DateTime CreationTime;
         }
+        public struct Input { }
     }
 }

@@ -298,6 +298,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 RaiseError(ex);
             }
         }
+        public struct Output { }
     }
 
     /// <summary>
@@ -361,6 +362,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 RaiseError(ex);
             }
         }
+        public struct Output { }
     }
 
     public class AuditStoreDatabaseListByTypeV1
@@ -380,19 +382,19 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         }
         public struct Output
         {
-            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.ColumnId.Id)]
+            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.Id)]
             public Int32 Id;
-            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.ColumnId.AuditStoreId)]
+            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.AuditStoreId)]
             public Int32 AuditStoreId;
-            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.ColumnId.Guid)]
+            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.Guid)]
             public Guid Guid;
-            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.ColumnId.Name)]
+            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.Name)]
             public string Name;
-            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.ColumnId.Server)]
+            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.Server)]
             public string Server;
-            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.ColumnId.Database)]
+            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.Database)]
             public string Database;
-            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.ColumnId.AdditionalConnectionParameters)]
+            [ColumnMapping(typeof(Tables.AuditStoreDatabase), Tables.AuditStoreDatabase.AdditionalConnectionParameters)]
             public string AdditionalConnectionParameters;
         }
         public enum Variables

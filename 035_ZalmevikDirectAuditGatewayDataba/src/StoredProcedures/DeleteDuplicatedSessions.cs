@@ -139,5 +139,6 @@ WHERE [Id] = @AuditStoreId";
             [Variable(Direction.Input)]
             AuditStoreId = 0,
         }
+        public struct Output { }
     }
 }

@@ -51,5 +51,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 RaiseError(ex);
             }
         }
+        public struct Input { }
     }
 }

@@ -33,5 +33,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             CheckVersion(clientVersion);
             sid = SqlInstance.Current.ServiceAccountDomainSid;
         }
+        public struct Input { }
     }
 }

@@ -39,6 +39,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [ColumnMapping(typeof(Groups), 4)]
             public long USN;
         }
+        public struct Input { }
+        public enum Variables { }
     }
 
     public class GroupAdd : GatewayStoredProcedure<GroupAdd, GroupAdd.Input, GroupAdd.Output, GroupAdd.Variables>

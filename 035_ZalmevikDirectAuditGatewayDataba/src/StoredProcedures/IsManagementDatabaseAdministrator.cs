@@ -54,5 +54,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			[Zalmevik.DirectAudit.Common.SqlClr.Variable(Direction.Output)]
 			Result
 		}
+	    public struct Input { }
 	}	
 }

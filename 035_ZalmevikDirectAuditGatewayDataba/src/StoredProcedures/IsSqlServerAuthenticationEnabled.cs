@@ -9,7 +9,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 	public class IsSqlServerAuthenticationEnabled : GatewayStoredProcedure<IsSqlServerAuthenticationEnabled, IsSqlServerAuthenticationEnabled.Input, IsSqlServerAuthenticationEnabled.Output, IsSqlServerAuthenticationEnabled.Variables>
 	{
 		// ReSharper disable InconsistentNaming
-		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = StoredProcedure.User)]
+		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion, out bool result)
 		// ReSharper restore InconsistentNaming
 		{
@@ -52,5 +52,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			[Variable(Direction.Output)]
 			Result
 		}
+	    public struct Input { }
 	}
 }

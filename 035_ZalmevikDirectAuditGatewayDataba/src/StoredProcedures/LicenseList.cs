@@ -37,5 +37,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [ColumnMapping(typeof(License), 0)]
             public string LicenseKey;
         }
+        public struct Input { }
+        public enum Variables { }
     }
 }

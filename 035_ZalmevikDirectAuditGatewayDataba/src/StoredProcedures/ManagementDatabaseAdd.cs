@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Runtime.CompilerServices;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.Tables.JoinedView;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

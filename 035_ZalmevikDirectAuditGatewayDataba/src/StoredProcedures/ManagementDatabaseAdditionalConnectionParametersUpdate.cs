@@ -2,7 +2,6 @@ using Microsoft.SqlServer.Server;
 using System.Data.SqlClient;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.Tables.JoinedView;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

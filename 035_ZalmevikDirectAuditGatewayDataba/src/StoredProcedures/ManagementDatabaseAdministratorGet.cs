@@ -75,5 +75,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			[Zalmevik.DirectAudit.Common.SqlClr.Variable(Direction.Output)]
 			TrusteeSid
 		}
+	    public struct Input { }
 	}	
 }

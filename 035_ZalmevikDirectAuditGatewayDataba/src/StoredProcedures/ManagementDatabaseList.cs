@@ -46,15 +46,17 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public struct Output
         {
-            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Columns.Id)]
+            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Id)]
             public Int32 Id;
-            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Columns.Guid)]
+            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Guid)]
             public Guid Guid;
-            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Columns.Server)]
+            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Server)]
             public String Server;
-            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Columns.Database)]
+            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Database)]
             public String Database;
         }
+        public struct Input { }
+        public enum Variables { }
     }
 
     /*
@@ -90,16 +92,18 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         /// </summary>
         public struct Output
         {
-            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Columns.Id)]
+            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Id)]
             public Int32 Id;
-            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Columns.Guid)]
+            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Guid)]
             public Guid Guid;
-            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Columns.Server)]
+            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Server)]
             public String Server;
-            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Columns.Database)]
+            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Database)]
             public String Database;
-            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.Columns.AdditionalConnectionParameters)]
+            [ColumnMapping(typeof(ManagementDatabase), ManagementDatabase.AdditionalConnectionParameters)]
             public String AdditionalConnectionParameters;
         }
+        public struct Input { }
+        public enum Variables { }
     }
 }

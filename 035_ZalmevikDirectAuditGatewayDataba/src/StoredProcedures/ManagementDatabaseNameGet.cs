@@ -3,7 +3,6 @@ using Microsoft.SqlServer.Server;
 using System.Data.SqlClient;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.Tables.JoinedView;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
@@ -63,5 +62,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				}
 			}
 		}
+	    public struct Input { }
 	}
 }

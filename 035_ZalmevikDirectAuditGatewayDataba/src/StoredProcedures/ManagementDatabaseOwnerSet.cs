@@ -42,5 +42,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 SqlContext.Pipe.ExecuteAndSend(cmd);
             }
         }
+	    public struct Input { }
+	    public struct Output { }
+	    public enum Variables { }
 	}	
 }

@@ -9,7 +9,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
 	public class ManagementDatabaseSiteList : GatewayStoredProcedure<ManagementDatabaseSiteList, ManagementDatabaseSiteList.Input, ManagementDatabaseSiteList.Output, ManagementDatabaseSiteList.Variables>
 	{
-		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = StoredProcedure.User)]
+		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion, int type)
 		{
 			CheckVersion(clientVersion);

@@ -214,5 +214,6 @@ WHERE ah.[AuditStoreId] = @AuditStoreId ORDER BY ah.[ActiveTime] ";
             [Variable(Direction.Input)]
             AuditStoreId = 0,
         }
+        public struct Output { }
     }
 }

@@ -37,5 +37,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 SqlContext.Pipe.ExecuteAndSend(command);
             }
         }
+        public struct Input { }
+        public enum Variables { }
     }
 }

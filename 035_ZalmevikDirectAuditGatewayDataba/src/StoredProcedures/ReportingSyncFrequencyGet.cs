@@ -105,5 +105,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [Zalmevik.DirectAudit.Common.SqlClr.Variable(Direction.Output)]
             Count
 		}
+	    public struct Input { }
 	}	
 }

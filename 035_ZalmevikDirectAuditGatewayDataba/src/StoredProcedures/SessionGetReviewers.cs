@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
-using Zalmevik.DirectAudit.GatewayDatabase.UserDefinedTypes;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

@@ -8,7 +8,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
 	public class SessionInsertStatus : GatewayStoredProcedure<SessionInsertStatus, SessionInsertStatus.Input, SessionInsertStatus.Output, SessionInsertStatus.Variables>
 	{
-		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = StoredProcedure.User)]
+		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion, int auditDatabaseId, Guid sessionId, byte status, DateTime time, out string auditorSid, out int count)
 		{
 			CheckVersion(clientVersion);

@@ -8,7 +8,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
 	public class SessionInsertStatusV2 : GatewayStoredProcedure<SessionInsertStatusV2, SessionInsertStatusV2.Input, SessionInsertStatusV2.Output, SessionInsertStatusV2.Variables>
 	{
-		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = StoredProcedure.User)]
+		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion, int auditDatabaseId, Guid sessionId, byte status, DateTime time, string comment, out string auditorSid, out int count)
 		{
 			CheckVersion(clientVersion);

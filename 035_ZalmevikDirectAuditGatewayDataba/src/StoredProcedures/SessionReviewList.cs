@@ -7,7 +7,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
 	public class SessionReviewList : GatewayStoredProcedure<SessionReviewList, SessionReviewList.Input, SessionReviewList.Output, SessionReviewList.Variables>
 	{
-		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = StoredProcedure.User)]
+		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion, int auditDatabaseId, Guid sessionId)
 		{
 			CheckVersion(clientVersion);

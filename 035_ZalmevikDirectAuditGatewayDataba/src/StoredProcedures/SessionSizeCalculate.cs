@@ -8,7 +8,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 	public class SessionSizeCalculate : GatewayStoredProcedure<SessionSizeCalculate, SessionSizeCalculate.Input, SessionSizeCalculate.Output, SessionSizeCalculate.Variables>
 	{
-		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = StoredProcedure.User)]
+		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion, int auditDatabaseId, short maximumSessionsToProcess, out int count)
 		{
 			CheckVersion(clientVersion);

@@ -7,7 +7,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
 	public class SqlLoginAdd : GatewayStoredProcedure<SqlLoginAdd, SqlLoginAdd.Input, SqlLoginAdd.Output, SqlLoginAdd.Variables>
 	{
-		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = StoredProcedure.User)]
+		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion, string login, string password)
 		{
 			CheckVersion(clientVersion);
@@ -65,5 +65,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			[Variable(Direction.Input)]
 			Password
 		}
+	    public struct Output { }
 	}
 }

@@ -9,7 +9,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
 	public class SqlLoginExist : GatewayStoredProcedure<SqlLoginExist, SqlLoginExist.Input, SqlLoginExist.Output, SqlLoginExist.Variables>
 	{
-		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = StoredProcedure.User)]
+		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion, string login, out bool exist)
 		{
 			CheckVersion(clientVersion);

@@ -7,7 +7,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
 	public class SqlLoginList : GatewayStoredProcedure<SqlLoginList, SqlLoginList.Input, SqlLoginList.Output, SqlLoginList.Variables>
 	{
-		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = StoredProcedure.User)]
+		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion)
 		{
 			CheckVersion(clientVersion);
@@ -28,5 +28,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 		}
 		// ReSharper restore ClassNeverInstantiated.Local
 		// ReSharper restore UnusedMember.Global
+	    public struct Input { }
+	    public enum Variables { }
 	}
 }

@@ -12,7 +12,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     {
         public struct Output
         {
-            [OutputMapping((int)Variables.Version, System.Data.SqlDbType.NVarChar, length: 10)]
+            [OutputMapping((int)Variables.Version, System.Data.SqlDbType.NVarChar, size: 10)]
             public string Version;
         }
 
@@ -31,6 +31,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // declared mapping.
             version = "1.1";
         }
+        public struct Input { }
     }
 
     public class DatabaseTypeGet : GatewayStoredProcedure<DatabaseTypeGet, DatabaseTypeGet.Input, DatabaseTypeGet.Output, DatabaseTypeGet.Variables>
@@ -54,13 +55,14 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // types that expose the same procedure.
             type = (int)DatabaseType.GatewayDb;
         }
+        public struct Input { }
     }
 
     public class DatabaseVersionGet : GatewayStoredProcedure<DatabaseVersionGet, DatabaseVersionGet.Input, DatabaseVersionGet.Output, DatabaseVersionGet.Variables>
     {
         public struct Output
         {
-            [ColumnMapping(typeof(DatabaseVersion.DatabaseVersionGetResultset), (int)DatabaseVersion.DatabaseVersionGetResultset.Columns.Version)]
+            [ColumnMapping(typeof(DatabaseVersion.DatabaseVersionGetResultset), (int)DatabaseVersion.DatabaseVersionGetResultset.Version)]
             public string Version;
         }
 
@@ -77,5 +79,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 SqlContext.Pipe.ExecuteAndSend(command);
             }
         }
+        public struct Input { }
+        public enum Variables { }
     }
 }

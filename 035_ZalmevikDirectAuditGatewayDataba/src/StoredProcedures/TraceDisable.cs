@@ -30,5 +30,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // started for this database.
             SqlTrace.Disable(systemId.SystemId);
         }
+        public struct Input { }
+        public struct Output { }
+        public enum Variables { }
     }
 }

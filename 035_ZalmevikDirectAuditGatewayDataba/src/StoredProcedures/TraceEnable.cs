@@ -34,5 +34,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // its own trace.
             SqlTrace.Enable(options, systemId.SystemId);
         }
+        public struct Input { }
+        public struct Output { }
+        public enum Variables { }
     }
 }

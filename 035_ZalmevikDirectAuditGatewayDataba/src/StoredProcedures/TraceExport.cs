@@ -88,5 +88,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [Variable(Direction.Input)]
             HostNames
         }
+        public struct Output { }
     }
 }

@@ -39,5 +39,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [ColumnMapping(typeof(Common.SqlClr.SqlTrace.TraceGetFilesResultset), 0)]
             public string TraceFile;
         }
+        public struct Input { }
+        public enum Variables { }
     }
 }

@@ -46,5 +46,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             Enabled
         }
 
+        public struct Input { }
     }
 }

@@ -245,5 +245,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 		
         // ReSharper restore BuiltInTypeReferenceStyle
         // ReSharper restore InconsistentNaming
+	    public struct Output { }
 	}
 }

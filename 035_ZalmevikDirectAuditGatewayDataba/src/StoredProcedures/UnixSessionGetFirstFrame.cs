@@ -61,25 +61,25 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public struct Output
         {
-            [ColumnMapping(typeof(RawData), (int)RawData.Columns.CapturedTime)]
+            [ColumnMapping(typeof(RawData), (int)RawData.CapturedTime)]
             public DateTime CapturedTime;
 
-            [ColumnMapping(typeof(RawData), (int)RawData.Columns.TimeStamp)]
+            [ColumnMapping(typeof(RawData), (int)RawData.TimeStamp)]
             public long TimeStamp;
 
-            [ColumnMapping(typeof(RawData), (int)RawData.Columns.Type)]
+            [ColumnMapping(typeof(RawData), (int)RawData.Type)]
             public PacketType Type;
 
-            [ColumnMapping(typeof(RawData), (int)RawData.Columns.TerminalData)]
+            [ColumnMapping(typeof(RawData), (int)RawData.TerminalData)]
             public byte[] Data;
 
-            [ColumnMapping(typeof(RawData), (int)RawData.Columns.Sequence)]
+            [ColumnMapping(typeof(RawData), (int)RawData.Sequence)]
             public int Sequence;
 
-            [ColumnMapping(typeof(RawData), (int)RawData.Columns.ScreenHeight)]
+            [ColumnMapping(typeof(RawData), (int)RawData.ScreenHeight)]
             public int ScreenHeight;
 
-            [ColumnMapping(typeof(RawData), (int)RawData.Columns.ScreenWidth)]
+            [ColumnMapping(typeof(RawData), (int)RawData.ScreenWidth)]
             public int ScreenWidth;
 
         }

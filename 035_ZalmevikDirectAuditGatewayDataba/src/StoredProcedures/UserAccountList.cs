@@ -77,5 +77,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         }
 
         #endregion
+        public struct Input { }
+        public enum Variables { }
     }
 }

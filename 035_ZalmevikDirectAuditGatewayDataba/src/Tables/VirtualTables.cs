@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Data;
 
-using Zalmevik.DirectAudit.GatewayDatabase.BaseView;
 using Zalmevik.DirectAudit.Common.SqlClr;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.Tables
@@ -70,7 +69,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Tables
 		IsReportingEnabled,
 		[Column(SqlDbType.Bit)]
 		AgentSiteAffinity,
-		[Column(SqlDbType.TinyInt, false, "0")]
+		[Column(SqlDbType.TinyInt, false, "0", false)]
 		SystemTypeAffinity,
     }
 	#endregion

@@ -26,8 +26,12 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
         /// <param name="filter">Filter to limit</param>
         /// <param name="group">Group to apply filter to</param>
         /// <returns>Limited filter is returned</returns>
-        protected internal abstract Filter LimitFilterForGroup(
-            Plugins plugin, Filter filter, Group group);
+        protected internal virtual Filter LimitFilterForGroup(
+            Plugins plugin, Filter filter, Group group)
+        {
+            // The report groups do not narrow the filter.
+            return filter;
+        }
         
         /// <summary>
         /// Target keyword

@@ -37,65 +37,65 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         /// These fields must stay in the same order as the SELECT list, because the
                         /// result rows are mapped onto them.
                         /// </summary>
-                        [ColumnMapping(typeof(Session), (int)Session.Columns.SessionId)]
+                        [ColumnMapping(typeof(Session), (int)Session.SessionId)]
             public System.Guid SessionId;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.Zone)]
+            [ColumnMapping(typeof(Session), (int)Session.Zone)]
             public System.Guid Zone;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.MachineName)]
+            [ColumnMapping(typeof(Session), (int)Session.MachineName)]
             public string MachineName;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.MachineAddress)]
+            [ColumnMapping(typeof(Session), (int)Session.MachineAddress)]
             public long MachineAddress;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.MachinePrincipal)]
+            [ColumnMapping(typeof(Session), (int)Session.MachinePrincipal)]
             public string MachinePrincipal;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.AgentSid)]
+            [ColumnMapping(typeof(Session), (int)Session.AgentSid)]
             public byte[] AgentSid;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.StartTime)]
+            [ColumnMapping(typeof(Session), (int)Session.StartTime)]
             public System.DateTime StartTime;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.UserName)]
+            [ColumnMapping(typeof(Session), (int)Session.UserName)]
             public string UserName;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.UnixName)]
+            [ColumnMapping(typeof(Session), (int)Session.UnixName)]
             public string UnixName;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.DisplayName)]
+            [ColumnMapping(typeof(Session), (int)Session.DisplayName)]
             public string DisplayName;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.IsAdUser)]
+            [ColumnMapping(typeof(Session), (int)Session.IsAdUser)]
             public bool IsAdUser;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.AdUserSid)]
+            [ColumnMapping(typeof(Session), (int)Session.AdUserSid)]
             public byte[] AdUserSid;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.Tty)]
+            [ColumnMapping(typeof(Session), (int)Session.Tty)]
             public string Tty;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.ClientName)]
+            [ColumnMapping(typeof(Session), (int)Session.ClientName)]
             public string ClientName;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.ClientAddress)]
+            [ColumnMapping(typeof(Session), (int)Session.ClientAddress)]
             public long ClientAddress;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.State)]
+            [ColumnMapping(typeof(Session), (int)Session.State)]
             public int State;
 
-            [ColumnMapping(typeof(Session), (int)Session.Columns.EndTime)]
+            [ColumnMapping(typeof(Session), (int)Session.EndTime)]
             public System.DateTime? EndTime;
 
             /// <summary>
             /// These two columns come from the capture format table and follow the session columns
             /// in the SELECT, so they stay last. They may be NULL when no format row exists.
             /// </summary>
-            [ColumnMapping(typeof(X11CaptureFormat), (int)X11CaptureFormat.Columns.PixelFormat)]
+            [ColumnMapping(typeof(X11CaptureFormat), (int)X11CaptureFormat.PixelFormat)]
             public System.Int16 PixelFormat;
 
-            [ColumnMapping(typeof(X11CaptureFormat), (int)X11CaptureFormat.Columns.ColorMap)]
+            [ColumnMapping(typeof(X11CaptureFormat), (int)X11CaptureFormat.ColorMap)]
             public byte[] ColorMap;
         }
         #endregion

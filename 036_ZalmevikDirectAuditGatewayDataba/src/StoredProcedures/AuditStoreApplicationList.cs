@@ -23,7 +23,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 		public struct Output
 		{
-			[ColumnMapping(typeof (WashEvent), (int) WashEvent.Column.Module)]
+			[ColumnMapping(typeof (WashEvent), (int) WashEvent.Module)]
 			public string ApplicationName;
 
 			[OutputMapping((int) Variables.Priority, SqlDbType.Int)]

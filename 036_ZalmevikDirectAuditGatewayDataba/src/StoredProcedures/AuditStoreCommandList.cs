@@ -23,7 +23,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 		public struct Output
 		{
-			[ColumnMapping(typeof (Tables.Command), (int) Tables.Command.Column.Command)]
+			[ColumnMapping(typeof (Tables.Command), (int) Tables.Command.Command)]
 			public string Command;
 
 			[OutputMapping((int) Variables.Priority, SqlDbType.Int)]

@@ -129,6 +129,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [Zalmevik.DirectAudit.Common.SqlClr.ColumnMapping(typeof(Tables.AuditStoreDatabase), 7)]
             public int Type;
         }
+        public struct Input { }
+        public enum Variables { }
     }
 
     /// <summary>

@@ -5,8 +5,6 @@ using System.Data.SqlClient;
 using Microsoft.SqlServer.Server;
 
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.Common.SqlClr.Data;
-using Zalmevik.DirectAudit.Common.SqlClr.Security;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.Types;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

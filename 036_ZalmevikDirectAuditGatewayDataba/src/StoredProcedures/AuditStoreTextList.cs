@@ -23,7 +23,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 		public struct Output
 		{
-			[ColumnMapping(typeof(WashEvent), (int)WashEvent.Column.Text)]
+			[ColumnMapping(typeof(WashEvent), (int)WashEvent.Text)]
 			public string Text;
 
 			[OutputMapping((int)Variables.Priority, SqlDbType.Int)]

@@ -17,7 +17,6 @@ using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
-    using Zalmevik.DirectAudit.GatewayDatabase.MasterDatabase.StoredProcedures;
 
     public class AuditTrailEventDefCopyV2
         : GatewayStoredProcedure

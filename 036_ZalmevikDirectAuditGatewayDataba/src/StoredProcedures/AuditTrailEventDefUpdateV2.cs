@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Security.Principal;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.TableValues;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures

@@ -9,7 +9,6 @@ using ColumnAttribute = Zalmevik.DirectAudit.Common.SqlClr.ColumnAttribute;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
-using Zalmevik.DirectAudit.GatewayDatabase.Utility;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

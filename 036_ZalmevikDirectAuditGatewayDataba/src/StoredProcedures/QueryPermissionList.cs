@@ -26,16 +26,16 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public struct Output
         {
-            [ColumnMapping(typeof(QueryPermission), (int)QueryPermission.Columns.TrusteeSid)]
+            [ColumnMapping(typeof(QueryPermission), (int)QueryPermission.TrusteeSid)]
             public byte[] TrusteeSid;
 
-            [ColumnMapping(typeof(QueryPermission), (int)QueryPermission.Columns.TrusteeType)]
+            [ColumnMapping(typeof(QueryPermission), (int)QueryPermission.TrusteeType)]
             public int TrusteeType;
 
-            [ColumnMapping(typeof(QueryPermission), (int)QueryPermission.Columns.QueryId)]
+            [ColumnMapping(typeof(QueryPermission), (int)QueryPermission.QueryId)]
             public int QueryId;
 
-            [ColumnMapping(typeof(QueryPermission), (int)QueryPermission.Columns.AccessRight)]
+            [ColumnMapping(typeof(QueryPermission), (int)QueryPermission.AccessRight)]
             public int AccessRight;
         }
 

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Reflection;
 using System.Security.Principal;
 
-using Zalmevik.DirectAudit.Common.Data;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.Query;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;

@@ -46,6 +46,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [Variable(Direction.Input)]
             AuditDatabaseId
         }
+        public struct Output { }
     }
 
     public class WindowsSessionGetFrameSets : GatewayStoredProcedure<WindowsSessionGetFrameSets, WindowsSessionGetFrameSets.Input, WindowsSessionGetFrameSets.Output, WindowsSessionGetFrameSets.Variables>
@@ -69,11 +70,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public struct Output
         {
-            [ColumnMapping(typeof(WashData), (int)WashData.WashDataRecord.SystemTime)]
+            [ColumnMapping(typeof(WashData), (int)WashData.SystemTime)]
             public long SystemTime;
-            [ColumnMapping(typeof(WashData), (int)WashData.WashDataRecord.TimeStamp)]
+            [ColumnMapping(typeof(WashData), (int)WashData.TimeStamp)]
             public long TimeStamp;
-            [ColumnMapping(typeof(WashData), (int)WashData.WashDataRecord.Data)]
+            [ColumnMapping(typeof(WashData), (int)WashData.Data)]
             public SqlBytes Data;
         }
 
@@ -140,13 +141,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     {
         public struct Output
         {
-            [ColumnMapping(typeof(WashData), (int)WashData.WashDataRecord.SystemTime)]
+            [ColumnMapping(typeof(WashData), (int)WashData.SystemTime)]
             public long SystemTime;
-            [ColumnMapping(typeof(WashData), (int)WashData.WashDataRecord.TimeStamp)]
+            [ColumnMapping(typeof(WashData), (int)WashData.TimeStamp)]
             public long TimeStamp;
-            [ColumnMapping(typeof(WashData), (int)WashData.WashDataRecord.Data)]
+            [ColumnMapping(typeof(WashData), (int)WashData.Data)]
             public SqlBytes Data;
-            [ColumnMapping(typeof(DesktopInfo), (int)DesktopInfo.DesktopInfoRecord.DesktopName)]
+            [ColumnMapping(typeof(DesktopInfo), (int)DesktopInfo.DesktopName)]
             public string DeskTopName;
         }
 

@@ -72,7 +72,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         }
         public struct Output
         {
-            [ColumnMapping(typeof(Tables.WashEvent), Tables.WashEvent.Fields.Module)]
+            [ColumnMapping(typeof(Tables.WashEvent), Tables.WashEvent.Module)]
             public string Module;
         }
         public enum Variables

@@ -113,13 +113,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         }
         public struct Output
         {
-            [ColumnMapping(typeof(Tables.WashEvent), Tables.WashEvent.Fields.Pid)]
+            [ColumnMapping(typeof(Tables.WashEvent), Tables.WashEvent.Pid)]
             public long Pid;
 
-            [ColumnMapping(typeof(Tables.WashEvent), Tables.WashEvent.Fields.Module)]
+            [ColumnMapping(typeof(Tables.WashEvent), Tables.WashEvent.Module)]
             public string Module;
 
-            [ColumnMapping(typeof(Tables.WashEvent), Tables.WashEvent.Fields.Text)]
+            [ColumnMapping(typeof(Tables.WashEvent), Tables.WashEvent.Text)]
             public string Text;
         }
         public enum Variables

@@ -261,6 +261,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				RaiseError(ex);
 			}
 		}
+	    public struct Output { }
 	}
 
 	#endregion X11SessionAdd Stored Procedure..

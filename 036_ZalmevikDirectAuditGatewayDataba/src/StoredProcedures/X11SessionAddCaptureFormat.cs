@@ -102,5 +102,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         ColorMap = colorMap;
       }
     }
+      public struct Output { }
   }
 }

@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.Routes;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 using Microsoft.SqlServer.Server;
 using System.Data;

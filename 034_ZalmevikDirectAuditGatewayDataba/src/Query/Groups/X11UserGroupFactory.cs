@@ -1,7 +1,5 @@
 using System;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.DataProcessor.ABBridge;
-using Zalmevik.DirectAudit.GatewayDatabase.DataProcessor.Dynamics;
 using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 using Zalmevik.DirectAudit.GatewayDatabase;

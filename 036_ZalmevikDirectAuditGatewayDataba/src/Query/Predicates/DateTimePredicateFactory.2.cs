@@ -8,7 +8,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Date and time history predicate factory
     /// </summary>
     [PredicateKeyword("time", typeof(WindowsAudit), "Session Time", "time",
-                        AqlKeywordGrammer.START_TIME_TIP)]
+                        KeywordsDescription.Time)]
     internal class WindowsStartTimePredicateFactory : DateTimePredicateFactory
     {
         /// <summary>
@@ -43,7 +43,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Date and time history predicate factory
     /// </summary>
     [PredicateKeyword("time", typeof(X11Audit), "Session Time", "time",
-                        AqlKeywordGrammer.START_TIME_TIP)]
+                        KeywordsDescription.Time)]
     internal class X11StartTimePredicateFactory : DateTimePredicateFactory
     {
         /// <summary>
@@ -103,7 +103,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Date and time history predicate factory
     /// </summary>
     [PredicateKeyword("time", typeof(UnixAudit), "Session Time", "time",
-                        AqlKeywordGrammer.START_TIME_TIP)]
+                        KeywordsDescription.Time)]
     internal class UnixStartTimePredicateFactory : DateTimePredicateFactory
     {
         /// <summary>
@@ -135,7 +135,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Date and time history predicate factory
     /// </summary>
     [PredicateKeyword("endtime", typeof(UnixAudit), "Session End Time", "endtime",
-                        AqlKeywordGrammer.END_TIME_TIP, false)]
+                        KeywordsDescription.EndTime, false)]
     internal class UnixEndTimePredicateFactory : DateTimePredicateFactory
     {
         /// <summary>
@@ -283,7 +283,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Date and time history predicate factory
     /// </summary>
     [PredicateKeyword("inputcommandtime", typeof(UnixAudit), "Unix Command Time", "inputcommandtime",
-                AqlKeywordGrammer.UNIXCOMMANDTIME_TIP)]
+                KeywordsDescription.CommandTime)]
     public class UnixCommandTimePredicateFactory : DateTimePredicateFactory
     {
         /// <summary>
@@ -348,7 +348,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Date and time history predicate factory
     /// </summary>
     [PredicateKeyword("inputcommandtime", typeof(WindowsAudit), "Unix Command Time", "inputcommandtime",
-                AqlKeywordGrammer.UNIXCOMMANDTIME_TIP)]
+                KeywordsDescription.CommandTime)]
     public class WindowsCommandTimePredicateFactory : DateTimePredicateFactory
     {
         /// <summary>
@@ -382,7 +382,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Date and time history predicate factory
     /// </summary>
     [PredicateKeyword("inputcommandtime", typeof(X11Audit), "Unix Command Time", "inputcommandtime",
-                AqlKeywordGrammer.UNIXCOMMANDTIME_TIP)]
+                KeywordsDescription.CommandTime)]
     public class X11CommandTimePredicateFactory : DateTimePredicateFactory
     {
         /// <summary>
@@ -416,7 +416,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Date and time history predicate factory
     /// </summary>
     [PredicateKeyword("eventtime", typeof(WindowsAudit), "Session Time", "time",
-                        AqlKeywordGrammer.EVENTTIME_TIP)]
+                        KeywordsDescription.Time)]
     internal class WindowsAuditEventTimePredicateFactory : DateTimePredicateFactory
     {
         /// <summary>
@@ -447,7 +447,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Date and time history predicate factory
     /// </summary>
     [PredicateKeyword("eventtime", typeof(X11Audit), "Session Time", "time",
-                        AqlKeywordGrammer.EVENTTIME_TIP)]
+                        KeywordsDescription.Time)]
     internal class X11AuditEventTimePredicateFactory : DateTimePredicateFactory
     {
         internal override Enum DbColumn
@@ -474,7 +474,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Date and time history predicate factory
     /// </summary>
     [PredicateKeyword("eventtime", typeof(UnixAudit), "Session Time", "time",
-                        AqlKeywordGrammer.EVENTTIME_TIP)]
+                        KeywordsDescription.Time)]
     internal class UnixAuditEventTimePredicateFactory : DateTimePredicateFactory
     {
         internal override Enum DbColumn

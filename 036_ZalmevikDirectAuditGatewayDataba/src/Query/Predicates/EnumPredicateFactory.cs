@@ -309,7 +309,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Session state predicate factory
     /// </summary>
     [PredicateKeyword("state", typeof(WindowsAudit), "State", "state",
-                        AqlKeywordGrammer.SESSIONSTATE_TIP)]
+                        KeywordsDescription.State)]
     internal class WindowsStatePredicateFactory : EnumPredicateFactory
     {
         #region EnumPredicateManager Members
@@ -341,7 +341,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Session state predicate factory
     /// </summary>
     [PredicateKeyword("state", typeof(X11Audit), "State", "state",
-                        AqlKeywordGrammer.SESSIONSTATE_TIP)]
+                        KeywordsDescription.State)]
     internal class X11StatePredicateFactory : EnumPredicateFactory
     {
         #region EnumPredicateManager Members
@@ -373,7 +373,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Session state predicate factory
     /// </summary>
     [PredicateKeyword("state", typeof(UnixAudit), "State", "state",
-                        AqlKeywordGrammer.SESSIONSTATE_TIP)]
+                        KeywordsDescription.State)]
     internal class UnixStatePredicateFactory : EnumPredicateFactory
     {
         #region EnumPredicateManager Members
@@ -405,7 +405,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Session review status predicate factory for Windows
     /// </summary>
     [PredicateKeyword("review", typeof(WindowsAudit), "Review Status", "review",
-                        AqlKeywordGrammer.REVIEWSTATUS_TIP)]
+                        KeywordsDescription.Review)]
     internal class WindowsReviewPredicateFactory : EnumPredicateFactory
     {
         #region EnumPredicateManager Members
@@ -446,7 +446,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Session review status predicate factory for X11
     /// </summary>
     [PredicateKeyword("review", typeof(X11Audit), "Review Status", "review",
-                        AqlKeywordGrammer.REVIEWSTATUS_TIP)]
+                        KeywordsDescription.Review)]
     internal class X11ReviewPredicateFactory : EnumPredicateFactory
     {
         #region EnumPredicateManager Members
@@ -483,7 +483,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
     /// Session review status predicate factory for Unix
     /// </summary>
     [PredicateKeyword("review", typeof(UnixAudit), "Review Status", "review",
-                        AqlKeywordGrammer.REVIEWSTATUS_TIP)]
+                        KeywordsDescription.Review)]
     internal class UnixReviewPredicateFactory : EnumPredicateFactory
     {
         #region EnumPredicateManager Members

@@ -4,7 +4,6 @@ using System.Data;
 using System.Globalization;
 using System.Text;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.Common.Utils;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 

@@ -8,7 +8,6 @@ using Zalmevik.DirectAudit.Common;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
-using Zalmevik.DirectAudit.QueryModel;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
 {

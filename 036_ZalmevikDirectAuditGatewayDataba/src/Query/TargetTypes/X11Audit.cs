@@ -559,7 +559,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             return (bool)session[Tables.Session.AgentConnected];
         }
 
-        protected override Tables.State GetState(SessionBase session)
+        protected override State GetState(SessionBase session)
         {
             return (Tables.State)session[Tables.Session.State];
         }

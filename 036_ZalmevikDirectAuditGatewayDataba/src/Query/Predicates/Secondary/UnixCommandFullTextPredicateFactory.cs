@@ -1,10 +1,7 @@
 using System;
 using System.Resources;
 
-using Zalmevik.DirectAudit.GatewayDatabase.Keywords;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Keywords;
 using Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes;
-using Zalmevik.DirectAudit.GatewayDatabase.Sysdb;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates.Secondary
