@@ -180,6 +180,8 @@ FORCE_OUT = [u for u in units if u.endswith('Common/SqlClr/Script.cs')]
 # Same members in another copy, and this copy uses names no part declares (SqlFacet sizes, [Column] on parameters).
 FORCE_OUT += ['036_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/%s.cs' % n for n in
     'SessionGetSummary SessionGetSummaryV2 AuditTrailEventDespool'.split()] + ['034_ZalmevikDirectAuditGatewayDataba/src/Query/TargetTypes/UnixAudit.cs', '034_ZalmevikDirectAuditGatewayDataba/src/Query/TargetTypes/WindowsAudit.cs'] + ['034_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/%s.cs' % n for n in 'CreationTimeGet InstallationPermissionRemove InstallationPermissionSet LicenseAdd LicenseExists LicenseList LicenseRemove ManagementDatabaseList CommandDetailReportEventGet'.split()]
+# 034 Tables/Tables.cs: its only own classes (WashEvent, WashSession) were moved to Tables/WashTables.cs; the rest are fuller in 035.
+FORCE_OUT += ['034_ZalmevikDirectAuditGatewayDataba/src/Tables/Tables.cs']
 S -= set(FORCE_OUT)
 def copies(t, S): return [u for u in S if t in unit_types[u]]
 must = set(u for u in units if any(len(copies(t, S)) == 1 and not FW(t) for t in unit_types[u]))

@@ -387,6 +387,28 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
             return connectionString;
         }
 
+        /// <summary>
+        /// The additional parameters (keyword=value;...) are set on top of the connection string.
+        /// </summary>
+        public
+        string GetAuditStoreDatabaseConnectionString(string server, string database, string additionalConnectionParameters, bool pooling)
+        {
+            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(GetAuditStoreDatabaseConnectionString(server, database, pooling));
+            if (!string.IsNullOrEmpty(additionalConnectionParameters))
+            {
+                SqlConnectionStringBuilder additional = new SqlConnectionStringBuilder(additionalConnectionParameters);
+                foreach (string key in additional.Keys)
+                {
+                    object value;
+                    if (additional.ShouldSerialize(key) && additional.TryGetValue(key, out value))
+                    {
+                        builder[key] = value;
+                    }
+                }
+            }
+            return builder.ConnectionString;
+        }
+
         public
         string GetAuditStoreDatabaseConnectionStringById(int id)
         {
@@ -1265,7 +1287,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
         /// <param name="isAuditEvent">indicate the audit role's definition is for audit event</param>
         /// <param name="dbType">the type of this audit store which the audit group definition in</param>
         /// <returns>the formatted string</returns>
-        public static string ApplyGroupCriteria(List<string> groupList, bool isAuditEvent, AuditStoreDatabaseType dbType)
+        public static string ApplyGroupCriteria(List<string> groupList, bool isAuditEvent, AuditStoreDatabaseType dbType = AuditStoreDatabaseType.WindowsAndUnix)
         {
             string criteria = string.Empty;
 

@@ -37,6 +37,27 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
             get { return AccessRight.IsDatabaseOwner; }
         }
 
+        protected static bool IsManagementDatabaseAdministrator
+        {
+            get { return AccessRight.IsManagementDatabaseAdministrator(); }
+        }
+
+        /// <summary>
+        /// The caller's SID.
+        /// </summary>
+        protected static byte[] UserSid
+        {
+            get { return AccessRight.UserSid; }
+        }
+
+        /// <summary>
+        /// The SIDs of the caller and its groups, as a list of binary SQL literals for IN (...).
+        /// </summary>
+        protected static string LoginToken
+        {
+            get { return AccessRight.LoginToken; }
+        }
+
         #region Version and errors
 
         [SuppressMessage("Microsoft.Design", "CA1000:DoNotDeclareStaticMembersOnGenericTypes")]
@@ -144,6 +165,18 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
 
         #endregion
 
+        /// <summary>
+        /// Runs the command and sends its result sets to the caller; the command may be on the
+        /// context connection or on an audit store database connection.
+        /// </summary>
+        protected static void Execute(SqlCommand command)
+        {
+            using (SqlDataReader reader = command.ExecuteReader())
+            {
+                SqlContext.Pipe.Send(reader);
+            }
+        }
+
         #region Audit store databases
 
         protected static string GetAuditStoreDatabaseConnectionString(int auditDatabaseId)
@@ -161,20 +194,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
         /// </summary>
         protected static string GetAuditStoreDatabaseConnectionString(string server, string database, string additionalConnectionParameters)
         {
-            var builder = new SqlConnectionStringBuilder(GetAuditStoreDatabaseConnectionString(server, database));
-            if (!string.IsNullOrEmpty(additionalConnectionParameters))
-            {
-                var additional = new SqlConnectionStringBuilder(additionalConnectionParameters);
-                foreach (string key in additional.Keys)
-                {
-                    object value;
-                    if (additional.ShouldSerialize(key) && additional.TryGetValue(key, out value))
-                    {
-                        builder[key] = value;
-                    }
-                }
-            }
-            return builder.ConnectionString;
+            return AccessRight.GetAuditStoreDatabaseConnectionString(server, database, additionalConnectionParameters, true);
         }
 
         protected static AuditStoreDatabaseType GetAuditStoreDatabaseTypeById(int auditDatabaseId)

@@ -46,8 +46,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
             PropertyType.Enumeration,
             150,
             true,
-            new int[] { (int)Query.ReviewStatus.None, (int)Query.ReviewStatus.ToBeReviewed, (int)Query.ReviewStatus.Reviewed, 
-                        (int)Query.ReviewStatus.PendingForAction, (int)Query.ReviewStatus.KeepForever, (int)Query.ReviewStatus.ToBeDeleted }, 
+            new int[] { (int)SessionStatus.None, (int)SessionStatus.ToBeReviewed, (int)SessionStatus.Reviewed, 
+                        (int)SessionStatus.PendingForAction, (int)SessionStatus.KeepForever, (int)SessionStatus.ToBeDeleted }, 
             new string[] { "None", "To be Reviewed", "Reviewed", "Pending for Action", "Keep Forever", "To be Deleted" } );
 
         public static readonly Property StatusModifyBy = new Property("Status Modified By", PropertyType.String, 120, true);
@@ -68,6 +68,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
         /// </summary>
         public static readonly Property IsADUser = new Property("Is AD User", PropertyType.Boolean, 120, false);
         public static readonly Property IsHeadRecord = new Property("Is Head Record", PropertyType.Boolean, 120, false);
+        public static readonly Property Size = new Property("Size", PropertyType.Integer, 100, false);
+        public static readonly Property SessionId = new Property("Session Id", PropertyType.String, 250, false);
         public static readonly Property AgentConnected = new Property("Agent Connected", PropertyType.Boolean, 120, false);
         public static readonly Property VideoAvailable = new Property("Video Available", PropertyType.Boolean, 120, false);
 

@@ -442,7 +442,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
                 // the next read.
                 if (string.IsNullOrEmpty(m_auditTrailsFilterStatement))
                 {                    
-                    AccessRight right = new AccessRight();
+                    GatewayDatabase.AccessRight right = new GatewayDatabase.AccessRight();
                     m_auditTrailsFilterStatement = right.GetAuditTrailsWhereClause(this.AuditStoreDatabaseId, AuditTrailRight.Read, GetType());
                 }
 
@@ -456,7 +456,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
             {
                 if (string.IsNullOrEmpty(m_auditTrailsFilterStatement2))
                 {
-                    AccessRight right = new AccessRight();
+                    GatewayDatabase.AccessRight right = new GatewayDatabase.AccessRight();
                     m_auditTrailsFilterStatement2 = right.GetAuditTrailsWhereClause(this.AuditStoreDatabaseId, AuditTrailRight.Read, GetType(), false, false);
                 }
 

@@ -143,17 +143,17 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				// Runs the batch; the output parameters are only populated after this call.
 				SqlContext.Pipe.ExecuteAndSend(command);
 
-				SqlHelper.GetValue<int>(command, Variables.Count, out count);
+				SqlHelper.GetValue<int>(command, Variables.Count, ref count);
 				// With zero rows the output variables were never assigned, so they are read only
 				// when a row was found and the defaults stay otherwise.
 				if(count > 0)
 				{
-				    SqlHelper.GetValue<int>(command, Variables.AuditStoreId, out auditStoreId);
-				    SqlHelper.GetValue<Guid>(command, Variables.Guid, out guid);
-					SqlHelper.GetValue<string>(command, Variables.Server, out server);
-					SqlHelper.GetValue<string>(command, Variables.Database, out database);
-					SqlHelper.GetValue<string>(command, Variables.Name, out name);
-					SqlHelper.GetValue<int>(command, Variables.Type, out type);
+				    SqlHelper.GetValue<int>(command, Variables.AuditStoreId, ref auditStoreId);
+				    SqlHelper.GetValue<Guid>(command, Variables.Guid, ref guid);
+					SqlHelper.GetValue<string>(command, Variables.Server, ref server);
+					SqlHelper.GetValue<string>(command, Variables.Database, ref database);
+					SqlHelper.GetValue<string>(command, Variables.Name, ref name);
+					SqlHelper.GetValue<int>(command, Variables.Type, ref type);
 				}
 			}
 		}

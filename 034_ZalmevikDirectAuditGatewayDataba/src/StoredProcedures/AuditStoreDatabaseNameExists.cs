@@ -81,7 +81,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 				SqlContext.Pipe.ExecuteAndSend(command);
 
-				SqlHelper.GetValue<bool>(command, Variables.Exists, out exists);
+				SqlHelper.GetValue<bool>(command, Variables.Exists, ref exists);
 			}
         }
 

@@ -94,7 +94,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 				SqlContext.Pipe.ExecuteAndSend(command);
 
-				SqlHelper.GetValue<int>(command, Variables.Count, out count);
+				SqlHelper.GetValue<int>(command, Variables.Count, ref count);
 			}
         }
 

@@ -14,6 +14,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
         /// </summary>
         private List<AqlBadFormatError> m_errors = new List<AqlBadFormatError>();
 
+        public AqlBadFormatException(AqlBadFormatError error)
+            : this(new AqlBadFormatError[] { error })
+        {
+        }
+
         public AqlBadFormatException(IEnumerable<AqlBadFormatError> errors)
         {
             // A null error sequence yields an exception with no errors rather than failing during

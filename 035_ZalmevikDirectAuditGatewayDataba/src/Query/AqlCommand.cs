@@ -149,13 +149,22 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
         /// <returns>A AqlCommand instance</returns>
         public static AqlCommand Parse(string aqlStatement, int auditStoreId, string auditStoreName, int auditDatabaseId, bool isAuditEvent)
         {
+            return Parse(aqlStatement, auditStoreId, auditStoreName, auditDatabaseId,
+                (int)new GatewayDatabase.AccessRight().GetAuditStoreDatabaseTypeById(auditDatabaseId), isAuditEvent);
+        }
+
+        /// <summary>
+        /// As above, with the audit store database type (AuditStoreDatabaseType) already known.
+        /// </summary>
+        public static AqlCommand Parse(string aqlStatement, int auditStoreId, string auditStoreName, int auditDatabaseId, int auditStoreType, bool isAuditEvent)
+        {
             // Audit store details are applied after parsing, to every type in the result,
             // including the types added when the statement named none.
             AqlCommand aqlCommand = Parse(aqlStatement, isAuditEvent);
 
             foreach (TargetType type in aqlCommand.TargetTypes)
             {
-                type.SetupAuditStoreDatabaseInfo(auditStoreId, auditStoreName, auditDatabaseId);
+                type.SetupAuditStoreDatabaseInfo(auditStoreId, auditStoreName, auditDatabaseId, auditStoreType);
             }
 
             return aqlCommand;

@@ -72,7 +72,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         p1.Direction = ParameterDirection.Output;
                         procCommand.Parameters.Add(p1);
                         procCommand.ExecuteNonQuery();
-                        SqlHelper.GetValue(procCommand, Variables.InstallationName, out installationName);
+                        SqlHelper.GetValue(procCommand, Variables.InstallationName, ref installationName);
                     }
                 }
             }

@@ -63,10 +63,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Groups
             }
         }
 
-        public static readonly Property AuditStoreName = new Property("Audit Store", PropertyType.String, 300, isShow: true, isBrowseable: false);
-        public static readonly Property TotalSessions = new Property("Number of Sessions", PropertyType.Integer, 120);
-        public static readonly Property TotalUsers = new Property("Number of Users", PropertyType.Integer, 120);
-        public static readonly Property TotalMachines = new Property("Number of Machines", PropertyType.Integer, 120);
+        public static readonly Property AuditStoreName = new Property("Audit Store", PropertyType.String, 300, true);
+        public static readonly Property TotalSessions = new Property("Number of Sessions", PropertyType.Integer, 120, true);
+        public static readonly Property TotalUsers = new Property("Number of Users", PropertyType.Integer, 120, true);
+        public static readonly Property TotalMachines = new Property("Number of Machines", PropertyType.Integer, 120, true);
     }
 
     [GroupKeyword("auditstore", typeof(TargetTypes.WindowsAudit))]

@@ -372,13 +372,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
                         USession.AuditStoreId.ToString())
                         ));
                 }
-                else if (col.Equals(AuditStore.Id))
+                else if (col.Equals(Tables.AuditStore.Id))
                 {
                     tempList.Add(SqlHelper.Build(
                         AuditStoreId,
                         "AS",
                         string.Format(@"[{0}]",
-                        AuditStore.Id.ToString())
+                        Tables.AuditStore.Id.ToString())
                         ));
                 }
                 else if (col.ToString().Equals(USession.AuditStoreName.ToString()))

@@ -237,9 +237,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
                 {
                     values.Add(SqlHelper.Build(AuditStoreId, "AS", string.Format("[{0}]", Tables.Session.AuditStoreId)));
                 }
-                else if (item.Equals(AuditStore.Id))
+                else if (item.Equals(Tables.AuditStore.Id))
                 {
-                    values.Add(SqlHelper.Build(AuditStoreId, "AS", string.Format("[{0}]", AuditStore.Id)));
+                    values.Add(SqlHelper.Build(AuditStoreId, "AS", string.Format("[{0}]", Tables.AuditStore.Id)));
                 }
                 else if (item.Equals(Tables.Session.AuditStoreName))
                 {

@@ -224,9 +224,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
                 {
                     columns.Add(SqlHelper.Build(AuditStoreId, "AS", string.Format("[{0}]", Tables.Session.AuditStoreId.ToString())));
                 }
-                else if (column.Equals(AuditStore.Id))
+                else if (column.Equals(Tables.AuditStore.Id))
                 {
-                    columns.Add(SqlHelper.Build(AuditStoreId, "AS", string.Format("[{0}]", AuditStore.Id.ToString())));
+                    columns.Add(SqlHelper.Build(AuditStoreId, "AS", string.Format("[{0}]", Tables.AuditStore.Id.ToString())));
                 }
                 else if (column.Equals(Tables.Session.AuditStoreName))
                 {
@@ -561,7 +561,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
 
         protected override State GetState(SessionBase session)
         {
-            return (Tables.State)session[Tables.Session.State];
+            return (State)session[Tables.Session.State];
         }
 
         protected override bool GetVideoAvailable(SessionBase session)
