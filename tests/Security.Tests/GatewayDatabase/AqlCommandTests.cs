@@ -1,0 +1,50 @@
+extern alias gateway;
+
+using System.Linq;
+using Xunit;
+
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+
+namespace Security.Tests.GatewayDatabase
+{
+    /// <summary>
+    /// The AQL query rules of the management database: an audit role or query statement parsed by
+    /// AqlCommand into target types and the WHERE clause QueryRun sends to each audit store.
+    /// </summary>
+    public class AqlCommandTests
+    {
+        [Fact]
+        public void ValuesOfOneFieldAreOredFieldsAreAndedAndNotNegates()
+        {
+            AqlCommand command = AqlCommand.Parse("type= wingui; user = \"alice\", \"bob\"; not(machine = \"m1\")");
+
+            TargetType type = command.TargetTypes.Single();
+            Assert.Equal("wingui", type.Keyword);
+            Assert.Equal(
+                "(( [Session].[UserName]  =  N'alice' ) OR ( [Session].[UserName]  =  N'bob' )) AND (NOT ( [Session].[MachineName]  =  N'm1' ))",
+                type.Filter.GetWhereClause());
+            // The statement is written back the way it was read.
+            Assert.Equal("aql1.0 type= wingui; user = \"alice\" , \"bob\"; not(machine = \"m1\")", command.ToString());
+        }
+
+        [Theory]
+        [InlineData("foo bar", " AND ")]
+        [InlineData("foo OR bar", " OR ")]
+        public void QuickQueryWordsAreAllRequiredUnlessJoinedByOr(string aql, string join)
+        {
+            AqlCommand command = AqlCommand.Parse(aql);
+
+            Assert.True(command.IsQuickWord);
+            // No type named: every registered target type is searched.
+            Assert.Equal(new[] { "shellui", "wingui" }, command.TargetTypes.Select(t => t.Keyword).OrderBy(k => k).ToArray());
+            string where = command.TargetTypes.First(t => t.Keyword == "wingui").Filter.GetWhereClause();
+            Assert.Contains("( [Session].[MachineName]  LIKE  N'%foo%' ))" + join + "((", where);
+        }
+
+        [Fact]
+        public void CriterionOnAnUnknownFieldIsRejected()
+        {
+            Assert.Throws<AqlBadFormatException>(() => AqlCommand.Parse("type= wingui; nosuchfield = \"x\""));
+        }
+    }
+}
