@@ -182,6 +182,16 @@ FORCE_OUT += ['036_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/%s.cs' 
     'SessionGetSummary SessionGetSummaryV2 AuditTrailEventDespool'.split()] + ['034_ZalmevikDirectAuditGatewayDataba/src/Query/TargetTypes/UnixAudit.cs', '034_ZalmevikDirectAuditGatewayDataba/src/Query/TargetTypes/WindowsAudit.cs'] + ['034_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/%s.cs' % n for n in 'CreationTimeGet InstallationPermissionRemove InstallationPermissionSet LicenseAdd LicenseExists LicenseList LicenseRemove ManagementDatabaseList CommandDetailReportEventGet'.split()]
 # 034 Tables/Tables.cs: its only own classes (WashEvent, WashSession) were moved to Tables/WashTables.cs; the rest are fuller in 035.
 FORCE_OUT += ['034_ZalmevikDirectAuditGatewayDataba/src/Tables/Tables.cs']
+# Copies that name members no part declares, where another copy has as many members.
+FORCE_OUT += ['036_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/AuditStoreDatabase.cs',
+    '035_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/AuditTrailEventAdd.cs',
+    '034_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/PublicationAdd.cs',
+    '034_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/UnixSessionGetFrames.cs',
+    '035_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/AuditStoreDatabaseAdd.cs',
+    '035_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/ManagementDatabaseAdditionalConnectionParametersUpdate.cs',
+    '035_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/StoredProcedures.cs',
+    '036_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/AuditTrailEventList.cs',
+    '036_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/AuditTrailEventUtil.cs']
 S -= set(FORCE_OUT)
 def copies(t, S): return [u for u in S if t in unit_types[u]]
 must = set(u for u in units if any(len(copies(t, S)) == 1 and not FW(t) for t in unit_types[u]))

@@ -843,6 +843,17 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
         }
 
         public
+        bool CanDeleteAuditTrailEvents
+        {
+            get
+            {
+                return
+                IsManagementDatabaseAdministrator()
+                || HasInstallationPermission(InstallationRight.DeleteAuditTrailEvents);
+            }
+        }
+
+        public
         bool CanManageAlerts
         {
             get

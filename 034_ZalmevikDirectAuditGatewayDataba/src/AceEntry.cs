@@ -11,14 +11,14 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
     {
         public byte[] TrusteeSid;
         public int TrusteeType;
-        public string TrusteeName;
+        public string TrusteeUsername;
         public int AccessRight;
 
-        public AceEntry(byte[] trusteeSid, int trusteeType, string trusteeName, int accessRight)
+        public AceEntry(byte[] trusteeSid, int trusteeType, string trusteeUsername, int accessRight)
         {
             TrusteeSid = trusteeSid;
             TrusteeType = trusteeType;
-            TrusteeName = trusteeName;
+            TrusteeUsername = trusteeUsername;
             AccessRight = accessRight;
         }
     }

@@ -40,6 +40,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
                 [ColumnMapping(typeof(DatabaseVersion.DatabaseVersionGetResultset), 0)]
                 public string Version;
             }
+            public struct Input { }
+            public enum Variables { }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
@@ -8,6 +9,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.SqlServer.Server;
 
 using Zalmevik.DirectAudit.Common.SqlClr;
+using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase
@@ -58,12 +60,37 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
             get { return AccessRight.LoginToken; }
         }
 
+        #region SQL words
+
+        // Tokens for Build, for procedures that spell their statements with them.
+        protected const string SELECT = "SELECT";
+        protected const string FROM = "FROM";
+        protected const string WHERE = "WHERE";
+        protected const string Where = WHERE;
+        protected const string AND = "AND";
+        protected const string OR = "OR";
+        protected const string NOT_LIKE = "NOT LIKE";
+        protected const string INNER_JOIN = "INNER JOIN";
+        protected const string ON = "ON";
+        protected const string EQUAL = "=";
+        protected const string BITWISE_OR = "|";
+        protected const string LPAR = "(";
+        protected const string RPAR = ")";
+        protected const string Order_by = "ORDER BY";
+
+        #endregion
+
         #region Version and errors
 
         [SuppressMessage("Microsoft.Design", "CA1000:DoNotDeclareStaticMembersOnGenericTypes")]
         public static void CheckVersion(string clientVersion)
         {
             StoredProcedureHelper.CheckVersion(clientVersion);
+        }
+
+        protected static void RaiseInvalidDatabaseOwnerRemoveException()
+        {
+            RaiseError(ErrorState.InvalidManagerRemove, "The database owner cannot be removed");
         }
 
         protected static void RaiseUnauthorizedException(string msg)
@@ -177,6 +204,14 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
             }
         }
 
+        protected static void Execute(SqlCommand command, CommandBehavior behavior)
+        {
+            using (SqlDataReader reader = command.ExecuteReader(behavior))
+            {
+                SqlContext.Pipe.Send(reader);
+            }
+        }
+
         #region Audit store databases
 
         protected static string GetAuditStoreDatabaseConnectionString(int auditDatabaseId)
@@ -195,6 +230,25 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
         protected static string GetAuditStoreDatabaseConnectionString(string server, string database, string additionalConnectionParameters)
         {
             return AccessRight.GetAuditStoreDatabaseConnectionString(server, database, additionalConnectionParameters, true);
+        }
+
+        /// <summary>
+        /// A connection to the server of the audit store database (no database selected).
+        /// </summary>
+        protected static string GetAuditStoreDatabaseServerConnectionString(int auditDatabaseId)
+        {
+            AuditStoreDatabaseGetById.Output output =
+                StoredProcedure<AuditStoreDatabaseGetById, AuditStoreDatabaseGetById.Input, AuditStoreDatabaseGetById.Output, AuditStoreDatabaseGetById.Variables>.ExecuteNonQuery(
+                    SqlHelper.ContextConnectionString, new AuditStoreDatabaseGetById.Input(auditDatabaseId));
+            return AccessRight.GetAuditStoreDatabaseConnectionString(output.Server, null, true);
+        }
+
+        /// <summary>
+        /// The reporting database is reached with the same outgoing account as the audit stores.
+        /// </summary>
+        protected static string GetReportingDatabaseConnectionString(string server, string database)
+        {
+            return AccessRight.GetAuditStoreDatabaseConnectionString(server, database, true);
         }
 
         protected static AuditStoreDatabaseType GetAuditStoreDatabaseTypeById(int auditDatabaseId)

@@ -34,6 +34,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
                 [Variable(Direction.Output)]
                 Version
             }
+            public struct Input { }
         }
     }
 }

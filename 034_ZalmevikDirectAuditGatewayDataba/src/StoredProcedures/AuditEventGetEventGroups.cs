@@ -5,6 +5,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     using Common.SqlClr;
     using Microsoft.SqlServer.Server;
     using Tables;
+    using AccessRight = Zalmevik.DirectAudit.GatewayDatabase.AccessRight;
 
     /// <summary>
     /// Store procedure to run Get Event Groups for a version 3.0 audit trail.
@@ -29,7 +30,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // The context connection is the calling session's own connection, so the permission
             // check is made for the user who ran the procedure.
             AccessRight accRight = new AccessRight("context connection=true");
-            if (!accRight.HasAuditEventPermission(auditDatabaseId, Zalmevik.DirectAudit.Common.WindowsIdentity.AuditTrailRight.Read))
+            if (!accRight.HasAuditEventPermission(auditDatabaseId, AuditTrailRight.Read))
             {
                 byte eMsg = 127; //Error_Kind
                 // Severity 16 makes RAISERROR a user error that reaches the caller, with state

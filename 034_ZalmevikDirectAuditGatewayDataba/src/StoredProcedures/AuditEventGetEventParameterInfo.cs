@@ -7,6 +7,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     using Common.SqlClr;
     using Microsoft.SqlServer.Server;
     using Tables;
+    using AccessRight = Zalmevik.DirectAudit.GatewayDatabase.AccessRight;
 
     /// <summary>
     /// Store procedure to run Get Event Parameter Info.
@@ -30,7 +31,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // audit store.
             CheckVersion(clientVersion);
             AccessRight accRight = new AccessRight("context connection=true");
-            if (!accRight.HasAuditEventPermission(auditDatabaseId, Zalmevik.DirectAudit.Common.WindowsIdentity.AuditTrailRight.Read))
+            if (!accRight.HasAuditEventPermission(auditDatabaseId, AuditTrailRight.Read))
             {
                 byte eMsg = 127; //Error_Kind
                 // Severity 16 reaches the caller as a user error, with state 127.

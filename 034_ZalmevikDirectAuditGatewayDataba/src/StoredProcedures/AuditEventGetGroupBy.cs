@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     using System.Reflection;
     using System.Security.Principal;
     using Output = QueryRun.Output;
+    using AccessRight = Zalmevik.DirectAudit.GatewayDatabase.AccessRight;
 
 
     [

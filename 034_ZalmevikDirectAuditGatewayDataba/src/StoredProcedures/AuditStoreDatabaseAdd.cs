@@ -158,11 +158,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 				SqlContext.Pipe.ExecuteAndSend(command);
 
-				SqlHelper.GetValue<int>(command, Variables.Count, out count);
+				SqlHelper.GetValue<int>(command, Variables.Count, ref count);
 				// Id is read only when a row was inserted; otherwise it stays 0.
 				if(count > 0)
 				{
-					SqlHelper.GetValue<int>(command, Variables.Id, out id);
+					SqlHelper.GetValue<int>(command, Variables.Id, ref id);
 				}
 			}
 

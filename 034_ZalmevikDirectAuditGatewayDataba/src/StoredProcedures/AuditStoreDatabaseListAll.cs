@@ -54,5 +54,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [ColumnMapping(typeof(AuditStoreDatabase), 6)]
             public Int32 Type;
         }
+        public struct Input { }
+        public enum Variables { }
     }
 }

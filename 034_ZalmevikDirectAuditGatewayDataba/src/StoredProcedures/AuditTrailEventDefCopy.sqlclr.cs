@@ -14,6 +14,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     using Runtime = System.Runtime;
     using Security = System.Security;
     using System.Data.SqlClient;
+    using AccessRight = Zalmevik.DirectAudit.GatewayDatabase.AccessRight;
 
     /// <summary>
     /// Stored procedure to copy event definition from audit store to master or from master to audit store.

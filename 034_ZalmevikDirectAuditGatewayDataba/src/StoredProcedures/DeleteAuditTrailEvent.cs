@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Security.Principal;
 
 using Zalmevik.DirectAudit.Common.SqlClr;
+using AccessRight = Zalmevik.DirectAudit.GatewayDatabase.AccessRight;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

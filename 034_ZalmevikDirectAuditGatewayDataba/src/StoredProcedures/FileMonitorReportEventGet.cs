@@ -14,6 +14,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
     using Microsoft.SqlServer.Server;
     using Zalmevik.DirectAudit.Common.SqlClr;
+    using AccessRight = Zalmevik.DirectAudit.GatewayDatabase.AccessRight;
 
     [ContainsStoredProcedure]
     public class FileMonitorReportEventGet

@@ -34,7 +34,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
             // The EXISTS check and the INSERT run as one batch, but nothing here adds locking
             // between them.
-            using (var cmd = Common.SqlClr.StoredProcedure.CreateCommand(s))
+            using (var cmd = SqlHelper.CreateCommand(s))
             {
                 // The trace shows the SQL text only, without the group id or user name.
                 SqlTrace.Trace(cmd.Connection, "GroupMemberAdd:sql = {0}", s);

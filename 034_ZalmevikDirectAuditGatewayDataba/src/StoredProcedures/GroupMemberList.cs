@@ -34,7 +34,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 "WHERE", Groups.GroupName, "=", Variables.GroupName, "AND", Groups.GroupSid, "=", Variables.GroupSid });
             
             // When no group matches, the join produces an empty result set rather than an error.
-            using (var command = Common.SqlClr.StoredProcedure.CreateCommand(s))
+            using (var command = SqlHelper.CreateCommand(s))
             {
                 // Parameter values stay out of the trace; only the SQL text is logged.
                 SqlTrace.Trace(command.Connection, "GroupMemberList:sql = {0}", s);

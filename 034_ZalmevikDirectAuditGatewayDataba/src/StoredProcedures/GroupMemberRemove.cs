@@ -43,7 +43,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             }
 
             // The UserName parameter is added even when the delete-all statement does not use it.
-            using (var cmd = Common.SqlClr.StoredProcedure.CreateCommand(s))
+            using (var cmd = SqlHelper.CreateCommand(s))
             {
                 SqlTrace.Trace(cmd.Connection, "GroupMemberRemove:sql = {0}", s);
 

@@ -38,7 +38,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
             // If no group matches both name and SID, the UPDATE affects no rows and raises no
             // error.
-            using (var cmd = Common.SqlClr.StoredProcedure.CreateCommand(s))
+            using (var cmd = SqlHelper.CreateCommand(s))
             {
                 // Only the SQL text goes to the trace; the parameter values are not included.
                 SqlTrace.Trace(cmd.Connection, "GroupSetUSN:sql = {0}", s);

@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
     using Query.Predicates;
     using Tables;
+    using AccessRight = Zalmevik.DirectAudit.GatewayDatabase.AccessRight;
 
     /// <summary>
     /// Class PrivilegedActivityReportEventGetV2.
@@ -120,14 +121,14 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             }
 
             string winSession = accessRights.GetAuditTrailsWhereClause(auditDatabaseId, AuditTrailRight.Read,
-                typeof(Query.TargetTypes.WindowsAudit));
+                typeof(GatewayDatabase.Query.TargetTypes.WindowsAudit));
             string unixSession = accessRights.GetAuditTrailsWhereClause(auditDatabaseId, AuditTrailRight.Read,
-                typeof(Query.TargetTypes.UnixAudit));
+                typeof(GatewayDatabase.Query.TargetTypes.UnixAudit));
 
             string winEvent = accessRights.GetAuditTrailsWhereClause(auditDatabaseId, AuditTrailRight.Read,
-                typeof(Query.TargetTypes.WindowsAudit), true);
+                typeof(GatewayDatabase.Query.TargetTypes.WindowsAudit), true);
             string unixEvent = accessRights.GetAuditTrailsWhereClause(auditDatabaseId, AuditTrailRight.Read,
-                typeof(Query.TargetTypes.UnixAudit), true);
+                typeof(GatewayDatabase.Query.TargetTypes.UnixAudit), true);
 
             string accessRightsWhereClause = "(" + winEvent + "OR" + unixEvent + ")";
 

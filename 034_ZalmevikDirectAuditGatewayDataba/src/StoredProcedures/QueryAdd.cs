@@ -105,9 +105,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // the same SID is handed back as OwnerSid.
             String command = Build(
                     "INSERT INTO",
-                    typeof(Query),
+                    typeof(Tables.Query),
                     "(",
-                    List(Query.OwnerSid,Query.Name,Query.Description,Query.Definition,Query.IsPredefined),
+                    List(Tables.Query.OwnerSid,Tables.Query.Name,Tables.Query.Description,Tables.Query.Definition,Tables.Query.IsPredefined),
                     ") VALUES (",
                     UserSid,
                     ", ",
@@ -123,9 +123,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 // the column fail at the parameter instead of silently widening.
                 sqlCommand.Parameters.AddRange(
                     Parameters(new Input(name, description, definition, isPredefined))
-                     .DefineReferenceTableColumn(Variables.Name, Query.Name)
-                     .DefineReferenceTableColumn(Variables.Description, Query.Description)
-                     .DefineReferenceTableColumn(Variables.Definition, Query.Definition)
+                     .DefineReferenceTableColumn(Variables.Name, Tables.Query.Name)
+                     .DefineReferenceTableColumn(Variables.Description, Tables.Query.Description)
+                     .DefineReferenceTableColumn(Variables.Definition, Tables.Query.Definition)
                     );
 
                 SqlContext.Pipe.ExecuteAndSend(sqlCommand);

@@ -75,8 +75,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // @@ROWCOUNT reports 0 when the id matches no row, since ownership resolution does not
             // check that the query exists.
             String command = Build(
-                "UPDATE", typeof(Query), "SET", Query.OwnerSid, "=", Variables.OwnerSid
-                , "WHERE", Query.Id, "=", Variables.Id
+                "UPDATE", typeof(Tables.Query), "SET", Tables.Query.OwnerSid, "=", Variables.OwnerSid
+                , "WHERE", Tables.Query.Id, "=", Variables.Id
                 , ";SET", Variables.Count, "=@@ROWCOUNT");
 
             using (SqlCommand sqlCommand = CreateCommand(command))

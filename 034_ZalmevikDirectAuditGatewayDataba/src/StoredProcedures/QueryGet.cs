@@ -91,13 +91,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             String command = Build(
                     "SET", Variables.Count, "=0;",
                     "SELECT", List(
-                        ToSql(Variables.Name, "=", Query.Name),
-                        ToSql(Variables.OwnerSid, "=", Query.OwnerSid),
+                        ToSql(Variables.Name, "=", Tables.Query.Name),
+                        ToSql(Variables.OwnerSid, "=", Tables.Query.OwnerSid),
                         ToSql(Variables.Count, "=1"),
-                        ToSql(Variables.Description, "=", Query.Description),
-                        ToSql(Variables.Definition, "=", Query.Definition),
-                        ToSql(Variables.IsPredefined, "=", Query.IsPredefined)),
-                    "FROM", typeof(Query), "WHERE", Query.Id, "=", Variables.Id);
+                        ToSql(Variables.Description, "=", Tables.Query.Description),
+                        ToSql(Variables.Definition, "=", Tables.Query.Definition),
+                        ToSql(Variables.IsPredefined, "=", Tables.Query.IsPredefined)),
+                    "FROM", typeof(Tables.Query), "WHERE", Tables.Query.Id, "=", Variables.Id);
 
             using (SqlCommand sqlCommand = CreateCommand(command))
             {

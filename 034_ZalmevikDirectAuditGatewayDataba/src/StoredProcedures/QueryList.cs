@@ -76,11 +76,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                                     SELECT,
                                     AllColumns,
                                     FROM,
-                                    typeof(Query),
+                                    typeof(Tables.Query),
                                     WHERE,
-                                    Query.Definition, NOT_LIKE, "'%review=ToBeDeleted%'", AND,
-                                    Query.Definition, NOT_LIKE, " '%review = ToBeDeleted%'", AND,
-                                    Query.Definition, NOT_LIKE, defination
+                                    Tables.Query.Definition, NOT_LIKE, "'%review=ToBeDeleted%'", AND,
+                                    Tables.Query.Definition, NOT_LIKE, " '%review = ToBeDeleted%'", AND,
+                                    Tables.Query.Definition, NOT_LIKE, defination
                         );
                 }
                 else
@@ -88,7 +88,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     // Other callers get a union of queries they own, predefined queries, and
                     // queries granted to any SID in their login token. Each branch of the union
                     // repeats the same deletion filters.
-                    string tmpQuery = ToSql(typeof(Query));
+                    string tmpQuery = ToSql(typeof(Tables.Query));
                     string tmpQueryPermission = ToSql(typeof(QueryPermission));
                     // The parentheses keep the owner-or-predefined test from binding only to the
                     // first NOT LIKE. UNION also removes a query that appears in both branches.
@@ -96,23 +96,23 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         SELECT, AllColumns, FROM, tmpQuery,
                         Where,
                         LPAR,
-                        Query.OwnerSid, EQUAL, UserSid, OR,
-                        Query.IsPredefined, "= 1",
+                        Tables.Query.OwnerSid, EQUAL, UserSid, OR,
+                        Tables.Query.IsPredefined, "= 1",
                         RPAR,
                         AND,
-                        Query.Definition, NOT_LIKE, "'%review=ToBeDeleted%'", AND,
-                        Query.Definition, NOT_LIKE, " '%review = ToBeDeleted%'", AND,
-                        Query.Definition, NOT_LIKE, defination,
+                        Tables.Query.Definition, NOT_LIKE, "'%review=ToBeDeleted%'", AND,
+                        Tables.Query.Definition, NOT_LIKE, " '%review = ToBeDeleted%'", AND,
+                        Tables.Query.Definition, NOT_LIKE, defination,
                         "UNION ",
                         SELECT, AllColumns, FROM, tmpQuery, INNER_JOIN, tmpQueryPermission, ON,
-                        Query.Id, EQUAL, QueryPermission.QueryId, AND, QueryPermission.TrusteeSid, "IN (",
+                        Tables.Query.Id, EQUAL, QueryPermission.QueryId, AND, QueryPermission.TrusteeSid, "IN (",
                         LoginToken, ") AND", QueryPermission.AccessRight, BITWISE_OR,
-                        ((int)QueryAccessControl.Read).ToString(), "=", QueryPermission.AccessRight,
-                        Where, Query.Definition, NOT_LIKE, "'%review=ToBeDeleted%'", AND,
-                        Query.Definition, NOT_LIKE, "'%review = ToBeDeleted%'", AND,
-                        Query.Definition, NOT_LIKE, defination,
+                        ((int)QueryRight.Read).ToString(), "=", QueryPermission.AccessRight,
+                        Where, Tables.Query.Definition, NOT_LIKE, "'%review=ToBeDeleted%'", AND,
+                        Tables.Query.Definition, NOT_LIKE, "'%review = ToBeDeleted%'", AND,
+                        Tables.Query.Definition, NOT_LIKE, defination,
                         Order_by,
-                        Query.Id
+                        Tables.Query.Id
                         );
                 }
             }
@@ -122,25 +122,25 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 if (canManage)
                 {
                     commandText = Build(
-                        SELECT, AllColumns, FROM, typeof(Query));
+                        SELECT, AllColumns, FROM, typeof(Tables.Query));
                 }
                 else
                 {
-                    string tmpQuery = ToSql(typeof(Query));
+                    string tmpQuery = ToSql(typeof(Tables.Query));
                     string tmpQueryPermission = ToSql(typeof(QueryPermission));
                     // The ORDER BY applies to the whole UNION result.
                     commandText = Build(
                                         SELECT, AllColumns, FROM, tmpQuery,
                                         Where,
-                                        Query.OwnerSid, EQUAL, UserSid, OR,
-                                        Query.IsPredefined, "= 1",
+                                        Tables.Query.OwnerSid, EQUAL, UserSid, OR,
+                                        Tables.Query.IsPredefined, "= 1",
                                         "UNION ",
                                         SELECT, AllColumns, FROM, tmpQuery, INNER_JOIN, tmpQueryPermission, ON,
-                                        Query.Id, EQUAL, QueryPermission.QueryId, AND, QueryPermission.TrusteeSid, "IN (",
+                                        Tables.Query.Id, EQUAL, QueryPermission.QueryId, AND, QueryPermission.TrusteeSid, "IN (",
                                         LoginToken, ") AND", QueryPermission.AccessRight, BITWISE_OR,
-                                        ((int)QueryAccessControl.Read).ToString(), "=", QueryPermission.AccessRight,
+                                        ((int)QueryRight.Read).ToString(), "=", QueryPermission.AccessRight,
                                         Order_by,
-                                        Query.Id);
+                                        Tables.Query.Id);
                 }
             }
 

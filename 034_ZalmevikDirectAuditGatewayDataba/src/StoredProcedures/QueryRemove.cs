@@ -64,7 +64,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // The id goes in as a parameter, not as text, so the statement shape never depends on
             // caller input.
             String command = Build(
-                "DELETE FROM",typeof(Query),"WHERE",Query.Id,"=",Variables .Id,";",
+                "DELETE FROM",typeof(Tables.Query),"WHERE",Tables.Query.Id,"=",Variables .Id,";",
                 "SET", Variables.Count, "=@@ROWCOUNT");
 
             using (SqlCommand sqlCommand = CreateCommand(command))

@@ -80,11 +80,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // All three columns are overwritten together, so a null name, description or
             // definition replaces the stored value rather than keeping it.
             String command = Build(
-                "UPDATE", typeof(Query), "SET",
-                List(ToSql(Query.Definition, "=", Variables.Definition),
-                     ToSql(Query.Name, "=", Variables.Name),
-                     ToSql(Query.Description, "=", Variables.Description)),
-                "WHERE", Query.Id, "=", Variables.Id, ";", "SET", Variables.Count, "=@@ROWCOUNT;");
+                "UPDATE", typeof(Tables.Query), "SET",
+                List(ToSql(Tables.Query.Definition, "=", Variables.Definition),
+                     ToSql(Tables.Query.Name, "=", Variables.Name),
+                     ToSql(Tables.Query.Description, "=", Variables.Description)),
+                "WHERE", Tables.Query.Id, "=", Variables.Id, ";", "SET", Variables.Count, "=@@ROWCOUNT;");
 
             count = 0;
             using (SqlCommand sqlCommand = CreateCommand(command))
@@ -93,9 +93,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 // definitions.
                 sqlCommand.Parameters.AddRange(
                     Parameters(new Input(id, name, description, definition))
-                        .DefineReferenceTableColumn(Variables.Name, Query.Name)
-                        .DefineReferenceTableColumn(Variables.Description, Query.Description)
-                        .DefineReferenceTableColumn(Variables.Definition, Query.Definition)
+                        .DefineReferenceTableColumn(Variables.Name, Tables.Query.Name)
+                        .DefineReferenceTableColumn(Variables.Description, Tables.Query.Description)
+                        .DefineReferenceTableColumn(Variables.Definition, Tables.Query.Definition)
                 );
                 SqlContext.Pipe.ExecuteAndSend(sqlCommand);
                 sqlCommand.GetValue(Variables.Count, ref count);

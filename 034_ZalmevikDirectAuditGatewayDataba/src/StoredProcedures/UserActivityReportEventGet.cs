@@ -10,6 +10,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 	using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 	using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 	using Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes;
+	using AccessRight = Zalmevik.DirectAudit.GatewayDatabase.AccessRight;
 
 	/// <summary>
 	/// User activity report stored procedure

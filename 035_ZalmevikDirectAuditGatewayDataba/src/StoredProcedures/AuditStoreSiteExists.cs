@@ -4,6 +4,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Security.Principal;
+using Microsoft.SqlServer.Server;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

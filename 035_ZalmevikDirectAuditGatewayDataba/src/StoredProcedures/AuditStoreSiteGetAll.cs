@@ -3,6 +3,7 @@ using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 using System;
 using System.Data.SqlClient;
 using System.Security.Principal;
+using Microsoft.SqlServer.Server;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

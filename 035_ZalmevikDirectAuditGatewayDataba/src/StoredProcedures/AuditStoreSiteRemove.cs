@@ -7,6 +7,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Security.Principal;
+using Microsoft.SqlServer.Server;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

@@ -2,6 +2,7 @@ using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 using System.Data.SqlClient;
 using System.Security.Principal;
+using Microsoft.SqlServer.Server;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {

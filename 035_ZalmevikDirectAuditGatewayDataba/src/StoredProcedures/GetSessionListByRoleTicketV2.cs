@@ -144,7 +144,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             if ((!right.CanPerformAudit) && (!right.CanManageAuditRole))
             {
                 string msg = "Access denied.";
-                string rightErrorString = String.Format("RAISERROR('{0}',16,{1})", msg, Convert.ToInt32(augDbSizeExceed));
+                string rightErrorString = String.Format("RAISERROR('{0}',16,{1})", msg, System.Convert.ToInt32(augDbSizeExceed));
                 using (SqlCommand cmd = SqlHelper.CreateCommand(rightErrorString))
                 {
                     SqlContext.Pipe.ExecuteAndSend(cmd);

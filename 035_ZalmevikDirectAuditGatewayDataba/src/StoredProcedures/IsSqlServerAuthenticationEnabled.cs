@@ -17,7 +17,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 			var commandText = string.Concat
 				(
-				 " SELECT ", StoredProcedure.VariablePrefix, Variables.Result, " = ~CAST( SERVERPROPERTY('IsIntegratedSecurityOnly') AS BIT) "
+				 " SELECT ", "@", Variables.Result, " = ~CAST( SERVERPROPERTY('IsIntegratedSecurityOnly') AS BIT) "
 				);
 
 			using (var command = CreateCommand(commandText))
@@ -27,7 +27,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 					(
 					 new[]
 					 	{
-					 		OutputParameter(StoredProcedure.VariablePrefix + Variables.Result, SqlDbType.Bit, 0)
+					 		OutputParameter("@" + Variables.Result, SqlDbType.Bit, 0)
 						}
 					);
 

@@ -11,6 +11,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     using Zalmevik.DirectAudit.GatewayDatabase.Query;
     using Zalmevik.DirectAudit.GatewayDatabase.Tables;
     using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+    using AccessRight = Zalmevik.DirectAudit.GatewayDatabase.AccessRight;
 
     /// <summary>
     /// Searches for Monitored Unix Commands that match specific criteria and returns for review.
@@ -63,7 +64,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             }
 
             // AuditTrail permissions
-            var auditTrailWhereClause = accessRight.GetAuditTrailsWhereClause(auditDatabaseId, AuditTrailRight.Read, typeof(Query.TargetTypes.UnixAudit), false);
+            var auditTrailWhereClause = accessRight.GetAuditTrailsWhereClause(auditDatabaseId, AuditTrailRight.Read, typeof(GatewayDatabase.Query.TargetTypes.UnixAudit), false);
 
             string columns = SqlHelper.List(GetColumns());
 

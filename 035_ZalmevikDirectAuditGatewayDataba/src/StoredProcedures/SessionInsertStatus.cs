@@ -28,13 +28,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				using (var connection = new SqlConnection(connectionString))
 				{
 					connection.Open();
-					using (var command = StoredProcedure.CreateCommand(connection, procedure))
+					using (var command = SqlHelper.CreateCommand(connection, procedure))
 					{
-						command.Parameters.Add(new SqlParameter(StoredProcedure.VariablePrefix + Variables.SessionId, sessionId));
-						command.Parameters.Add(new SqlParameter(StoredProcedure.VariablePrefix + Variables.Status, status));
-						command.Parameters.Add(new SqlParameter(StoredProcedure.VariablePrefix + Variables.Time, time));
-						command.Parameters.Add(new SqlParameter(StoredProcedure.VariablePrefix + Variables.AuditorSid, auditorSid));
-						command.Parameters.Add(new SqlParameter(StoredProcedure.VariablePrefix + Variables.Count, SqlDbType.Int) { Direction = ParameterDirection.Output });
+						command.Parameters.Add(new SqlParameter("@" + Variables.SessionId, sessionId));
+						command.Parameters.Add(new SqlParameter("@" + Variables.Status, status));
+						command.Parameters.Add(new SqlParameter("@" + Variables.Time, time));
+						command.Parameters.Add(new SqlParameter("@" + Variables.AuditorSid, auditorSid));
+						command.Parameters.Add(new SqlParameter("@" + Variables.Count, SqlDbType.Int) { Direction = ParameterDirection.Output });
 						command.ExecuteNonQuery();
 						SqlHelper.GetValue(command, Variables.Count, ref count);
 					}

@@ -22,7 +22,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 					connection.Open();
 					using (var command = CreateCommand(connection, procedure))
 					{
-						command.Parameters.Add(new SqlParameter(StoredProcedure.VariablePrefix + Variables.SessionId, sessionId));
+						command.Parameters.Add(new SqlParameter("@" + Variables.SessionId, sessionId));
 						Execute(command);
 					}
 				}

@@ -21,10 +21,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				using (var connection = new SqlConnection(connectionString))
 				{
 					connection.Open();
-					using (var command = StoredProcedure.CreateCommand(connection, typeof(SessionSizeCalculate).Name))
+					using (var command = SqlHelper.CreateCommand(connection, typeof(SessionSizeCalculate).Name))
 					{
-						command.Parameters.Add(new SqlParameter(StoredProcedure.VariablePrefix + Variables.MaximumSessionsToProcess, maximumSessionsToProcess));
-						command.Parameters.Add(new SqlParameter(StoredProcedure.VariablePrefix + Variables.Count, SqlDbType.Int) { Direction = ParameterDirection.Output });
+						command.Parameters.Add(new SqlParameter("@" + Variables.MaximumSessionsToProcess, maximumSessionsToProcess));
+						command.Parameters.Add(new SqlParameter("@" + Variables.Count, SqlDbType.Int) { Direction = ParameterDirection.Output });
 						command.ExecuteNonQuery();
 						SqlHelper.GetValue(command, Variables.Count, ref count);
 					}

@@ -31,8 +31,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 					(
 					 new[]
 					 	{
-							 InputParameter(StoredProcedure.VariablePrefix + Variables.Login, typeof(string), login), 
-							 InputParameter(StoredProcedure.VariablePrefix + Variables.Password, typeof(string), password)
+							 InputParameter("@" + Variables.Login, typeof(string), login), 
+							 InputParameter("@" + Variables.Password, typeof(string), password)
 						}
 					);
 

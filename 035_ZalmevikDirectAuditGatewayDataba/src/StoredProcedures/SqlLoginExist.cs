@@ -17,21 +17,21 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			var commandText = string.Concat
 				(
 				 " IF EXISTS ", "(", "SELECT sys.server_principals.name FROM sys.server_principals WHERE sys.server_principals.type = 'S' AND sys.server_principals.name = ",
-				 		StoredProcedure.VariablePrefix, Variables.Login, " ", ") ",
-				 "SET ", StoredProcedure.VariablePrefix, Variables.Exist, " = 1 ",
+				 		Variables.Login, " ", ") ",
+				 "SET ", Variables.Exist, " = 1 ",
 				 "ELSE ",
-				 "SET ", StoredProcedure.VariablePrefix, Variables.Exist, " = 0 "
+				 "SET ", Variables.Exist, " = 0 "
 				);
 
-			using (var command = StoredProcedure.CreateCommand(commandText))
+			using (var command = SqlHelper.CreateCommand(commandText))
 			{
 				// Add parameters...
 				command.Parameters.AddRange
 					(
 					 new[]
 					 	{
-					 		 InputParameter(StoredProcedure.VariablePrefix + Variables.Login, typeof(string), login),
-							 OutputParameter(StoredProcedure.VariablePrefix + Variables.Exist, SqlDbType.Bit, 0)
+					 		 InputParameter("@" + Variables.Login, typeof(string), login),
+							 OutputParameter("@" + Variables.Exist, SqlDbType.Bit, 0)
 						}
 					);
 

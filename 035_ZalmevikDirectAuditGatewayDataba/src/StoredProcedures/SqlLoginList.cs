@@ -12,8 +12,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 		{
 			CheckVersion(clientVersion);
 
-			var commandText = StoredProcedure.Build("SELECT sys.server_principals.name FROM sys.server_principals WHERE sys.server_principals.type = 'S'");
-			using (var command = StoredProcedure.CreateCommand(commandText))
+			var commandText = SqlHelper.Build("SELECT sys.server_principals.name FROM sys.server_principals WHERE sys.server_principals.type = 'S'");
+			using (var command = SqlHelper.CreateCommand(commandText))
 			{
 				SqlContext.Pipe.ExecuteAndSend(command);
 			}

@@ -30,5 +30,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // Fixed value; no lookup is made, so the procedure cannot fail.
             type = 0;
         }
+        public struct Input { }
     }
 }
