@@ -241,3 +241,78 @@ for t in top:
     if allb[0] > ch: worse.append((t, unit_part[c[0]], ch, allb))
 for w in worse: print('NOTBEST', w)
 json.dump({'keep': keep, 'S': sorted(S)}, open('/tmp/gw/pick2.json', 'w'), indent=1)
+
+# ---- project: the csproj and LEFT_OUT.md ----
+json.dump({'keep': keep, 'S': sorted(S)}, open('/tmp/gw/pick2.json', 'w'), indent=1)
+import json, collections, os
+d = json.load(open('/tmp/gw/index.json')); idx = d['index']; files = d['files']
+keep = set(json.load(open('/tmp/gw/pick2.json'))['keep'])
+P = {'034': '034_ZalmevikDirectAuditGatewayDataba', '035': '035_ZalmevikDirectAuditGatewayDataba', '036': '036_ZalmevikDirectAuditGatewayDataba'}
+FWFILES = {'035_ZalmevikDirectAuditGatewayDataba/src/Zalmevik/DirectAudit/Common/SqlClr/' + f for f in ['SqlTrace.cs','DbConnectionTimeoutException.cs','ExecuteAs.cs','Script.cs']} | {'036_ZalmevikDirectAuditGatewayDataba/src/Zalmevik/DirectAudit/Common/SqlClr/EnumsAndAttributes.cs'}
+keep -= FWFILES
+import os
+# Fullest copies that still name members no part declares (first compiler error of each).
+BLOCKED = {
+ "034_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/AuditTrailEventList.cs": "CS0117: 'ErrorState' does not contain a definition for 'Error'",
+ "034_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/IsUser.cs": "CS0119: 'IsUser' is a type, which is not valid in the given context",
+ "034_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/ManagementDatabaseAdditionalConnectionParametersUpdate.cs": "CS0103: The name 'CanChangeManagementDatabaseProperties' does not exist in the current context",
+ "035_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/AuditStoreDatabaseAddV1.cs": "CS0117: 'ErrorState' does not contain a definition for 'AuditstoreAPIVersion1'",
+ "035_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/UnixSessionGetFirstFrame.cs": "CS0103: The name 'SessionProperty' does not exist in the current context (no part declares SessionProperty.UNKNOWN_SESSION_DATE_TIME; the 034 copy needs it too)"
+}
+keep -= set(BLOCKED)
+# where is the kept copy of each type
+kept_in = {}
+for f in sorted(keep | set(BLOCKED)):
+    for t in files[f]['types']:
+        if '+' not in t: kept_in[t] = f
+rows = []
+for f in sorted(files):
+    if f in keep: continue
+    if f in BLOCKED:
+        rows.append((f, 'blocked', 'needs ' + BLOCKED[f])); continue
+    if f in FWFILES:
+        rows.append((f, 'framework', 'Common.SqlClr copy; the framework (032 SqlClrFramework.props) builds the kept copy'))
+        continue
+    ts = [t for t in files[f]['types'] if '+' not in t]
+    where = sorted(set(kept_in.get(t, '?')[:3] for t in ts))
+    if f.endswith('034_ZalmevikDirectAuditGatewayDataba/src/Tables/Tables.cs'):
+        rows.append((f, '035,?', 'its own classes moved to 034 Tables/WashTables.cs; fuller copy of the others in 035'))
+        continue
+    rows.append((f, ','.join(where), 'fuller copy in ' + ', '.join(sorted(set(kept_in.get(t, '?') for t in ts)))))
+with open('034_ZalmevikDirectAuditGatewayDataba/LEFT_OUT.md', 'w') as md:
+    md.write('# GatewayDatabase: files left out of the build\n\n034, 035 and 036 are three parallel copies of the GatewayDatabase assembly; the project\n`034_ZalmevikDirectAuditGatewayDataba.csproj` builds each class once, from its fullest copy\n(`PickCopies.py`: most members, then most code, picked per file; a copy naming members no part\ndeclares gives way to another copy with as many members). Rows "fuller copy in ..." are the other\ncopies; rows "not yet mended" are the only or fullest copies still to be mended.\n\n| file | reason |\n|---|---|\n')
+    for fn, w, r in rows:
+        if r.startswith('needs '): r = 'not yet mended: ' + r[6:].replace('|', '/')
+        md.write('| %s | %s |\n' % (fn, r))
+out = []
+out.append('<Project Sdk="Microsoft.NET.Sdk">')
+out.append('  <!-- The GatewayDatabase (management database) SQL CLR assembly (host: SQL Server), built from the three\n       parallel copies 034, 035 and 036 (035 and 036 have no project of their own). Each class is built once,\n       from its fullest copy (most members, then most code; see PickCopies.py); the other copies are removed below. -->')
+out.append('  <PropertyGroup>\n    <AssemblyName>Zalmevik.DirectAudit.GatewayDatabase</AssemblyName>\n    <RootNamespace>Zalmevik.DirectAudit.GatewayDatabase</RootNamespace>\n  </PropertyGroup>')
+out.append('  <ItemGroup>')
+by = collections.defaultdict(list)
+for f, w, r in rows:
+    if f.startswith(P['034']) and w != 'blocked': by[w].append(f)
+for w in sorted(by):
+    if w == '035,?':
+        out.append('    <!-- Its own classes (WashEvent, WashSession) were moved to Tables/WashTables.cs; the fuller copy of the others is in 035. -->')
+    else:
+        out.append('    <!-- A fuller copy of each class here is in ' + ' and '.join(w.split(',')) + ' -->')
+    for f in by[w]: out.append('    <Compile Remove="%s" />' % f[len(P['034'])+1:])
+for p in ('035', '036'):
+    ks = sorted(f for f in keep if f.startswith(P[p]))
+    out.append('    <!-- The classes whose fullest copy is in %s. -->' % p)
+    for f in ks: out.append('    <Compile Include="../%s" />' % f)
+if BLOCKED:
+    out.append('    <!-- Fullest copies left out for now: they name members that no part declares (see LEFT_OUT.md). -->')
+    for f in sorted(BLOCKED):
+        out.append('    <Compile Remove="%s" />' % (f[len(P['034'])+1:] if f.startswith(P['034']) else '../' + f))
+out.append('  </ItemGroup>')
+out.append('  <ItemGroup>')
+out.append('    <!-- The templates SqlScripts reads, and the audit event catalogue SqlScript reads. -->')
+out.append('    <EmbeddedResource Include="../035_ZalmevikDirectAuditGatewayDataba/src/Sql/*.sql" LogicalName="Zalmevik.DirectAudit.GatewayDatabase.Sql.%(Filename)%(Extension)" />')
+out.append('    <EmbeddedResource Include="../035_ZalmevikDirectAuditGatewayDataba/src/AuditTrailEvents.xml" LogicalName="Zalmevik.DirectAudit.GatewayDatabase.AuditTrailEvents.xml" />')
+out.append('  </ItemGroup>')
+out.append('  <Import Project="../032_ZalmevikDirectAuditCommonSqlClr/SqlClrFramework.props" />')
+out.append('</Project>')
+open('034_ZalmevikDirectAuditGatewayDataba/034_ZalmevikDirectAuditGatewayDataba.csproj', 'w').write('\n'.join(out) + '\n')
+print(len(rows), 'left out')
