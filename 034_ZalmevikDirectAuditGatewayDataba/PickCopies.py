@@ -254,7 +254,6 @@ import os
 # Fullest copies that still name members no part declares (first compiler error of each).
 BLOCKED = {
  "034_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/AuditTrailEventList.cs": "CS0117: 'ErrorState' does not contain a definition for 'Error'",
- "034_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/IsUser.cs": "CS0119: 'IsUser' is a type, which is not valid in the given context",
  "034_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/ManagementDatabaseAdditionalConnectionParametersUpdate.cs": "CS0103: The name 'CanChangeManagementDatabaseProperties' does not exist in the current context",
  "035_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/AuditStoreDatabaseAddV1.cs": "CS0117: 'ErrorState' does not contain a definition for 'AuditstoreAPIVersion1'",
  "035_ZalmevikDirectAuditGatewayDataba/src/StoredProcedures/UnixSessionGetFirstFrame.cs": "CS0103: The name 'SessionProperty' does not exist in the current context (no part declares SessionProperty.UNKNOWN_SESSION_DATE_TIME; the 034 copy needs it too)"

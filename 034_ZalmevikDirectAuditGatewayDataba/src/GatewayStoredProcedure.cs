@@ -39,6 +39,14 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
             get { return AccessRight.IsDatabaseOwner; }
         }
 
+        /// <summary>
+        /// Whether the caller owns the database or is in its [user] role.
+        /// </summary>
+        protected static bool IsUser
+        {
+            get { return AccessRight.IsUser; }
+        }
+
         protected static bool IsManagementDatabaseAdministrator
         {
             get { return AccessRight.IsManagementDatabaseAdministrator(); }
