@@ -7,13 +7,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
 	public class SqlLoginList : GatewayStoredProcedure<SqlLoginList, SqlLoginList.Input, SqlLoginList.Output, SqlLoginList.Variables>
 	{
-		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = StoredProcedure.User)]
+		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion)
 		{
 			CheckVersion(clientVersion);
 
-			var commandText = StoredProcedure.Build("SELECT sys.server_principals.name FROM sys.server_principals WHERE sys.server_principals.type = 'S'");
-			using (var command = StoredProcedure.CreateCommand(commandText))
+			var commandText = SqlHelper.Build("SELECT sys.server_principals.name FROM sys.server_principals WHERE sys.server_principals.type = 'S'");
+			using (var command = SqlHelper.CreateCommand(commandText))
 			{
 				SqlContext.Pipe.ExecuteAndSend(command);
 			}
@@ -28,5 +28,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 		}
 		// ReSharper restore ClassNeverInstantiated.Local
 		// ReSharper restore UnusedMember.Global
+	    public struct Input { }
+	    public enum Variables { }
 	}
 }
