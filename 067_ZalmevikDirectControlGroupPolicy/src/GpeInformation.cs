@@ -49,8 +49,8 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
             // written; every caller then falls back to the raw IGPEInformation.
             if (GpIsolation.Enabled && m_writeFlag != GP_WRITE_REGISTRY_POL_ONLY)
             {
-                m_machinePolicy = LoadZalmevikPolicy(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPOSectionMachine);
-                m_userPolicy = LoadZalmevikPolicy(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPOSectionUser);
+                m_machinePolicy = LoadZalmevikPolicy(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE);
+                m_userPolicy = LoadZalmevikPolicy(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_USER);
             }
         }
 
@@ -103,7 +103,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
         public ZalmevikPolicy GetZalmevikPolicy(GROUP_POLICY_OBJECT_SECTION_FLAGS section)
         {
             // Any section that is not the machine section maps to the user policy.
-            return section == GROUP_POLICY_OBJECT_SECTION_FLAGS.GPOSectionMachine ? m_machinePolicy : m_userPolicy;
+            return section == GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE ? m_machinePolicy : m_userPolicy;
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
                 m_gpeInformation.GetRegistryKey(section, out key);
 
                 registryKey = new MsRegistryKey(new IntPtr(key),
-                    section == GROUP_POLICY_OBJECT_SECTION_FLAGS.GPOSectionMachine ? RegistryType.HKLM : RegistryType.HKCU);
+                    section == GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE ? RegistryType.HKLM : RegistryType.HKCU);
             }
 
             return registryKey;
@@ -166,7 +166,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
         /// <param name="snapinGuid"></param>
         public void PolicyChanged(bool isMachine, Guid extensionGuid, Guid snapinGuid)
         {
-            ZalmevikPolicy policy = GetZalmevikPolicy(isMachine ? GROUP_POLICY_OBJECT_SECTION_FLAGS.GPOSectionMachine : GROUP_POLICY_OBJECT_SECTION_FLAGS.GPOSectionUser);
+            ZalmevikPolicy policy = GetZalmevikPolicy(isMachine ? GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE : GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_USER);
 
             if (policy != null)
             {

@@ -20,11 +20,11 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
             // Get the category types.
             List<CategoryType> types = new List<CategoryType>();
             // Several mappers can share one category, so each category is added only once, and
-            // Unkown is left out.
+            // None is left out.
             Mappers mappers = new Mappers();
             foreach (Mapper mapper in mappers.GetMappers(section))
             {
-                if (!types.Contains(mapper.Category) && mapper.Category != CategoryType.Unkown)
+                if (!types.Contains(mapper.Category) && mapper.Category != CategoryType.None)
                 {
                     types.Add(mapper.Category);
                 }

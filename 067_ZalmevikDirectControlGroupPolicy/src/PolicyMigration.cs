@@ -47,7 +47,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
                 {
                     // Created on first use, so a section whose mappers never read the registry
                     // never wraps the handle; the handle value comes from the caller as a uint.
-                    m_msRegistryKey = new MsRegistryKey(new IntPtr(m_registryKey), m_section == GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE ? RegistryType.Machine : RegistryType.CurrentUser);
+                    m_msRegistryKey = new MsRegistryKey(new IntPtr(m_registryKey), m_section == GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE ? RegistryType.HKLM : RegistryType.HKCU);
                 }
                 return m_msRegistryKey;
             }

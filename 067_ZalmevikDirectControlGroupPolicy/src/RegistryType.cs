@@ -5,7 +5,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
     /// </summary>
     public enum RegistryType
     {
-        LocalMachine,
-        CurrentUser
+        HKLM,
+        HKCU
     }
 }

@@ -47,7 +47,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
             m_policyFile = Path.Combine(fileSysPath, ZALMEVIK_GP_FILE_NAME);
             m_section = section;
             m_cachedRegistryKey = new ZalmevikRegistryKey(
-                section == Zalmevik.DirectControl.Interface.GROUP_POLICY_OBJECT_SECTION_FLAGS.GPSECTION_COMPUTER ?
+                section == Zalmevik.DirectControl.Interface.GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE ?
                     RegistryType.HKLM : RegistryType.HKCU);
         }
         #endregion
@@ -86,7 +86,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
             gpeInformation.GetRegistryKey(m_section, out registryKeyHandle);
             var registryKey = new MsRegistryKey(
                 new IntPtr(registryKeyHandle),
-                m_section == Zalmevik.DirectControl.Interface.GROUP_POLICY_OBJECT_SECTION_FLAGS.GPSECTION_COMPUTER ?
+                m_section == Zalmevik.DirectControl.Interface.GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE ?
                     RegistryType.HKLM : RegistryType.HKCU);
 
             // Firstly, write the set values to the MS registry key
@@ -94,7 +94,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
 
             // Then, inform group policy engine and GPME the corresponding changes
             gpeInformation.PolicyChanged(
-                m_section == Zalmevik.DirectControl.Interface.GROUP_POLICY_OBJECT_SECTION_FLAGS.GPSECTION_COMPUTER,
+                m_section == Zalmevik.DirectControl.Interface.GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE,
                 true /*deletion allowed*/, extensionGuid, snapinGuid);
 
             // Finally, save the value changes to the file.
@@ -123,7 +123,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
                     using (PolicyFileReader fileReader = new PolicyFileReader(stream))
                     {
                         var oldRegistryKey = new ZalmevikRegistryKey(
-                          m_section == Zalmevik.DirectControl.Interface.GROUP_POLICY_OBJECT_SECTION_FLAGS.GPSECTION_COMPUTER ?
+                          m_section == Zalmevik.DirectControl.Interface.GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE ?
                             RegistryType.HKLM : RegistryType.HKCU);
 
                         // Merging onto the file's current contents keeps values that were changed
