@@ -46,21 +46,6 @@ namespace Zalmevik.DirectControl.Interface
     }
 
     /// <summary>
-    /// Where an access right applies: the object itself, its direct children, or all of its
-    /// descendants. ThisObjectOnly is the object alone; All is every level.
-    /// </summary>
-    [Flags]
-    public enum QueryScope
-    {
-        None = 0,
-        SelfOnly = 0x1,
-        ChildrenOnly = 0x2,
-        Subtree = 0x4,
-        ThisObjectOnly = SelfOnly,
-        All = SelfOnly | ChildrenOnly | Subtree
-    }
-
-    /// <summary>
     /// One permission of a delegation task: the rights and the object/inherited-object types.
     /// </summary>
     public interface IPermission
