@@ -199,7 +199,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
                     {
                         // The IPSEC container's owners reference points at the assigned root
                         // policy; when it holds several values, only the first is used.
-                        string dn = GetStringValue(ipsecDirectoryEntry.GetProperties(IPSEC_OWNERS_REF_ATTR_NAME).Value);
+                        string dn = GetStringValue(DirectoryEntryEx.GetProperties(ipsecDirectoryEntry, IPSEC_OWNERS_REF_ATTR_NAME).Value);
                         // The root's ipsecID becomes the policyGUID value; if the referenced
                         // object or its ID is missing, no IPSEC key is created.
                         string guid = GetReferenceGuid(server, dn);
@@ -270,7 +270,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
                         {
                             if (ipsecProperty.ConversionType == PropertyConversionType.ReferenceGuid)
                             {
-                                string referenceDn = GetStringValue(directoryEntry.GetProperties(ipsecProperty.PropertyName).Value);
+                                string referenceDn = GetStringValue(DirectoryEntryEx.GetProperties(directoryEntry, ipsecProperty.PropertyName).Value);
                                 if (!string.IsNullOrEmpty(referenceDn))
                                 {
                                     // Children are written under the shared IPSEC key, not under
@@ -282,7 +282,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
                             }
                             else if (ipsecProperty.ConversionType == PropertyConversionType.MultiReferenceGuid)
                             {
-                                string[] referenceDns = GetMultiStringValue(directoryEntry.GetProperties(ipsecProperty.PropertyName).Value);
+                                string[] referenceDns = GetMultiStringValue(DirectoryEntryEx.GetProperties(directoryEntry, ipsecProperty.PropertyName).Value);
                                 // An empty or missing attribute gives an empty array, so the loop
                                 // does not run.
                                 foreach (string referenceDn in referenceDns)
@@ -307,7 +307,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
         {
             // Missing attributes are skipped, so an absent value leaves any existing registry
             // value in place.
-            object propertyValue = directoryEntry.GetProperties(property.PropertyName).Value;
+            object propertyValue = DirectoryEntryEx.GetProperties(directoryEntry, property.PropertyName).Value;
             if (propertyValue != null)
             {
                 RegistryValueKind registryValueKind = RegistryValueKind.Unknown;
@@ -431,7 +431,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
             {
                 if (ipsecDirectoryEntry != null)
                 {
-                    object idValue = ipsecDirectoryEntry.GetProperties(IPSEC_ID_ATTR_NAME).Value;
+                    object idValue = DirectoryEntryEx.GetProperties(ipsecDirectoryEntry, IPSEC_ID_ATTR_NAME).Value;
                     if (idValue != null)
                     {
                         // A non-string ipsecID yields null, the same result as a missing one.
@@ -483,7 +483,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
         /// <returns>Object class name</returns>
         private static string GetObjectClassValue(DirectoryEntry directoryEntry)
         {
-            return GetObjectClassValue(directoryEntry.GetProperties(OBJECT_CLASS_ATTR_NAME).Value);
+            return GetObjectClassValue(DirectoryEntryEx.GetProperties(directoryEntry, OBJECT_CLASS_ATTR_NAME).Value);
         }
 
         /// <summary>

@@ -215,5 +215,40 @@ namespace Zalmevik.DirectControl.Util.AD
             }
             return false;
         }
+
+        /// <summary>
+        /// The object at the path with the given properties loaded, or null when it does not exist
+        /// (067's IPsec migration reads policy objects this way).
+        /// </summary>
+        public static DirectoryEntry GetDirectoryEntry(string path, string username, string password, string[] propertiesToLoad)
+        {
+            DirectoryEntry entry = GetDirectoryEntry(path, username, password);
+            try
+            {
+                entry.RefreshCache(propertiesToLoad);
+                return entry;
+            }
+            catch (DirectoryServicesCOMException)
+            {
+                entry.Dispose();
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The child of parent with the relative name rdn (e.g. "CN=Microsoft"), or null when there
+        /// is no such child.
+        /// </summary>
+        public static DirectoryEntry GetDirectoryEntry(DirectoryEntry parent, string rdn)
+        {
+            try
+            {
+                return parent.Children.Find(rdn);
+            }
+            catch (DirectoryServicesCOMException)
+            {
+                return null;
+            }
+        }
     }
 }
