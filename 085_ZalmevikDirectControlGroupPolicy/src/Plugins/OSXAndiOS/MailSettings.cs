@@ -5,6 +5,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.OSXAndiOS
     using System.Linq;
     using API;
     using Zalmevik.DirectControl.Util;
+    using RegistryKey = API.RegistryKey;
     using Properties;
     using PropertyPage;
 

@@ -11,7 +11,6 @@ using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
 
 using Zalmevik.DirectControl.Util;
 
-using RegistryKey = Zalmevik.DirectControl.GroupPolicy.API.RegistryKey;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 using HelpPageEnum = Zalmevik.DirectControl.Util.HelpPage;
 

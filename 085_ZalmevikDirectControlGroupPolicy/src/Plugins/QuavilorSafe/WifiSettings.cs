@@ -5,6 +5,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorSafe
     using System.Linq;
     using API;
     using Zalmevik.DirectControl.Util;
+    using RegistryKey = API.RegistryKey;
     using Properties;
     using PropertyPage;
 

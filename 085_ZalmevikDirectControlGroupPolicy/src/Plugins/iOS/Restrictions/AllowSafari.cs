@@ -4,7 +4,6 @@ using System.Globalization;
 using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
-using RegistryKey = Zalmevik.DirectControl.GroupPolicy.API.RegistryKey;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.iOS.Restrictions
 {

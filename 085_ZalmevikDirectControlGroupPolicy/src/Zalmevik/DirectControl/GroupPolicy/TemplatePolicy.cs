@@ -6,12 +6,10 @@ namespace Zalmevik.DirectControl.GroupPolicy
 	using System.Linq;
 	using System.Collections;
 	using System.Collections.Generic;
-	using API = Zalmevik.DirectControl.GroupPolicy.API;
 	using Util = Zalmevik.DirectControl.Util;
-	using UI = Zalmevik.DirectControl.GroupPolicy.UI;
 	using Zalmevik.DirectControl.Util;
-	using SchemaType = Zalmevik.DirectControl.GroupPolicy.SchemaType;
-	using BaseScriptEngine = Zalmevik.DirectControl.GroupPolicy.BaseScriptEngine;
+	using SchemaType = Zalmevik.DirectControl.GroupPolicy.UI.SchemaType;
+	using BaseScriptEngine = Zalmevik.DirectControl.GroupPolicy.UI.BaseScriptEngine;
 
 	public class TemplatePolicy : API.IPolicy
 	{
