@@ -247,7 +247,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
     /// <summary>
     /// A Property Page for GPE which is defined in ADM or ADMX file.
     /// </summary>
-    public class TemplatePage : PropertyPage
+    public class TemplatePage : API.PropertyPage
     {
         /// <summary>
         /// Make designer happy

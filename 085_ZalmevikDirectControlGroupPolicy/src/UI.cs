@@ -253,7 +253,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
     {
         private Panel panelPage;
 
-        PropertyPage m_page;
+        API.PropertyPage m_page;
 
         void InitializeComponent()
         {
@@ -275,7 +275,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
 
         }
 
-        public BlankPage(PropertyPage page, RegistryKey regKey, GpeInformation gpe)
+        public BlankPage(API.PropertyPage page, RegistryKey regKey, GpeInformation gpe)
             : base(page, regKey, gpe)
         {
             InitializeComponent();
@@ -766,7 +766,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
         }
     }
 
-    class TemplateExplainPage : PropertyPage
+    class TemplateExplainPage : API.PropertyPage
     {
         TextBox textBox;
         XmlElement m_explainNode;
