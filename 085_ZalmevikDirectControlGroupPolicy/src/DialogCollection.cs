@@ -1,6 +1,4 @@
 using Zalmevik.DirectControl.GroupPolicy.API;
-using Zalmevik.DirectControl.GroupPolicy.Parser;
-using Zalmevik.DirectControl.GroupPolicy.PropertyPage;
 using System;
 using System.Collections.Generic;
 

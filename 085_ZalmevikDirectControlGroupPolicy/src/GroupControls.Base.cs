@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Xml;
 
-using Zalmevik.DirectAuditLib;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI
 {

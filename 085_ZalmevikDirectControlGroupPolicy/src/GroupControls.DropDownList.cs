@@ -6,7 +6,6 @@ using System.Data;
 using System.Windows.Forms;
 using System.Xml;
 
-using Zalmevik.DirectAuditLib;
 using Zalmevik.DirectControl.Util;
 using System.Collections.Generic;
 using Zalmevik.Garratia.Windows;

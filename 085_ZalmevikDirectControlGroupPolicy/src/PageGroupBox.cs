@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 using System.Windows.Forms;
 using Zalmevik.DirectControl.GroupPolicy.API;
-using Zalmevik.DirectControl.TableLayout.Extensions;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI
 {

@@ -1,4 +1,3 @@
-using Zalmevik.DirectControl.GroupPolicy.Parser;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI
 {

@@ -6,7 +6,6 @@ using System.Drawing;
 using SysDraw = System.Drawing;
 using System.Windows.Forms;
 using Zalmevik.DirectControl.GroupPolicy.API;
-using Zalmevik.DirectControl.GroupPolicy.Resources;
 using System.Xml;
 using Zalmevik.DirectControl.Util.UI;
 using Zalmevik.DirectControl.Util;

@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
-using Zalmevik.DirectControl.GroupPolicy.API.Policy.Entities.PolicyBase;
-using Zalmevik.DirectControl.GroupPolicy.UI.Attributes;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 using PluginPolicy = Zalmevik.DirectControl.GroupPolicy.API.Policy.Entities.PolicyBase.Plugin;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;

@@ -4,7 +4,6 @@ using System.Resources;
 using System.Windows.Forms;
 
 using Zalmevik.Garratia.Windows;
-using Zalmevik.DirectControl.GroupPolicy.MCX;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using Zalmevik.DirectControl.GroupPolicy.Api.Policies;
 using Zalmevik.DirectControl.GroupPolicy.UI.Plugins;
 
 using System.ComponentModel;

@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using Zalmevik.Garratia.Windows;
-using gp.api;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectControl.Util;
-using Zalmevik.DirectControl.Util.UIExtension.CollectionEditor;
 using static Zalmevik.DirectControl.GroupPolicy.UI.Properties.Resources;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 

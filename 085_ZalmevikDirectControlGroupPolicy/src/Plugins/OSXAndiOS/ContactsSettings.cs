@@ -12,7 +12,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.OSXAndiOS
     /// sub key.
     /// </summary>
     [PolicyPlugin(PolicyClass.Computer)]
-    class ContactsSettings : API.Plugins.ListPolicyBase
+    class ContactsSettings : ListPolicyBase
     {
         /// <summary>
         /// Prefix of every entry name; load and clear match it without the underscore, so any value

@@ -12,7 +12,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.OSXAndiOS
     /// Computer-scope list policy: each list entry becomes one registry value under the sub key.
     /// </summary>
     [PolicyPlugin(PolicyClass.Computer)]
-    class PeAppVpn : API.Plugins.ListPolicyBase
+    class PeAppVpn : ListPolicyBase
     {
         /// <summary>
         /// Sub key below KeyName that holds the list entries.

@@ -8,7 +8,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.OSXAndiOS
     /// shared category.
     /// </summary>
     [PolicyPlugin(PolicyClass.Computer)]
-    class SecurityAndPrivacy : API.Plugins.BooleanPolicyBase
+    class SecurityAndPrivacy : BooleanPolicyBase
     {
         public override string Id
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using Zalmevik.DirectControl.GroupPolicy.UI.Support;
 using Zalmevik.Garratia.Windows;
 using LinqExt = Zalmevik.Garratia.Core.LinqExtensions;
 using Properties = Zalmevik.DirectControl.GroupPolicy.UI.Properties;

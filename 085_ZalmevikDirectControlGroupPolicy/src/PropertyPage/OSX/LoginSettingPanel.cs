@@ -1,6 +1,5 @@
 using System;
-using Zalmevik.Garratia.Windows.UI;
-using MessageBox = Zalmevik.DirectControl.GroupPolicy.UI.MessageBox;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 using Resources = Zalmevik.DirectControl.GroupPolicy.UI.Properties.Resources;
 

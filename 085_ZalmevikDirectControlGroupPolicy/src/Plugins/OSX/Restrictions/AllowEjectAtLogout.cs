@@ -8,7 +8,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.OSX.Restrictions
     /// ValueName under KeyName.
     /// </summary>
     [PolicyPlugin(PolicyClass.Computer)]
-    class AllowEjectAtLogout : API.Plugins.BooleanPolicyBase
+    class AllowEjectAtLogout : BooleanPolicyBase
     {
         public override string Id
         {

@@ -7,7 +7,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.OSX.Restrictions
     /// Computer-scope boolean policy that writes one value under the shared restriction key.
     /// </summary>
     [PolicyPlugin(PolicyClass.Computer)]
-    class RestrictApplications : API.Plugins.BooleanPolicyBase
+    class RestrictApplications : BooleanPolicyBase
     {
         public override string Id
         {

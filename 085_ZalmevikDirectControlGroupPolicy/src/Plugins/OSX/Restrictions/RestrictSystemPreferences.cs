@@ -8,7 +8,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.OSX.Restrictions
     /// policies.
     /// </summary>
     [PolicyPlugin(PolicyClass.Computer)]
-    class RestrictSystemPreferences : API.Plugins.BooleanPolicyBase
+    class RestrictSystemPreferences : BooleanPolicyBase
     {
         /// <summary>
         /// Kept as a constant so the Id cannot drift; it must not change once the policy is in use.

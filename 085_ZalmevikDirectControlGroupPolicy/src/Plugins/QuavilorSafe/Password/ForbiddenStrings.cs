@@ -6,7 +6,6 @@ using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 using Zalmevik.DirectControl.Util;
-using Zalmevik.DirectControl.Util.Logging;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorSafe.Password
 {

@@ -1,9 +1,7 @@
 using System.Windows.Forms;
 using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.Util;
-using Zalmevik.DirectControl.Util.Logging;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
-using Zalmevik.DirectControl.DirectoryServices;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorSafe.Password
 {

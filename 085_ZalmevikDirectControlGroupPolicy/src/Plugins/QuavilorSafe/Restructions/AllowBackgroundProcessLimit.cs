@@ -1,6 +1,3 @@
-using Zalmevik.Windows.AMIonDemand;
-using Zalmevik.Windows.MDM.Client;
-using Zalmevik.Windows.MDM.Policy;
 using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 

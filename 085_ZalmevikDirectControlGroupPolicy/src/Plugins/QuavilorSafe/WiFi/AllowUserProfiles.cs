@@ -1,6 +1,5 @@
 using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
-using Zalmevik.DirectControl.GroupPolicy.UI.Util;
 using Zalmevik.DirectControl.Util;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorSafe.WiFi

@@ -1,10 +1,8 @@
 using System.ComponentModel;
 using System.Text;
 using Zalmevik.DirectControl.GroupPolicy.API;
-using Zalmevik.DirectControl.GroupPolicy.Plist;
 using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
-using Zalmevik.DirectControl.GroupPolicy.Util;
 using Zalmevik.DirectControl.Util;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.iOS.KioskMode

@@ -1,5 +1,4 @@
 using Zalmevik.DirectControl.GroupPolicy.API;
-using Zalmevik.DirectControl.GroupPolicy.Parser;
 using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.iOS.KioskMode

@@ -1,8 +1,6 @@
 using Zalmevik.DirectControl.GroupPolicy.API;
-using Zalmevik.DirectControl.GroupPolicy.Plist;
 using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
-using Zalmevik.DirectControl.GroupPolicy.Util;
 using Zalmevik.DirectControl.Util;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
-using Resx = Zalmevik.DirectControl.Util.Resource;
+using Resx = Zalmevik.DirectControl.GroupPolicy.UI.Resx;
 using R = Zalmevik.DirectControl.GroupPolicy.UI.Properties.Resources;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox.ContainerSettings.ApplicationManagement

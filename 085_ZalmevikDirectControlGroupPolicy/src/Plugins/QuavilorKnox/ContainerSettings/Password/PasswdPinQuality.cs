@@ -1,6 +1,6 @@
 using Zalmevik.DirectControl.GroupPolicy.API;
 using System.Collections.Generic;
-using Resx = Zalmevik.DirectControl.Util.Resource;
+using Resx = Zalmevik.DirectControl.GroupPolicy.UI.Resx;
 using R = Zalmevik.DirectControl.GroupPolicy.UI.Properties.Resources;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox.ContainerSettings.Password

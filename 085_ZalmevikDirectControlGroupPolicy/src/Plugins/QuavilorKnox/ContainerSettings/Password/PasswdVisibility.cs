@@ -1,5 +1,5 @@
 using Zalmevik.DirectControl.GroupPolicy.API;
-using Resx = Zalmevik.DirectControl.Util.Resource;
+using Resx = Zalmevik.DirectControl.GroupPolicy.UI.Resx;
 using R = Zalmevik.DirectControl.GroupPolicy.UI.Properties.Resources;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox.ContainerSettings.Password
