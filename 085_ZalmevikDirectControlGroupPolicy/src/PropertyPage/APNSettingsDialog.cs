@@ -2,7 +2,7 @@ using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 using System;
 using System.Linq;
-using static Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage.Validator;
+using static Zalmevik.DirectControl.GroupPolicy.UI.Validator;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {

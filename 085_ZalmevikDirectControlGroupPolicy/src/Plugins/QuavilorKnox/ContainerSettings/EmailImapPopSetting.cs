@@ -5,7 +5,6 @@ using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 using Zalmevik.DirectControl.Util;
-using static Zalmevik.DirectControl.GroupPolicy.UI.Utils;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox.ContainerSettings
 {
