@@ -8,11 +8,11 @@ using System.Windows.Forms.VisualStyles;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
-using PluginPolicy = Zalmevik.DirectControl.GroupPolicy.API.Policy.Entities.PolicyBase.Plugin;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     public partial class AccountProfileDialog : PluginListItemDialog
     {
         #region Constants

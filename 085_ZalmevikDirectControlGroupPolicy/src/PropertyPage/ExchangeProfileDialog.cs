@@ -11,6 +11,7 @@ using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     /// <summary>
     /// Dialog for one Exchange profile entry with SSL, certificate, move, app sheet, recents sync
     /// and S/MIME options in addition to the basic fields.

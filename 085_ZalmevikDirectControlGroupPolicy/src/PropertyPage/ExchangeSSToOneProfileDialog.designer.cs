@@ -43,7 +43,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             this.m_generalPage = new System.Windows.Forms.TabPage();
             this.m_layout = new System.Windows.Forms.TableLayoutPanel();
             this.m_panel1 = new System.Windows.Forms.Panel();
-            this.m_signature = new Zalmevik.DirectControl.GroupPolicy.UI.PluginRichTextBox();
+            this.m_signature = new Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage.PluginRichTextBox();
             this.m_default = new System.Windows.Forms.CheckBox();
             this.m_notificationPanel = new System.Windows.Forms.Panel();
             this.m_addSignature = new System.Windows.Forms.CheckBox();
@@ -488,7 +488,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
         private System.Windows.Forms.Label m_offpeakLabel;
         private System.Windows.Forms.TabPage m_generalPage;
         private System.Windows.Forms.CheckBox m_default;
-        private Zalmevik.DirectControl.GroupPolicy.UI.PluginRichTextBox m_signature;
+        private Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage.PluginRichTextBox m_signature;
         private System.Windows.Forms.Panel m_notificationPanel;
         private System.Windows.Forms.CheckBox m_addSignature;
         private System.Windows.Forms.CheckBox m_notify;

@@ -11,6 +11,7 @@ using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     /// <summary>
     /// Dialog for one Exchange profile entry; validation runs only while the dialog is visible, so
     /// hidden use always accepts the data.

@@ -7,6 +7,7 @@ using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     /// <summary>
     /// Panel that allows or blocks the camera, with video calling allowed only while the camera is
     /// allowed.

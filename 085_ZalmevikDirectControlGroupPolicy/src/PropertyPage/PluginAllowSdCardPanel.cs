@@ -8,6 +8,7 @@ using System.Drawing;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     /// <summary>
     /// Panel that allows or blocks memory-card use and, only while use is allowed, writing to the
     /// card.

@@ -9,6 +9,7 @@ using System.Drawing;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     /// <summary>
     /// Panel that allows tethering over USB, Wi-Fi or Bluetooth and requires at least one of them
     /// while tethering is allowed.

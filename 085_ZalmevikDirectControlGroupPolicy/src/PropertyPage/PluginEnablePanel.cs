@@ -4,6 +4,7 @@ using Zalmevik.DirectControl.GroupPolicy.UI.Plugins;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     public partial class PluginEnablePanel : UserControl
     {
         public PluginEnablePanel()

@@ -10,6 +10,7 @@ using Zalmevik.Garratia.Windows;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     public class PluginListItemDialog : BaseForm
     {
         private class ColumnValue

@@ -1,4 +1,5 @@
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage {
+    using CheckBox = System.Windows.Forms.CheckBox;
 
     using Zalmevik.Garratia.Windows;
     using Zalmevik.DirectControl.GroupPolicy.UI.Plugins;

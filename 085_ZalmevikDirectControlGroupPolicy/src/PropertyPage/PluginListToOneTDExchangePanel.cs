@@ -7,6 +7,7 @@ using PL = Zalmevik.DirectControl.GroupPolicy.UI.Plugins;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     public class PluginListToOneTDExchangePanel : PluginEnablePanel
     {
         public PluginListToOneTDExchangePanel(string valueLabel, PluginListItemDialog dialog)

@@ -10,6 +10,7 @@ using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     /// <summary>
     /// Plugin panel for configuring iOS Kioks mode for settings
     /// </summary>

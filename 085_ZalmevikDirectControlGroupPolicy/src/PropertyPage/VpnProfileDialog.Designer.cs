@@ -100,7 +100,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             this.m_proxyUrlLabel = new System.Windows.Forms.Label();
             this.m_proxyUrl = new System.Windows.Forms.TextBox();
             this.m_proxyManualPanel = new System.Windows.Forms.Panel();
-            this.m_proxyPort = new Zalmevik.Garratia.Windows.EnhancedNumericUpDown();
+            this.m_proxyPort = new EnhancedNumericUpDown();
             this.m_proxyHost = new System.Windows.Forms.TextBox();
             this.m_proxyPassword = new System.Windows.Forms.TextBox();
             this.m_proxyPasswordLabel = new System.Windows.Forms.Label();
@@ -853,6 +853,6 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
         private System.Windows.Forms.Button m_edit;
         private System.Windows.Forms.Label m_valueLabel;
         private System.Windows.Forms.TextBox m_safariDomains;
-        private Cfw.Windows.EnhancedNumericUpDown m_proxyPort;
+        private EnhancedNumericUpDown m_proxyPort;
     }
 }

@@ -8,6 +8,7 @@ using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     public class VpnSSProfileDialog : PluginListItemDialog
     {
         private const string VALUE_NAME = "UserDefinedName";

@@ -3,6 +3,7 @@ using Properties = Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage.OSX
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     partial class LoginItemsDialog
     {
         /// <summary> 
