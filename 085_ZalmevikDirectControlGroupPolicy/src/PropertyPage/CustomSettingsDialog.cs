@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 using P = Zalmevik.DirectControl.GroupPolicy.UI.Plugins;
+using Zalmevik.Dravonex.Plist;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
