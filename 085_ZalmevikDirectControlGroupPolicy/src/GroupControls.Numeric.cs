@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Xml;
 
-using Zalmevik.Garratia.Core;
 using Zalmevik.Garratia.Windows;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI

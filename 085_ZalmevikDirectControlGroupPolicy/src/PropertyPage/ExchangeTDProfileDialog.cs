@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows.Forms;
-using Zalmevik.Garratia.Core;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectControl.GroupPolicy.UI.Plugins;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using Zalmevik.Garratia.Windows;
-using LinqExt = Zalmevik.Garratia.Core.LinqExtensions;
 using Properties = Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage.OSX
