@@ -25,7 +25,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
         /// </summary>
         protected UILock m_uiLock = new UILock();
 
-        private GroupBox groupBox;
+        private System.Windows.Forms.GroupBox groupBox;
         private FlowLayoutPanel panel;
 
         public RadioGroup(XmlElement node, XmlNamespaceManager nsmgr)
@@ -56,7 +56,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
                 panel.Controls.Add(button);
             }
 
-            groupBox = new GroupBox();
+            groupBox = new System.Windows.Forms.GroupBox();
             groupBox.AutoSize = true;
             groupBox.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             groupBox.Text = Loader.GetTextAttribute(m_node, m_nsmgr);

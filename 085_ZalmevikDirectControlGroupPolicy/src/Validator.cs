@@ -118,7 +118,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
             bool result = IsValidMacAddress(value);
             if (!result)
             {
-                Cfw.Windows.MessageBox.ShowError(errorMsg);
+                Zalmevik.Garratia.Windows.MessageBox.ShowError(errorMsg);
             }
             return result;
         }
@@ -135,7 +135,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
             bool result = value.Equals("*") || IsValidMacAddress(value);
             if (!result)
             {
-                Cfw.Windows.MessageBox.ShowError(errorMsg);
+                Zalmevik.Garratia.Windows.MessageBox.ShowError(errorMsg);
             }
             return result;
         }

@@ -152,7 +152,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins
 			var ret = true;
 			if (m_isOldPolicyEnabled)
 			{
-				ret = (Cfw.Windows.MessageBox.ShowQuestion(Properties.Resources.WARNING_UPGRADE_EXCHANGE)) == 
+				ret = (Zalmevik.Garratia.Windows.MessageBox.ShowQuestion(Properties.Resources.WARNING_UPGRADE_EXCHANGE)) == 
 					System.Windows.Forms.DialogResult.Yes;
 			}
 			return ret;

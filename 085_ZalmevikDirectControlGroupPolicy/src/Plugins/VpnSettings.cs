@@ -8,6 +8,7 @@ using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
 using Zalmevik.DirectControl.Util;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins
 {

@@ -3,6 +3,7 @@ using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 using System;
 using System.Linq;
 using System.Windows.Forms;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectControl.GroupPolicy.UI.Plugins;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {

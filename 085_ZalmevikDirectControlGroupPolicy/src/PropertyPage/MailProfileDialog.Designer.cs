@@ -46,7 +46,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 			this.m_name = new System.Windows.Forms.TextBox();
 			this.m_nameLabel = new System.Windows.Forms.Label();
 			this.m_incomingPage = new System.Windows.Forms.TabPage();
-			this.m_inPort = new Zalmevik.DirectControl.GroupPolicy.UI.EnhancedNumericUpDown();
+			this.m_inPort = new Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage.EnhancedNumericUpDown();
 			this.label4 = new System.Windows.Forms.Label();
 			this.m_inSsl = new System.Windows.Forms.CheckBox();
 			this.m_inHost = new System.Windows.Forms.TextBox();
@@ -55,7 +55,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 			this.m_inAuthenticationType = new System.Windows.Forms.ComboBox();
 			this.m_inAuthenticationLabel = new System.Windows.Forms.Label();
 			this.m_outgoingPage = new System.Windows.Forms.TabPage();
-			this.m_outPort = new Zalmevik.DirectControl.GroupPolicy.UI.EnhancedNumericUpDown();
+			this.m_outPort = new Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage.EnhancedNumericUpDown();
 			this.m_outSsl = new System.Windows.Forms.CheckBox();
 			this.label3 = new System.Windows.Forms.Label();
 			this.label6 = new System.Windows.Forms.Label();

@@ -77,35 +77,35 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 			if (m_name.Text.Length == 0)
 			{
 				Focus(m_name);
-				Cfw.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_NAME_EMPTY);
+				Zalmevik.Garratia.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_NAME_EMPTY);
 				return false;
 			}
 
 			if (m_emailAddr.Text.Length == 0)
 			{
 				Focus(m_emailAddr);
-				Cfw.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_EMAIL_EMPTY);
+				Zalmevik.Garratia.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_EMAIL_EMPTY);
 				return false;
 			}
 
 			if (m_displayName.Text.Length == 0)
 			{
 				Focus(m_displayName);
-				Cfw.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_DISPLAY_EMPTY);
+				Zalmevik.Garratia.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_DISPLAY_EMPTY);
 				return false;
 			}
 
 			if (m_inHost.Text.Length == 0)
 			{
 				Focus(m_inHost);
-				Cfw.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_IN_SERVER_EMPTY);
+				Zalmevik.Garratia.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_IN_SERVER_EMPTY);
 				return false;
 			}
 
 			if (m_outHost.Text.Length == 0)
 			{
 				Focus(m_outHost);
-				Cfw.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_OUT_SERVER_EMPTY);
+				Zalmevik.Garratia.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_OUT_SERVER_EMPTY);
 				return false;
 			}
 
@@ -114,14 +114,14 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 			if (!string.IsNullOrEmpty(m_emailAddr.Text) && !ValidateInputFormat(m_emailAddr.Text))
 			{
 				Focus(m_emailAddr);
-				Cfw.Windows.MessageBox.ShowError(String.Format(Resources.POLICY_ACCOUNT_VALIDATE_EMAIL_INVALID, m_emailAddr.Text));
+				Zalmevik.Garratia.Windows.MessageBox.ShowError(String.Format(Resources.POLICY_ACCOUNT_VALIDATE_EMAIL_INVALID, m_emailAddr.Text));
 				return false;
 			}
 
 			if (!string.IsNullOrEmpty(m_displayName.Text) && !ValidateInputFormat(m_displayName.Text))
 			{
 				Focus(m_displayName);
-				Cfw.Windows.MessageBox.ShowError(String.Format(Resources.POLICY_ACCOUNT_VALIDATE_DISPLAYNAME_INVALID, m_displayName.Text));
+				Zalmevik.Garratia.Windows.MessageBox.ShowError(String.Format(Resources.POLICY_ACCOUNT_VALIDATE_DISPLAYNAME_INVALID, m_displayName.Text));
 				return false;
 			}
 
@@ -130,28 +130,28 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 			if (string.IsNullOrEmpty(m_inPort.Text))
 			{
 				Focus(m_inPort);
-				Cfw.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_PORT_EMPTY);
+				Zalmevik.Garratia.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_PORT_EMPTY);
 				return false;
 			}
 
 			if (string.IsNullOrEmpty(m_outPort.Text))
 			{
 				Focus(m_outPort);
-				Cfw.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_PORT_EMPTY);
+				Zalmevik.Garratia.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_PORT_EMPTY);
 				return false;
 			}
 
 			if (!IsValidDomainNameOrIP(m_inHost.Text))
 			{
 				Focus(m_inHost);
-				Cfw.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_HOST_INVALID);
+				Zalmevik.Garratia.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_HOST_INVALID);
 				return false;
 			}
 
 			if (!IsValidDomainNameOrIP(m_outHost.Text))
 			{
 				Focus(m_outHost);
-				Cfw.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_HOST_INVALID);
+				Zalmevik.Garratia.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_HOST_INVALID);
 				return false;
 			}
 
@@ -165,7 +165,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 				if (string.Equals(i.Text, m_name.Text, StringComparison.CurrentCulture))
 				{
 					Focus(m_name);
-					Cfw.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_NAME_DUPLICATE);
+					Zalmevik.Garratia.Windows.MessageBox.ShowError(Resources.POLICY_MAIL_VALIDATE_NAME_DUPLICATE);
 					return false;
 				}
 			}

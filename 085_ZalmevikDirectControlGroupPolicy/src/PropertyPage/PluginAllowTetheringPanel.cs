@@ -52,7 +52,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             if (m_allowed.Enabled && m_allowed.Checked && 
                 !(m_usb.Checked || m_wifi.Checked || m_bt.Checked))
             {
-                Cfw.Windows.MessageBox.ShowWarning(UI.Properties.Resources.POLICY_RESTRICTIONS_SAFE_ALLOW_TETHERING_ERROR_MSG);
+                Zalmevik.Garratia.Windows.MessageBox.ShowWarning(UI.Properties.Resources.POLICY_RESTRICTIONS_SAFE_ALLOW_TETHERING_ERROR_MSG);
                 return false;
             }
             else

@@ -126,7 +126,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
                 // Integer division truncates: 5000 bytes gives "4 KB (5000 bytes)", and files
                 // under 1024 bytes show 0 KB.
                 FileSize = string.Format("{0} KB ({1} bytes)", (info.Length / 1024), info.Length);
-                if (m_fileType == FileType.Text)
+                if (m_fileType == FileType.PlainText)
                 {
                     using (System.IO.StreamReader reader = new System.IO.StreamReader(path))
                     {
@@ -169,7 +169,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
                     return;
                 }
 
-                if (m_fileType == FileType.Text)
+                if (m_fileType == FileType.PlainText)
                 {
                     using (System.IO.StreamWriter writer = new System.IO.StreamWriter(dialog.FileName))
                     {

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Windows.Forms;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectControl.GroupPolicy.UI.Plugins;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {

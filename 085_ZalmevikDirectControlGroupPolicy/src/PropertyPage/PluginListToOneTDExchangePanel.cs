@@ -259,19 +259,19 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
                 if (m_name.Enabled && m_name.Text.Trim().Length == 0)
                 {
                     m_name.Focus();
-                    Cfw.Windows.MessageBox.ShowError(UI.Properties.Resources.POLICY_EXCHANGE_VALIDATE_NAME_EMPTY);
+                    Zalmevik.Garratia.Windows.MessageBox.ShowError(UI.Properties.Resources.POLICY_EXCHANGE_VALIDATE_NAME_EMPTY);
                     return false;
                 }
                 if (m_host.Enabled && m_host.Text.Length == 0)
                 {
                     m_host.Focus();
-                    Cfw.Windows.MessageBox.ShowError(UI.Properties.Resources.POLICY_EXCHANGE_VALIDATE_HOST_EMPTY);
+                    Zalmevik.Garratia.Windows.MessageBox.ShowError(UI.Properties.Resources.POLICY_EXCHANGE_VALIDATE_HOST_EMPTY);
                     return false;
                 }
                 if (m_host.Enabled && !PluginListItemDialog.IsValidExchangeServer(m_host.Text))
                 {
                     m_host.Focus();
-                    Cfw.Windows.MessageBox.ShowError(UI.Properties.Resources.POLICY_EXCHANGE_VALIDATE_HOST_INVALID);
+                    Zalmevik.Garratia.Windows.MessageBox.ShowError(UI.Properties.Resources.POLICY_EXCHANGE_VALIDATE_HOST_INVALID);
                     return false;
                 }
             }

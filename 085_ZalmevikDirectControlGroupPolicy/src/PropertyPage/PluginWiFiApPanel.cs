@@ -215,7 +215,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
                     //splits each value name pair
                     .Select(v => v.Split(new[] { VALUE_NAME_SEPARATOR }, 2))
                     //decode the values
-                    .Select(v => new q<string, string>(v[0], v.Length > 1 ? DecodeValue(v[1]) : string.Empty))
+                    .Select(v => new { Id = v[0], Value = v.Length > 1 ? DecodeValue(v[1]) : string.Empty })
                     .Select(v => new KeyValuePair<string, string>(v.Id, v.Value))
                     .ToList();
         }

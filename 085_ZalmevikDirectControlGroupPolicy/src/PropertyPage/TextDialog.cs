@@ -143,7 +143,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             if (this.m_field.Text.Length == 0)
             {
                 this.Focus(this.m_field);
-                Cfw.Windows.MessageBox.ShowError(this.m_errMsgEmpty);
+                Zalmevik.Garratia.Windows.MessageBox.ShowError(this.m_errMsgEmpty);
                 return false;
             }
 
@@ -153,7 +153,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             if (this.GetListItems.Invoke().Any(item => item != this.ListItem && String.Equals(item.Text, this.m_field.Text, StringComparison.CurrentCulture)))
             {
                 this.Focus(this.m_field);
-                Cfw.Windows.MessageBox.ShowError(this.m_errMsgDuplicate);
+                Zalmevik.Garratia.Windows.MessageBox.ShowError(this.m_errMsgDuplicate);
                 return false;
             }
 
@@ -165,7 +165,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
                 // and unlike the earlier checks focus is not moved to the field.
                 if (this.m_errValidatorMsg != null)
                 {
-                    Cfw.Windows.MessageBox.ShowError(this.m_errValidatorMsg);
+                    Zalmevik.Garratia.Windows.MessageBox.ShowError(this.m_errValidatorMsg);
                 }
                 return false;
             }

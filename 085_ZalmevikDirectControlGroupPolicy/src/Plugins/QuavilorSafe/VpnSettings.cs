@@ -146,7 +146,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorSafe
             {
                 // While old data exists, saving goes ahead only if the user answers Yes to the
                 // upgrade warning. Any other answer cancels validation.
-                result = Cfw.Windows.MessageBox.ShowQuestion(Resources.WARNING_UPGRADE_VPN) == System.Windows.Forms.DialogResult.Yes;
+                result = Zalmevik.Garratia.Windows.MessageBox.ShowQuestion(Resources.WARNING_UPGRADE_VPN) == System.Windows.Forms.DialogResult.Yes;
             }
             return result;
         }

@@ -98,7 +98,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox.ContainerSe
                 SelectionLabel = SelectionLabel,
                 SelectionValues = SelectionValues,
             };
-            return new List<PropertyPage>
+            return new List<API.PropertyPage>
             {
                 new PluginPolicyPage(Title, SmallIcon, GetContext, panel, this),
                 new PluginExplainPage(ExplainText)

@@ -36,7 +36,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox.ContainerSe
         public override IList GetPropertyPages()
         {
             var checkbox = new PluginPerVpnPanel(GetItemDialog(), GetBrowseDialog());
-            return new List<PropertyPage>
+            return new List<API.PropertyPage>
             {
                 new PluginPolicyPage(Title, SmallIcon, GetContext, checkbox, this),
                 new PluginExplainPage(ExplainText)

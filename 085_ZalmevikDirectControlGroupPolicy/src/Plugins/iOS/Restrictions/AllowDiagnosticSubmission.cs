@@ -54,7 +54,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.iOS.Restrictions
         }
         public override string KeyName
         {
-            get { return base.KEY_NAME_RESTRICTION; }
+            get { return KEY_NAME_RESTRICTION; }
         }
         protected override string ValueName
         {

@@ -138,11 +138,11 @@ namespace Zalmevik.DirectControl.GroupPolicy
 				case Zalmevik.DirectControl.GroupPolicy.API.PolicyState.Enable:
 					return GetEnabledPolicySetting(regKey, m_policyNode, m_nsmgr);
 				case Zalmevik.DirectControl.GroupPolicy.API.PolicyState.NotConfigured:
-					return Zalmevik.DirectControl.GroupPolicy.UI.Strings.Get("SettingNotConfigured");
+					return API.Strings.Get("SettingNotConfigured");
 				case Zalmevik.DirectControl.GroupPolicy.API.PolicyState.Disable:
-					return Zalmevik.DirectControl.GroupPolicy.UI.Strings.Get("SettingDisabled");
+					return API.Strings.Get("SettingDisabled");
 				default:
-					return Zalmevik.DirectControl.GroupPolicy.UI.Strings.Get("SettingNotConfigured");
+					return API.Strings.Get("SettingNotConfigured");
 			}
 		}
 
@@ -164,7 +164,7 @@ namespace Zalmevik.DirectControl.GroupPolicy
 			// shown instead.
 			if (!values.Any())
 			{
-				return Zalmevik.DirectControl.GroupPolicy.UI.Strings.Get("SettingEnabled");
+				return API.Strings.Get("SettingEnabled");
 			}
 			else
 			{
@@ -239,7 +239,7 @@ namespace Zalmevik.DirectControl.GroupPolicy
 			var disabled = IsMatchValue(curValue, hasDelVal, 0, valueType, valueOffNode);
 			// A checkbox reads True or False only when exactly one of on and off matches. Matching
 			// both or neither shows the "not applicable" text.
-			var value = enabled && !disabled ? bool.TrueString : !enabled && disabled ? bool.FalseString : Zalmevik.DirectControl.GroupPolicy.UI.Strings.Get("SettingNA");
+			var value = enabled && !disabled ? bool.TrueString : !enabled && disabled ? bool.FalseString : API.Strings.Get("SettingNA");
 
 			values.Add(value);
 		}
