@@ -101,7 +101,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
             // otherwise take it.
             try
             {
-                if (m_regKey.RegType == RegistryType.Machine)
+                if (m_regKey.RegType == RegistryType.HKLM)
                 {
                     m_gpe.PolicyChanged(true, REGISTRY_GP_EXTENSION, ZALMEVIK_GP_EXTENSION);
                 }

@@ -168,7 +168,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
 					// returns true if passed
 					// returns false if failed
 
-					if (!TemplatePolicy.RunDialogValidationScript(m_engine, method, input, data, out message))
+					if (!TemplatePolicy.RunDialogValidationScript(m_engine, method, input, data, ref message))
 					{
 						Util.MessageBox.ShowWarning(message);
 						comboBox.Focus();

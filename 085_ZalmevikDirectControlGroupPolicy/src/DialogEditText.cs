@@ -157,7 +157,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
 					// returns true if passed
 					// returns false if failed
 
-					if (!TemplatePolicy.RunDialogValidationScript(m_engine, method, txtBox.Text, data, out message))
+					if (!TemplatePolicy.RunDialogValidationScript(m_engine, method, txtBox.Text, data, ref message))
 					{
 						Util.MessageBox.ShowWarning(message);
 						txtBox.Focus();

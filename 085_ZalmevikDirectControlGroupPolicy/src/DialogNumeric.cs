@@ -76,7 +76,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
                     if (data.ContainsKey(valueid))
                     {
                          string curValue = data[valueid].Value;
-                         decimal? v = ConvertToDecimal(curValue);
+                         decimal? v = (decimal?)ConvertToDecimal(curValue);
                          if (v != null)
                          {
                               // NumericUpDown throws ArgumentOutOfRangeException for a value

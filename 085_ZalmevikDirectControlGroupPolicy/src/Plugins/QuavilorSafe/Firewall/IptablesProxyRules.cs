@@ -204,7 +204,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorSafe.Firewall
         {
             // store to registry
             var items = from v in (from v in values
-                                                 select new Tuple<string, string>(PluginListItemDialog.GetKeyValue(v, VALUE_KEY, ""), v))
+                                                 select new { Name = PluginListItemDialog.GetKeyValue(v, VALUE_KEY, ""), Value = v })
                                        where !string.IsNullOrEmpty(v.Name)
                                        select Tuple.Create(v.Name, v.Value);
 
