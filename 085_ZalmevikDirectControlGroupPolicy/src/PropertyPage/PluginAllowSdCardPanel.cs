@@ -1,4 +1,5 @@
 using System;
+using Zalmevik.DirectControl.GroupPolicy.Api.Policies;
 using System.Windows.Forms;
 
 using Zalmevik.DirectControl.GroupPolicy.UI.Plugins;

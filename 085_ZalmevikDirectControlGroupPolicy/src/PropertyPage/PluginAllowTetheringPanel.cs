@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using Zalmevik.DirectControl.GroupPolicy.UI.Plugins;
+using Zalmevik.DirectControl.GroupPolicy.Api.Policies;
 
 using Zalmevik.Garratia;
 using System.ComponentModel;

@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectControl.GroupPolicy.UI.Plugins;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
+using Zalmevik.DirectControl.GroupPolicyAPI;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
