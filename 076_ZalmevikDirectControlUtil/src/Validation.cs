@@ -42,5 +42,35 @@ namespace Zalmevik.DirectControl.Util
                 return false;
             }
         }
+
+        private static readonly Regex WPA2_HEX_KEY = new Regex("^[0-9A-Fa-f]{64}$");
+
+        /// <summary>
+        /// A WPA/WPA2 pre-shared key: a passphrase of 8 to 63 printable ASCII characters, or a
+        /// 64-digit hex key (085's Wi-Fi pages).
+        /// </summary>
+        public static bool VerifyWPA2Password(string password)
+        {
+            if (String.IsNullOrEmpty(password))
+            {
+                return false;
+            }
+            if (WPA2_HEX_KEY.IsMatch(password))
+            {
+                return true;
+            }
+            if (password.Length < 8 || password.Length > 63)
+            {
+                return false;
+            }
+            foreach (char c in password)
+            {
+                if (c < 0x20 || c > 0x7E)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
     }
 }
