@@ -80,7 +80,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox
                 string valueString = tag as string;
                 if (valueString != null)
                 {
-                    string vpnType = VpnKnoxProfileDialog.Decode(valueString).Where(v => v.Key.Equals("VPNType")).Select(v => v.Value)
+                    string vpnType = VpnKnoxProfileDialog.DecodeValues(valueString).Where(v => v.Key.Equals("VPNType")).Select(v => v.Value)
                         .FirstOrDefault();
                     // A profile without a VPNType entry counts as a device VPN.
                     if (vpnType == null)
@@ -279,7 +279,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox
                 bool hasChangedToDelete = false;
                 foreach (KeyValuePair<string, string> items in allVpns)
                 {
-                    foreach (KeyValuePair<string, string> item in VpnKnoxProfileDialog.Decode(items.Value).ToList())
+                    foreach (KeyValuePair<string, string> item in VpnKnoxProfileDialog.DecodeValues(items.Value).ToList())
                     {
                         if (item.Key.Equals("vpn"))
                         {
@@ -314,7 +314,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox
                     }
                     if (hasChangedToInsert)
                     {
-                        switchKeysToInsert[items.Key]= VpnKnoxProfileDialog.Encode(modifiedKeys);
+                        switchKeysToInsert[items.Key]= VpnKnoxProfileDialog.EncodeValues(modifiedKeys);
                         hasChangedToInsert = false;
                     }
                     // The flags are reset after each value and the pair buffer is cleared here, so
