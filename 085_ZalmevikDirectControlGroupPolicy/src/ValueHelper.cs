@@ -23,7 +23,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
         {
         }
 
-        public static string DecryptString(string inputValue, Control control = null, Action<string> successAction = null, Action<string> failedAction = null)
+        public static string DecryptString(string inputValue, Control control, Action<string> successAction = null, Action<string> failedAction = null)
         {
             // By default a failure throws ApplicationException carrying the message, and success
             // does nothing.
@@ -81,7 +81,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
             return decrypted;
         }
 
-        public static string EncryptString(string inputValue, Control control = null, Action<string> successAction = null, Action<string> failedAction = null)
+        public static string EncryptString(string inputValue, Control control, Action<string> successAction = null, Action<string> failedAction = null)
         {
             // Same contract as DecryptString: throw by default on failure, do nothing by default
             // on success.

@@ -95,7 +95,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
                            select c.Key + VALUE_NAME_SEPARATOR + c.Value;
 
                 //is this not a null policy, then encrypt
-                m_encryptedData = kvps.Any() ? ValueHelper.EncryptString(kvps.Aggregate((a, b) => a + VALUES_SEPARATOR + b)) : null;
+                m_encryptedData = kvps.Any() ? ValueHelper.EncryptString(kvps.Aggregate((a, b) => a + VALUES_SEPARATOR + b), this) : null;
             }
 
             //include the encrypted data value if it has been set
@@ -172,7 +172,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
                     // Stored entries are loaded first so the dirty controls below can override
                     // them; an encrypted value the user never touched keeps its stored plain
                     // value.
-                    foreach (var keyValuePair in DecodeValues(ValueHelper.DecryptString(m_encryptedData)))
+                    foreach (var keyValuePair in DecodeValues(ValueHelper.DecryptString(m_encryptedData, this)))
                     {
                         decoded[keyValuePair.Key] = keyValuePair.Value;
                     }
