@@ -5,6 +5,7 @@ using Zalmevik.Cloud.iOS.Interfaces;
 using Zalmevik.Cloud.Mobile.ProxyClient;
 using System;
 using System.Windows.Forms;
+using Log = Zalmevik.Garratia.Log;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI
 {
