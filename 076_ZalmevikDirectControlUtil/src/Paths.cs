@@ -64,7 +64,23 @@ namespace Zalmevik.DirectControl.Util
         {
             get
             {
-                return m_gpInstallPath;
+                // Read from the product root key, like InstallPath.
+                if (m_gpInstallPath == null)
+                {
+                    m_gpInstallPath = String.Empty;
+                    try
+                    {
+                        RegistryKey rServer = Registry.GetRootRegistryKey(false);
+                        if (rServer != null)
+                        {
+                            m_gpInstallPath = rServer.GetValue(GP_INSTALL_PATH) as string;
+                        }
+                    }
+                    catch (System.Security.SecurityException)
+                    {
+                    }
+                }
+                return m_gpInstallPath == String.Empty ? null : m_gpInstallPath;
             }
         }
 
