@@ -1,0 +1,292 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.CSharp;
+using Xunit;
+using Zalmevik.DirectControl.GroupPolicy;
+using Zalmevik.DirectControl.GroupPolicy.API;
+using Zalmevik.DirectControl.GroupPolicy.UI;
+using Zalmevik.DirectControl.Interface;
+using RegistryKey = Zalmevik.DirectControl.GroupPolicy.API.RegistryKey;
+
+namespace Security.Tests.GroupPolicy
+{
+    /// <summary>
+    /// J46 without the MMC host: what the snap-in does when the Computer and User configuration
+    /// nodes expand (Loader over the built-in policies, an external plug-in folder and a template
+    /// folder), when a policy's property pages are applied, and when templates are added.
+    /// </summary>
+    public class GroupPolicyEditorTests
+    {
+        private const int GP_WRITE_ZALMEVIK_GP_ONLY = 2;
+        private const string NS = "http://www.zalmevik.com/schemas/grouppolicy/template";
+
+        private static readonly string GpInstallPath = Path.Combine(Path.GetTempPath(), "gpinstall-" + Guid.NewGuid().ToString("N"));
+
+        internal static readonly string Template =
+@"<?xml version=""1.0"" encoding=""utf-8""?>
+<zalmevikgp version=""$CgpVersion1"" xmlns=""" + NS + @""">
+  <class type=""Machine"">
+    <category title=""Test Settings"" keyname=""Software\Policies\Zalmevik\Test"">
+      <policy title=""Test agent server"" valuename=""Enabled"" valuetype=""DWORD"">
+        <valueon><actionvalue valuename=""Mode"" value=""1"" valuetype=""DWORD""/></valueon>
+        <page>
+          <edittext valuename=""Server"" text=""Server"" />
+          <validation>
+            <dotnetscript language=""C#"">
+              <code><![CDATA[
+public class Checks
+{
+    public static string[] IsHostName(string server)
+    {
+        return server != null && server.Contains(""."") ? new string[0] : new string[] { ""The server must be a host name: "" + server };
+    }
+}
+]]></code>
+            </dotnetscript>
+            <method name=""Checks.IsHostName""><paramval valuename=""Server"" /></method>
+          </validation>
+        </page>
+      </policy>
+    </category>
+  </class>
+</zalmevikgp>
+";
+
+        private const string ExternalPlugin = @"
+using System.Collections;
+using Zalmevik.DirectControl.GroupPolicy.API;
+
+[PolicyPlugin(PolicyClass.User, ""external-policy-1"")]
+public class ExternalPolicy : IPolicy
+{
+    public string Id { get { return ""external-policy-1""; } }
+    public string Title { get { return ""External policy""; } }
+    public string PropertiesTitle { get { return null; } }
+    public string[] Category { get { return new string[] { ""External Policies"" }; } }
+    public string KeyName { get { return @""Software\Policies\Zalmevik\External""; } }
+    public int SortIndex { get { return 0; } }
+    public string LargeIcon { get { return null; } }
+    public string SmallIcon { get { return null; } }
+    public string HelpPage { get { return null; } }
+    public string HelpPath { get { return null; } }
+    public PolicyState GetState(RegistryKey regKey) { return PolicyState.NotConfigured; }
+    public string GetSetting(RegistryKey regKey) { return string.Empty; }
+    public IList GetPropertyPages() { return new ArrayList(); }
+}
+";
+
+        static GroupPolicyEditorTests()
+        {
+            GpIsolation.Enabled = true;
+
+            // The product key names the group policy install folder, whose "group policy\policy"
+            // folder holds the external plug-in DLLs.
+            string pluginFolder = Path.Combine(GpInstallPath, "group policy", "policy");
+            Directory.CreateDirectory(pluginFolder);
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Zalmevik\Cloud"))
+            {
+                key.SetValue("GPInstallPath", GpInstallPath);
+            }
+            var parameters = new CompilerParameters { OutputAssembly = Path.Combine(pluginFolder, "ExternalPolicy.dll") };
+            parameters.ReferencedAssemblies.Add("System.dll");
+            parameters.ReferencedAssemblies.Add(typeof(IPolicy).Assembly.Location);
+            CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, ExternalPlugin);
+            if (results.Errors.HasErrors)
+            {
+                throw new InvalidOperationException(string.Join("; ", results.Errors.Cast<CompilerError>().Select(e => e.ErrorText)));
+            }
+        }
+
+        private static Loader LoadPolicies(GpoFolder gpo)
+        {
+            Directory.CreateDirectory(Path.Combine(gpo.Root, "Ccadm"));
+            File.WriteAllText(Path.Combine(gpo.Root, "Ccadm", "test.xml"), Template);
+            var gpe = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY);
+            var loader = new Loader(gpe.GetFileSysPath(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_ROOT));
+            loader.Load();
+            return loader;
+        }
+
+        private static IEnumerable<IPolicy> AllPolicies(Category category)
+        {
+            return category.Policies.Concat(category.SubCategories.Values.SelectMany(AllPolicies));
+        }
+
+        private static Category Find(Category category, string title)
+        {
+            return category.SubCategories.Values.First(c => c.Title == title);
+        }
+
+        private static GpoFolder NewGpo()
+        {
+            var gpo = new GpoFolder();
+            new ZalmevikPolicy(gpo.SectionPath(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE), GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE).Save();
+            new ZalmevikPolicy(gpo.SectionPath(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_USER), GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_USER).Save();
+            return gpo;
+        }
+
+        [Fact]
+        public void LoaderBuildsTheConfigurationTreesFromPluginsAndTemplates()
+        {
+            using (var gpo = NewGpo())
+            {
+                Loader loader = LoadPolicies(gpo);
+
+                // The built-in [PolicyPlugin] policies of the computer configuration.
+                Assert.True(AllPolicies(loader.Machine).Count() > 200);
+                Assert.Contains(AllPolicies(loader.Machine), p => p.GetType().Name == "AllowCloudBackup");
+                // The template folder of the GPO.
+                Assert.Equal("Test agent server", Find(loader.Machine, "Test Settings").Policies.Single().Title);
+                // The external plug-in folder.
+                Assert.Equal("External policy", Find(loader.User, "External Policies").Policies.Single().Title);
+            }
+        }
+
+        /// <summary>
+        /// Plays the user answering the message boxes the code opens: closes every open form but
+        /// the ones to keep.
+        /// </summary>
+        private static Timer DismissMessageBoxes(params Form[] keep)
+        {
+            var timer = new Timer { Interval = 300 };
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => !keep.Contains(f) && !(f is Zalmevik.DirectControl.Util.UI.PropertySheet)).ToList())
+                    form.Close();
+            };
+            timer.Start();
+            return timer;
+        }
+
+        /// <summary>
+        /// Runs action once the modal property sheet is up, then closes it.
+        /// </summary>
+        private static void ShowAndRun(PropertyPages pages, Action action)
+        {
+            Exception error = null;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                timer.Stop();
+                Timer dismiss = DismissMessageBoxes();
+                try { action(); }
+                catch (Exception e) { error = e; }
+                finally { dismiss.Stop(); pages.Close(); }
+            };
+            timer.Start();
+            pages.Show();
+            if (error != null)
+                throw new Exception("property page action failed", error);
+        }
+
+        private static T FindControl<T>(Control parent, Func<T, bool> match) where T : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                var found = child as T;
+                if (found != null && match(found))
+                    return found;
+                found = FindControl(child, match);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        private static bool Apply(GpoFolder gpo, TemplatePolicy policy, string server)
+        {
+            var gpe = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY);
+            RegistryKey root = gpe.GetRegistryKey(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE);
+            var templatePage = (TemplatePage)policy.GetPropertyPages()[0];
+            var policyPage = new PolicyPage(templatePage, policy, root.OpenSubKey(policy.KeyName, true), gpe);
+
+            var pages = new PropertyPages(null);
+            pages.Title = policy.Title;
+            pages.AddPage(policyPage);
+            bool applied = false;
+            ShowAndRun(pages, () =>
+            {
+                FindControl<RadioButton>(policyPage, r => r.Name == "radEnabled").Checked = true;
+                FindControl<TextBox>(templatePage, t => true).Text = server;
+                applied = pages.PerformApply();
+            });
+            return applied;
+        }
+
+        [Fact]
+        public void PolicyPageAppliesAValueThatZalmevikPolicyReadsBack()
+        {
+            using (var gpo = NewGpo())
+            {
+                var policy = (TemplatePolicy)Find(LoadPolicies(gpo).Machine, "Test Settings").Policies.Single();
+
+                Assert.True(Apply(gpo, policy, "mdm.example.test"));
+
+                var saved = new ZalmevikPolicy(gpo.SectionPath(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE), GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE);
+                saved.Load();
+                RegistryKey key = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY)
+                    .GetRegistryKey(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE)
+                    .OpenSubKey(@"Software\Policies\Zalmevik\Test");
+                Assert.Equal("mdm.example.test", key.GetValue("Server"));
+                Assert.Equal(1, key.GetValue("Enabled"));
+                Assert.Equal(1, key.GetValue("Mode"));
+                Assert.Equal(PolicyState.Enabled, policy.GetState(new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY).GetRegistryKey(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE)));
+            }
+        }
+
+        [Fact]
+        public void TemplateScriptRefusesAValueAndNothingIsSaved()
+        {
+            using (var gpo = NewGpo())
+            {
+                var policy = (TemplatePolicy)Find(LoadPolicies(gpo).Machine, "Test Settings").Policies.Single();
+
+                // The template's C# validation script (compiled by ScriptEngine) refuses a name
+                // without a dot.
+                Assert.False(Apply(gpo, policy, "localhost"));
+
+                RegistryKey root = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY).GetRegistryKey(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE);
+                Assert.Null(root.OpenSubKey(@"Software\Policies\Zalmevik\Test"));
+            }
+        }
+
+        [Theory]
+        [InlineData("good.xml", true)]
+        [InlineData("badclass.xml", false)]
+        public void AddRemoveTemplatesCopiesOnlyTemplatesTheSchemaAccepts(string name, bool copied)
+        {
+            using (var gpo = NewGpo())
+            {
+                string templateFolder = Path.Combine(gpo.Root, "Ccadm");
+                string source = Path.Combine(gpo.Root, name);
+                Directory.CreateDirectory(templateFolder);
+                File.WriteAllText(source, copied ? Template : Template.Replace(@"type=""Machine""", @"type=""Server"""));
+
+                using (var dialog = new AddRemoveTemplateDialog(templateFolder, gpo.Root))
+                {
+                    Timer dismiss = null;
+                    dialog.Shown += delegate
+                    {
+                        dismiss = DismissMessageBoxes(dialog);
+                        // What the Add button does with the files picked in its file dialog.
+                        typeof(AddRemoveTemplateDialog).GetMethod("AddFiles", BindingFlags.Instance | BindingFlags.NonPublic)
+                            .Invoke(dialog, new object[] { new[] { source }, false });
+                        FindControl<Button>(dialog, b => b.Name == "bnOK").PerformClick();
+                        if (dialog.Visible)
+                            dialog.Close();
+                    };
+                    dialog.ShowDialog();
+                    dismiss.Stop();
+                }
+
+                Assert.Equal(copied, File.Exists(Path.Combine(templateFolder, name)));
+            }
+        }
+    }
+}
