@@ -138,9 +138,12 @@ public class ExternalPolicy : IPolicy
             {
                 Loader loader = LoadPolicies(gpo);
 
-                // The built-in [PolicyPlugin] policies of the computer configuration.
+                // The built-in [PolicyPlugin] policies: the computer classes (Computer, Device,
+                // ComputerRole, ...) under the computer configuration, the user ones under the user's.
                 Assert.True(AllPolicies(loader.Machine).Count() > 200);
-                Assert.Contains(AllPolicies(loader.Machine), p => p.GetType().Name == "AllowCloudBackup");
+                Assert.Contains(AllPolicies(loader.Machine), p => p.GetType().Name == "VpnMode");
+                Assert.Contains(AllPolicies(loader.Machine), p => p.GetType().Name == "AllowBluetooth");
+                Assert.Contains(AllPolicies(loader.User), p => p.GetType().Name == "AllowCloudBackup");
                 // The template folder of the GPO.
                 Assert.Equal("Test agent server", Find(loader.Machine, "Test Settings").Policies.Single().Title);
                 // The external plug-in folder.
