@@ -10,6 +10,7 @@ using System.Drawing;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     /// <summary>
     /// Panel that allows tethering over USB, Wi-Fi or Bluetooth and requires at least one of them
     /// while tethering is allowed.
@@ -52,7 +53,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             if (m_allowed.Enabled && m_allowed.Checked && 
                 !(m_usb.Checked || m_wifi.Checked || m_bt.Checked))
             {
-                Cfw.Windows.MessageBox.ShowWarning(UI.Properties.Resources.POLICY_RESTRICTIONS_SAFE_ALLOW_TETHERING_ERROR_MSG);
+                Zalmevik.Garratia.Windows.MessageBox.ShowWarning(UI.Properties.Resources.POLICY_RESTRICTIONS_SAFE_ALLOW_TETHERING_ERROR_MSG);
                 return false;
             }
             else

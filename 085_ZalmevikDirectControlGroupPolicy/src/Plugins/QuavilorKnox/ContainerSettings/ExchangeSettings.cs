@@ -6,7 +6,6 @@ using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 using Zalmevik.DirectControl.Util;
-using static Zalmevik.DirectControl.GroupPolicy.UI.Utils;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox.ContainerSettings
 {
@@ -99,7 +98,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox.ContainerSe
                 SelectionLabel = SelectionLabel,
                 SelectionValues = SelectionValues,
             };
-            return new List<PropertyPage>
+            return new List<API.PropertyPage>
             {
                 new PluginPolicyPage(Title, SmallIcon, GetContext, panel, this),
                 new PluginExplainPage(ExplainText)
