@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Common;
-using Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
+using static Zalmevik.DirectAuthorize.Common.AuthenticationPackage;
+using LocalGroupState = Zalmevik.DirectAuthorize.Agent.Common.LocalObjectState;
+using LocalUserState = Zalmevik.DirectAuthorize.Agent.Common.LocalObjectState;
 
 namespace Zalmevik.DirectAuthorize.Agent.Common
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
-using Zalmevik.DirectAudit.GatewayDatabase.Views;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
@@ -44,7 +43,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             }
 
             // The UserName parameter is added even when the delete-all statement does not use it.
-            using (var cmd = Common.SqlClr.StoredProcedure.CreateCommand(s))
+            using (var cmd = SqlHelper.CreateCommand(s))
             {
                 SqlTrace.Trace(cmd.Connection, "GroupMemberRemove:sql = {0}", s);
 
@@ -96,5 +95,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         }
 
         #endregion
+        public struct Output { }
     }
 }

@@ -1,7 +1,7 @@
 using System;
+using Zalmevik.DirectControl.GroupPolicy.Api.Policies;
 using System.Windows.Forms;
 
-using Zalmevik.DirectControl.GroupPolicy.Api.Policies;
 using Zalmevik.DirectControl.GroupPolicy.UI.Plugins;
 
 using System.ComponentModel;
@@ -9,6 +9,7 @@ using System.Drawing;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     /// <summary>
     /// Panel that allows or blocks memory-card use and, only while use is allowed, writing to the
     /// card.
