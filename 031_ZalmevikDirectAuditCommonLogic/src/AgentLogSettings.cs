@@ -1,3 +1,4 @@
+using Cfw = Zalmevik.Garratia;
 namespace Zalmevik.DirectAudit.Common.Logic
 {
     #region using

@@ -1,16 +1,17 @@
+extern alias audit;
 using System;
 using System.Text;
 using System.IO;
 using System.ServiceProcess;
 using System.Threading;
 
-using Zalmevik.DirectAudit.AuditDatabase;
+using audit::Zalmevik.DirectAudit.AuditDatabase;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
 using Zalmevik.DirectAudit.Wash.WashContract;
 using Zalmevik.Garratia;
 
 using System.DirectoryServices;
-using NetFwTypeLib;
+// NetFwTypeLib (Windows Firewall COM interop): nothing in this file calls it.
 using System.Security.AccessControl;
 using System.Security.Principal;
 using Zalmevik.Garratia.DirectoryServices;

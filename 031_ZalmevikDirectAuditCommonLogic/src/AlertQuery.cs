@@ -298,7 +298,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                         // serializer's default name for an array. Renaming it in the file stops
                         // deserialization.
                         XmlSerializer serializer = new XmlSerializer(typeof(QueryDataSource[]), new XmlRootAttribute(ALERT_QUERY_DATA_DICTIONARY_FILE_XML_ROOT_ELEMENT));
-                        using (StreamReader reader = new StreamReader(ALERT_QUERY_DATA_DICTIONARY))
+                        using (System.IO.StreamReader reader = new System.IO.StreamReader(ALERT_QUERY_DATA_DICTIONARY))
                         {
                             dataSources = (QueryDataSource[])serializer.Deserialize(reader);
                         }

@@ -1,10 +1,11 @@
+extern alias audit;
 using Zalmevik.Garratia;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
+using audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
 
 namespace Zalmevik.DirectAudit.Common.Logic
 {

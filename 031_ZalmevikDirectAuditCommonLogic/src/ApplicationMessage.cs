@@ -1,8 +1,9 @@
+extern alias audit;
 using System;
 using System.Text;
 using System.IO;
 using Zalmevik.Garratia;
-using Zalmevik.DirectAudit.AuditDatabase;
+using audit::Zalmevik.DirectAudit.AuditDatabase;
 
 #pragma warning disable 1591
 

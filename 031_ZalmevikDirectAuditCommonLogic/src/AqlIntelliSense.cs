@@ -1,11 +1,12 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Text;
 using System.Globalization;
 using Zalmevik.Garratia;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 
 
 namespace Zalmevik.DirectAudit.Common.Logic
@@ -40,12 +41,12 @@ namespace Zalmevik.DirectAudit.Common.Logic
     /// Object for plugin loader.
     /// We avoid duplicated object-creations by instantiating it lazily.
     /// </summary>
-    private Zalmevik.DirectAudit.GatewayDatabase.Query.Plugins m_plugins;
+    private gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Plugins m_plugins;
 
     /// <summary>
     /// Get the instance of the plugin loader.
     /// </summary>
-    private Zalmevik.DirectAudit.GatewayDatabase.Query.Plugins PluginLoader
+    private gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Plugins PluginLoader
     {
       // Lazy creation, so every helper below shares one loader instance.
       get

@@ -1,11 +1,12 @@
+extern alias audit;
 using System;
 using System.DirectoryServices;
 using System.Security.Principal;
 using System.Text;
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
+using Zalmevik.DirectAudit.AuditTrail;
 using Zalmevik.Garratia.DirectoryServices;
-using Zalmevik.DirectAudit.AuditDatabase;
+using audit::Zalmevik.DirectAudit.AuditDatabase;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
 using Microsoft.Win32;
 

@@ -1,3 +1,4 @@
+using Cfw = Zalmevik.Garratia;
 using System;
 
 namespace Zalmevik.DirectAudit.Common.Logic

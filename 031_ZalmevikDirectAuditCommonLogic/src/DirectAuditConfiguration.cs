@@ -4,7 +4,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Cfw;
+    using Cfw = Zalmevik.Garratia;
     #endregion
 
     /// <summary>

@@ -1,9 +1,10 @@
+extern alias gateway;
 using System;
 using System.Text;
 using System.Globalization;
 
 using Zalmevik.Garratia;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 
 namespace Zalmevik.DirectAudit.Common.Logic

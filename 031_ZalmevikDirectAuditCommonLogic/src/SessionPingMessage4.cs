@@ -1,9 +1,11 @@
+extern alias audit;
+using Cfw = Zalmevik.Garratia;
 namespace Zalmevik.DirectAudit.Common.Logic
 {
     #region using
     using System;
     using System.Runtime.Serialization;
-    using Zalmevik.DirectAudit.AuditDatabase;
+    using audit::Zalmevik.DirectAudit.AuditDatabase;
     #endregion
 
     /// <summary>

@@ -3,7 +3,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
     #region using
     using System;
     using System.Collections.Generic;
-    using Cfw;
+    using Cfw = Zalmevik.Garratia;
     #endregion
 
     /// <summary>

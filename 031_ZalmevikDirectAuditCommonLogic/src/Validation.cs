@@ -1,3 +1,4 @@
+extern alias gateway;
 #define CODE_ANALYSIS
 
 using System;
@@ -21,8 +22,8 @@ using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 using ADProvider = Zalmevik.Garratia.DirectoryServices.ActiveDirectory.ADForest;
 

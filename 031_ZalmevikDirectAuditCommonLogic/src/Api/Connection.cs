@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -6,8 +7,8 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.Entities;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Entities;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 using Database = Zalmevik.DirectAudit.Common.Logic.Api.DB.Database;
 using Installation = Zalmevik.DirectAudit.Common.Logic.Api.DB.Installation;

@@ -1,7 +1,9 @@
+extern alias gateway;
+using Cfw = Zalmevik.Garratia;
 using System;
 
 using Zalmevik.Garratia.DirectoryServices;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api
 {

@@ -1,7 +1,8 @@
+extern alias gateway;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.Entities;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Entities;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {

@@ -1,9 +1,10 @@
+extern alias gateway;
 using System;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB

@@ -1,3 +1,5 @@
+extern alias audit;
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,9 +14,9 @@ using System.Security.Cryptography.X509Certificates;
 
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.AuditTrail;
-using Zalmevik.DirectAudit.AuditDatabase;
-using Zalmevik.DirectAudit.GatewayDatabase;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using audit::Zalmevik.DirectAudit.AuditDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.Common;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
@@ -680,13 +682,13 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             // Both collections are built before the try block, so errors here or during
             // serialization propagate without any audit entry.
-            List<Zalmevik.DirectAudit.GatewayDatabase.AceEntry> internalList = new List<Zalmevik.DirectAudit.GatewayDatabase.AceEntry>();
+            List<gateway::Zalmevik.DirectAudit.GatewayDatabase.AceEntry> internalList = new List<gateway::Zalmevik.DirectAudit.GatewayDatabase.AceEntry>();
             Dictionary<string, string> auditTrailParameters = new Dictionary<string, string>();
 
             foreach (AccessControlEntry entry in aces)
             {
                 Log.Verbose("AceEntry: {0} {1} {2} {3}", entry.Trustee.Name, entry.Trustee.Sid.ToString(), entry.Trustee.Type, entry.AccessRights);
-                internalList.Add(new Zalmevik.DirectAudit.GatewayDatabase.AceEntry(entry.Trustee.SidBytes, (int)entry.Trustee.Type, entry.Trustee.Name, entry.AccessRights));
+                internalList.Add(new gateway::Zalmevik.DirectAudit.GatewayDatabase.AceEntry(entry.Trustee.SidBytes, (int)entry.Trustee.Type, entry.Trustee.Name, entry.AccessRights));
                 // Keyed by trustee name: when two entries share a name, the last one's rights are
                 // recorded, and that name gets one audit entry.
                 auditTrailParameters[entry.Trustee.Name] = ((AuditRoleRight)entry.AccessRights).ToString();

@@ -1,3 +1,5 @@
+extern alias audit;
+extern alias gateway;
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {
     using System;
@@ -11,13 +13,13 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
     using System.Xml.Serialization;
     using Zalmevik.Garratia;
     using Zalmevik.Garratia.DirectoryServices;
-    using Zalmevik.DirectAudit.AuditDatabase;
-    using Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
+    using audit::Zalmevik.DirectAudit.AuditDatabase;
+    using audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
     using Zalmevik.DirectAudit.AuditTrail.Common;
     using Zalmevik.DirectAudit.Common.Logic.Properties;
     using Zalmevik.DirectAudit.Common.SqlClr;
-    using Zalmevik.DirectAudit.GatewayDatabase;
-    using GatewayDatabase = Zalmevik.DirectAudit.GatewayDatabase;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+    using GatewayDatabase = gateway::Zalmevik.DirectAudit.GatewayDatabase;
 
     [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling")]
     public class AuditStore

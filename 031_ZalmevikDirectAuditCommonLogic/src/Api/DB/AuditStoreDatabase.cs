@@ -1,3 +1,5 @@
+extern alias audit;
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -6,12 +8,12 @@ using System.Security.Principal;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 
 using AD = System.DirectoryServices;
 
-using _AuditDatabaseSqlScripts = Zalmevik.DirectAudit.AuditDatabase.SqlScripts;
-using _GatewayDatabaseSqlScripts = Zalmevik.DirectAudit.GatewayDatabase.SqlScripts;
+using _AuditDatabaseSqlScripts = audit::Zalmevik.DirectAudit.AuditDatabase.SqlScripts;
+using _GatewayDatabaseSqlScripts = gateway::Zalmevik.DirectAudit.GatewayDatabase.SqlScripts;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {

@@ -1,18 +1,20 @@
+extern alias audit;
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 
 using Zalmevik.Garratia;
-using Zalmevik.DirectAudit.AuditDatabase;
-using Zalmevik.DirectAudit.AuditDatabase.DataContracts.User;
-using Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
+using audit::Zalmevik.DirectAudit.AuditDatabase;
+using audit::Zalmevik.DirectAudit.AuditDatabase.DataContracts.User;
+using audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.Common.Database;
 using Zalmevik.DirectAudit.Common.Modules.DictionaryModules;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 using Zalmevik.DirectAudit.Modules.QueryViewer;
-using QueryRun = Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.QueryRun;
+using QueryRun = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.QueryRun;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {
@@ -141,10 +143,10 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         private void ReconstructOutput(QueryRun.Output queryOutput)
         {
             object obj;
-            queryOutput.TryGetValue(Zalmevik.DirectAudit.GatewayDatabase.Tables.AuditTrailEvent.Text, out obj);
+            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.AuditTrailEvent.Text, out obj);
             var text = obj as String;
 
-            queryOutput.TryGetValue(Zalmevik.DirectAudit.GatewayDatabase.Tables.AuditEventStrings.EventLog, out obj);
+            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.AuditEventStrings.EventLog, out obj);
             var eventLog = obj as String;
 
             // Null or empty formatted messages are stored as an empty string.

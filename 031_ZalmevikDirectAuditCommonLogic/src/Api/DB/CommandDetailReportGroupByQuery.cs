@@ -1,10 +1,11 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using Zalmevik.Garratia;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Groups;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
-using Zalmevik.DirectAudit.GatewayDatabase.Tables;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Groups;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {

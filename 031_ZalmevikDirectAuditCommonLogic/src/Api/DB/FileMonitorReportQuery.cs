@@ -1,10 +1,12 @@
+extern alias gateway;
+using Cfw = Zalmevik.Garratia;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
 using System.Linq;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB

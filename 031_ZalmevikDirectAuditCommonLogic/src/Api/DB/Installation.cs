@@ -1,3 +1,5 @@
+extern alias audit;
+extern alias gateway;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,11 +15,11 @@ using System.ServiceProcess;
 using System.Threading;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
-using Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
+using audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.Common;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB

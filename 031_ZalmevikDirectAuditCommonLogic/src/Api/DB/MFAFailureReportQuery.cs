@@ -1,8 +1,11 @@
+extern alias audit;
+extern alias gateway;
+using Cfw = Zalmevik.Garratia;
 using System.Collections.Generic;
-using Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
-using Zalmevik.DirectAudit.GatewayDatabase;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
+using audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {

@@ -1,9 +1,10 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using Zalmevik.Garratia;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
-using Zalmevik.DirectAudit.GatewayDatabase.Tables;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
@@ -146,7 +147,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         private void ReconstructOutput(QueryRun.Output queryOutput)
         {
             object obj;
-            queryOutput.TryGetValue(Zalmevik.DirectAudit.GatewayDatabase.Tables.SyscallCommand.Succeeded, out obj);
+            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.SyscallCommand.Succeeded, out obj);
             if (obj is bool)
             {
                 bool evt = (bool)obj;
@@ -158,7 +159,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             }
 
             object obj2;
-            queryOutput.TryGetValue(Zalmevik.DirectAudit.GatewayDatabase.Tables.SyscallCommand.Errno, out obj2);
+            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.SyscallCommand.Errno, out obj2);
             // Only a boxed int is translated; other numeric types give an empty message.
             if (obj2 is int)
             {

@@ -1,3 +1,5 @@
+extern alias audit;
+extern alias gateway;
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {
     using System;
@@ -7,11 +9,11 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
     using Zalmevik.Garratia;
     using Zalmevik.Garratia.Audit;
     using Zalmevik.DirectAudit.Common.SqlClr;
-    using Zalmevik.DirectAudit.AuditDatabase;
-    using Zalmevik.DirectAudit.GatewayDatabase.Query;
-    using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+    using audit::Zalmevik.DirectAudit.AuditDatabase;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
     using GatewayDatabase.StoredProcedures;
-    using Zalmevik.DirectAudit.GatewayDatabase.Tables;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables;
     using Zalmevik.DirectAudit.Common.Logic.Query;
 
 

@@ -1,3 +1,4 @@
+extern alias gateway;
 #define CODE_ANALYSIS
 
 using System;
@@ -11,9 +12,9 @@ using System.Runtime.Serialization.Formatters.Binary;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 #pragma warning disable 618
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB

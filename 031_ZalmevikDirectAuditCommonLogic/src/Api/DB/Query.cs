@@ -1,9 +1,10 @@
-using Zalmevik.DirectAudit.GatewayDatabase;
+extern alias gateway;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Json;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {

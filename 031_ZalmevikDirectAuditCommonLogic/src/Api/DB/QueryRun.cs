@@ -1,5 +1,6 @@
+extern alias gateway;
 using Zalmevik.Garratia;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,14 +1,16 @@
+extern alias gateway;
+extern alias reporting;
 using System;
 using System.Data.SqlClient;
 using SDevPrincipal = System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-using Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures;
-using Zalmevik.DirectAudit.ReportingDatabase.ScalarValuedFunctions;
+using reporting::Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures;
+using reporting::Zalmevik.DirectAudit.ReportingDatabase.ScalarValuedFunctions;
 using Zalmevik.DirectAudit.Common.Logic.Api.Agents;
 using Zalmevik.DirectAudit.Common.Logic.Api.CollectorService;
 using Zalmevik.Garratia;
-using GatewaySP = Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using GatewaySP = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using System.Reflection;
 using Zalmevik.DirectAudit.Common.Logic.Api.Settings;
 using System.Diagnostics.CodeAnalysis;
@@ -57,7 +59,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                     // The server-level script runs first, and the database-level script runs after
                     // it. If HandleSqlException returns instead of throwing, the second script
                     // still runs after a failed first one.
-                    Execute(impersonate.ServerConnectionString, Zalmevik.DirectAudit.ReportingDatabase.SqlScripts.GetSetupServerScript(
+                    Execute(impersonate.ServerConnectionString, reporting::Zalmevik.DirectAudit.ReportingDatabase.SqlScripts.GetSetupServerScript(
                         info.Database, dataLocation, logLocation, useTrustworthy));
                 }
                 catch (SqlException e)
@@ -99,7 +101,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             // This overload takes no trustworthy flag, so callers that need that choice must go
             // through Setup.
-            return Zalmevik.DirectAudit.ReportingDatabase.SqlScripts.GetSetupServerScript(database, dataLocation, logLocation);
+            return reporting::Zalmevik.DirectAudit.ReportingDatabase.SqlScripts.GetSetupServerScript(database, dataLocation, logLocation);
         }
 
         /// <summary>
@@ -114,7 +116,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             // The embedded assembly is passed as a stream under its exact manifest resource name.
             // GetManifestResourceStream returns null when no resource has that name, so renaming
             // the resource or the assembly's default namespace changes what the script receives.
-            return Zalmevik.DirectAudit.ReportingDatabase.SqlScripts.GetSetupDatabaseScript(database, fullTextLocation, reportingEngine, Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.ReportingDatabase.dll"));
+            return reporting::Zalmevik.DirectAudit.ReportingDatabase.SqlScripts.GetSetupDatabaseScript(database, fullTextLocation, reportingEngine, Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.ReportingDatabase.dll"));
         }
 
         /// <summary>
@@ -457,7 +459,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                     // embedded assembly stream as setup. The resource name must stay in step with
                     // GetSetupDatabaseScript.
                     Execute(impersonate.ConnectionString,
-                        Zalmevik.DirectAudit.ReportingDatabase.SqlScripts.GetUpgradeDatabaseScript(info.Database,
+                        reporting::Zalmevik.DirectAudit.ReportingDatabase.SqlScripts.GetUpgradeDatabaseScript(info.Database,
                         Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.ReportingDatabase.dll")));
                 }
                 catch (SqlException e)

@@ -1,10 +1,12 @@
+extern alias gateway;
+using Cfw = Zalmevik.Garratia;
 using System;
 using System.Collections.Generic;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using System.Data.SqlClient;
 using System.Linq;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {

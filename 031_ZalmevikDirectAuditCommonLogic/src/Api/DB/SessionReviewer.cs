@@ -1,8 +1,9 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using Zalmevik.Garratia;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.Common.SqlClr;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB

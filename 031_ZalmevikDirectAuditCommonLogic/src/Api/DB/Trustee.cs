@@ -1,5 +1,7 @@
+extern alias gateway;
+using Cfw = Zalmevik.Garratia;
 using SDevPrincipal = System.Security.Principal;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {

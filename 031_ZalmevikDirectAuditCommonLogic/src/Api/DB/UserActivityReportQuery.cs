@@ -1,18 +1,20 @@
+extern alias audit;
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 
 using Zalmevik.Garratia;
-using Zalmevik.DirectAudit.AuditDatabase;
-using Zalmevik.DirectAudit.AuditDatabase.DataContracts.User;
-using Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
+using audit::Zalmevik.DirectAudit.AuditDatabase;
+using audit::Zalmevik.DirectAudit.AuditDatabase.DataContracts.User;
+using audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.Common.Database;
 using Zalmevik.DirectAudit.Common.Modules.DictionaryModules;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 using Zalmevik.DirectAudit.Modules.QueryViewer;
-using QueryRun = Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.QueryRun;
+using QueryRun = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.QueryRun;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {
@@ -192,12 +194,12 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         private void ReconstructOutput(QueryRun.Output queryOutput)
         {
             object obj;
-            queryOutput.TryGetValue(Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Module, out obj);
+            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Module, out obj);
             var text = obj;
 
-            queryOutput.TryGetValue(Zalmevik.DirectAudit.GatewayDatabase.Tables.WashEvent.TargetType, out obj);
+            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.WashEvent.TargetType, out obj);
             String eventLog = obj as String;
-            queryOutput.TryGetValue(Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.StartTime, out obj);
+            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.StartTime, out obj);
 
             // The cast throws if the start time is missing or not a DateTime.
             DateTime dateTime = (DateTime)obj;
@@ -206,14 +208,14 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             // For UNIX commands the module value itself becomes the message.
             if (eventLog == "$unix-command$")
             {
-                queryOutput.TryGetValue(Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Module, out obj);
+                queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Module, out obj);
                 eventMsg = obj as String;
             }
             else
             {
                 var message = text as String;
                 string action = "";
-                queryOutput.TryGetValue(Zalmevik.DirectAudit.GatewayDatabase.Tables.WashEvent.EventType, out obj);
+                queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.WashEvent.EventType, out obj);
                 // The unboxing cast throws if EventType is missing or not stored as a byte.
                 var item = (byte)obj;
                 switch (item)

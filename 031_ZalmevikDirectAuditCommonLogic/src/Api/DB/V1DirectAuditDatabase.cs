@@ -1,13 +1,15 @@
+extern alias audit;
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Reflection;
 using System.Text;
 using Zalmevik.Garratia;
-using Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
+using audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
@@ -76,7 +78,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         public static string GetSetupDatabaseScript(string database)
         {
             var script = new StringBuilder();
-            script.AppendLine(Zalmevik.DirectAudit.AuditDatabase.SqlScripts.GetSetupDatabaseScriptV1(database,
+            script.AppendLine(audit::Zalmevik.DirectAudit.AuditDatabase.SqlScripts.GetSetupDatabaseScriptV1(database,
                 Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.AuditDatabase.dll")));
             return script.ToString();
         }
@@ -88,7 +90,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         public static string GetSetupDatabaseScript(string database, string setupUserName)
         {
             var script = new StringBuilder();
-            script.AppendLine(Zalmevik.DirectAudit.AuditDatabase.SqlScripts.GetSetupDatabaseScriptV1(database,
+            script.AppendLine(audit::Zalmevik.DirectAudit.AuditDatabase.SqlScripts.GetSetupDatabaseScriptV1(database,
                 Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.AuditDatabase.dll"), setupUserName));
             return script.ToString();
         }

@@ -1,3 +1,5 @@
+extern alias audit;
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using Zalmevik.DirectAudit.Common.Logic.Clr;
@@ -8,9 +10,9 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
     using Zalmevik.Garratia;
     using Zalmevik.Garratia.Audit;
     using Zalmevik.DirectAudit.Common.SqlClr;
-    using Zalmevik.DirectAudit.AuditDatabase;
-    using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
-    using Zalmevik.DirectAudit.GatewayDatabase.Query;
+    using audit::Zalmevik.DirectAudit.AuditDatabase;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
     using Zalmevik.DirectAudit.Common.Logic.Query;
 
     /// <summary>
