@@ -96,7 +96,7 @@ namespace Zalmevik.DirectAudit.Common.Dz
         {
             ThrowIfDisposed();
 
-            byte[] requestMessage = request.ToByteArray();
+            byte[] requestMessage = Serializable.Serialize(request);
             WriteData(requestMessage);
         }
 
