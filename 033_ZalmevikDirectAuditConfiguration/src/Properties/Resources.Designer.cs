@@ -1327,5 +1327,607 @@ namespace Zalmevik.DirectAudit.Configuration.Properties {
                 return ResourceManager.GetString("WARN_SQL_AUTHENTICATION_DISABLED", resourceCulture);
             }
         }
+            /// <summary>
+        ///   Looks up a localized string similar to Ad object: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AD_OBJECT {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AD_OBJECT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent additional connection parameters: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_ADDITIONAL_CONNECTION_PARAMETERS {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_ADDITIONAL_CONNECTION_PARAMETERS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent connection status: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_CONNECTION_STATUS {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_CONNECTION_STATUS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent current collector: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_CURRENT_COLLECTOR {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_CURRENT_COLLECTOR", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent current collector database: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_CURRENT_COLLECTOR_DATABASE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_CURRENT_COLLECTOR_DATABASE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent current installation: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_CURRENT_INSTALLATION {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_CURRENT_INSTALLATION", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent database gp: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_DATABASE_GP {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_DATABASE_GP", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent database locally configred: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_DATABASE_LOCALLY_CONFIGRED {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_DATABASE_LOCALLY_CONFIGRED", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent datasource: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_DATASOURCE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_DATASOURCE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent get offline dbinfo.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_GET_OFFLINE_DBINFO {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_GET_OFFLINE_DBINFO", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent initial catalog: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_INITIAL_CATALOG {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_INITIAL_CATALOG", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent not found.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_NOT_FOUND {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_NOT_FOUND", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent not trusted: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_NOT_TRUSTED {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_NOT_TRUSTED", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent offline database size: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_OFFLINE_DATABASE_SIZE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_OFFLINE_DATABASE_SIZE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent port audit trail module: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_PORT_AUDIT_TRAIL_MODULE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_PORT_AUDIT_TRAIL_MODULE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent port wash module: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_PORT_WASH_MODULE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_PORT_WASH_MODULE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Agent status: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_AGENT_STATUS {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_AGENT_STATUS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Attempting to connect.
+        /// </summary>
+        internal static string DIAGNOSE_ATTEMPTING_TO_CONNECT {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_ATTEMPTING_TO_CONNECT", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Attempting to connect info: {0}, {1}, {2}, {3}.
+        /// </summary>
+        internal static string DIAGNOSE_ATTEMPTING_TO_CONNECT_INFO {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_ATTEMPTING_TO_CONNECT_INFO", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector databases title.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_DATABASES_TITLE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_DATABASES_TITLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector database found any sites: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_DATABASE_FOUND_ANY_SITES {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_DATABASE_FOUND_ANY_SITES", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector database found by site: {0}, {1}.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_DATABASE_FOUND_BY_SITE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_DATABASE_FOUND_BY_SITE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector database found by subnet: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_DATABASE_FOUND_BY_SUBNET {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_DATABASE_FOUND_BY_SUBNET", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector database name: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_DATABASE_NAME {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_DATABASE_NAME", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector database title.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_DATABASE_TITLE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_DATABASE_TITLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector host info: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_HOST_INFO {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_HOST_INFO", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector name: {0}, {1}.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_NAME {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_NAME", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector nod found.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_NOD_FOUND {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_NOD_FOUND", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector port info: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_PORT_INFO {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_PORT_INFO", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector servicing database: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_SERVICING_DATABASE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_SERVICING_DATABASE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector sites: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_SITES {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_SITES", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector subnets: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_SUBNETS {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_SUBNETS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Collector untrusted.
+        /// </summary>
+        internal static string DIAGNOSE_COLLECTOR_UNTRUSTED {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_COLLECTOR_UNTRUSTED", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Current dc: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_CURRENT_DC {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_CURRENT_DC", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Current gc: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_CURRENT_GC {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_CURRENT_GC", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Disk info: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_DISK_INFO {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_DISK_INFO", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Done.
+        /// </summary>
+        internal static string DIAGNOSE_DONE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_DONE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Dzagent staus: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_DZAGENT_STAUS {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_DZAGENT_STAUS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Forest: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_FOREST {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_FOREST", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Installation gp.
+        /// </summary>
+        internal static string DIAGNOSE_INSTALLATION_GP {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_INSTALLATION_GP", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Installation id: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_INSTALLATION_ID {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_INSTALLATION_ID", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Installation locally configured.
+        /// </summary>
+        internal static string DIAGNOSE_INSTALLATION_LOCALLY_CONFIGURED {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_INSTALLATION_LOCALLY_CONFIGURED", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Installation name: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_INSTALLATION_NAME {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_INSTALLATION_NAME", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Installation publication problem.
+        /// </summary>
+        internal static string DIAGNOSE_INSTALLATION_PUBLICATION_PROBLEM {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_INSTALLATION_PUBLICATION_PROBLEM", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Installation title.
+        /// </summary>
+        internal static string DIAGNOSE_INSTALLATION_TITLE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_INSTALLATION_TITLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Is gc available: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_IS_GC_AVAILABLE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_IS_GC_AVAILABLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Machine installation: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_MACHINE_INSTALLATION {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_MACHINE_INSTALLATION", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Machine installation not found.
+        /// </summary>
+        internal static string DIAGNOSE_MACHINE_INSTALLATION_NOT_FOUND {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_MACHINE_INSTALLATION_NOT_FOUND", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Machine in site: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_MACHINE_IN_SITE {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_MACHINE_IN_SITE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Machine ip: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_MACHINE_IP {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_MACHINE_IP", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Machine jointo: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_MACHINE_JOINTO {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_MACHINE_JOINTO", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Multiple location.
+        /// </summary>
+        internal static string DIAGNOSE_MULTIPLE_LOCATION {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_MULTIPLE_LOCATION", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Notrunning.
+        /// </summary>
+        internal static string DIAGNOSE_NOTRUNNING {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_NOTRUNNING", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Not configured.
+        /// </summary>
+        internal static string DIAGNOSE_NOT_CONFIGURED {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_NOT_CONFIGURED", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Not found.
+        /// </summary>
+        internal static string DIAGNOSE_NOT_FOUND {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_NOT_FOUND", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to No collector database found.
+        /// </summary>
+        internal static string DIAGNOSE_NO_COLLECTOR_DATABASE_FOUND {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_NO_COLLECTOR_DATABASE_FOUND", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Object guid: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_OBJECT_GUID {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_OBJECT_GUID", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Over disk threshold.
+        /// </summary>
+        internal static string DIAGNOSE_OVER_DISK_THRESHOLD {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_OVER_DISK_THRESHOLD", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Running.
+        /// </summary>
+        internal static string DIAGNOSE_RUNNING {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_RUNNING", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Size on disk: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_SIZE_ON_DISK {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_SIZE_ON_DISK", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Systemtypeaffinity: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_SYSTEMTYPEAFFINITY {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_SYSTEMTYPEAFFINITY", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Test connect error: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_TEST_CONNECT_ERROR {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_TEST_CONNECT_ERROR", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Test connect success.
+        /// </summary>
+        internal static string DIAGNOSE_TEST_CONNECT_SUCCESS {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_TEST_CONNECT_SUCCESS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Trustedagents: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_TRUSTEDAGENTS {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_TRUSTEDAGENTS", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Trustedcollector: {0}.
+        /// </summary>
+        internal static string DIAGNOSE_TRUSTEDCOLLECTOR {
+            get {
+                return ResourceManager.GetString("DIAGNOSE_TRUSTEDCOLLECTOR", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Audit service not connected.
+        /// </summary>
+        internal static string ERROR_AUDIT_SERVICE_NOT_CONNECTED {
+            get {
+                return ResourceManager.GetString("ERROR_AUDIT_SERVICE_NOT_CONNECTED", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Not in domain error.
+        /// </summary>
+        internal static string NOT_IN_DOMAIN_ERROR {
+            get {
+                return ResourceManager.GetString("NOT_IN_DOMAIN_ERROR", resourceCulture);
+            }
+        }
     }
 }
