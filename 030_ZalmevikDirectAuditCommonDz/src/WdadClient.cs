@@ -74,7 +74,7 @@ namespace Zalmevik.DirectAudit.Common.Dz
 
             CreateClient();
             // Fails at once when the pipe is absent instead of waiting out the timeout.
-            if ( Zalmevik.Garratia.Core.WindowsApi.NamedPipeDoesNotExist(AgentSettings.PipeName, timeout) == true )
+            if ( Zalmevik.Garratia.WindowsApi.NamedPipeDoesNotExist(AgentSettings.PipeName, timeout) == true )
             {
                 throw new Exception(String.Format("Named pipe server {0} has not yet been created.", AgentSettings.PipeName));
             }

@@ -13,6 +13,18 @@ namespace Zalmevik.Garratia
         private const int ERROR_SEM_TIMEOUT = 121;
 
         /// <summary>
+        /// Windows XP / Server 2003 (NT 5.1, 5.2)
+        /// </summary>
+        public static bool isWindowsXP
+        {
+            get
+            {
+                Version v = Environment.OSVersion.Version;
+                return Environment.OSVersion.Platform == PlatformID.Win32NT && v.Major == 5 && v.Minor >= 1;
+            }
+        }
+
+        /// <summary>
         /// True when no server has created the named pipe (within the timeout); false when an
         /// instance exists, even if all instances are busy
         /// </summary>
