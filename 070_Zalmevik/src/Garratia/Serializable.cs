@@ -271,30 +271,25 @@ namespace Zalmevik.Garratia
             m_sid = sid;
         }
 
-        public SecurityIdentifier Sid
+        public SecurityIdentifier Value
         {
             get { return m_sid; }
         }
 
-        public string Value
+        public object Clone()
         {
-            get { return m_sid == null ? null : m_sid.Value; }
+            return new SerializableSid(m_sid);
         }
 
         public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
         {
-            simpleBinaryWriter.Write(Value);
+            simpleBinaryWriter.Write(m_sid == null ? null : m_sid.Value);
         }
 
         public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
         {
             string value = simpleBinaryReader.ReadString();
             m_sid = value == null ? null : new SecurityIdentifier(value);
-        }
-
-        public object Clone()
-        {
-            return MemberwiseClone();
         }
 
         public static implicit operator SecurityIdentifier(SerializableSid sid)
@@ -324,7 +319,7 @@ namespace Zalmevik.Garratia
 
         public override string ToString()
         {
-            return Value;
+            return m_sid == null ? null : m_sid.Value;
         }
     }
 }

@@ -12,6 +12,11 @@ namespace Zalmevik.Garratia
         /// </summary>
         public const int InvalidSessionId = -1;
 
+        /// <summary>
+        /// An infinite wait, as a TimeSpan
+        /// </summary>
+        public static readonly TimeSpan TimeSpanInfinite = TimeSpan.FromMilliseconds(Timeout.Infinite);
+
         public static string NoneIfNullOrEmpty(string value)
         {
             return string.IsNullOrEmpty(value) ? "<none>" : value;
