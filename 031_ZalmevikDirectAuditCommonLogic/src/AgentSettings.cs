@@ -1097,6 +1097,32 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        /// User value (under the agent key of the user's own hive) holding the logon session in
+        /// which the user asked not to see the audit notice again.
+        /// </summary>
+        private const string AUDIT_NOTIFICATION_DISABLED_SESSION = "AuditNotificationDisabledSession";
+
+        /// <summary>
+        /// "Don't show again" of the audit notice: stops it for the rest of the current logon
+        /// session of the current user (a new logon shows it again).
+        /// </summary>
+        public static void DisableCurrentSessionAuditNotification()
+        {
+            int sessionId = System.Diagnostics.Process.GetCurrentProcess().SessionId;
+            Log.Verbose("Disable audit notification for session {0}", sessionId);
+            RegistryWriter.WriteUserInt(RegistrySchema.Agent.AGENT_KEY, AUDIT_NOTIFICATION_DISABLED_SESSION, sessionId);
+        }
+
+        /// <summary>
+        /// False when the user turned the notice off in that logon session.
+        /// </summary>
+        public static bool GetAuditNotificationEnabled(string userSid, int sessionId)
+        {
+            int disabledSession = RegistryReader.GetUserInt(userSid, RegistrySchema.Agent.AGENT_KEY, AUDIT_NOTIFICATION_DISABLED_SESSION, false, -1);
+            return disabledSession != sessionId;
+        }
+
+        /// <summary>
         /// Removes the whole agent key with all its values. A denied delete is logged with the
         /// original exception, and a new UnauthorizedAccessException carrying only the resource
         /// message is thrown, so the caller does not get the original stack.

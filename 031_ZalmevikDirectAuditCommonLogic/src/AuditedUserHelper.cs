@@ -15,6 +15,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
         // SIDs of the usernames specified in the AuditList and NoAuditList.
         private List<SecurityIdentifier> m_noauditSids = new List<SecurityIdentifier>();
         private List<SecurityIdentifier> m_auditSids = new List<SecurityIdentifier>();
+        private bool m_policyLists;
 
         public AuditedUserHelper()
         {
@@ -30,6 +31,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
 
                 auditList = policy.GetString(RegistrySchema.Agent.AUDIT_LIST, null);
                 noAuditList = policy.GetString(RegistrySchema.Agent.NO_AUDIT_LIST, null);
+                m_policyLists = auditList != null || noAuditList != null;
             }
             catch (Exception e)
             {
@@ -96,6 +98,16 @@ namespace Zalmevik.DirectAudit.Common.Logic
         /// A null identity contributes no SIDs; it is audited only when neither list has entries,
         /// or when only NoAuditList has entries.
         /// </summary>
+        /// <summary>
+        /// As UserIsAudited(identity); isOverrideAudit tells whether group policy set the lists
+        /// that decided (the user may then not turn the audit notice off).
+        /// </summary>
+        public bool UserIsAudited(WindowsIdentity identity, out bool isOverrideAudit)
+        {
+            isOverrideAudit = m_policyLists;
+            return UserIsAudited(identity);
+        }
+
         public bool UserIsAudited(WindowsIdentity identity)
         {
             // Shortcut, if NEITHER list is specified, return true, as this is the default case
