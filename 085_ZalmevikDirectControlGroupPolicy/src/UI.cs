@@ -6,7 +6,6 @@ using System.Drawing;
 using SysDraw = System.Drawing;
 using System.Windows.Forms;
 using Zalmevik.DirectControl.GroupPolicy.API;
-using Zalmevik.DirectControl.GroupPolicy.Resources;
 using System.Xml;
 using Zalmevik.DirectControl.Util.UI;
 using Zalmevik.DirectControl.Util;
@@ -253,7 +252,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
     {
         private Panel panelPage;
 
-        PropertyPage m_page;
+        API.PropertyPage m_page;
 
         void InitializeComponent()
         {
@@ -275,7 +274,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
 
         }
 
-        public BlankPage(PropertyPage page, RegistryKey regKey, GpeInformation gpe)
+        public BlankPage(API.PropertyPage page, RegistryKey regKey, GpeInformation gpe)
             : base(page, regKey, gpe)
         {
             InitializeComponent();
@@ -766,7 +765,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
         }
     }
 
-    class TemplateExplainPage : PropertyPage
+    class TemplateExplainPage : API.PropertyPage
     {
         TextBox textBox;
         XmlElement m_explainNode;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
-using Zalmevik.DirectAudit.GatewayDatabase.Views;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
@@ -35,7 +34,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 "WHERE", Groups.GroupName, "=", Variables.GroupName, "AND", Groups.GroupSid, "=", Variables.GroupSid });
             
             // When no group matches, the join produces an empty result set rather than an error.
-            using (var command = Common.SqlClr.StoredProcedure.CreateCommand(s))
+            using (var command = SqlHelper.CreateCommand(s))
             {
                 // Parameter values stay out of the trace; only the SQL text is logged.
                 SqlTrace.Trace(command.Connection, "GroupMemberList:sql = {0}", s);

@@ -21,10 +21,6 @@ namespace Zalmevik.Garratia
         }
 
         /// <summary>
-        /// True for a class that is one of several serialized under a common base (its readers
-        /// must know the concrete class).
-        /// </summary>
-        /// <summary>
         /// The bytes Serialize writes
         /// </summary>
         public byte[] ToByteArray()
@@ -32,6 +28,10 @@ namespace Zalmevik.Garratia
             return Serialize(this);
         }
 
+        /// <summary>
+        /// True for a class that is one of several serialized under a common base (its readers
+        /// must know the concrete class).
+        /// </summary>
         public virtual bool IsInClassHierarchy
         {
             get { return false; }

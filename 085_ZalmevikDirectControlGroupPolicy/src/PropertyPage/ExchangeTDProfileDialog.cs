@@ -4,13 +4,14 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows.Forms;
-using Zalmevik.Garratia.Core;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectControl.GroupPolicy.UI.Plugins;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     /// <summary>
     /// Dialog for one Exchange profile entry; validation runs only while the dialog is visible, so
     /// hidden use always accepts the data.

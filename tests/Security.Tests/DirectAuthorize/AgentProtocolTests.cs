@@ -35,24 +35,38 @@ namespace Security.Tests.DirectAuthorize
         {
             var type = Protocol.GetType("Zalmevik.DirectAuthorize.Agent.Common." + name);
             var sent = (AgentMessage)Activator.CreateInstance(type);
-            int seed = 1;
-            foreach (var property in WritableProperties(type))
-            {
-                object value = Sample(property.PropertyType, seed++);
-                if (value != null)
-                    property.SetValue(sent, value);
-            }
+            Fill(sent);
 
             byte[] bytes = sent.ToByteArray();
             var received = AgentMessage.DeserializeMessage(new MemoryStream(bytes));
 
+            AssertSameMessage(sent, received);
+        }
+
+        /// <summary>
+        /// Sets every simple-typed property to a distinct value
+        /// </summary>
+        internal static void Fill(object message)
+        {
+            int seed = 1;
+            foreach (var property in WritableProperties(message.GetType()))
+            {
+                object value = Sample(property.PropertyType, seed++);
+                if (value != null)
+                    property.SetValue(message, value);
+            }
+        }
+
+        internal static void AssertSameMessage(object sent, object received)
+        {
+            var type = sent.GetType();
             Assert.IsType(type, received);
             foreach (var property in WritableProperties(type))
             {
                 object expected = property.GetValue(sent);
                 object actual = property.GetValue(received);
-                if (expected is IEnumerable && !(expected is string))
-                    Assert.Equal(((IEnumerable)expected).Cast<object>().Select(o => o?.ToString()), ((IEnumerable)actual).Cast<object>().Select(o => o?.ToString()));
+                if ((expected ?? actual) is IEnumerable && !((expected ?? actual) is string))
+                    Assert.Equal(Items(expected), Items(actual));
                 else
                     Assert.Equal(expected?.ToString(), actual?.ToString());
             }
@@ -64,6 +78,14 @@ namespace Security.Tests.DirectAuthorize
             var bytes = BitConverter.GetBytes((ushort)0x7777);
             var ex = Assert.Throws<Exception>(() => AgentMessage.DeserializeMessage(new MemoryStream(bytes)));
             Assert.Contains("Unknown message type", ex.Message);
+        }
+
+        /// <summary>
+        /// A list's items as text; a message may send a null list as an empty one
+        /// </summary>
+        private static IEnumerable<string> Items(object list)
+        {
+            return list == null ? Enumerable.Empty<string>() : ((IEnumerable)list).Cast<object>().Select(o => o?.ToString()).ToList();
         }
 
         private static IEnumerable<PropertyInfo> WritableProperties(Type type)

@@ -4,7 +4,6 @@ using System.Data;
 using System.Globalization;
 using System.Text;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.Common.Utils;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
@@ -373,13 +372,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
                         USession.AuditStoreId.ToString())
                         ));
                 }
-                else if (col.Equals(AuditStore.Id))
+                else if (col.Equals(Tables.AuditStore.Id))
                 {
                     tempList.Add(SqlHelper.Build(
                         AuditStoreId,
                         "AS",
                         string.Format(@"[{0}]",
-                        AuditStore.Id.ToString())
+                        Tables.AuditStore.Id.ToString())
                         ));
                 }
                 else if (col.ToString().Equals(USession.AuditStoreName.ToString()))

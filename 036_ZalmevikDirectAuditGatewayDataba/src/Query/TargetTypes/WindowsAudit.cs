@@ -8,7 +8,6 @@ using Zalmevik.DirectAudit.Common;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
-using Zalmevik.DirectAudit.QueryModel;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
 {
@@ -238,9 +237,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
                 {
                     values.Add(SqlHelper.Build(AuditStoreId, "AS", string.Format("[{0}]", Tables.Session.AuditStoreId)));
                 }
-                else if (item.Equals(AuditStore.Id))
+                else if (item.Equals(Tables.AuditStore.Id))
                 {
-                    values.Add(SqlHelper.Build(AuditStoreId, "AS", string.Format("[{0}]", AuditStore.Id)));
+                    values.Add(SqlHelper.Build(AuditStoreId, "AS", string.Format("[{0}]", Tables.AuditStore.Id)));
                 }
                 else if (item.Equals(Tables.Session.AuditStoreName))
                 {

@@ -6,7 +6,6 @@ using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
 using Zalmevik.DirectControl.GroupPolicy.UI.Properties;
 using Zalmevik.DirectControl.Util;
-using static Zalmevik.DirectControl.GroupPolicy.UI.Utils;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox.ContainerSettings
 {
@@ -37,7 +36,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox.ContainerSe
         public override IList GetPropertyPages()
         {
             var checkbox = new PluginPerVpnPanel(GetItemDialog(), GetBrowseDialog());
-            return new List<PropertyPage>
+            return new List<API.PropertyPage>
             {
                 new PluginPolicyPage(Title, SmallIcon, GetContext, checkbox, this),
                 new PluginExplainPage(ExplainText)
