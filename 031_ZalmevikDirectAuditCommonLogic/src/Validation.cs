@@ -1,6 +1,6 @@
-extern alias gateway;
 #define CODE_ANALYSIS
 
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
