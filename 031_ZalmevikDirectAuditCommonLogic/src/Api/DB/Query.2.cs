@@ -1,5 +1,6 @@
 #define CODE_ANALYSIS
 
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -11,9 +12,9 @@ using System.Runtime.Serialization.Formatters.Binary;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 #pragma warning disable 618
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
