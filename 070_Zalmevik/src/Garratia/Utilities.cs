@@ -1,14 +1,10 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 
 namespace Zalmevik.Garratia
 {
-    /// <summary>
-    /// Small helpers the products share.
-    /// </summary>
     public static class Utilities
     {
         /// <summary>
@@ -17,50 +13,18 @@ namespace Zalmevik.Garratia
         public static readonly TimeSpan TimeSpanInfinite = TimeSpan.FromMilliseconds(Timeout.Infinite);
 
         /// <summary>
-        /// The session id of no session.
+        /// Session id of a session that does not exist
         /// </summary>
         public const int InvalidSessionId = -1;
 
-        /// <summary>
-        /// "&lt;none&gt;" for null, an empty string or an empty collection; the value itself
-        /// otherwise. For trace lines.
-        /// </summary>
-        public static object NoneIfNullOrEmpty(object value)
+        public static string NoneIfNullOrEmpty(string value)
         {
-            if (value == null || (value is string && ((string)value).Length == 0) ||
-                (value is ICollection && ((ICollection)value).Count == 0))
-            {
-                return "<none>";
-            }
-            return value;
+            return string.IsNullOrEmpty(value) ? "<none>" : value;
         }
 
         public static bool IsNullOrEmpty<T>(ICollection<T> collection)
         {
             return collection == null || collection.Count == 0;
-        }
-
-        /// <summary>
-        /// With the lock on mutex held by the caller, waits until condition is true; the code
-        /// that changes the state pulses mutex. Returns true when the timeout passed first.
-        /// </summary>
-        public static bool WaitForCondition(object mutex, Func<bool> condition, TimeSpan timeout)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (timeout == TimeSpanInfinite)
-                {
-                    Monitor.Wait(mutex);
-                    continue;
-                }
-                TimeSpan left = timeout - watch.Elapsed;
-                if (left <= TimeSpan.Zero || (!Monitor.Wait(mutex, left) && !condition()))
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         public static byte[] CloneByteArray(byte[] bytes)
@@ -69,138 +33,32 @@ namespace Zalmevik.Garratia
         }
 
         /// <summary>
-        /// True when both lists are null, or hold equal items in the same order.
+        /// Same items in any order; two nulls match, null and empty do not
         /// </summary>
-        public static bool IsListMatch<T>(IList<T> a, IList<T> b)
+        public static bool IsListMatch<T>(IEnumerable<T> first, IEnumerable<T> second)
         {
-            if (a == null || b == null)
-            {
-                return a == null && b == null;
-            }
-            if (a.Count != b.Count)
-            {
-                return false;
-            }
-            for (int i = 0; i < a.Count; i++)
-            {
-                if (!EqualityComparer<T>.Default.Equals(a[i], b[i]))
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-    }
-
-    /// <summary>
-    /// Extension methods the products share.
-    /// </summary>
-    public static class Extensions
-    {
-        /// <summary>
-        /// "(a, b, c)" for trace lines; "&lt;null&gt;" for null.
-        /// </summary>
-        public static string ListToString<T>(this IEnumerable<T> list)
-        {
-            return list == null ? "<null>" : "(" + string.Join(", ", System.Linq.Enumerable.Select(list, x => x == null ? "<null>" : x.ToString())) + ")";
+            if (first == null || second == null)
+                return first == null && second == null;
+            var a = first.ToList();
+            var b = second.ToList();
+            return a.Count == b.Count && !a.Except(b).Any() && !b.Except(a).Any();
         }
 
         /// <summary>
-        /// As ListToString, with at most maxItems items and "..." after them.
+        /// Waits, holding the monitor of lockObject, until condition holds (re-checked on every
+        /// Monitor.Pulse of lockObject); true when the timeout passed first
         /// </summary>
-        public static string ListToString<T>(this IEnumerable<T> list, int maxItems)
+        public static bool WaitForCondition(object lockObject, Func<bool> condition, TimeSpan timeout)
         {
-            if (list == null)
+            DateTime deadline = DateTime.UtcNow + timeout;
+            while (!condition())
             {
-                return "<null>";
+                TimeSpan left = deadline - DateTime.UtcNow;
+                if (left <= TimeSpan.Zero)
+                    return true;
+                Monitor.Wait(lockObject, left);
             }
-            List<T> items = new List<T>(list);
-            string text = ListToString(items.GetRange(0, Math.Min(maxItems, items.Count)));
-            return items.Count > maxItems ? text.Insert(text.Length - 1, ", ...") : text;
-        }
-
-        /// <summary>
-        /// A new list holding a clone of each item.
-        /// </summary>
-        public static List<T> Clone<T>(this List<T> list) where T : ICloneable
-        {
-            return list.ConvertAll(item => item == null ? item : (T)item.Clone());
-        }
-
-        public static void Write(this SimpleBinaryWriter writer, Luid luid)
-        {
-            writer.Write(luid.LowPart);
-            writer.Write(luid.HighPart);
-        }
-
-        public static Luid ReadLuid(this SimpleBinaryReader reader)
-        {
-            uint low = reader.ReadUInt32();
-            int high = reader.ReadInt32();
-            return new Luid(low, high);
-        }
-
-        /// <summary>
-        /// Keeps the exception's stack trace when it is thrown again from another place.
-        /// </summary>
-        public static Exception PreserveStackTrace(this Exception exception)
-        {
-            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(exception);
-            typeof(Exception).GetMethod("InternalPreserveStackTrace", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.Invoke(exception, null);
-            return exception;
-        }
-    }
-
-    /// <summary>
-    /// A locally unique identifier (LUID), such as a logon session id.
-    /// </summary>
-    [Serializable]
-    public struct Luid : IEquatable<Luid>
-    {
-        public static readonly Luid Empty = new Luid(0, 0);
-
-        public Luid(uint lowPart, int highPart)
-        {
-            LowPart = lowPart;
-            HighPart = highPart;
-        }
-
-        public uint LowPart { get; private set; }
-        public int HighPart { get; private set; }
-
-        public long ToInt64()
-        {
-            return ((long)HighPart << 32) | LowPart;
-        }
-
-        public bool Equals(Luid other)
-        {
-            return LowPart == other.LowPart && HighPart == other.HighPart;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Luid && Equals((Luid)obj);
-        }
-
-        public override int GetHashCode()
-        {
-            return ToInt64().GetHashCode();
-        }
-
-        public static bool operator ==(Luid a, Luid b)
-        {
-            return a.Equals(b);
-        }
-
-        public static bool operator !=(Luid a, Luid b)
-        {
-            return !a.Equals(b);
-        }
-
-        public override string ToString()
-        {
-            return SafeFormat.Format("0x{0:X8}:{1:X8}", HighPart, LowPart);
+            return false;
         }
     }
 }

@@ -3,57 +3,48 @@ using System;
 namespace Zalmevik.Garratia.DirectoryServices
 {
     /// <summary>
-    /// A directory object's GUID together with the DNS name of its domain, so the object can
-    /// be found from any domain. Its text form is "domain/guid"; a bare GUID has no domain.
+    /// The GUID of an Active Directory object together with the domain it lives in, written
+    /// "domain/guid" (a bare GUID has no domain).
     /// </summary>
-    [Serializable]
-    public class AdGuid
+    public class AdGuid : IEquatable<AdGuid>
     {
-        private const char Separator = '/';
-        private readonly Guid m_guid;
-        private readonly string m_domainName;
-
         public AdGuid(Guid guid, string domainName)
         {
-            m_guid = guid;
-            m_domainName = domainName;
+            Guid = guid;
+            DomainName = domainName;
         }
 
-        /// <summary>
-        /// Parses the form ToString writes; FormatException when the GUID part is no GUID.
-        /// </summary>
-        public AdGuid(string text)
+        public AdGuid(string adGuid)
         {
-            int pos = text.LastIndexOf(Separator);
-            m_domainName = pos < 0 ? null : text.Substring(0, pos);
-            m_guid = new Guid(text.Substring(pos + 1));
+            if (adGuid == null)
+                throw new ArgumentNullException("adGuid");
+            int separator = adGuid.LastIndexOf('/');
+            DomainName = separator > 0 ? adGuid.Substring(0, separator) : null;
+            Guid = new Guid(adGuid.Substring(separator + 1));
         }
 
-        public Guid Guid
-        {
-            get { return m_guid; }
-        }
+        public Guid Guid { get; private set; }
+        public string DomainName { get; private set; }
 
-        public string DomainName
+        public bool Equals(AdGuid other)
         {
-            get { return m_domainName; }
+            return other != null && Guid == other.Guid &&
+                string.Equals(DomainName, other.DomainName, StringComparison.OrdinalIgnoreCase);
         }
 
         public override bool Equals(object obj)
         {
-            AdGuid other = obj as AdGuid;
-            return other != null && m_guid == other.m_guid &&
-                string.Equals(m_domainName, other.m_domainName, StringComparison.OrdinalIgnoreCase);
+            return Equals(obj as AdGuid);
         }
 
         public override int GetHashCode()
         {
-            return m_guid.GetHashCode();
+            return Guid.GetHashCode();
         }
 
         public override string ToString()
         {
-            return string.IsNullOrEmpty(m_domainName) ? m_guid.ToString() : m_domainName + Separator + m_guid.ToString();
+            return string.IsNullOrEmpty(DomainName) ? Guid.ToString() : DomainName + "/" + Guid;
         }
     }
 }
