@@ -39,7 +39,13 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         Msp,
         Ps,
         Vbs,
-        Wsf
+        Wsf,
+        Exe = Executable,
+        Batch = Bat,
+        Command = Cmd,
+        ControlPanelExtension = Cpl,
+        PowerShell = Ps,
+        WindowsScript = Wsf
     }
 
     public enum FileOwnerType
@@ -121,7 +127,9 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         Windows = Password,
         Mfa = 2,
         MFA = Mfa,
-        PasswordMfa = Password | Mfa
+        PasswordMfa = Password | Mfa,
+        MultiFactor = Mfa,
+        Any = PasswordMfa
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using Cfw = Zalmevik.Garratia;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -1274,8 +1275,8 @@ namespace Zalmevik.DirectAuthorize.Dump
             if (error != null)
             {
                 output.WriteLine();
-                output.WriteValue(indent, padLength, ShortMessageText, ConsoleWriter.NoneIfNullOrEmpty(error.ShortMessage));
-                output.WriteValue(indent, padLength, DetailText, ConsoleWriter.NoneIfNullOrEmpty(error.Detail));
+                output.WriteValue(indent, padLength, ShortMessageText, ConsoleWriter.NoneIfNullOrEmpty(error.Message));
+                output.WriteValue(indent, padLength, DetailText, ConsoleWriter.NoneIfNullOrEmpty(error.TypeName));
             }
         }
 

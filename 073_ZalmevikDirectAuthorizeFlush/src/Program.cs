@@ -1,3 +1,4 @@
+using Cfw = Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Common;
 using System;
 using System.Collections.Generic;

@@ -49,16 +49,24 @@ namespace Zalmevik.DirectAuthorize.Common
         /// <summary>Returned for an unknown option or a stray argument; optarg holds the text.</summary>
         public const int INVALID_OPTION = 0;
 
-        private readonly string[] m_args;
+        private readonly IList<string> m_args;
         private readonly List<Option> m_options;
         private readonly bool m_allowSlash;
         private int m_index;
 
-        public GetOptLib(string[] args, IEnumerable<Option> options, bool allowSlash)
+        public GetOptLib(IList<string> args, IEnumerable<Option> options, bool allowSlash)
         {
             m_args = args ?? new string[0];
             m_options = new List<Option>(options);
             m_allowSlash = allowSlash;
+        }
+
+        /// <summary>
+        /// Index of the next argument to read.
+        /// </summary>
+        public int Optind
+        {
+            get { return m_index; }
         }
 
         private bool IsOption(string arg)
@@ -72,7 +80,7 @@ namespace Zalmevik.DirectAuthorize.Common
         public int GetOption(ref string optarg)
         {
             optarg = null;
-            if (m_index >= m_args.Length)
+            if (m_index >= m_args.Count)
             {
                 return DONE;
             }
@@ -103,7 +111,7 @@ namespace Zalmevik.DirectAuthorize.Common
                     optarg = (rest[0] == ':' || rest[0] == '=') ? rest.Substring(1) : rest;
                     return option.Code;
                 }
-                if (m_index < m_args.Length && !IsOption(m_args[m_index]))
+                if (m_index < m_args.Count && !IsOption(m_args[m_index]))
                 {
                     optarg = m_args[m_index++];
                     return option.Code;

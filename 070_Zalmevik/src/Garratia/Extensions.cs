@@ -9,6 +9,14 @@ namespace Zalmevik.Garratia
     public static class Extensions
     {
         /// <summary>
+        /// The assembly's version, "major.minor.build.revision"
+        /// </summary>
+        public static string GetAssemblyVersion(this System.Reflection.Assembly assembly)
+        {
+            return assembly.GetName().Version.ToString();
+        }
+
+        /// <summary>
         /// "[a, b, c]"; "<none>" for null
         /// </summary>
         public static string ListToString<T>(this IEnumerable<T> list)

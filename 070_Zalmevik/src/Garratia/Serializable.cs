@@ -253,7 +253,7 @@ namespace Zalmevik.Garratia
     /// <summary>
     /// A SecurityIdentifier that travels through SimpleBinaryWriter as its SDDL string.
     /// </summary>
-    public class SerializableSid : Serializable, IEquatable<SerializableSid>, ICloneable
+    public class SerializableSid : Serializable, IEquatable<SerializableSid>, ICloneable, IComparable<SerializableSid>
     {
         private SecurityIdentifier m_sid;
 
@@ -290,6 +290,14 @@ namespace Zalmevik.Garratia
         {
             string value = simpleBinaryReader.ReadString();
             m_sid = value == null ? null : new SecurityIdentifier(value);
+        }
+
+        /// <summary>
+        /// Orders by the SID's string form; null sorts first.
+        /// </summary>
+        public int CompareTo(SerializableSid other)
+        {
+            return string.CompareOrdinal(m_sid == null ? null : m_sid.Value, other == null || other.m_sid == null ? null : other.m_sid.Value);
         }
 
         public static implicit operator SecurityIdentifier(SerializableSid sid)

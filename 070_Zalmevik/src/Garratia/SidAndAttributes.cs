@@ -52,6 +52,14 @@ namespace Zalmevik.Garratia
             return (Sid == null ? 0 : Sid.GetHashCode()) ^ (int)Attributes;
         }
 
+        /// <summary>
+        /// The attribute flags by name ("Mandatory, Enabled"), for dumps.
+        /// </summary>
+        public static string FormatAttributes(GroupAttributes attributes)
+        {
+            return attributes == 0 ? "None" : attributes.ToString();
+        }
+
         public override string ToString()
         {
             return SafeFormat.Format("({0}, 0x{1:x})", Sid, (uint)Attributes);
