@@ -5,7 +5,7 @@ namespace Zalmevik.DirectAuthorize.Common
     /// <summary>
     /// Role (privileged) desktops of this Windows
     /// </summary>
-    public static class Desktop
+    public static partial class Desktop
     {
         /// <summary>
         /// Privileged desktops need Windows Vista / Server 2008 or later (not Windows 2000/XP/2003)

@@ -50,7 +50,7 @@ namespace Zalmevik.DirectAuthorize.Session.Process
             Zalmevik.Garratia.DirectoryServices.ActiveDirectory.ADForest.IgnoredDomains = Zalmevik.DirectAuthorize.Common.AgentSettings.IgnoredDomains;
             Zalmevik.Garratia.DirectoryServices.ActiveDirectory.ADForest.AllowedDomains = Zalmevik.DirectAuthorize.Common.AgentSettings.AllowedDomains;
 
-            RegistryWatcher RegistryWatcher = new RegistryWatcher(RegistryHive.LocalMachine, RegistrySchema.Agent.AGENT_REG_KEY, RegistryWatcher.RegChangeNotifyFilter.RegNotifyValue);
+            RegistryWatcher RegistryWatcher = new RegistryWatcher(RegistryHive.LocalMachine, RegistrySchema.Agent.AGENT_REG_KEY, RegistryWatcher.RegChangeNotifyFilter.Value);
             RegistryWatcher.Changed += new EventHandler(RegistryWatcherChanged);
             RegistryWatcher.Start();
 
