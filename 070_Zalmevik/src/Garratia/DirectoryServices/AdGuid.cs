@@ -3,48 +3,57 @@ using System;
 namespace Zalmevik.Garratia.DirectoryServices
 {
     /// <summary>
-    /// The GUID of an Active Directory object together with the domain it lives in, written
-    /// "domain/guid" (a bare GUID has no domain).
+    /// A directory object's GUID together with the DNS name of its domain, so the object can
+    /// be found from any domain. Its text form is "domain/guid"; a bare GUID has no domain.
     /// </summary>
-    public class AdGuid : IEquatable<AdGuid>
+    [Serializable]
+    public class AdGuid
     {
+        private const char Separator = '/';
+        private readonly Guid m_guid;
+        private readonly string m_domainName;
+
         public AdGuid(Guid guid, string domainName)
         {
-            Guid = guid;
-            DomainName = domainName;
+            m_guid = guid;
+            m_domainName = domainName;
         }
 
-        public AdGuid(string adGuid)
+        /// <summary>
+        /// Parses the form ToString writes; FormatException when the GUID part is no GUID.
+        /// </summary>
+        public AdGuid(string text)
         {
-            if (adGuid == null)
-                throw new ArgumentNullException("adGuid");
-            int separator = adGuid.LastIndexOf('/');
-            DomainName = separator > 0 ? adGuid.Substring(0, separator) : null;
-            Guid = new Guid(adGuid.Substring(separator + 1));
+            int pos = text.LastIndexOf(Separator);
+            m_domainName = pos < 0 ? null : text.Substring(0, pos);
+            m_guid = new Guid(text.Substring(pos + 1));
         }
 
-        public Guid Guid { get; private set; }
-        public string DomainName { get; private set; }
-
-        public bool Equals(AdGuid other)
+        public Guid Guid
         {
-            return other != null && Guid == other.Guid &&
-                string.Equals(DomainName, other.DomainName, StringComparison.OrdinalIgnoreCase);
+            get { return m_guid; }
+        }
+
+        public string DomainName
+        {
+            get { return m_domainName; }
         }
 
         public override bool Equals(object obj)
         {
-            return Equals(obj as AdGuid);
+            AdGuid other = obj as AdGuid;
+            return other != null && m_guid == other.m_guid &&
+                string.Equals(m_domainName, other.m_domainName, StringComparison.OrdinalIgnoreCase);
         }
 
         public override int GetHashCode()
         {
-            return Guid.GetHashCode();
+            return m_guid.GetHashCode();
         }
 
         public override string ToString()
         {
-            return string.IsNullOrEmpty(DomainName) ? Guid.ToString() : DomainName + "/" + Guid;
+            return string.IsNullOrEmpty(m_domainName) ? m_guid.ToString() : m_domainName + Separator + m_guid.ToString();
         }
     }
 }
