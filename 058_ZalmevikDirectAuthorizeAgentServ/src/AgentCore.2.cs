@@ -1,9 +1,8 @@
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.DirectoryServices;
-using Zalmevik.Garratia.PowerShell;
 using Zalmevik.DirectAuthorize.Agent.Common;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Mfa;
 using System;
@@ -14,13 +13,9 @@ using System.Net;
 using System.Security.Principal;
 using System.Text;
 using CallResponse = Zalmevik.DirectAuthorize.Agent.Common.RestResponses.CallResponse;
-using Zalmevik.DirectAuthorize.Mfa.RestRequest;
-using Zalmevik.DirectAuthorize.Agent.Common.RestRequests;
 using Newtonsoft.Json;
 using System.Collections.Concurrent;
-using Zalmevik.DirectAuthorize.Common.Dz;
 using CallDetailRequest = Zalmevik.DirectAuthorize.Agent.Common.RestResponses.CallDetailRequest;
-using RestClient = Zalmevik.DirectAuthorize.Mfa.RestClient;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {

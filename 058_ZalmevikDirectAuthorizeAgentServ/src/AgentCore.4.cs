@@ -10,26 +10,17 @@ using System.Security.Principal;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Zalmevik.DirectAuthorize.Common.Cache;
 using Newtonsoft.Json;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.Core;
 using Zalmevik.Garratia.DirectoryServices;
-using Zalmevik.Garratia.DirectoryServices.AccountData;
 using Zalmevik.DirectAuthorize.Agent.Common;
-using Zalmevik.DirectAuthorize.Agent.Common.Wmi;
 using Zalmevik.DirectAuthorize.Session.Common;
 using Zalmevik.DirectAuthorize.Common;
 using Microsoft.Win32.SafeHandles;
 using Microsoft.Win32;
 using Zalmevik.DirectAudit.AuditTrail.Common;
-using Zalmevik.DirectAuthorize.Mfa.Mfac;
-using Zalmevik.DirectAuthorize.Mfa.DTO;
-using Zalmevik.Garratia.Core.Net;
-using Zalmevik.Garratia.NativeCode.InterProcessCommunication.WindowsPipes;
-using Zalmevik.Garratia.Utils;
-using Zalmevik.DirectAudit.Common.Dz.Analytics;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {

@@ -10,34 +10,20 @@ using System.Security.Principal;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.DirectoryServices;
-using Zalmevik.Garratia.ProcessHelper;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.AuditTrail.Common;
-using Zalmevik.DirectAudit.SessionInfo.Common;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
-using Zalmevik.DirectAuthorize.Common.AppLink;
-using Zalmevik.DirectAuthorize.Common.UserName;
-using Zalmevik.DirectAuthorize.Common.WorkFlows;
 using Zalmevik.DirectAuthorize.Mfa;
 using Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource;
-using dzdo;
-using Intent = Zalmevik.DirectAuthorize.Common.Intent;
 using SamName = Zalmevik.Garratia.DirectoryServices.SamName;
 using System.Net;
 using System.Linq;
-using Zalmevik.DirectAuthorize.Common.Services;
-using UserToken = Zalmevik.Garratia.Windows.UserToken;
-using Zalmevik.Garratia.DzIntegration;
-using Zalmevik.DirectAudit.AuditTrail.Common.Dz;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
-using Zalmevik.DirectAuthorize.Common.Dz;
-using Zalmevik.DirectAuthorize.Common.PrivilegeElevationWorkflow;
 using Zalmevik.DirectAuthorize.Wrapper.Install.Common;
 using PRC = Zalmevik.DirectAuthorize.Common.Properties.Resources;
 
-using Zalmevik.Garratia.Ini;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {

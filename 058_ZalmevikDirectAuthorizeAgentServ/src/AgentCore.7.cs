@@ -21,7 +21,6 @@ using Zalmevik.DirectAuthorize.Wrapper.Install.Common;
 using Zalmevik.DirectAuthorize.Session.Common;
 using Zalmevik.DirectAudit.AuditTrail.Common;
 using Zalmevik.DirectAuthorize.Mfa;
-using Zalmevik.Garratia.NativeCode;
 using Newtonsoft.Json;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service

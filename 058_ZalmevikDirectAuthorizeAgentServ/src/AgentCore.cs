@@ -24,7 +24,6 @@ using System.Management.Automation;
 using Zalmevik.DirectAuthorize.Agent.Service.Properties;
 using Zalmevik.DirectAudit.AuditTrail.Common;
 using Zalmevik.DirectAudit.Common.Dz;
-using NamedPipes = Zalmevik.DirectAuthorize.Session.Common.NamedPipes;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {

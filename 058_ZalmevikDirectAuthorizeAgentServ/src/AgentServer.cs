@@ -16,7 +16,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
     using Zalmevik.DirectAuthorize.Common;
     using Microsoft.Win32;
     using System.Security.Principal;
-    using Zalmevik.DirectAuthorize.Common.RegistrySchema;
+    using static Zalmevik.DirectAuthorize.Common.RegistrySchema;
 
     /// <summary>
     /// Hosts the agent inside the service: applies settings, tracks session events, reloads

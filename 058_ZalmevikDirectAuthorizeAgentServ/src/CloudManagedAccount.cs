@@ -11,7 +11,7 @@ using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Mfa;
 using Zalmevik.DirectAuthorize.Mdm;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using System.Threading.Tasks;
 using System.Diagnostics;
 

@@ -1,3 +1,4 @@
+using Cfw = Zalmevik.Garratia;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;

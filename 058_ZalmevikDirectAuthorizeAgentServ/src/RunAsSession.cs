@@ -9,7 +9,7 @@ using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
 using System.Security.Principal;
 using System.Security.AccessControl;
-using Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
+using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
