@@ -12,7 +12,10 @@ namespace Security.Tests.DirectAuthorizeAgent
     /// <summary>
     /// The DirectAuthorize console tools (dzdiag, dzdump, dzinfo, dzflush, dzrefresh), each run
     /// from its Main in a process of its own, as an admin runs them.
+    /// The tools read the agent settings from the registry, so they run apart from the tests
+    /// that write them.
     /// </summary>
+    [Collection("Registry")]
     public class ConsoleToolsTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), "dzdump-" + Guid.NewGuid().ToString("N"));
