@@ -13,9 +13,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     using System.Reflection;
 
     using Microsoft.SqlServer.Server;
-    using Zalmevik.DirectAudit.GatewayDatabase.DataAccess;
-    using Zalmevik.DirectAudit.GatewayDatabase.DataAccess.StoredProcedures;
     using Zalmevik.DirectAudit.Common.SqlClr;
+    using AccessRight = Zalmevik.DirectAudit.GatewayDatabase.AccessRight;
 
     [ContainsStoredProcedure]
     public class FileMonitorReportEventGet

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
-using Zalmevik.DirectAudit.GatewayDatabase.Views;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
@@ -35,7 +34,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
             // The EXISTS check and the INSERT run as one batch, but nothing here adds locking
             // between them.
-            using (var cmd = Common.SqlClr.StoredProcedure.CreateCommand(s))
+            using (var cmd = SqlHelper.CreateCommand(s))
             {
                 // The trace shows the SQL text only, without the group id or user name.
                 SqlTrace.Trace(cmd.Connection, "GroupMemberAdd:sql = {0}", s);
@@ -89,5 +88,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         }
 
         #endregion
+        public struct Output { }
     }
 }

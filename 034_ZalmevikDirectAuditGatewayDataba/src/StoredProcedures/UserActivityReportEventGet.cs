@@ -9,8 +9,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 	using Zalmevik.DirectAudit.Common.SqlClr;
 	using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 	using Zalmevik.DirectAudit.GatewayDatabase.Tables;
-	using Zalmevik.DirectAudit.GatewayDatabase.Views;
 	using Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes;
+	using AccessRight = Zalmevik.DirectAudit.GatewayDatabase.AccessRight;
 
 	/// <summary>
 	/// User activity report stored procedure

@@ -7,10 +7,10 @@ using System.Text;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using Zalmevik.Garratia.Windows;
-using gp.api;
 
 namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 {
+    using CheckBox = System.Windows.Forms.CheckBox;
     public class PluginListItemDialog : BaseForm
     {
         private class ColumnValue
