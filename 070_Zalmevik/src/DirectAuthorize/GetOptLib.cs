@@ -44,7 +44,7 @@ namespace Zalmevik.DirectAuthorize.Common
     {
         /// <summary>Returned when every argument has been read.</summary>
         public const int DONE = -1;
-        /// <summary>Returned for an option that needs a value and has none; optarg holds its name.</summary>
+        /// <summary>The value callers test for a missing option value (GetOption returns the option's code with a null optarg).</summary>
         public const int MISSING_OPTION_ARGUMENT = -2;
         /// <summary>Returned for an unknown option or a stray argument; optarg holds the text.</summary>
         public const int INVALID_OPTION = 0;
@@ -116,11 +116,8 @@ namespace Zalmevik.DirectAuthorize.Common
                     optarg = m_args[m_index++];
                     return option.Code;
                 }
-                if (option.Argument == Argument.Required)
-                {
-                    optarg = option.Name;
-                    return MISSING_OPTION_ARGUMENT;
-                }
+                // A required value that is missing comes back as the option's code with a null
+                // optarg, which is how its caller (dzdump /w) tells it apart.
                 return option.Code;
             }
             optarg = arg;

@@ -90,6 +90,14 @@ namespace Security.Tests.DirectAuthorizeAgent
         }
 
         [Fact]
+        public void DzdumpRefusesAWidthWithoutValue()
+        {
+            string output;
+            Assert.Equal(1, Run("dzdump.exe", "/w", out output));
+            Assert.Contains("Invalid option - '/w'", output);
+        }
+
+        [Fact]
         public void DzdumpRefusesAMissingCacheDirectory()
         {
             string output;
