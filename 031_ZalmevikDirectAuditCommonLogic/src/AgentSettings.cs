@@ -1,16 +1,17 @@
+extern alias audit;
 using System;
 using System.Text;
 using System.IO;
 using System.ServiceProcess;
 using System.Threading;
 
-using Zalmevik.DirectAudit.AuditDatabase;
+using audit::Zalmevik.DirectAudit.AuditDatabase;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
 using Zalmevik.DirectAudit.Wash.WashContract;
 using Zalmevik.Garratia;
 
 using System.DirectoryServices;
-using NetFwTypeLib;
+// NetFwTypeLib (Windows Firewall COM interop): nothing in this file calls it.
 using System.Security.AccessControl;
 using System.Security.Principal;
 using Zalmevik.Garratia.DirectoryServices;
@@ -1093,6 +1094,32 @@ namespace Zalmevik.DirectAudit.Common.Logic
                 }
                 return allowModify;
             }
+        }
+
+        /// <summary>
+        /// User value (under the agent key of the user's own hive) holding the logon session in
+        /// which the user asked not to see the audit notice again.
+        /// </summary>
+        private const string AUDIT_NOTIFICATION_DISABLED_SESSION = "AuditNotificationDisabledSession";
+
+        /// <summary>
+        /// "Don't show again" of the audit notice: stops it for the rest of the current logon
+        /// session of the current user (a new logon shows it again).
+        /// </summary>
+        public static void DisableCurrentSessionAuditNotification()
+        {
+            int sessionId = System.Diagnostics.Process.GetCurrentProcess().SessionId;
+            Log.Verbose("Disable audit notification for session {0}", sessionId);
+            RegistryWriter.WriteUserInt(RegistrySchema.Agent.AGENT_KEY, AUDIT_NOTIFICATION_DISABLED_SESSION, sessionId);
+        }
+
+        /// <summary>
+        /// False when the user turned the notice off in that logon session.
+        /// </summary>
+        public static bool GetAuditNotificationEnabled(string userSid, int sessionId)
+        {
+            int disabledSession = RegistryReader.GetUserInt(userSid, RegistrySchema.Agent.AGENT_KEY, AUDIT_NOTIFICATION_DISABLED_SESSION, false, -1);
+            return disabledSession != sessionId;
         }
 
         /// <summary>
