@@ -43,14 +43,15 @@ namespace Zalmevik.Dravonex.Data
 
         #region Get / Set
 
-        public void Set(string name, object value)
+        public DataEntity Set(string name, object value)
         {
             m_properties[name] = value;
+            return this;
         }
 
-        public void Set(Enum name, object value)
+        public DataEntity Set(Enum name, object value)
         {
-            Set(name.ToString(), value);
+            return Set(name.ToString(), value);
         }
 
         public bool Has(string name)
@@ -117,8 +118,17 @@ namespace Zalmevik.Dravonex.Data
                 value = default(T);
                 return false;
             }
-            value = (T)ConvertValue(raw, typeof(T));
-            return true;
+            try
+            {
+                value = (T)ConvertValue(raw, typeof(T));
+                return true;
+            }
+            catch (Exception e) when (e is InvalidCastException || e is FormatException || e is ArgumentException || e is JsonException)
+            {
+                // A value of another kind (a string asked for as a list) is no value of type T.
+                value = default(T);
+                return false;
+            }
         }
 
         public bool TryGet<T>(Enum name, out T value)
