@@ -15,7 +15,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
     /// setting, else the cloud), downloads it and runs it with msiexec. No location means no
     /// update is offered.
     /// </summary>
-    public class AutoUpdater
+    public partial class AutoUpdater
     {
         private static readonly ILog s_logger = LogManager.GetLogger("AutoUpdater");
 

@@ -6,6 +6,7 @@ using System.Reflection;
 using Zalmevik.Dravonex.Helpers.Log4net;
 
 using log4net;
+using Cfw = Zalmevik.Garratia;
 using log4net.Appender;
 using log4net.Config;
 using log4net.Repository.Hierarchy;
@@ -107,8 +108,7 @@ namespace Zalmevik.Cloud.Mobile.ProxyClient
             ILog logger = LogManager.GetLogger(string.Format("{0}.{1}", class_name, method_name));
             switch (tracingEventType)
             {
-                case Cfw.TracingEventType.Catastrophe:
-                // Catastrophe and Critical both map to log4net Fatal.
+                // Critical (Garratia's highest) maps to log4net Fatal.
                 case Cfw.TracingEventType.Critical:
                     logger.FatalFormat(format, args);
                     break;
@@ -215,9 +215,9 @@ namespace Zalmevik.Cloud.Mobile.ProxyClient
         /// <param name="args"></param>
         public static void Trace(string format, params object[] args)
         {
-            // VerboseDebug has no case of its own and is handled by the default branch in
+            // Trace (VerboseDebug) has no case of its own and is handled by the default branch in
             // WriteToLog4Net.
-            TraceEvent(Cfw.TracingEventType.VerboseDebug, format, args);
+            TraceEvent(Cfw.TracingEventType.Trace, format, args);
         }
     }
 }

@@ -9,14 +9,14 @@ namespace Zalmevik.Cloud.Mobile.ProxyClient
 	static class ProxyExceptionHandler
 	{
 		/// <summary>
-		/// Returns for OK and for any code not listed below; every listed failure throws
+		/// Returns for Success and for any code not listed below; every listed failure throws
 		/// AuthorizedActionException with its own resource message.
 		/// </summary>
 		public static void HandleAuthorizedActionResult(AuthorizedActionResult.ResultCode result)
 		{
 		switch (result)
 		{
-			case AuthorizedActionResult.ResultCode.OK:
+			case AuthorizedActionResult.ResultCode.Success:
 				return;
 
 			case AuthorizedActionResult.ResultCode.ActionFailed:
