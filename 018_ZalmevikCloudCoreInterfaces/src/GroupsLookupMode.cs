@@ -9,7 +9,12 @@ namespace Zalmevik.Cloud.Core.Interfaces
 
         CloudGp = 1,
 
-        AdGp = 2
+        AdGp = 2,
+        // The mobile connector's own GP modes (082 stores and compares them by name).
+        Off,
+        Mobile,
+        Disabled,
+        Office365
     }
 
     /// <summary>

@@ -259,7 +259,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         /// </summary>
         /// <param name="result">search result </param>
         /// <returns>null if not found</returns>
-        public static DirectoryEntry GetWriteableObject(SearchResult result)
+        public static DirectoryEntry GetWriteableObject(this SearchResult result)
         {
             var pathParts = ADUtility.ParseLdapPath(result.Path);
             DirectoryEntry entry = null;
@@ -698,7 +698,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             }
         }
 
-        public static SerializedDirectoryEntry SerializeDirectoryEntry(DirectoryEntry entry)
+        public static SerializedDirectoryEntry SerializeDirectoryEntry(this DirectoryEntry entry)
         {
             return SerializeDirectoryEntry(entry, false /* recurse */);
         }
@@ -791,7 +791,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             return ADUtility.ParseLdapPath(path)[LdapPathPart.Server];
         }
 
-        public static string EscapeDN(string dn)
+        public static string EscapeDN(this string dn)
         {
             // The backslash must come first in this list. If it came later, it would double the
             // backslashes added for the other characters.

@@ -30,6 +30,11 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             return entry == null ? null : new AbstractDirectoryEntry(entry);
         }
 
+        public static implicit operator AbstractDirectoryEntry(SearchResult result)
+        {
+            return result == null ? null : new AbstractDirectoryEntry(result);
+        }
+
         public string Path
         {
             get { return m_entry != null ? m_entry.Path : m_result.Path; }

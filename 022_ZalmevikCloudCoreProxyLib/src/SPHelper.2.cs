@@ -80,5 +80,16 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         public DirectoryEntry UserObject;
         public List<string> GroupList;
         public int ErrorCode;
+
+        /// <summary>
+        /// The Win32 logon errors ErrorCode carries.
+        /// </summary>
+        public enum UserAuthErrorCode
+        {
+            NotFound = 1317,            // ERROR_NO_SUCH_USER
+            InvalidCredentials = 1326,  // ERROR_LOGON_FAILURE
+            PasswordExpired = 1330,     // ERROR_PASSWORD_EXPIRED
+            PasswordMustChange = 1907   // ERROR_PASSWORD_MUST_CHANGE
+        }
     }
 }

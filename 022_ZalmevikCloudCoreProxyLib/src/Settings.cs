@@ -147,6 +147,14 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         /// The domain this machine is joined to, unless set.
         /// </summary>
         public static string DomainName { get { return GetString("domainName", IPGlobalProperties.GetIPGlobalProperties().DomainName); } }
+        /// <summary>
+        /// The joined domain as a DN (DC=corp,DC=example,DC=com).
+        /// </summary>
+        public static string DomainDn { get { return "DC=" + string.Join(",DC=", DomainName.Split('.')); } }
+        /// <summary>
+        /// Longest LDAP filter the connector builds in one search.
+        /// </summary>
+        public static int LdapSearchFilterLengthLimit { get { return GetInt("LdapSearchFilterLengthLimit", 10240); } }
         public static int MaxDegreeOfParallelism { get { return GetInt("degreeOfParallelism", 4); } }
         public static string ActiveDirectoryGroupsLookupMode { get { return GetString("AD.GroupsLookupMode", null); } }
         public static bool UseOldGetGroupMethod { get { return GetBool("AD.UseOldGetGroupMethod", false); } }
@@ -207,6 +215,13 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         /// list (';'-separated), or else those set under WebProxy.Url / WebProxy.BypassList. With
         /// no address the system's proxy stays. An address that is no URL calls onInvalidUrl.
         /// </summary>
+        /// <summary>
+        /// A web proxy is set by hand (WebProxy.Url), optionally with its own account.
+        /// </summary>
+        public static bool UseManualWebProxy { get { return !string.IsNullOrEmpty(GetString("WebProxy.Url", null)); } }
+        public static string WebProxyUsername { get { return GetString("WebProxy.Username", null); } }
+        public static string WebProxyPassword { get { return GetString("WebProxy.Password", string.Empty); } }
+
         public static void RefreshWebProxySettings(string proxyUrl, string bypassList, Action onInvalidUrl)
         {
             proxyUrl = proxyUrl ?? GetString("WebProxy.Url", null);

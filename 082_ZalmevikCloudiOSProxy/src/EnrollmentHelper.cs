@@ -70,7 +70,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                 {
                     logger.ErrorFormat("Unable to locate user object {0}", username);
                     result.AuthenicateOk = false;
-                    result.ErrorCode = (long)UserAuthenticationResult.UserAuthErrorCode.NotFound;
+                    result.ErrorCode = (int)UserAuthenticationResult.UserAuthErrorCode.NotFound;
                     return result;
                 }
 
@@ -142,14 +142,14 @@ namespace Zalmevik.Cloud.iOS.Proxy
 
             // The OU passed in may be replaced by the container the machine was actually placed
             // in, through the out argument. Later calls use that updated OU.
-            enrollResult.AAR = iOSProxyService.SingletonProxy.InternalCreateMachineForDevice(isV2: false, ou: enrollResult.OU
-                , canonicalUserName: canonicalUserName, deviceId: deviceId
-                , machineName: machineName, platform: platform, osVersion: osVersion
-                , desc: desc
-                , moveToContainer: enrollResult.OU, updatedContainer: out enrollResult.OU);
+            enrollResult.AAR = iOSProxyService.SingletonProxy.InternalCreateMachineForDevice(bulk: false, ouForBulkDevice: enrollResult.OU
+                , username: canonicalUserName, deviceId: deviceId
+                , machineName: machineName, deviceOs: platform, deviceOsVersion: osVersion
+                , description: desc
+                , ouFromCloud: enrollResult.OU, enrollContainer: out enrollResult.OU);
 
             // Extra values are written and the machine is enabled only when creation succeeded.
-            if (enrollResult.AAR.Code == AuthorizedActionResult.ResultCode.Okay)
+            if (enrollResult.AAR.Code == AuthorizedActionResult.ResultCode.Success)
             {
                 iOSProxyService.SingletonProxy.UpdateDevice(deviceId, enrollResult.OU, values);
 

@@ -104,10 +104,11 @@ namespace Zalmevik.Cloud.iOS.Proxy
                 m_runspace.Open();
             }
 
-            var pipeline = m_runspace.CreatePipeline();
+            var pipeline = PowerShell.Create();
+            pipeline.Runspace = m_runspace;
             foreach (var c in m_commands)
             {
-                pipeline.Commands.Add(c);
+                pipeline.Commands.AddCommand(c);
             }
             m_commands.Clear();
 

@@ -22,7 +22,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
 
         private static PolicyCache m_policyCache = new PolicyCache();
 
-        private static RegistryPolicy.PolicyClass m_policyClass = RegistryPolicy.PolicyClass.Computer;
+        private static RegistryPolicy.PolicyClass m_policyClass = RegistryPolicy.PolicyClass.Machine;
 
         static GroupPolicy()
         {

@@ -2,7 +2,6 @@ using Zalmevik.Dravonex.Core;
 using Zalmevik.Dravonex.Core.GP;
 using Zalmevik.Dravonex.ServiceModel.Service;
 using Zalmevik.Cloud.Core.ProxyLib;
-using Zalmevik.Cloud.Core.ProxyLib.RpcService;
 using log4net;
 using Microsoft.Isam.Esent.Collections.Generic;
 using Newtonsoft.Json;

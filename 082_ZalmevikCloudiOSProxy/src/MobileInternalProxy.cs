@@ -12,6 +12,8 @@ using Zalmevik.Cloud.Core.Interfaces;
 using Zalmevik.Cloud.iOS.Interfaces;
 
 
+using CloudStatusResult = Zalmevik.Cloud.iOS.Interfaces.CloudStatusResult;
+using UpdateLocationActionResult = Zalmevik.Cloud.iOS.Interfaces.UpdateLocationActionResult;
 namespace Zalmevik.Cloud.iOS.Proxy
 {
     //
@@ -48,11 +50,11 @@ namespace Zalmevik.Cloud.iOS.Proxy
 
                 if (opSent)
                 {
-                    return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.kSuccess };
+                    return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.Success };
                 }
                 else
                 {
-                    return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.kFailed };
+                    return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.ActionFailed };
                 }
             }
             catch (UnauthorizedAccessException e)
@@ -60,7 +62,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                 m_logger.InfoFormat("Access denied - Exception: {0}", e);
                 // The message is fixed as "Access Denied" and the exception is logged at Info
                 // level, so the caller never sees the exception text for this case.
-                return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.kUnauthCloudRpcUser, Message = "Access Denied" };
+                return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.AccessDenied, Message = "Access Denied" };
             }
             catch (Exception e)
             {
@@ -135,13 +137,13 @@ namespace Zalmevik.Cloud.iOS.Proxy
                     m_logger.DebugFormat("WipeOSXDevice failed: Passcode is invalid.");
 
                     // Failed with error message
-                    return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.kFailed, Message = "Passcode is invalid." };
+                    return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.ActionFailed, Message = "Passcode is invalid." };
                 }
             }
             else
             {
                 // Failed with error message
-                return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.kFailed, Message = "Passcode cannot be null or empty." };
+                return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.ActionFailed, Message = "Passcode cannot be null or empty." };
             }
 
             // Authorized caller: cloud rpc
@@ -163,13 +165,13 @@ namespace Zalmevik.Cloud.iOS.Proxy
                     m_logger.DebugFormat("LockOSXDevice failed: Passcode is invalid.");
 
                     // Failed with error message
-                    return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.kFailed, Message = "Passcode is invalid." };
+                    return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.ActionFailed, Message = "Passcode is invalid." };
                 }
             }
             else
             {
                 // Failed with error message
-                return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.kFailed, Message = "Passcode cannot be null or empty." };
+                return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.ActionFailed, Message = "Passcode cannot be null or empty." };
             }
 
             // Authorized caller: cloud rpc
@@ -426,7 +428,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
 
             return new CloudStatusResult
             {
-                Code = AuthorizedActionResult.ResultCode.kSuccess,
+                Code = AuthorizedActionResult.ResultCode.Success,
                 LastConnectionTimestamp = Settings.UseRestRPC ? RestClientEndpoint.LastConnectionTimestamp : WcfClient.LastConnectionTimestamp,
                 IsConnectionSuccessful = Settings.UseRestRPC ? RestClientEndpoint.LastConnectionSuccessful : WcfClient.LastConnectionSuccessful,
                 LastPingTimestamp = ProxyStatusHelper.LastTimestamp,
@@ -447,7 +449,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
 
             return new AuthorizedActionResult
             {
-                Code = AuthorizedActionResult.ResultCode.kSuccess
+                Code = AuthorizedActionResult.ResultCode.Success
             };
         }
 
@@ -474,7 +476,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
 
                 return new UpdateLocationActionResult
                 {
-                    Code = AuthorizedActionResult.ResultCode.kSuccess,
+                    Code = AuthorizedActionResult.ResultCode.Success,
                     Value = updateLocation
                 };
             }
@@ -573,7 +575,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
             var username = ServiceSecurityContext.Current.WindowsIdentity.Name;
             m_logger.DebugFormat("ActivateLicense({0}) by {1}", deviceId, username);
 
-            return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.kFailed, Message = "ActivateLicense is no longer supported" };
+            return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.ActionFailed, Message = "ActivateLicense is no longer supported" };
         }
 
         public AuthorizedActionResult Lockout(string deviceId, string password, string message, List<string> phones)
@@ -640,7 +642,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
 
             // Logged on every path, including after a caught failure.
             m_logger.Info("Batch un-enroll devices successfully.");
-            return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.kSuccess };
+            return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.Success };
         }
 
         /// <summary>
@@ -716,7 +718,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
         {
             return new ConfiguredGPModeResult
             {
-                Code = AuthorizedActionResult.ResultCode.kSuccess,
+                Code = AuthorizedActionResult.ResultCode.Success,
                 GPMode = iOSSettings.GpMode
             };
         }

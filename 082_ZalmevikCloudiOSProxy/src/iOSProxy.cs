@@ -22,13 +22,10 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Security;
-using Native = Zalmevik.Dravonex.Core.Native.Win32;
 using CrlReason = Zalmevik.Cloud.Core.ProxyLib.Certificate.CrlReason;
-using Cfw2HashSetExtensions = Zalmevik.Dravonex.Core.Extensions.HashSetExtensions;
 using Zalmevik.Dravonex.Core.Extensions;
 using Zalmevik.Dravonex.Core.GP;
 using Zalmevik.Dravonex.Core.Interfaces;
-using Zalmevik.Dravonex.Core.Native;
 using Zalmevik.Dravonex.Core.Utilities;
 using Zalmevik.Dravonex.Helpers.Quartz;
 using Zalmevik.Dravonex.Rpc;
@@ -99,7 +96,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
 
         private void AddBackgroundJob(string jobName, int interval, BackgroundJobManager.TimedJobDelegate callback)
         {
-            System.Random rand = Zalmevik.Dravonex.Core.Random.Instance;
+            var rand = Zalmevik.Dravonex.Core.Random.Instance;
             // The first run is spread over 10 up to interval−1 seconds. For example, with an
             // interval of 300 the first run starts 10 to 299 s from now. An interval under 10 s
             // delays the first run by one full interval.
@@ -177,7 +174,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
 
                     if (gpUpdateJobInterval > 0)
                     {
-                        System.Random rand = Zalmevik.Dravonex.Core.Random.Instance;
+                        var rand = Zalmevik.Dravonex.Core.Random.Instance;
                         int scheduleAfter = gpUpdateJobInterval < 10 ? gpUpdateJobInterval : rand.Next(10, gpUpdateJobInterval);
                         DateTime jobstart = DateTime.UtcNow + TimeSpan.FromSeconds(scheduleAfter);
 
@@ -703,7 +700,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
             // Don't use "new X509Certificate2(rawCert, entryCert.Password, X509KeyStorageFlags.PersistKeySet)"
             // because it will hang if IIS runs as LocalSystem
             var decrypted = CloudRpc.CloudDecrypt(storedCert.Item2);
-            if (decrypted.Code != Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Ok)
+            if (decrypted.Code != Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Success)
             {
                 logger.WarnFormat("Failed to revoke certificate from {0}. Failed to decrypt password: {1}", name, decrypted.Message);
                 return null;
@@ -721,7 +718,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
             string ca = null;
             // The CA chosen for OU management applies only outside Cloud OU management mode. In
             // Cloud mode the general CertificateAuthority setting is used.
-            if (iOSSettings.OuManagementMode != OuManagementMode.Cloud.ToString())
+            if (iOSSettings.OuManagementMode != OuManagementMode.CloudOuManagement.ToString())
             {
                 ca = iOSSettings.CAInCloudOUManagement;
             }
@@ -1273,7 +1270,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                 username, deviceId, ouForBulkDevice ?? "null", ouFromCloud ?? "null");
 
             CreateMachineResult result = new CreateMachineResult(
-                Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.RetriableError, CreateMachineResultCode.Unknown, null);
+                Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.UnknownFailure, CreateMachineResultCode.UnknownFailure, null);
             DirectoryEntry deviceObj = null;
             SearchResult userObj = null;
             if (bulk)
@@ -1297,7 +1294,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                         enrollmentGroup = CheckAndGetEnrollmentGroup(username); // thro in the security concern, we are do not trust 'bulk's username param
                         if (enrollmentGroup == null)
                         {
-                            result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Unauthorized;
+                            result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.AccessDenied;
                             result.Message = "User is not in the enrollment group";
                             return result;
                         }
@@ -1307,7 +1304,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                         // Validate ou first for the bulk enrollment case
                         if (ADHelper.GetObjectByDN(ouForBulkDevice) == null)
                         {
-                            result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Unauthorized;
+                            result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.AccessDenied;
                             result.Message = "Unable to locate OU object for bulk enrollment";
                             return result;
                         }
@@ -1323,7 +1320,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                     {
                         if (deviceContainerEntry == null)
                         {
-                            result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Unauthorized;
+                            result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.AccessDenied;
                             result.Message = "Unable to locate OU";
                             return result;
                         }
@@ -1376,7 +1373,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                 }
                 else
                 {
-                    using (var hasher = Cfw2.Core.Encryption.AlgorithmHelper.GetSha256())
+                    using (var hasher = Zalmevik.Dravonex.Core.Encryption.AlgorithmHelper.GetSha256())
                     {
                         string machineMapKey = $"{Settings.ProxyId}_{username}_{deviceId}";
                         // SHA-256 gives 32 bytes, which is 44 Base64 characters. The next line
@@ -1464,7 +1461,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                                 catch (UnauthorizedAccessException unauthorizedAccessException)
                                 {
                                     m_logger.WarnFormat("Unable to move device {0}, exception occurs: {1}", desiredMachineCN, unauthorizedAccessException);
-                                    result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Error;
+                                    result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.ActionFailed;
                                     result.Message = "Unable to move device.";
                                     return result;
                                 }
@@ -1513,7 +1510,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                             // CannotRenameDevice.
                             ActionOnNewDeviceName(desiredMachineCN, newCN => { deviceObj.Rename(newCN); deviceObj.CommitChanges(); },
                                 ex => { 
-                                    result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Error;
+                                    result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.ActionFailed;
                                     if (ex.ExtendedError == ERROR_DS_OBJ_STRING_NAME_EXISTS) {
                                         result.ExtendedCode = CreateMachineResultCode.DeviceAttributeIsNotUnique;
                                     }
@@ -1523,7 +1520,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                                     }
                                     return true; 
                                 });
-                            if (result.Code == Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Error) {
+                            if (result.Code == Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.ActionFailed) {
                                 return result;
                             }
                         }
@@ -1604,7 +1601,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                                     e => {
                                         if (e.ErrorCode == ERROR_DS_UNWILLING_TO_PERFORM)
                                         {
-                                            result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Error;
+                                            result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.ActionFailed;
                                             throw new Exception(String.Format("Unable to create device in {0}.", computersContainer.Path));
                                         }
                                         else
@@ -1693,7 +1690,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                 // enrollContainer is set to the real parent of the object, which may differ from
                 // the requested container when an existing object was reused without a move.
                 enrollContainer = (string)deviceObj.Parent.Properties["distinguishedName"].Value;
-                result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Ok;
+                result.Code = Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Success;
                 result.Message = "Computer object at " + deviceObj.Properties["distinguishedName"].Value +
                                  " for deviceId " + deviceId + " and user " + username;
 
@@ -2248,7 +2245,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                         // The returned password is encrypted only when storing succeeded. If
                         // encryption fails, the plaintext password is returned and nothing is
                         // stored.
-                        if (encrypted.Code == Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Ok)
+                        if (encrypted.Code == Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Success)
                         {
                             CrammedMobileAttributes.SetMachineCertificate(deviceObj, rawCert, encrypted.Value);
                             // The expiry rescheduling needs the plaintext password, so it runs
@@ -2339,7 +2336,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
 
                             // Conditionally update the device object
                             var encrypted = CloudRpc.CloudEncrypt(password);
-                            if (encrypted.Code == Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Ok)
+                            if (encrypted.Code == Zalmevik.Cloud.Core.Interfaces.AuthorizedActionResult.ResultCode.Success)
                             {
                                 CrammedMobileAttributes.SetUserCertificate(deviceObj, rawCert, encrypted.Value);
                                 // As with Wi-Fi certificates, the plaintext password is used for
@@ -2456,7 +2453,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
             {
                 foreach (var altName in alternateSubjectNames)
                 {
-                    if (altName.Item1 == CertAltNameType.UPN)
+                    if (altName.Item1 == CertAltNameType.UserPrincipleName)
                     {
                         enrollRequest.AlternateSubjectNames.Add(Tuple.Create(CertificateEnrollment.AlternativeNameType.UserPrincipalName, altName.Item2));
                     }
@@ -2464,15 +2461,15 @@ namespace Zalmevik.Cloud.iOS.Proxy
                     {
                         enrollRequest.AlternateSubjectNames.Add(Tuple.Create(CertificateEnrollment.AlternativeNameType.DirectoryName, altName.Item2));
                     }
-                    else if (altName.Item1 == CertAltNameType.Rfc822Name)
+                    else if (altName.Item1 == CertAltNameType.EmailAddr)
                     {
                         enrollRequest.AlternateSubjectNames.Add(Tuple.Create(CertificateEnrollment.AlternativeNameType.Rfc822Name, altName.Item2));
                     }
-                    else if (altName.Item1 == CertAltNameType.DNS)
+                    else if (altName.Item1 == CertAltNameType.DnsName)
                     {
                         enrollRequest.AlternateSubjectNames.Add(Tuple.Create(CertificateEnrollment.AlternativeNameType.Dns, altName.Item2));
                     }
-                    else if (altName.Item1 == CertAltNameType.IPAddress)
+                    else if (altName.Item1 == CertAltNameType.IpAddr)
                     {
                         enrollRequest.AlternateSubjectNames.Add(Tuple.Create(CertificateEnrollment.AlternativeNameType.IpAddress, altName.Item2));
                     }
@@ -2845,7 +2842,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                 catch (Exception ex)
                 {
                     m_logger.ErrorFormat("Failed to retrieve original access level on {0}: {1}", server.Uri, ex.Message);
-                    server.State = ActiveSynServerInitializeState.Error;
+                    server.State = ActiveSynServerInitializeState.Fail;
                     UpdateActiveSyncServer(server);
 
                     if (host != null)
@@ -2891,7 +2888,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                     catch (Exception ex)
                     {
                         m_logger.ErrorFormat("Failed to update ActiveSync device list for {1} on {0} : {2}", host.DisplayName, id, ex);
-                        server.State = ActiveSynServerInitializeState.Error;
+                        server.State = ActiveSynServerInitializeState.Fail;
                         UpdateActiveSyncServer(server);
 
                         host.Dispose();
@@ -2927,7 +2924,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                 catch (Exception ex)
                 {
                     m_logger.ErrorFormat("Failed to quarantine access on {0}: {1}", host.DisplayName, ex);
-                    server.State = ActiveSynServerInitializeState.Error;
+                    server.State = ActiveSynServerInitializeState.Fail;
                     UpdateActiveSyncServer(server);
 
                     return;
@@ -2937,7 +2934,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                     host.Dispose();
                 }
 
-                server.State = ActiveSynServerInitializeState.NoError;
+                server.State = ActiveSynServerInitializeState.Success;
                 UpdateActiveSyncServer(server);
 
                 m_logger.DebugFormat("InitializeActiveSyncServer({0}) - done", server.Uri);
@@ -3181,7 +3178,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
             try
             {
                 result.CertificateTemplates = Certificate.GetCaCertificateTemplates(certAuthority, dcDnsName, templateNames);
-                result.ErrorCode = CertificateTemplateErrorCode.Ok;
+                result.ErrorCode = CertificateTemplateErrorCode.Success;
             }
             catch (Exception ex)
             {
@@ -3196,7 +3193,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
             try
             {
                 result.CertificateTemplates = Certificate.GetAdCertificateTemplates(dcDnsName);
-                result.ErrorCode = CertificateTemplateErrorCode.Ok;
+                result.ErrorCode = CertificateTemplateErrorCode.Success;
             }
             catch (Exception ex)
             {
@@ -3207,15 +3204,15 @@ namespace Zalmevik.Cloud.iOS.Proxy
 
         private static CertificateTemplateErrorCode GetErrorCode(Exception ex)
         {
-            // Only a COMException with this code maps to ServerNotAvailable. Everything else is
-            // Unknown.
+            // Only a COMException with this code maps to CertAuthorityNotFound. Everything else is
+            // Failed.
             if (ex is System.Runtime.InteropServices.COMException && (ex as System.Runtime.InteropServices.COMException).ErrorCode == RPC_SERVER_UNAVAILABLE)
             {
-                return CertificateTemplateErrorCode.ServerNotAvailable;
+                return CertificateTemplateErrorCode.CertAuthorityNotFound;
             }
             else
             {
-                return CertificateTemplateErrorCode.Unknown;
+                return CertificateTemplateErrorCode.Failed;
             }
         }
         #endregion

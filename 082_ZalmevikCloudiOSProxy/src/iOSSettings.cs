@@ -35,7 +35,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
         private const string UNKNOWN = "<unknown>";
         private const bool ENABLE_EXISTING_COMPUTER_ENROLL_DEFAULT = true;
         private static readonly string GP_MODE_DEFAULT = Zalmevik.Cloud.Core.Interfaces.GpMode.Off.ToString();
-        private static readonly string OU_MANAGEMENT_MODE_DEFAULT = Zalmevik.Cloud.Core.Interfaces.OuManagementMode.Off.ToString();
+        private static readonly string OU_MANAGEMENT_MODE_DEFAULT = Zalmevik.Cloud.Core.Interfaces.OuManagementMode.Unknown.ToString();
         private const int GP_UPDATE_INTERVAL_DEFAULT = 900;
         private const int GP_BATCH_UPDATE_DEFAULT = 10;
         private const int DEVICE_DISCOVERY_INTERVAL_DEFAULT = 300;
@@ -367,14 +367,14 @@ namespace Zalmevik.Cloud.iOS.Proxy
             set { SetInt(PROXY_REG_CONNECT_CLOUD_TIMEOUT, value); }
         }
         #endregion
-        [SyncSettingAttribute("GpMode", SyncSettingAttribute.SyncDirection.ProxyToCloud)]
+        [SyncSettingAttribute("GpMode", SyncSettingAttribute.SyncDirection.ToCloud)]
         public static string GpMode
         {
             get { return GetString(GP_MODE, GP_MODE_DEFAULT); }
             set { SetString(GP_MODE, value); }
         }
 
-        [SyncSettingAttribute("OuManagementMode", SyncSettingAttribute.SyncDirection.ProxyToCloud)]
+        [SyncSettingAttribute("OuManagementMode", SyncSettingAttribute.SyncDirection.ToCloud)]
         public static string OuManagementMode
         {
             get { return GetString(OU_MANAGEMENT_MODE, OU_MANAGEMENT_MODE_DEFAULT); }
@@ -399,21 +399,21 @@ namespace Zalmevik.Cloud.iOS.Proxy
             set { SetBool(MUST_SHOW_MOBILE_SETTINGS, value); }
         }
 
-        [SyncSettingAttribute("ProxyCAInCloudOUManagement", SyncSettingAttribute.SyncDirection.ProxyToCloud)]
+        [SyncSettingAttribute("ProxyCAInCloudOUManagement", SyncSettingAttribute.SyncDirection.ToCloud)]
         public static string CAInCloudOUManagement
         {
             get { return GetString(CA_IN_CLOUD_OU_MANAGEMENT, null); }
             set { SetString(CA_IN_CLOUD_OU_MANAGEMENT, value); }
         }
 
-        [SyncSettingAttribute("EnrollmentContainersFromPolicy", SyncSettingAttribute.SyncDirection.ProxyToCloud)]
+        [SyncSettingAttribute("EnrollmentContainersFromPolicy", SyncSettingAttribute.SyncDirection.ToCloud)]
         public static string[] EnrollmentContainersFromPolicy
         {
             get { return GetStrings(ENROLLMENT_CONTAINERS_FROM_POLICY, ENROLLMENT_CONTAINERS_FROM_POLICY_DEFAULT); }
             set { SetStrings(ENROLLMENT_CONTAINERS_FROM_POLICY, value); }
         }
 
-        [SyncSettingAttribute("HasActiveMdmDevices", SyncSettingAttribute.SyncDirection.ProxyToCloud)]
+        [SyncSettingAttribute("HasActiveMdmDevices", SyncSettingAttribute.SyncDirection.ToCloud)]
         public static bool HasActiveMdmDevices
         {
             get { return GetBool(ACTIVE_MDM_DEVICE, ACTIVE_MDM_DEVICE_DEFAULT); }

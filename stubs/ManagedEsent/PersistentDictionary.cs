@@ -173,6 +173,14 @@ namespace Microsoft.Isam.Esent.Collections.Generic
             return GetEnumerator();
         }
 
+        /// <summary>
+        /// Every change is already written; this writes the file once more.
+        /// </summary>
+        public void Flush()
+        {
+            lock (m_lock) Save();
+        }
+
         public void Dispose()
         {
         }

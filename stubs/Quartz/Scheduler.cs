@@ -32,6 +32,7 @@ namespace Quartz
         IList<string> GetJobGroupNames();
         IList<JobKey> GetJobKeys(Impl.Matchers.GroupMatcher<JobKey> matcher);
         IJobDetail GetJobDetail(JobKey jobKey);
+        ITrigger GetTrigger(TriggerKey triggerKey);
     }
 
     internal class Scheduler : IScheduler, IListenerManager
@@ -74,6 +75,12 @@ namespace Quartz
         {
             var served = Served.Impl.Matchers.GroupMatcher<Served.JobKey>.GroupEquals(matcher.CompareToValue);
             return m_served.GetJobKeys(served).GetAwaiter().GetResult().Select(JobKey.FromServed).ToList();
+        }
+
+        public ITrigger GetTrigger(TriggerKey triggerKey)
+        {
+            var served = m_served.GetTrigger(triggerKey.ToServed()).GetAwaiter().GetResult();
+            return served == null ? null : new Trigger(triggerKey, served);
         }
 
         public IJobDetail GetJobDetail(JobKey jobKey) => JobDetail.FromServed(m_served.GetJobDetail(jobKey.ToServed()).GetAwaiter().GetResult());

@@ -9,6 +9,7 @@ namespace Quartz
     public interface ITrigger
     {
         TriggerKey Key { get; }
+        DateTimeOffset? GetNextFireTimeUtc();
     }
 
     internal class Trigger : ITrigger
@@ -21,6 +22,8 @@ namespace Quartz
 
         public TriggerKey Key { get; private set; }
         internal Served.ITrigger Served { get; private set; }
+
+        public DateTimeOffset? GetNextFireTimeUtc() => Served.GetNextFireTimeUtc();
     }
 
     public class SimpleScheduleBuilder

@@ -3,6 +3,7 @@ namespace Zalmevik.Cloud.iOS.Interfaces
     public enum ActiveSyncServerAuthType
     {
         Default = 0,
-        Basic
+        Basic,
+        Kerberos
     }
 }

@@ -20,5 +20,7 @@ namespace Zalmevik.Cloud.iOS.Interfaces
         /// Duplicated Object
         /// </summary>
         DuplicatedObject,
+        DeviceAttributeIsNotUnique,
+        CannotRenameDevice,
     }
 }

@@ -12,6 +12,7 @@ namespace Zalmevik.Cloud.iOS.Interfaces
         Agent,
         Dep,
         MacAgent,
-        WinAgent
+        WinAgent,
+        OSXBulk
     }
 }
