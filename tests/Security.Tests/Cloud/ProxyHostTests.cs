@@ -59,11 +59,13 @@ namespace Security.Tests.Cloud
 
             string log;
             lock (output) log = output.ToString();
-            foreach (var service in new[] { "Zalmevik.Cloud.Core.ADProxy.ADService", "Zalmevik.Cloud.Core.DsService.DsService", "Zalmevik.Cloud.Core.ProxySignalR.ProxyPlugin", "Zalmevik.Cloud.Saas.ProxyPlugin.ProxyPlugin" })
+            foreach (var service in new[] { "Zalmevik.Cloud.Core.ADProxy.ADService", "Zalmevik.Cloud.Core.DsService.DsService", "Zalmevik.Cloud.Core.ProxySignalR.ProxyPlugin", "Zalmevik.Cloud.Saas.ProxyPlugin.ProxyPlugin", "Zalmevik.Cloud.iOS.Proxy.iOSProxyService" })
             {
                 Assert.Contains("Starting service " + service, log);
             }
             Assert.Contains("ADService Start", log);
+            // J44: the mobile plug-in (082) is started and stays off outside a domain.
+            Assert.Contains("Mobile service is disabled in non-AD environment", log);
             Assert.Contains(Path.Combine("ServicePlugins", "Zalmevik.Cloud.Core.ADProxy.dll"), log);
         }
     }
