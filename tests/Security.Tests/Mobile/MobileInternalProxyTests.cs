@@ -41,10 +41,7 @@ namespace Security.Tests.Mobile
             m_cloud.Start();
             new Thread(ServeCloud) { IsBackground = true }.Start();
 
-            // Mono's registry drops a key once its last value is deleted (as other fixtures'
-            // clean-up may do), which leaves Settings' cached key handles pointing at a deleted key.
-            foreach (var field in new[] { "m_writerKey", "m_readerKey" })
-                typeof(Settings).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            ForgetSettingsKey();
             using (var key = Registry.LocalMachine.CreateSubKey("Software\\Zalmevik\\Cloud"))
             {
                 foreach (var name in SettingNames)
@@ -62,6 +59,16 @@ namespace Security.Tests.Mobile
             Settings.ClientCertThumbprint = cert.Thumbprint;
         }
 
+        /// <summary>
+        /// Mono's registry drops a key once its last value is deleted (as the fixtures' clean-up
+        /// may do), which leaves Settings' cached key handles pointing at a deleted key.
+        /// </summary>
+        private static void ForgetSettingsKey()
+        {
+            foreach (var field in new[] { "m_writerKey", "m_readerKey" })
+                typeof(Settings).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        }
+
         public void Dispose()
         {
             m_cloud.Stop();
@@ -75,6 +82,7 @@ namespace Security.Tests.Mobile
                         key.SetValue(saved.Key, saved.Value);
                 }
             }
+            ForgetSettingsKey();
         }
 
         /// <summary>
