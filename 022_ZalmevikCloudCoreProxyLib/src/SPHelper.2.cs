@@ -28,6 +28,9 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         InsufficientAccessRights,
         NoSuchObject,
         InvalidName,
+        CannotBindInvalidID,
+        CannotBind,
+        CannotRetrieveObjectLegacyID,
     }
 
     /// <summary>

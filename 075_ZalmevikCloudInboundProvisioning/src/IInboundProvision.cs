@@ -764,7 +764,10 @@ namespace Zalmevik.Cloud.InboundProvisioning.Interfaces
         /// Returned when the found AD user disagrees with the request in a way that suggests it may
         /// be a different account, so no change should be applied.
         /// </summary>
-        ADUserConflict                  // suspicious AD attribute mismatch.
+        ADUserConflict,                 // suspicious AD attribute mismatch.
+        CannotBindInvalidID,            // SPHelper could not bind to the object of the given ID.
+        CannotBind,                     // SPHelper could not bind to the domain.
+        CannotRetrieveObjectLegacyID    // SPHelper could not read the object's legacy ID.
     }
     /// <summary>
     /// UserAccountControlAction for inbound provisioning.

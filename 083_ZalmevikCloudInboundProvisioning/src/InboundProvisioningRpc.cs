@@ -19,7 +19,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
 
         public ProvisionUserResult FindCandidate(ProvisionUserParam userParam)
         {
-            // Status starts as CompletedWithExceptions, so any path that does not set it reports
+            // Status starts as Failed, so any path that does not set it reports
             // failure.
             ProvisionUserResult provisionUserResult = CreateProvisionUserResult(userParam);
 
@@ -35,13 +35,13 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                     {
                         provisionUserResult.ADUserId = user.Guid.ToString();
                         provisionUserResult.UserDn = user.Properties["distinguishedName"][0];
-                        provisionUserResult.Status = ProvisionUserStatusCode.Success;
+                        provisionUserResult.Status = ProvisionUserStatusCode.Succeeded;
                     }
                     else
                     {
-                        // Finding no candidate is reported as CompletedWithExceptions with no
+                        // Finding no candidate is reported as Failed with no
                         // substatus, unlike the not-found substatus set by the catch blocks.
-                        provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
+                        provisionUserResult.Status = ProvisionUserStatusCode.Failed;
                     }
                 }
             }
@@ -49,8 +49,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             {
                 s_logger.DebugFormat("FindCandidate: Failed to find candidate of guid {0}, dn: {1} due to SPHelperException: {2}"
                     , userParam.ADUserId, userParam.ExpectedUserDn, epex);
-                provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                provisionUserResult.Substatus = GetProvisionUserSubstatusCode(epex, ProvisionUserSubstatusCode.ProvisionUserNotFound);
+                provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                provisionUserResult.Substatus = GetProvisionUserSubstatusCode(epex, ProvisionUserSubstatusCode.UserNotFound);
                 provisionUserResult.ErrorMessage = epex.ErrorMessage ?? epex.Message;
                 provisionUserResult.ExceptionString = epex.ToString();
             }
@@ -58,8 +58,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             {
                 s_logger.DebugFormat("FindCandiate: Failed to find candidate of guid {0}, dn: {1} due to exception: {2}"
                     , userParam.ADUserId, userParam.ExpectedUserDn, ex);
-                provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                provisionUserResult.Substatus = ProvisionUserSubstatusCode.ProvisionUserNotFound;
+                provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                provisionUserResult.Substatus = ProvisionUserSubstatusCode.UserNotFound;
                 provisionUserResult.ErrorMessage = ex.Message;
                 provisionUserResult.ExceptionString = ex.ToString();
             }
@@ -96,8 +96,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                     if (user == null)
                     {
                         s_logger.WarnFormat("ProvisionUser: User with ADUserId {0} not found", userParam.ADUserId);
-                        provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.ProvisionUserNotFound;
+                        provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.UserNotFound;
                         return provisionUserResult;
                     }
 
@@ -118,8 +118,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                             provisionUserResult.ADUserId, userDn, newParentDn);
                         s_logger.DebugFormat("ModifyUser: {0}", errMsg);
 
-                        provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.CrossDomainUserModificationException;
+                        provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.CrossDomainUserNotAllowed;
                         provisionUserResult.ErrorMessage = errMsg;
                         return provisionUserResult;
                     }
@@ -158,16 +158,16 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
 
                     // status update from here on.
                     // Set to success now.
-                    provisionUserResult.Status = ProvisionUserStatusCode.Success;
-                    provisionUserResult.Substatus = isPreview ? ProvisionUserSubstatusCode.UpdatePreview : ProvisionUserSubstatusCode.UpdateSuccess;
+                    provisionUserResult.Status = ProvisionUserStatusCode.Succeeded;
+                    provisionUserResult.Substatus = isPreview ? ProvisionUserSubstatusCode.WillModifyUser : ProvisionUserSubstatusCode.UserModified;
                 }
             }
             catch (SPHelperException epex)
             {
                 s_logger.DebugFormat("UpdateUserHelper: Failed to update user of guid {0}, dn: {1} due to SPHelperException: {2}",
                     userParam.ADUserId, userParam.ExpectedUserDn, epex);
-                provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                provisionUserResult.Substatus = GetProvisionUserSubstatusCode(epex, ProvisionUserSubstatusCode.UpdateUserFailed);
+                provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                provisionUserResult.Substatus = GetProvisionUserSubstatusCode(epex, ProvisionUserSubstatusCode.UnableToModifyUser);
                 provisionUserResult.ErrorMessage = epex.ErrorMessage ?? epex.Message;
                 provisionUserResult.ExceptionString = epex.ToString();
             }
@@ -175,8 +175,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             {
                 s_logger.DebugFormat("UpdateUserHelper: Failed to update user of guid {0}, dn: {1} due to exception: {2}",
                     userParam.ADUserId, userParam.ExpectedUserDn, ex);
-                provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                provisionUserResult.Substatus = ProvisionUserSubstatusCode.UpdateUserFailed;
+                provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                provisionUserResult.Substatus = ProvisionUserSubstatusCode.UnableToModifyUser;
                 provisionUserResult.ErrorMessage = ex.Message;
                 provisionUserResult.ExceptionString = ex.ToString();
             }
@@ -220,16 +220,16 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                         // If the IgnoreUserCreation flag is set, we ignore the attempt to create a new user.
                         provisionUserResult.ADUserId = Guid.Empty.ToString(); // objectGUID not applicable, we didn't create the user.
                         provisionUserResult.UserDn = userDn;
-                        provisionUserResult.Status = ProvisionUserStatusCode.Success;
-                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.IgnoreCreateUser;
+                        provisionUserResult.Status = ProvisionUserStatusCode.Succeeded;
+                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.UserCreationSkipped;
                         s_logger.DebugFormat("Skipped creating user of DN {0} due to IgnoreUserCreation flag", userDn);
                     }
                     else if (isPreview)
                     {
                         provisionUserResult.ADUserId = Guid.Empty.ToString();
                         provisionUserResult.UserDn = userDn;
-                        provisionUserResult.Status = ProvisionUserStatusCode.Success;
-                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.CreatePreview;
+                        provisionUserResult.Status = ProvisionUserStatusCode.Succeeded;
+                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.WillAddUser;
                         s_logger.DebugFormat("Preview added user of guid {0}, dn: {1}", provisionUserResult.ADUserId, userDn);
                     }
                     else
@@ -244,8 +244,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                         provisionUserResult.UserDn = userDn;
                         provisionUserResult.ADUserId = user.Guid.ToString();
 
-                        provisionUserResult.Status = ProvisionUserStatusCode.Success;
-                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.AddSuccess;
+                        provisionUserResult.Status = ProvisionUserStatusCode.Succeeded;
+                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.UserAdded;
 
                         s_logger.DebugFormat("Added user of guid {0}, dn: {1}", provisionUserResult.ADUserId, userDn);
                     }
@@ -255,8 +255,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             {
                 s_logger.DebugFormat("CreateUserHelper: Failed to create user of guid {0}, dn: {1} due to SPHelperException: {2}"
                     , userParam.ADUserId, userParam.ExpectedUserDn, epex);
-                provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                provisionUserResult.Substatus = GetProvisionUserSubstatusCode(epex, ProvisionUserSubstatusCode.AddUserFailed);
+                provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                provisionUserResult.Substatus = GetProvisionUserSubstatusCode(epex, ProvisionUserSubstatusCode.UnableToAddUser);
                 provisionUserResult.ErrorMessage = epex.ErrorMessage ?? epex.Message;
                 provisionUserResult.ExceptionString = epex.ToString();
             }
@@ -264,8 +264,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             {
                 s_logger.DebugFormat("CreateUserHelper: Failed to create user of guid {0}, dn: {1} due to exception: {2}"
                     , userParam.ADUserId, userParam.ExpectedUserDn, ex);
-                provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                provisionUserResult.Substatus = ProvisionUserSubstatusCode.AddUserFailed;
+                provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                provisionUserResult.Substatus = ProvisionUserSubstatusCode.UnableToAddUser;
                 provisionUserResult.ErrorMessage = ex.Message;
                 provisionUserResult.ExceptionString = ex.ToString();
             }
@@ -280,7 +280,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             ProvisionUserResult userResult = new ProvisionUserResult();
             userResult.RequestId = userParam.RequestId;
             // Defaults to failure. Every success path must set Status explicitly.
-            userResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
+            userResult.Status = ProvisionUserStatusCode.Failed;
 
             return userResult;
         }
@@ -316,8 +316,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             if (provisionUserParam.ADUserId == null)
             {
                 s_logger.WarnFormat("DeprovisionUser: ADUserId cannot be null");
-                provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                provisionUserResult.Substatus = ProvisionUserSubstatusCode.NullADUserIDProvisioned;
+                provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                provisionUserResult.Substatus = ProvisionUserSubstatusCode.InvalidADUserId;
                 return provisionUserResult;
             }
 
@@ -345,8 +345,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                     {
                         s_logger.WarnFormat("DeprovisionUser: User with ADUserId {0} not found in container {1}"
                             , provisionUserParam.ADUserId, provisionUserParam.ContainerDn);
-                        provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.ProvisionUserNotFound;
+                        provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.UserNotFound;
                         return provisionUserResult;
                     }
 
@@ -356,8 +356,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                     if (isPreview)
                     {
                         s_logger.DebugFormat("DeprovisionUser: Preview deleted user of guid {0}, dn: {1}", provisionUserResult.ADUserId, userDn);
-                        provisionUserResult.Status = ProvisionUserStatusCode.Success;
-                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.DeprovisionPreview;
+                        provisionUserResult.Status = ProvisionUserStatusCode.Succeeded;
+                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.WillDeleteUser;
                         return provisionUserResult;
                     }
 
@@ -369,22 +369,22 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                     {
                         s_logger.WarnFormat("DeprovisionUser: Unable to delete user with ADUserId {0}"
                             , provisionUserParam.ADUserId);
-                        provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.CannotDeleteExternalMembers;
+                        provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.UnableToDeleteUser;
                         return provisionUserResult;
                     }
 
                     s_logger.DebugFormat("DeprovisionUser: Deleted user of guid {0}, dn: {1}", provisionUserResult.ADUserId, userDn);
-                    provisionUserResult.Status = ProvisionUserStatusCode.Success;
-                    provisionUserResult.Substatus = ProvisionUserSubstatusCode.DeprovisionSuccess;
+                    provisionUserResult.Status = ProvisionUserStatusCode.Succeeded;
+                    provisionUserResult.Substatus = ProvisionUserSubstatusCode.UserDeleted;
                 }
             }
             catch (SPHelperException epex)
             {
                 s_logger.DebugFormat("DeprovisionUser: Failed to delete user of guid {0}, dn: {1} due to SPHelperException: {2}",
                     provisionUserResult.ADUserId, userDn, epex);
-                provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                provisionUserResult.Substatus = GetProvisionUserSubstatusCode(epex, ProvisionUserSubstatusCode.CannotDeleteExternalMembers);
+                provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                provisionUserResult.Substatus = GetProvisionUserSubstatusCode(epex, ProvisionUserSubstatusCode.UnableToDeleteUser);
                 provisionUserResult.ErrorMessage = epex.ErrorMessage ?? epex.Message;
                 provisionUserResult.ExceptionString = epex.ToString();
             }
@@ -392,8 +392,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             {
                 s_logger.DebugFormat("DeprovisionUser: Failed to delete user of guid {0}, dn: {1} due to exception: {2}",
                     provisionUserResult.ADUserId, userDn, ex);
-                provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                provisionUserResult.Substatus = ProvisionUserSubstatusCode.CannotDeleteExternalMembers;
+                provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                provisionUserResult.Substatus = ProvisionUserSubstatusCode.UnableToDeleteUser;
                 provisionUserResult.ErrorMessage = ex.Message;
                 provisionUserResult.ExceptionString = ex.ToString();
             }
@@ -434,8 +434,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             if (assignUserGroupsParam.ADUserId == null)
             {
                 s_logger.WarnFormat("AssignUserGroups: ADUserId cannot be null");
-                assignUserGroupsResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                assignUserGroupsResult.Substatus = ProvisionUserSubstatusCode.NullADUserIDProvisioned;
+                assignUserGroupsResult.Status = ProvisionUserStatusCode.Failed;
+                assignUserGroupsResult.Substatus = ProvisionUserSubstatusCode.InvalidADUserId;
                 return assignUserGroupsResult; ;
             }
 
@@ -469,8 +469,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                             return assignUserGroupsResult;
                         }
                         s_logger.WarnFormat("AssignUserGroups: User with ADUserId {0} not found", assignUserGroupsParam.ADUserId);
-                        assignUserGroupsResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                        assignUserGroupsResult.Substatus = ProvisionUserSubstatusCode.ProvisionUserNotFound;
+                        assignUserGroupsResult.Status = ProvisionUserStatusCode.Failed;
+                        assignUserGroupsResult.Substatus = ProvisionUserSubstatusCode.UserNotFound;
                         return assignUserGroupsResult;
                     }
 
@@ -486,8 +486,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             {
                 s_logger.DebugFormat("AssignUserGroups: Failed to assign groups for user guid {0}, dn {1} due to SPHelperException: {2}",
                     assignUserGroupsResult.ADUserId, userDn, epex);
-                assignUserGroupsResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                assignUserGroupsResult.Substatus = GetProvisionUserSubstatusCode(epex, ProvisionUserSubstatusCode.AssignGroupFail);
+                assignUserGroupsResult.Status = ProvisionUserStatusCode.Failed;
+                assignUserGroupsResult.Substatus = GetProvisionUserSubstatusCode(epex, ProvisionUserSubstatusCode.UnableToAssignGroups);
                 assignUserGroupsResult.ErrorMessage = epex.ErrorMessage ?? epex.Message;
                 assignUserGroupsResult.ExceptionString = epex.ToString();
             }
@@ -495,8 +495,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             {
                 s_logger.DebugFormat("AssignUserGroups: Failed to assign groups for user guid {0}, dn {1} due to exception: {2}",
                     assignUserGroupsResult.ADUserId, userDn, ex);
-                assignUserGroupsResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                assignUserGroupsResult.Substatus = ProvisionUserSubstatusCode.AssignGroupFail;
+                assignUserGroupsResult.Status = ProvisionUserStatusCode.Failed;
+                assignUserGroupsResult.Substatus = ProvisionUserSubstatusCode.UnableToAssignGroups;
                 assignUserGroupsResult.ErrorMessage = ex.Message;
                 assignUserGroupsResult.ExceptionString = ex.ToString();
             }
@@ -514,12 +514,12 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                     return ProvisionUserSubstatusCode.CannotBindInvalidID;
                 case SPHelperStatusCode.CannotBind:
                     return ProvisionUserSubstatusCode.CannotBind;
-                case SPHelperStatusCode.AuthenError:
-                    return ProvisionUserSubstatusCode.AuthenError;
+                case SPHelperStatusCode.InvalidCredential:
+                    return ProvisionUserSubstatusCode.InvalidCredential;
                 case SPHelperStatusCode.CannotRetrieveObjectLegacyID:
                     return ProvisionUserSubstatusCode.CannotRetrieveObjectLegacyID;
-                case SPHelperStatusCode.ProxyRoleCheckFailed:
-                    return ProvisionUserSubstatusCode.RoleCheckFailed;
+                case SPHelperStatusCode.InsufficientAccessRights:
+                    return ProvisionUserSubstatusCode.InsufficientAccessRights;
                 default:
                     return defaultProvisionUserSubstatusCode;
             }
@@ -785,8 +785,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                     properties.Add("userAccountControl", new List<object>() { Convert.ToString((int)newUserAccountControl) });
                     s_logger.DebugFormat("Change UserAccountControl to {0} ({1})", newUserAccountControl, disabled ? "DISABLED" : "ENABLED");
                     provisionUserResult.UserAccountControlAction = disabled
-                        ? UserAccountControlAction.Disabled
-                        : UserAccountControlAction.Enabled;
+                        ? UserAccountControlAction.DisabledUser
+                        : UserAccountControlAction.EnabledUser;
                 }
             }
         }
@@ -923,7 +923,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                 {
                     // We time out due to proxy agent connection time out threshold.
                     s_logger.DebugFormat("AssignNewUserGroupsInPreviewMode: timeThresholdPassed. Not yet look up groupGuid {0}", groupGuid);
-                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.TimeThresholdPassed));
+                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.GroupNotYetLookedUp));
                     continue;
                 }
 
@@ -946,12 +946,12 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                     string errMsg = String.Format("Failed to assign user to group {0} ({1}) because the group is NOT in domain {2}",
                         groupDn, groupGuid, assignUserGroupsParam.GroupDomain);
                     s_logger.DebugFormat(errMsg);
-                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.GroupNotInCorrectDomain, errMsg, null));
+                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.GroupDomainMismatch, errMsg, null));
                     continue;
                 }
 
                 s_logger.DebugFormat("Preview assigned user to group {0} ({1})", groupDn, groupGuid);
-                assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.AddPreview));
+                assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.WillAssignGroup));
                 successfullyChecked++;
             }
 
@@ -960,13 +960,13 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             // value.
             if (successfullyChecked == assignUserGroupsParam.ADGroupIds.Count)
             {
-                assignUserGroupsResult.Status = ProvisionUserStatusCode.Success;
-                assignUserGroupsResult.Substatus = ProvisionUserSubstatusCode.AssignGroupPreview;
+                assignUserGroupsResult.Status = ProvisionUserStatusCode.Succeeded;
+                assignUserGroupsResult.Substatus = ProvisionUserSubstatusCode.WillAssignGroupsToUser;
             }
             else
             {
-                assignUserGroupsResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                assignUserGroupsResult.Substatus = ProvisionUserSubstatusCode.AssignGroupFail;
+                assignUserGroupsResult.Status = ProvisionUserStatusCode.Failed;
+                assignUserGroupsResult.Substatus = ProvisionUserSubstatusCode.UnableToAssignGroups;
             }
         }
 
@@ -1022,7 +1022,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                 {
                     // We time out due to proxy agent connection time out threshold.
                     s_logger.DebugFormat("AssignUserGroups: timeThresholdPassed. Not yet look up groupGuid {0}", groupGuid);
-                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.TimeThresholdPassed));
+                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.GroupNotYetLookedUp));
                     continue;
                 }
 
@@ -1046,7 +1046,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                     string errMsg = String.Format("Failed to assign user {0} ({1}) to group {2} ({3}) because the group is NOT in domain {4}",
                         userDn, user.Guid, groupDn, groupGuid, assignUserGroupsParam.GroupDomain);
                     s_logger.DebugFormat(errMsg);
-                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.GroupNotInCorrectDomain, errMsg, null));
+                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.GroupDomainMismatch, errMsg, null));
                     continue;
                 }
 
@@ -1062,7 +1062,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                 if (groupGuidsOfUserTokenGroupSids.Contains(groupSid))
                 {
                     s_logger.DebugFormat("User {0} ({1}) already in group {2} ({3}) based on tokenGroupSid: {4}", userDn, user.Guid, groupDn, group.Guid, groupSid);
-                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.UserAlreadyAsMember));
+                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.GroupAlreadyContainsMember));
                     successfullyChecked++;
                     continue;
                 }
@@ -1071,7 +1071,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                 else if (groupDnsOfMemberOf.Contains(groupDn))
                 {
                     s_logger.DebugFormat("User {0} ({1}) already in group {2} ({3}) based on user.memberOf", userDn, user.Guid, groupDn, group.Guid);
-                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.UserAlreadyAsMember));
+                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.GroupAlreadyContainsMember));
                     successfullyChecked++;
                     continue;
                 }
@@ -1081,7 +1081,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                 {
                     string userPrimaryGroupID = user.Properties["primaryGroupID"][0];
                     s_logger.DebugFormat("User {0} ({1}) already in group {2} ({3}) based on PrimaryGroupID {4}, groupSid {5}", userDn, user.Guid, groupDn, group.Guid, userPrimaryGroupID, groupSid);
-                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.UserAlreadyAsMember));
+                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.GroupAlreadyContainsMember));
                     successfullyChecked++;
                     continue;
                 }
@@ -1090,7 +1090,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                 else if (GroupHasMember(group, userDn))
                 {
                     s_logger.DebugFormat("User {0} ({1}) already in group {2} ({3}) based on group.member", userDn, user.Guid, groupDn, group.Guid);
-                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.UserAlreadyAsMember));
+                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.GroupAlreadyContainsMember));
                     successfullyChecked++;
                     continue;
                 }
@@ -1107,13 +1107,13 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             // of them turns the overall status into a failure.
             if (successfullyChecked == assignUserGroupsParam.ADGroupIds.Count)
             {
-                assignUserGroupsResult.Status = ProvisionUserStatusCode.Success;
-                assignUserGroupsResult.Substatus = isPreview ? ProvisionUserSubstatusCode.AssignGroupPreview : ProvisionUserSubstatusCode.AssignGroupSuccess;
+                assignUserGroupsResult.Status = ProvisionUserStatusCode.Succeeded;
+                assignUserGroupsResult.Substatus = isPreview ? ProvisionUserSubstatusCode.WillAssignGroupsToUser : ProvisionUserSubstatusCode.GroupsAssigned;
             }
             else
             {
-                assignUserGroupsResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                assignUserGroupsResult.Substatus = ProvisionUserSubstatusCode.AssignGroupFail;
+                assignUserGroupsResult.Status = ProvisionUserStatusCode.Failed;
+                assignUserGroupsResult.Substatus = ProvisionUserSubstatusCode.UnableToAssignGroups;
             }
         }
 
@@ -1188,14 +1188,14 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                 if (isPreview)
                 {
                     s_logger.DebugFormat("Preview assigned user {0} ({1}) to group {2} ({3})", userDn, userGuid, groupDn, groupGuid);
-                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.AddPreview));
+                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.WillAssignGroup));
                 }
                 else
                 {
                     // The group is addressed by its GUID, while the user is addressed by DN.
                     SPHelper.AddToGroup(context, group.Guid, userDn);
                     s_logger.DebugFormat("Assigned user {0} ({1}) to group {2} ({3})", userDn, userGuid, groupDn, groupGuid);
-                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.AddSuccess));
+                    assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.GroupAssigned));
                 }
                 return true;
             }
@@ -1203,13 +1203,13 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             {
                 s_logger.DebugFormat("Failed to assign user {0} ({1}) to group {2} ({3}) due to SPHelperException: {4}", userDn, userGuid, groupDn, groupGuid, epex);
                 assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(
-                    groupGuid, GroupAssignStatusCode.AddFailed,
+                    groupGuid, GroupAssignStatusCode.GroupNotAssigned,
                     epex.ErrorMessage ?? epex.Message, epex.ToString()));
             }
             catch (Exception ex)
             {
                 s_logger.DebugFormat("Failed to assign user {0} ({1}) to group {2} ({3}) due to Exception: {4}", userDn, userGuid, groupDn, groupGuid, ex);
-                assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.AddFailed, ex.Message, ex.ToString()));
+                assignUserGroupsResult.RecordGroupsAssignInfo(new GroupAssignInfo(groupGuid, GroupAssignStatusCode.GroupNotAssigned, ex.Message, ex.ToString()));
             }
 
             return false;
@@ -1245,8 +1245,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                 {
                     string errMsg = String.Format("Cross domain user move not allowed: domain={0}, newParentDomain={1}", currentDomain, newParentDnDomain);
                     s_logger.WarnFormat("RenameOrMoveUser: {0}", errMsg);
-                    provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                    provisionUserResult.Substatus = ProvisionUserSubstatusCode.CrossDomainMoveNotAllowed;
+                    provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                    provisionUserResult.Substatus = ProvisionUserSubstatusCode.CrossDomainUserMoveNotAllowed;
                     provisionUserResult.ErrorMessage = errMsg;
                     return false;
                 }
@@ -1262,8 +1262,8 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                     {
                         string errMsg = String.Format("User OU move in same domain not allowed: currentParentDn={0}, newParentDistinguishedName={1}", currentParentDn, newParentDn);
                         s_logger.WarnFormat("RenameOrMoveUser: {0}", errMsg);
-                        provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
-                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.UserDnMoveInSameDomainNotAllowedException;
+                        provisionUserResult.Status = ProvisionUserStatusCode.Failed;
+                        provisionUserResult.Substatus = ProvisionUserSubstatusCode.SameDomainUserOUMoveNotAllowed;
                         provisionUserResult.ErrorMessage = errMsg;
                         return false;
                     }
@@ -1276,7 +1276,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                         //  we see before any thing is done.
                         string errMsg = String.Format("User CN change not allowed: userCn={0}, newCn={1}", userCn, provisionUserParam.Cn);
                         s_logger.WarnFormat("RenameOrMoveUser: {0}", errMsg);
-                        provisionUserResult.Status = ProvisionUserStatusCode.CompletedWithExceptions;
+                        provisionUserResult.Status = ProvisionUserStatusCode.Failed;
                         provisionUserResult.Substatus = ProvisionUserSubstatusCode.UserCnChangeNotAllowed;
                         provisionUserResult.ErrorMessage = errMsg;
                         return false;
@@ -1324,7 +1324,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                     // next method.
                     switch (determinationMethod)
                     {
-                        case UserDeterminationMethod.UserPrincipalName:
+                        case UserDeterminationMethod.Upn:
                             user = SPHelper.GetObjectByUpn(context, provisionUserParam.Domain, provisionUserParam.Upn);
                             if (user != null)
                             {
