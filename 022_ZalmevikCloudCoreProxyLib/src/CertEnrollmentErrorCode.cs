@@ -16,6 +16,9 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         CertSignerInvalidOrNotFound = 5,
         CertSigningRequestNotFound  = 6,
         CertIssuingFailed           = 7,
-        CertRequestorInvalid        = 8
+        CertRequestorInvalid        = 8,
+        AgentAuthenticationFailed   = 9,
+        DuplicateRequest            = 10,
+        DerivedCredentialTemplateNameInvalid = 11
     }
 }

@@ -85,7 +85,7 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
         private static string DownloadPasswordContent(string passwordUrl, ScepPasswordUrlAuthMode authMode, DataEntity authData)
         {
             // Certificate mode is rejected before any network call.
-            if (authMode == ScepPasswordUrlAuthMode.Certificate)
+            if (authMode == ScepPasswordUrlAuthMode.ClientCert)
             {
                 throw new NotSupportedException("Certificate mode is not supported");
             }
@@ -94,9 +94,9 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
 
             // The configuration callback sets up the request before it is sent, which is why
             // credentials and headers are applied here.
-            using (var passwordResponse = new Cfw2.Core.HttpClient().GET(passwordUrl, (wb) =>
+            using (var passwordResponse = new HttpClient().GET(passwordUrl, (wb) =>
             {
-                if (authMode == ScepPasswordUrlAuthMode.WindowsLogin)
+                if (authMode == ScepPasswordUrlAuthMode.Windows)
                 {
                     wb.UseDefaultCredentials = true;
                 }
@@ -108,12 +108,12 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
                     // Basic auth header is base64 of ASCII "user:password". For example "u:p" is
                     // sent as "Basic dTpw". Non-ASCII characters in either value are replaced by
                     // ASCII encoding.
-                    Byte[] postBytes = Encoding.ASCII.GetBytes(string.Format("{0}:{1}", authData.Get(ScepPasswordUrlAuthDataFields.UserName), authData.Get(ScepPasswordUrlAuthDataFields.Password)));
+                    Byte[] postBytes = Encoding.ASCII.GetBytes(string.Format("{0}:{1}", authData.Get(ScepPasswordUrlAuthDataFields.BasicAuthUserName), authData.Get(ScepPasswordUrlAuthDataFields.BasicAuthPassword)));
                     wb.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(postBytes));
                 }
             }))
             {
-                var postResponse = Cfw2.Core.HttpClient.GetPostResponse(passwordResponse);
+                var postResponse = HttpClient.GetPostResponse(passwordResponse);
                 // The body is decoded as UTF-16, so the marker search above only matches a page
                 // served in that encoding.
                 return Encoding.Unicode.GetString(postResponse);

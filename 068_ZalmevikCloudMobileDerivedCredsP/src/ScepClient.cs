@@ -33,14 +33,14 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
             }
             catch (WebException webExp)
             {
-                response.ErrorState = ScepClientErrorState.ServerCommunicationError;
+                response.ErrorState = ScepClientErrorState.TransportError;
                 response.ErrorMessage = webExp.ToAdditionalErrorInfoString();
 
                 s_logger.ErrorFormat("Getting SCEP server capabilities failed. State: {0}, Error: {1}", response.ErrorState, response.ErrorMessage);
             }
             catch (Exception ex)
             {
-                response.ErrorState = ScepClientErrorState.Unknown;
+                response.ErrorState = ScepClientErrorState.Failed;
                 response.ErrorMessage = ex.Message;
 
                 s_logger.ErrorFormat("Getting SCEP server capabilities failed. State: {0}, Error: {1}", response.ErrorState, ex);
@@ -65,14 +65,14 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
             }
             catch (WebException webExp)
             {
-                response.ErrorState = ScepClientErrorState.ServerCommunicationError;
+                response.ErrorState = ScepClientErrorState.TransportError;
                 response.ErrorMessage = webExp.ToAdditionalErrorInfoString();
 
                 s_logger.ErrorFormat("Downloading SCEP server certs failed. State: {0}, Error: {1}", response.ErrorState, webExp.Message);
             }
             catch (Exception ex)
             {
-                response.ErrorState = ScepClientErrorState.Unknown;
+                response.ErrorState = ScepClientErrorState.Failed;
                 response.ErrorMessage = ex.Message;
 
                 s_logger.ErrorFormat("Downloading SCEP server certs failed. State: {0}, Error: {1}", response.ErrorState, ex);
@@ -96,14 +96,14 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
             }
             catch (WebException webExp)
             {
-                response.ErrorState = ScepClientErrorState.ServerCommunicationError;
+                response.ErrorState = ScepClientErrorState.TransportError;
                 response.ErrorMessage = webExp.ToAdditionalErrorInfoString();
 
                 s_logger.ErrorFormat("Submitting PKI operation failed. State: {0}, Error: {1}", response.ErrorState, webExp.Message);
             }
             catch (Exception ex)
             {
-                response.ErrorState = ScepClientErrorState.Unknown;
+                response.ErrorState = ScepClientErrorState.Failed;
                 response.ErrorMessage = ex.Message;
 
                 s_logger.ErrorFormat("Submitting PKI operation failed. State: {0}, Error: {1}", response.ErrorState, ex);
@@ -119,9 +119,9 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
         {
             var response = new ScepEnrollmentPasswordResponse();
 
-            if (serverType != ScepServerType.Windows)
+            if (serverType != ScepServerType.Ndes)
             {
-                response.ErrorState = ScepClientErrorState.NotSupported;
+                response.ErrorState = ScepClientErrorState.GetPasswordNotSupported;
 
                 s_logger.ErrorFormat("Getting enrollment password for {0} scep server is not supported.", serverType);
                 return response;
@@ -135,14 +135,14 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
             }
             catch (WebException webExp)
             {
-                response.ErrorState = ScepClientErrorState.ServerCommunicationError;
+                response.ErrorState = ScepClientErrorState.TransportError;
                 response.ErrorMessage = webExp.ToAdditionalErrorInfoString();
 
                 s_logger.ErrorFormat("Getting enrollment server password failed. State: {0}, Error: {1}", response.ErrorState, webExp.Message);
             }
             catch (Exception ex)
             {
-                response.ErrorState = ScepClientErrorState.Unknown;
+                response.ErrorState = ScepClientErrorState.Failed;
                 response.ErrorMessage = ex.Message;
 
                 s_logger.ErrorFormat("Getting enrollment server password failed. State: {0}, Error: {1}", response.ErrorState, ex);

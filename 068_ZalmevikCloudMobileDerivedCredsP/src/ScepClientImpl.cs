@@ -48,11 +48,11 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
                 switch (caSerResp.ContentType)
                 {
                     case "application/x-x509-ca-cert":
-                        return new ScepCaCertData() { CaCertType = ScepServerCaCertType.Cert, CertCollectionBytes = postResp };
+                        return new ScepCaCertData() { CaCertType = ScepServerCaCertType.CaOnly, CertCollectionBytes = postResp };
 
                     case "x-x509-ca-ra-cert":
                     case "application/x-x509-ca-ra-cert":
-                        return new ScepCaCertData() { CaCertType = ScepServerCaCertType.RaCert, CertCollectionBytes = postResp };
+                        return new ScepCaCertData() { CaCertType = ScepServerCaCertType.CaAndRa, CertCollectionBytes = postResp };
 
                     // Unrecognised content types still return the bytes, tagged Unknown, for the
                     // caller to sort out.

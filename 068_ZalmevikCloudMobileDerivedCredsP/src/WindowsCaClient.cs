@@ -50,7 +50,7 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
                 else
                 {
                     Contract.IsNotNullOrWhitespace(certResp.Item2, "RequestId");
-                    response.ErrorState = WinCaClientErrorState.Pending;
+                    response.ErrorState = WinCaClientErrorState.PendingApproval;
                     response.RequestId = certResp.Item2;
                 }
             }
@@ -77,19 +77,19 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
             if (string.IsNullOrWhiteSpace(request.UserCertTemplateName))
             {
                 s_logger.ErrorFormat("Derived credential certificate template name not set.");
-                throw new CertEnrollmentException(CertEnrollmentErrorCode.AgentTemplateNameInvalid);
+                throw new CertEnrollmentException(CertEnrollmentErrorCode.CertTemplateNotSet);
             }
 
             if (string.IsNullOrWhiteSpace(request.CertSigningRequest))
             {
                 s_logger.ErrorFormat("Derived credential certificate CSR name not set.");
-                throw new CertEnrollmentException(CertEnrollmentErrorCode.CsrValueIsInvalid);
+                throw new CertEnrollmentException(CertEnrollmentErrorCode.CertSigningRequestNotFound);
             }
 
             if (string.IsNullOrWhiteSpace(request.RequestorName))
             {
                 s_logger.ErrorFormat("Requestor name is not set or invalid.");
-                throw new CertEnrollmentException(CertEnrollmentErrorCode.RequestorInvalid);
+                throw new CertEnrollmentException(CertEnrollmentErrorCode.CertRequestorInvalid);
             }
 
             //get the thumbprint for enrollment agent cert from the store
@@ -149,7 +149,7 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
                 else
                 {
                     Contract.IsNotNullOrWhitespace(certResp.Item2, "RequestId");
-                    response.ErrorState = WinCaClientErrorState.Pending;
+                    response.ErrorState = WinCaClientErrorState.PendingApproval;
                     response.RequestId = certResp.Item2;
                 }
             }
@@ -201,7 +201,7 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
             if (string.IsNullOrWhiteSpace(enrollmentAgentTemplateName))
             {
                 s_logger.ErrorFormat("Enrollment agent certifcate not set.");
-                throw new CertEnrollmentException(CertEnrollmentErrorCode.AgentTemplateNameInvalid);
+                throw new CertEnrollmentException(CertEnrollmentErrorCode.CertTemplateNotSet);
             }
 
             // Lookup and enrollment run under the lock, so concurrent requests don't enroll
@@ -249,7 +249,7 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
                     s_enrollAgentTemplateName = null;
 
                     s_logger.ErrorFormat("Unable to get signer cert thumbprint. Error is {0}", exp);
-                    throw new CertEnrollmentException(CertEnrollmentErrorCode.AgentNotFound, exp);
+                    throw new CertEnrollmentException(CertEnrollmentErrorCode.CertSignerInvalidOrNotFound, exp);
                 }
                 finally
                 {
@@ -264,7 +264,7 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
         /// </summary>
         private static Tuple<WinCaClientErrorState, string> GetErrorStateAndMessage(Exception exception)
         {
-            var errorState = WinCaClientErrorState.ServerError;
+            var errorState = WinCaClientErrorState.Failed;
             var certException = exception as CertEnrollmentException;
 
             if (certException == null)
@@ -277,14 +277,14 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
                 errorState = WinCaClientErrorState.CaGatewayAgentAuthenticationFailed;
             }
 
-            if (certException.ErrorCode == CertEnrollmentErrorCode.AgentNotFound)
+            if (certException.ErrorCode == CertEnrollmentErrorCode.CertSignerInvalidOrNotFound)
             {
-                errorState = WinCaClientErrorState.AgentCertificateNotFound;
+                errorState = WinCaClientErrorState.CertSignerInvalidOrNotFound;
             }
 
-            if (certException.ErrorCode == CertEnrollmentErrorCode.AgentTemplateNameInvalid)
+            if (certException.ErrorCode == CertEnrollmentErrorCode.CertTemplateNotSet)
             {
-                errorState = WinCaClientErrorState.AgentTemplateNameInvalid;
+                errorState = WinCaClientErrorState.CertTemplateNotSet;
             }
 
             if (certException.ErrorCode == CertEnrollmentErrorCode.DuplicateRequest)
@@ -292,11 +292,11 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
                 errorState = WinCaClientErrorState.DuplicateRequest;
             }
 
-            if (certException.ErrorCode == CertEnrollmentErrorCode.RequestorInvalid ||
-                certException.ErrorCode == CertEnrollmentErrorCode.CsrValueIsInvalid ||
+            if (certException.ErrorCode == CertEnrollmentErrorCode.CertRequestorInvalid ||
+                certException.ErrorCode == CertEnrollmentErrorCode.CertSigningRequestNotFound ||
                 certException.ErrorCode == CertEnrollmentErrorCode.DerivedCredentialTemplateNameInvalid)
             {
-                errorState = WinCaClientErrorState.RequestFormatIsInvalid;
+                errorState = WinCaClientErrorState.InvalidArgument;
             }
 
             return new Tuple<WinCaClientErrorState, string>(errorState, exception.Message);

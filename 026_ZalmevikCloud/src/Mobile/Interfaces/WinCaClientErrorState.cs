@@ -43,6 +43,10 @@ namespace Zalmevik.Cloud.Mobile.Interfaces
         /// <summary>
         /// CSR has been accepted and wait for approval
         /// </summary>
-        PendingApproval = 7 
+        PendingApproval = 7,
+
+        CaGatewayAgentAuthenticationFailed = 8,
+
+        DuplicateRequest = 9
     }
 }
