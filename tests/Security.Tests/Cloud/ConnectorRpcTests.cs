@@ -33,7 +33,8 @@ namespace Security.Tests.Cloud
                 typeof(Zalmevik.Cloud.Core.ADProxy.ADProxy), typeof(Zalmevik.Cloud.Core.RadiusServer.RadiusToProxy),
                 typeof(Zalmevik.Cloud.Core.ProxyExternalRadius.ExternalRadius), typeof(Zalmevik.Cloud.Core.DsService.DsInternalProxy),
                 typeof(Zalmevik.Cloud.ReverseProxy.ProxyService.ReverseProxyRpcController),
-                typeof(Zalmevik.Cloud.InboundProvisioning.Plugin.InboundProvisioningRpc)
+                typeof(Zalmevik.Cloud.InboundProvisioning.Plugin.InboundProvisioningRpc),
+                typeof(Zalmevik.Cloud.Mobile.DerivedCredsPlugin.ScepClient)
             });
         }
 
