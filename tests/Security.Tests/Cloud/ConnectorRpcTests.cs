@@ -34,7 +34,8 @@ namespace Security.Tests.Cloud
                 typeof(Zalmevik.Cloud.Core.ProxyExternalRadius.ExternalRadius), typeof(Zalmevik.Cloud.Core.DsService.DsInternalProxy),
                 typeof(Zalmevik.Cloud.ReverseProxy.ProxyService.ReverseProxyRpcController),
                 typeof(Zalmevik.Cloud.InboundProvisioning.Plugin.InboundProvisioningRpc),
-                typeof(Zalmevik.Cloud.Mobile.DerivedCredsPlugin.ScepClient)
+                typeof(Zalmevik.Cloud.Mobile.DerivedCredsPlugin.ScepClient),
+                typeof(Zalmevik.Cloud.Core.ProxySignalR.ProxySignalRRpcEndpoint)
             });
         }
 
