@@ -25,6 +25,5 @@ namespace Security.Tests.Cloud
             Assert.Equal(new[] { "ProxyHub" }, Config.SignalRSettings.SignalRClientHubList);
             Assert.True(Config.SignalRSettings.UseDualHubs);
         }
-
     }
 }
