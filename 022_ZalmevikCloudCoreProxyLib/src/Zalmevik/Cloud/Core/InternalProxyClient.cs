@@ -90,14 +90,14 @@ namespace Zalmevik.Cloud.Core
                     // A null result means the action never ran or returned nothing. Both a null
                     // result and a non-success code fall through to the handler, which may throw.
                     // If it does not throw, the loop moves on to the next proxy.
-                    if (result != null && result.Code == AuthorizedActionResult.ResultCode.SUCCESS)
+                    if (result != null && result.Code == AuthorizedActionResult.ResultCode.Success)
                     {
                         // The call was successful, return its result.
                         return result;
                     }
 
                     // The action was not successful, let the handler report the result code.
-                    ProxyExceptionHandler.HandleAuthorizedActionResult(result == null ? AuthorizedActionResult.ResultCode.UNKNOWN : result.Code);
+                    ProxyExceptionHandler.HandleAuthorizedActionResult(result == null ? AuthorizedActionResult.ResultCode.UnknownFailure : result.Code);
                 }
                 catch (ProxyClientException)
                 {
@@ -435,7 +435,7 @@ namespace Zalmevik.Cloud.Core
                     UserAccountControl uac = (UserAccountControl) searchResult.GetDirectoryEntry().Parent.Properties["userAccountControl"].Value;
                     // A disabled computer account is skipped. Because of the continue, a
                     // disabled-only result set still leaves proxyServiceExists false.
-                    if ((uac & UserAccountControl.ACCOUNTDISABLE) == UserAccountControl.ACCOUNTDISABLE)
+                    if ((uac & UserAccountControl.ADS_UF_ACCOUNTDISABLE) == UserAccountControl.ADS_UF_ACCOUNTDISABLE)
                     {
                         // Skip if the computer is disabled.
                         continue;
