@@ -5,7 +5,6 @@ using Zalmevik.Dravonex.Core.Interfaces;
 namespace Zalmevik.Dravonex.Core
 {
     /// <summary>
-<<<<<<< HEAD
     /// Runs an action again when it fails with an error the detection strategy calls transient,
     /// up to RetryCount more times, waiting a fixed interval or an exponential back-off between tries.
     /// </summary>
@@ -55,35 +54,6 @@ namespace Zalmevik.Dravonex.Core
         /// When true (the default) the first retry runs at once, without waiting.
         /// </summary>
         public bool FastFirstRetry { get; set; }
-=======
-    /// Runs an action again while it throws an exception the strategy calls transient, up to
-    /// retryCount more times, waiting retryInterval between tries (the first retry at once when
-    /// FastFirstRetry). A non-transient exception, or the last one, goes to the caller.
-    /// </summary>
-    public class RetryPolicy<T> where T : ITransientErrorDetectionStrategy, new()
-    {
-        private readonly T m_strategy = new T();
-        private readonly int m_retryCount;
-        private readonly TimeSpan m_retryInterval;
-
-        public RetryPolicy(int retryCount) : this(retryCount, TimeSpan.FromSeconds(1))
-        {
-        }
-
-        public RetryPolicy(int retryCount, TimeSpan retryInterval)
-        {
-            m_retryCount = retryCount;
-            m_retryInterval = retryInterval;
-            FastFirstRetry = true;
-        }
-
-        public bool FastFirstRetry { get; set; }
-
-        /// <summary>
-        /// Raised before each retry with the retry number (from 1), the exception and the delay.
-        /// </summary>
-        public event Action<int, Exception, TimeSpan> RetryOccurred;
->>>>>>> part-10
 
         public void ExecuteAction(Action action)
         {
@@ -92,18 +62,13 @@ namespace Zalmevik.Dravonex.Core
 
         public TResult ExecuteAction<TResult>(Func<TResult> func)
         {
-<<<<<<< HEAD
             int retry = 0;
             while (true)
-=======
-            for (int retry = 0; ; retry++)
->>>>>>> part-10
             {
                 try
                 {
                     return func();
                 }
-<<<<<<< HEAD
                 catch (Exception ex)
                 {
                     if (retry >= RetryCount || !m_strategy.IsTransient(ex))
@@ -111,21 +76,12 @@ namespace Zalmevik.Dravonex.Core
                     retry++;
                     TimeSpan delay = (retry == 1 && FastFirstRetry) ? TimeSpan.Zero : m_delay(retry);
                     RetryOccurred?.Invoke(retry, ex, delay);
-=======
-                catch (Exception ex) when (retry < m_retryCount && m_strategy.IsTransient(ex))
-                {
-                    var delay = retry == 0 && FastFirstRetry ? TimeSpan.Zero : m_retryInterval;
-                    var handler = RetryOccurred;
-                    if (handler != null)
-                        handler(retry + 1, ex, delay);
->>>>>>> part-10
                     if (delay > TimeSpan.Zero)
                         Thread.Sleep(delay);
                 }
             }
         }
     }
-<<<<<<< HEAD
 
     /// <summary>
     /// A retry policy whose transient errors are those a new T calls transient.
@@ -144,6 +100,4 @@ namespace Zalmevik.Dravonex.Core
         {
         }
     }
-=======
->>>>>>> part-10
 }
