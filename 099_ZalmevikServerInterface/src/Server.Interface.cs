@@ -1,7 +1,7 @@
-using Zalmevik.Dravonex.Core.Crypto;
+using Zalmevik.Cloud.Core.Interfaces;
 using Zalmevik.Dravonex.Core.Net;
 using Zalmevik.Dravonex.Core.WindowsApi;
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Core;
 using Microsoft.Win32;
@@ -398,7 +398,7 @@ namespace Zalmevik.Server.Interface
 
     public enum CredentialFields { Type, UserName, Password, Region, AccessKey, AccessSecret, Name }
     public enum CredentialType { Undefined, UserNamePassword, Ec2 }
-    public enum DatabaseExceptionField { ErrorCode, PasswordChangeInProgress }
+    public enum DatabaseExceptionField { ErrorCode, PasswordChangeInProgress, RollbackStatus, ChangeApplied, ErrorNumber, Number, InProgress }
     public enum DesktopAppAccountType { None, ADCredential, AlternativeAccount, SetByUser, SharedAccount }
     public enum DiscoveredAccountType { Unknown, System, Domain, Local }
 
