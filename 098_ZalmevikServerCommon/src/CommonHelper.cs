@@ -1,4 +1,4 @@
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 using System;
 using System.Collections.Generic;
 using System.Linq;

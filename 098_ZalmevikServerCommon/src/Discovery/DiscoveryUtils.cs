@@ -36,7 +36,7 @@ namespace Zalmevik.Server.Common.Discovery
             remainingFilter = filter;
             // The upper bound is looked for first because it is the rightmost leaf; the lower
             // bound must then lie in what is left.
-            string error = TryParseFilterProperty(filter, ComputerFields.IPv4, FilterDef.FilterOp.LessThanEqual, out highIp, out remainingFilter);
+            string error = TryParseFilterProperty(filter, ComputerFields.IPv4, FilterDef.FilterOp.OpLessThanEqual, out highIp, out remainingFilter);
             if (null != error)
             {
                 return string.Format("Filter missing (ip <= b): {0}", error);
@@ -47,7 +47,7 @@ namespace Zalmevik.Server.Common.Discovery
             {
                 return "Filter missing (ip >= a)";
             }
-            error = TryParseFilterProperty(remainingFilter, ComputerFields.IPv4, FilterDef.FilterOp.GreaterThanEqual, out lowIp, out remainingFilter);
+            error = TryParseFilterProperty(remainingFilter, ComputerFields.IPv4, FilterDef.FilterOp.OpGreaterThanEqual, out lowIp, out remainingFilter);
             if (null != error)
             {
                 return string.Format("Filter missing (ip >= a): {0}", error);
@@ -112,7 +112,7 @@ namespace Zalmevik.Server.Common.Discovery
             }
             // Only one level is checked, the shape (and LHS clause): the clause must be the RHS
             // operand of an And and the LHS must hold a subfilter.
-            if (FilterDef.FilterOp.And != filter.Operation || !(filter.RHS is FilterDef) || (null == filter.LHS.Item2))
+            if (FilterDef.FilterOp.OpAnd != filter.Operation || !(filter.RHS is FilterDef) || (null == filter.LHS.Item2))
             {
                 return string.Format("Filter {0} must be in form ({1} {2} <value>) or (and (other filter) ({1} {2} <value>))", filter,
                                      propertyName, filterOp);

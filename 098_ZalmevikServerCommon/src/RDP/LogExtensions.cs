@@ -1,4 +1,4 @@
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 using FreeRDP;
 using Zalmevik.Dravonex.Helpers.Log4net;
 using log4net;

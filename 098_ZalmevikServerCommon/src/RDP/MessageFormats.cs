@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalmevik.Dravonex.Data;
 using FreeRDP;
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 using System.Drawing;
 
 namespace Zalmevik.Server.Common.RDP
