@@ -1,7 +1,7 @@
 using System;
 
 using Zalmevik.Dravonex.Core.WindowsApi;
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Server.Common;
 using Zalmevik.Server.Interface;

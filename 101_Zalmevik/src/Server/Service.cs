@@ -1,6 +1,6 @@
 using Zalmevik.Garratia;
 using Zalmevik.Dravonex.Core.Diagnostics;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Server.Audit;
 using Zalmevik.Server.Interface;
@@ -19,7 +19,7 @@ using Zalmevik.Server.Common;
 using Zalmevik.PV.Windows;
 using Zalmevik.PV.VaultAccess;
 using Zalmevik.Dravonex.Core.WindowsApi;
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 
 namespace Zalmevik.Server
 {

@@ -6,7 +6,7 @@ using System.Net;
 using System.Text;
 using log4net;
 using Zalmevik.Dravonex.Data;
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Server.Common;
 using Zalmevik.Server;

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using System.Security.Principal;
 
-using log4net = Zalmevik.Dravonex.Helpers.Log4net;
+using Zalmevik.Dravonex.Helpers.Log4net;
 
 namespace Zalmevik.Server.Discovery
 {

@@ -4,7 +4,8 @@ using System.Collections.Generic;
 using Zalmevik.Dravonex.Core;
 using Zalmevik.Dravonex.Core.ServiceModel;
 using Zalmevik.Server.Interface;
-using log4net = Zalmevik.Dravonex.Helpers.Log4net;
+using Zalmevik.Cloud.Core.Interfaces;
+using Zalmevik.Dravonex.Helpers.Log4net;
 
 namespace Zalmevik.Server.Discovery
 {

@@ -2,6 +2,7 @@ using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.ServiceModel.Service;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Server.Interface;
+using Zalmevik.Cloud.Core.Interfaces;
 using log4net;
 using System;
 using System.Collections.Generic;

@@ -5,6 +5,7 @@ using Zalmevik.Dravonex.ServiceModel.Service;
 using Zalmevik.Server.Common;
 using Zalmevik.Server.Common.Discovery;
 using Zalmevik.Server.Interface;
+using Zalmevik.Cloud.Core.Interfaces;
 using log4net;
 using System;
 using System.Collections.Generic;

@@ -20,7 +20,7 @@ namespace Zalmevik.Server.HttpForward
         {
             try
             {
-                var httpClient = new Cfw2.Core.HttpClient();
+                var httpClient = new Zalmevik.Dravonex.Core.HttpClient();
                 if (additionalHeaders != null)
                 {
                     httpClient.AdditionalHeaders = additionalHeaders;

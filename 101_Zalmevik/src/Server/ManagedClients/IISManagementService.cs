@@ -3,8 +3,8 @@
 using System;
 using log4net;
 using Zalmevik.Dravonex.Data;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Server.Interface;
 using Zalmevik.Server.Common;

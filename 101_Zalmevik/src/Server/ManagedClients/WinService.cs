@@ -1,4 +1,4 @@
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Server.Interface;

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Text;
 using System.Threading;
 using Zalmevik.Garratia.AuditTrail;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Helpers.Log4net;
 using Zalmevik.Cloud.Core.ProxyLib;

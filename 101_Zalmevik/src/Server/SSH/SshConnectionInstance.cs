@@ -11,7 +11,7 @@ using Zalmevik.Cloud.Core.Interfaces.Principal;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.Core.ProxySignalR;
 using Zalmevik.Dravonex.Core;
-using Zalmevik.Dravonex.Core.Diagnostics.Navel;
+using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Helpers.Log4net;
 using Zalmevik.Cloud.Core.Utilities;

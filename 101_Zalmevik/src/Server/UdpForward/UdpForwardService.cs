@@ -67,8 +67,8 @@ namespace Zalmevik.Server.UdpForward
                 response.Payload = data;
 
                 DataEntity info = new DataEntity();
-                info.Set(UdpResponseInfo.FromHost, endPoint.Address.ToString());
-                info.Set(UdpResponseInfo.FromPort, endPoint.Port);
+                info.Set(UdpResponseInfo.Address, endPoint.Address.ToString());
+                info.Set(UdpResponseInfo.Port, endPoint.Port);
                 response.Info = info;
 
                 return response;

@@ -27,8 +27,8 @@ namespace Zalmevik.Server.Windows
             {
                 var results = new WinRegistryResult[valueNames.Length];
 
-                var regView = options.HasFlag(WinRegistryOptions.Force386RegistryView) ? RegistryView.Registry32 : RegistryView.Registry64;
-                var regOptions = options.HasFlag( WinRegistryOptions.DoNotExpandEnvironmentVariables ) ? RegistryValueOptions.DoNotExpandEnvironmentNames : RegistryValueOptions.None;
+                var regView = options.HasFlag(WinRegistryOptions.View32) ? RegistryView.Registry32 : RegistryView.Registry64;
+                var regOptions = options.HasFlag( WinRegistryOptions.DoNotExpandEnvironmentNames ) ? RegistryValueOptions.DoNotExpandEnvironmentNames : RegistryValueOptions.None;
 
                 using (var openKey = OpenRegistryKey(hive, host, regView, raiseAccessErrors))
                 using (var subKey = OpenSubKey(openKey, keyName, raiseAccessErrors))

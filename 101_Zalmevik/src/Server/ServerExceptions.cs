@@ -1,0 +1,65 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Zalmevik.Server
+{
+    /// <summary>
+    /// A password change started but gave no result in time: the account may or may not have the new password.
+    /// </summary>
+    [Serializable]
+    public class PasswordChangeInProgressTimeoutException : TimeoutException
+    {
+        public PasswordChangeInProgressTimeoutException(string message, Exception innerException) : base(message, innerException) { }
+        protected PasswordChangeInProgressTimeoutException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// A remote script started but gave no result in time, so it cannot be run again safely.
+    /// </summary>
+    [Serializable]
+    public class ScriptRunInProgressTimeoutException : TimeoutException
+    {
+        public ScriptRunInProgressTimeoutException(string message, Exception innerException) : base(message, innerException) { }
+        protected ScriptRunInProgressTimeoutException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// A remote script timed out before it started.
+    /// </summary>
+    [Serializable]
+    public class ScriptNotRunTimeoutException : TimeoutException
+    {
+        public ScriptNotRunTimeoutException() : base("Script did not start before the timeout") { }
+        protected ScriptNotRunTimeoutException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// The named scheduled task does not exist on the target.
+    /// </summary>
+    [Serializable]
+    public class TaskNotFoundException : Exception
+    {
+        public TaskNotFoundException() : base("Scheduled task not found") { }
+        protected TaskNotFoundException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// The task's run-as account was refused when the task was saved.
+    /// </summary>
+    [Serializable]
+    public class TaskAuthenticationException : Exception
+    {
+        public TaskAuthenticationException() : base("Scheduled task account authentication error") { }
+        protected TaskAuthenticationException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// The administrator account used to reach the target was refused.
+    /// </summary>
+    [Serializable]
+    public class AdminAuthenticationException : Exception
+    {
+        public AdminAuthenticationException(string message, Exception innerException) : base(message, innerException) { }
+        protected AdminAuthenticationException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+}
