@@ -2,7 +2,7 @@ using System;
 using Zalmevik.Cloud.Core.ProxyLib;
 using System.Data.SqlClient;
 using Zalmevik.Server.Interface;
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 
 namespace Zalmevik.Server.SqlServer
 {

@@ -1,6 +1,6 @@
 using Zalmevik.Server.Interface;
 using Zalmevik.Dravonex.Core.WindowsApi;
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 using Zalmevik.Cloud.Core.ProxyLib;
 
 namespace Zalmevik.Server.SqlServer
