@@ -1,4 +1,4 @@
-using Zalmevik.Dravonex.Core.WindowsApi.Interop;
+using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 using Zalmevik.Server.Interface;
 using log4net;
 using Oracle.ManagedDataAccess.Client;
