@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Zalmevik.Dravonex.Core;
-using Zalmevik.Dravonex.Core.ServiceModel;
 using Zalmevik.Server.Interface;
 using Zalmevik.Cloud.Core.Interfaces;
 using Zalmevik.Dravonex.Helpers.Log4net;

@@ -3,7 +3,6 @@ using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.ServiceModel.Service;
 using Zalmevik.Server.Common;
 using Zalmevik.Server.Common.Discovery;
-using Zalmevik.Server.Common.Utilities;
 using Zalmevik.Server.Interface;
 using Zalmevik.Cloud.Core.Interfaces;
 using log4net;
