@@ -63,3 +63,57 @@ namespace Zalmevik.Server
         protected AdminAuthenticationException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }
+
+namespace Zalmevik.Server.ManagedClients
+{
+    /// <summary>
+    /// No application pool of that name on the IIS host.
+    /// </summary>
+    [Serializable]
+    public class IISApplicationPoolNotFoundException : Exception
+    {
+        public IISApplicationPoolNotFoundException() : base("Application pool not found") { }
+        protected IISApplicationPoolNotFoundException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// The application pool did not reach Stopped within the wait, so a restart was not started.
+    /// </summary>
+    [Serializable]
+    public class IISApplicationPoolNotStopped : Exception
+    {
+        public IISApplicationPoolNotStopped() : base("Application pool did not stop") { }
+        protected IISApplicationPoolNotStopped(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// The IIS host could not be reached over RPC.
+    /// </summary>
+    [Serializable]
+    public class IISApplicationPoolRPCUnavailable : Exception
+    {
+        public IISApplicationPoolRPCUnavailable(string message, Exception innerException) : base(message, innerException) { }
+        protected IISApplicationPoolRPCUnavailable(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// IIS's admin objects are not registered on the host (IIS not installed).
+    /// </summary>
+    [Serializable]
+    public class IISApplicationPoolComNotRegistered : Exception
+    {
+        public IISApplicationPoolComNotRegistered(string message, Exception innerException) : base(message, innerException) { }
+        protected IISApplicationPoolComNotRegistered(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// An application pool as the cloud sees it: name, run-time state, and the account it runs as
+    /// (the user name, or the built-in identity's name).
+    /// </summary>
+    public class CPSApplicationPool
+    {
+        public string Name { get; set; }
+        public string State { get; set; }
+        public string IdentityType { get; set; }
+    }
+}
