@@ -133,6 +133,39 @@ namespace Security.Tests.ServerSuite
             }
         }
 
+        /// <summary>
+        /// A datagram goes to a loopback echo peer; its answer comes back with where it came from.
+        /// An empty payload is refused before anything is sent.
+        /// </summary>
+        [Fact]
+        public void UdpForward_RelaysOneDatagramAndItsAnswer()
+        {
+            using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                int port = ((IPEndPoint)peer.Client.LocalEndPoint).Port;
+                var echo = new Thread(() =>
+                {
+                    IPEndPoint from = null;
+                    var data = peer.Receive(ref from);
+                    peer.Send(Enumerable.Reverse(data).ToArray(), data.Length, from);
+                }) { IsBackground = true };
+                echo.Start();
+
+                var settings = new Zalmevik.Dravonex.Data.DataEntity();
+                settings.Set(UdpClientSettings.ReceiveTimeout, 5000);
+                var reply = Call(typeof(IUdpForwardCloudToProxy).FullName, "Request", FromCloud(), "127.0.0.1", port, new byte[] { 1, 2, 3 }, settings);
+                Assert.True(reply["Exception"].Type == JTokenType.Null, reply.ToString());
+                // Typed JSON: the byte array travels as {"$type": ..., "$value": base64}.
+                var payload = reply["Result"]["Payload"];
+                Assert.Equal(new byte[] { 3, 2, 1 }, Convert.FromBase64String((string)(payload.Type == JTokenType.Object ? payload["$value"] : payload)));
+                Assert.Contains("127.0.0.1", reply["Result"]["Info"].ToString());
+                Assert.Contains(port.ToString(), reply["Result"]["Info"].ToString());
+
+                var refused = Call(typeof(IUdpForwardCloudToProxy).FullName, "Request", FromCloud(), "127.0.0.1", port, new byte[0], settings);
+                Assert.Contains("No request payload", refused["Exception"].ToString());
+            }
+        }
+
         private static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
