@@ -1,5 +1,4 @@
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.Tracing;
 using Zalmevik.DirectAuthorize.Common;
 
 /*

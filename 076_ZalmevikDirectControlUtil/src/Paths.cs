@@ -13,7 +13,7 @@ namespace Zalmevik.DirectControl.Util
     public static class Paths
     {
         private const string PRODUCT_NAME = "DirectControl";
-        private static string COMPANY_NAME = Zalmevik.DirectControl.Util.Branding.Resources.CompanyName;
+        private static string COMPANY_NAME = Zalmevik.Garratia.Windows.Branding.Resources.CompanyName;
         private const string MYDOC_PATH = "My DirectControl Files";
         /// <summary>
         /// Empty value name, so InstallPath reads the default value of the product root key.
@@ -64,7 +64,23 @@ namespace Zalmevik.DirectControl.Util
         {
             get
             {
-                return m_gpInstallPath;
+                // Read from the product root key, like InstallPath.
+                if (m_gpInstallPath == null)
+                {
+                    m_gpInstallPath = String.Empty;
+                    try
+                    {
+                        RegistryKey rServer = Registry.GetRootRegistryKey(false);
+                        if (rServer != null)
+                        {
+                            m_gpInstallPath = rServer.GetValue(GP_INSTALL_PATH) as string;
+                        }
+                    }
+                    catch (System.Security.SecurityException)
+                    {
+                    }
+                }
+                return m_gpInstallPath == String.Empty ? null : m_gpInstallPath;
             }
         }
 

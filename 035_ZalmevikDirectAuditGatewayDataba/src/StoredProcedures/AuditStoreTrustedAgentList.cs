@@ -2,6 +2,7 @@ using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.GatewayDatabase.Tables;
 using System.Data.SqlClient;
 using System.Security.Principal;
+using Microsoft.SqlServer.Server;
 
 namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
@@ -29,7 +30,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public struct Output
         {
-            [ColumnMapping(typeof(AuditStoreTrustedAgent), (int)AuditStoreTrustedAgent.Variables.Id)]
+            [ColumnMapping(typeof(AuditStoreTrustedAgent), (int)AuditStoreTrustedAgent.Id)]
             public string Id;
         }
 

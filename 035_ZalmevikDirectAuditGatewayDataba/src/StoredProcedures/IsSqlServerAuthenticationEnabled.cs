@@ -9,7 +9,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 	public class IsSqlServerAuthenticationEnabled : GatewayStoredProcedure<IsSqlServerAuthenticationEnabled, IsSqlServerAuthenticationEnabled.Input, IsSqlServerAuthenticationEnabled.Output, IsSqlServerAuthenticationEnabled.Variables>
 	{
 		// ReSharper disable InconsistentNaming
-		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = StoredProcedure.User)]
+		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion, out bool result)
 		// ReSharper restore InconsistentNaming
 		{
@@ -17,7 +17,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 			var commandText = string.Concat
 				(
-				 " SELECT ", StoredProcedure.VariablePrefix, Variables.Result, " = ~CAST( SERVERPROPERTY('IsIntegratedSecurityOnly') AS BIT) "
+				 " SELECT ", "@", Variables.Result, " = ~CAST( SERVERPROPERTY('IsIntegratedSecurityOnly') AS BIT) "
 				);
 
 			using (var command = CreateCommand(commandText))
@@ -27,7 +27,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 					(
 					 new[]
 					 	{
-					 		OutputParameter(StoredProcedure.VariablePrefix + Variables.Result, SqlDbType.Bit, 0)
+					 		OutputParameter("@" + Variables.Result, SqlDbType.Bit, 0)
 						}
 					);
 
@@ -52,5 +52,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			[Variable(Direction.Output)]
 			Result
 		}
+	    public struct Input { }
 	}
 }

@@ -7,7 +7,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 {
 	public class SessionReviewList : GatewayStoredProcedure<SessionReviewList, SessionReviewList.Input, SessionReviewList.Output, SessionReviewList.Variables>
 	{
-		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = StoredProcedure.User)]
+		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion, int auditDatabaseId, Guid sessionId)
 		{
 			CheckVersion(clientVersion);
@@ -22,7 +22,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 					connection.Open();
 					using (var command = CreateCommand(connection, procedure))
 					{
-						command.Parameters.Add(new SqlParameter(StoredProcedure.VariablePrefix + Variables.SessionId, sessionId));
+						command.Parameters.Add(new SqlParameter("@" + Variables.SessionId, sessionId));
 						Execute(command);
 					}
 				}
