@@ -19,12 +19,6 @@ namespace Security.Tests.ServerSuite
     /// </summary>
     public class ServerSuiteTests
     {
-        static ServerSuiteTests()
-        {
-            // The registrar finds controllers among the assemblies loaded when it is first used.
-            GC.KeepAlive(new[] { typeof(Zalmevik.Server.SqlServer.Service), typeof(Zalmevik.Server.HttpForward.HttpForwardService) });
-        }
-
         /// <summary>
         /// The test assembly may run from a shadow copy, so the repository is found from this file's path.
         /// </summary>
