@@ -26,7 +26,7 @@ namespace Zalmevik.Dravonex.Core
             return string.IsNullOrEmpty(value) ? None : value;
         }
 
-        public static string ListToString<T>(this IEnumerable<T> list)
+        public static string ListToString<T>(IEnumerable<T> list)
         {
             if (list == null)
                 return None;

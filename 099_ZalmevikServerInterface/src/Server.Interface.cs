@@ -1,4 +1,5 @@
 using Zalmevik.Cloud.Core.Interfaces;
+using Zalmevik.Garratia;
 using Zalmevik.Dravonex.Core.Net;
 using Zalmevik.Dravonex.Core.WindowsApi;
 using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
