@@ -112,6 +112,23 @@ namespace Zalmevik.Garratia.DirectoryServices
             Log.Verbose("Connected to directory server '{0}'", host);
         }
 
+        /// <summary>
+        /// Binds again as the given user: what was read with the earlier credentials is dropped.
+        /// </summary>
+        public virtual void Connect(string userName, string password)
+        {
+            m_userName = userName;
+            m_password = password;
+            if (m_boundServer != null)
+            {
+                m_boundServer.Dispose();
+                m_boundServer = null;
+            }
+            m_namingContexts = null;
+            m_schema = null;
+            Connect();
+        }
+
         public virtual Server GetServer(string serverName)
         {
             return new ActiveDirectory.DomainController(this, serverName);

@@ -116,6 +116,38 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
         }
 
         /// <summary>
+        /// DNS host names of the domain's controllers (computer accounts marked as server trust
+        /// accounts); the given controller comes first.
+        /// </summary>
+        public ICollection<string> DomainControllers
+        {
+            get
+            {
+                List<string> dcs = new List<string>();
+                if (!string.IsNullOrEmpty(m_defaultDomainController))
+                {
+                    dcs.Add(m_defaultDomainController);
+                }
+                DirectoryObject root = DirectoryObject;
+                if (root != null)
+                {
+                    // UF_SERVER_TRUST_ACCOUNT
+                    foreach (DirectoryObject dc in root.Find(SearchScope.Subtree,
+                        SearchFilter.And(SearchFilter.IsClass(ClassType.Computer), SearchFilter.BitwiseAnd(AttributeType.UserAccountControl, 0x2000)),
+                        AttributeType.DnsHostName))
+                    {
+                        string host = (string)dc.Properties[AttributeType.DnsHostName];
+                        if (!string.IsNullOrEmpty(host) && !dcs.Exists(d => string.Equals(d, host, StringComparison.OrdinalIgnoreCase)))
+                        {
+                            dcs.Add(host);
+                        }
+                    }
+                }
+                return dcs;
+            }
+        }
+
+        /// <summary>
         /// CN=System under the domain root.
         /// </summary>
         public DirectoryObject SystemContainer

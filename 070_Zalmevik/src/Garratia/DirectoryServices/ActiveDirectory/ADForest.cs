@@ -184,9 +184,21 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
             }
         }
 
-        public object Configuration
+        public ConfigurationImpl Configuration
         {
             get { return m_configuration; }
+        }
+
+        /// <summary>
+        /// The new credentials also become the forest's default connection, so forests made from
+        /// its Configuration use them.
+        /// </summary>
+        public override void Connect(string userName, string password)
+        {
+            m_configuration.DefaultConnection.Username = userName;
+            m_configuration.DefaultConnection.Password = password;
+            m_domains = null;
+            base.Connect(m_configuration.DefaultConnection.GetDomainCredential(), password);
         }
 
         private static bool IsShown(string dnsName)
