@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 
-using Ironring.Management.MMC;
+using Zalmevik.Garratia.Windows.MMCLib;
 using Zalmevik.DirectControl.MMC;
 using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.GroupPolicy.UI;
 using Zalmevik.DirectControl.Util;
 using CO = Zalmevik.DirectControl.MMC.CustomReportNode;
+using RegistryKey = Zalmevik.DirectControl.GroupPolicy.API.RegistryKey;
+using TagsRDI = Zalmevik.Garratia.Windows.MMCLib.RDI;
 
 namespace Zalmevik.DirectControl.GroupPolicy.MMC
 {
@@ -228,7 +230,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.MMC
             m_policyItems = new List<PolicyItem>();
 
             DisplayName = category.Title;
-            ResultPaneImages = snapin.ImageList as Ironring.Management.MMC.IImageList;
+            ResultPaneImages = snapin.ImageList;
 
             OnDblClickEvent += new NodeNotificationHandler(DblClickHandler);
         }
@@ -549,7 +551,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.MMC
             {
                 RESULTDATAITEM rdi = new RESULTDATAITEM();
 
-                rdi.mask = (int)TagsRDI.RDI_PARAM;
+                rdi.mask = (uint)TagsRDI.PARAM;
                 rdi.nIndex = index++;
 
                 if (ResultData.GetItem(ref rdi) != COMErrorCodes.S_OK)
@@ -576,7 +578,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.MMC
             {
                 RESULTDATAITEM rdi = new RESULTDATAITEM();
 
-                rdi.mask = (int)TagsRDI.RDI_PARAM;
+                rdi.mask = (uint)TagsRDI.PARAM;
                 rdi.nIndex = index++;
 
                 if (ResultData.GetItem(ref rdi) != COMErrorCodes.S_OK)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Windows.Forms;
 
-using Ironring.Management.MMC;
+using Zalmevik.Garratia.Windows.MMCLib;
 using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.GroupPolicy.UI;
 using Zalmevik.DirectControl.GroupPolicy.MMC.Branding;

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using Ironring.Management.MMC;
+using Zalmevik.Garratia.Windows.MMCLib;
 using Zalmevik.DirectControl.GroupPolicy.MMC.Branding;
 
 namespace Zalmevik.DirectControl.GroupPolicy.MMC

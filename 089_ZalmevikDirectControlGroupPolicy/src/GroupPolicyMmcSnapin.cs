@@ -12,8 +12,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Security;
 
-using Ironring.Management.MMC;
-using Ironring.Management.MMC.Interfaces;
+using Zalmevik.Garratia.Windows.MMCLib;
 
 using Microsoft.Win32;
 
@@ -25,13 +24,16 @@ using Zalmevik.DirectControl.GroupPolicy.UI;
 using Zalmevik.DirectControl.MMC;
 
 using Mutex = System.Threading.Mutex;
+using RegistryKey = Microsoft.Win32.RegistryKey;
+using Registry = Microsoft.Win32.Registry;
+using Icon = System.Drawing.Icon;
 using Trace = Zalmevik.DirectControl.Util.Trace;
 using Help = Zalmevik.DirectControl.Util.Help;
-using ImageList = Ironring.Management.MMC.ImageList;
-using IDataObject = Ironring.Management.MMC.IDataObject;
-using DataObject = Ironring.Management.MMC.DataObject;
-using FORMATETC = Ironring.Management.MMC.FORMATETC;
-using STGMEDIUM = Ironring.Management.MMC.STGMEDIUM;
+using ImageList = Zalmevik.Garratia.Windows.MMCLib.ImageList;
+using IDataObject = Zalmevik.Garratia.Windows.MMCLib.IDataObject;
+using DataObject = Zalmevik.Garratia.Windows.MMCLib.DataObject;
+using FORMATETC = System.Runtime.InteropServices.ComTypes.FORMATETC;
+using STGMEDIUM = System.Runtime.InteropServices.ComTypes.STGMEDIUM;
 using PropertyPages = Zalmevik.DirectControl.GroupPolicy.UI.PropertyPages;
 using BasePage = Zalmevik.DirectControl.GroupPolicy.UI.BasePage;
 
@@ -85,6 +87,18 @@ namespace Zalmevik.DirectControl.GroupPolicy.MMC
       Zalmevik = 3,
       ZalmevikDisabled = 7,
       ZalmevikLoading = 8,
+    }
+
+    // Indexes of the images InitImages adds, in that order.
+    public enum ImageIndex
+    {
+      Policy            = SmallImages.Policy,
+      CategoryClosed    = SmallImages.Category,
+      CategoryOpen      = SmallImages.CategoryOpen,
+      Setting           = SmallImages.Zalmevik,
+      PolicyLargeIcon   = LargeImages.Policy,
+      CategoryLargeIcon = LargeImages.Category,
+      SettingLargeIcon  = LargeImages.Zalmevik,
     }
 
     public enum TYMED
@@ -242,7 +256,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.MMC
 
           IntPtr hscope_item = param;
 
-          if (notify_msg == MMCN_Notify.MMCN_EXPANDSYNC)
+          if (notify_msg == MMCN_Notify.EXPANDSYNC)
           {
             // MMC passes a nonzero arg when the node is expanding. That is the only case where
             // child nodes are built.
@@ -339,19 +353,19 @@ namespace Zalmevik.DirectControl.GroupPolicy.MMC
       // The node type is read with GetDataHere into a buffer we allocate, sized for exactly one
       // Guid (16 bytes). lindex -1 asks for the whole data.
       ushort format = RegisterClipboardFormat("CCF_NODETYPE");
-      etc.cfFormat = format;
+      etc.cfFormat = (short)format;
       etc.ptd = IntPtr.Zero;
-      etc.dwAspect = (uint)DVASPECT.CONTENT;
+      etc.dwAspect = (System.Runtime.InteropServices.ComTypes.DVASPECT)DVASPECT.CONTENT;
       etc.lindex = -1;
-      etc.tymed = (uint)TYMED.HGLOBAL;
+      etc.tymed = (System.Runtime.InteropServices.ComTypes.TYMED)TYMED.HGLOBAL;
 
       STGMEDIUM medium = new STGMEDIUM();
-      medium.tymed = (uint)TYMED.HGLOBAL;
+      medium.tymed = (System.Runtime.InteropServices.ComTypes.TYMED)TYMED.HGLOBAL;
       IntPtr ptrGuid = Marshal.AllocHGlobal(Marshal.SizeOf(Guid));
 
       try
       {
-        medium.hGlobal = ptrGuid;
+        medium.unionmember = ptrGuid;
 
         lpDataObject.GetDataHere(ref etc, ref medium);
 

@@ -126,19 +126,57 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 	/// <summary>
 	/// Base of a snap-in: MMC calls it to add property pages and context menu items and to
 	/// notify it of console events. The defaults add nothing and leave each event to MMC.
+	/// It is a (never shown) control so that dialogs and help can name it as their owner.
 	/// </summary>
-	public abstract class SnapinBase : IDisposable
+	public abstract class SnapinBase : System.Windows.Forms.Control
 	{
 		protected const int S_OK = 0;
 		protected const int S_FALSE = 1;
 
 		private BaseNode m_rootNode;
+		private readonly System.Collections.Generic.List<System.Drawing.Icon> m_images = new System.Collections.Generic.List<System.Drawing.Icon>();
 
 		public BaseNode RootNode
 		{
 			get { return m_rootNode; }
 			set { m_rootNode = value; }
 		}
+
+		/// <summary>
+		/// The snap-in's CLSID.
+		/// </summary>
+		public Guid Guid
+		{
+			get { return GetType().GUID; }
+		}
+
+		/// <summary>
+		/// Icons handed to the console's scope pane, in the order they were added.
+		/// </summary>
+		public System.Collections.Generic.IList<System.Drawing.Icon> Images
+		{
+			get { return m_images; }
+		}
+
+		/// <summary>
+		/// Adds an icon to the snap-in's images; returns its index.
+		/// </summary>
+		public int AddImage(System.Drawing.Icon icon)
+		{
+			m_images.Add(icon);
+			return m_images.Count - 1;
+		}
+
+		/// <summary>
+		/// The node under the root whose console scope item is hScopeItem; null when none is.
+		/// </summary>
+		public BaseNode FindNodeByHScope(IntPtr hScopeItem)
+		{
+			return m_rootNode == null ? null : m_rootNode.FindByHScope(hScopeItem);
+		}
+
+		[DllImport("user32.dll", CharSet = CharSet.Unicode)]
+		protected static extern ushort RegisterClipboardFormat(string format);
 
 		/// <summary>
 		/// Property pages for the data object; S_FALSE when the snap-in adds none.
@@ -157,34 +195,39 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 		}
 
 		/// <summary>
-		/// Console event; S_FALSE lets MMC do its default handling.
+		/// Console event; an expanding node (a DataObject of this snap-in) fills itself, anything
+		/// else gets S_FALSE so MMC does its default handling.
 		/// </summary>
 		public virtual int Notify(IDataObject lpDataObject, uint aevent, IntPtr arg, IntPtr param)
 		{
+			DataObject data = lpDataObject as DataObject;
+			MMCN_Notify notify = (MMCN_Notify)aevent;
+			if (data != null && data.Node != null && arg != IntPtr.Zero &&
+				(notify == MMCN_Notify.EXPAND || notify == MMCN_Notify.EXPANDSYNC))
+			{
+				data.Node.OnExpand();
+				return S_OK;
+			}
 			return S_FALSE;
-		}
-
-		protected virtual void Dispose(bool disposing)
-		{
-		}
-
-		public void Dispose()
-		{
-			Dispose(true);
-			GC.SuppressFinalize(this);
 		}
 	}
 
 	/// <summary>
-	/// A node of a snap-in's scope tree.
+	/// A node of a snap-in's scope tree: its console item, node type, name, images and children.
 	/// </summary>
 	public class BaseNode
 	{
 		protected SnapinBase m_Snapin;
 		protected BaseNode m_ParentNode;
+		private readonly System.Collections.Generic.List<BaseNode> m_children = new System.Collections.Generic.List<BaseNode>();
+		private string m_displayName;
+		private int m_smallImage;
+		private int m_largeImage;
+		private int m_openImage;
+		private int m_closedImage;
 
 		public BaseNode(SnapinBase snapin)
-			: this(snapin, null)
+			: this(snapin, (BaseNode)null)
 		{
 		}
 
@@ -192,6 +235,12 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 		{
 			m_Snapin = snapin;
 			m_ParentNode = parentNode;
+		}
+
+		public BaseNode(SnapinBase snapin, string displayName)
+			: this(snapin, (BaseNode)null)
+		{
+			m_displayName = displayName;
 		}
 
 		public SnapinBase Snapin
@@ -202,6 +251,183 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 		public BaseNode Parent
 		{
 			get { return m_ParentNode; }
+		}
+
+		/// <summary>
+		/// The console's HSCOPEITEM of this node (zero until the console shows it).
+		/// </summary>
+		public IntPtr HScopeItem { get; set; }
+
+		/// <summary>
+		/// The node type GUID.
+		/// </summary>
+		public Guid Guid { get; set; }
+
+		public string DisplayName
+		{
+			get { return m_displayName; }
+			set { m_displayName = value; }
+		}
+
+		/// <summary>
+		/// Images of the result pane items under this node.
+		/// </summary>
+		public ImageList ResultPaneImages { get; set; }
+
+		public virtual int SmallImageIndex
+		{
+			get { return m_smallImage; }
+			set { m_smallImage = value; }
+		}
+
+		public virtual int LargeImageIndex
+		{
+			get { return m_largeImage; }
+			set { m_largeImage = value; }
+		}
+
+		public virtual int OpenImageIndex
+		{
+			get { return m_openImage; }
+			set { m_openImage = value; }
+		}
+
+		public virtual int ClosedImageIndex
+		{
+			get { return m_closedImage; }
+			set { m_closedImage = value; }
+		}
+
+		public System.Collections.Generic.IList<BaseNode> Children
+		{
+			get { return m_children.AsReadOnly(); }
+		}
+
+		public event NodeNotificationHandler OnDblClickEvent;
+
+		/// <summary>
+		/// Makes node a child of this node.
+		/// </summary>
+		public void AddChild(BaseNode node)
+		{
+			// A node already placed under this one keeps its place.
+			if (node.m_ParentNode == this)
+			{
+				return;
+			}
+			node.Remove(false);
+			node.m_ParentNode = this;
+			m_children.Add(node);
+		}
+
+		/// <summary>
+		/// Takes the node out of its parent (and, with removeChildren, its children out of it).
+		/// </summary>
+		public void Remove(bool removeChildren)
+		{
+			if (removeChildren)
+			{
+				foreach (BaseNode child in m_children.ToArray())
+				{
+					child.Remove(true);
+				}
+			}
+			if (m_ParentNode != null)
+			{
+				m_ParentNode.m_children.Remove(this);
+				m_ParentNode = null;
+			}
+		}
+
+		/// <summary>
+		/// Places this node under parent, last.
+		/// </summary>
+		public void Insert(BaseNode parent)
+		{
+			parent.AddChild(this);
+		}
+
+		/// <summary>
+		/// Places this node next to sibling: after it, or before it when after is false.
+		/// </summary>
+		public void InsertAfter(BaseNode sibling, bool after)
+		{
+			BaseNode parent = sibling.m_ParentNode;
+			Remove(false);
+			m_ParentNode = parent;
+			int index = parent.m_children.IndexOf(sibling);
+			parent.m_children.Insert(after ? index + 1 : index, this);
+		}
+
+		internal BaseNode FindByHScope(IntPtr hScopeItem)
+		{
+			if (HScopeItem == hScopeItem)
+			{
+				return this;
+			}
+			foreach (BaseNode child in m_children)
+			{
+				BaseNode found = child.FindByHScope(hScopeItem);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The node is expanding: it fills its children and results.
+		/// </summary>
+		public virtual void OnExpand()
+		{
+			Refresh();
+		}
+
+		/// <summary>
+		/// Fills the node again.
+		/// </summary>
+		public virtual void OnRefresh()
+		{
+			Refresh();
+		}
+
+		protected virtual void Refresh()
+		{
+		}
+
+		/// <summary>
+		/// A result item of the node was double-clicked.
+		/// </summary>
+		public virtual void OnDblClick()
+		{
+			if (OnDblClickEvent != null)
+			{
+				OnDblClickEvent(this, new NodeEventArgs());
+			}
+		}
+
+		/// <summary>
+		/// A context menu command of this node.
+		/// </summary>
+		public virtual void Command(int nCommandId)
+		{
+		}
+
+		/// <summary>
+		/// Context menu items (CONTEXTMENUITEM) of the scope pane.
+		/// </summary>
+		protected virtual System.Collections.IList GetScopeMenus(uint insertionAllowed)
+		{
+			return new System.Collections.ArrayList();
+		}
+
+		/// <summary>
+		/// True when the console allows the item flag (CCM_INSERTIONALLOWED_*) in its menu.
+		/// </summary>
+		protected bool IsInsertionAllowed(uint flag, uint insertionAllowed)
+		{
+			return (flag & insertionAllowed) != 0;
 		}
 	}
 }
