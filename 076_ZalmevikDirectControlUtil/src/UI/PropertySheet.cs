@@ -150,7 +150,7 @@ namespace Zalmevik.DirectControl.Util.UI
             else
             {
                 StartPosition = FormStartPosition.CenterParent;
-                result = ShowDialog(owner);
+                result = base.ShowDialog(owner);
                 Dispose();
             }
             return result;

@@ -10,7 +10,10 @@ using Microsoft.CSharp;
 using Xunit;
 using Zalmevik.DirectControl.GroupPolicy;
 using Zalmevik.DirectControl.GroupPolicy.API;
+using Zalmevik.DirectControl.GroupPolicy.MMC;
 using Zalmevik.DirectControl.GroupPolicy.UI;
+using Zalmevik.DirectControl.MMC;
+using Zalmevik.Garratia.Windows.MMCLib;
 using Zalmevik.DirectControl.Interface;
 using RegistryKey = Zalmevik.DirectControl.GroupPolicy.API.RegistryKey;
 
@@ -289,6 +292,118 @@ public class ExternalPolicy : IPolicy
                 }
 
                 Assert.Equal(copied, File.Exists(Path.Combine(templateFolder, name)));
+            }
+        }
+
+        /// <summary>
+        /// The console's result pane: keeps the rows a node inserts, in order.
+        /// </summary>
+        private class ResultPane : IResultData
+        {
+            public readonly List<RESULTDATAITEM> Rows = new List<RESULTDATAITEM>();
+
+            public void InsertItem(ref RESULTDATAITEM item) { item.itemID = new IntPtr(Rows.Count + 1); Rows.Add(item); }
+            public void DeleteItem(IntPtr itemID, int nCol) { }
+            public int FindItemByLParam(IntPtr lParam, out IntPtr pItemID)
+            {
+                int i = Rows.FindIndex(r => r.lParam == lParam);
+                pItemID = i < 0 ? IntPtr.Zero : Rows[i].itemID;
+                return i < 0 ? 1 : 0;
+            }
+            public void DeleteAllRsltItems() { Rows.Clear(); }
+            public void SetItem(ref RESULTDATAITEM item) { }
+            public int GetItem(ref RESULTDATAITEM item)
+            {
+                if (item.nIndex < 0 || item.nIndex >= Rows.Count)
+                    return 1;
+                item.lParam = Rows[item.nIndex].lParam;
+                item.bScopeItem = false;
+                return 0;
+            }
+            public void GetNextItem(ref RESULTDATAITEM item) { }
+            public void ModifyItemState(int nIndex, IntPtr itemID, uint uAdd, uint uRemove) { }
+            public void ModifyViewStyle(int add, int remove) { }
+            public void SetViewMode(int lViewMode) { }
+            public void GetViewMode(out int lViewMode) { lViewMode = 0; }
+            public void UpdateItem(IntPtr itemID) { }
+            public void Sort(int nColumn, uint dwSortOptions, IntPtr lUserParam) { }
+            public void SetDescBarText(string DescText) { }
+            public void SetItemCount(int nItemCount, MMCLV dwOptions) { }
+        }
+
+        /// <summary>
+        /// J46 as the GP editor drives the snap-in: the Computer and User configuration nodes
+        /// get their settings nodes (what Notify does on MMCN_EXPANDSYNC once it has read the node
+        /// type, which needs user32), the category nodes expand, Properties opens the policy's
+        /// pages, a value is changed and applied.
+        /// </summary>
+        [Fact]
+        public void SnapinExpandsTheConfigurationNodesAndSavesAPolicyFromItsPropertyPages()
+        {
+            using (var gpo = NewGpo())
+            {
+                Directory.CreateDirectory(Path.Combine(gpo.Root, "Ccadm"));
+                File.WriteAllText(Path.Combine(gpo.Root, "Ccadm", "test.xml"), Template);
+                var snapin = new GroupPolicyMmcSnapin();
+                // The console window the snap-in's dialogs are owned by.
+                var consoleWindow = new Form();
+                consoleWindow.Controls.Add(snapin);
+                consoleWindow.Show();
+                var gpe = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY);
+                MethodInfo createSettingsNode = typeof(GroupPolicyMmcSnapin).GetMethod("CreateSettingsNode", BindingFlags.Instance | BindingFlags.NonPublic);
+                var computer = new BaseNode(snapin, string.Empty) { Guid = GroupPolicyMmcSnapin.COMPUTER_CONFIGURATION };
+                var user = new BaseNode(snapin, string.Empty) { Guid = GroupPolicyMmcSnapin.USER_CONFIGURATION };
+                createSettingsNode.Invoke(snapin, new object[] { computer, gpe });
+                createSettingsNode.Invoke(snapin, new object[] { user, gpe });
+
+                BaseNode machineRoot = computer.Children.Single();
+                BaseNode userRoot = user.Children.Single();
+                Assert.Equal("Zalmevik Cloud Management Group Policy Settings", machineRoot.DisplayName);
+                machineRoot.OnExpand();
+                userRoot.OnExpand();
+                Assert.Contains(userRoot.Children, n => n.DisplayName == "External Policies");
+
+                var testNode = (CustomReportNode)machineRoot.Children.Single(n => n.DisplayName == "Test Settings");
+                var pane = new ResultPane();
+                testNode.ResultData = pane;
+                testNode.OnExpand();
+                CustomReportNode.ResultItem item = testNode.GetResultItem(pane.Rows.Single().lParam);
+                Assert.Equal("Test agent server", item.GetColumn(new CustomReportNode.Column(0, "Policy", 0, 350, 0)));
+
+                var pages = (PropertyPages)machineRoot.GetType().GetProperty("PropertyPages").GetValue(machineRoot, null);
+                bool applied = false;
+                Exception error = null;
+                var timer = new Timer { Interval = 200 };
+                timer.Tick += delegate
+                {
+                    if (!pages.Showing)
+                        return;
+                    timer.Stop();
+                    Form sheet = Application.OpenForms.Cast<Form>().Last();
+                    try
+                    {
+                        FindControl<RadioButton>(sheet, r => r.Name == "radEnabled").Checked = true;
+                        FindControl<TextBox>(sheet, t => t.Visible).Text = "mdm.example.test";
+                        applied = pages.PerformApply();
+                    }
+                    catch (Exception e) { error = e; }
+                    finally { pages.Close(); }
+                };
+                timer.Start();
+                testNode.ResultSelect(item);
+                testNode.Command(0);
+                Assert.Null(error);
+                Assert.True(applied);
+
+                var saved = new ZalmevikPolicy(gpo.SectionPath(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE), GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE);
+                saved.Load();
+                Assert.True(File.Exists(Path.Combine(gpo.SectionPath(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE), "Zalmevik.gp")));
+                RegistryKey key = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY)
+                    .GetRegistryKey(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE)
+                    .OpenSubKey(@"Software\Policies\Zalmevik\Test");
+                Assert.Equal("mdm.example.test", key.GetValue("Server"));
+                Assert.Equal(1, key.GetValue("Enabled"));
+                consoleWindow.Close();
             }
         }
     }
