@@ -32,14 +32,10 @@ namespace Security.Tests.Cloud
             {
                 typeof(Zalmevik.Cloud.Core.ADProxy.ADProxy), typeof(Zalmevik.Cloud.Core.RadiusServer.RadiusToProxy),
                 typeof(Zalmevik.Cloud.Core.ProxyExternalRadius.ExternalRadius), typeof(Zalmevik.Cloud.Core.DsService.DsInternalProxy),
-<<<<<<< HEAD
-                typeof(Zalmevik.Cloud.ReverseProxy.ProxyService.ReverseProxyRpcController), typeof(Zalmevik.Cloud.iOS.Proxy.MobileInternalProxy)
-=======
-                typeof(Zalmevik.Cloud.ReverseProxy.ProxyService.ReverseProxyRpcController),
+                typeof(Zalmevik.Cloud.ReverseProxy.ProxyService.ReverseProxyRpcController), typeof(Zalmevik.Cloud.iOS.Proxy.MobileInternalProxy),
                 typeof(Zalmevik.Cloud.InboundProvisioning.Plugin.InboundProvisioningRpc),
                 typeof(Zalmevik.Cloud.Mobile.DerivedCredsPlugin.ScepClient),
                 typeof(Zalmevik.Cloud.Core.ProxySignalR.ProxySignalRRpcEndpoint)
->>>>>>> part-10b
             });
         }
 
