@@ -202,6 +202,18 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        /// The Zalmevik Agent Logger service (090) keeps its settings under the common settings
+        /// key, in a subkey named after the service; these are its value names and default.
+        /// </summary>
+        public class ZalmevikAgentLogger
+        {
+            public static readonly string AGENT_DA_REG_KEY = Path.Combine(Path.Combine(ZalmevikCommonSettings.SOFTWARE, ZalmevikCommonSettings.ZALMEVIK_COMMON_KEY), "Zalmevik Agent Logger");
+            public static readonly string LOG_FILE = "LogFile";
+            public static readonly string LOG_DIRECTORY = "LogDirectory";
+            public static readonly string LOG_DIRECTORY_DEFAULT = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ZalmevikCommonSettings.COMPANY_NAME), "Logs");
+        }
+
+        /// <summary>
         /// The SDK names its paths AUDITTRAIL_*, but they resolve to the "SDK" subkey,
         /// "DirectAudit\SDK".
         /// </summary>
