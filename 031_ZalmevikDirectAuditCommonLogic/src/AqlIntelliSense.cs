@@ -7,6 +7,7 @@ using System.Globalization;
 using Zalmevik.Garratia;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+using Group = System.Text.RegularExpressions.Group;
 
 
 namespace Zalmevik.DirectAudit.Common.Logic
