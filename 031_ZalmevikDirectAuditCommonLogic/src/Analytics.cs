@@ -136,7 +136,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
         public static RegistryWatcher CreateRegistryWatcher()
         {
             Log.Verbose("Create analytics configuration watcher");
-            var watcher = new RegistryWatcher(Microsoft.Win32.RegistryHive.LocalMachine, RegistrySchema.Analytics.ANALYTICS_REG_KEY, RegistryWatcher.RegChangeNotifyFilter.RegNotifyChangeLastSet);
+            var watcher = new RegistryWatcher(Microsoft.Win32.RegistryHive.LocalMachine, RegistrySchema.Analytics.ANALYTICS_REG_KEY, RegistryWatcher.RegChangeNotifyFilter.Value);
             watcher.Changed += AuditTrailFileWriter.CheckConfiguration;
             return watcher;
         }

@@ -202,6 +202,42 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        /// The analytics audit-trail file writer's settings, "DirectAudit\Analytics". The
+        /// file writer is off unless enabled; size is in bytes, the write-time update in
+        /// milliseconds, and a lost-event threshold of -1 turns the tolerance check off.
+        /// </summary>
+        public class Analytics
+        {
+            public static readonly string ANALYTICS_NAME = "Analytics";
+            public static readonly string ANALYTICS_KEY = Path.Combine(PRODUCT_NAME, ANALYTICS_NAME);
+            public static readonly string ANALYTICS_REG_KEY = Path.Combine(DIRECT_AUDIT_REG_KEY, ANALYTICS_NAME);
+
+            public static readonly string AUDIT_TRAIL_ENABLED = "AuditTrailEnabled";
+            public static readonly bool AUDIT_TRAIL_ENABLED_DEFAULT = false;
+            public static readonly bool AUDIT_TRAIL_ENABLED_GP = true;
+
+            public static readonly string AUDIT_TRAIL_FILE_DIRECTORY = "AuditTrailFileDirectory";
+            public static readonly string AUDIT_TRAIL_FILE_DIRECTORY_DEFAULT = Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ZalmevikCommonSettings.COMPANY_NAME), PRODUCT_NAME), ANALYTICS_NAME);
+            public static readonly bool AUDIT_TRAIL_FILE_DIRECTORY_GP = true;
+
+            public static readonly string AUDIT_TRAIL_FILE_MAX_SIZE = "AuditTrailFileMaxSize";
+            public static readonly int AUDIT_TRAIL_FILE_MAX_SIZE_DEFAULT = 10 * 1024 * 1024;
+            public static readonly bool AUDIT_TRAIL_FILE_MAX_SIZE_GP = true;
+
+            public static readonly string AUDIT_TRAIL_FILE_MAX_COUNT = "AuditTrailFileMaxCount";
+            public static readonly int AUDIT_TRAIL_FILE_MAX_COUNT_DEFAULT = 10;
+            public static readonly bool AUDIT_TRAIL_FILE_MAX_COUNT_GP = true;
+
+            public static readonly string AUDIT_TRAIL_FILE_WRITE_TIME_UPDATE = "AuditTrailFileWriteTimeUpdate";
+            public static readonly int AUDIT_TRAIL_FILE_WRITE_TIME_UPDATE_DEFAULT = 0;
+            public static readonly bool AUDIT_TRAIL_FILE_WRITE_TIME_UPDATE_GP = true;
+
+            public static readonly string AUDIT_TRAIL_EVENT_LOST_THRESHOLD = "AuditTrailEventLostThreshold";
+            public static readonly int AUDIT_TRAIL_EVENT_LOST_THRESHOLD_DEFAULT = -1;
+            public static readonly bool AUDIT_TRAIL_EVENT_LOST_THRESHOLD_GP = true;
+        }
+
+        /// <summary>
         /// The Zalmevik Agent Logger service (090) keeps its settings under the common settings
         /// key, in a subkey named after the service; these are its value names and default.
         /// </summary>
