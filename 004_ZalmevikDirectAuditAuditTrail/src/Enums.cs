@@ -5,7 +5,7 @@ using Zalmevik.Garratia;
 namespace Zalmevik.DirectAudit.AuditTrail
 {
     // Enumerations for Binary messages
-    enum AuditTrailMessage : byte
+    public enum AuditTrailMessage : byte
     {
         Unknown = 0,
         AddAuditTrail = 1,

@@ -4,7 +4,8 @@ using System.Security.Principal;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Vegas.Client;
 using Zalmevik.DirectAudit.Common.Logic;
-using Zalmevik.DirectAudit.Common.Logic.Api.DB.AuditTrail;
+using Zalmevik.DirectAudit.AuditTrail;
+using Zalmevik.Garratia.Vegas.Common;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 
 namespace Zalmevik.DirectAudit
@@ -112,7 +113,7 @@ namespace Zalmevik.DirectAudit
             if (m_conn != null)
                 return (AuditTrailMessage)m_conn.ReadByte();
             else
-                return AuditTrailMessage.NONE;
+                return AuditTrailMessage.Unknown;
         }
 
         /// <summary>
@@ -126,13 +127,13 @@ namespace Zalmevik.DirectAudit
                 while (true)
                 {
                     AuditTrailMessage msg = GetNextMessage();
-                    if (msg == AuditTrailMessage.TRAIL_EVENT)
+                    if (msg == AuditTrailMessage.AddAuditTrail)
                     {
                         ReadAuditTrailEvent();
                         AddAuditTrailEvent(m_product, m_category, m_eventId, m_time, m_machine, m_userName, m_userSid,
                             m_sessionGuid, m_processSessionID, m_parameters);
                     }
-                    else if (msg == AuditTrailMessage.TRAIL_HANDSHAKE)
+                    else if (msg == AuditTrailMessage.VersionExchange)
                     {
                         m_AuditTrailAPIVersion = m_conn.ReadInt();
                         m_conn.Write(AuditTrailModVersion.version);

@@ -25,9 +25,13 @@ using Zalmevik.DirectAudit.Configuration.Logic;
 using Zalmevik.DirectAudit.Wash;
 using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Common;
+using Zalmevik.DirectAuthorize.Agent.Common;
 using Microsoft.Win32;
 using Event = Zalmevik.Garratia.Event;
 using Log = Zalmevik.Garratia.Log;
+using AgentSettings = Zalmevik.DirectAudit.Common.Logic.AgentSettings;
+using RegistrySchema = Zalmevik.DirectAudit.Common.Logic.RegistrySchema;
+using DesktopInfo = Zalmevik.DirectAudit.Common.Logic.DesktopInfo;
 
 namespace Zalmevik.DirectAudit
 {
@@ -116,7 +120,7 @@ namespace Zalmevik.DirectAudit
             m_logLevelWatcher = new RegistryWatcher(
                                     RegistryHive.LocalMachine,
                                     RegistrySchema.Agent.AGENT_REG_KEY,
-                                    RegistryWatcher.RegChangeNotifyFilter.RegNotifyChangeLastSet);
+                                    RegistryWatcher.RegChangeNotifyFilter.Value);
 
             // SetLoggingLevel has the event handler signature, so the same method serves both this
             // registry-change callback and the direct call above.
