@@ -4,7 +4,6 @@ using System.Text;
 using System.Security.Cryptography;
 
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.Data;
 using Zalmevik.Garratia.DirectoryServices;
 using Microsoft.SqlServer.Server;
 
