@@ -20,17 +20,21 @@ namespace Security.Tests.PowerShell
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), "diag_" + Guid.NewGuid().ToString("N"));
         private readonly StringWriter m_log = new StringWriter();
         private readonly TextWriterTraceListener m_listener;
+        private readonly LoggingLevel m_level = Log.LoggingLevel;
 
         public GetZalmevikDiagDataTests()
         {
             Directory.CreateDirectory(m_dir);
             m_listener = new TextWriterTraceListener(m_log);
             Log.Listeners.Add(m_listener);
+            // A PowerShell process has CmdletBase's levels from its first cmdlet on; other tests of this process change them.
+            Log.LoggingLevel = LoggingLevel.Verbose | LoggingLevel.Information | LoggingLevel.Warning | LoggingLevel.Error;
         }
 
         public void Dispose()
         {
             Log.Listeners.Remove(m_listener);
+            Log.LoggingLevel = m_level;
             Registry.LocalMachine.DeleteSubKeyTree(COMMON_KEY + "\\" + m_product, false);
         }
 
