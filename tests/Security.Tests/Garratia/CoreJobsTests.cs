@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -115,6 +116,10 @@ namespace Security.Tests.Garratia
             int raw = 0;
             RawTrace handler = (type, global, operation, method, format, args) => raw++;
             LoggingLevel old = Log.LoggingLevel;
+            // Raw handlers that other parts loaded into this test process set the level from log4net: set them aside.
+            FieldInfo rawField = typeof(Log).GetField("RawTraceListeners", BindingFlags.Static | BindingFlags.NonPublic);
+            object others = rawField.GetValue(null);
+            rawField.SetValue(null, null);
             Log.Listeners.Add(file);
             Log.RawTraceListeners += handler;
             try
@@ -132,7 +137,7 @@ namespace Security.Tests.Garratia
             finally
             {
                 Log.LoggingLevel = old;
-                Log.RawTraceListeners -= handler;
+                rawField.SetValue(null, others);
                 Log.Listeners.Remove(file);
                 file.Dispose();
                 Directory.Delete(folder, true);

@@ -21,12 +21,17 @@ namespace Security.Tests.PowerShell
         private readonly StringWriter m_log = new StringWriter();
         private readonly TextWriterTraceListener m_listener;
         private readonly LoggingLevel m_level = Log.LoggingLevel;
+        // Raw handlers that other parts loaded into this test process hook onto Log (and reset its level);
+        // a PowerShell process running the cmdlet has none of them.
+        private static readonly FieldInfo s_rawField = typeof(Log).GetField("RawTraceListeners", BindingFlags.Static | BindingFlags.NonPublic);
+        private readonly object m_raw = s_rawField.GetValue(null);
 
         public GetZalmevikDiagDataTests()
         {
             Directory.CreateDirectory(m_dir);
             m_listener = new TextWriterTraceListener(m_log);
             Log.Listeners.Add(m_listener);
+            s_rawField.SetValue(null, null);
             // A PowerShell process has CmdletBase's levels from its first cmdlet on; other tests of this process change them.
             Log.LoggingLevel = LoggingLevel.Verbose | LoggingLevel.Information | LoggingLevel.Warning | LoggingLevel.Error;
         }
@@ -35,6 +40,7 @@ namespace Security.Tests.PowerShell
         {
             Log.Listeners.Remove(m_listener);
             Log.LoggingLevel = m_level;
+            s_rawField.SetValue(null, m_raw);
             Registry.LocalMachine.DeleteSubKeyTree(COMMON_KEY + "\\" + m_product, false);
         }
 
