@@ -185,7 +185,26 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
                 /// <summary>
                 /// abnormal exception occur
                 /// </summary>
-                ExceptionFail
+                ExceptionFail,
+                // the same results under the names the cloud service and the diagnostics checks use
+                Success = SuccessCheck,
+                Healthy = SuccessCheck,
+                TenantNofFound = NoTenant,
+                CertIssue = IwaCertIssue,
+                CommunicationFailure = IwaCertIssue,
+                GeneralFail = CloudCertIssue,
+                ConnectorCannotConnectDuration = CloudCertIssue,
+                NameResolutionError = DNSProblem,
+                ConnectionForbidden = ConnectProblem,
+                OtpMissed = ConnectorProblem,
+                ConnectorCannotConnectMessage = NetworkProblem,
+                NoConnectorFound = NoConnectorWork,
+                ConnectorNotConfigured = ConnectorZero,
+                ConnectorNotRetrieved = RetrieveConnectorFail,
+                ConnectorCannotEnroll = RetrieveConnectorFail,
+                Unexpected = ExceptionFail,
+                UnknownError = ExceptionFail,
+                Failure = ExceptionFail,
             }
 
             /// <summary>
@@ -372,7 +391,31 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
                 /// <summary>
                 /// abnormal exception occur
                 /// </summary>
-                ExceptionFail
+                ExceptionFail,
+                // the same results under the names the cloud service and the diagnostics checks use
+                Success = SuccessCheck,
+                Healthy = SuccessCheck,
+                InvalidUrl = DNSProblem,
+                NameResolutionError = DNSProblem,
+                ConnectFailure = ConnectProblem,
+                ConnectionForbidden = ConnectProblem,
+                ProxyInvalid = ProxyServerProblem,
+                ConnectorCannotConnect = ProxyServerProblem,
+                ProxyCredential = ProxyAuthentication,
+                ProxyAuthError = ProxyAuthentication,
+                NoneWork = NoConnectorWork,
+                ConnectorEnrollError = NoConnectorWork,
+                NoConnector = ConnectorZero,
+                ConnectorNotConfigured = ConnectorZero,
+                NoInfoRetrieved = RetrieveConnectorFail,
+                NoConnectorFound = RetrieveConnectorFail,
+                TrustFailure = CertIssue,
+                TLSError = CertIssue,
+                ConnectResponseFailure = NetworkProblem,
+                Unreachable = NetworkProblem,
+                Error = ExceptionFail,
+                UnknownError = ExceptionFail,
+                Failure = ExceptionFail,
             }
 
             /// <summary>
@@ -479,6 +522,20 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
                 /// abnormal exception occur: this data is used in diagnostics tools
                 /// </summary>
                 ExceptionFail,
+                // the same results under the names the cloud service and the diagnostics checks use
+                Success = SuccessCheck,
+                Allowed = SuccessCheck,
+                ImpersonateFailed = ImpersonateFail,
+                NotAssigned = AuthProfileNotFound,
+                Unsupported = AuthProfileAlwaysAllow,
+                Failed = AuthProfileFailure,
+                ProxyNotAllowed = RetrieveConnectorFail,
+                NoConnectorFound = RetrieveConnectorFail,
+                TimeoutFail = NetworkProblem,
+                Unavaiable = NetworkProblem,
+                Error = ExceptionFail,
+                UnknownError = ExceptionFail,
+                Failure = ExceptionFail,
             }
 
 
@@ -578,6 +635,19 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
                 /// abnormal exception occur 
                 /// </summary>
                 ExceptionFail,
+                // the same results under the names the cloud service and the diagnostics checks use
+                Success = SuccessCheck,
+                Healthy = SuccessCheck,
+                ConnectionError = CertIssue,
+                NameResolutionFailure = DNSProblem,
+                Unreachable = ConnectProblem,
+                ProtocolError = NetworkProblem,
+                OtpMissed = ConnectorProblem,
+                CompRoleProblem = ImpersonateFail,
+                NotEnrolled = ImpersonateFail,
+                Unexpected = ExceptionFail,
+                UnknownError = ExceptionFail,
+                Failure = ExceptionFail,
             }
 
 
@@ -779,6 +849,66 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
             }
         }
 
+
+        /// <summary>
+        /// Whether the cloud lets this endpoint enroll for the user, and why not
+        /// </summary>
+        public class EndpointCloudPermission : Response
+        {
+            /// <summary>
+            /// result of the cloud policy check; the Connector* values say why the connector
+            /// that relays the check failed
+            /// </summary>
+            public enum Result
+            {
+                Success,
+                NoUserPermission,
+                NoConnectorInForest,
+                ConnectorListProblem,
+                ConnectorNotWork,
+                ConnectorTrustFail,
+                ConnectorCertificateProblem,
+                ConnectorDnsProblem,
+                ConnectorNetworkProblem,
+                ConnectorRemoteProblem,
+                ConnectorProxyProblem,
+                ConnectorProxyCredentialProblem,
+                ConnectorResponseProblem,
+                CPCInternalError,
+                RegistrationFail,
+                TenantTrustFail,
+            }
+
+            public Result ResultValue { get; set; }
+
+            /// <summary>
+            /// details of a failure: host, destination, proxy, error text
+            /// </summary>
+            public List<string> Message { get; set; }
+
+            public HttpHeader ResponseHeader { get; set; }
+
+            public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
+            {
+                simpleBinaryWriter.Write((int)this.ResultValue);
+                simpleBinaryWriter.WriteStringList(this.Message);
+                simpleBinaryWriter.Write(this.ResponseHeader);
+            }
+
+            public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
+            {
+                this.ResultValue = (Result)simpleBinaryReader.ReadInt32();
+                this.Message = simpleBinaryReader.ReadStringList();
+                this.ResponseHeader = simpleBinaryReader.Read<HttpHeader>();
+            }
+
+            public override string ToString()
+            {
+                return SafeFormat.Format("(ResultValue='{0}', Message='{1}', ResponseHeader='{2}')", this.ResultValue.ToString(),
+                    this.Message == null ? "<none>" : this.Message.ListToString(),
+                    this.ResponseHeader == null ? "<none>" : this.ResponseHeader.ToString());
+            }
+        }
 
         /// <summary>
         /// Class stores information about radius service connection

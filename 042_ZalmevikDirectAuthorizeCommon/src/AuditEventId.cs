@@ -1,11 +1,24 @@
 namespace Zalmevik.DirectAuthorize.Common
 {
     /// <summary>
-    /// Event ids of the "DirectAuthorize - Windows" audit trail category that the client tools send
-    /// (same numbering as the server suite's copy of this list).
+    /// Event ids of the "DirectAuthorize - Windows" audit trail category that the agent and the client
+    /// tools send. 1-28 follow the server suite's copy of this list (the agent sends the latest
+    /// version of each logon, run-as and desktop event); the agent's later events follow on from 29.
+    /// The numbers go on the wire and must not change.
     /// </summary>
-    internal enum AuditEventId
+    public enum AuditEventId
     {
+        AUDIT_EVENT_CONSOLE_LOGON_SUCCESS = 1,
+        AUDIT_EVENT_RDP_LOGON_SUCCESS = 3,
+        AUDIT_EVENT_NETWORK_ACCESS_SUCCESS = 9,
+        AUDIT_EVENT_CONSOLE_LOGON_FAIL = 10,
+        AUDIT_EVENT_RDP_LOGON_FAIL = 11,
+        AUDIT_EVENT_RUNAS_SUCCESS = 12,
+        AUDIT_EVENT_DESKTOP_CREATE_SUCCESS = 14,
+        AUDIT_EVENT_SWITCH_DESKTOP_SUCCESS = 16,
+        AUDIT_EVENT_RUNAS_FAIL = 18,
+        AUDIT_EVENT_DESKTOP_CREATE_FAIL = 19,
+        AUDIT_EVENT_SWITCH_DESKTOP_FAIL = 20,
         JoinToZoneSuccess = 21,
         JoinToZoneFailure = 22,
         LeaveFromZoneSuccess = 23,
@@ -13,6 +26,50 @@ namespace Zalmevik.DirectAuthorize.Common
         AddRoleSuccess = 25,
         AddRoleFailure = 26,
         AddRoleAssignmentSuccess = 27,
-        AddRoleAssignmentFailure = 28
+        AddRoleAssignmentFailure = 28,
+        AUDIT_EVENT_POWERSHELL_LOGON_SUCCESS = 29,
+        AUDIT_EVENT_POWERSHELL_LOGON_FAIL,
+        AUDIT_EVENT_POWERSHELL_SCRIPT_EXECUTION,
+        AUDIT_EVENT_RUNAS_ALTERNATE_USER_SUCCESS,
+        AUDIT_EVENT_RUNAS_ALTERNATE_USER_FAIL,
+        AUDIT_EVENT_RUNWITH_VAULTEDACCOUNT_SUCCESS,
+        AUDIT_EVENT_RUNWITH_VAULTEDACCOUNT_FAIL,
+        AUDIT_EVENT_JUSTIFICATION_ENTERED,
+        AUDIT_EVENT_PASSWORD_RESET_SUCCESS,
+        AUDIT_EVENT_PASSWORD_RESET_FAILURE,
+        AUDIT_EVENT_ACCOUNT_UNLOCK_SUCCESS,
+        AUDIT_EVENT_ACCOUNT_UNLOCK_FAILURE,
+        AUDIT_EVENT_INVOKE_NOTIFICATION_COMMAND_SUCCESS,
+        AUDIT_EVENT_INVOKE_NOTIFICATION_COMMAND_FAIL,
+        AUDIT_EVENT_MANAGE_LOCAL_ACCOUNTS_SUCCESS,
+        AUDIT_EVENT_MANAGE_LOCAL_ACCOUNTS_FAIL,
+        AUDIT_EVENT_ADD_ENABLED_LOCAL_USER_SUCCESS,
+        AUDIT_EVENT_ADD_DISABLED_LOCAL_USER_SUCCESS,
+        AUDIT_EVENT_ADD_LOCAL_USER_FAIL,
+        AUDIT_EVENT_MODIFY_LOCAL_USER_SUCCESS,
+        AUDIT_EVENT_MODIFY_LOCAL_USER_FAIL,
+        AUDIT_EVENT_ENABLE_LOCAL_USER_SUCCESS,
+        AUDIT_EVENT_ENABLE_LOCAL_USER_FAIL,
+        AUDIT_EVENT_DISABLE_LOCAL_USER_SUCCESS,
+        AUDIT_EVENT_DISABLE_LOCAL_USER_FAIL,
+        AUDIT_EVENT_REMOVE_LOCAL_USER_SUCCESS,
+        AUDIT_EVENT_REMOVE_LOCAL_USER_FAIL,
+        AUDIT_EVENT_ADD_LOCAL_GROUP_SUCCESS,
+        AUDIT_EVENT_ADD_LOCAL_GROUP_FAIL,
+        AUDIT_EVENT_MODIFY_LOCAL_GROUP_SUCCESS,
+        AUDIT_EVENT_MODIFY_LOCAL_GROUP_FAIL,
+        AUDIT_EVENT_REMOVE_LOCAL_GROUP_SUCCESS,
+        AUDIT_EVENT_REMOVE_LOCAL_GROUP_FAIL,
+        AUDIT_EVENT_DZAGENT_MFA_CHALLENGE_SUCCESS,
+        AUDIT_EVENT_DZAGENT_MFA_CHALLENGE_FAILURE,
+        AUDIT_EVENT_DZAGENT_MFA_AUDIT_SUCCESS,
+        AUDIT_EVENT_DZAGENT_MFA_AUDIT_FAILURE,
+        AUDIT_EVENT_DZAGENT_MFA_CONFIGURATION_SKIPPED,
+        AUDIT_EVENT_DZAGENT_WINDOWS_AUTHENTICATION_SKIPPED,
+        AUDIT_EVENT_DZAGENT_MFA_OFFLINE,
+        AUDIT_EVENT_DZAGENT_MFA_OFFLINE_SETUP_SUCCESS,
+        AUDIT_EVENT_DZAGENT_MFA_OFFLINE_SETUP_FAILURE,
+        MFA_SUCCESS_EVENT,
+        MFA_FAILURE_EVENT
     }
 }

@@ -104,4 +104,19 @@ namespace Zalmevik.DirectAuthorize.Common
         {
         }
     }
+
+    /// <summary>
+    /// A connector, tenant or other object the request named was not found.
+    /// </summary>
+    [Serializable]
+    public class NotFoundException : DirectAuthorizeException
+    {
+        public NotFoundException(string message) : base(message)
+        {
+        }
+
+        protected NotFoundException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
+    }
 }

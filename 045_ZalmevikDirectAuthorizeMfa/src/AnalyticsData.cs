@@ -1,5 +1,4 @@
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.Instrumentation;
 using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Common;
 using Newtonsoft.Json;

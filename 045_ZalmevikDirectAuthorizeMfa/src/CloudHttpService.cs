@@ -666,7 +666,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
             catch (WebProblemException ex)
             {
                 string eventLog = string.Format("Cannot connect to Zalmevik connector for MFA. Reason: {0}", ex.Message);
-                LogWindowsEvent.LogEvent("DirectAuthorize Agent", user != null ? user.Sid.ToString() : new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null).ToString(), (ushort)EventType.Error, 0, eventLog);
+                LogWindowsEvent.LogEvent("DirectAuthorize Agent", user != null ? user.Sid.ToString() : new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null).ToString(), (ushort)EventLogEntryType.Error, 0, eventLog);
                 throw new Exception("Failed to get OTP from connector", ex);
             }
             if (sitecheckResponse == null) throw new Exception("Failed to get OTP from connector : Null Response");

@@ -212,7 +212,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
                 bool updated = false;
                 if (tenant != null)
                 {
-                    HttpClientFactory factory = GetHttpClientFactory().AuthenticateIwa(ignoreHttpsCertError: ignoreHttpsCertError).UseConfiguredProxy();
+                    HttpClientFactory factory = GetHttpClientFactory().AuthenticateIwa(ignoreConnectorCertError: ignoreHttpsCertError).UseConfiguredProxy();
                     using (HttpClient client = factory.Create())
                     {
                         // From here on the tenant is the one the factory actually connected to,

@@ -14,6 +14,7 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using System.ServiceProcess;
+using Connector = Zalmevik.DirectAuthorize.Agent.Common.Connector;
 
 namespace Zalmevik.DirectAuthorize.Mfa
 {
@@ -626,7 +627,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
             }
         }
 
-        public static Connector CheckConnector(string iwaHostName, string tenant, string upnName, SecurityIdentifier userSid)
+        public static DiagnosticsData.Connector CheckConnector(string iwaHostName, string tenant, string upnName, SecurityIdentifier userSid)
         {
             using (Scope scope = new Scope())
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Agent.Common;
-using Zalmevik.DirectAudit.Common.Logic;
 using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Mfa

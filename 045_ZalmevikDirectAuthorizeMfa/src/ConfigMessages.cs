@@ -144,7 +144,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
 
     public class UnenrollReply : ConfigMessage
     {
-        public bool Result { get; set; }
+        public CloudJoin.EnrollResult Result { get; set; }
 
         public UnenrollReply()
         {
@@ -154,12 +154,12 @@ namespace Zalmevik.DirectAuthorize.Mfa
         public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
         {
             base.Serialize(simpleBinaryWriter);
-            simpleBinaryWriter.Write(Result);
+            simpleBinaryWriter.Write((int)Result);
         }
 
         public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
         {
-            Result = simpleBinaryReader.ReadBool();
+            Result = (CloudJoin.EnrollResult)simpleBinaryReader.ReadInt32();
         }
 
         public override string ToString()

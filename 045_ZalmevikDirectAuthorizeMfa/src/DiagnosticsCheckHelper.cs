@@ -127,7 +127,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
             if (user.Contains("\\"))
             {
                 var samName = new SamName(user);
-                user = samName.ToExplicitUpn(sid);
+                user = samName.ToUpn(sid);
                 if (string.IsNullOrEmpty(user))
                 {
                     user = samName.ToImplicitUpn(sid);

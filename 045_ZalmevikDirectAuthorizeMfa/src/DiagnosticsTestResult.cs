@@ -9,6 +9,10 @@ namespace Zalmevik.DirectAuthorize.Mfa
         Success = 0,
         NotApplicable = 1,
         Failure = 2,
-        Warning = 3
+        Warning = 3,
+        // the same results under the names some checks use
+        Pass = Success,
+        Skipped = NotApplicable,
+        Fail = Failure
     }
 }

@@ -1,5 +1,4 @@
 using Zalmevik.Garratia;
-using Zalmevik.DirectAuthorize.Common.Resources;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using Zalmevik.DirectAuthorize.Common.Resources;
 using System;
 using System.Collections.Generic;
 using System.Linq;

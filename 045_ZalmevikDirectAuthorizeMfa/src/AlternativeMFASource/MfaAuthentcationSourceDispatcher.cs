@@ -1,7 +1,6 @@
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
-using Zalmevik.DirectAuthorize.Common.Resources;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -165,7 +164,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
             }
         }
 
-        private SaveRadiusSharedSecretReply SaveRadiusSharedSecret(SaveRadiusSharedSecretRequest request)
+        private Agent.Common.SaveRadiusSharedSecretReply SaveRadiusSharedSecret(Agent.Common.SaveRadiusSharedSecretRequest request)
         {
             if (string.IsNullOrEmpty(request.EncryptedSecret) == false)
             {
@@ -176,7 +175,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
                 CloudConfig.RemoveRadiusSharedSecret();
             }
 
-            return new SaveRadiusSharedSecretReply();
+            return new Agent.Common.SaveRadiusSharedSecretReply();
         }
 
         public AgentMessage HandleMessage(AccessToken token, AgentMessage message, Action<AuditEventId, object[]> auditEvent)
@@ -199,9 +198,9 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
             {
                 return HandleGetAuthenticationSources(message as GetAuthenticationSourceRequest);
             }
-            else if (message is SaveRadiusSharedSecretRequest)
+            else if (message is Agent.Common.SaveRadiusSharedSecretRequest)
             {
-                return SaveRadiusSharedSecret(message as SaveRadiusSharedSecretRequest);
+                return SaveRadiusSharedSecret(message as Agent.Common.SaveRadiusSharedSecretRequest);
             }
             return null;
         }

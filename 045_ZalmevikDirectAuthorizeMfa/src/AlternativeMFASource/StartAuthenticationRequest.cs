@@ -21,8 +21,8 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
         public StartAuthenticationRequest()
         {
             // Each message sets its own MessageType in the constructor, so every request and reply
-            // is tagged with its "Ex" ID.
-            MessageType = MessageID.StartAuthenticationRequestEx;
+            // is tagged with its alternative-authentication ID.
+            MessageType = MessageID.StartAlternativeAuthRequest;
         }
 
         public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
@@ -67,7 +67,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
 
         public StartAuthenticationReply()
         {
-            MessageType = MessageID.StartAuthenticationReplyEx;
+            MessageType = MessageID.StartAlternativeAuthReply;
         }
 
         public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
@@ -105,7 +105,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
 
         public AdvanceAuthenticationRequest()
         {
-            MessageType = MessageID.AdvanceAuthenticationRequestEx;
+            MessageType = MessageID.AdvanceAlternativeAuthRequest;
         }
 
         public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
@@ -154,7 +154,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
 
         public AdvanceAuthenticationReply()
         {
-            MessageType = MessageID.AdvanceAuthenticationReplyEx;
+            MessageType = MessageID.AdvanceAlternativeAuthReply;
         }
 
         public override string ToString()
@@ -180,7 +180,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
 
         public CloseAuthenticationRequest()
         {
-            MessageType = MessageID.CloseAuthenticationRequestEx;
+            MessageType = MessageID.CloseAlternativeAuthRequest;
         }
 
         public override string ToString()
@@ -205,7 +205,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
 
         public CloseAuthenticationReply()
         {
-            MessageType = MessageID.CloseAuthenticationReplyEx;
+            MessageType = MessageID.CloseAlternativeAuthReply;
         }
 
         public override string ToString()
@@ -221,7 +221,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
     {
         public GetAuthenticationSourceRequest()
         {
-            MessageType = MessageID.GetAuthenticationSourceRequestEx;
+            MessageType = MessageID.GetAuthentionSourcesRequest;
         }
 
         public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
@@ -243,7 +243,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
     {
         public GetAuthenticationSourceReply()
         {
-            MessageType = MessageID.GetAuthenticationSourceReplyEx;
+            MessageType = MessageID.GetAuthentionSourcesReply;
         }
 
         public string AuthenticationSource { get; set; }

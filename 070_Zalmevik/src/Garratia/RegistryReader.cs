@@ -345,6 +345,18 @@ namespace Zalmevik.Garratia
             return Registry.LocalMachine.OpenSubKey(keyname) != null;
         }
 
+        /// <summary>
+        /// Whether the machine's registry holds the value: under the policy key when machineOwned
+        /// (a value machine policy manages), else under the settings key.
+        /// </summary>
+        public static bool MachineValueExists(string name, string value, bool machineOwned)
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(CreateKeyName(name, machineOwned)))
+            {
+                return key != null && key.GetValue(value) != null;
+            }
+        }
+
 
         /// <summary>
         /// Create the full key name given the settings name

@@ -284,6 +284,25 @@ namespace Zalmevik.Garratia.DirectoryServices
             return found;
         }
 
+        /// <summary>
+        /// As Find, with the objects' values kept from the search (no reload when read).
+        /// </summary>
+        public virtual ICollection<DirectoryObject> Find(SearchFilter filter, bool useOnlyCachedValues, params AttributeType[] propertiesToLoad)
+        {
+            List<DirectoryObject> found = new List<DirectoryObject>();
+            foreach (NamingContext nc in NamingContexts)
+            {
+                if (nc is ActiveDirectory.ADDomain && nc.DirectoryObject != null)
+                {
+                    foreach (DirectoryObject obj in nc.DirectoryObject.Find(SearchScope.Subtree, filter, useOnlyCachedValues, propertiesToLoad))
+                    {
+                        found.Add(obj);
+                    }
+                }
+            }
+            return found;
+        }
+
         protected virtual void Dispose(bool isDisposing)
         {
             if (!m_hasDisposed)
