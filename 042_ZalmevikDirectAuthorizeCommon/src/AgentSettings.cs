@@ -362,9 +362,9 @@ namespace Zalmevik.DirectAuthorize.Common
         {
             get
             {
-                string retVal = RegistryReader.GetMachineString(RegistrySchema.Agent.AGENT_KEY,
+                string retVal = Environment.ExpandEnvironmentVariables(RegistryReader.GetMachineString(RegistrySchema.Agent.AGENT_KEY,
                     RegistrySchema.Agent.CACHE_DIRECTORY, RegistrySchema.Agent.CACHE_DIRECTORY_GP,
-                    RegistrySchema.Agent.CACHE_DIRECTORY_DEFAULT);
+                    RegistrySchema.Agent.CACHE_DIRECTORY_DEFAULT));
                 Log.Verbose("Get cache directory: {0}", retVal);
                 return retVal;
             }
@@ -384,9 +384,9 @@ namespace Zalmevik.DirectAuthorize.Common
         {
             get
             {
-                string retVal = RegistryReader.GetMachineString(RegistrySchema.Agent.AGENT_KEY,
+                string retVal = Environment.ExpandEnvironmentVariables(RegistryReader.GetMachineString(RegistrySchema.Agent.AGENT_KEY,
                     RegistrySchema.Agent.CERT_DIRECTORY, RegistrySchema.Agent.CERT_DIRECTORY_GP,
-                    RegistrySchema.Agent.CERT_DIRECTORY_DEFAULT);
+                    RegistrySchema.Agent.CERT_DIRECTORY_DEFAULT));
                 Log.Verbose("Get cert directory: {0}", retVal);
                 return retVal;
             }
@@ -2710,9 +2710,9 @@ namespace Zalmevik.DirectAuthorize.Common
         {
             get
             {
-                string retVal = RegistryReader.GetMachineString(RegistrySchema.Agent.AGENT_KEY,
+                string retVal = Environment.ExpandEnvironmentVariables(RegistryReader.GetMachineString(RegistrySchema.Agent.AGENT_KEY,
                     RegistrySchema.Agent.CORRUPT_CACHE_DIRECTORY, RegistrySchema.Agent.CORRUPT_CACHE_DIRECTORY_GP,
-                    RegistrySchema.Agent.CORRUPT_CACHE_DIRECTORY_DEFAULT);
+                    RegistrySchema.Agent.CORRUPT_CACHE_DIRECTORY_DEFAULT));
                 Log.Verbose("Get corrupt cache directory: {0}", retVal);
                 return retVal;
             }

@@ -22,7 +22,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
 
         private static string CertDirectory
         {
-            get { return Environment.ExpandEnvironmentVariables(AgentSettings.CertDirectory); }
+            get { return AgentSettings.CertDirectory; }
         }
 
         private static string CertPath(string tenant)

@@ -68,6 +68,13 @@ namespace Security.Tests.DirectAuthorize
         }
 
         [Fact]
+        public void DefaultCacheDirectoryIsExpanded()
+        {
+            Assert.Equal(Environment.ExpandEnvironmentVariables(RegistrySchema.Agent.CACHE_DIRECTORY_DEFAULT), AgentSettings.CacheDirectory);
+            Assert.DoesNotContain("%", AgentSettings.CacheDirectory);
+        }
+
+        [Fact]
         public void WrittenSettingIsReadBack()
         {
             AgentSettings.Zone = "contoso.test/3f2504e0-4f89-11d3-9a0c-0305e82c3301";
