@@ -1,4 +1,5 @@
 using System;
+using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -102,6 +103,33 @@ namespace Zalmevik.Garratia.Vegas.Client
             m_replyTimeout = replyTimeout;
             m_controlChannelTimeout = controlChannelTimeout;
             Directory.CreateDirectory(spoolDirectoryPath);
+        }
+
+        /// <summary>
+        /// Constructs a new, unstarted Client that looks for a binding every bindingCheckInterval
+        /// (instead of the default 2 minutes).
+        /// </summary>
+        /// <param name="maxFilesToDespoolInSingleBatch">How many spool files the despooler sends in one pass.</param>
+        /// <param name="certificate">The certificate the client authenticates with where it is not joined to AD.</param>
+        public Broker(IBinder binder, string spoolDirectoryPath, TimeSpan forceRebindInterval, TimeSpan replyTimeout, TimeSpan controlChannelTimeout,
+                      TimeSpan bindingCheckInterval, int maxFilesToDespoolInSingleBatch, byte[] certificate)
+            : this(binder, spoolDirectoryPath, forceRebindInterval, replyTimeout, controlChannelTimeout)
+        {
+            BINDING_INTERVAL = (int)bindingCheckInterval.TotalSeconds;
+            MaxFilesToDespoolInSingleBatch = maxFilesToDespoolInSingleBatch;
+            Certificate = certificate;
+        }
+
+        public int MaxFilesToDespoolInSingleBatch { get; private set; }
+
+        public byte[] Certificate { get; private set; }
+
+        /// <summary>
+        /// Whether this computer is joined to Active Directory.
+        /// </summary>
+        public bool IsADJoined
+        {
+            get { return ADForest.IsJoined(); }
         }
 
         public string SpoolDirectory

@@ -648,6 +648,70 @@ namespace Zalmevik.DirectAudit.Common.Logic
             }
         }
 
+        #region read by wdad
+        /// <summary>
+        /// The audit store chosen for this agent locally (null when none).
+        /// </summary>
+        public static string PreferredAuditStore
+        {
+            get { return RegistryReader.GetMachineString(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.PREFERRED_AUDIT_STORE, false, null); }
+        }
+
+        /// <summary>
+        /// The audit store group policy chooses for this agent (null when policy sets none).
+        /// </summary>
+        public static string PreferredAuditStoreGP
+        {
+            get
+            {
+                try
+                {
+                    PolicyList policy = new PolicyList(GroupPolicy.GetMachineGPOList(GPExtension.REGISTRY_GP_EXTENSION), RegistrySchema.Agent.AGENT_KEY);
+                    return policy.GetString(RegistrySchema.Agent.PREFERRED_AUDIT_STORE, null);
+                }
+                catch (Exception e)
+                {
+                    Log.Verbose("Unable to read group policy: {0}", e.Message);
+                    return null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// How many ping intervals the collector waits before it counts the agent as gone (0: one).
+        /// </summary>
+        public static int AgentPingTolerance
+        {
+            get { return RegistryReader.GetMachineInt(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.AGENT_PING_TOLERANCE, true, RegistrySchema.Agent.AGENT_PING_TOLERANCE_DEFAULT); }
+        }
+
+        /// <summary>
+        /// Whether session pings carry the agent's DNS host name.
+        /// </summary>
+        public static bool ResolveHostName
+        {
+            get { return RegistryReader.GetMachineInt(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.RESOLVE_HOST_NAME, true, 0) != 0; }
+        }
+
+        public static TimeSpan BindingCheckInterval
+        {
+            get { return TimeSpan.FromSeconds(RegistryReader.GetMachineInt(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.BINDING_CHECK_INTERVAL, true, RegistrySchema.Agent.BINDING_CHECK_INTERVAL_DEFAULT)); }
+        }
+
+        public static int MaxFilesToDespoolInSingleBatch
+        {
+            get { return RegistryReader.GetMachineInt(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.MAX_FILES_TO_DESPOOL, true, RegistrySchema.Agent.MAX_FILES_TO_DESPOOL_DEFAULT); }
+        }
+
+        /// <summary>
+        /// The per-agent video capture setting; Default leaves it to the installation.
+        /// </summary>
+        public static VideoCaptureState VideoCaptureState
+        {
+            get { return (VideoCaptureState)RegistryReader.GetMachineInt(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.VIDEO_CAPTURE_STATE, true, (int)VideoCaptureState.Default); }
+        }
+        #endregion
+
         public static TimeSpan ReadTimeout
         {
             get

@@ -9,9 +9,12 @@ namespace Zalmevik.DirectAudit.Common.Logic
         SessionPing = 1,
         SessionPing2 = 2,
         SessionPing3 = 3,
-        SessionPingExtended3 = 4,
-        SessionPingExtended4 = 5,
-        SessionPingExtended5 = 6,
+        // The ping generations wdad steps down through when a collector refuses a newer one; the
+        // collector's refusal names the type byte of the message (SessionPingMessage4 writes 4).
+        SessionPingExtended2 = SessionPing,
+        SessionPingExtended3 = SessionPing2,
+        SessionPingExtended4 = SessionPing3,
+        SessionPingExtended5 = 4,
     }
 
     /// <summary>

@@ -403,6 +403,16 @@ namespace Zalmevik.DirectAudit.Common.Logic
             public static readonly string READ_TIMEOUT = "ReadTimeout";
             public static readonly int READ_TIMEOUT_DEFAULT = 120;
             public static readonly bool READ_TIMEOUT_GP = true;
+            // Read by wdad (104).
+            public static readonly string PREFERRED_AUDIT_STORE = "PreferredAuditStore";
+            public static readonly string AGENT_PING_TOLERANCE = "AgentPingTolerance";
+            public static readonly int AGENT_PING_TOLERANCE_DEFAULT = 0;
+            public static readonly string RESOLVE_HOST_NAME = "ResolveHostName";
+            public static readonly string BINDING_CHECK_INTERVAL = "BindingCheckInterval";
+            public static readonly int BINDING_CHECK_INTERVAL_DEFAULT = 120;
+            public static readonly string MAX_FILES_TO_DESPOOL = "MaxFilesToDespoolInSingleBatch";
+            public static readonly int MAX_FILES_TO_DESPOOL_DEFAULT = 100;
+            public static readonly string VIDEO_CAPTURE_STATE = "VideoCaptureState";
             
             public static readonly string APPLICATION_MESSAGE_TIMEOUT = "ApplicationMessageTimeout";
             public static readonly int APPLICATION_MESSAGE_TIMEOUT_DEFAULT = 120;

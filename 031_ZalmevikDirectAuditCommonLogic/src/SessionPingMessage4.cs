@@ -54,7 +54,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                                                     byte? sessionAuditing,
                                                     byte? deploymentType,
                                                     byte? advancedMonitoring,
-                                                    int? despoolRate)
+                                                    int? despoolRate = null)
             {
                 // Only the state description is checked; every other reference argument may be
                 // null and is serialized as such.

@@ -8,7 +8,7 @@ namespace Zalmevik.Garratia.Vegas.Common
     /// A channel whose messages go through a spool queue: sent at once while the broker is
     /// bound and the queue is empty, spooled to disk otherwise and sent later by the despooler.
     /// </summary>
-    public class AsyncChannel : IClientChannel
+    public class AsyncChannel : IClientChannel, IDisposable
     {
         private readonly SpoolQueue m_queue;
 
@@ -34,6 +34,11 @@ namespace Zalmevik.Garratia.Vegas.Common
         public void Close()
         {
             m_queue.Close();
+        }
+
+        public void Dispose()
+        {
+            Close();
         }
     }
 }

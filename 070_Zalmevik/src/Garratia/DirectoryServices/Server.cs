@@ -90,7 +90,7 @@ namespace Zalmevik.Garratia.DirectoryServices
             return path;
         }
 
-        internal DirectoryObject RootDse
+        public DirectoryObject RootDse
         {
             get
             {

@@ -314,6 +314,14 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
         }
 
         /// <summary>
+        /// The domain controller this forest connection is bound to.
+        /// </summary>
+        public Server DomainController
+        {
+            get { return BoundServer; }
+        }
+
+        /// <summary>
         /// A global catalog server of the forest, chosen by the locator.
         /// </summary>
         public string DefaultGlobalCatalog
