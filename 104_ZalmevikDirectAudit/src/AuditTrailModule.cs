@@ -85,7 +85,7 @@ namespace Zalmevik.DirectAudit
                 new DespoolNotificationDelegate(NotifyMe));
 
             // register for bound state change events
-            m_broker.BoundStateChanged += new BoundStateChangedHandler(this.BoundStateChanged);
+            m_broker.BoundStateChanged += new Broker.BoundStateChangedHandler(this.BoundStateChanged);
 
             // start wait for a dynamic port
             ConnectionListener listener = new ConnectionListener();

@@ -203,7 +203,7 @@ namespace Zalmevik.DirectAudit
                 try
                 {
                     LoadModules();
-                    AuditTrail.NotifyStartAgentServiceSucceeded(InstallationName, Environment.MachineName);
+                    Common.Logic.AuditTrail.NotifyStartAgentServiceSucceeded(InstallationName, Environment.MachineName);
 
                     // Start the disk space check timer
                     m_diskSpaceTimer = new Timer(DiskSpaceCheck);
@@ -222,7 +222,7 @@ namespace Zalmevik.DirectAudit
                 catch (Exception e)
                 {
                     Log.Information("Unable to initialize wdad: {0}", e);
-                    AuditTrail.NotifyStartAgentServiceFailed(InstallationName, Environment.MachineName, e.Message);
+                    Common.Logic.AuditTrail.NotifyStartAgentServiceFailed(InstallationName, Environment.MachineName, e.Message);
 
                     try
                     {
@@ -318,7 +318,7 @@ namespace Zalmevik.DirectAudit
             try
             {
                 Event.Information(WdadEventInfo.EVENT_AGENT_STOPPING);
-                AuditTrail.NotifyStopAgentServiceSucceeded(InstallationName, Environment.MachineName);
+                Common.Logic.AuditTrail.NotifyStopAgentServiceSucceeded(InstallationName, Environment.MachineName);
 
                 // Reconfigure checks this field for null before re-arming, so nulling it here
                 // stops the cycle even if a callback is already running.
@@ -362,7 +362,7 @@ namespace Zalmevik.DirectAudit
             catch (Exception e)
             {
                 // Stop never rethrows. Failures go to the audit trail and the event log only.
-                AuditTrail.NotifyStopAgentServiceFailed(InstallationName, Environment.MachineName, e.Message);
+                Common.Logic.AuditTrail.NotifyStopAgentServiceFailed(InstallationName, Environment.MachineName, e.Message);
                 Event.Error(WdadEventInfo.EVENT_AGENT_STOP_FAILED, e);
             }
         }
@@ -956,7 +956,7 @@ namespace Zalmevik.DirectAudit
                 }
                 else
                 {
-                    VideoAudit = AgentSettings.VideoCaptureState == VideoCaptureState.On;
+                    VideoAudit = AgentSettings.VideoCaptureState == VideoCaptureState.Enabled;
                     Log.Verbose("Per-agent video capture overridden: VideoAudit='{0}'", VideoAudit);
                 }
 
@@ -1215,7 +1215,7 @@ namespace Zalmevik.DirectAudit
                             
                                 var sessionPing = new SessionPingMessage4(
                                                             appliedUpdateInterval,
-                                                            CurrentState,
+                                                            (AuditDatabase.AgentState)CurrentState,
                                                             CurrentStateDescription,                                                            
                                                             m_startupTime.ToFileTime(),
                                                             m_upTimeStopWatch.Elapsed.Ticks,
@@ -1258,12 +1258,11 @@ namespace Zalmevik.DirectAudit
                                 }
 
                                 var sessionPing = new SessionPingMessage3(appliedUpdateInterval,
-                                                                            CurrentState,
+                                                                            (AuditDatabase.AgentState)CurrentState,
                                                                             CurrentStateDescription,
                                                                             m_startupTime,
                                                                             m_upTimeStopWatch.Elapsed.Ticks,
-                                                                            version,
-                                                                            AgentSettings.ResolveHostName ? m_hostName : string.Empty);
+                                                                            version);
 
 
                                 m_broker.SendApplicationMessage(sessionPing.ToArray(), AgentSettings.ApplicationMessageTimeout);
@@ -1273,7 +1272,7 @@ namespace Zalmevik.DirectAudit
                             {
                                 // Send the ping message to show we're still online.
                                 var sessionPing = new SessionPingMessage2(m_sessionPingInterval,
-                                                                            CurrentState,
+                                                                            (AuditDatabase.AgentState)CurrentState,
                                                                             CurrentStateDescription,
                                                                             m_startupTime,
                                                                             m_upTimeStopWatch.Elapsed.Ticks);
@@ -1285,7 +1284,7 @@ namespace Zalmevik.DirectAudit
                             {
                                 // Send the ping message to show we're still online.
                                 var sessionPing = new SessionPingMessage(m_sessionPingInterval,
-                                                                            CurrentState,
+                                                                            (AuditDatabase.AgentState)CurrentState,
                                                                             CurrentStateDescription,
                                                                             m_startupTime);
                                 m_broker.SendApplicationMessage(sessionPing.ToArray(), AgentSettings.ApplicationMessageTimeout);
@@ -1641,7 +1640,7 @@ namespace Zalmevik.DirectAudit
         {
             try
             {
-                AgentSettings.CurrentState = agentState;
+                AgentSettings.CurrentState = (AuditDatabase.AgentState)agentState;
             }
             catch (Exception e)
             {
