@@ -1292,5 +1292,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         #endregion
+
+        /// <summary>
+        /// The public part of the machine certificate installed for this component (null: none).
+        /// </summary>
+        public static byte[] Certificate
+        {
+            get { return RegistryReader.GetMachineBinary(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.CERTIFICATE, false, null); }
+            set { CollectorSettings.WriteMachineBinary(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.CERTIFICATE, value); }
+        }
     }
 }

@@ -1265,5 +1265,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
             }
         }
         #endregion Internal utility functions
+
+        /// <summary>
+        /// The public part of the machine certificate installed for this component (null: none).
+        /// </summary>
+        public static byte[] Certificate
+        {
+            get { return RegistryReader.GetMachineBinary(RegistrySchema.Collector.COLLECTOR_KEY, RegistrySchema.Collector.CERTIFICATE, false, null); }
+            set { CollectorSettings.WriteMachineBinary(RegistrySchema.Collector.COLLECTOR_KEY, RegistrySchema.Collector.CERTIFICATE, value); }
+        }
     }
 }

@@ -4,6 +4,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Zalmevik.Garratia;
     using Cfw = Zalmevik.Garratia;
     #endregion
 

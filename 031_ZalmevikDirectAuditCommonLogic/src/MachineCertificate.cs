@@ -3,6 +3,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
     #region using
     using System;
     using System.Collections.Generic;
+    using Zalmevik.Garratia;
     using Cfw = Zalmevik.Garratia;
     #endregion
 

@@ -49,6 +49,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
             /// built on top of it.
             /// </summary>
             public static readonly string COLLECTOR_KEY = Path.Combine(PRODUCT_NAME, COLLECTOR_NAME);
+            public static readonly string CERTIFICATE = "Certificate";
             public static readonly string COLLECTOR_REG_KEY = Path.Combine(DIRECT_AUDIT_REG_KEY, COLLECTOR_NAME);
             
             public static readonly string INSTALLATION_ID = "InstallationId";
@@ -274,10 +275,20 @@ namespace Zalmevik.DirectAudit.Common.Logic
         /// The agent is the only component here with its own policy key, AGENT_POLICIES_REG_KEY,
         /// built on the same product policy root.
         /// </summary>
+        /// <summary>
+        /// The Zalmevik client agent's settings (its enrollment with the cloud).
+        /// </summary>
+        public class ZalmevikClient
+        {
+            public static readonly string AGENT_KEY = Path.Combine(ZalmevikCommonSettings.COMPANY_NAME, "Cloud");
+            public static readonly string OauthClientID = "OauthClientID";
+        }
+
         public class Agent
         {
             public static readonly string AGENT_NAME = "Agent";
             public static readonly string AGENT_KEY = Path.Combine(PRODUCT_NAME, AGENT_NAME);
+            public static readonly string CERTIFICATE = "Certificate";
             public static readonly string AGENT_REG_KEY = Path.Combine(DIRECT_AUDIT_REG_KEY, AGENT_NAME);
             public static readonly string AGENT_POLICIES_REG_KEY = Path.Combine(DIRECT_AUDIT_POLICIES_REG_KEY, AGENT_NAME);
 

@@ -26,6 +26,9 @@ using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 using ADProvider = Zalmevik.Garratia.DirectoryServices.ActiveDirectory.ADForest;
+using Installation = Zalmevik.DirectAudit.Common.Logic.Api.DB.Installation;
+using ManagementDatabase = Zalmevik.DirectAudit.Common.Logic.Api.DB.ManagementDatabase;
+using Subnet = Zalmevik.DirectAudit.Common.Logic.Api.Subnet;
 
 #pragma warning disable 1591
 namespace Zalmevik.DirectAudit.Common.Logic

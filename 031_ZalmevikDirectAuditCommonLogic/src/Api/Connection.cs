@@ -7,7 +7,6 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using gateway::Zalmevik.DirectAudit.GatewayDatabase.Entities;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 using Database = Zalmevik.DirectAudit.Common.Logic.Api.DB.Database;

@@ -7,9 +7,7 @@ using System.Net.Sockets;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using System.Runtime.InteropServices;
-using Zalmevik.Garratia.SqlClr;
 using System.Linq;
-using Zalmevik.DirectAudit.Common.SqlClr.Configuration;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
 {

@@ -1,7 +1,6 @@
 extern alias gateway;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using gateway::Zalmevik.DirectAudit.GatewayDatabase.Entities;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB

@@ -3,7 +3,6 @@ using System.Text;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.Garratia.Net;
 using Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB

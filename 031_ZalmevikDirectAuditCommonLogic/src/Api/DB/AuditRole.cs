@@ -13,10 +13,10 @@ using System.Web.UI;
 using System.Security.Cryptography.X509Certificates;
 
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
 using audit::Zalmevik.DirectAudit.AuditDatabase;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using StoredProcedures = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.Common;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.Common.Logic.Properties;

@@ -1,5 +1,7 @@
 extern alias audit;
 extern alias gateway;
+using GatewayDatabase = gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using AuditDatabase = audit::Zalmevik.DirectAudit.AuditDatabase;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

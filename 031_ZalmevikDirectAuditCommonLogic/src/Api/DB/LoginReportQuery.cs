@@ -6,14 +6,10 @@ using System.Data.SqlClient;
 
 using Zalmevik.Garratia;
 using audit::Zalmevik.DirectAudit.AuditDatabase;
-using audit::Zalmevik.DirectAudit.AuditDatabase.DataContracts.User;
 using audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
-using Zalmevik.DirectAudit.Common.Database;
-using Zalmevik.DirectAudit.Common.Modules.DictionaryModules;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
-using Zalmevik.DirectAudit.Modules.QueryViewer;
 using QueryRun = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.QueryRun;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB

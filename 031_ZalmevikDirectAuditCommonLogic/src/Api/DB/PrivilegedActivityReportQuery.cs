@@ -1,5 +1,6 @@
 extern alias audit;
 extern alias gateway;
+using GatewayDatabase = gateway::Zalmevik.DirectAudit.GatewayDatabase;
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {
     using System;
@@ -7,14 +8,12 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
     using System.Data.SqlClient;
 
     using Zalmevik.Garratia;
-    using Zalmevik.Garratia.Audit;
     using Zalmevik.DirectAudit.Common.SqlClr;
     using audit::Zalmevik.DirectAudit.AuditDatabase;
     using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
     using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
     using GatewayDatabase.StoredProcedures;
     using gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables;
-    using Zalmevik.DirectAudit.Common.Logic.Query;
 
 
     /// <summary>

@@ -891,6 +891,14 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             }
         }
 
+        /// <summary>
+        /// The form the report queries override; displayTotalLogonTime is theirs to use.
+        /// </summary>
+        public virtual IEnumerable<Output> Run(int auditDatabaseId, IList<Group> expandedGroups, bool isAuditRoleQuery, bool displayTotalLogonTime)
+        {
+            return Run(auditDatabaseId, expandedGroups, isAuditRoleQuery);
+        }
+
         public Database[] GetAuditStoreDatabases()
         {
             return m_auditStoreDatabaseHelper.GetAuditStoreDatabases();

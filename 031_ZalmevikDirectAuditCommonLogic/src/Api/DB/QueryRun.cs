@@ -1,4 +1,5 @@
 extern alias gateway;
+using GatewayDatabase = gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using Zalmevik.Garratia;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using System;

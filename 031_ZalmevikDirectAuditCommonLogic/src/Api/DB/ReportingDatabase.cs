@@ -6,13 +6,9 @@ using SDevPrincipal = System.Security.Principal;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using reporting::Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures;
-using reporting::Zalmevik.DirectAudit.ReportingDatabase.ScalarValuedFunctions;
-using Zalmevik.DirectAudit.Common.Logic.Api.Agents;
-using Zalmevik.DirectAudit.Common.Logic.Api.CollectorService;
 using Zalmevik.Garratia;
 using GatewaySP = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using System.Reflection;
-using Zalmevik.DirectAudit.Common.Logic.Api.Settings;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB

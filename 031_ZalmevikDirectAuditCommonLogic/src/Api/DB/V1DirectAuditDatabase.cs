@@ -10,6 +10,7 @@ using audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using SqlLoginList = audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures.SqlLoginList;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB

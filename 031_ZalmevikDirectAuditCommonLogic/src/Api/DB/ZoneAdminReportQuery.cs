@@ -1,19 +1,17 @@
 extern alias audit;
 extern alias gateway;
+using GatewayDatabase = gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using System;
 using System.Collections.Generic;
-using Zalmevik.DirectAudit.Common.Logic.Clr;
 using System.Text.RegularExpressions;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {
     using Zalmevik.Garratia;
-    using Zalmevik.Garratia.Audit;
     using Zalmevik.DirectAudit.Common.SqlClr;
     using audit::Zalmevik.DirectAudit.AuditDatabase;
     using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
     using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
-    using Zalmevik.DirectAudit.Common.Logic.Query;
 
     /// <summary>
     /// Report of zone administration events. Each row's event text template is filled from its

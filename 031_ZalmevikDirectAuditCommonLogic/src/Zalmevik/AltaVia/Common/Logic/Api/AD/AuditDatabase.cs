@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -5,9 +6,9 @@ using System.Data.SqlClient;
 
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
-using Zalmevik.AltaVia.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 
-namespace Zalmevik.AltaVia.Common.Logic.Api.AD
+namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
 {
     #region Database definitions
 

@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,9 +7,10 @@ using System.DirectoryServices;
 
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
-using Zalmevik.AltaVia.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using GatewayDatabase = gateway::Zalmevik.DirectAudit.GatewayDatabase;
 
-namespace Zalmevik.AltaVia.Common.Logic.Api.AD
+namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
 {
     #region Database definitions
 

@@ -5,7 +5,7 @@ using System.Globalization;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 
-namespace Zalmevik.AltaVia.Common.Logic.Api.AD
+namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
 {
     #region Installation definitions
 
