@@ -1,0 +1,189 @@
+extern alias audit;
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+using Zalmevik.DirectAudit;
+using Zalmevik.DirectAudit.AuditTrail;
+using Zalmevik.DirectAudit.Common.Dz;
+using Zalmevik.DirectAudit.Common.Logic;
+using Zalmevik.Garratia;
+using Zalmevik.Garratia.Vegas.Client;
+using Zalmevik.Garratia.Vegas.Common;
+
+namespace Security.Tests.DirectAudit
+{
+    /// <summary>
+    /// J05: the agent service (wdad, 104). Under Mono, Wdad.Start stops at its LocalSystem check
+    /// (WindowsIdentity.User is not implemented), so these tests start the modules the way
+    /// Wdad.LoadModules does: a broker spooling under a temporary folder (no collector reachable),
+    /// the wash module and the audit-trail module, whose port the audit trail library (004) uses.
+    /// </summary>
+    [Collection("AgentRegistry")]
+    public class WdadTests : IDisposable
+    {
+        private static readonly Guid AUDIT_TRAIL_MODULE = new Guid("{9EB91FEA-BE61-45e7-A13D-0A0F8DD0D366}");
+
+        private class NoCollector : IBinder
+        {
+            public IList<ServiceEndpoint> GetServers()
+            {
+                return new List<ServiceEndpoint>();
+            }
+        }
+
+        private readonly string m_spool = Path.Combine(Path.GetTempPath(), "wdad-" + Guid.NewGuid().ToString("N"));
+        private readonly Broker m_broker;
+        private readonly AuditTrailModule m_auditTrail;
+
+        public WdadTests()
+        {
+            AgentSettings.Delete();
+            m_broker = new Broker(new NoCollector(), Path.Combine(m_spool, "wash"));
+            m_broker.Start();
+            m_auditTrail = new AuditTrailModule(m_broker) { WashModule = new WashModule(m_broker) };
+            m_auditTrail.OnStart();
+        }
+
+        public void Dispose()
+        {
+            m_auditTrail.OnStop();
+            m_broker.Stop();
+            AgentSettings.Delete();
+        }
+
+        /// <summary>
+        /// The client side of the audit trail library's agent target (AuditTrailTargetDb): version
+        /// handshake, then one event with its fields in the order the agent reads them.
+        /// </summary>
+        private static int SendEvent(int port, string product, int eventId)
+        {
+            using (var connection = new TcpConnection(new TcpClient("localhost", port)))
+            {
+                connection.Write((byte)AuditTrailMessage.VersionExchange);
+                connection.Write(1);
+                connection.WriteFlush();
+                int agentVersion = connection.ReadInt();
+
+                connection.Write((byte)AuditTrailMessage.AddAuditTrail);
+                connection.Write(product);
+                connection.Write("DirectAudit - Windows");
+                connection.Write(eventId);
+                connection.Write(DateTime.UtcNow);
+                connection.Write("host.example.test");
+                connection.Write("alice@example.test");
+                connection.Write("S-1-5-21-1-2-3-1001");
+                connection.Write("");
+                connection.Write(0);
+                connection.Write("param".PadRight(100));
+                connection.WriteFlush();
+                return agentVersion;
+            }
+        }
+
+        private List<byte[]> SpooledPackets()
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                string file = Directory.GetFiles(Path.Combine(m_spool, "wash"), "*" + DBQ_Manager.FILE_EXTENSION).FirstOrDefault();
+                if (file != null)
+                {
+                    // A copy to read (and dequeue) while the module may still write the original.
+                    Directory.CreateDirectory(Path.Combine(m_spool, "copy"));
+                    string copy = Path.Combine(m_spool, "copy", Path.GetFileName(file));
+                    File.Copy(file, copy, true);
+                    var packets = new List<byte[]>();
+                    using (var queue = new DBQ_Manager(new SortedList<string, string> { { Path.GetFileName(copy), copy } }, DBQ_FIFO_MODE.ReadOnly))
+                    {
+                        byte[] descriptor = queue.GetDescriptor();
+                        Assert.Equal(AUDIT_TRAIL_MODULE, new Guid(new MemoryReader(descriptor, 0, descriptor.Length, false).GetBytes()));
+                        for (byte[] head = queue.GetHead(); head != null; head = queue.GetHead())
+                        {
+                            packets.Add(head);
+                            queue.Dequeue();
+                        }
+                    }
+                    if (packets.Count >= 2)
+                    {
+                        return packets;
+                    }
+                }
+                Thread.Sleep(100);
+            }
+            return new List<byte[]>();
+        }
+
+        // The audit trail library finds the agent through the port in the registry; the agent
+        // answers the handshake with its module version and spools the event for the collector.
+        [Fact]
+        public void AuditTrailPort_AnswersTheHandshakeAndSpoolsTheEventForTheCollector()
+        {
+            Assert.NotEqual(0, m_auditTrail.Port);
+            Assert.Equal(m_auditTrail.Port, AgentSettings.CurrentPort);
+
+            Assert.Equal(1, SendEvent(AgentSettings.CurrentPort, "Zalmevik Suite", 42));
+
+            List<byte[]> packets = SpooledPackets();
+            Assert.True(packets.Count >= 2, "the session opening and the event are spooled");
+            Assert.Equal(1, packets[0][0]);
+            var evt = new MemoryReader(packets[1], 0, packets[1].Length, true);
+            Assert.Equal(2, evt.GetByte());
+            Assert.Equal("Zalmevik Suite", evt.GetString());
+            Assert.Equal("DirectAudit - Windows", evt.GetString());
+            Assert.Equal(42, evt.GetInt32());
+        }
+
+        // Low disk space: the port is withdrawn from the registry and new connections are refused
+        // until the space comes back.
+        [Fact]
+        public void LowDiskSpace_WithdrawsThePortAndRefusesClientsUntilSpaceReturns()
+        {
+            int port = m_auditTrail.Port;
+            m_auditTrail.DiskSpaceCheckUpdate(this, new DiskSpaceCheckUpdateEventArgs(true, "low"));
+            Assert.Equal(0, AgentSettings.CurrentPort);
+            Assert.ThrowsAny<IOException>(() => SendEvent(port, "Zalmevik Suite", 1));
+
+            m_auditTrail.DiskSpaceCheckUpdate(this, new DiskSpaceCheckUpdateEventArgs(false, "ok"));
+            Assert.Equal(port, AgentSettings.CurrentPort);
+            Assert.Equal(1, SendEvent(port, "Zalmevik Suite", 1));
+        }
+
+        // A pipe request the agent does not serve comes back as an error reply, not a failure of
+        // the pipe server.
+        [Fact]
+        public void ProcessMessage_AnswersAnUnknownRequestWithAnErrorReply()
+        {
+            var listeners = Log.Listeners.Cast<System.Diagnostics.TraceListener>().ToList();
+            try
+            {
+                using (var wdad = new Wdad())
+                {
+                    var reply = Assert.IsType<WdadErrorReply>(wdad.ProcessMessage(new UpdateAuditStateReply()));
+                    Assert.Contains("Don't know about request type", reply.ShortMessage);
+                }
+            }
+            finally
+            {
+                // Wdad adds its mail-slot listener to the process-wide log.
+                foreach (var added in Log.Listeners.Cast<System.Diagnostics.TraceListener>().Except(listeners).ToList())
+                {
+                    Log.Listeners.Remove(added);
+                }
+            }
+        }
+
+        // The newest session ping names type 4, the type a collector that does not know it
+        // refuses ("Unknown application message type: '4'"), which makes the agent step down.
+        [Fact]
+        public void NewestSessionPing_CarriesTheTypeTheStepDownExpects()
+        {
+            var ping = new SessionPingMessage4(TimeSpan.FromMinutes(5), default(audit::Zalmevik.DirectAudit.AuditDatabase.AgentState), "", 0, 0, "1.0", "", null, null, null, null, null, null, null, null);
+            Assert.Equal((byte)ApplicationMessageType.SessionPingExtended5, ping.ToArray()[0]);
+            Assert.Equal((byte)ApplicationMessageType.SessionPing3, (byte)ApplicationMessageType.SessionPingExtended4);
+        }
+    }
+}
