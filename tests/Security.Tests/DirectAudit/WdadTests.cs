@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 using Zalmevik.DirectAudit;
@@ -19,41 +20,49 @@ namespace Security.Tests.DirectAudit
 {
     /// <summary>
     /// J05: the agent service (wdad, 104). Under Mono, Wdad.Start stops at its LocalSystem check
-    /// (WindowsIdentity.User is not implemented), so these tests start the modules the way
-    /// Wdad.LoadModules does: a broker spooling under a temporary folder (no collector reachable),
-    /// the wash module and the audit-trail module, whose port the audit trail library (004) uses.
+    /// (WindowsIdentity.User is not implemented), so these tests run what its initialization timer
+    /// runs next: LoadModules (broker, wash and audit-trail modules) and ConnectDZAgent (the agent
+    /// pipe), with the spool folder in a temporary place and no collector reachable; Stop ends it.
     /// </summary>
     [Collection("AgentRegistry")]
     public class WdadTests : IDisposable
     {
         private static readonly Guid AUDIT_TRAIL_MODULE = new Guid("{9EB91FEA-BE61-45e7-A13D-0A0F8DD0D366}");
 
-        private class NoCollector : IBinder
-        {
-            public IList<ServiceEndpoint> GetServers()
-            {
-                return new List<ServiceEndpoint>();
-            }
-        }
-
         private readonly string m_spool = Path.Combine(Path.GetTempPath(), "wdad-" + Guid.NewGuid().ToString("N"));
-        private readonly Broker m_broker;
-        private readonly AuditTrailModule m_auditTrail;
+        private readonly List<System.Diagnostics.TraceListener> m_listeners = Log.Listeners.Cast<System.Diagnostics.TraceListener>().ToList();
+        private readonly Wdad m_wdad;
 
         public WdadTests()
         {
             AgentSettings.Delete();
-            m_broker = new Broker(new NoCollector(), Path.Combine(m_spool, "wash"));
-            m_broker.Start();
-            m_auditTrail = new AuditTrailModule(m_broker) { WashModule = new WashModule(m_broker) };
-            m_auditTrail.OnStart();
+            RegistryWriter.WriteMachineString(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.SPOOL_DIR, m_spool);
+            m_wdad = new Wdad();
+            Call("LoadModules");
+            Call("ConnectDZAgent");
         }
 
         public void Dispose()
         {
-            m_auditTrail.OnStop();
-            m_broker.Stop();
+            Call("Stop");
+            m_wdad.Dispose();
+            // Wdad adds its mail-slot listener to the process-wide log.
+            foreach (var added in Log.Listeners.Cast<System.Diagnostics.TraceListener>().Except(m_listeners).ToList())
+            {
+                Log.Listeners.Remove(added);
+            }
             AgentSettings.Delete();
+        }
+
+        private void Call(string method)
+        {
+            typeof(Wdad).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(m_wdad, null);
+        }
+
+        private IWdadModule Module(ModuleTyes type)
+        {
+            var modules = (Dictionary<ModuleTyes, IWdadModule>)typeof(Wdad).GetField("m_modules", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(m_wdad);
+            return modules[type];
         }
 
         /// <summary>
@@ -122,8 +131,7 @@ namespace Security.Tests.DirectAudit
         [Fact]
         public void AuditTrailPort_AnswersTheHandshakeAndSpoolsTheEventForTheCollector()
         {
-            Assert.NotEqual(0, m_auditTrail.Port);
-            Assert.Equal(m_auditTrail.Port, AgentSettings.CurrentPort);
+            Assert.NotEqual(0, AgentSettings.CurrentPort);
 
             Assert.Equal(1, SendEvent(AgentSettings.CurrentPort, "Zalmevik Suite", 42));
 
@@ -142,12 +150,14 @@ namespace Security.Tests.DirectAudit
         [Fact]
         public void LowDiskSpace_WithdrawsThePortAndRefusesClientsUntilSpaceReturns()
         {
-            int port = m_auditTrail.Port;
-            m_auditTrail.DiskSpaceCheckUpdate(this, new DiskSpaceCheckUpdateEventArgs(true, "low"));
+            int port = AgentSettings.CurrentPort;
+            // What Wdad.DiskSpaceCheck raises to every module (its disk query is Windows-only).
+            IWdadModule auditTrail = Module(ModuleTyes.EAuditTrail);
+            auditTrail.DiskSpaceCheckUpdate(this, new DiskSpaceCheckUpdateEventArgs(true, "low"));
             Assert.Equal(0, AgentSettings.CurrentPort);
             Assert.ThrowsAny<IOException>(() => SendEvent(port, "Zalmevik Suite", 1));
 
-            m_auditTrail.DiskSpaceCheckUpdate(this, new DiskSpaceCheckUpdateEventArgs(false, "ok"));
+            auditTrail.DiskSpaceCheckUpdate(this, new DiskSpaceCheckUpdateEventArgs(false, "ok"));
             Assert.Equal(port, AgentSettings.CurrentPort);
             Assert.Equal(1, SendEvent(port, "Zalmevik Suite", 1));
         }
@@ -157,23 +167,19 @@ namespace Security.Tests.DirectAudit
         [Fact]
         public void ProcessMessage_AnswersAnUnknownRequestWithAnErrorReply()
         {
-            var listeners = Log.Listeners.Cast<System.Diagnostics.TraceListener>().ToList();
-            try
-            {
-                using (var wdad = new Wdad())
-                {
-                    var reply = Assert.IsType<WdadErrorReply>(wdad.ProcessMessage(new UpdateAuditStateReply()));
-                    Assert.Contains("Don't know about request type", reply.ShortMessage);
-                }
-            }
-            finally
-            {
-                // Wdad adds its mail-slot listener to the process-wide log.
-                foreach (var added in Log.Listeners.Cast<System.Diagnostics.TraceListener>().Except(listeners).ToList())
-                {
-                    Log.Listeners.Remove(added);
-                }
-            }
+            var reply = Assert.IsType<WdadErrorReply>(m_wdad.ProcessMessage(new UpdateAuditStateReply()));
+            Assert.Contains("Don't know about request type", reply.ShortMessage);
+        }
+
+        // With no installation configured (neither group policy nor locally), the broker gets no
+        // collector and the agent reports "installation not configured" where 002 and the
+        // DirectAuthorize agent read its state.
+        [Fact]
+        public void GetServers_WithoutAnInstallationReportsInstallationNotConfigured()
+        {
+            Assert.Empty(m_wdad.GetServers());
+            Assert.Equal(audit::Zalmevik.DirectAudit.AuditDatabase.AgentState.InstallationNotConfigured, AgentSettings.CurrentState);
+            Assert.Equal("The Agent has not been configured with an installation", AgentSettings.CurrentStateDescription);
         }
 
         // The newest session ping names type 4, the type a collector that does not know it
