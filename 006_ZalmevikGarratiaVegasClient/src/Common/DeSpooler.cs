@@ -85,8 +85,15 @@ namespace Zalmevik.Garratia.Vegas.Common
             while (!m_stopping)
             {
                 m_wakeUp.WaitOne(Interval);
+                // At most MaxFilesToDespoolInSingleBatch spool files with messages per pass (0: all).
+                int batch = m_broker.MaxFilesToDespoolInSingleBatch;
+                int files = 0;
                 foreach (SpoolQueue queue in Snapshot())
                 {
+                    if (batch > 0 && !queue.IsEmpty && ++files > batch)
+                    {
+                        break;
+                    }
                     while (!m_stopping && m_broker.IsBound && !queue.Paused)
                     {
                         if (queue.IsEmpty)
