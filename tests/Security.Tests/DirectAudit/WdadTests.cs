@@ -12,7 +12,9 @@ using Zalmevik.DirectAudit;
 using Zalmevik.DirectAudit.AuditTrail;
 using Zalmevik.DirectAudit.Common.Dz;
 using Zalmevik.DirectAudit.Common.Logic;
+using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.Garratia;
+using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.Vegas.Client;
 using Zalmevik.Garratia.Vegas.Common;
 
@@ -169,6 +171,22 @@ namespace Security.Tests.DirectAudit
         {
             var reply = Assert.IsType<WdadErrorReply>(m_wdad.ProcessMessage(new UpdateAuditStateReply()));
             Assert.Contains("Don't know about request type", reply.ShortMessage);
+        }
+
+        // Requests from the DirectAuthorize agent about a session the agent does not audit: its
+        // desktop list is acknowledged (and left out), a desktop switch is refused, and group
+        // policy has no say on the session.
+        [Fact]
+        public void DzRequests_ForASessionTheAgentDoesNotAudit()
+        {
+            var desktop = new DesktopAuditInfo { DesktopName = "Default", DesktopGuid = Guid.NewGuid(), AlwaysAudit = true };
+            var session = new SessionAuditInfo { SessionId = 7, SamName = new SamName(@"EXAMPLE\alice"), AlwaysAudit = true, DesktopAuditInfoList = new List<DesktopAuditInfo> { desktop } };
+
+            Assert.IsType<UpdateAuditStateReply>(m_wdad.ProcessMessage(new UpdateAuditStateRequest { AuditState = new List<SessionAuditInfo> { session } }));
+            var refused = Assert.IsType<WdadErrorReply>(m_wdad.ProcessMessage(new SwitchDesktopRequest { SessionId = 7, DesktopName = "Default", DesktopGuid = desktop.DesktopGuid }));
+            Assert.Equal("Session 7 is not audited", refused.ShortMessage);
+            var gp = Assert.IsType<GetGpAuditInfoReply>(m_wdad.ProcessMessage(new GetGpAuditInfoRequest { SessionId = 7 }));
+            Assert.False(gp.IsGpOverrideAudit);
         }
 
         // With no installation configured (neither group policy nor locally), the broker gets no
