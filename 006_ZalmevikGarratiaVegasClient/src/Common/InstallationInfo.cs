@@ -8,7 +8,7 @@ namespace Zalmevik.Garratia.Vegas.Common
     /// <summary>
     /// A Vegas installation as published in Active Directory: its service connection point,
     /// found by object guid, by installation id or by name, and the service instances (audit
-    /// stores) published under it.
+    /// stores) it lists.
     /// </summary>
     public class InstallationInfo
     {
@@ -16,6 +16,7 @@ namespace Zalmevik.Garratia.Vegas.Common
         private const string INSTALLATION_ID = "InstallationId";
         private const string INSTALLATION_NAME = "InstallationName";
         private const string DISABLE_VIDEO_AUDIT = "DisableVideoAudit";
+        private const string AUDIT_DATABASE_TYPE = "1";
 
         private readonly DirectoryObject m_installation;
         private readonly Dictionary<string, List<string>> m_values;
@@ -54,7 +55,7 @@ namespace Zalmevik.Garratia.Vegas.Common
             ADForest forest = ADForest.CreateInstance(string.IsNullOrEmpty(domainName) ? null : domainName);
             forest.Connect();
             List<DirectoryObject> found = new List<DirectoryObject>(forest.Find(filter,
-                AttributeType.Keywords, AttributeType.Url, AttributeType.DistinguishedName));
+                AttributeType.Keywords, AttributeType.Url, AttributeType.ServiceBindingInformation, AttributeType.DistinguishedName));
             if (found.Count == 0)
             {
                 throw new NotFoundException(SafeFormat.Format("Installation with {0} could not be found", description));
@@ -84,19 +85,24 @@ namespace Zalmevik.Garratia.Vegas.Common
         }
 
         /// <summary>
-        /// The instances published under the installation. defaultInstance is the one whose scope
-        /// (AD site or subnet) holds this computer, or the only one; belongsToDeletedObject tells
-        /// that the installation object is in the deleted objects container.
+        /// The instances of the installation: its SCP's binding information holds one crammed
+        /// entry ("Key:Value|Key:Value...", values URI-escaped) per database, and the audit
+        /// databases (BindingType 1) are the instances. defaultInstance is the only one, or else the
+        /// one whose sites hold this computer's AD site; belongsToDeletedObject tells that the
+        /// installation object is in the deleted objects container.
         /// </summary>
         public List<Instance> GetInstances(out Instance defaultInstance, out bool belongsToDeletedObject, bool logScope)
         {
             belongsToDeletedObject = m_installation.DN.ToString().IndexOf("CN=Deleted Objects", StringComparison.OrdinalIgnoreCase) >= 0;
             List<Instance> instances = new List<Instance>();
-            foreach (DirectoryObject child in m_installation.Find(SearchScope.OneLevel,
-                         SearchFilter.EqualityMatch(AttributeType.Keywords, Instance.VERSION_KEYWORD),
-                         AttributeType.Keywords, AttributeType.Url))
+            string[] databases = m_installation.Properties[AttributeType.ServiceBindingInformation];
+            foreach (string crammed in databases ?? new string[0])
             {
-                instances.Add(new Instance(Decode(child, AttributeType.Keywords, AttributeType.Url)));
+                Dictionary<string, List<string>> values = Decode(crammed.Split('|'));
+                if (GetValue(values, "BindingType") == AUDIT_DATABASE_TYPE)
+                {
+                    instances.Add(new Instance(values));
+                }
             }
 
             defaultInstance = instances.Count == 1 ? instances[0] : null;
@@ -141,24 +147,34 @@ namespace Zalmevik.Garratia.Vegas.Common
         /// </summary>
         internal static Dictionary<string, List<string>> Decode(DirectoryObject directoryObject, params AttributeType[] attributes)
         {
-            Dictionary<string, List<string>> values = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+            List<string> entries = new List<string>();
             foreach (AttributeType attribute in attributes)
             {
-                string[] entries = directoryObject.Properties[attribute];
-                foreach (string entry in entries ?? new string[0])
+                string[] values = directoryObject.Properties[attribute];
+                entries.AddRange(values ?? new string[0]);
+            }
+            return Decode(entries);
+        }
+
+        /// <summary>
+        /// "Key:Value" entries by key; crammed values are URI-escaped.
+        /// </summary>
+        private static Dictionary<string, List<string>> Decode(IEnumerable<string> entries)
+        {
+            Dictionary<string, List<string>> values = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+            foreach (string entry in entries)
+            {
+                int separator = entry.IndexOf(':');
+                if (separator <= 0)
                 {
-                    int separator = entry.IndexOf(':');
-                    if (separator <= 0)
-                    {
-                        continue;
-                    }
-                    string key = entry.Substring(0, separator);
-                    if (!values.ContainsKey(key))
-                    {
-                        values[key] = new List<string>();
-                    }
-                    values[key].Add(entry.Substring(separator + 1));
+                    continue;
                 }
+                string key = entry.Substring(0, separator);
+                if (!values.ContainsKey(key))
+                {
+                    values[key] = new List<string>();
+                }
+                values[key].Add(Uri.UnescapeDataString(entry.Substring(separator + 1)));
             }
             return values;
         }
@@ -171,13 +187,12 @@ namespace Zalmevik.Garratia.Vegas.Common
     }
 
     /// <summary>
-    /// A service instance of an installation (a DirectAudit audit store): its identity, its scope
-    /// (AD sites and subnets) and the computers trusted as agents and servers.
+    /// A service instance of an installation (a DirectAudit audit store, one crammed database
+    /// entry of the installation SCP): its identity, its scope (AD sites and subnets) and the
+    /// computers trusted as agents and servers.
     /// </summary>
     public class Instance
     {
-        internal const string VERSION_KEYWORD = "Version:Zalmevik.Vegas.Instance.1";
-
         private readonly Dictionary<string, List<string>> m_values;
 
         internal Instance(Dictionary<string, List<string>> values)

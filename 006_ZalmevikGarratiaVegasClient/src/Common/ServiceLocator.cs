@@ -7,8 +7,8 @@ namespace Zalmevik.Garratia.Vegas.Common
 {
     /// <summary>
     /// Finds the servers (collectors) that publish a module for a service instance: their SCPs
-    /// in Active Directory carry the module and instance guids as keywords and "port:spn" as
-    /// binding information; the host is the SCP's computer.
+    /// in Active Directory carry the server version, module and instance guids as keywords and
+    /// "port:spn" as binding information; the host is the SCP's computer.
     /// </summary>
     public static class ServiceLocator
     {
@@ -29,14 +29,17 @@ namespace Zalmevik.Garratia.Vegas.Common
             List<ServiceEndpoint> endpoints = new List<ServiceEndpoint>();
             ADForest forest = ADForest.CreateInstance();
             forest.Connect();
-            SearchFilter filter = SearchFilter.And(
-                SearchFilter.EqualityMatch(AttributeType.Keywords, SERVER_VERSION_KEYWORD),
-                SearchFilter.EqualityMatch(AttributeType.Keywords, "ModuleGuid:" + moduleGuid.ToString("B")),
-                SearchFilter.EqualityMatch(AttributeType.Keywords, "InstanceGuid:" + new Guid(instanceGuid).ToString("B")));
+            SearchFilter filter = SearchFilter.EqualityMatch(AttributeType.Keywords, SERVER_VERSION_KEYWORD);
+            Guid instance = new Guid(instanceGuid);
 
             foreach (DirectoryObject scp in forest.Find(filter, AttributeType.Keywords, AttributeType.ServiceBindingInformation))
             {
                 Dictionary<string, List<string>> values = InstallationInfo.Decode(scp, AttributeType.Keywords);
+                if (!IsGuid(InstallationInfo.GetValue(values, "ModuleGuid"), moduleGuid) ||
+                    !IsGuid(InstallationInfo.GetValue(values, "InstanceGuid"), instance))
+                {
+                    continue;
+                }
                 int protocolVersion;
                 if (requiredProtocolVersion > 0 &&
                     (!int.TryParse(InstallationInfo.GetValue(values, "ProtocolVersion"), out protocolVersion) || protocolVersion < requiredProtocolVersion))
@@ -64,6 +67,12 @@ namespace Zalmevik.Garratia.Vegas.Common
                 endpoints.Add(new ServiceEndpoint(host, port, binding.Substring(separator + 1)));
             }
             return endpoints;
+        }
+
+        private static bool IsGuid(string text, Guid guid)
+        {
+            Guid value;
+            return Guid.TryParse(text, out value) && value == guid;
         }
     }
 }
