@@ -16,15 +16,15 @@ namespace Zalmevik.Garratia.Vegas.Common
 
         public static IList<ServiceEndpoint> GetServers(Guid moduleGuid, string instanceGuid, string[] trustedServers)
         {
-            return GetServers(moduleGuid, instanceGuid, trustedServers, 0);
+            return GetServers(moduleGuid, instanceGuid, trustedServers, null);
         }
 
         /// <summary>
         /// The endpoints; when trustedServers has entries only those hosts (DNS name or its first
         /// label, any case) are kept. A server publishing a lower protocol version than asked
-        /// (keyword "ProtocolVersion:N") is skipped.
+        /// (keyword "ProtocolVersion:N.N") is skipped; null asks for none.
         /// </summary>
-        public static IList<ServiceEndpoint> GetServers(Guid moduleGuid, string instanceGuid, string[] trustedServers, int requiredProtocolVersion)
+        public static IList<ServiceEndpoint> GetServers(Guid moduleGuid, string instanceGuid, string[] trustedServers, Version requiredProtocolVersion)
         {
             List<ServiceEndpoint> endpoints = new List<ServiceEndpoint>();
             ADForest forest = ADForest.CreateInstance();
@@ -40,9 +40,9 @@ namespace Zalmevik.Garratia.Vegas.Common
                 {
                     continue;
                 }
-                int protocolVersion;
-                if (requiredProtocolVersion > 0 &&
-                    (!int.TryParse(InstallationInfo.GetValue(values, "ProtocolVersion"), out protocolVersion) || protocolVersion < requiredProtocolVersion))
+                Version protocolVersion;
+                if (requiredProtocolVersion != null &&
+                    (!Version.TryParse(InstallationInfo.GetValue(values, "ProtocolVersion"), out protocolVersion) || protocolVersion < requiredProtocolVersion))
                 {
                     Log.Verbose("Skipping server {0}: protocol version below {1}", scp.DN, requiredProtocolVersion);
                     continue;
