@@ -22,7 +22,7 @@ namespace Zalmevik.Garratia.Vegas.Common
         /// <summary>
         /// The endpoints; when trustedServers has entries only those hosts (DNS name or its first
         /// label, any case) are kept. A server publishing a lower protocol version than asked
-        /// (keyword "ProtocolVersion:N.N") is skipped; null asks for none.
+        /// (keyword "ProtocolVersion:N" or "ProtocolVersion:N.M") is skipped.
         /// </summary>
         public static IList<ServiceEndpoint> GetServers(Guid moduleGuid, string instanceGuid, string[] trustedServers, Version requiredProtocolVersion)
         {
@@ -40,9 +40,12 @@ namespace Zalmevik.Garratia.Vegas.Common
                 {
                     continue;
                 }
+                string published = InstallationInfo.GetValue(values, "ProtocolVersion");
                 Version protocolVersion;
+                if (requiredProtocolVersion != null && published != null && !published.Contains("."))
+                    published += ".0";
                 if (requiredProtocolVersion != null &&
-                    (!Version.TryParse(InstallationInfo.GetValue(values, "ProtocolVersion"), out protocolVersion) || protocolVersion < requiredProtocolVersion))
+                    (!Version.TryParse(published, out protocolVersion) || protocolVersion < requiredProtocolVersion))
                 {
                     Log.Verbose("Skipping server {0}: protocol version below {1}", scp.DN, requiredProtocolVersion);
                     continue;
