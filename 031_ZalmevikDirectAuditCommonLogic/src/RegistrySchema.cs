@@ -49,6 +49,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
             /// built on top of it.
             /// </summary>
             public static readonly string COLLECTOR_KEY = Path.Combine(PRODUCT_NAME, COLLECTOR_NAME);
+            public static readonly string CERTIFICATE = "Certificate";
             public static readonly string COLLECTOR_REG_KEY = Path.Combine(DIRECT_AUDIT_REG_KEY, COLLECTOR_NAME);
             
             public static readonly string INSTALLATION_ID = "InstallationId";
@@ -274,10 +275,20 @@ namespace Zalmevik.DirectAudit.Common.Logic
         /// The agent is the only component here with its own policy key, AGENT_POLICIES_REG_KEY,
         /// built on the same product policy root.
         /// </summary>
+        /// <summary>
+        /// The Zalmevik client agent's settings (its enrollment with the cloud).
+        /// </summary>
+        public class ZalmevikClient
+        {
+            public static readonly string AGENT_KEY = Path.Combine(ZalmevikCommonSettings.COMPANY_NAME, "Cloud");
+            public static readonly string OauthClientID = "OauthClientID";
+        }
+
         public class Agent
         {
             public static readonly string AGENT_NAME = "Agent";
             public static readonly string AGENT_KEY = Path.Combine(PRODUCT_NAME, AGENT_NAME);
+            public static readonly string CERTIFICATE = "Certificate";
             public static readonly string AGENT_REG_KEY = Path.Combine(DIRECT_AUDIT_REG_KEY, AGENT_NAME);
             public static readonly string AGENT_POLICIES_REG_KEY = Path.Combine(DIRECT_AUDIT_POLICIES_REG_KEY, AGENT_NAME);
 
@@ -403,6 +414,16 @@ namespace Zalmevik.DirectAudit.Common.Logic
             public static readonly string READ_TIMEOUT = "ReadTimeout";
             public static readonly int READ_TIMEOUT_DEFAULT = 120;
             public static readonly bool READ_TIMEOUT_GP = true;
+            // Read by wdad (104).
+            public static readonly string PREFERRED_AUDIT_STORE = "PreferredAuditStore";
+            public static readonly string AGENT_PING_TOLERANCE = "AgentPingTolerance";
+            public static readonly int AGENT_PING_TOLERANCE_DEFAULT = 0;
+            public static readonly string RESOLVE_HOST_NAME = "ResolveHostName";
+            public static readonly string BINDING_CHECK_INTERVAL = "BindingCheckInterval";
+            public static readonly int BINDING_CHECK_INTERVAL_DEFAULT = 120;
+            public static readonly string MAX_FILES_TO_DESPOOL = "MaxFilesToDespoolInSingleBatch";
+            public static readonly int MAX_FILES_TO_DESPOOL_DEFAULT = 100;
+            public static readonly string VIDEO_CAPTURE_STATE = "VideoCaptureState";
             
             public static readonly string APPLICATION_MESSAGE_TIMEOUT = "ApplicationMessageTimeout";
             public static readonly int APPLICATION_MESSAGE_TIMEOUT_DEFAULT = 120;
