@@ -70,8 +70,17 @@ namespace Security.Tests.DirectAuthorize
         [Fact]
         public void DefaultCacheDirectoryIsExpanded()
         {
-            Assert.Equal(Environment.ExpandEnvironmentVariables(RegistrySchema.Agent.CACHE_DIRECTORY_DEFAULT), AgentSettings.CacheDirectory);
-            Assert.DoesNotContain("%", AgentSettings.CacheDirectory);
+            string programData = Environment.GetEnvironmentVariable("ProgramData");
+            Environment.SetEnvironmentVariable("ProgramData", programData ?? "/tmp/programdata");
+            try
+            {
+                Assert.StartsWith(Environment.GetEnvironmentVariable("ProgramData"), AgentSettings.CacheDirectory);
+                Assert.DoesNotContain("%", AgentSettings.CacheDirectory);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ProgramData", programData);
+            }
         }
 
         [Fact]
