@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Security.Principal;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Windows.Forms;
 using Zalmevik.Garratia;
+using Zalmevik.Garratia.DirectoryServices;
+using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
 using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
@@ -169,6 +173,93 @@ namespace Zalmevik.DirectAuthorize.Mfa
         public static void RemoveRadiusSharedSecret()
         {
             AgentSettings.RadiusServerPreSharedSecret = string.Empty;
+        }
+
+        /// <summary>
+        /// The cloud instance the zone names (the "cloudurl" keyword of its description); empty
+        /// when it names none.
+        /// </summary>
+        public static List<Uri> GetZoneTenant(DirectoryObject zone)
+        {
+            var tenants = new List<Uri>();
+            string url = AuthorizationStore.GetKeywordValue(zone, AttributeType.Description, "cloudurl");
+            Uri uri;
+            if (!string.IsNullOrEmpty(url) && Uri.TryCreate(url, UriKind.Absolute, out uri))
+                tenants.Add(uri);
+            return tenants;
+        }
+
+        /// <summary>
+        /// The connectors published in the forest (of the given server, or this computer's).
+        /// </summary>
+        public static List<Connector> LoadConnectors(string server)
+        {
+            using (var forest = ADForest.CreateInstance(server))
+            {
+                forest.Connect();
+                return MfaHelper.LoadAllConnectors(forest, MfaHelper.GetConnectorType(AgentSettings.ComputerScp == null));
+            }
+        }
+
+        /// <summary>
+        /// The SIDs of the users and groups allowed MFA on this zoneless computer; users gets the
+        /// names that were resolved. Names that do not resolve are left out.
+        /// </summary>
+        public static IEnumerable<string> GetZonelessMfaSids(out IEnumerable<string> users)
+        {
+            var sids = new List<string>();
+            var names = new List<string>();
+            foreach (string name in AgentSettings.ZonelessMfaUsers ?? new string[0])
+            {
+                try
+                {
+                    var sid = (SecurityIdentifier)new NTAccount(name).Translate(typeof(SecurityIdentifier));
+                    sids.Add(sid.Value);
+                    names.Add(name);
+                }
+                catch (Exception e)
+                {
+                    Log.Warning("Cannot resolve MFA user '{0}': {1}", name, e.Message);
+                }
+            }
+            users = names;
+            return sids;
+        }
+
+        /// <summary>
+        /// Resolves the zoneless MFA users again and keeps their SIDs.
+        /// </summary>
+        public static void UpdateZonelessMfaSids()
+        {
+            IEnumerable<string> users;
+            AgentSettings.ZonelessMfaSids = GetZonelessMfaSids(out users);
+        }
+
+        /// <summary>
+        /// Enrolls this computer in the tenant through the config service installed in dir; when that
+        /// fails, asks whether to try again ignoring certificate errors. False when not enrolled.
+        /// </summary>
+        public static bool AutoConfigWithPrompt(string dir, string tenantUrl)
+        {
+            try
+            {
+                var tenant = new Uri(tenantUrl);
+                using (new ConfigClient(dir))
+                {
+                    if (ConfigClient.Enroll(tenant, false))
+                        return true;
+                    if (Zalmevik.Garratia.Windows.MessageBox.ShowWarningQuestion(SafeFormat.Format(
+                            "This computer cannot be enrolled in {0}. Try again ignoring certificate errors?", tenant.DnsSafeHost)) != DialogResult.Yes)
+                        return false;
+                    return ConfigClient.Enroll(tenant, true);
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Error("Cannot enroll in {0}: {1}", tenantUrl, e);
+                Zalmevik.Garratia.Windows.MessageBox.ShowError("Cannot enroll this computer in the cloud instance.", e);
+                return false;
+            }
         }
 
         /// <summary>
