@@ -1358,6 +1358,26 @@ namespace Zalmevik.DirectAuthorize.Common
         }
 
         /// <summary>
+        /// Web proxy the zoneless computer reaches the cloud through.
+        /// </summary>
+        public static string ZonelessWebProxyUrl
+        {
+            get
+            {
+                string retVal = RegistryReader.GetMachineString(RegistrySchema.Agent.AGENT_KEY,
+                    RegistrySchema.Agent.ZONELESS_CLOUD_PROXY, false, string.Empty);
+                Log.Verbose("Get {0}: {1}", RegistrySchema.Agent.ZONELESS_CLOUD_PROXY, retVal ?? "<none>");
+                return retVal ?? string.Empty;
+            }
+            set
+            {
+                Log.Verbose("Set {0}: {1}", RegistrySchema.Agent.ZONELESS_CLOUD_PROXY, value ?? "<none>");
+                RegistryWriter.WriteMachineString(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.ZONELESS_CLOUD_PROXY,
+                    value ?? string.Empty);
+            }
+        }
+
+        /// <summary>
         /// Web proxy URL from GPO.
         /// </summary>
         public static string WebProxyUrlFromGP

@@ -227,23 +227,23 @@ namespace Zalmevik.DirectAuthorize.Mfa
         }
 
         /// <summary>
-        /// Resolves the zoneless MFA users again and keeps their SIDs.
+        /// Resolves the zoneless MFA users again and keeps their SIDs and the names that resolved.
         /// </summary>
         public static void UpdateZonelessMfaSids()
         {
             IEnumerable<string> users;
             AgentSettings.ZonelessMfaSids = GetZonelessMfaSids(out users);
+            AgentSettings.ZonelessMfaUsersForDisplay = users;
         }
 
         /// <summary>
         /// Enrolls this computer in the tenant through the config service installed in dir; when that
         /// fails, asks whether to try again ignoring certificate errors. False when not enrolled.
         /// </summary>
-        public static bool AutoConfigWithPrompt(string dir, string tenantUrl)
+        public static bool AutoConfigWithPrompt(string dir, Uri tenant)
         {
             try
             {
-                var tenant = new Uri(tenantUrl);
                 using (new ConfigClient(dir))
                 {
                     if (ConfigClient.Enroll(tenant, false))
@@ -256,7 +256,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
             }
             catch (Exception e)
             {
-                Log.Error("Cannot enroll in {0}: {1}", tenantUrl, e);
+                Log.Error("Cannot enroll in {0}: {1}", tenant, e);
                 Zalmevik.Garratia.Windows.MessageBox.ShowError("Cannot enroll this computer in the cloud instance.", e);
                 return false;
             }

@@ -13,6 +13,8 @@ namespace Zalmevik.DirectAuthorize.Mfa
         // the same results under the names some checks use
         Pass = Success,
         Skipped = NotApplicable,
-        Fail = Failure
+        Fail = Failure,
+        Unknown = NotApplicable,
+        CheckFailed = Failure
     }
 }
