@@ -206,7 +206,9 @@ namespace Zalmevik.DirectAuthorize.Mfa
             mfalogin,
             dzdoexecute,
             selfservicepasswordreset,
-            selfserviceunlock
+            selfserviceunlock,
+            // a service for the diagnostics checks only, which send no cssintegration request
+            CLOUD
         }
 
         private HttpMessageHandler CustomHandler;
