@@ -1,7 +1,7 @@
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAuthorize.Wrapper.Feature.App.Properties;
-using Zalmevik.DirectAuthorize.Wrapper.Feature.App.WizardBase.Wizard;
+using static Zalmevik.DirectAuthorize.Wrapper.Feature.App.WizardBase.Wizard;
 using Zalmevik.DirectAuthorize.Wrapper.Feature.Common;
 using System;
 using System.Collections.Generic;
@@ -207,7 +207,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App
             //ip exit code for a commit is REBOOT_REQUIRED (1001)
             //if we are not on a Windows7 or Windows2008 R2, the PerformCommitAndReboot function will not have been called
             //make sure we are on a Windows7/Windows2008 R2 machine
-            if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 1 && result.ExitCodes.Contains(CommitResultExitCode.RebootRequired))
+            if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 1 && result.ExitCodes.Contains(CommitResultExitCode.FailedRestartRequired))
             {
                 //only go through the failures
                 foreach (ICommitFeatureResult cf in result.FeatureResults)

@@ -98,11 +98,11 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App
         // Change the UI accordingly.
         public void UpdateOnWizardType()
         {
-            Title = m_model.Action == FeatureAction.Add
+            Title = m_model.Action == ActionType.Add
                 ? Resources.RolesFeaturesPageTitleAdd
                 : Resources.RolesFeaturesPageTitleRemove;
 
-            m_desc.Text = m_model.Action == FeatureAction.Add
+            m_desc.Text = m_model.Action == ActionType.Add
                 ? Resources.RolesFeaturesPageDescAdd
                 : Resources.RolesFeaturesPageDescRemove;
         }

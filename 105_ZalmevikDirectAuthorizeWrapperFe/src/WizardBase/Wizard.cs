@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 
 using Zalmevik.Garratia.Windows;
+using Zalmevik.DirectControl.Util;
 
 namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App.WizardBase
 {
