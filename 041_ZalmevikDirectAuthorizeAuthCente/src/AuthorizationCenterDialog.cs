@@ -249,22 +249,22 @@ namespace Zalmevik.DirectAuthorize.Auth.Center
             return result;
         }
 
-        private static string GetNoneIfNullOrEmpty(string value)
+        internal static string GetNoneIfNullOrEmpty(string value)
         {
             return string.IsNullOrEmpty(value) ? Properties.Resources.DzInfoNone : value;
         }
 
-        private static string GetIsActiveString(bool isActive)
+        internal static string GetIsActiveString(bool isActive)
         {
             return isActive ? Properties.Resources.DzInfoStatusActive : Properties.Resources.DzInfoStatusInactive;
         }
 
-        private static string GetYesNo(bool val)
+        internal static string GetYesNo(bool val)
         {
             return val ? Properties.Resources.DzInfoYes : Properties.Resources.DzInfoNo;
         }
 
-        private static string GetLogonTypeString(LogonType logonType)
+        internal static string GetLogonTypeString(LogonType logonType)
         {
             var lst = new List<string>();
 
@@ -302,7 +302,7 @@ namespace Zalmevik.DirectAuthorize.Auth.Center
             return GetAuditLevelString(requested, required);
         }
 
-        private static string GetAuditLevelString(bool requested, bool required)
+        internal static string GetAuditLevelString(bool requested, bool required)
         {
             // Required takes precedence over requested, so when both are set the required text is
             // shown.
@@ -343,7 +343,7 @@ namespace Zalmevik.DirectAuthorize.Auth.Center
                     Properties.Resources.DzInfoScopeTypeUnknown;
         }
 
-        private static string GetAvailableHours(TimeMap availableHours)
+        internal static string GetAvailableHours(TimeMap availableHours)
         {
             // The cast compares the reference with null and bypasses any == overload on TimeMap. A
             // null map means no restriction and shows as all hours. All enabled gives all, all

@@ -6,6 +6,7 @@ using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Auth.Center.Properties;
 using Zalmevik.DirectAuthorize.Common;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectAuthorize.Auth.Center
 {

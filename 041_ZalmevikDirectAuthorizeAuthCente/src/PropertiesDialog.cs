@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Zalmevik.DirectAuthorize.Auth.Center.Properties;
 using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Common;
+using Zalmevik.Garratia.Windows.PropertyPage;
 using System.Drawing;
 
 namespace Zalmevik.DirectAuthorize.Auth.Center

@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Zalmevik.DirectAuthorize.Auth.Center.Properties;
 using Zalmevik.DirectAuthorize.Common;
+using Zalmevik.Garratia.Windows.PropertyPage;
 
 namespace Zalmevik.DirectAuthorize.Auth.Center
 {

@@ -1047,6 +1047,13 @@ namespace Zalmevik.Garratia.Windows.PropertyPage
             }
         }
 
+        /// <summary>
+        /// Shows the help of this page when the dialog hosting it as a tab forwards a help request.
+        /// </summary>
+        public virtual void ShowHelp(HelpEventArgs hevent)
+        {
+        }
+
         protected override void OnHelpRequested(HelpEventArgs hevent)
         {
             // Marking the event handled before base raises it stops it from bubbling to parent
