@@ -362,10 +362,10 @@ namespace Zalmevik.DirectAuthorize.Common
             public const string REMOTE_DESKTOP_USERS = "RemoteDesktopUsers";
             public const string RESCUE_USER_SIDS = "RescueUserSids";
             public const bool RESCUE_USER_SIDS_GP = true;
-            public const bool RUNASROLE_MAPNETWORKDRIVES_DEFAULT = false;
+            public const string RUNASROLE_MAPNETWORKDRIVES_DEFAULT = "RunAsRoleMapNetworkDrivesDefault";
             public const bool RUNASROLE_MAPNETWORKDRIVES_DEFAULT_DEFAULT = false;
             public const bool RUNASROLE_MAPNETWORKDRIVES_DEFAULT_GP = true;
-            public const bool RUNASROLE_USECURRENTENV_DEFAULT = false;
+            public const string RUNASROLE_USECURRENTENV_DEFAULT = "RunAsRoleUseCurrentEnvDefault";
             public const bool RUNASROLE_USECURRENTENV_DEFAULT_DEFAULT = false;
             public const bool RUNASROLE_USECURRENTENV_DEFAULT_GP = true;
             public const string RUN_WITH_ALT_ACCOUNT_CACHE_AGE = "RunWithAltAccountCacheAge";

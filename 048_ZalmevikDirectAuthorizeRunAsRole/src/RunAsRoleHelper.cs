@@ -9,6 +9,7 @@ using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 using Zalmevik.DirectAuthorize.Common.UI;
 using Zalmevik.DirectAuthorize.RunAsRole.Common.Properties;
 

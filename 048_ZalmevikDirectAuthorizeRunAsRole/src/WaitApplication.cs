@@ -5,6 +5,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.IO.Pipes;
+using StreamReader = System.IO.StreamReader;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;

@@ -4,6 +4,7 @@ using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Common.UI;
+using HelpUtils = Zalmevik.DirectAuthorize.Common.HelpUtils;
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
@@ -126,7 +127,7 @@ namespace Zalmevik.DirectAuthorize.RunVaulted.Common
                     AuthenticationPackage.EncryptedContent authenticationPackage = null;
                     using (AuthenticationPackage authPackage = RunAsRoleDialog.AskForCredentials(ex, authType,
                         Zalmevik.DirectAuthorize.RunVaulted.Common.Properties.Resources.ReauthenticateTitle,
-                        SafeFormat.Format(Zalmevik.DirectAuthorize.RunVaulted.Common.Properties.Resources.ReauthenticateRunWithAlternateAccountDesc, m_command.Text)))
+                        SafeFormat.Format(Zalmevik.DirectAuthorize.RunVaulted.Common.Properties.Resources.ReauthenticateRunWithAlternateAccountDesc, m_command.Text), this))
                     {
                         // The clear-text package is disposed at the end of the using block; only
                         // the encrypted copy outlives it.

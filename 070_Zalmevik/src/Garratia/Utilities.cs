@@ -35,7 +35,7 @@ namespace Zalmevik.Garratia
             return value;
         }
 
-        public static bool IsNullOrEmpty<T>(ICollection<T> collection)
+        public static bool IsNullOrEmpty<T>(this ICollection<T> collection)
         {
             return collection == null || collection.Count == 0;
         }
