@@ -529,7 +529,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.App
         /// <summary>
         /// Check whether the ip model is existed among gateway list.
         /// </summary>
-        private IPAddress GetIPFromGateways(string ip, Common.SortableBindingList<GatewayModel> gatewayModels)
+        private IPAddress GetIPFromGateways(string ip, Wrapper.Common.SortableBindingList<GatewayModel> gatewayModels)
         {
             IPAddress returnIPAddress = null;
             foreach (var gatewayModel in m_gatewayModel.GatewayModels.SortableBindingList)

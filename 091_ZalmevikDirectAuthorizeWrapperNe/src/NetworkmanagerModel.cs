@@ -64,7 +64,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.App
 
             m_dicImageIndex = dicImageIndex;
 
-            IsLocalAdminGroup = Helpers.IsRunAsAdmin();
+            IsLocalAdminGroup = Wrapper.Common.Helpers.IsRunAsAdmin();
         }
 
         public ListViewModel<AdapterModel> AdaptersModel { get { return m_adaptersModel; } }
@@ -138,7 +138,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.App
             this.SyncModelSelectedItem();
             // When WMI is not running, this throws after the list has been cleared, so the list
             // stays empty and no worker is started.
-            if (!Helpers.IsWmiRunning()) throw new ApplicationException(Resources.WarningWmiNotRunning);
+            if (!Wrapper.Common.Helpers.IsWmiRunning()) throw new ApplicationException(Resources.WarningWmiNotRunning);
             StartWorker();
         }
 
@@ -153,13 +153,13 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.App
                                         model.IsEnabled ?
                                             model.IsDisconnected ?
                                                 Constants.NetworkImage.WifiDisconnected :
-                                                Constants.NetworkImage.WifiConnected :
+                                                Constants.NetworkImage.Wifi :
                                         Constants.NetworkImage.WifiOffline;
             else key = model.IsEnabled ?
                                     model.IsDisconnected ?
-                                        Constants.NetworkImage.NetworkDisconnected :
-                                        Constants.NetworkImage.NetworkConnected :
-                                    Constants.NetworkImage.NetworkOffline;
+                                        Constants.NetworkImage.EthernetUnplugged :
+                                        Constants.NetworkImage.EtherNet :
+                                    Constants.NetworkImage.EhternetOffline;
 
             try
             {

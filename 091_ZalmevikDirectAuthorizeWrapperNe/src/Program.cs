@@ -50,7 +50,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.App
                 // An administrator without elevation is relaunched through the shell with the
                 // runas verb, which needs UseShellExecute. If that launch throws, for example
                 // because the elevation prompt was declined, the app exits silently.
-                if (Helpers.IsUserInAdminGroup() && !Helpers.IsRunAsAdmin())
+                if (Wrapper.Common.Helpers.IsUserInAdminGroup() && !Wrapper.Common.Helpers.IsRunAsAdmin())
                 {
                     ProcessStartInfo processInfo = new ProcessStartInfo();
                     processInfo.UseShellExecute = true;
@@ -68,9 +68,9 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.App
                     Application.Exit();
                     return;
                 }
-                else if (!Helpers.IsRunAsAdmin() && !Helpers.HasArgumentNoRunasRole(args) && !Helpers.IsCurrentProcessRunAsRole())
+                else if (!Wrapper.Common.Helpers.IsRunAsAdmin() && !Wrapper.Common.Helpers.HasArgumentNoRunasRole(args) && !Wrapper.Common.Helpers.IsCurrentProcessRunAsRole())
                 {
-                    Helpers.StartApplicationRunAsRole(Assembly.GetExecutingAssembly().Location);
+                    Wrapper.Common.Helpers.StartApplicationRunAsRole(Assembly.GetExecutingAssembly().Location);
                 }
                 else
                 {

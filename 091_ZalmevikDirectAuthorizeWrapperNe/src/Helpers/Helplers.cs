@@ -7,7 +7,7 @@ using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Zalmevik.DirectAuthorize.Wrapper.Common;
-using Zalmevik.DirectAuthorize.Wrapper.Common.DzWrappersAuditTrail;
+using static Zalmevik.DirectAuthorize.Wrapper.Common.DzWrappersAuditTrail;
 using Zalmevik.DirectAuthorize.Wrapper.Network.Common;
 using Zalmevik.DirectAuthorize.Wrapper.Network.App.Properties;
 

@@ -6,6 +6,7 @@ using System;
 using System.ComponentModel;
 using System.Net;
 using System.Windows.Forms;
+using Cfw = Zalmevik.Garratia;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectAuthorize.Wrapper.Network.App.IPv4

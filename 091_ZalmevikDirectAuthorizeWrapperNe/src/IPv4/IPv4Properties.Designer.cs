@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using Cfw = Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Wrapper.Common;
 
 namespace Zalmevik.DirectAuthorize.Wrapper.Network.App.IPv4
