@@ -4,7 +4,6 @@ using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Common.UI;
-using HelpUtils = Zalmevik.DirectAuthorize.Common.HelpUtils;
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
