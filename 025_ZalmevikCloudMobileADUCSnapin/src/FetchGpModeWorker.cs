@@ -7,6 +7,7 @@ using Zalmevik.Cloud.Core;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.Mobile.ADUC.Snapin.Properties;
 using Zalmevik.Cloud.Mobile.ProxyClient;
+using Log = Zalmevik.Cloud.Mobile.ProxyClient.Log;
 using Zalmevik.Cloud.iOS.Interfaces;
 
 namespace Zalmevik.Cloud.Mobile.ADUC.Snapin

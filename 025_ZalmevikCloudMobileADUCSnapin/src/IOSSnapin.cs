@@ -11,6 +11,7 @@ using System.Diagnostics;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.Garratia.Windows.MMCLib;
+using Zalmevik.DirectControl.Util;
 using Zalmevik.Garratia.Windows.PropertyPage;
 using Zalmevik.Cloud.Core;
 using Zalmevik.Cloud.Core.ProxyLib;
@@ -18,6 +19,7 @@ using Zalmevik.Cloud.Mobile.ADUC.Snapin.Model;
 using Zalmevik.Cloud.Mobile.ADUC.Snapin.PropertyPages;
 using Zalmevik.Cloud.Mobile.ADUC.Snapin.Properties;
 using Zalmevik.Cloud.Mobile.ProxyClient;
+using Log = Zalmevik.Cloud.Mobile.ProxyClient.Log;
 
 namespace Zalmevik.Cloud.Mobile.ADUC.Snapin
 {
@@ -132,13 +134,13 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin
                 Log.Information("Property page data object namespace: {0}", names.clsidNamespace);
                 // The DSOBJECT array follows the DSOBJECTNAMES header directly; only the first
                 // selected object is read for property pages.
-                var name = (Native.DSOBJECT)Marshal.PtrToStructure(Zalmevik.Garratia.Interop.OffsetIntPtr(medium.unionmember, Marshal.SizeOf(typeof(Native.DSOBJECTNAMES))), typeof(Native.DSOBJECT));
+                var name = (Native.DSOBJECT)Marshal.PtrToStructure(Zalmevik.DirectControl.Util.Interop.OffsetIntPtr(medium.unionmember, Marshal.SizeOf(typeof(Native.DSOBJECTNAMES))), typeof(Native.DSOBJECT));
                 // Name and class offsets are relative to the start of the block, not to the
                 // DSOBJECT entry.
-                var objPtr = Zalmevik.Garratia.Interop.OffsetIntPtr(medium.unionmember, name.offsetName);
+                var objPtr = Zalmevik.DirectControl.Util.Interop.OffsetIntPtr(medium.unionmember, name.offsetName);
                 var strObj = Marshal.PtrToStringUni(objPtr);
                 Log.Information("Property page object: {0}", strObj);
-                objPtr = Zalmevik.Garratia.Interop.OffsetIntPtr(medium.unionmember, name.offsetClass);
+                objPtr = Zalmevik.DirectControl.Util.Interop.OffsetIntPtr(medium.unionmember, name.offsetClass);
                 var objClass = Marshal.PtrToStringUni(objPtr);
                 Log.Information("Property page Object class: {0}", objClass);
 
@@ -187,7 +189,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin
                     var names = (Native.DSOBJECTNAMES)Marshal.PtrToStructure(medium.unionmember, typeof(Native.DSOBJECTNAMES));
                     uint count = names.cItems;
                     Log.Information("Property page data object namespace: {0}", names.clsidNamespace);
-                    var dsObjectArray = Zalmevik.Garratia.Interop.OffsetIntPtr(medium.unionmember, Marshal.SizeOf(typeof(Native.DSOBJECTNAMES)));
+                    var dsObjectArray = Zalmevik.DirectControl.Util.Interop.OffsetIntPtr(medium.unionmember, Marshal.SizeOf(typeof(Native.DSOBJECTNAMES)));
                     Log.Information("Number of selected items: {0}", count);
                     Native.DSOBJECT name;
                     for (int i = 0; i < count; i++)
@@ -195,11 +197,11 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin
                         // Entry i sits i struct sizes past the header; with a 16-byte DSOBJECT,
                         // entry 2 starts 32 bytes in.
                         int dsObjectArrayOffset = i * Marshal.SizeOf(typeof(Native.DSOBJECT));
-                        name = (Native.DSOBJECT)Marshal.PtrToStructure(Zalmevik.Garratia.Interop.OffsetIntPtr(dsObjectArray, dsObjectArrayOffset), typeof(Native.DSOBJECT));
-                        var objPtr = Zalmevik.Garratia.Interop.OffsetIntPtr(medium.unionmember, name.offsetName);
+                        name = (Native.DSOBJECT)Marshal.PtrToStructure(Zalmevik.DirectControl.Util.Interop.OffsetIntPtr(dsObjectArray, dsObjectArrayOffset), typeof(Native.DSOBJECT));
+                        var objPtr = Zalmevik.DirectControl.Util.Interop.OffsetIntPtr(medium.unionmember, name.offsetName);
                         var strObj = Marshal.PtrToStringUni(objPtr);
                         Log.Information("Property page object: {0}", strObj);
-                        objPtr = Zalmevik.Garratia.Interop.OffsetIntPtr(medium.unionmember, name.offsetClass);
+                        objPtr = Zalmevik.DirectControl.Util.Interop.OffsetIntPtr(medium.unionmember, name.offsetClass);
                         var objClass = Marshal.PtrToStringUni(objPtr);
                         Log.Information("Property page Object class: {0}", objClass);
                         // One non-computer in the selection hides the menu for the whole
@@ -224,7 +226,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin
 
                 // The menu is added only when the console allows task items at this point.
                 if (allComputers &&
-                    (pInsertionAllowed & (uint)ContextMenuInsertionAllowed.CCM_INSERTIONALLOWED_TASK) > 0)
+                    (pInsertionAllowed & (uint)InsertionFlags.CCM_INSERTIONALLOWED_TASK) > 0)
                 {
                     // Get all the computers by paths
                     var computers = paths.Select(path => ADHelper.GetDirectoryEntryFromSpecifiedDC(path)).Select(de => new Computer(de)).ToList();
@@ -236,7 +238,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin
                         var items = DeviceMenu.GetMenuItems(computers.Where(c => c.IsiOS),null,false);
 
                         // Add all menus
-                        foreach (var item in GetMenuItems(items, (uint)CCM_INSERTIONPOINTID.CCM_INSERTIONPOINTID_3RDPARTY_TASK))
+                        foreach (var item in GetMenuItems(items, (uint)InsertionFlags.CCM_INSERTIONPOINTID_3RDPARTY_TASK))
                         {
                             // Add the whole menu to the UI
                             var menu = item;
@@ -262,14 +264,14 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin
             {
                 m_menuItems.Add(item);
 
-                var uFlags = item.SubItems.Any() ? MF.MF_POPUP : MF.MF_ENABLED;
+                var uFlags = item.SubItems.Any() ? MF.POPUP : MF.ENABLED;
                 if (!item.IsEnabled)
                 {
-                    uFlags = uFlags | MF.MF_DISABLED | MF.MF_GRAYED;
+                    uFlags = uFlags | MF.DISABLED | MF.GRAYED;
                 }
 
                 int fSpecialFlags = item.SubItems.Any()
-                        ? (int)CCM_SPECIAL.CCM_SPECIAL_SUBMENU
+                        ? (int)InsertionFlags.CCM_SPECIAL_SUBMENU
                         : 0;
 
                 // The id is the item's index in m_menuItems plus the base, so the first item is 1;

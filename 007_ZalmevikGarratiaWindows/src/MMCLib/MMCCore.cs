@@ -104,6 +104,13 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 		void RemovePage(IntPtr hPage);
 	}
 
+	[ComImport, Guid("85DE64DC-EF21-11CF-A285-00C04FD8DBE6"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+	public interface IExtendPropertySheet
+	{
+		[PreserveSig] int CreatePropertyPages(IPropertySheetCallback lpProvider, IntPtr handle, IDataObject lpIDataObject);
+		[PreserveSig] int QueryPagesFor(IDataObject lpDataObject);
+	}
+
 	[ComImport, Guid("43136EB7-D36C-11CF-ADBC-00AA00A80033"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	public interface IContextMenuCallback
 	{

@@ -205,6 +205,7 @@ public enum MF : int
 	ENABLED = 0,
 	GRAYED = 0x00000001,
 	UNCHECKED = 0,
+	POPUP = 0x00000010,
 }
 
 public enum ViewMode : int
@@ -367,12 +368,14 @@ public enum MMCLV : int
 	UPDATE_NOSCROLL       =        0x00000002
 }
 
-public enum MMC : int
+public static class MMC
 {
 	/// <summary>
 	/// Sentinel cookie value, distinct from any real non-negative item cookie.
 	/// </summary>
-	MULTI_SELECT_COOKIE  = -2,
+	public const int MULTI_SELECT_COOKIE  = -2;
+	public const int S_OK = 0;
+	public const int S_FALSE = 1;
 }
 
 public enum ImageListOptions : int

@@ -128,7 +128,7 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 	/// notify it of console events. The defaults add nothing and leave each event to MMC.
 	/// It is a (never shown) control so that dialogs and help can name it as their owner.
 	/// </summary>
-	public abstract class SnapinBase : System.Windows.Forms.Control
+	public abstract class SnapinBase : System.Windows.Forms.Control, IExtendPropertySheet
 	{
 		protected const int S_OK = 0;
 		protected const int S_FALSE = 1;
@@ -184,6 +184,16 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 		protected virtual int CreatePropertyPages(IPropertySheetCallback lpProvider, IntPtr handle, IDataObject lpDataObject)
 		{
 			return S_FALSE;
+		}
+
+		int IExtendPropertySheet.CreatePropertyPages(IPropertySheetCallback lpProvider, IntPtr handle, IDataObject lpIDataObject)
+		{
+			return CreatePropertyPages(lpProvider, handle, lpIDataObject);
+		}
+
+		int IExtendPropertySheet.QueryPagesFor(IDataObject lpDataObject)
+		{
+			return S_OK;
 		}
 
 		public virtual void AddMenuItems(IntPtr piDataObject, IContextMenuCallback piCallback, ref int pInsertionAllowed)

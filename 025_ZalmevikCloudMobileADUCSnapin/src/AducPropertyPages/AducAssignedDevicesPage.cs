@@ -36,7 +36,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.AducPropertyPages
             {
                 // The page is cancelled for senders that implement IExtendPropertySheet, as the
                 // note above explains.
-                fac.AddPageValidating += (s, e) => { e.Cancel = s is Cfw.Windows.MMCLib.IExtendPropertySheet; }; // https://msdn.microsoft.com/en-us/library/windows/desktop/bb773354(v=vs.85).aspx
+                fac.AddPageValidating += (s, e) => { e.Cancel = s is Zalmevik.Garratia.Windows.MMCLib.IExtendPropertySheet; }; // https://msdn.microsoft.com/en-us/library/windows/desktop/bb773354(v=vs.85).aspx
                 m_isLoaded = true;
             }
 

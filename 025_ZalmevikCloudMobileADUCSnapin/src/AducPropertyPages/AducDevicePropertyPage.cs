@@ -41,8 +41,8 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.AducPropertyPages
             {
                 // Per the note above, the page is cancelled for senders that implement
                 // IExtendPropertySheet.
-                fac1.AddPageValidating += (s, e) => { e.Cancel = s is Cfw.Windows.MMCLib.IExtendPropertySheet; }; // https://msdn.microsoft.com/en-us/library/windows/desktop/bb773354(v=vs.85).aspx
-                fac2.AddPageValidating += (s, e) => { e.Cancel = s is Cfw.Windows.MMCLib.IExtendPropertySheet; };
+                fac1.AddPageValidating += (s, e) => { e.Cancel = s is Zalmevik.Garratia.Windows.MMCLib.IExtendPropertySheet; }; // https://msdn.microsoft.com/en-us/library/windows/desktop/bb773354(v=vs.85).aspx
+                fac2.AddPageValidating += (s, e) => { e.Cancel = s is Zalmevik.Garratia.Windows.MMCLib.IExtendPropertySheet; };
                 m_isLoaded = true;
             }
 

@@ -4,7 +4,6 @@ using System.Collections;
 using System.DirectoryServices;
 
 using Zalmevik.Garratia.Windows;
-using Zalmevik.Garratia.Windows.Forms;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.Mobile.ProxyClient;
 using Zalmevik.Cloud.Mobile.ADUC.Snapin.Properties;
@@ -41,7 +40,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.AducPropertyPages
         /// Add a propsheet page
         /// </summary>
         /// <param name="page"></param>
-        protected void AddPage(Cfw.Windows.PropertyPage.PropertyPage page)
+        protected void AddPage(Zalmevik.Garratia.Windows.PropertyPage.PropertyPage page)
         {
             // Pages are only collected here. They reach the sheet after the derived AddPages
             // returns.
@@ -103,7 +102,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.AducPropertyPages
             if (ret != 0)
             {
                 Log.Error(Resources.ERROR_DSOBJECTNAMES_GETDATA);
-                Cfw.Windows.MessageBox.ShowError(Resources.ERROR_DSOBJECTNAMES_GETDATA);
+                Zalmevik.Garratia.Windows.MessageBox.ShowError(Resources.ERROR_DSOBJECTNAMES_GETDATA);
                 entries = null;
                 return 1;
             }
@@ -117,7 +116,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.AducPropertyPages
             Log.Information("Property page data object namespace: {0}", names.clsidNamespace);
 
             // Address of first object
-            IntPtr offset = Cfw.Interop.OffsetIntPtr(medium.hGlobal, Marshal.SizeOf(typeof(Native.DSOBJECTNAMES)));
+            IntPtr offset = Zalmevik.DirectControl.Util.Interop.OffsetIntPtr(medium.hGlobal, Marshal.SizeOf(typeof(Native.DSOBJECTNAMES)));
 
             // Create objects
             entries = new DirectoryEntry[count];
@@ -128,10 +127,10 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.AducPropertyPages
                 Native.DSOBJECT d = (Native.DSOBJECT)Marshal.PtrToStructure(offset, typeof(Native.DSOBJECT));
 
                 // Get object pointers
-                string name = Marshal.PtrToStringUni(Cfw.Interop.OffsetIntPtr(medium.hGlobal, d.offsetName));
+                string name = Marshal.PtrToStringUni(Zalmevik.DirectControl.Util.Interop.OffsetIntPtr(medium.hGlobal, d.offsetName));
                 Log.Information("Property page object: {0}", name); // NOTE: LDAP path
 
-                string type = Marshal.PtrToStringUni(Cfw.Interop.OffsetIntPtr(medium.hGlobal, d.offsetClass));
+                string type = Marshal.PtrToStringUni(Zalmevik.DirectControl.Util.Interop.OffsetIntPtr(medium.hGlobal, d.offsetClass));
                 Log.Information("Property page Object class: {0}", type);
 
                 // Update array
@@ -179,12 +178,12 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.AducPropertyPages
                 AddPages(entries);
 
                 // Add to Active Directory's propsheet
-                foreach (Cfw.Windows.PropertyPage.PropertyPage page in m_pages)
+                foreach (Zalmevik.Garratia.Windows.PropertyPage.PropertyPage page in m_pages)
                 {
                     IntPtr pPage = page.PropSheetPage;
                     // Each page's native PROPSHEETPAGE is passed to the shell's add-page callback
                     // together with the caller's param.
-                    Cfw.Interop.Invoke(addPage, pPage, param);
+                    Zalmevik.DirectControl.Util.Interop.Invoke(addPage, new[] { pPage, param });
                 }
 
                 // The first entry can be null, as described for AddPages(DirectoryEntry[]).

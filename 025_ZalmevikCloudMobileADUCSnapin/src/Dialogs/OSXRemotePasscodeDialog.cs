@@ -7,7 +7,7 @@ using Zalmevik.Cloud.Mobile.ProxyClient;
 
 namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.Dialogs
 {
-    public partial class OSXRemotePasscodeDialog : Cfw.Windows.BaseForm
+    public partial class OSXRemotePasscodeDialog : Zalmevik.Garratia.Windows.BaseForm
     {
         public OSXRemotePasscodeDialog(string name)
         {
@@ -40,7 +40,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.Dialogs
             // open for correction.
             if (!string.IsNullOrEmpty(errMsg))
             {
-                Cfw.Windows.MessageBox.ShowError(errMsg);
+                Zalmevik.Garratia.Windows.MessageBox.ShowError(errMsg);
                 return;
             }
 

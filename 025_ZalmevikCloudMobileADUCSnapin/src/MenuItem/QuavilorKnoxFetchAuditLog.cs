@@ -82,13 +82,13 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.MenuItem
                         var result = channel.RelayPostAuditLogCommand(computer.DeviceUDID, String.Join(",", emailsList), dialog.CheckboxValue);
                         // A non-OK code is turned into an exception carrying the proxy's message,
                         // so the runner can report it with the reason-bearing failure text.
-                        if (result.Code != AuthorizedActionResult.ResultCode.OK)
+                        if (result.Code != AuthorizedActionResult.ResultCode.Success)
                         {
                             throw new AuthorizedActionException(result.Message);
                         }
                         // Returns a fresh OK result rather than the proxy's own, so only the code
                         // reaches the runner on success.
-                        return new AuthorizedActionResult() { Code = AuthorizedActionResult.ResultCode.OK };
+                        return new AuthorizedActionResult() { Code = AuthorizedActionResult.ResultCode.Success };
                     });
                 }
             }

@@ -70,7 +70,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.Model
 			// The cast assumes userAccountControl is present on the object; Enabled is true unless
 			// the AccountDisabled bit is set.
 			var uac = (UserAccountControl) adComputer.Properties[AttributeType.UserAccountControl];
-			Enabled = !uac.HasFlag(UserAccountControl.AccountDisabled);
+			Enabled = !uac.HasFlag(UserAccountControl.ADS_UF_ACCOUNTDISABLE);
 		}
 
 		public Computer(DirectoryEntry adComputer)
@@ -92,7 +92,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.Model
 			m_safeSdkMajorVersion = new Lazy<int>(() => GetMajorVersion(SafeSdkVersion));
 			m_knoxSdkMajorVersion = new Lazy<int>(() => GetMajorVersion(KnoxSdkVersion));
 			var uac = (UserAccountControl)adComputer.Properties[AttributeType.UserAccountControl.AttributeName].Value;
-			Enabled = !uac.HasFlag(UserAccountControl.AccountDisabled);
+			Enabled = !uac.HasFlag(UserAccountControl.ADS_UF_ACCOUNTDISABLE);
 		}
 		#endregion
 

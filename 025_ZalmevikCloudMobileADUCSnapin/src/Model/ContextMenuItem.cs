@@ -11,6 +11,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.Model
 	using Zalmevik.Cloud.Mobile.ADUC.Snapin.Dialogs;
 	using Zalmevik.Cloud.Mobile.ADUC.Snapin.Properties;
 	using Zalmevik.Cloud.Mobile.ProxyClient;
+	using Log = Zalmevik.Cloud.Mobile.ProxyClient.Log;
 
 	abstract class ContextMenuItem
 	{

@@ -43,7 +43,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.Model
 			{
 				// Every distinct tenant must be present and set to Cloud; one missing or different
 				// tenant makes the result false.
-				all = tenantGpMode.ContainsKey(tenant) && tenantGpMode[tenant] == Zalmevik.Cloud.Core.Interfaces.GpMode.Cloud.ToString();
+				all = tenantGpMode.ContainsKey(tenant) && tenantGpMode[tenant] == Zalmevik.Cloud.Core.Interfaces.GpMode.CloudGp.ToString();
 				if (!all)
 				{
 					break;

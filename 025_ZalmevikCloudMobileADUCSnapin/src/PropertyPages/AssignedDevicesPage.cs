@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.Garratia.Windows.PropertyPage;
 using Zalmevik.Garratia.Windows.Threading;
+using Zalmevik.DirectControl.Util;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.Mobile.ADUC.Snapin.Model;
 using Zalmevik.Cloud.Mobile.ADUC.Snapin.MenuItem;

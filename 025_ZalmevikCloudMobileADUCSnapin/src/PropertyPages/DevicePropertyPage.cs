@@ -12,6 +12,7 @@ using Zalmevik.Cloud.iOS.Interfaces;
 using Zalmevik.Cloud.Mobile.ADUC.Snapin.Model;
 using Zalmevik.Cloud.Mobile.ADUC.Snapin.Properties;
 using Zalmevik.Cloud.Mobile.ProxyClient;
+using Log = Zalmevik.Cloud.Mobile.ProxyClient.Log;
 
 namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.PropertyPages
 {

@@ -93,7 +93,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.PropertyPages
         /// <summary>
         /// Without isHideEmpty an empty value is shown as UNKNOWN; with it, the row is hidden.
         /// </summary>
-        protected void SetPropertyValue(Enum key, string value, Func<bool> validate = null, bool isHideEmpty = false)
+        protected void SetPropertyValue(Enum key, string value, Func<bool> validate = null, bool isHideEmpty = false, bool validForCopy = true)
         {
             if (string.IsNullOrEmpty(value) && !isHideEmpty)
             {
@@ -102,7 +102,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.PropertyPages
             this.SetProperty(key, value, 1, validate);
         }
 
-        protected void SetPropertyValue(Enum key, Int32? value, Func<bool> validate = null, bool isHideEmpty = false)
+        protected void SetPropertyValue(Enum key, Int32? value, Func<bool> validate = null, bool isHideEmpty = false, bool validForCopy = true)
         {
             string finalValue = null;
             if (value != null)
@@ -116,7 +116,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.PropertyPages
             this.SetProperty(key, finalValue, 1, validate);
         }
 
-        protected void SetPropertyValue(Enum key, bool? value, Func<bool> validate = null, bool isHideEmpty = false)
+        protected void SetPropertyValue(Enum key, bool? value, Func<bool> validate = null, bool isHideEmpty = false, bool validForCopy = true)
         {
             string finalValue = null;
             if (value != null)
@@ -134,7 +134,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.PropertyPages
         /// Only null becomes UNKNOWN here; an empty name still hides the row. Sub-item 0 is the
         /// name column and 1 is the value column.
         /// </summary>
-        protected void SetPropertyName(Enum key, string value, Func<bool> validate = null, bool isHideEmpty = false)
+        protected void SetPropertyName(Enum key, string value, Func<bool> validate = null, bool isHideEmpty = false, bool validForCopy = true)
         {
             if (value == null && !isHideEmpty)
             {
@@ -143,7 +143,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.PropertyPages
             this.SetProperty(key, value, 0, validate);
         }
 
-        protected void SetPropertyName(Enum key, bool? value, Func<bool> validate = null, bool isHideEmpty = false)
+        protected void SetPropertyName(Enum key, bool? value, Func<bool> validate = null, bool isHideEmpty = false, bool validForCopy = true)
         {
             string finalValue = null;
             if (value != null)

@@ -128,8 +128,8 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.PropertyPages
                             return;
                         try
                         {
-                            using (IDirectoryObjectCollection managedComputers =
-                                forest.Find(filter, retrieveAttributes))
+                            ICollection<DirectoryObject> managedComputers =
+                                forest.Find(filter, retrieveAttributes);
                             {
                                 foreach (DirectoryObject computer in managedComputers)
                                 {

@@ -13,6 +13,7 @@ namespace Zalmevik.Cloud.iOS.Interfaces
         Dep,
         MacAgent,
         WinAgent,
-        OSXBulk
+        OSXBulk,
+        Enrolled
     }
 }
