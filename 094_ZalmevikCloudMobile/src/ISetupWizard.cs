@@ -101,22 +101,6 @@ namespace Zalmevik.Cloud.Mobile
     }
 
     /// <summary>
-    /// Notify event args when workflow failed.
-    /// </summary>
-    public class WizardFailureEventArgs : EventArgs
-    {
-        /// <summary>
-        /// Failure step, in user friendly term.
-        /// </summary>
-        public string FailurePoint;
-
-        /// <summary>
-        /// Failure log, for sending to support team.
-        /// </summary>
-        public string DebugMessage;
-    }
-
-    /// <summary>
     /// Setup Wizard Page
     /// </summary>
     public interface IWizardPage

@@ -9,8 +9,8 @@ namespace Zalmevik.Cloud.Mobile
     using System.Windows.Forms;
     using System.Threading.Tasks;
     using System.DirectoryServices.ActiveDirectory;
-    using Cfw.Windows;
-    using Cfw2.Rpc;
+    using Zalmevik.Garratia.Windows;
+    using Zalmevik.Dravonex.Rpc;
     using Core.Interfaces.OSSpecific;
     using Core.ProxyLib;
     using Log = ProxyClient.Log;

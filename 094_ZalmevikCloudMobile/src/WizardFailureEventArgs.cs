@@ -3,7 +3,8 @@ using System;
 namespace Zalmevik.Cloud.Mobile
 {
     /// <summary>
-    /// Carries what a wizard shows on failure; a null ErrorDetails means no details button.
+    /// Notify event args when workflow failed: what the wizard shows on failure; a null
+    /// ErrorDetails means no details button.
     /// </summary>
     public class WizardFailureEventArgs : EventArgs 
     {
@@ -16,5 +17,15 @@ namespace Zalmevik.Cloud.Mobile
         /// If not specified, the user does not see a details button and cannot show more details.
         /// </summary>
         public string ErrorDetails { get; set; }
+
+        /// <summary>
+        /// Failure step, in user friendly term.
+        /// </summary>
+        public string FailurePoint;
+
+        /// <summary>
+        /// Failure log, for sending to support team.
+        /// </summary>
+        public string DebugMessage;
     }
 }

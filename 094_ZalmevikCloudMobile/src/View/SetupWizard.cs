@@ -13,7 +13,7 @@ namespace Zalmevik.Cloud.Mobile.View
     /// Implements primary setup wizard in a standard way, modules can provide custom
     /// pages via the module interface (<see cref="ISetupWizardModule">ISetupWizardModule</see>).
     /// </summary>
-    class SetupWizard : Cfw.Windows.Wizard.Wizard, ISetupWizardView
+    class SetupWizard : Zalmevik.Garratia.Windows.Wizard.Wizard, ISetupWizardView
     {
         IList<WizardPage> m_pages = null;
         ISetupWizardModel m_model = null;
@@ -57,7 +57,7 @@ namespace Zalmevik.Cloud.Mobile.View
             }
             catch (Exception e)
             {
-                Cfw.Windows.MessageBox.ShowError(e.Message);
+                Zalmevik.Garratia.Windows.MessageBox.ShowError(e.Message);
             }
         }
 
@@ -145,7 +145,7 @@ namespace Zalmevik.Cloud.Mobile.View
             // Any close other than finishing asks for confirmation. Answering No keeps the wizard
             // open and skips the model's check.
             if (exitReason != WizardClosingReason.Finished &&
-                Cfw.Windows.MessageBox.ShowQuestion(Resx.GetString(() => Properties.Resources.WIZARD_EXIT_CONFIGURATION_CONFIRM)) == DialogResult.No)
+                Zalmevik.Garratia.Windows.MessageBox.ShowQuestion(Resx.GetString(() => Properties.Resources.WIZARD_EXIT_CONFIGURATION_CONFIRM)) == DialogResult.No)
             {
                 e.Cancel = true;
                 return;

@@ -17,7 +17,7 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
         /// <summary>
         /// Will be called when user clicks on next button
         /// </summary>
-        public override void OnNext(object sender, Cfw.Windows.Wizard.Wizard.WizardEventArgs e)
+        public override void OnNext(object sender, Zalmevik.Garratia.Windows.Wizard.Wizard.WizardEventArgs e)
         {
             base.OnNext(sender, e);
             // Without a model of the expected type there is nothing to store.

@@ -121,7 +121,7 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
             }
 
             // Ask user confirmation to change the owner of "deleted objects" container on DCs that required it
-            if ((validatingDomains.Any()) && (Cfw.Windows.MessageBox.ShowQuestion(Resx.GetString(() => Resources.ASK_CHANGING_OWNER_OF_DELETED_OBJECT_CONTAINER)) != DialogResult.Yes))
+            if ((validatingDomains.Any()) && (Zalmevik.Garratia.Windows.MessageBox.ShowQuestion(Resx.GetString(() => Resources.ASK_CHANGING_OWNER_OF_DELETED_OBJECT_CONTAINER)) != DialogResult.Yes))
             {
                 // Declining cancels the page, but execution still falls through, so the model is
                 // updated and base.OnNext runs with e.Cancel already set.
@@ -355,13 +355,13 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
             {
                 // A missing Deleted Objects container gets its own hint, separate from the generic
                 // error message.
-                Cfw.Log.Warning("Failed to check deleted object container, Exception: {0}", ex);
+                Zalmevik.Garratia.Log.Warning("Failed to check deleted object container, Exception: {0}", ex);
                 domainInfo.ErrorMessage = Resx.GetString(() => Resources.DELETED_OBJECT_CONTAINER_DELEGATION_STATUS_INVALID_HINT);
                 domainInfo.Status = UserMonitorValidationStatus.Invalid;
             }
             catch (Exception ex)
             {
-                Cfw.Log.Warning("Cannot delegate permission on Deleted Objects container, Exception: {0}", ex);
+                Zalmevik.Garratia.Log.Warning("Cannot delegate permission on Deleted Objects container, Exception: {0}", ex);
                 domainInfo.ErrorMessage = Resx.GetString(() => Resources.DELETED_OBJECT_CONTAINER_UNEXPECTED_EXCEPTION);
 
                 // In case of unexpected exceptions, we'll not check and just leave a warning
