@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Zalmevik.Garratia;
+using Account = Zalmevik.DirectAudit.Common.Logic.Api.DB.Account;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 
 namespace Zalmevik.DirectAudit.Common.Logic

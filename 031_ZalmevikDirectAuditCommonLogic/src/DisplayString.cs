@@ -61,7 +61,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                     rt = Properties.Resources.INSTALL_RIGHT_MANAGE_LICENSE;
                     break;
 
-                case InstallationRight.ManageManagementDatabaseList:
+                case InstallationRight.ManageMangementDatabaseList:
                     rt = Properties.Resources.INSTALL_RIGHT_MANAGE_MGNT_DB_LIST;
                     break;
 
@@ -84,10 +84,10 @@ namespace Zalmevik.DirectAudit.Common.Logic
                 case InstallationRight.ManageAlerts:
                     rt = Properties.Resources.INSTALL_RIGHT_MANAGE_ALERTS; 
                     break;
-                case InstallationRight.ModifyPopup:
+                case InstallationRight.ManagePopup:
                     rt = Properties.Resources.INSTALL_RIGHT_MODIFY_POPUP;
                     break;
-                case InstallationRight.ModifyAuditOptions:
+                case InstallationRight.ManageAuditOption:
                     rt = Properties.Resources.INSTALL_RIGHT_MODIFY_AUDIT_OPTION;
                     break;
             }
@@ -111,7 +111,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                     rt = Properties.Resources.MGNT_DB_RIGHT_MANAGE_SITE;
                     break;
 
-                case ManagementDatabaseRight.ManageLogin:
+                case ManagementDatabaseRight.ManageSQLLogin:
                     rt = Properties.Resources.MGNT_DB_RIGHT_MANAGE_LOGIN;
                     break;
 
@@ -119,7 +119,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                     rt = Properties.Resources.MGNT_DB_RIGHT_MODIFY_NAME;
                     break;
 
-                case ManagementDatabaseRight.Remove:
+                case ManagementDatabaseRight.RemoveDatabase:
                     rt = Properties.Resources.MGNT_DB_RIGHT_REMOVE_DATABASE;
                     break;
 
@@ -147,7 +147,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                     rt = Properties.Resources.AUDIT_STORE_RIGHT_MANAGE_SITE;
                     break;
 
-                case AuditStoreRight.ManageLogin:
+                case AuditStoreRight.ManageSQLLogin:
                     rt = Properties.Resources.AUDIT_STORE_RIGHT_MANAGE_LOGIN;
                     break;
 
@@ -155,7 +155,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                     rt = Properties.Resources.AUDIT_STORE_RIGHT_MODIFY_NAME;
                     break;
 
-                case AuditStoreRight.ManageAuditDatabase:
+                case AuditStoreRight.ManageDatabase:
                     rt = Properties.Resources.AUDIT_STORE_RIGHT_MANAGE_DB;
                     break;
 
@@ -316,7 +316,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                     rt = Properties.Resources.SESSION_STATUS_REVIEWED;
                     break;
 
-                case SessionStatus.PendingAction:
+                case SessionStatus.PendingForAction:
                     rt = Properties.Resources.SESSION_STATUS_PENDING_FOR_ACTION;
                     break;
 
@@ -552,7 +552,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                     rt = Properties.Resources.EVENT_TYPE_ACTIVATE;
                     break;
 
-                case WashEventType.ClickText:
+                case WashEventType.Clicktext:
                     rt = Properties.Resources.EVENT_TYPE_CLICKTEXT;
                     break;
 
@@ -580,7 +580,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                     rt = Properties.Resources.EVENT_TYPE_MINIMIZE;
                     break;
 
-                case WashEventType.Rectangle:
+                case WashEventType.RectangleChange:
                     rt = Properties.Resources.EVENT_TYPE_RECTANGLECHANGE;
                     break;
 
@@ -588,15 +588,15 @@ namespace Zalmevik.DirectAudit.Common.Logic
                     rt = Properties.Resources.EVENT_TYPE_RESTORE;
                     break;
 
-                case WashEventType.SetText:
+                case WashEventType.Settext:
                     rt = Properties.Resources.EVENT_TYPE_SETTEXT;
                     break;
 
-                case WashEventType.WindowActive:
+                case WashEventType.WindowActivate:
                     rt = Properties.Resources.EVENT_TYPE_WINDOWACTIVATE;
                     break;
 
-                case WashEventType.DeskTop:
+                case WashEventType.Desktop:
                     rt = Properties.Resources.EVENT_TYPE_DESKTOP;
                     break;
             }

@@ -118,4 +118,64 @@ namespace Zalmevik.DirectAudit.Common.Logic
             StreamingContext context)
             : base(info, context) { }
     }
+
+    /// <summary>
+    /// Thrown when the object to be created (name, database, login...) already exists.
+    /// </summary>
+    [Serializable]
+    public class AlreadyExistsException : DirectAuditException
+    {
+        public AlreadyExistsException() { }
+        public AlreadyExistsException(string message) : base(message) { }
+        public AlreadyExistsException(string message, Exception inner) : base(message, inner) { }
+        protected AlreadyExistsException(
+            SerializationInfo info,
+            StreamingContext context)
+            : base(info, context) { }
+    }
+
+    /// <summary>
+    /// Thrown when the object asked for does not exist (any more).
+    /// </summary>
+    [Serializable]
+    public class ObjectNotFoundException : DirectAuditException
+    {
+        public ObjectNotFoundException() { }
+        public ObjectNotFoundException(string message) : base(message) { }
+        public ObjectNotFoundException(string message, Exception inner) : base(message, inner) { }
+        protected ObjectNotFoundException(
+            SerializationInfo info,
+            StreamingContext context)
+            : base(info, context) { }
+    }
+
+    /// <summary>
+    /// Thrown when a checked input or database does not pass validation.
+    /// </summary>
+    [Serializable]
+    public class ValidationException : DirectAuditException
+    {
+        public ValidationException() { }
+        public ValidationException(string message) : base(message) { }
+        public ValidationException(string message, Exception inner) : base(message, inner) { }
+        protected ValidationException(
+            SerializationInfo info,
+            StreamingContext context)
+            : base(info, context) { }
+    }
+
+    /// <summary>
+    /// Thrown for a database error the client has no more specific exception for.
+    /// </summary>
+    [Serializable]
+    public class UnexpectedException : DirectAuditException
+    {
+        public UnexpectedException() { }
+        public UnexpectedException(string message) : base(message) { }
+        public UnexpectedException(string message, Exception inner) : base(message, inner) { }
+        protected UnexpectedException(
+            SerializationInfo info,
+            StreamingContext context)
+            : base(info, context) { }
+    }
 }

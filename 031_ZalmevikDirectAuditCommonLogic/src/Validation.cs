@@ -1,5 +1,7 @@
 #define CODE_ANALYSIS
 
+extern alias audit;
+extern alias reporting;
 extern alias gateway;
 using System;
 using System.Collections.Generic;
@@ -14,6 +16,7 @@ using System.Security.Permissions;
 using System.Security.Principal;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Linq;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
@@ -29,6 +32,12 @@ using ADProvider = Zalmevik.Garratia.DirectoryServices.ActiveDirectory.ADForest;
 using Installation = Zalmevik.DirectAudit.Common.Logic.Api.DB.Installation;
 using ManagementDatabase = Zalmevik.DirectAudit.Common.Logic.Api.DB.ManagementDatabase;
 using Subnet = Zalmevik.DirectAudit.Common.Logic.Api.Subnet;
+using AuditDatabase = audit::Zalmevik.DirectAudit.AuditDatabase;
+using ReportingDatabase = reporting::Zalmevik.DirectAudit.ReportingDatabase;
+using DatabaseType = Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType;
+using GatewayDatabase = gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using Account = Zalmevik.DirectAudit.Common.Logic.Api.DB.Account;
+using Database = Zalmevik.DirectAudit.Common.Logic.Api.DB.Database;
 
 #pragma warning disable 1591
 namespace Zalmevik.DirectAudit.Common.Logic
@@ -1981,7 +1990,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
         /// </summary>
         /// <param name="connectionString">The Db Connection string</param>
         /// <returns>The masked connection string</returns>
-        private static string MaskPasswordInConnectionString(string connectionString)
+        internal static string MaskPasswordInConnectionString(string connectionString)
         {
             try
             {
@@ -2059,7 +2068,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                             {
                                 if (groupObject != null)
                                 {
-                                    if (Group.HasMember(groupObject, currentComputerObject))
+                                    if (Zalmevik.Garratia.DirectoryServices.Group.GetMembers(groupObject, currentComputerObject.ClassType).Any(member => member.ObjectGuid == currentComputerObject.ObjectGuid))
                                     {
                                         Log.Verbose("Computer is a member of group '{0}'", collectorAccount.UserName);
                                         hasPermission = true;
@@ -2136,7 +2145,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                             {
                                 if (groupObject != null)
                                 {
-                                    if (Group.HasMember(groupObject, currentComputerObject))
+                                    if (Zalmevik.Garratia.DirectoryServices.Group.GetMembers(groupObject, currentComputerObject.ClassType).Any(member => member.ObjectGuid == currentComputerObject.ObjectGuid))
                                     {
                                         Log.Verbose("Computer is a member of group '{0}'", userAccount.UserName);
                                         hasPermission = true;

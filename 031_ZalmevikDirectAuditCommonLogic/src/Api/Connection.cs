@@ -11,6 +11,7 @@ using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 using Database = Zalmevik.DirectAudit.Common.Logic.Api.DB.Database;
 using Installation = Zalmevik.DirectAudit.Common.Logic.Api.DB.Installation;
+using DatabaseType = Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api
 {
@@ -186,7 +187,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api
                         connectionString, new DatabaseTypeGet.Input());
                 Log.Verbose("GatewayDatabase.DatabaseTypeGet result: {0}", results.Type);
 
-                if (results.Type != DatabaseType.ManagementDatabase)
+                if (results.Type != (int)DatabaseType.ManagementDatabase)
                     throw new DirectAuditException(Properties.Resources.ERROR_INVALID_MNGT_DATABASE);
             }
             catch (SqlException ex)

@@ -17,7 +17,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api
             Site site = null;
             switch (type)
             {
-                case SiteType.AdSite:
+                case SiteType.ADSite:
                     site = new ADSite(name);
                     break;
                 case SiteType.Subnet:
@@ -32,7 +32,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api
             string result = string.Empty;
             switch (type)
             {
-                case SiteType.AdSite:
+                case SiteType.ADSite:
                     result = Properties.Resources.SITE_TYPE_ADSITE;
                     break;
                 case SiteType.Subnet:
@@ -60,7 +60,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api
         override public string Name { get { return m_adSite.ToString(); } }
         public string SiteName { get { return m_adSite.Name; } }
         public string Forest { get { return m_adSite.Forest; } }
-        override public SiteType Type { get { return SiteType.AdSite; } }
+        override public SiteType Type { get { return SiteType.ADSite; } }
 
         public AdSite AdSite { get { return m_adSite; } }
 

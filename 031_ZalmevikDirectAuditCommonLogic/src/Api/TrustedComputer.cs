@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Security.Permissions;
@@ -90,7 +91,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api
                     {
                         if (groupObject != null)
                         {
-                            hasMember = Group.HasMember(groupObject, directoryObject);
+                            hasMember = Group.GetMembers(groupObject, directoryObject.ClassType).Any(member => member.ObjectGuid == directoryObject.ObjectGuid);
                         }
                     }
                     break;
@@ -101,7 +102,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api
         [SuppressMessage("Microsoft.Design", "CA1024:UsePropertiesWhereAppropriate")]
         private DirectoryObject GetDirectoryObject()
         {
-            DirectoryObject directoryObject = m_ds.GetDirectoryObject(m_objectGuid, m_objectDomain);
+            DirectoryObject directoryObject = m_ds.GetDirectoryObject(m_objectGuid);
             if (directoryObject == null)
             {
                 Log.Error("Failed to get directory object of trusted computer by {0} and {1}.", m_objectGuid, m_objectDomain);

@@ -64,5 +64,13 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
         {
             return StoredProcedure<P>.Invoke("ExecuteNonQuery", connectionString, input);
         }
+
+        /// <summary>
+        /// A list of values as the one string parameter the procedure reads them from.
+        /// </summary>
+        public static string ConvertToInput(System.Collections.Generic.IList<string> values)
+        {
+            return SqlHelper.MulitpleValueString.ConvertToInput(values);
+        }
     }
 }

@@ -1,3 +1,5 @@
+extern alias gateway;
+using GatewayDatabase = gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using System;
 using System.Text;
 using System.Data.SqlClient;

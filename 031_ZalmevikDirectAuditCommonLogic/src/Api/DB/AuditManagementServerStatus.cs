@@ -5,10 +5,10 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
     public enum AuditManagementServerStatus
     {
         /// <summary>
-        /// Connected is zero, the default for an unset field.
+        /// Up is zero, the default for an unset field.
         /// </summary>
-        Connected,
-        Disconnected,
+        Up,
+        Down,
         Unknown
     }
     #endregion

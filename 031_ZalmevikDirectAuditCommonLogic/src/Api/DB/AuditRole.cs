@@ -17,6 +17,7 @@ using audit::Zalmevik.DirectAudit.AuditDatabase;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using StoredProcedures = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using GatewayDatabase = gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using Zalmevik.DirectAudit.Common;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.Common.Logic.Properties;
@@ -480,7 +481,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             {
                 // AllowManage takes precedence, so the per-role rights are fetched only when it is
                 // false.
-                return AllowManage || CheckAccessRight(AuditRoleRight.Change);
+                return AllowManage || CheckAccessRight(AuditRoleRight.ChangeDefinition);
             }
         }
 

@@ -20,6 +20,9 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
     using Zalmevik.DirectAudit.Common.SqlClr;
     using gateway::Zalmevik.DirectAudit.GatewayDatabase;
     using GatewayDatabase = gateway::Zalmevik.DirectAudit.GatewayDatabase;
+    using AuditDatabase = audit::Zalmevik.DirectAudit.AuditDatabase;
+    using Serializer = Zalmevik.DirectAudit.AuditTrail.Serializer;
+    using DatabaseVersion = Zalmevik.DirectAudit.Common.Logic.DatabaseVersion;
 
     [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling")]
     public class AuditStore
@@ -212,7 +215,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         /// An administrator has the same full set of rights.
         /// </summary>
         public static readonly AuditStoreRight AdministratorPermission = FullPermission;
-        public static readonly AuditStoreRight PublishPermission = AuditStoreRight.Modify | AuditStoreRight.ManageSite | AuditStoreRight.ManageCollector | AuditStoreRight.ManageMachine | AuditStoreRight.ManageDatabase;
+        public static readonly AuditStoreRight PublishPermission = AuditStoreRight.ModifyName | AuditStoreRight.ManageSite | AuditStoreRight.ManageCollector | AuditStoreRight.ManageAuditedMachine | AuditStoreRight.ManageDatabase;
         public static readonly AuditStoreRight ChangePublishPermission = AuditStoreRight.ChangePermission;
 
         /// <summary>
@@ -443,8 +446,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                         if (output.Count > 0)
                         {
                             // The trustee type is not returned by the gateway, so it is stored as
-                            // Unknown.
-                            m_administrator = new Trustee(output.TrusteeSid, TrusteeType.Unknown);
+                            // a user.
+                            m_administrator = new Trustee(output.TrusteeSid, TrusteeType.User);
                             Log.Verbose("Audit Store administrator: {0} {1}", m_administrator.Name, m_administrator.Sid.ToString());
                         }
                     }
@@ -574,7 +577,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return this.Install.IsAdministrator || IsAdministrator || CheckAccessRight(AuditStoreRight.Modify);
+                return this.Install.IsAdministrator || IsAdministrator || CheckAccessRight(AuditStoreRight.ModifyName);
             }
         }
 
@@ -609,7 +612,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return this.Install.AllowManageAuditedMachine || IsAdministrator || CheckAccessRight(AuditStoreRight.ManageMachine);
+                return this.Install.AllowManageAuditedMachine || IsAdministrator || CheckAccessRight(AuditStoreRight.ManageAuditedMachine);
             }
         }
 
@@ -641,7 +644,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return this.Install.IsAdministrator || IsAdministrator || CheckAccessRight(AuditStoreRight.ManageAccountMapping);
+                return this.Install.IsAdministrator || IsAdministrator || CheckAccessRight(AuditStoreRight.ManageSQLLogin);
             }
         }
 
@@ -696,7 +699,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             {
                 // Each access builds a new collection that queries the gateway when it is
                 // enumerated, so results are never cached.
-                return new SiteCollection(m_connection, this, SiteType.ActiveDirectory);
+                return new SiteCollection(m_connection, this, SiteType.ADSite);
             }
         }
 
@@ -1725,7 +1728,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                     Log.Verbose("GatewayDatabase.AuditStoreDatabaseListByType: {0}",
                         m_install.Connection.ConnectionString);
                     collection = StoredProcedure<GatewayDatabase.StoredProcedures.AuditStoreDatabaseListByType>.
-                        Execute(m_install.Connection.ConnectionString, new GatewayDatabase.StoredProcedures.AuditStoreDatabaseListByType.Input(m_auditStore.Id, (int)GatewayDatabase.AuditStoreDatabaseType.SqlServer));
+                        Execute(m_install.Connection.ConnectionString, new GatewayDatabase.StoredProcedures.AuditStoreDatabaseListByType.Input(m_auditStore.Id, (int)GatewayDatabase.AuditStoreDatabaseType.WindowsAndUnix));
                 }
                 catch (SqlException e)
                 {
@@ -1767,7 +1770,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             int id = -1;
             try
             {
-                AuditStoreDatabaseType type = AuditStoreDatabaseType.SqlServer;
+                AuditStoreDatabaseType type = AuditStoreDatabaseType.WindowsAndUnix;
 
                 // The GUID is read from the audit database directly and, failing that, through the
                 // gateway; Guid.Empty means neither had one.
@@ -1925,7 +1928,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 Log.Verbose("Completed the Audittrail db update. Trying to copy to gateway db", new object[0]);
                 //by default update the default version of existing audittrail in gateway db with recent one.
                 StoredProcedure<GatewayDatabase.StoredProcedures.AuditTrailEventDefCopy>.
-                    ExecuteNonQuery(m_connectionString, new GatewayDatabase.StoredProcedures.AuditTrailEventDefCopy.Input((Int16)GatewayDatabase.AuditTrailEventDefinitionVersionType.Default, 0));
+                    ExecuteNonQuery(m_connectionString, new GatewayDatabase.StoredProcedures.AuditTrailEventDefCopy.Input(GatewayDatabase.StoredProcedures.AuditTrailEventDefCopy.Copy_FromAuditStoreToMaster, 0));
                 Log.Verbose("Completed  copying to Gateway db", new object[0]);
             }
             catch (SqlException e)
@@ -1960,7 +1963,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 // else changes; a SqlException here stops the switch before any session is copied
                 // or the active id moves.
                 StoredProcedure<GatewayDatabase.StoredProcedures.AuditTrailEventDefCopy>.
-                    ExecuteNonQuery(m_connectionString, new GatewayDatabase.StoredProcedures.AuditTrailEventDefCopy.Input((Int16)GatewayDatabase.AuditTrailEventDefinitionVersionType.New, newActiveDatabase.Id));
+                    ExecuteNonQuery(m_connectionString, new GatewayDatabase.StoredProcedures.AuditTrailEventDefCopy.Input(GatewayDatabase.StoredProcedures.AuditTrailEventDefCopy.Copy_FromMasterToAuditStore, newActiveDatabase.Id));
                 
                 // Session copying runs before the gateway switches the active database, so
                 // ActiveDatabase here is still the outgoing one; moving this after
@@ -2045,7 +2048,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 {
                     throw new DirectAuditException(Resources.ERROR_DATABASE_NOT_FOUND);
                 }
-                DatabaseVersion databaseVersion = Validation.ValidateDatabaseVersion(m_connection, newActiveDatabase.ServerName, newActiveDatabase.DatabaseName, DatabaseType.AuditStore);
+                DatabaseVersion databaseVersion = Validation.ValidateDatabaseVersion(m_connection, newActiveDatabase.ServerName, newActiveDatabase.DatabaseName, DatabaseType.AuditStoreDatabase);
                 // A database reported as older, even with only non-breaking differences, is
                 // rejected; a null version skips this check.
                 if (databaseVersion != null && databaseVersion.HasDifference(DatabaseVersionDifferenceType.NonBreakingAndOlder))
@@ -2322,7 +2325,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                     Log.Verbose("GatewayDatabase.AuditDatabaseList: {0}",
                         m_install.Connection.ConnectionString);
                     collection = StoredProcedure<GatewayDatabase.StoredProcedures.AuditStoreDatabaseListByType>.
-                        Execute(m_install.Connection.ConnectionString, new GatewayDatabase.StoredProcedures.AuditStoreDatabaseListByType.Input(m_auditStore.Id, (int)GatewayDatabase.AuditStoreDatabaseType.Community));
+                        Execute(m_install.Connection.ConnectionString, new GatewayDatabase.StoredProcedures.AuditStoreDatabaseListByType.Input(m_auditStore.Id, (int)GatewayDatabase.AuditStoreDatabaseType.Unix));
                 }
                 catch (SqlException e)
                 {
@@ -2364,7 +2367,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             int id = -1;
             try
             {
-                AuditStoreDatabaseType type = AuditStoreDatabaseType.Community;
+                AuditStoreDatabaseType type = AuditStoreDatabaseType.Unix;
 
                 databaseGuid = GetAuditStoreDatabaseGuid(server, database);
                 if (databaseGuid == Guid.Empty)

@@ -190,7 +190,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         /// </summary>
         public static string GetSetupServerScript(string database, string dataLocation, string logLocation)
         {
-            return _AuditDatabaseSqlScripts.GetSetupServerScript(database, dataLocation, logLocation);
+            return _AuditDatabaseSqlScripts.GetSetupServerScript(database, dataLocation, logLocation, false);
         }
 
         /// <summary>
@@ -198,12 +198,12 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         /// </summary>
         public static string GetSetupDatabaseScript(string database, string fullTextLocation, string customExecuteAs)
         {
-            return _AuditDatabaseSqlScripts.GetSetupDatabaseScript(database, fullTextLocation, System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.AuditDatabase.dll"), false, customExecuteAs);
+            return _AuditDatabaseSqlScripts.GetSetupDatabaseScript(database, fullTextLocation, System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.AuditDatabase.dll"), false, customExecuteAs, false, null);
         }
 
         public static string GetSetupDatabaseScript(string database, string fullTextLocation, string setupUserName, string customExecuteAs)
         {
-            return _AuditDatabaseSqlScripts.GetSetupDatabaseScript(database, fullTextLocation, System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.AuditDatabase.dll"), setupUserName, customExecuteAs);
+            return _AuditDatabaseSqlScripts.GetSetupDatabaseScript(database, fullTextLocation, System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.AuditDatabase.dll"), setupUserName, customExecuteAs, false, null);
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                     bool isV1DirectAuditDatabase = IsV1DirectAuditDatabase(con.ConnectionString);
                     Database.ExecuteInTransaction(con.ConnectionString,
                         _AuditDatabaseSqlScripts.GetUpgradeDatabaseScript(info.Database, System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.AuditDatabase.dll")
-                            , isV1DirectAuditDatabase, existingVersion, targetVersion, Database.GetExecuteAsAccountName(con.ConnectionString))
+                            , isV1DirectAuditDatabase, existingVersion, targetVersion, Database.GetExecuteAsAccountName(con.ConnectionString), false)
                     );
                 }
                 catch (SqlException ex)
@@ -329,7 +329,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 
                     return _AuditDatabaseSqlScripts.GetUpgradeDatabaseScript(info.Database,
                         System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.AuditDatabase.dll"),
-                        isV1DirectAuditDatabase, existingVersion, targetVersion, accountName);
+                        isV1DirectAuditDatabase, existingVersion, targetVersion, accountName, false);
                 }
                 catch (SqlException ex)
                 {
@@ -893,7 +893,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                         Log.Verbose("AuditDatabase.DatabaseOwnerGet result: {0} {1}", sqlData.Count, sqlData.OwnerSid);
                         if (sqlData.Count > 0)
                         {
-                            m_owner = new Trustee(sqlData.OwnerSid);
+                            m_owner = new Trustee(sqlData.OwnerSid, TrusteeType.User);
                             Log.Verbose("Audit Store owner: {0} {1}", m_owner.Name, m_owner.Sid.ToString());
                         }
                     }
@@ -1659,8 +1659,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 // The version argument is null because this list procedure does not return one.
                 return new Collector(m_database, itemData.CollectorSid, itemData.CollectorName, itemData.IPAddress,
                     itemData.PortNumber, itemData.StartupTime, itemData.LastUpdateTime, itemData.UpdateInterval,
-                    itemData.CurrentTime, itemData.State == GatewayDatabase.CollectorState.NotConnected ? CollectorStatus.Disconnected :
-                    itemData.State == GatewayDatabase.CollectorState.ReConnected ? CollectorStatus.Reconnected : CollectorStatus.Connected, null);
+                    itemData.CurrentTime, itemData.State == GatewayDatabase.CollectorState.AuditStoreNotConnected ? CollectorStatus.Disconnected :
+                    itemData.State == GatewayDatabase.CollectorState.Initializing ? CollectorStatus.Reconnected : CollectorStatus.Connected, null);
             }
             /// <summary>
             /// A SqlException here is routed to HandleSqlException, and null is returned if that
@@ -1728,8 +1728,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 
                 return new Collector(m_database, itemData.CollectorSid, itemData.CollectorName, itemData.IPAddress,
                     itemData.PortNumber, itemData.StartupTime, itemData.LastUpdateTime, itemData.UpdateInterval,
-                    itemData.CurrentTime, itemData.State == GatewayDatabase.CollectorState.NotConnected ? CollectorStatus.Disconnected :
-                    itemData.State == GatewayDatabase.CollectorState.ReConnected ? CollectorStatus.Reconnected : CollectorStatus.Connected, itemData.CollectorVersion);
+                    itemData.CurrentTime, itemData.State == GatewayDatabase.CollectorState.AuditStoreNotConnected ? CollectorStatus.Disconnected :
+                    itemData.State == GatewayDatabase.CollectorState.Initializing ? CollectorStatus.Reconnected : CollectorStatus.Connected, itemData.CollectorVersion);
             }
             protected override IEnumerable<GatewayDatabase.StoredProcedures.AuditStoreDatabaseCollectorListV2_1.Output> GetInternalCollection()
             {

@@ -37,7 +37,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 
             // The install is loaded on every call, so each call reflects the current audit store
             // list.
-            AuditInstall auditInstall = m_connection.LoadInstall();
+            Installation auditInstall = m_connection.LoadInstall();
 
             // Result order follows store order, with each store's regular databases ahead of its
             // V1 databases.

@@ -21,7 +21,13 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         DomainController = 2,
 
         SQLServer = 3,
-        AdministrationService = 4
+        AdministrationService = 4,
+
+        /// <summary>
+        /// The agent kind a licence counts: a Windows agent, a Unix agent
+        /// </summary>
+        Windows = 5,
+        Unix = 6,
     }
 
     /// <summary>
@@ -37,6 +43,11 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         /// Shutdown gracefully 
         /// </summary>
         Stopped = 4,
+
+        /// <summary>
+        /// The agent's spool partition is full
+        /// </summary>
+        SpoolPartitionFull = 5,
     }
 
     public enum AuditedMachineState

@@ -75,4 +75,14 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         Hours,
         Days,
     }
+
+    /// <summary>
+    /// The type a database reports itself as (DatabaseTypeGet).
+    /// </summary>
+    public enum DatabaseType
+    {
+        ManagementDatabase = 0,
+        AuditStoreDatabase = 1,
+        ReportingDatabase = 2,
+    }
 }

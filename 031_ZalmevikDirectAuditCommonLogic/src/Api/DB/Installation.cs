@@ -31,10 +31,10 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         public static readonly InstallationRight FullPermission = GetFullPermission();
         public static readonly InstallationRight AdministratorPermission = FullPermission;
         public static readonly InstallationRight PublishPermission =
-            InstallationRight.ChangeInstallation | InstallationRight.ChangeManagementDatabase | InstallationRight.ChangeAuditDatabase
-            | InstallationRight.ChangeCollector | InstallationRight.ChangeMachine | InstallationRight.AuditViewPublication
-            | InstallationRight.ManageLicense | InstallationRight.ChangeReporting;
-        public static readonly InstallationRight ChangePublishPermission = InstallationRight.ChangeAdministrator;
+            InstallationRight.ModifyName | InstallationRight.ManageMangementDatabaseList | InstallationRight.ManageAuditDatabaseList
+            | InstallationRight.ManageCollector | InstallationRight.ManageAuditedMachine | InstallationRight.ManagePublication
+            | InstallationRight.ManageLicense | InstallationRight.ManageReporting;
+        public static readonly InstallationRight ChangePublishPermission = InstallationRight.ChangePermission;
 
         class LicenseKeyCollection : EnumerableBase<LicenseKey, LicenseList.Output>
         {
@@ -302,7 +302,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 
             foreach (InstallationRight right in Enum.GetValues(typeof(InstallationRight)))
             {
-                if (right.Equals(InstallationRight.ChangeReporting) || right.Equals(InstallationRight.ChangeAlert))
+                if (right.Equals(InstallationRight.ManageReporting) || right.Equals(InstallationRight.ManageAlerts))
                 {
                     continue;
                 }
@@ -699,7 +699,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.ChangeInstallation);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ModifyName);
             }
         }
 
@@ -721,7 +721,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.ChangeManagementDatabase);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ManageMangementDatabaseList);
             }
         }
 
@@ -732,7 +732,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.ChangeAuditDatabase);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ManageAuditDatabaseList);
             }
         }
 
@@ -744,7 +744,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             get
             {
                 // Any auditor may list queries, even without ChangeQueryStore.
-                return IsAdministrator || AllowPerformAudit || CheckAccessRight(InstallationRight.ChangeQueryStore);
+                return IsAdministrator || AllowPerformAudit || CheckAccessRight(InstallationRight.ManageQuery);
             }
         }
 
@@ -755,7 +755,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.ChangeQueryStore);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ManageQuery);
             }
         }
 
@@ -802,7 +802,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.AuditManageRole);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ManageAuditRole);
             }
         }
 
@@ -810,7 +810,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.AuditViewPublication);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ManagePublication);
             }
         }
 
@@ -818,7 +818,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.ChangeCollector);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ManageCollector);
             }
         }
 
@@ -826,7 +826,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.ChangeMachine);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ManageAuditedMachine);
             }
         }
 
@@ -834,7 +834,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.ChangeAdministrator);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ChangePermission);
             }
         }
 
@@ -842,7 +842,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.ChangeReporting);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ManageReporting);
             }
         }
 
@@ -850,14 +850,14 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.ChangeAlert);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ManageAlerts);
             }
         }
         public bool AllowManagePopup
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.ChangeNotification);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ManagePopup);
             }
         }
 
@@ -865,7 +865,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsAdministrator || CheckAccessRight(InstallationRight.ChangeViolation);
+                return IsAdministrator || CheckAccessRight(InstallationRight.ManageAuditOption);
             }
         }
 

@@ -1,4 +1,12 @@
+extern alias gateway;
 using System;
+using System.Collections.Generic;
+
+using Zalmevik.Garratia;
+using Zalmevik.DirectAudit.Common.SqlClr;
+
+using NameGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.ManagementDatabaseNameGet;
+using UserAccountList = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.UserAccountList;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {
@@ -38,6 +46,37 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         public override string DatabaseName
         {
             get { return m_database; }
+        }
+
+        /// <summary>
+        /// The display name the management database keeps of itself (empty: none set).
+        /// </summary>
+        public string Name
+        {
+            get
+            {
+                Log.Verbose("GatewayDatabase.ManagementDatabaseNameGet: {0}", ConnectionString);
+                NameGet.Output output = StoredProcedure<NameGet, NameGet.Input, NameGet.Output, NameGet.Variables>
+                    .ExecuteNonQuery(ConnectionString, new NameGet.Input());
+                return output.Count > 0 ? output.Name : string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// The accounts that may use the management database (read anew on each access).
+        /// </summary>
+        public IEnumerable<Account> UserAccounts
+        {
+            get
+            {
+                List<Account> accounts = new List<Account>();
+                foreach (UserAccountList.Output output in StoredProcedure<UserAccountList, UserAccountList.Input, UserAccountList.Output, UserAccountList.Variables>
+                    .Execute(ConnectionString, new UserAccountList.Input()))
+                {
+                    accounts.Add(new Account(output.UserName, output.Sid, output.Type));
+                }
+                return accounts;
+            }
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         /// </summary>
         private static QueryRight GetFullPermission()
         {
-            QueryRight rights = QueryRight.None;
+            QueryRight rights = 0;
 
             foreach (QueryRight right in Enum.GetValues(typeof(QueryRight)))
             {
@@ -84,7 +84,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             m_aql = aql;
             m_aqlCommand = AqlCommand.Parse(m_aql);
             m_isPredefined = isPredefined;
-            m_owner = new Trustee(ownerSid, TrusteeType.UserOrGroup);
+            m_owner = new Trustee(ownerSid, TrusteeType.User);
 
             m_loaded = true;
         }
@@ -214,7 +214,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                         // Aql.
                         m_aqlCommand = AqlCommand.Parse(m_aql);
                         m_isPredefined = get.IsPredefined;
-                        m_owner = new Trustee(get.OwnerSid, TrusteeType.UserOrGroup);
+                        m_owner = new Trustee(get.OwnerSid, TrusteeType.User);
 
                         Log.Verbose("Query owner: {0} {1}", m_owner.Name, m_owner.Sid.ToString());
                     }
@@ -363,7 +363,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
-                return IsOwner || CheckAccessRight(QueryRight.ChangeOwner);
+                return IsOwner || CheckAccessRight(QueryRight.ChangePermission);
             }
         }
 

@@ -8,6 +8,9 @@ using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using reporting::Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures;
 using Zalmevik.Garratia;
 using GatewaySP = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using SessionReview = gateway::Zalmevik.DirectAudit.GatewayDatabase.SessionStatus;
+using WindowsEventType = gateway::Zalmevik.DirectAudit.GatewayDatabase.WashEventType;
 using System.Reflection;
 using System.Diagnostics.CodeAnalysis;
 

@@ -32,7 +32,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             if (type.Equals("user", System.StringComparison.OrdinalIgnoreCase))
                 result = TrusteeType.User;
             else if (type.Equals("group", System.StringComparison.OrdinalIgnoreCase))
-                result = TrusteeType.Role;
+                result = TrusteeType.Group;
 
             return result;
         }

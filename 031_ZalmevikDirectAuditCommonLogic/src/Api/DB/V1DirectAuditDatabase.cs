@@ -11,6 +11,10 @@ using Zalmevik.DirectAudit.Common.Logic.Properties;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using SqlLoginList = audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures.SqlLoginList;
+using SqlLoginExist = audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures.SqlLoginExist;
+using SqlLoginAdd = audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures.SqlLoginAdd;
+using IsSqlServerAuthenticationEnabled = audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures.IsSqlServerAuthenticationEnabled;
+using IsDatabaseOwner = audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures.IsDatabaseOwner;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB

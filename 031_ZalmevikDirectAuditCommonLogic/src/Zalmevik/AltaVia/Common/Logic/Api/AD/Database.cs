@@ -223,7 +223,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
             m_sites = new SiteCollection(sites, GatewayDatabase.SiteType.ADSite);
 
             String[] subnets = m_schema.GetValue<String[]>(crammedDatabase, DatabaseAttribute.Subnet);
-            m_subnets = new SiteCollection(subnets, GatewayDatabase.SiteType.ADSubnet);
+            m_subnets = new SiteCollection(subnets, GatewayDatabase.SiteType.Subnet);
         }
 
         #endregion Constructor
