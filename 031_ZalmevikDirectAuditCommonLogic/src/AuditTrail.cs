@@ -17,6 +17,18 @@ namespace Zalmevik.DirectAudit.Common.Logic
     {
         public const string Product = "Zalmevik Suite";
         public const string Category = "DirectAudit - Administration";
+        private const string CATEGORY_AGENT = "DirectAudit - Agent";
+
+        /// <summary>
+        /// The agent service's own events (recorded by wdad).
+        /// </summary>
+        private enum AgentEventId
+        {
+            StartAgentServiceSucceeded = 1,
+            StartAgentServiceFailed = 2,
+            StopAgentServiceSucceeded = 3,
+            StopAgentServiceFailed = 4,
+        }
 
         /// <summary>
         /// The event ids, in this order from FirstEventId.
@@ -100,6 +112,41 @@ namespace Zalmevik.DirectAudit.Common.Logic
                 return string.Format(CultureInfo.InvariantCulture, "{0} - {1}", sqlException.Number, sqlException.Message);
             }
             return e == null ? string.Empty : e.Message;
+        }
+
+        public static void NotifyStartAgentServiceSucceeded(string installationName, string machineName)
+        {
+            NotifyAgent(AgentEventId.StartAgentServiceSucceeded, installationName, machineName);
+        }
+
+        public static void NotifyStartAgentServiceFailed(string installationName, string machineName, string error)
+        {
+            NotifyAgent(AgentEventId.StartAgentServiceFailed, installationName, machineName, error);
+        }
+
+        public static void NotifyStopAgentServiceSucceeded(string installationName, string machineName)
+        {
+            NotifyAgent(AgentEventId.StopAgentServiceSucceeded, installationName, machineName);
+        }
+
+        public static void NotifyStopAgentServiceFailed(string installationName, string machineName, string error)
+        {
+            NotifyAgent(AgentEventId.StopAgentServiceFailed, installationName, machineName, error);
+        }
+
+        /// <summary>
+        /// A failure to record is logged; the caller's work goes on.
+        /// </summary>
+        private static void NotifyAgent(AgentEventId eventId, params object[] parameters)
+        {
+            try
+            {
+                AuditTrailEventsLibrary.CreateEvent(Product, CATEGORY_AGENT, (int)eventId, parameters);
+            }
+            catch (Exception e)
+            {
+                Log.Warning("Unable to record audit-trail event {0}: {1}", eventId, e.Message);
+            }
         }
 
         private static void Notify(AuditEventId eventId, object[] parameters)
