@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using System.Security;
 using System.Data.SqlClient;
 using Zalmevik.DirectAudit.Common.SqlClr;
 
@@ -19,6 +20,24 @@ namespace Zalmevik.DirectAudit.Common.Logic
             command.CommandTimeout = SqlHelper.Settings.CommandTimeout;
             
             return command;
+        }
+
+        /// <summary>
+        /// The text as a new read-only SecureString; the one it replaces is disposed.
+        /// </summary>
+        public static SecureString ConvertToSecureString(this string text, SecureString previous)
+        {
+            if (previous != null)
+            {
+                previous.Dispose();
+            }
+            SecureString secure = new SecureString();
+            foreach (char c in text ?? string.Empty)
+            {
+                secure.AppendChar(c);
+            }
+            secure.MakeReadOnly();
+            return secure;
         }
     }
 }

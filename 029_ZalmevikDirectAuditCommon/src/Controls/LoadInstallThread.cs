@@ -1,5 +1,6 @@
 using System;
 using Zalmevik.Garratia;
+using Zalmevik.Garratia.Windows.Threading;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 
 namespace Zalmevik.DirectAudit.Common.Controls
@@ -57,6 +58,13 @@ namespace Zalmevik.DirectAudit.Common.Controls
 
                 // Records whether cancellation was requested by the time the loop ended.
                 this.IsCancelled = this.IsCancellationPending;
+            }
+
+            /// <summary>
+            /// The load hands on no result: the installations go out as progress.
+            /// </summary>
+            public class ResultData
+            {
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAudit.Common.Wizards
 {

@@ -321,6 +321,22 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
 
         #endregion BindingInfo
 
+        #region AdditionalConnectionParameters
+
+        /// <summary>
+        /// The connection parameters of the binding other than its server and database (null:
+        /// none)
+        /// </summary>
+        public String AdditionalConnectionParameters
+        {
+            get
+            {
+                return DB.Database.ExtractAdditionalConnectionParameters(m_bindingInfo);
+            }
+        }
+
+        #endregion AdditionalConnectionParameters
+
         #region Type
 
         /// <summary>
