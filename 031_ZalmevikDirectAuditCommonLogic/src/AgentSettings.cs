@@ -650,11 +650,28 @@ namespace Zalmevik.DirectAudit.Common.Logic
 
         #region read by wdad
         /// <summary>
+        /// Whether group policy sets the recording color depth (then the wizard may not change it).
+        /// </summary>
+        public static bool IsMaxFormatGPConfiged
+        {
+            get { return RegistryReader.GetPolicyMachineObject(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.MAX_FORMAT, null) != null; }
+        }
+
+        /// <summary>
+        /// Whether group policy sets the disk check threshold (then the wizard may not change it).
+        /// </summary>
+        public static bool IsDiskCheckThresholdGPConfiged
+        {
+            get { return RegistryReader.GetPolicyMachineObject(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.DISK_CHECK_THRESHOLD, null) != null; }
+        }
+
+        /// <summary>
         /// The audit store chosen for this agent locally (null when none).
         /// </summary>
         public static string PreferredAuditStore
         {
             get { return RegistryReader.GetMachineString(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.PREFERRED_AUDIT_STORE, false, null); }
+            set { CollectorSettings.WriteMachineString(RegistrySchema.Agent.AGENT_KEY, RegistrySchema.Agent.PREFERRED_AUDIT_STORE, value); }
         }
 
         /// <summary>

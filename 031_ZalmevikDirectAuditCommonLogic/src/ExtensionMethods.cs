@@ -23,6 +23,27 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        /// An enum value's name as words ("CollectorNotConnected" as "Collector not connected").
+        /// </summary>
+        public static string EnumToString(this System.Enum value)
+        {
+            string name = value.ToString();
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            for (int i = 0; i < name.Length; i++)
+            {
+                if (i > 0 && char.IsUpper(name[i]) && char.IsLower(name[i - 1]))
+                {
+                    text.Append(' ').Append(char.ToLowerInvariant(name[i]));
+                }
+                else
+                {
+                    text.Append(name[i]);
+                }
+            }
+            return text.ToString();
+        }
+
+        /// <summary>
         /// The text as a new read-only SecureString; the one it replaces is disposed.
         /// </summary>
         public static SecureString ConvertToSecureString(this string text, SecureString previous)

@@ -38,6 +38,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
             m_name = name;
         }
 
+        /// <summary>
+        /// A service status as the panels show it ("StartPending" as "Start pending").
+        /// </summary>
+        public static string GetStatus(ServiceStatus status)
+        {
+            return status.EnumToString();
+        }
+
         public ServiceStatus Status
         {
             get

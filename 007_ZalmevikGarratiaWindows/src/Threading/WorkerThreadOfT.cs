@@ -66,6 +66,11 @@ namespace Zalmevik.Garratia.Windows.Threading
         /// </summary>
         protected bool IsCancelled { get; set; }
 
+        /// <summary>
+        /// Milliseconds a progress item waits for later ones to go out with it (0: at once).
+        /// </summary>
+        protected int UpdateInterval { get; set; }
+
         protected bool IsCancellationPending
         {
             get { return m_cancellationPending; }
@@ -116,7 +121,12 @@ namespace Zalmevik.Garratia.Windows.Threading
                 first = m_pendingProgress.Count == 0;
                 m_pendingProgress.Add(progress);
             }
-            if (first)
+            if (first && UpdateInterval > 0)
+            {
+                System.Threading.Timer timer = null;
+                timer = new System.Threading.Timer(state => { Post(DeliverProgress); timer.Dispose(); }, null, UpdateInterval, Timeout.Infinite);
+            }
+            else if (first)
             {
                 Post(DeliverProgress);
             }

@@ -1,7 +1,8 @@
+extern alias audit;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.Garratia.Windows.PropertyPage;
-using Zalmevik.DirectAudit.AuditDatabase;
+using audit::Zalmevik.DirectAudit.AuditDatabase;
 using Zalmevik.DirectAudit.Common;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.PropertyPages.Options;
@@ -138,7 +139,7 @@ namespace Zalmevik.DirectAudit.Configuration.Dialogs
                 // always shows as not running.
                 if (service.Status == ServiceStatus.Stopped)
                 {
-                    currentStatus = AgentState.NotRunning;
+                    currentStatus = AgentState.Stopped;
                 }
                 else
                 {
@@ -156,7 +157,7 @@ namespace Zalmevik.DirectAudit.Configuration.Dialogs
                 Log.Verbose("Current status: {0}", currentStatus);
                 Log.Verbose("Current status description: {0}", currentStatusDesc);
 
-                bool currentStatusNotRunning = (currentStatus == AgentState.NotRunning);
+                bool currentStatusNotRunning = (currentStatus == AgentState.Stopped);
 
                 // Set values to controls
                 m_colorQuality.Text = colorQuality;
@@ -285,7 +286,7 @@ namespace Zalmevik.DirectAudit.Configuration.Dialogs
             ServiceLogSettingPage logPage = null;
             try
             {
-                logPage = new ServiceLogSettingPage(ServiceLogSettingPage.ServiceType.Agent);
+                logPage = new ServiceLogSettingPage(ServiceLogSettingPage.ServiceType.AgentService);
                 logPage.IsServerCore = m_isServerCore;
                 NormalPropertyPages pages = new NormalPropertyPages(this, Resources.OPTIONS_TITLE, true);
                 pages.AddPage(logPage);

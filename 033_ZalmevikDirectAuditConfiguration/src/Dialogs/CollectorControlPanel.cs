@@ -1,3 +1,4 @@
+extern alias audit;
 using System;
 using System.Windows.Forms;
 using System.IO;
@@ -12,8 +13,8 @@ using Zalmevik.DirectAudit.Configuration.Logic;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
-using Zalmevik.DirectAudit.Configuration.Controls.ServicePanel;
-using Zalmevik.DirectAudit.AuditDatabase;
+using static Zalmevik.DirectAudit.Configuration.Controls.ServicePanel;
+using audit::Zalmevik.DirectAudit.AuditDatabase;
 using Zalmevik.DirectAudit.Common.PropertyPages.Options;
 using ServiceType = Zalmevik.DirectAudit.Common.PropertyPages.Options.ServiceLogSettingPage.ServiceType;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
@@ -22,6 +23,8 @@ using Microsoft.Win32;
 
 namespace Zalmevik.DirectAudit.Configuration.Dialogs
 {
+    using AuditTrail = Zalmevik.DirectAudit.Common.Logic.AuditTrail;
+
     /// <summary>
     /// This is the control panel page for the collector service. It shows the configured settings
     /// beside the values the running service reports, and records service start, stop and restart
@@ -273,7 +276,7 @@ namespace Zalmevik.DirectAudit.Configuration.Dialogs
             {
                 // The page is disposed in the finally block whether or not building or showing the
                 // sheet throws.
-                serviceLogSetting = new ServiceLogSettingPage(ServiceType.Collector);
+                serviceLogSetting = new ServiceLogSettingPage(ServiceType.CollectorService);
                 NormalPropertyPages propertySheetDialog = new NormalPropertyPages(this,
                     Resources.OPTIONS_TITLE, true);
                 propertySheetDialog.AddPage(serviceLogSetting);

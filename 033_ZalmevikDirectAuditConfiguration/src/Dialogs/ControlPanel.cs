@@ -17,7 +17,7 @@ using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Configuration.Controls;
 using Zalmevik.DirectAudit.Configuration.Logic;
 using Zalmevik.DirectAudit.Configuration.Properties;
-using Zalmevik.DirectAudit.Configuration.Dialogs.SettingForm;
+using Zalmevik.DirectControl.Util;
 
 namespace Zalmevik.DirectAudit.Configuration.Dialogs {
 	/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using Zalmevik.Garratia.Windows.Threading;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading;
@@ -9,7 +10,6 @@ using Zalmevik.Garratia.Windows;
 using Zalmevik.Garratia.Core.NamedPipe;
 
 using Zalmevik.DirectAudit.Common;
-using Zalmevik.DirectAudit.Configuration.Dialogs.SettingForm;
 using Zalmevik.DirectAudit.Configuration.Logic;
 using Zalmevik.DirectAudit.Configuration.Properties;
 
@@ -111,6 +111,13 @@ namespace Zalmevik.DirectAudit.Configuration.Dialogs {
 		}
 
 		private partial class LoadInformationThread : WorkerThread<LoadInformationThread.ProgressData, LoadInformationThread.ResultData> {
+			/// <summary>
+			/// The run hands on no result: its output goes out as progress.
+			/// </summary>
+			internal class ResultData
+			{
+			}
+
 			ProgressData m_data;
 
 			public LoadInformationThread() {

@@ -1,4 +1,5 @@
 using System;
+using Zalmevik.Garratia.Windows.Threading;
 using System.ComponentModel;
 using System.Threading;
 using System.Windows.Forms;
@@ -70,6 +71,13 @@ namespace Zalmevik.DirectAudit.Configuration.Dialogs
 
         private partial class LoadInformationThread : WorkerThread<LoadInformationThread.ProgressData, LoadInformationThread.ResultData>
         {
+            /// <summary>
+            /// The run hands on no result: its output goes out as progress.
+            /// </summary>
+            internal class ResultData
+            {
+            }
+
             public LoadInformationThread()
                 : base()
             {

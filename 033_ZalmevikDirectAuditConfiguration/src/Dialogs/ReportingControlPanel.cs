@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -10,13 +11,15 @@ using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.PropertyPages.Options;
-using Zalmevik.DirectAudit.Configuration.Controls.ServicePanel;
+using static Zalmevik.DirectAudit.Configuration.Controls.ServicePanel;
 using Zalmevik.DirectAudit.Configuration.Logic;
 using Zalmevik.DirectAudit.Configuration.Wizards.ConfigureReporting;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 
 namespace Zalmevik.DirectAudit.Configuration.Dialogs
 {
+    using AuditTrail = Zalmevik.DirectAudit.Common.Logic.AuditTrail;
+
     /// <summary>
     /// This is the Control Panel of Reporting Service
     /// </summary>

@@ -1,4 +1,5 @@
 using Zalmevik.Garratia;
+using Zalmevik.Garratia.Windows.Threading;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Configuration.Logic;
@@ -13,6 +14,9 @@ using System.Reflection;
 using System.Security;
 using System.Text;
 using System.Windows.Forms;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using Zalmevik.DirectControl.Util;
+using StreamReader = System.IO.StreamReader;
 
 namespace Zalmevik.DirectAudit.Configuration.Dialogs
 {
@@ -207,6 +211,13 @@ namespace Zalmevik.DirectAudit.Configuration.Dialogs
 
         private partial class ReadLogThread : WorkerThread<ReadLogThread.ProgressData, ReadLogThread.ResultData>
         {
+            /// <summary>
+            /// The run hands on no result: its output goes out as progress.
+            /// </summary>
+            internal class ResultData
+            {
+            }
+
             public struct ProgressData
             {
                 public String LogMessage;

@@ -1,4 +1,5 @@
 using System;
+using Cfw = Zalmevik.Garratia;
 using System.Windows.Forms;
 using Zalmevik.DirectAudit.Common.Controls;
 using Zalmevik.DirectAudit.Common.Logic;

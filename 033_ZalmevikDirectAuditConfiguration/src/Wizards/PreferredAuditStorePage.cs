@@ -1,4 +1,5 @@
 using System;
+using Cfw = Zalmevik.Garratia;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Zalmevik.Garratia.Vegas.Common;

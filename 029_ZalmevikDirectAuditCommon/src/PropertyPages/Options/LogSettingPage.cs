@@ -56,6 +56,15 @@ namespace Zalmevik.DirectAudit.Common.PropertyPages.Options
             set { m_level.SelectedItem = value; }
         }
 
+        /// <summary>
+        /// On a server core installation there is no folder browser: the folder is typed in.
+        /// </summary>
+        public bool IsServerCore
+        {
+            get { return !m_browse.Enabled; }
+            set { m_browse.Enabled = !value; }
+        }
+
         public string LogPath
         {
             get { return m_path.Text; }

@@ -91,6 +91,21 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         }
 
         /// <summary>
+        /// Whether any installation is published in the forest.
+        /// </summary>
+        public bool HasInstallation
+        {
+            get
+            {
+                foreach (Installation installation in FindInstallations())
+                {
+                    return true;
+                }
+                return false;
+            }
+        }
+
+        /// <summary>
         /// The installations published with the given installation id (one for each location).
         /// </summary>
         public IEnumerable<Installation> FindInstallations(Guid installationId)

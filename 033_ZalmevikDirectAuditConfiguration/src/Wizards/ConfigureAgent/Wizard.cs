@@ -1,4 +1,6 @@
 using System;
+using Zalmevik.Garratia.Windows.Threading;
+using Cfw = Zalmevik.Garratia;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -19,6 +21,8 @@ using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 
 namespace Zalmevik.DirectAudit.Configuration.Wizards.ConfigureAgent
 {
+    using AuditTrail = Zalmevik.DirectAudit.Common.Logic.AuditTrail;
+
     public class Wizard : Cfw.Windows.Wizard.Wizard
     {
         InstallationPage m_installPage;

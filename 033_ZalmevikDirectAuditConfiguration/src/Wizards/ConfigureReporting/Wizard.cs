@@ -1,4 +1,6 @@
+extern alias gateway;
 using System;
+using Zalmevik.Garratia.Windows.Threading;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SqlClient;
@@ -18,7 +20,7 @@ using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.SqlClr;
 using Zalmevik.DirectAudit.Common.Wizards;
 using Zalmevik.DirectAudit.Configuration.Properties;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using Connection = Zalmevik.DirectAudit.Common.Logic.Api.Connection;
 
 namespace Zalmevik.DirectAudit.Configuration.Wizards.ConfigureReporting
@@ -156,7 +158,7 @@ namespace Zalmevik.DirectAudit.Configuration.Wizards.ConfigureReporting
             m_commitThread.Start(this, new object[] { sourceData });
         }
 
-        private void CommitCompleted(object sender, Zalmevik.Garratia.WorkerThread<CommitThread.ProgressData, CommitThread.ResultData>.CompletedEventArgs e)
+        private void CommitCompleted(object sender, Zalmevik.Garratia.Windows.Threading.WorkerThread<CommitThread.ProgressData, CommitThread.ResultData>.CompletedEventArgs e)
         {
             if (e.Error != null)
             {
@@ -206,7 +208,7 @@ namespace Zalmevik.DirectAudit.Configuration.Wizards.ConfigureReporting
             StepNext();
         }
 
-        private void CommitProgressChanged(object sender, Zalmevik.Garratia.WorkerThread<CommitThread.ProgressData, CommitThread.ResultData>.ProgressChangedEventArgs e)
+        private void CommitProgressChanged(object sender, Zalmevik.Garratia.Windows.Threading.WorkerThread<CommitThread.ProgressData, CommitThread.ResultData>.ProgressChangedEventArgs e)
         {
             foreach (CommitThread.ProgressData progress in e.ProgressObjects)
             {
