@@ -1,3 +1,4 @@
+extern alias audit;
 using System;
 using System.Collections.Generic;
 using System.Configuration.Install;
@@ -18,7 +19,7 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.Core.NamedPipe;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.Vegas.Common;
-using Zalmevik.DirectAudit.AuditDatabase;
+using audit::Zalmevik.DirectAudit.AuditDatabase;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Configuration.Logic;

@@ -607,6 +607,22 @@ namespace Zalmevik.DirectAudit.Common.Logic
 
         #region Time
         /// <summary>
+        /// The agent systems an audit store takes.
+        /// </summary>
+        public static string Get(AffinityType affinity)
+        {
+            switch (affinity)
+            {
+                case AffinityType.Windows:
+                    return "Windows";
+                case AffinityType.Unix:
+                    return "UNIX";
+                default:
+                    return "Windows and UNIX";
+            }
+        }
+
+        /// <summary>
         /// Builds a duration string from the localized resources, each of which takes the component
         /// value as argument {0}.
         /// </summary>

@@ -2684,6 +2684,18 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Determines whether the agent's audit service is there to be managed (installed on
+        ///     this computer).
+        /// </summary>
+        /// <returns>Indicate whether the audit service is installed.</returns>
+        public static bool IsAuditServiceConnected()
+        {
+            ServiceStatus status = new Service(AgentSettings.ServiceName).Status;
+            Log.Verbose("Audit service {0}: {1}", AgentSettings.ServiceName, status);
+            return status != ServiceStatus.NotInstalled;
+        }
+
+        /// <summary>
         ///     Determines whether the current login is a domain user.
         /// </summary>
         /// <returns>Indicate whether the current login is a domain user.</returns>

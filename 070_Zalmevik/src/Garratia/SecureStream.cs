@@ -40,7 +40,13 @@ namespace Zalmevik.Garratia
             /// <summary>Sealed with the stream's symmetric algorithm (asked for as RC4)</summary>
             AnyRC4 = Sealed | Symmetric,
             /// <summary>Sealed with the stream's symmetric algorithm (asked for as AES)</summary>
-            AnyAES = Sealed | Symmetric
+            AnyAES = Sealed | Symmetric,
+            /// <summary>Encrypt after signing (the DirectAudit name of Sealed)</summary>
+            Encrypted = Sealed,
+            /// <summary>Asks the server for the second version of the protocol</summary>
+            EnableProtocolV2 = 0x08,
+            /// <summary>Asks the server to encrypt the TCP stream itself</summary>
+            TcpEncryption = 0x10
         }
 
         /// <summary>

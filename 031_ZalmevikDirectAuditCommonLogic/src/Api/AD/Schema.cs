@@ -49,6 +49,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         NonActiveBindingInfo,
         TrustedAgent,
         TrustedCollector,
+        SystemTypeAffinity,
     }
 
     /// <summary>
@@ -59,6 +60,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         Version,
         InstanceGuid,
         Setting,
+        ProtocolVersion,
     }
 
     /// <summary>

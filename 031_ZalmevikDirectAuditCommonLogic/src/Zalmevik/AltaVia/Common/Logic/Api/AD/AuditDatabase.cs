@@ -34,6 +34,11 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         /// </summary>
         internal const string CRAM_KEY_TRUSTED_COLLECTOR = "TrustedServers";
 
+        /// <summary>
+        /// The agent systems (Windows, Unix or both) the audit store takes
+        /// </summary>
+        internal const string CRAM_KEY_SYSTEM_TYPE_AFFINITY = "SystemTypeAffinity";
+
         #endregion Cram keys
 
         #region Constructor
@@ -47,6 +52,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
             AddDefinition(AuditDatabaseAttribute.NonActiveBindingInfo, CRAM_KEY_NON_ACTIVE_BINDINGINFO);
             AddDefinition(AuditDatabaseAttribute.TrustedAgent, CRAM_KEY_TRUSTED_AGENT);
             AddDefinition(AuditDatabaseAttribute.TrustedCollector, CRAM_KEY_TRUSTED_COLLECTOR);
+            AddDefinition(AuditDatabaseAttribute.SystemTypeAffinity, CRAM_KEY_SYSTEM_TYPE_AFFINITY);
         }
 
         #endregion Constructor
@@ -241,6 +247,25 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
             // Read trusted agents
             string[] agents = m_schema.GetValue<string[]>(crammedDatabase, AuditDatabaseAttribute.TrustedAgent);
             m_trustedAgents = new TrustedComputerCollection(ds, agents);
+
+            // Read the system type affinity (both when not published)
+            m_systemTypeAffinity = (AffinityType)m_schema.GetValue<int>(crammedDatabase, AuditDatabaseAttribute.SystemTypeAffinity);
+        }
+
+        /// <summary>
+        /// System type affinity
+        /// </summary>
+        private readonly AffinityType m_systemTypeAffinity;
+
+        /// <summary>
+        /// Gets the agent systems the audit store takes
+        /// </summary>
+        public AffinityType SystemTypeAffinity
+        {
+            get
+            {
+                return m_systemTypeAffinity;
+            }
         }
 
         #endregion Constructor

@@ -25,6 +25,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         internal const string CRAM_KEY_VERSION = "Version";             // Version
         internal const string CRAM_KEY_INSTANCE_GUID = "InstanceGuid";  // Database instance guid
         internal const string CRAM_KEY_MODULE_GUID = "ModuleGuid";  // Module guid
+        internal const string CRAM_KEY_PROTOCOL_VERSION = "ProtocolVersion";  // Collector protocol version
         internal const string CRAM_FORMAT = "{0}:{1}";
 
         #endregion Cram key
@@ -92,6 +93,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         {
             AddDefinition(CollectorAttribute.Version, AttributeType.Keywords, CRAM_KEY_VERSION);
             AddDefinition(CollectorAttribute.InstanceGuid, AttributeType.Keywords, CRAM_KEY_INSTANCE_GUID);
+            AddDefinition(CollectorAttribute.ProtocolVersion, AttributeType.Keywords, CRAM_KEY_PROTOCOL_VERSION);
             AddDefinition(CollectorAttribute.Setting, AttributeType.ServiceBindingInformation);
         }
 
@@ -126,6 +128,11 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         /// Database guid
         /// </summary>
         private Guid m_databaseGuid;
+
+        /// <summary>
+        /// Protocol version the collector publishes
+        /// </summary>
+        private string m_protocolVersion;
 
         /// <summary>
         /// The directory object
@@ -178,6 +185,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
                 directoryObject,
                 CollectorAttribute.InstanceGuid
             );
+            // Get the protocol version (null when the collector publishes none)
+            m_protocolVersion = m_schema.GetValue<string>(directoryObject, CollectorAttribute.ProtocolVersion);
             Log.Verbose("Collector: {0} {1}", serviceBindingInformation, m_databaseGuid);
         }
         #endregion Constructor
@@ -185,6 +194,17 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         #region Properties
 
         #region DatabaseGuid
+
+        /// <summary>
+        /// Gets the protocol version the collector publishes (null: none)
+        /// </summary>
+        public string ProtocolVersion
+        {
+            get
+            {
+                return m_protocolVersion;
+            }
+        }
 
         /// <summary>
         /// Gets the database guid
