@@ -31,6 +31,15 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             RemoveFromCrl = 8
         }
 
+        /// <summary>
+        /// The CA this connector enrolls with ("host\CA name"): the connector setting certAuthority,
+        /// which the cloud syncs as ProxyCertAuthority; null when none is set.
+        /// </summary>
+        public static string GetCertificateAuthority()
+        {
+            return Settings.GetString("certAuthority");
+        }
+
         public static bool Revoke(string serialNumber, CrlReason reason, string certificateAuthority)
         {
             try
