@@ -11,11 +11,11 @@ namespace Zalmevik.Garratia
         public EventStruct(int id, string format)
         {
             Id = id;
-            Format = format;
+            EventMsg = format;
         }
 
         public int Id { get; private set; }
-        public string Format { get; private set; }
+        public string EventMsg { get; private set; }
     }
 
     /// <summary>
@@ -43,17 +43,17 @@ namespace Zalmevik.Garratia
 
         public static void Information(EventStruct eventInfo, params object[] args)
         {
-            Write(EventLogEntryType.Information, eventInfo.Id, eventInfo.Format, args);
+            Write(EventLogEntryType.Information, eventInfo.Id, eventInfo.EventMsg, args);
         }
 
         public static void Warning(EventStruct eventInfo, params object[] args)
         {
-            Write(EventLogEntryType.Warning, eventInfo.Id, eventInfo.Format, args);
+            Write(EventLogEntryType.Warning, eventInfo.Id, eventInfo.EventMsg, args);
         }
 
         public static void Error(EventStruct eventInfo, params object[] args)
         {
-            Write(EventLogEntryType.Error, eventInfo.Id, eventInfo.Format, args);
+            Write(EventLogEntryType.Error, eventInfo.Id, eventInfo.EventMsg, args);
         }
 
         private static void Write(EventLogEntryType type, int id, string format, object[] args)

@@ -40,7 +40,28 @@ namespace Zalmevik.Garratia
             throw new Win32Exception(error);
         }
 
+        /// <summary>
+        /// Free and total space of the disk holding the directory; null when Windows cannot tell.
+        /// </summary>
+        public static DiskInfoStruct GetDiskFreeSpace(string directory)
+        {
+            DiskInfoStruct disk = new DiskInfoStruct();
+            if (!GetDiskFreeSpaceEx(directory, out disk.FreeBytesAvailable, out disk.TotalNumberOfBytes, out disk.TotalNumberOfFreeBytes))
+                return null;
+            return disk;
+        }
+
+        public class DiskInfoStruct
+        {
+            public ulong FreeBytesAvailable;
+            public ulong TotalNumberOfBytes;
+            public ulong TotalNumberOfFreeBytes;
+        }
+
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         private static extern bool WaitNamedPipe(string name, uint timeout);
+
+        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+        private static extern bool GetDiskFreeSpaceEx(string directoryName, out ulong freeBytesAvailable, out ulong totalNumberOfBytes, out ulong totalNumberOfFreeBytes);
     }
 }

@@ -12,17 +12,6 @@ using Zalmevik.DirectAudit.Common.Logic;
 
 namespace Zalmevik.DirectAudit {
     /// <summary>
-    /// NotFound exception
-    ///   when could not find install id in SCP object
-    /// </summary>
-    public class NotFoundException : Exception {
-        /// <summary>
-        /// Thrown only by the lookup by installation id when nothing matches.
-        /// </summary>
-        public NotFoundException(String message) : base(message) {}
-    }
-
-    /// <summary>
     /// This class contains all of the Notification configuration settings per installation.
     /// </summary>
     public class NotificationInfo {
