@@ -96,6 +96,16 @@ namespace Jint
         }
 
         /// <summary>
+        /// Puts a CLR value into the script under the name; an object's public members (those
+        /// marked [JintCallable] by the callers) are then callable from the script.
+        /// </summary>
+        public JintEngine SetParameter(string name, object value)
+        {
+            Engine.SetValue(name, ToJs(value));
+            return this;
+        }
+
+        /// <summary>
         /// Calls a function the script defined; the result comes back as a script value (JsInstance).
         /// </summary>
         public object CallFunction(string name, params object[] args)
@@ -197,5 +207,13 @@ namespace Jint
             }
             return clr;
         }
+    }
+
+    /// <summary>
+    /// Marks the methods of a CLR object that scripts given the object call.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property)]
+    public sealed class JintCallableAttribute : Attribute
+    {
     }
 }

@@ -16,15 +16,15 @@ namespace Zalmevik.Garratia.Vegas.Common
 
         public static IList<ServiceEndpoint> GetServers(Guid moduleGuid, string instanceGuid, string[] trustedServers)
         {
-            return GetServers(moduleGuid, instanceGuid, trustedServers, 0);
+            return GetServers(moduleGuid, instanceGuid, trustedServers, null);
         }
 
         /// <summary>
         /// The endpoints; when trustedServers has entries only those hosts (DNS name or its first
         /// label, any case) are kept. A server publishing a lower protocol version than asked
-        /// (keyword "ProtocolVersion:N") is skipped.
+        /// (keyword "ProtocolVersion:N" or "ProtocolVersion:N.M") is skipped.
         /// </summary>
-        public static IList<ServiceEndpoint> GetServers(Guid moduleGuid, string instanceGuid, string[] trustedServers, int requiredProtocolVersion)
+        public static IList<ServiceEndpoint> GetServers(Guid moduleGuid, string instanceGuid, string[] trustedServers, Version requiredProtocolVersion)
         {
             List<ServiceEndpoint> endpoints = new List<ServiceEndpoint>();
             ADForest forest = ADForest.CreateInstance();
@@ -37,9 +37,12 @@ namespace Zalmevik.Garratia.Vegas.Common
             foreach (DirectoryObject scp in forest.Find(filter, AttributeType.Keywords, AttributeType.ServiceBindingInformation))
             {
                 Dictionary<string, List<string>> values = InstallationInfo.Decode(scp, AttributeType.Keywords);
-                int protocolVersion;
-                if (requiredProtocolVersion > 0 &&
-                    (!int.TryParse(InstallationInfo.GetValue(values, "ProtocolVersion"), out protocolVersion) || protocolVersion < requiredProtocolVersion))
+                string published = InstallationInfo.GetValue(values, "ProtocolVersion");
+                Version protocolVersion;
+                if (requiredProtocolVersion != null && published != null && !published.Contains("."))
+                    published += ".0";
+                if (requiredProtocolVersion != null &&
+                    (!Version.TryParse(published, out protocolVersion) || protocolVersion < requiredProtocolVersion))
                 {
                     Log.Verbose("Skipping server {0}: protocol version below {1}", scp.DN, requiredProtocolVersion);
                     continue;

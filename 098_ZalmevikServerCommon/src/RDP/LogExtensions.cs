@@ -14,24 +14,22 @@ namespace Zalmevik.Server.Common.RDP
         {
             switch(level)
             {
-                case LogLevel.@trace:
+                case LogLevel.VerboseDebug:
                     logger.VerboseDebugFormat(format, args);
                     break;
-                case LogLevel.@debug:
+                case LogLevel.Debug:
                     logger.DebugFormat(format, args);
                     break;
-                case LogLevel.@info:
+                case LogLevel.Info:
                     logger.InfoFormat(format, args);
                     break;
-                case LogLevel.@warn:
+                case LogLevel.Warning:
                     logger.WarnFormat(format, args);
                     break;
-                case LogLevel.@error:
+                case LogLevel.Error:
                     logger.ErrorFormat(format, args);
                     break;
-                // Fatal and any unrecognised level are both logged as errors, so nothing is
-                // dropped.
-                case LogLevel.@fatal:
+                // Any unrecognised level is logged as an error, so nothing is dropped.
                 default:
                     logger.ErrorFormat(format, args);
                     break;
@@ -46,23 +44,22 @@ namespace Zalmevik.Server.Common.RDP
         {
             switch (level)
             {
-                case LogLevel.@trace:
+                case LogLevel.VerboseDebug:
                     logger.VerboseDebugFormat(format, args);
                     break;
-                case LogLevel.@debug:
+                case LogLevel.Debug:
                     logger.DebugFormat(format, args);
                     break;
-                case LogLevel.@info:
+                case LogLevel.Info:
                     logger.InfoFormat(format, args);
                     break;
-                case LogLevel.@warn:
+                case LogLevel.Warning:
                     logger.WarnFormat(format, args);
                     break;
-                case LogLevel.@error:
+                case LogLevel.Error:
                     logger.ErrorFormat(format, args);
                     break;
-                // Fatal and unknown levels are written as errors here too.
-                case LogLevel.@fatal:
+                // Unknown levels are written as errors here too.
                 default:
                     logger.ErrorFormat(format, args);
                     break;

@@ -249,7 +249,7 @@ namespace Zalmevik.Server.Common.RDP
       // Login to the remote host
       var result = this.m_rdpClient.Connect(this.Hostname, this.Username, this.Domain, password, RemoteAppProgram, RemoteAppArgument);
 
-      if (result == RdpConnectError.Success)
+      if (result == RdpConnectError.NoError)
       {
         // Start surfaces
         this.OnAllListeners(listener => listener.Start());
