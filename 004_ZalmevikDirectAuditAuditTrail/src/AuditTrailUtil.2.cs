@@ -10,7 +10,7 @@ namespace Zalmevik.DirectAudit.AuditTrail
         /// Joins arguments with commas and string-array items with semicolons, escaping both so the
         /// result can be split back, for example {"a,b", new[]{"c","d"}} gives "a\,b,c;d".
         /// </summary>
-        public static string ConvertToString(object[] args)
+        public static string ConvertToString(params object[] args)
         {
             string param = string.Empty;
             if (args == null)

@@ -35,6 +35,14 @@ namespace Zalmevik.Garratia
             return value;
         }
 
+        /// <summary>
+        /// "&lt;none&gt;" for a null or empty string; the string itself otherwise.
+        /// </summary>
+        public static string NoneIfNullOrEmpty(string value)
+        {
+            return string.IsNullOrEmpty(value) ? "<none>" : value;
+        }
+
         public static bool IsNullOrEmpty<T>(ICollection<T> collection)
         {
             return collection == null || collection.Count == 0;

@@ -2,6 +2,7 @@ using System;
 using log4net;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Vegas.Client;
+using Zalmevik.Garratia.Vegas.Common;
 using Zalmevik.DirectAudit.AuditTrail;
 
 namespace Zalmevik.Server.Audit

@@ -6,7 +6,6 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.Vegas.Client;
 using Zalmevik.Garratia.Vegas.Common;
 using Zalmevik.Server.Interface;
-using Zalmevik.DirectAudit.Common.Cps;
 using Zalmevik.Server.Common;
 using IBinder = Zalmevik.Garratia.Vegas.Client.IBinder;
 

@@ -17,7 +17,7 @@ using Zalmevik.Dravonex.Helpers.Log4net;
 using Zalmevik.Cloud.Core.Utilities;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.GatewayDatabase;
-using Zalmevik.Proxy.Util;
+using Zalmevik.Util;
 using Zalmevik.Server.Audit;
 using Zalmevik.Server.Common;
 using Zalmevik.Server.Common.Infrastructure;

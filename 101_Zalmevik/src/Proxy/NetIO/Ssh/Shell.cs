@@ -3,7 +3,7 @@ using System.Threading;
 
 using Granados;
 using Granados.SSHC;
-using Zalmevik.Proxy.Util;
+using Zalmevik.Util;
 using Zalmevik.Garratia;
 using Zalmevik.Proxy;
 

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Zalmevik.Proxy.NetIO;
 using Zalmevik.Proxy.Server.RoboTyper;
 using Zalmevik.Proxy.Server.RoboTyper.Ssh;
-using Zalmevik.Proxy.Util;
+using Zalmevik.Util;
 
 using Zalmevik.Server.Audit;
 using Zalmevik.Server.SSH;

@@ -5,6 +5,7 @@ using Zalmevik.Proxy.NetIO;
 using Zalmevik.Proxy.NetIO.Ssh;
 using Zalmevik.Server.Interface;
 using Granados.SSHC;
+using Connection = Zalmevik.Proxy.NetIO.Ssh.Connection;
 
 namespace Zalmevik.Proxy.Server.RoboTyper.Ssh
 {
