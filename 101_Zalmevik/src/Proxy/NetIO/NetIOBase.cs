@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Zalmevik.Garratia;
-using Zalmevik.Cloud.Core.SystemLib;
 using Zalmevik.Util;
 
 namespace Zalmevik.Proxy.NetIO
