@@ -7,6 +7,20 @@ namespace Zalmevik.Cloud.Core.Interfaces
     /// </summary>
     public class LogEntry
     {
+        public LogEntry()
+        {
+        }
+
+        /// <summary>
+        /// An entry of the given level (its name is kept) written now.
+        /// </summary>
+        public LogEntry(Enum level, string message)
+        {
+            EntryDate = DateTime.UtcNow;
+            Level = level.ToString();
+            Message = message;
+        }
+
         /// <summary>
         /// Time of the last modification to this row
         /// </summary>

@@ -48,7 +48,10 @@ namespace Zalmevik.Server.Common
         IsPrivileged,
         CredentialType,
         CredentialId,
-        CredentialIdPending
+        CredentialIdPending,
+        Name,
+        ObjectGuid,
+        IsAdministrator
     }
 
     /// <summary>

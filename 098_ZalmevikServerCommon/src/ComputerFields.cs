@@ -81,6 +81,15 @@ namespace Zalmevik.Server.Common
         IPv4,
         LocalGroupsFile,
         DisableNla,
-        CertAuthEnable
+        CertAuthEnable,
+        AllNetworkAddresses,
+        ConnectorType,
+        DnsDescriptionChecksum,
+        LicenseType,
+        NetworkAddress,
+        OSDescription,
+        OSVersionString,
+        ResourceKey,
+        SystemKey
     }
 }

@@ -28,7 +28,12 @@ namespace Zalmevik.Server.Common
         RestartTimeInUtc,
         DaysOfWeek,
         Status,
-        DiscoveredTime
+        DiscoveredTime,
+        DisplayName,
+        DontPublish,
+        LastScanDate,
+        SubKey,
+        SubType
     }
 
     /// <summary>

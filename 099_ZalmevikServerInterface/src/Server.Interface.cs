@@ -381,7 +381,7 @@ namespace Zalmevik.Server.Interface
     }
 
     public enum AccountUnlockFields { AccountUnlocked, IsAccountLocked, LockoutTime, Exception }
-    public enum AuditState { None, DA }
+    public enum AuditState { None, DA, NotStarted, Started, Enabled, Disabled, Available, NotAvailable }
 
     /// <summary>
     /// Bit flags, so methods can be combined, for example UserPassword | SshKey = 5. There is no
@@ -1177,7 +1177,7 @@ namespace Zalmevik.Server.Interface
     /// Members are numbered by position from 0, so inserting a member anywhere but the end changes
     /// the numbers of all members after it.
     /// </summary>
-    public enum JumpType { Ssh, Rdp, Web, XCmd, Vnc, NativeSsh, NativeRdp, FileTransfer, Env, NotSupported }
+    public enum JumpType { Ssh, Rdp, Web, XCmd, Vnc, NativeSsh, NativeRdp, FileTransfer, Env, NotSupported, FILE_TRANSFER, RDP, RDP_DIRECT_CONNECT, REMOTEAPP, SSH, SSH_CLI, SSH_DIRECT_CONNECT, SSH_EXEC, SSH_REMOTE_AUTH_FANOUT, SSH_REMOTE_AUTH_PASSTHROUGH, Sftp, SftpTunnel, SshShell, TerminalBroker }
     public enum LoggingLevel { None, Fatal, Error, Warn, Info, Debug }
     public enum PasswordChangeStatus { NotStarted, InProgress, PendingCommit, Success, Failure }
     /// <summary>
@@ -1188,7 +1188,7 @@ namespace Zalmevik.Server.Interface
     /// The underlying type is byte, and the numbering starts at 1, so 0 has no name.
     /// </summary>
     public enum RdpPixelFormat : byte { Mapped1Byte = 1, Raw2Byte555 = 2, Raw2Byte565 = 3, Raw4Byte888 = 4 }
-    public enum SSHConnectionCloseReason { Normal, Shutdown, Terminate }
+    public enum SSHConnectionCloseReason { Normal, Shutdown, Terminate, Disconnected, Error, Terminated, ProxyServerShutdown, AdminSystemShutdown, CLIENT_CLOSE }
     public enum ScopeType { Zone, Computer, ComputerRole }
     /// <summary>
     /// Errors are negative and success is 0, so a value below zero marks a failure.
@@ -1197,13 +1197,25 @@ namespace Zalmevik.Server.Interface
     public enum SessionEvent {
         EventCaller, AccountId, AccountName, CloudUser, Message, Success, HostID,
         ComputerName, ComputerID, ComputerFQDN, JumpType, SessionGuid, State,
-        AuditState, AuditId, DesktopAppId
+        AuditState, AuditId, DesktopAppId,
+        eventType,
+        accountId,
+        hostId,
+        cloudUser,
+        message,
+        isLoginValid,
+        username,
+        hostName,
+        serviceId,
+        serviceUri,
+        protocol,
+        sessionGuid
     }
-    public enum SessionStartState { OK, Error, CredsError, PermissionDenied, PasswordBeingChanged, ConnectorNotFound }
+    public enum SessionStartState { OK, Error, CredsError, PermissionDenied, PasswordBeingChanged, ConnectorNotFound, STARTED, FAILED_AUTHORIZATION, FAIL_TO_START, Successful, Failure, FailedToStart, AuthenticationFailure, PasswordFailure, PermissionFailure, MfaSuccess, MfaAuthenticationFailure, MfaPermissionDenied, MfaUnknownFailure }
     /// <summary>
     /// Unknown is -1, so default(SessionState) is InProgress (0), not Unknown.
     /// </summary>
-    public enum SessionState { Unknown = -1, InProgress = 0, Terminated = 1, Disconnected = 2, Completed = 3 }
+    public enum SessionState { Unknown = -1, InProgress = 0, Terminated = 1, Disconnected = 2, Completed = 3, Success, Disconnect, FINISHED }
 
     /// <summary>
     /// Backed by short. The two defaults are negative, and Black follows on at 0, so White is 7.

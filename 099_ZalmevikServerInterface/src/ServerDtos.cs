@@ -23,6 +23,12 @@ namespace Zalmevik.Server.Interface
         public int Width { get; set; }
         public int Height { get; set; }
         public DataEntity ProtocolOptions { get; set; }
+        public AuthMethod AuthMethod { get; set; }
+        public string DesktopAppId { get; set; }
+        public string DesktopAppRunAccountType { get; set; }
+        public string ApplicationName { get; set; }
+        public string ApplicationTemplateName { get; set; }
+        public string ApplicationType { get; set; }
 
         /// <summary>
         /// Password is never printed.
@@ -46,6 +52,11 @@ namespace Zalmevik.Server.Interface
         public string ConnectionID { get; set; }
         public string ProxyIdentity { get; set; }
         public string AuditId { get; set; }
+        public AuditState AuditState { get; set; }
+        public string ContinuationPrompt { get; set; }
+        public bool EchoContinuationResponse { get; set; }
+        public SessionStartState MfaState { get; set; }
+        public string MfaMessage { get; set; }
     }
 
     /// <summary>
@@ -74,6 +85,13 @@ namespace Zalmevik.Server.Interface
         public int SshPort { get; set; }
         public bool ManageDomainAccountByLDAP { get; set; }
         public bool UseSignalR { get; set; }
+        public bool UseFireForgetRPCBehavior { get; set; }
+        public int DiscoveryJintMaxStatements { get; set; }
+        public string RdpHostCertBase64 { get; set; }
+        public string SshServerEncryptionAlgorithms { get; set; }
+        public string SshServerKeyExchangeAlgorithms { get; set; }
+        public string SshServerMacAlgorithms { get; set; }
+        public string SshServerPublicKeyAlgorithms { get; set; }
     }
 
     /// <summary>
@@ -93,9 +111,10 @@ namespace Zalmevik.Server.Interface
 
     public class DiscoverSystemsResult : PagedSearchArgument
     {
-        public List<DataEntity> Results { get; set; }
+        public DataEntity[] Results { get; set; }
         public List<string> LogEntries { get; set; }
         public List<LogEntry> LogEntryList { get; set; }
+        public Exception Exception { get; set; }
     }
 
     /// <summary>

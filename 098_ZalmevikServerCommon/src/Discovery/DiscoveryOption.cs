@@ -23,7 +23,10 @@ namespace Zalmevik.Server.Common.Discovery
         ProbingConnectorWorkerThreadCount,
         RpcTimeout,
         SearchTimeout,
-        SkipCaseInsensitiveMatch
+        SkipCaseInsensitiveMatch,
+        WorkerCount,
+        VerboseLoggingEnabled,
+        PortScanThreadCount
     }
 
     /// <summary>

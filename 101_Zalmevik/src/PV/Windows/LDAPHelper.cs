@@ -307,7 +307,7 @@ namespace Zalmevik.PV.Windows
             DataEntity result = new DataEntity();
             // Unlocked starts false so it stays false on every failure path; IsLocked and
             // LockoutTime are set only once the lookup succeeds.
-            result.Set(AccountUnlockFields.Unlocked, false);
+            result.Set(AccountUnlockFields.AccountUnlocked, false);
             var credential = new NetworkCredential(admin, adminPassword, adminDomain);
             try
             {
@@ -318,7 +318,7 @@ namespace Zalmevik.PV.Windows
                     string userDN = userObject.DistinguishedName;
                     DateTime? lockoutTime;
                     bool isLocked = IsAccountLocked(userObject, out lockoutTime);
-                    result.Set(AccountUnlockFields.IsLocked, isLocked);
+                    result.Set(AccountUnlockFields.IsAccountLocked, isLocked);
                     s_logger.DebugFormat("{0}\\{1} is {2}", userDomain, user, isLocked ? "locked" : "not locked");
                     if (isLocked)
                     {
@@ -328,7 +328,7 @@ namespace Zalmevik.PV.Windows
                         {
                             UnlockAccount(ldap, userDN);
                             s_logger.DebugFormat("{0}\\{1} is successfully unlocked", userDomain, user);
-                            result.Set(AccountUnlockFields.Unlocked, true);
+                            result.Set(AccountUnlockFields.AccountUnlocked, true);
                         }
                     }
                 }
@@ -336,7 +336,7 @@ namespace Zalmevik.PV.Windows
             catch (Exception ex)
             {
                 s_logger.DebugFormat("Exception[{0}]: {1}", ex.HResult, ex);
-                result.Set(AccountUnlockFields.ExceptionInfo, Service.ConvertDomainAdministrativeAccountException(ex));
+                result.Set(AccountUnlockFields.Exception, Service.ConvertDomainAdministrativeAccountException(ex));
             }
 
             return result;

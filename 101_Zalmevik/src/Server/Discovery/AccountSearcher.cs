@@ -66,7 +66,7 @@ namespace Zalmevik.Server.Discovery
                     foundAccount = new Interface.DiscoveredAccount
                     {
                         Name = accountName,
-                        Type = Interface.DiscoveredAccountType.SystemAccount
+                        Type = Interface.DiscoveredAccountType.System
                     };
 
                     return;
@@ -159,7 +159,7 @@ namespace Zalmevik.Server.Discovery
                     Interface.DiscoveredAccount localAccount = FindAccountFromContext(context, sid, accountName);
                     if (localAccount != null)
                     {
-                        localAccount.Type = Interface.DiscoveredAccountType.LocalUser;
+                        localAccount.Type = Interface.DiscoveredAccountType.Local;
                     }
                     return localAccount;
                 }
@@ -197,7 +197,7 @@ namespace Zalmevik.Server.Discovery
                     Interface.DiscoveredAccount domainAccount = FindAccountFromContext(context, sid, accountName);
                     if (domainAccount != null)
                     {
-                        domainAccount.Type = Interface.DiscoveredAccountType.DomainUser;
+                        domainAccount.Type = Interface.DiscoveredAccountType.Domain;
                     }
                     return domainAccount;
                 }

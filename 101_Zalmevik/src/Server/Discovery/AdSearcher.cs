@@ -86,7 +86,7 @@ namespace Zalmevik.Server.Discovery
 
             m_credential = credentials[0];
             DataEntity scopeOptions = scope.Get<DataEntity>(BucketKeys.Options.ToString(), null);
-            m_server = scopeOptions?.Get(ScopeOption.Server);
+            m_server = scopeOptions?.Get(ScopeOption.DomainController);
             m_lastCheckinDays = scopeOptions?.Get<int?>(ScopeOption.LastCheckinDays);
             // FindAll is an iterator, so no directory connection or search happens here. It runs
             // on the first Next call, and the context stays open until enumeration ends or the
@@ -262,37 +262,37 @@ namespace Zalmevik.Server.Discovery
             var computerFilterList = new List<string>();
             // Each computer/OS combination adds one alternative. If no OS flag is set, the list
             // stays empty and no OS clause is added, so any computer type matches.
-            if (computerType.HasFlag(DiscoveryComputerType.Servers) && computerType.HasFlag(DiscoveryComputerType.Workstations))
+            if (computerType.HasFlag(DiscoveryComputerType.Server) && computerType.HasFlag(DiscoveryComputerType.Workstation))
             {
                 if (osType.HasFlag(DiscoveryOSType.Windows))
                 {
                     computerFilterList.Add("(operatingSystem=Windows *)");
                 }
-                if (osType.HasFlag(DiscoveryOSType.UNIX))
+                if (osType.HasFlag(DiscoveryOSType.UnixWithCDC))
                 {
                     computerFilterList.Add("(operatingSystemServicePack=ZalmevikDC*)");
                 }
             }
-            else if (computerType.HasFlag(DiscoveryComputerType.Servers))
+            else if (computerType.HasFlag(DiscoveryComputerType.Server))
             {
                 if (osType.HasFlag(DiscoveryOSType.Windows))
                 {
                     computerFilterList.Add("(operatingSystem=Windows Server*)");
                 }
-                if (osType.HasFlag(DiscoveryOSType.UNIX))
+                if (osType.HasFlag(DiscoveryOSType.UnixWithCDC))
                 {
                     // UNIX hosts are recognised by a service-pack prefix. Servers are those whose
                     // postalAddress is not the workstation license type.
                     computerFilterList.Add($"(&(operatingSystemServicePack=ZalmevikDC*)(!(postalAddress=LicenseType:workstation)))");
                 }
             }
-            else if (computerType.HasFlag(DiscoveryComputerType.Workstations))
+            else if (computerType.HasFlag(DiscoveryComputerType.Workstation))
             {
                 if (osType.HasFlag(DiscoveryOSType.Windows))
                 {
                     computerFilterList.Add("(&(operatingSystem=Windows *)(!(operatingSystem=Windows Server*)))");
                 }
-                if (osType.HasFlag(DiscoveryOSType.UNIX))
+                if (osType.HasFlag(DiscoveryOSType.UnixWithCDC))
                 {
                     computerFilterList.Add($"(&(operatingSystemServicePack=ZalmevikDC*)(postalAddress=LicenseType:workstation))");
                 }

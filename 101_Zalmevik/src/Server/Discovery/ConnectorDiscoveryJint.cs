@@ -202,7 +202,7 @@ namespace Zalmevik.Server.Discovery
                 Contract.IsNotNull(hostNameOrAddress, "hostNameOrAddress");
                 IPHostEntry hostEntry = Dns.GetHostEntry(hostNameOrAddress);
                 DataEntity entity = new DataEntity();
-                entity.Set(ComputerFields.Fqdn, hostEntry.HostName);
+                entity.Set(ComputerFields.FQDN, hostEntry.HostName);
                 entity.Set("Aliases", hostEntry.Aliases);
                 entity.Set("Addresses", hostEntry.AddressList.Select(s => s.ToString()).ToArray());
                 DebugFormat("discoveryGetHostEntry: returning {0}", new EntityDumper(entity));
@@ -453,7 +453,7 @@ namespace Zalmevik.Server.Discovery
                 List<DataEntity> discoveredServices;
                 try
                 {
-                    discoveredServices = ManagedClients.WinService.GetWindowsServices(userName, password, system.Get(ComputerFields.Fqdn), true);
+                    discoveredServices = ManagedClients.WinService.GetWindowsServices(userName, password, system.Get(ComputerFields.FQDN), true);
                 }
                 catch (InvalidOperationException ex)
                 {
@@ -476,7 +476,7 @@ namespace Zalmevik.Server.Discovery
                     // LastScanDate is set to a separate UtcNow for each entry, so entries in one
                     // call can differ by a few ticks.
                     service.Set(SubscriptionFields.DontPublish, false);
-                    service.Set(SubscriptionFields.ComputerId, system.RowKey);
+                    service.Set(SubscriptionFields.ComputerID, system.RowKey);
                     service.Set(SubscriptionFields.SubKey, entity.Get("ServiceName"));
                     service.Set(SubscriptionFields.DisplayName, entity.Get("DisplayName"));
                     service.Set(SubscriptionFields.SubType, SubscriptionType.WindowsService);
@@ -510,7 +510,7 @@ namespace Zalmevik.Server.Discovery
                 string userName = credential.Get("UserName");
                 string password = credential.Get("Password");
                 List<WindowsScheduledTask> discoveredTasks = null;
-                var hostname = system.Get(ComputerFields.Fqdn);
+                var hostname = system.Get(ComputerFields.FQDN);
                 try
                 {
                     string domainName;
@@ -557,9 +557,9 @@ namespace Zalmevik.Server.Discovery
                 foreach (var entity in discoveredTasks)
                 {
                     DataEntity task = new DataEntity();
-                    task.Set(SubscriptionFields.SubType, SubscriptionType.WindowsTask);
+                    task.Set(SubscriptionFields.SubType, SubscriptionType.ScheduledTask);
                     task.Set(SubscriptionFields.DontPublish, false);
-                    task.Set(SubscriptionFields.ComputerId, system.RowKey);
+                    task.Set(SubscriptionFields.ComputerID, system.RowKey);
                     task.Set(SubscriptionFields.SubKey, entity.Path);
                     task.Set(SubscriptionFields.DisplayName, entity.DisplayName);
                     task.Set(SubscriptionFields.LastScanDate, DateTime.UtcNow);
@@ -595,7 +595,7 @@ namespace Zalmevik.Server.Discovery
                 string userName = credential.Get("UserName");
                 string password = credential.Get("Password");
                 List<CPSApplicationPool> discoveredPools;
-                var hostname = system.Get(ComputerFields.Fqdn);
+                var hostname = system.Get(ComputerFields.FQDN);
                 try
                 {
                     //Determine username and domain name is of the format username@domain or domain\username
@@ -649,9 +649,9 @@ namespace Zalmevik.Server.Discovery
                             }
                         }
                         DataEntity task = new DataEntity();
-                        task.Set(SubscriptionFields.SubType, SubscriptionType.IISAppPools);
+                        task.Set(SubscriptionFields.SubType, SubscriptionType.IISApplicationPool);
                         task.Set(SubscriptionFields.DontPublish, false);
-                        task.Set(SubscriptionFields.ComputerId, system.RowKey);
+                        task.Set(SubscriptionFields.ComputerID, system.RowKey);
                         task.Set(SubscriptionFields.SubKey, pool.Name);
                         task.Set(SubscriptionFields.DisplayName, pool.Name);
                         task.Set(SubscriptionFields.LastScanDate, DateTime.UtcNow);
@@ -723,7 +723,7 @@ namespace Zalmevik.Server.Discovery
 
                 // if service account is a domain account but agent user is local account, use the domain credential
                 var searcher = (!isAgentDomainAccount && isServiceDomainAccount) ? new AccountSearcher(null, null) : new AccountSearcher(userName, password);
-                var account = searcher.FindAccount(system.Get(ComputerFields.Fqdn), runAsAccount);
+                var account = searcher.FindAccount(system.Get(ComputerFields.FQDN), runAsAccount);
 
                 if (account == null)
                 {
@@ -767,7 +767,7 @@ namespace Zalmevik.Server.Discovery
                 Contract.IsNotNull(credential, "credential");
                 Contract.IsNotNull(system, "system");
 
-                var fqdn = system.Get(ComputerFields.Fqdn);
+                var fqdn = system.Get(ComputerFields.FQDN);
 
                 string userName = GetWindowsUserName(credential.Get("UserName"));
                 string password = credential.Get("Password");

@@ -5,6 +5,7 @@ using Zalmevik.Dravonex.Core;
 using Zalmevik.Server.Interface;
 using Zalmevik.Cloud.Core.Interfaces;
 using Zalmevik.Dravonex.Helpers.Log4net;
+using LoggingLevel = Zalmevik.Garratia.LoggingLevel;
 
 namespace Zalmevik.Server.Discovery
 {
@@ -69,6 +70,16 @@ namespace Zalmevik.Server.Discovery
         /// The module is inserted into the format string, not into the arguments, so args are
         /// formatted only once, at the root.
         /// </summary>
+        public void DebugFormat(string format, params object[] args)
+        {
+            Log(LoggingLevel.Verbose, m_outerLogger == null ? null : (LogMethod)m_outerLogger.DebugFormat, s_logger.DebugFormat, format, args);
+        }
+
+        public void WarnFormat(string format, params object[] args)
+        {
+            Log(LoggingLevel.Warning, m_outerLogger == null ? null : (LogMethod)m_outerLogger.WarnFormat, s_logger.WarnFormat, format, args);
+        }
+
         private void Log(LoggingLevel messageLoggingLevel, LogMethod outerLogMethod, LogMethod staticLogMethod, string format, params object[] args)
         {
             if (outerLogMethod != null)

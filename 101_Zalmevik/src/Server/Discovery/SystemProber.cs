@@ -6,6 +6,7 @@ using Zalmevik.Server.Common.Discovery;
 using Zalmevik.Server.Interface;
 using Zalmevik.Cloud.Core.Interfaces;
 using log4net;
+using LoggingLevel = Zalmevik.Garratia.LoggingLevel;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

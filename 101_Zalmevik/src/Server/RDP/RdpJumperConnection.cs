@@ -1081,26 +1081,26 @@ namespace Zalmevik.Server.RDP
             String errMessage = "";
             switch (err)
             {
-                case RdpConnectError.None:
+                case RdpConnectError.NoError:
                     eventData.Set("State", SessionStartState.Successful);
                     break;
 
-                case RdpConnectError.Permission:
+                case RdpConnectError.ServerInsufficentPrivileges:
                     eventData.Set("State", SessionStartState.PermissionFailure);
                     errMessage = "Insufficient permission";
                     break;
 
-                case RdpConnectError.Authentication:
+                case RdpConnectError.PasswordChange:
                     eventData.Set("State", SessionStartState.AuthenticationFailure);
                     errMessage = "Authentication Error. This could be due to an expired password. Please update your password if it has expired.";
                     break;
 
-                case RdpConnectError.Credential:
+                case RdpConnectError.InvalidCredential:
                     eventData.Set("State", SessionStartState.PasswordFailure);
                     errMessage = "Invalid credentials";
                     break;
 
-                case RdpConnectError.Connect:
+                case RdpConnectError.InitiateConnection:
                     eventData.Set("State", SessionStartState.FailedToStart);
                     errMessage = "Failed to initiate RDP connection, or cannot reach server";
                     break;
@@ -1136,7 +1136,7 @@ namespace Zalmevik.Server.RDP
             // auditSessionInfo is non-null only when audit was configured above.
             if (auditSessionInfo != null)
             {
-                if (err == RdpConnectError.None)
+                if (err == RdpConnectError.NoError)
                 {
                     AuditorManager.Auditor?.AuditTrailLogonSuccess(auditSessionInfo);
                 }
@@ -1149,7 +1149,7 @@ namespace Zalmevik.Server.RDP
             // The start event and audit logon result are already recorded by this point. The
             // exception makes Activate run Disconnect, and the session is not added to the
             // service.
-            if (err != RdpConnectError.None)
+            if (err != RdpConnectError.NoError)
             {
                 throw new Exception(string.Format("Unable to connect to target system: {0}", err));
             }

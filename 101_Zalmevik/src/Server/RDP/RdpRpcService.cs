@@ -220,7 +220,7 @@ namespace Zalmevik.Server.RDP
             if (session != null)
             {
                 // The client is told the session was terminated before the session is removed.
-                session.Close(RdpError.ERRINFO_SERVER_STATE_TERMINATE.ToString());
+                session.Close(RdpError.ServerInitiatedDisconnect.ToString());
                 Service.TryRemoveSession(connectionID);
             }
         }

@@ -29,7 +29,7 @@ namespace Zalmevik.Server.netio.ssh
         RoboTyperWrapper m_robotyper = null;
 
         public SshLow2(string host, string user, string password, int port, Action<string> trace)
-            : this(new JumpSessionDescription { Host = host, Port = port, UserName = user, Password = password, AuthMethod = AuthMethod.Password }, trace, null)
+            : this(new JumpSessionDescription { Host = host, Port = port, UserName = user, Password = password, AuthMethod = AuthMethod.UserPassword }, trace, null)
         {
         }
 
