@@ -363,6 +363,37 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             SetInt(name, value ? 1 : 0);
         }
 
+        public static bool GetBool(string name)
+        {
+            return GetBool(name, false);
+        }
+
+        /// <summary>
+        /// A string kept protected for this machine (DPAPI, machine scope) as base64; null when
+        /// none is set.
+        /// </summary>
+        public static string GetSecureString(string name)
+        {
+            return GetSecureString(name, null);
+        }
+
+        public static string GetSecureString(string name, string defaultValue)
+        {
+            string stored = GetString(name);
+            if (stored == null)
+                return defaultValue;
+            byte[] value = System.Security.Cryptography.ProtectedData.Unprotect(Convert.FromBase64String(stored), null,
+                System.Security.Cryptography.DataProtectionScope.LocalMachine);
+            return Encoding.UTF8.GetString(value);
+        }
+
+        public static void SetSecureString(string name, string value)
+        {
+            byte[] protectedValue = System.Security.Cryptography.ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null,
+                System.Security.Cryptography.DataProtectionScope.LocalMachine);
+            SetString(name, Convert.ToBase64String(protectedValue));
+        }
+
         /// <summary>
         /// A REG_MULTI_SZ.
         /// </summary>

@@ -129,6 +129,22 @@ namespace FreeRDP
             NativeCore.freerdp_input_send_keyboard_event(m_instance->input, flags, scanCode);
         }
 
+        /// <summary>
+        /// The client side of a jump asks the server to redraw areas (RDP Refresh Rect PDU).
+        /// </summary>
+        public void OnUpdateRefreshRect(byte count, IntPtr areas)
+        {
+            NativeCore.Slot<NativeCore.pRefreshRect>(m_instance->update, NativeCore.Update_RefreshRect)(m_instance->context, count, (void*)areas);
+        }
+
+        /// <summary>
+        /// The client side of a jump stops or resumes the server's drawing (Suppress Output PDU).
+        /// </summary>
+        public void OnSuppressOutput(byte allow, IntPtr area)
+        {
+            NativeCore.Slot<NativeCore.pSuppressOutput>(m_instance->update, NativeCore.Update_SuppressOutput)(m_instance->context, allow, (void*)area);
+        }
+
         public void SendClipboardFormats(ClipboardFormatList clipboardFormats) => m_clipboard.SendClipboardFormats(clipboardFormats);
 
         public void SendClipboardLockClipData(uint clipDataId) => m_clipboard.SendClipboardLockClipData(clipDataId);

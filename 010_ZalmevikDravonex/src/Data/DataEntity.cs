@@ -41,6 +41,15 @@ namespace Zalmevik.Dravonex.Data
 
         public IEnumerable<string> PropertyNames => m_properties.Keys.ToList();
 
+        /// <summary>
+        /// The entity's key in the cloud table it comes from (its "RowKey" value).
+        /// </summary>
+        public string RowKey
+        {
+            get { return Get<string>("RowKey", null); }
+            set { Set("RowKey", value); }
+        }
+
         #region Get / Set
 
         public DataEntity Set(string name, object value)
@@ -342,6 +351,15 @@ namespace Zalmevik.Dravonex.Data
         public string Dump()
         {
             return "{" + string.Join(", ", m_properties.OrderBy(kv => kv.Key, StringComparer.Ordinal).Select(kv => kv.Key + ": " + DumpValue(kv.Value))) + "}";
+        }
+
+        /// <summary>
+        /// As <see cref="Dump()"/>, with the values of the named properties (passwords) hidden.
+        /// </summary>
+        public string Dump(params string[] hiddenNames)
+        {
+            return "{" + string.Join(", ", m_properties.OrderBy(kv => kv.Key, StringComparer.Ordinal)
+                .Select(kv => kv.Key + ": " + (hiddenNames.Contains(kv.Key) ? "<hidden>" : DumpValue(kv.Value)))) + "}";
         }
 
         /// <summary>

@@ -122,6 +122,14 @@ namespace Zalmevik.Garratia
         }
 
         /// <summary>
+        /// As ListToString, each item written by <paramref name="format"/>.
+        /// </summary>
+        public static string ListToString<T>(this IEnumerable<T> list, Func<T, string> format)
+        {
+            return list == null ? "<null>" : ListToString(System.Linq.Enumerable.Select(list, x => x == null ? "<null>" : format(x)));
+        }
+
+        /// <summary>
         /// As ListToString, with at most maxItems items and "..." after them.
         /// </summary>
         public static string ListToString<T>(this IEnumerable<T> list, int maxItems)

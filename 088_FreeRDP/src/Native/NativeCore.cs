@@ -36,6 +36,8 @@ namespace FreeRDP
         internal const int Update_EndPaint = 17;
         internal const int Update_SetBounds = 18;
         internal const int Update_BitmapUpdate = 21;
+        internal const int Update_RefreshRect = 24;
+        internal const int Update_SuppressOutput = 25;
         internal const int Update_pointer = 32;
         internal const int Update_primary = 33;
         internal const int Pointer_PointerNew = 19;
@@ -135,6 +137,10 @@ namespace FreeRDP
         internal delegate void pContextOrder(rdpContext* context, void* order);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         internal delegate void pPeerAccepted(freerdp_listener* listener, freerdp_peer* client);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        internal delegate void pRefreshRect(rdpContext* context, byte count, void* areas);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        internal delegate void pSuppressOutput(rdpContext* context, byte allow, void* area);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         internal delegate void pInputKeyboard(rdpInput* input, ushort flags, ushort code);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]

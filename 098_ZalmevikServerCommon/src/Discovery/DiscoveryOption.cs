@@ -37,4 +37,25 @@ namespace Zalmevik.Server.Common.Discovery
         DomainController,
         LastCheckinDays,
     }
+
+    /// <summary>
+    /// The values a discovery scope carries: its credentials (a list of entities), its options, and,
+    /// on each system found, the system and the credential that worked.
+    /// </summary>
+    public enum BucketKeys
+    {
+        Credentials,
+        Options,
+        System,
+        WorkingCredential
+    }
+
+    /// <summary>
+    /// The values of one discovery credential.
+    /// </summary>
+    public enum CredentialKeys
+    {
+        UserName,
+        Password
+    }
 }

@@ -10,6 +10,8 @@ namespace Zalmevik.Server.Common.Infrastructure
         {
             JintIncludeScripts,
             JintParameters,
+            multiScript,
+            sharedDependencies,
         }
 
         public enum ChangePasswordArgs

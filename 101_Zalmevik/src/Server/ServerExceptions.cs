@@ -62,6 +62,73 @@ namespace Zalmevik.Server
         public AdminAuthenticationException(string message, Exception innerException) : base(message, innerException) { }
         protected AdminAuthenticationException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
+
+    /// <summary>
+    /// A domain password change whose outcome is not known (or that the policy refused): the caller
+    /// has to check the password before relying on it.
+    /// </summary>
+    [Serializable]
+    public class PasswordValidationRequiredException : Exception
+    {
+        public PasswordValidationRequiredException(string message, Exception innerException) : base(message, innerException) { }
+        protected PasswordValidationRequiredException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// The directory refused the credentials a discovery was given.
+    /// </summary>
+    [Serializable]
+    public class DomainAuthenticationException : Exception
+    {
+        public DomainAuthenticationException(string message, Exception innerException) : base(message, innerException) { }
+        protected DomainAuthenticationException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// The server a discovery was to search could not be reached.
+    /// </summary>
+    [Serializable]
+    public class HostNotFoundException : Exception
+    {
+        public HostNotFoundException(string message, Exception innerException) : base(message, innerException) { }
+        protected HostNotFoundException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// An operation on a managed system (its services, tasks, pools) failed; the cause is the inner
+    /// exception.
+    /// </summary>
+    [Serializable]
+    public class ConnectorOperationException : Exception
+    {
+        public ConnectorOperationException(string message, Exception innerException) : base(message, innerException) { }
+        protected ConnectorOperationException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// A failure shown to the user of a native SSH session in their language: the text is the
+    /// localized string of the key (or the message given).
+    /// </summary>
+    [Serializable]
+    public class I18NException : Exception
+    {
+        public I18NException(string userName, string i18nKey)
+            : this(userName, LocalizationCache.GetString(userName, i18nKey), i18nKey)
+        {
+        }
+
+        public I18NException(string userName, string message, string i18nKey) : base(message)
+        {
+            UserName = userName;
+            I18NKey = i18nKey;
+        }
+
+        protected I18NException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
+        public string UserName { get; }
+
+        public string I18NKey { get; }
+    }
 }
 
 namespace Zalmevik.Server.ManagedClients

@@ -17,7 +17,6 @@ using Zalmevik.Dravonex.Core.Net;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Server.Common;
 using Zalmevik.PV.Windows;
-using Zalmevik.PV.VaultAccess;
 using Zalmevik.Dravonex.Core.WindowsApi;
 using static Zalmevik.Dravonex.Core.WindowsApi.Interop;
 

@@ -16,7 +16,6 @@ using Zalmevik.Server.Common;
 using Zalmevik.Server.Interface;
 using Zalmevik.Dravonex.Helpers.Log4net;
 using static Zalmevik.Dravonex.Core.WindowsApi.Interop.SafeNativeMethods;
-using Zalmevik.Dravonex.Data.SedonaDataStore;
 using System.Security.Authentication;
 using Zalmevik.Cloud.Core.ProxyLib;
 

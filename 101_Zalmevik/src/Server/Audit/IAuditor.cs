@@ -110,7 +110,7 @@ namespace Zalmevik.Server.Audit
         /// <summary>
         /// Takes the banner text to show at the start of the session.
         /// </summary>
-        void Start(string daBanner);
+        void Start(string daBanner = null);
 
         void RecordInput(string input);
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Zalmevik.Dravonex.Data;
 
@@ -24,6 +25,26 @@ namespace Zalmevik.Server.Discovery
                 return "<null>";
             var shown = new DataEntity(m_entity.Properties.ToDictionary(kv => kv.Key, kv => m_hidden.Contains(kv.Key) ? (object)"<hidden>" : kv.Value));
             return shown.Dump();
+        }
+    }
+
+    /// <summary>
+    /// Log argument that prints a list of entities the way <see cref="EntityDumper"/> prints one.
+    /// </summary>
+    public class EntityListDumper
+    {
+        private readonly IEnumerable<DataEntity> m_entities;
+        private readonly string[] m_hidden;
+
+        public EntityListDumper(IEnumerable<DataEntity> entities, params string[] hidden)
+        {
+            m_entities = entities;
+            m_hidden = hidden;
+        }
+
+        public override string ToString()
+        {
+            return m_entities == null ? "<null>" : "[" + string.Join(", ", m_entities.Select(e => new EntityDumper(e, m_hidden).ToString())) + "]";
         }
     }
 }

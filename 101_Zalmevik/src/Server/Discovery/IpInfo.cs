@@ -4,6 +4,7 @@ using Zalmevik.Dravonex.Core;
 using Zalmevik.Dravonex.Core.Utilities;
 using Zalmevik.Dravonex.Data;
 using System.Net;
+using Zalmevik.Garratia;
 
 namespace Zalmevik.Server.Discovery
 {

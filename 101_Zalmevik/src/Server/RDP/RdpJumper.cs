@@ -314,7 +314,7 @@ namespace Zalmevik.Server.RDP
                     // big-endian int), not in the shortest form. BitConverter yields little-endian
                     // bytes on this platform, so they are reversed.
                     writer.Write((byte) 0x84); // lengthType:int(4 bytes)
-                    writer.Write(BitConverter.GetBytes(length).Reverse().ToArray()); // length
+                    writer.Write(Enumerable.Reverse(BitConverter.GetBytes(length)).ToArray()); // length
                     // GetBuffer may hold spare capacity past the data, so only the first length
                     // bytes are copied.
                     writer.Write(innerStream.GetBuffer(), 0, length);
@@ -371,7 +371,7 @@ namespace Zalmevik.Server.RDP
                 // WINF-297: add a 0 if the number is nagtive
                 int length = value.Length - pos + 1;
                 stream.Write((byte) 0x84); // lengthType:int(4 bytes)
-                stream.Write(BitConverter.GetBytes(length).Reverse().ToArray()); // length
+                stream.Write(Enumerable.Reverse(BitConverter.GetBytes(length)).ToArray()); // length
                 stream.Write((byte) 0x00); // 0x00
                 stream.Write(value.Skip(pos).ToArray()); // value
             }
@@ -380,7 +380,7 @@ namespace Zalmevik.Server.RDP
                 // WINF-297: remove leading 0's from a positive number,
                 int length = value.Length - pos;
                 stream.Write((byte) 0x84); // lengthType:int(4 bytes)
-                stream.Write(BitConverter.GetBytes(length).Reverse().ToArray()); // length
+                stream.Write(Enumerable.Reverse(BitConverter.GetBytes(length)).ToArray()); // length
                 stream.Write(value.Skip(pos).ToArray()); // value
             }
         }

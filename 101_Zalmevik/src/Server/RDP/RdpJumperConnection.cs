@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Text;
 using System.Threading;
-using Zalmevik.Garratia.AuditTrail;
 using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Helpers.Log4net;

@@ -7,16 +7,12 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using Zalmevik.Garratia.Vegas.Common;
-using Zalmevik.Cloud.Core.Interfaces.Principal;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.Core.ProxySignalR;
 using Zalmevik.Dravonex.Core;
 using static Zalmevik.Dravonex.Core.Diagnostics.Navel;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Helpers.Log4net;
-using Zalmevik.Cloud.Core.Utilities;
-using Zalmevik.DirectAudit.Common.Logic;
-using Zalmevik.DirectAudit.GatewayDatabase;
 using Zalmevik.Util;
 using Zalmevik.Server.Audit;
 using Zalmevik.Server.Common;
@@ -315,7 +311,7 @@ namespace Zalmevik.Server.SSH
             )
         {
             // The log source is named after CloudClient, not this class.
-            Logger = SessionLogger.GetSessionLogger(nameof(CloudClient), identity);
+            Logger = SessionLogger.GetSessionLogger("CloudClient", identity);
             m_closeReason = SSHConnectionCloseReason.Disconnected;
             m_clientIdentity = identity;
             Description = desc;
@@ -507,7 +503,7 @@ namespace Zalmevik.Server.SSH
                 string includeScriptsKey = RTScriptHelper.ConnectorPluginArgs.multiScript.ToString();
                 if (args.ContainsKey(includeScriptsKey))
                 {
-                    includeScripts = JsonConvert.DeserializeObject<Dictionary<string, string>>(args.Get(includeScriptsKey));
+                    includeScripts = JsonConvert.DeserializeObject<Dictionary<string, string>>((string)args[includeScriptsKey]);
                     // The key is removed so the script's Args object does not carry the raw JSON
                     // of the include scripts.
                     args.Remove(includeScriptsKey);
@@ -518,7 +514,7 @@ namespace Zalmevik.Server.SSH
                 string paramsDependenciesKey = RTScriptHelper.ConnectorPluginArgs.sharedDependencies.ToString();
                 if (args.ContainsKey(paramsDependenciesKey))
                 {
-                    paramsDependencies = JsonConvert.DeserializeObject<Dictionary<string, object>>(args.Get(paramsDependenciesKey));
+                    paramsDependencies = JsonConvert.DeserializeObject<Dictionary<string, object>>((string)args[paramsDependenciesKey]);
                     // Each shared dependency becomes a global script variable named by its key.
                     args.Remove(paramsDependenciesKey);
                 }

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Zalmevik.Cloud.Core.ProxyLib;
 using log4net;
 using nsoftware.IPWorksSSH;
+using Certificate = nsoftware.IPWorksSSH.Certificate;
 
 namespace Zalmevik.Server.SSH
 {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Security.Authentication;
 using System.Security.Cryptography;
 using Zalmevik.Server.Interface;
-using Zalmevik.Dravonex.Common;
+using Microsoft.AspNet.SignalR.Client;
 using Zalmevik.Dravonex.Core;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Rpc;
@@ -243,7 +243,7 @@ namespace Zalmevik.Server.SSH
 
             // We do NOT support re-authentication for second and subsequent MFA challenges, so if authentication
             // failed we can just leave things as is and not audit the logon attempt
-            if (Audit.AuditorManager.Auditor != null && Audit.AuditorManager.Auditor.IsAuditing
+            if (AuditorManager.Auditor != null && AuditorManager.Auditor.IsAuditing
                 && string.IsNullOrEmpty(details.ContinuationPrompt))
             {
                 Audit.ISshAuditSession sshSession = ci.SshAuditSession;
@@ -252,11 +252,11 @@ namespace Zalmevik.Server.SSH
                     if (mfaState == SessionStartState.MfaSuccess)
                     {
                         sshSession.Start(null);
-                        Audit.AuditorManager.Auditor.AuditTrailLogonSuccess(sshSession.AuditSessionInfo);
+                        AuditorManager.Auditor.AuditTrailLogonSuccess(sshSession.AuditSessionInfo);
                     }
                     else
                     {
-                        Audit.AuditorManager.Auditor.AuditTrailLogonFailure(sshSession.AuditSessionInfo, mfaMessage);
+                        AuditorManager.Auditor.AuditTrailLogonFailure(sshSession.AuditSessionInfo, mfaMessage);
                     }
                 }
                 else
