@@ -73,7 +73,7 @@ namespace Zalmevik.Server.Discovery
             m_options = options;
             m_logger = logger;
             string portCheckTimeoutString = options.Get(DiscoveryOption.PortCheckTimeout);
-            Contract.IsNotNull(DiscoveryOption.PortCheckTimeout.ToString(), portCheckTimeoutString);
+            Contract.IsNotNull(portCheckTimeoutString, DiscoveryOption.PortCheckTimeout.ToString());
             // This value is parsed once here and reused for every port probe made during the
             // lifetime of this instance. Parsing throws for a malformed value, so construction
             // fails before any probe runs.

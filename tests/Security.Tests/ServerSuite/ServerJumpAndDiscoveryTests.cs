@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Zalmevik.Dravonex.Data;
+using Zalmevik.Server.Interface;
+using static Security.Tests.Cloud.ConnectorRpcTests;
+
+namespace Security.Tests.ServerSuite
+{
+    /// <summary>
+    /// J45 through the server suite's RPC controllers as the cloud calls them: a port-scan discovery
+    /// probes this machine with the cloud's script, and RoboTyper's connect signs in to the target's
+    /// SSH server (refused where none answers).
+    /// </summary>
+    public class ServerJumpAndDiscoveryTests
+    {
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        private static DiscoveryBucket LoopbackScan(string script, DataEntity options)
+        {
+            long loopback = 0x7F000001;
+            return new DiscoveryBucket
+            {
+                DiscoveryType = "PortScan",
+                PageSize = 10,
+                TimeoutSeconds = 30,
+                Script = script,
+                Options = options,
+                Scopes = new List<DataEntity>
+                {
+                    new DataEntity()
+                        .Set("ScopeCriteria", new DataEntity().Set("StartingAddress", loopback).Set("EndingAddress", loopback))
+                        .Set("Credentials", new List<DataEntity>())
+                }
+            };
+        }
+
+        [Fact]
+        public void PortScanDiscovery_FindsTheSystemListeningOnThisMachine()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int open = ((IPEndPoint)listener.LocalEndpoint).Port;
+            int closed = FreePort();
+            try
+            {
+                var bucket = LoopbackScan(
+                    "function miniProbeSystem(ip, credentials, options) {" +
+                    "  if (!discoveryIsPortOpen(ip, '" + open + "')) return null;" +
+                    "  return { System: { Name: 'loopback-host', OpenPort: " + open + ", ClosedPortOpen: discoveryIsPortOpen(ip, '" + closed + "') } };" +
+                    "}",
+                    new DataEntity().Set("WorkerCount", 1).Set("PortCheckTimeout", "00:00:02"));
+
+                JObject reply = Call(typeof(IDiscoveryCloudToProxy).FullName, "PagedDiscoverSystems", FromCloud(), bucket);
+
+                Assert.True(reply["Exception"].Type == JTokenType.Null, reply.ToString());
+                var result = reply["Result"];
+                Assert.False((bool)result["Continues"], result.ToString());
+                var systems = (JArray)result["Results"]["$values"];
+                Assert.Single(systems);
+                var system = systems[0].ToString();
+                Assert.Contains("loopback-host", system);
+                Assert.Contains("127.0.0.1", system);
+                Assert.Contains("\"ClosedPortOpen\": false", system);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Each probe needs the port check timeout; without it no system is probed and the log the
+        /// cloud gets back says which option is missing.
+        /// </summary>
+        [Fact]
+        public void PortScanDiscovery_WithoutAPortTimeoutProbesNothing()
+        {
+            var bucket = LoopbackScan("function miniProbeSystem(ip, credentials, options) { return { System: { Name: 'x' } }; }",
+                new DataEntity().Set("WorkerCount", 1));
+
+            JObject reply = Call(typeof(IDiscoveryCloudToProxy).FullName, "PagedDiscoverSystems", FromCloud(), bucket);
+
+            Assert.True(reply["Exception"].Type == JTokenType.Null, reply.ToString());
+            Assert.Empty((JArray)reply["Result"]["Results"]["$values"]);
+            Assert.Contains("PortCheckTimeout", reply["Result"]["LogEntryList"].ToString());
+        }
+
+        [Fact]
+        public void RoboTyperConnect_WithNoSshServerIsRefused()
+        {
+            var desc = new JumpSessionDescription
+            {
+                Host = "127.0.0.1", Port = FreePort(), UserName = "oracle", Password = "secret",
+                ProtocolOptions = new DataEntity()
+            };
+
+            JObject reply = Call(typeof(IRoboTyperCloudToProxy).FullName, "RTConnect", FromCloud(), "rt-test-1", desc);
+
+            Assert.True(reply["Exception"].Type != JTokenType.Null, reply.ToString());
+            Assert.Contains("AuthenticationException", reply["Exception"].ToString());
+        }
+    }
+}
