@@ -13,7 +13,7 @@ namespace Zalmevik.Util
     {
         private readonly object m_lock = new object();
         private readonly MemoryStream m_pending = new MemoryStream();
-        private readonly int m_timeout;
+        private int m_timeout;
         private int m_readOffset;
         private bool m_eof;
 
@@ -30,6 +30,16 @@ namespace Zalmevik.Util
         public override bool CanRead { get { return true; } }
         public override bool CanSeek { get { return false; } }
         public override bool CanWrite { get { return true; } }
+        public override bool CanTimeout { get { return true; } }
+
+        /// <summary>
+        /// How long Read waits for data, in milliseconds (Timeout.Infinite: no limit).
+        /// </summary>
+        public override int ReadTimeout
+        {
+            get { return m_timeout; }
+            set { m_timeout = value; }
+        }
 
         public override long Length
         {
