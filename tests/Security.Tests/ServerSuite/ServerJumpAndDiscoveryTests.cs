@@ -109,5 +109,27 @@ namespace Security.Tests.ServerSuite
             Assert.True(reply["Exception"].Type != JTokenType.Null, reply.ToString());
             Assert.Contains("AuthenticationException", reply["Exception"].ToString());
         }
+
+        /// <summary>
+        /// The cloud turns the SSH jump server on: its daemon (IP*Works SSH) has no runtime
+        /// licence here, so the licence check refuses (the host key cannot even be made), the
+        /// server does not start and nothing listens on the port. The call then reports the
+        /// session list to the cloud, which fails here (the connector is not registered).
+        /// </summary>
+        [Fact]
+        public void SshJumpServer_DoesNotStartWithoutALicence()
+        {
+            int port = FreePort();
+            var config = new ServerProxyConfig { EnableSshServer = true, SshPort = port, EnableRdpServer = false };
+
+            JObject reply = Call(typeof(ICloudToPV).FullName, "SetPVConfig", FromCloud(), config);
+
+            Assert.Contains("SyncSessionDataToCloud", reply["Exception"].ToString());
+            Assert.False(Zalmevik.Server.SSH.SshJumper.Running());
+            using (var client = new TcpClient())
+            {
+                Assert.ThrowsAny<SocketException>(() => client.Connect(IPAddress.Loopback, port));
+            }
+        }
     }
 }
