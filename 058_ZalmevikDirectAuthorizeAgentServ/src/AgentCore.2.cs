@@ -15,7 +15,6 @@ using System.Text;
 using CallResponse = Zalmevik.DirectAuthorize.Agent.Common.RestResponses.CallResponse;
 using Newtonsoft.Json;
 using System.Collections.Concurrent;
-using CallDetailRequest = Zalmevik.DirectAuthorize.Agent.Common.RestResponses.CallDetailRequest;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {

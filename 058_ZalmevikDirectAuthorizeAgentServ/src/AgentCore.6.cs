@@ -22,7 +22,6 @@ using System.Linq;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
 using Zalmevik.DirectAuthorize.Wrapper.Install.Common;
-using PRC = Zalmevik.DirectAuthorize.Common.Properties.Resources;
 
 
 namespace Zalmevik.DirectAuthorize.Agent.Service

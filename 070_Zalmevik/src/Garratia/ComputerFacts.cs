@@ -83,7 +83,7 @@ namespace Zalmevik.Garratia
     /// <summary>
     /// File facts beyond FileInfo
     /// </summary>
-    public static class ExtendedFileInfo
+    public partial class ExtendedFileInfo
     {
         public static IdentityReference GetFileOwner(string path)
         {
