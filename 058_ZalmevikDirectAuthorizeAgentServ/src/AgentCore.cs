@@ -246,7 +246,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 string c = Resources.ComputerRescueMode;
                 messageReceived = new AgentErrorReply { ShortMessage = c, Detail = c };
             }
-            catch (Zalmevik.DirectAuthorize.Common.DisconnectedException ex)
+            catch (Zalmevik.Garratia.DisconnectedException ex)
             {
                 Log.Verbose("Problem processing request: {0}", ex);
                 // A disconnect exception always drops the connection before replying.

@@ -1,0 +1,49 @@
+using System;
+using Zalmevik.Garratia;
+
+namespace Zalmevik.DirectAuthorize.Agent.Service
+{
+    /// <summary>
+    /// The named object (desktop, file association) does not exist.
+    /// </summary>
+    public class NotFoundException : ZalmevikException
+    {
+        public NotFoundException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// An object of that name exists already.
+    /// </summary>
+    public class AlreadyExistsException : ZalmevikException
+    {
+        public AlreadyExistsException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The zone a handle names is not in the role store.
+    /// </summary>
+    public class ZoneNotFoundException : ZalmevikException
+    {
+        public ZoneNotFoundException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A service-for-user (S4U) logon or its token information failed.
+    /// </summary>
+    public class S4uException : ZalmevikException
+    {
+        public S4uException(string message) : base(message)
+        {
+        }
+
+        public S4uException(string message, Exception inner) : base(message, inner)
+        {
+        }
+    }
+}
