@@ -176,17 +176,30 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
 {
     /// <summary>
     /// The kinds of logon a role permits (flags); the Authorization Center names them
-    /// LogonTypeLocal, LogonTypeDesktop and LogonTypePs
+    /// LogonTypeLocal, LogonTypeDesktop and LogonTypePs, the agent names a session's logon
+    /// ConsoleLogon, RemoteLogon (RDP), RemotePsSession, and adds Unlock when a session is unlocked
     /// </summary>
     [System.Flags]
     public enum LogonType
     {
         NotSet = 0,
+        None = NotSet,
+        Unspecified = NotSet,
         Console = 1,
         LogonTypeLocal = Console,
+        Local = Console,
+        ConsoleLogon = Console,
         Remote = 2,
         LogonTypeDesktop = Remote,
+        RemoteLogon = Remote,
+        RemoteDesktop = Remote,
+        RemoteDesktopProtocol = Remote,
+        RemoteInteractive = Remote,
         PowerShellRemote = 4,
-        LogonTypePs = PowerShellRemote
+        LogonTypePs = PowerShellRemote,
+        PsRemote = PowerShellRemote,
+        RemotePsSession = PowerShellRemote,
+        Unlock = 8,
+        Any = Console | Remote | PowerShellRemote
     }
 }

@@ -9,6 +9,7 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
+using TokenElevationType = Zalmevik.Garratia.TokenElevationType;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {

@@ -10,6 +10,7 @@ using System.Runtime.InteropServices;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
 using Zalmevik.DirectAuthorize.Common;
+using TokenElevationType = Zalmevik.Garratia.TokenElevationType;
 using Zalmevik.DirectAuthorize.Mfa;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.AuditTrail;

@@ -11,7 +11,7 @@ namespace Zalmevik.Garratia
     /// The facts of a Windows access token: user, groups with their attributes, owner, primary
     /// group, default DACL and session (GetTokenInformation).
     /// </summary>
-    public class AccessToken : IDisposable
+    public partial class AccessToken : IDisposable
     {
         private const int TokenGroups = 2;
         private const int TokenOwner = 4;
