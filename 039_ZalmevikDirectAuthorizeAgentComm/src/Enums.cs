@@ -45,6 +45,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         Command = Cmd,
         ControlPanelExtension = Cpl,
         PowerShell = Ps,
+        Ps1 = Ps,
         WindowsScript = Wsf
     }
 
@@ -125,6 +126,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         PASSWORD = Password,
         WindowsAuth = Password,
         Windows = Password,
+        Static = Password,
         Mfa = 2,
         MFA = Mfa,
         PasswordMfa = Password | Mfa,

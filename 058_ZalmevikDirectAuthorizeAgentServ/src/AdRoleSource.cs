@@ -262,7 +262,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 // SIDs live.
                 else if (!DomainController.IsLocalMachineDomainController() && 
                     (sid.ToString().StartsWith("S-1-5-32", StringComparison.OrdinalIgnoreCase) ||
-                    Zalmevik.Garratia.DirectoryServices.Account.IsSidLocalAccount(sid)))
+                    Zalmevik.Garratia.Account.IsSidLocalAccount(sid)))
                 {
                     Result<SerializableSid, RoleAssignmentList> result = new Result<SerializableSid, RoleAssignmentList>();
 
@@ -428,7 +428,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
 
                                         // Capture the SID of the user or group...
                                         string sidString =
-                                            Zalmevik.Garratia.DirectoryServices.Account.LookupAccountName(null, localUserOrGroup);
+                                            Zalmevik.Garratia.Account.LookupAccountName(null, localUserOrGroup);
                                         if (String.IsNullOrEmpty(sidString))
                                             throw new Exception(SafeFormat.Format(
                                                 "Can't find SID for user {0}", localUserOrGroup));

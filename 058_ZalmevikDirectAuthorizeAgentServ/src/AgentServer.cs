@@ -9,6 +9,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
     using Zalmevik.Garratia;
     using Zalmevik.Garratia.AuditTrail;
     using Zalmevik.Garratia.Core;
+    using Zalmevik.Garratia.NativeCode;
     using Zalmevik.Garratia.DirectoryServices;
     using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
     using Zalmevik.DirectAudit.Common.Dz;

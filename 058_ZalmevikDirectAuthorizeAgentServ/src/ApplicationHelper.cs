@@ -1341,7 +1341,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                             SecurityIdentifier sid = ir.Translate(typeof(SecurityIdentifier)) as SecurityIdentifier;
                             if (sid != null)
                             {
-                                if (Zalmevik.Garratia.DirectoryServices.Account.IsSidLocalAccount(sid))
+                                if (Zalmevik.Garratia.Account.IsSidLocalAccount(sid))
                                 {
                                     NTAccount ntAccount = ir.Translate(typeof(NTAccount)) as NTAccount;
                                     if (ntAccount != null && !string.IsNullOrEmpty(ntAccount.Value))
@@ -1350,7 +1350,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                                         // Only the part after the first backslash is kept. A name
                                         // without a backslash is used whole.
                                         string name = ((nIndex >= 0) && (nIndex < ntAccount.Value.Length)) ? ntAccount.Value.Substring(nIndex + 1) : ntAccount.Value;
-                                        string prefix = Zalmevik.Garratia.DirectoryServices.Account.IsLocalGroup(name) ? PREFIX_LOCAL_GROUP : PREFIX_LOCAL_USER;
+                                        string prefix = Zalmevik.Garratia.Account.IsLocalGroup(name) ? PREFIX_LOCAL_GROUP : PREFIX_LOCAL_USER;
                                         return Zalmevik.Garratia.SafeFormat.Format(LOCAL_OWNER_FORMAT, prefix, name);
                                     }
                                 }

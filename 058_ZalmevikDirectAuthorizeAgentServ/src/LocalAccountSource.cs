@@ -5,6 +5,8 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
 using Zalmevik.DirectAuthorize.Agent.Common;
+using LocalGroupState = Zalmevik.DirectAuthorize.Agent.Common.LocalObjectState;
+using LocalUserState = Zalmevik.DirectAuthorize.Agent.Common.LocalObjectState;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Zalmevik.Garratia;
+using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {

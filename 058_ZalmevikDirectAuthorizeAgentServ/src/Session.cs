@@ -10,6 +10,8 @@ using System.Linq;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {
+    using Common = Zalmevik.DirectAuthorize.Common;
+
     /// <summary>
     /// Tracks one logon session's desktops and their audit state. m_desktops is guarded by locking
     /// on itself, and the active-desktop timer by m_activeDesktopTimerLock.

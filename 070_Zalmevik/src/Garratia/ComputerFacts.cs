@@ -9,7 +9,7 @@ namespace Zalmevik.Garratia
     /// <summary>
     /// Local accounts of this computer
     /// </summary>
-    public static class Account
+    public static partial class Account
     {
         /// <summary>
         /// SID of the computer's own account domain (the prefix of its local accounts' SIDs)

@@ -64,6 +64,7 @@ namespace Zalmevik.Garratia
             /// include adding or deleting a value, or changing an existing value.
             /// </summary>
             Value = 4,
+            LastSet = Value,
             /// <summary>
             /// Notify the caller of changes to the security descriptor of the key.
             /// </summary>

@@ -51,6 +51,24 @@ namespace Zalmevik.Garratia
         }
 
         /// <summary>
+        /// Replaces every occurrence of oldValue, found with the given comparison
+        /// </summary>
+        public static string Replace(this string value, string oldValue, string newValue, StringComparison comparison)
+        {
+            if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(oldValue))
+                return value;
+            var result = new System.Text.StringBuilder();
+            int start = 0;
+            int index;
+            while ((index = value.IndexOf(oldValue, start, comparison)) >= 0)
+            {
+                result.Append(value, start, index - start).Append(newValue);
+                start = index + oldValue.Length;
+            }
+            return result.Append(value, start, value.Length - start).ToString();
+        }
+
+        /// <summary>
         /// Removes the character once from each end when the text both starts and ends with it
         /// ("\"a b\"" gives "a b"); otherwise the text is returned as it is
         /// </summary>

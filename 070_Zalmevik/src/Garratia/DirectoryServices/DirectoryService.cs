@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Runtime.Serialization;
@@ -268,20 +269,79 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// <summary>
         /// Searches the whole of every domain naming context.
         /// </summary>
-        public virtual ICollection<DirectoryObject> Find(SearchFilter filter, params AttributeType[] propertiesToLoad)
+        public virtual IDirectoryObjectCollection Find(SearchFilter filter, params AttributeType[] propertiesToLoad)
         {
-            List<DirectoryObject> found = new List<DirectoryObject>();
+            return Find(filter, false, propertiesToLoad);
+        }
+
+        /// <summary>
+        /// Searches the whole of every domain naming context; with useOnlyCachedValues the found
+        /// objects answer from the attributes the search loaded.
+        /// </summary>
+        public virtual IDirectoryObjectCollection Find(SearchFilter filter, bool useOnlyCachedValues, params AttributeType[] propertiesToLoad)
+        {
+            FoundInContexts found = new FoundInContexts();
             foreach (NamingContext nc in NamingContexts)
             {
                 if (nc is ActiveDirectory.ADDomain && nc.DirectoryObject != null)
                 {
-                    foreach (DirectoryObject obj in nc.DirectoryObject.Find(SearchScope.Subtree, filter, propertiesToLoad))
-                    {
-                        found.Add(obj);
-                    }
+                    found.Add(nc.DirectoryObject.Find(SearchScope.Subtree, filter, useOnlyCachedValues, propertiesToLoad));
                 }
             }
             return found;
+        }
+
+        /// <summary>
+        /// The results of one search in each naming context, enumerated one after the other; as
+        /// with one search, an object is usable until the next is read.
+        /// </summary>
+        private class FoundInContexts : IDirectoryObjectCollection
+        {
+            private readonly List<IDirectoryObjectCollection> m_results = new List<IDirectoryObjectCollection>();
+
+            public void Add(IDirectoryObjectCollection results)
+            {
+                m_results.Add(results);
+            }
+
+            public int Count
+            {
+                get { return m_results.Sum(results => results.Count); }
+            }
+
+            public DirectoryObject GetOne()
+            {
+                if (Count != 1)
+                    throw new InvalidOperationException(SafeFormat.Format("Expected one object, found {0}", Count));
+                return FirstOne();
+            }
+
+            public DirectoryObject FirstOne()
+            {
+                return FirstOne(false);
+            }
+
+            public DirectoryObject FirstOne(bool useOnlyCachedValues)
+            {
+                IDirectoryObjectCollection results = m_results.FirstOrDefault(r => r.Count > 0);
+                return results == null ? null : results.FirstOne(useOnlyCachedValues);
+            }
+
+            public IEnumerator<DirectoryObject> GetEnumerator()
+            {
+                return m_results.SelectMany(results => results).GetEnumerator();
+            }
+
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+            {
+                return GetEnumerator();
+            }
+
+            public void Dispose()
+            {
+                foreach (IDirectoryObjectCollection results in m_results)
+                    results.Dispose();
+            }
         }
 
         protected virtual void Dispose(bool isDisposing)

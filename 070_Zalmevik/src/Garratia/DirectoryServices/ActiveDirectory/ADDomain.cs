@@ -10,7 +10,7 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
     /// reach it and its well-known containers.
     /// </summary>
     [Serializable]
-    public class ADDomain : NamingContext
+    public partial class ADDomain : NamingContext
     {
         // crossRef systemFlags bit of a domain partition (FLAG_CR_NTDS_DOMAIN).
         private const int FLAG_CR_NTDS_DOMAIN = 0x2;

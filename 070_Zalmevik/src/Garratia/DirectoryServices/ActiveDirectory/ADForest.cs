@@ -313,13 +313,21 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
             }
         }
 
+        private string m_defaultGlobalCatalog;
+
         /// <summary>
-        /// A global catalog server of the forest, chosen by the locator.
+        /// A global catalog server of the forest: the one set, else one chosen by the locator.
         /// </summary>
         public string DefaultGlobalCatalog
         {
+            set
+            {
+                m_defaultGlobalCatalog = value;
+            }
             get
             {
+                if (!string.IsNullOrEmpty(m_defaultGlobalCatalog))
+                    return m_defaultGlobalCatalog;
                 using (System.DirectoryServices.ActiveDirectory.GlobalCatalog gc = System.DirectoryServices.ActiveDirectory.GlobalCatalog.FindOne(ForestContext))
                 {
                     return gc.Name;
