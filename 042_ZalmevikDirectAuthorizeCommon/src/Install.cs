@@ -1,18 +1,47 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Management;
 using Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAuthorize.Common
 {
     /// <summary>
-    /// Installation helpers shared by the zone join and leave tools: the Windows updates privilege
-    /// elevation needs, and the restart that completes a join or leave.
+    /// What the agent's installer recorded under the agent key (the PRIVILEGEONLY install flag and
+    /// which MFA credential provider is on), the Windows updates privilege elevation needs, and the
+    /// restart that a zone change asks for.
     /// </summary>
     public static class Install
     {
+        private const string PRIVILEGE_ONLY = "PrivilegeOnly";
+        private const string DZ_WIN_CRED_PROV_ENABLED = "DzWinCredProvEnabled";
+        private const string NEW_AGENT_CRED_PROV_ENABLED = "NewAgentCredProvEnabled";
+
+        /// <summary>
+        /// True when the last install used the PRIVILEGEONLY flag (privilege elevation only, no MFA
+        /// at logon).
+        /// </summary>
+        public static bool IsPrivilegeOnly()
+        {
+            return RegistryReader.GetMachineInt(RegistrySchema.Agent.AGENT_KEY, PRIVILEGE_ONLY, false, 0) != 0;
+        }
+
+        public static bool IsDzWinCredProvEnabled()
+        {
+            return RegistryReader.GetMachineInt(RegistrySchema.Agent.AGENT_KEY, DZ_WIN_CRED_PROV_ENABLED, false, 0) != 0;
+        }
+
+        public static bool IsNewAgentCredProvEnabled()
+        {
+            return RegistryReader.GetMachineInt(RegistrySchema.Agent.AGENT_KEY, NEW_AGENT_CRED_PROV_ENABLED, false, 0) != 0;
+        }
+
+        public static void SetDzWinCredProvEnabled(bool enabled)
+        {
+            Log.Verbose("Set DirectAuthorize credential provider enabled: {0}", enabled);
+            RegistryWriter.WriteMachineInt(RegistrySchema.Agent.AGENT_KEY, DZ_WIN_CRED_PROV_ENABLED, enabled ? 1 : 0);
+        }
+
         /// <summary>
         /// A Windows update (hotfix) a feature needs on one Windows version.
         /// </summary>
@@ -86,11 +115,8 @@ namespace Zalmevik.DirectAuthorize.Common
         /// </summary>
         public static void Restart()
         {
-            ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(Environment.SystemDirectory, "shutdown.exe"), "/r /t 0");
-            startInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            startInfo.UseShellExecute = false;
-            Log.Information("Starting {0} {1}", startInfo.FileName, startInfo.Arguments);
-            Process.Start(startInfo).Dispose();
+            Log.Warning("Restarting the computer");
+            Process.Start(new ProcessStartInfo("shutdown.exe", "/r /t 0") { UseShellExecute = false, CreateNoWindow = true });
         }
     }
 }

@@ -8,7 +8,6 @@ using System.Security.AccessControl;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.AuditTrail.Common;

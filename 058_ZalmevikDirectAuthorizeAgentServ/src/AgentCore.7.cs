@@ -12,7 +12,6 @@ using System.Security.Principal;
 using System.ServiceProcess;
 using System.Threading;
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Agent.Service.Properties;

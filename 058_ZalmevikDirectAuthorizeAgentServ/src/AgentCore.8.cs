@@ -13,7 +13,6 @@ using Zalmevik.DirectAuthorize.Common;
 using TokenElevationType = Zalmevik.Garratia.TokenElevationType;
 using Zalmevik.DirectAuthorize.Mfa;
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.DirectoryServices;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service;

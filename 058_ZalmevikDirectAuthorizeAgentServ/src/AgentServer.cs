@@ -7,7 +7,6 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
     using System.ServiceProcess;
     using System.Threading;
     using Zalmevik.Garratia;
-    using Zalmevik.Garratia.AuditTrail;
     using Zalmevik.Garratia.Core;
     using Zalmevik.Garratia.NativeCode;
     using Zalmevik.Garratia.DirectoryServices;

@@ -4,16 +4,6 @@ using Zalmevik.Garratia;
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {
     /// <summary>
-    /// The named object (desktop, file association) does not exist.
-    /// </summary>
-    public class NotFoundException : ZalmevikException
-    {
-        public NotFoundException(string message) : base(message)
-        {
-        }
-    }
-
-    /// <summary>
     /// An object of that name exists already.
     /// </summary>
     public class AlreadyExistsException : ZalmevikException

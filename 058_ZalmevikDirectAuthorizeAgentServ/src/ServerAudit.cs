@@ -7,7 +7,6 @@ using System.Security.Principal;
 using System.ServiceProcess;
 using System.Threading;
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAudit.AuditTrail;
 using Zalmevik.DirectAudit.AuditTrail.Common;
