@@ -124,7 +124,7 @@ namespace Zalmevik.DirectAuthorize.PowerShell
 				}
 				result = this.m_changeZone.Run(false, true, null, this.DomainController);
 			}
-			catch (RemoveComputerOverrideAndRoleAssignmentException e)
+			catch (RemoveComputerRoleAssignmentException e)
 			{
 				this.WriteWarning(e.Message);
 			}

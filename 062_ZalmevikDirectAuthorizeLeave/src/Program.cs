@@ -675,7 +675,7 @@ namespace Zalmevik.DirectAuthorize.Leave
                 }
                 result = zone.Run(false, true, null, g_server);
             }
-            catch (RemoveComputerOverrideAndRoleAssignmentException e)
+            catch (RemoveComputerRoleAssignmentException e)
             {
                 // For this exception, result stays Done, so the method returns null and the leave
                 // counts as successful. The message is only printed. Environment.NewLine is passed
