@@ -8,18 +8,6 @@ using Zalmevik.DirectAuthorize.Common;
 namespace Zalmevik.DirectAuthorize.Agent.Config
 {
     /// <summary>
-    /// Carries one line of diagnostic output to MessageReported subscribers.
-    /// </summary>
-    public class DiagnosticsMessageEventArgs : EventArgs
-    {
-        public DiagnosticsMessageEventArgs(string message)
-        {
-            Message = message;
-        }
-        public string Message { get; }
-    }
-
-    /// <summary>
     /// Fetches diagnostics from the running agent and streams them out through MessageReported.
     /// </summary>
     class Diagnostics

@@ -1,3 +1,4 @@
+using Cfw = Zalmevik.Garratia;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -6,6 +6,7 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 
 using Zalmevik.DirectAuthorize.Agent.Config.Properties;
+using Zalmevik.DirectAuthorize.Agent.Common.Logic.Proxy;
 
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 

@@ -25,26 +25,6 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
 {
-    /// <summary>
-    /// One selectable service in the wizard; Type says whether it connects a zone, auditing or
-    /// identity.
-    /// </summary>
-    public interface IServiceOption
-    {
-        string Id { get; set; }
-        string Name { get; set; }
-        string Description { get; set; }
-        ServiceType Type { get; set; }
-
-        string ImagePath { get; }
-
-        /// <summary>
-        /// Connect receives the calling window; the nullable result allows a third outcome besides
-        /// true and false, as with ShowDialog.
-        /// </summary>
-        bool? Connect(Window parent);
-    }
-
     public enum ServiceType
     {
         Zone,
