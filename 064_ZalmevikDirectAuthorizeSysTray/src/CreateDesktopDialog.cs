@@ -12,6 +12,8 @@ using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Common.UI;
 using Zalmevik.DirectAuthorize.SysTray.Properties;
 using Zalmevik.DirectAudit.Common.Logic;
+using DesktopInfo = Zalmevik.DirectAuthorize.Agent.Common.DesktopInfo;
+using AgentSettings = Zalmevik.DirectAuthorize.Common.AgentSettings;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectAuthorize.SysTray

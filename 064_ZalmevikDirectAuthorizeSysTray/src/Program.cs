@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using System.Windows.Forms;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Common;
@@ -21,9 +20,21 @@ namespace Zalmevik.DirectAuthorize.SysTray
             Log.LoggingLevel = AgentSettings.LoggingLevel;
             Application.ThreadException += (sender, e) => Log.Error("Unhandled exception in the tray: {0}", e.Exception);
 
-            string desktopName = Desktop.GetDesktopName((uint)AppDomain.GetCurrentThreadId());
-            Log.Verbose("Starting the notification icon on desktop {0}", desktopName);
+            RunTray(Desktop.GetCurrentDesktopName());
+        }
 
+        /// <summary>
+        /// Runs another notification icon on a newly created role desktop, on a thread of its own
+        /// attached to that desktop.
+        /// </summary>
+        internal static void ShowTrayOnDesktop(string desktopName)
+        {
+            new DesktopThread(desktopName, data => RunTray((string)data)).Start(desktopName);
+        }
+
+        private static void RunTray(string desktopName)
+        {
+            Log.Verbose("Starting the notification icon on desktop {0}", desktopName);
             using (var context = new TrayContext(desktopName, new NotifyIconModel()))
             {
                 Application.Run(context);
