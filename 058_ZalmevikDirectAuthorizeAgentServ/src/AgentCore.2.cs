@@ -12,6 +12,8 @@ using System.Net;
 using System.Security.Principal;
 using System.Text;
 using CallResponse = Zalmevik.DirectAuthorize.Agent.Common.RestResponses.CallResponse;
+using RemoveProxyCredentialsReply = Zalmevik.DirectAuthorize.Agent.Common.RemoveProxyCredentialsReply;
+using RemoveProxyCredentialsRequest = Zalmevik.DirectAuthorize.Agent.Common.RemoveProxyCredentialsRequest;
 using Newtonsoft.Json;
 using System.Collections.Concurrent;
 
