@@ -7,9 +7,11 @@ using System.IO.Pipes;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
+using System.Net.NetworkInformation;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Mfa;
+using RemoveProxyCredentialsRequest = Zalmevik.DirectAuthorize.Agent.Common.RemoveProxyCredentialsRequest;
 using Zalmevik.DirectAudit.AuditTrail.Common;
 using Zalmevik.Garratia;
 
@@ -48,7 +50,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
         private readonly Dictionary<int, PendingServerRequest> m_pendingServerRequests = new Dictionary<int, PendingServerRequest>();
         private readonly ConcurrentDictionary<string, MfaSession> m_mfaSession = new ConcurrentDictionary<string, MfaSession>();
         private readonly ConcurrentDictionary<string, bool> m_dzEnabledTargets = new ConcurrentDictionary<string, bool>();
-        private readonly List<ProcessInfo> m_dzTrayProcesses = new List<ProcessInfo>();
+        private readonly List<Process> m_dzTrayProcesses = new List<Process>();
+        private readonly Dictionary<int, ProcessInfo> m_runAsProcessInfo = new Dictionary<int, ProcessInfo>();
         private PersistentCacheDictionary<OfflineProfile> m_mfaOfflineProfiles;
         private RecentLogons m_recentLogons;
         private MFAUserSidCache m_userSidCache;
@@ -124,6 +127,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             m_refreshCloudInfoTimer = new Timer(RefreshCloudInfo, null, Timeout.Infinite, Timeout.Infinite);
             m_agentHealthSyncTimer = new Timer(SyncAgentHealth, null, Timeout.Infinite, Timeout.Infinite);
             m_zonelessClockTimer = new Timer(ClockHeartbeat, null, Timeout.Infinite, Timeout.Infinite);
+            NetworkChange.NetworkAddressChanged += NetworkChange_NetworkAddressChanged;
 
             lock (m_stateMutex)
             {
