@@ -291,7 +291,7 @@ namespace Zalmevik.DirectAuthorize.PowerShell
 				}
 
 				currentIdentity = WindowsIdentity.GetCurrent();
-				ClientAudit.SendLeaveFromZoneFailure(currentIdentity.User, zoneCannonicalName, domainName, msg);
+				ClientAudit.SendLeaveFromZoneFailure(currentIdentity.User, zoneCannonicalName, domainName, msg, false);
 			}
 			finally
 			{
