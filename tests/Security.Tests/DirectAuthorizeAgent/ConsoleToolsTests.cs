@@ -10,7 +10,7 @@ using Zalmevik.Garratia.DirectoryServices;
 namespace Security.Tests.DirectAuthorizeAgent
 {
     /// <summary>
-    /// The DirectAuthorize console tools (dzdiag, dzdump, dzinfo, dzflush, dzrefresh), each run
+    /// The DirectAuthorize console tools (dzdiag, dzdump, dzinfo, dzflush, dzrefresh, dzleave), each run
     /// from its Main in a process of its own, as an admin runs them.
     /// The tools read the agent settings from the registry, so they run apart from the tests
     /// that write them.
@@ -55,6 +55,7 @@ namespace Security.Tests.DirectAuthorizeAgent
         [InlineData("dzinfo.exe", "Usage: dzinfo")]
         [InlineData("dzflush.exe", "Usage: dzflush")]
         [InlineData("dzrefresh.exe", "Usage: dzrefresh")]
+        [InlineData("dzleave.exe", "Usage: dzleave")]
         public void HelpPrintsUsageAndBadSwitchFails(string exe, string usage)
         {
             string output;
@@ -108,6 +109,7 @@ namespace Security.Tests.DirectAuthorizeAgent
         [Theory]
         [InlineData("dzflush.exe", "", "Unable to flush the cache data")]
         [InlineData("dzrefresh.exe", "", "Unable to refresh the cache data")]
+        [InlineData("dzleave.exe", "/f", "Agent has not joined to any zone")]
         public void ToolReportsAnAgentItCannotReach(string exe, string arguments, string message)
         {
             string output;
