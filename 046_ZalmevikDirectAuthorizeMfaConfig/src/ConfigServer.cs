@@ -375,7 +375,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
                                  );
                     using (var service = new CloudHttpService(CloudHttpService.Type.CLOUD, GetConnectors(request.Tenant), setting))
                     {
-                        rep.Data = service.CheckIdentityCertificate(request.ForceCheckConnector, request.IgnoreIwaCertError, request.IgnoreCloudCertError, user);
+                        rep.Data = (DiagnosticsData.IdentityCertificate)service.CheckIdentityCertificate(request.ForceCheckConnector, request.IgnoreIwaCertError, request.IgnoreCloudCertError, user);
                     }
                 }
                 finally
@@ -410,7 +410,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
                     // UPN and SID come from the request, not from the pipe identity, so a
                     // diagnostic can run for a user other than the caller.
                     UserInfo user = new UserInfo(request.UpnName, request.UserSid);
-                    rep.Data = service.CheckIdentityConnection(request.IgnoreIwaCertError, user);
+                    rep.Data = (DiagnosticsData.IdentityConnection)service.CheckIdentityConnection(request.IgnoreIwaCertError, user);
                 }
             }
             catch (Exception e)
@@ -442,7 +442,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
                 using (CloudHttpService service = new CloudHttpService(CloudHttpService.Type.CLOUD, GetConnectors(request.Tenant), analytics))
                 {
                     UserInfo user = new UserInfo(request.UpnName, request.UserSid);
-                    rep.Data = service.CheckRolePermission(user);
+                    rep.Data = (DiagnosticsData.RolePermission)service.CheckRolePermission(user);
                 }
             }
             catch (Exception e)
@@ -466,7 +466,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
                 {
                     // Without a UPN, the connector is checked with no user.
                     UserInfo user = String.IsNullOrEmpty(request.UpnName) ? null : new UserInfo(request.UpnName, request.UserSid);
-                    rep.Data = service.CheckConnector(request.IwaHostName, user);
+                    rep.Data = (DiagnosticsData.Connector)service.CheckConnector(request.IwaHostName, user);
                 }
             }
             catch (Exception e)

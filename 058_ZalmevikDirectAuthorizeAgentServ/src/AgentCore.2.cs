@@ -175,12 +175,12 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
 
                 if (TryCreateMfaSession(user, clientContext.ProcessId, ref sessionId, out session))
                 {
-                    CloudHttpService.Type type = CloudHttpService.Type.PasswordResetApp;
+                    CloudHttpService.Type type = CloudHttpService.Type.selfservicepasswordreset;
                     AnalyticsData entityObj = null;
                     // Unlock uses the unlock app and sends no analytics. Every other operation
                     // uses the password-reset app and collects session analytics.
                     if (request.Operation == AccountOperationRequest.OperationType.Unlock)
-                        type = CloudHttpService.Type.UnlockApp;
+                        type = CloudHttpService.Type.selfserviceunlock;
                     else
                     {
                         //for password reset, the session analytics data is collected

@@ -262,7 +262,7 @@ public partial class AgentCore : IDisposable, IAgentState
         var sid = GetActualUser(clientContext.AccessToken);
         if (m_mfaSession.TryGetValue(request.SessionId, out session) && (session.ProcessId == clientContext.ProcessId))
         {
-            if ((session.Service.ServiceType == CloudHttpService.Type.DzdoV2) && (AgentSettings.MfaSource != MfaSource.Offline))
+            if ((session.Service.ServiceType == CloudHttpService.Type.dzdoexecute) && (AgentSettings.MfaSource != MfaSource.Offline))
             {
                 var reply = new StartAuthenticationReply();
                 reply.CallResponse = new CallResponse() { Success = true };
@@ -272,11 +272,11 @@ public partial class AgentCore : IDisposable, IAgentState
             try
             {
                 Log.Verbose("Start authenticating a new MFA request...");
-                if (session.Service.ServiceType == CloudHttpService.Type.PasswordReset)
+                if (session.Service.ServiceType == CloudHttpService.Type.selfservicepasswordreset)
                 {
                     agentMessage = StartAuthenticationForPasswordReset(clientContext, request, session);
                 }
-                else if (session.Service.ServiceType == CloudHttpService.Type.MfaUnlock)
+                else if (session.Service.ServiceType == CloudHttpService.Type.selfserviceunlock)
                 {
                     agentMessage = StartAuthenticationForUnlock(clientContext, request, session);
                 }
@@ -295,7 +295,7 @@ public partial class AgentCore : IDisposable, IAgentState
                         // For MFA login without an assigned user (linked session), the CIS still
                         // returns success. We should let Dzdo complete when CIS response is success
                         // but cannot start impersonation due to no current active session.
-                        if ((session.Service.ServiceType == CloudHttpService.Type.Login) && (session.User.Sid == null))
+                        if ((session.Service.ServiceType == CloudHttpService.Type.mfalogin) && (session.User.Sid == null))
                         {
                             var callResponse = new CallResponse();
                             callResponse.Success = true;
@@ -334,7 +334,7 @@ public partial class AgentCore : IDisposable, IAgentState
                         if (session.User.Sid != null)
                         {
                             var profile = GetOfflineProfile(session.User.Sid);
-                            var preferredChallengesList = session.Service.ServiceType == CloudHttpService.Type.Login ? profile.PreferredChallengeInLogin : profile.PreferredChallengeInDzDo;
+                            var preferredChallengesList = session.Service.ServiceType == CloudHttpService.Type.mfalogin ? profile.PreferredChallengeInLogin : profile.PreferredChallengeInDzDo;
                             if (startResponse.ChallengeResponse.Result != null &&
                                 startResponse.ChallengeResponse.Result.Challenges != null &&
                                 preferredChallengesList != null)
@@ -413,9 +413,9 @@ public partial class AgentCore : IDisposable, IAgentState
     {
         OfflineMfaState offlineMfaState;
         CloudHttpService.Type serviceType = session.Service.ServiceType;
-        if (serviceType == CloudHttpService.Type.Login)
+        if (serviceType == CloudHttpService.Type.mfalogin)
             offlineMfaState = AgentSettings.OfflineMfaModeLogin;
-        else if (serviceType == CloudHttpService.Type.DzdoV2)
+        else if (serviceType == CloudHttpService.Type.dzdoexecute)
             offlineMfaState = AgentSettings.OfflineMfaModeDzdo;
         else
             throw new NotSupportedException("Unknown service type");
