@@ -7,8 +7,8 @@ namespace Zalmevik.Garratia.Vegas.Common
 {
     /// <summary>
     /// Finds the servers (collectors) that publish a module for a service instance: their SCPs
-    /// in Active Directory carry the module and instance guids as keywords and "port:spn" as
-    /// binding information; the host is the SCP's computer.
+    /// in Active Directory carry the server version, module and instance guids as keywords and
+    /// "port:spn" as binding information; the host is the SCP's computer.
     /// </summary>
     public static class ServiceLocator
     {
@@ -16,30 +16,36 @@ namespace Zalmevik.Garratia.Vegas.Common
 
         public static IList<ServiceEndpoint> GetServers(Guid moduleGuid, string instanceGuid, string[] trustedServers)
         {
-            return GetServers(moduleGuid, instanceGuid, trustedServers, 0);
+            return GetServers(moduleGuid, instanceGuid, trustedServers, null);
         }
 
         /// <summary>
         /// The endpoints; when trustedServers has entries only those hosts (DNS name or its first
         /// label, any case) are kept. A server publishing a lower protocol version than asked
-        /// (keyword "ProtocolVersion:N") is skipped.
+        /// (keyword "ProtocolVersion:N" or "ProtocolVersion:N.M") is skipped.
         /// </summary>
-        public static IList<ServiceEndpoint> GetServers(Guid moduleGuid, string instanceGuid, string[] trustedServers, int requiredProtocolVersion)
+        public static IList<ServiceEndpoint> GetServers(Guid moduleGuid, string instanceGuid, string[] trustedServers, Version requiredProtocolVersion)
         {
             List<ServiceEndpoint> endpoints = new List<ServiceEndpoint>();
             ADForest forest = ADForest.CreateInstance();
             forest.Connect();
-            SearchFilter filter = SearchFilter.And(
-                SearchFilter.EqualityMatch(AttributeType.Keywords, SERVER_VERSION_KEYWORD),
-                SearchFilter.EqualityMatch(AttributeType.Keywords, "ModuleGuid:" + moduleGuid.ToString("B")),
-                SearchFilter.EqualityMatch(AttributeType.Keywords, "InstanceGuid:" + new Guid(instanceGuid).ToString("B")));
+            SearchFilter filter = SearchFilter.EqualityMatch(AttributeType.Keywords, SERVER_VERSION_KEYWORD);
+            Guid instance = new Guid(instanceGuid);
 
             foreach (DirectoryObject scp in forest.Find(filter, AttributeType.Keywords, AttributeType.ServiceBindingInformation))
             {
                 Dictionary<string, List<string>> values = InstallationInfo.Decode(scp, AttributeType.Keywords);
-                int protocolVersion;
-                if (requiredProtocolVersion > 0 &&
-                    (!int.TryParse(InstallationInfo.GetValue(values, "ProtocolVersion"), out protocolVersion) || protocolVersion < requiredProtocolVersion))
+                if (!IsGuid(InstallationInfo.GetValue(values, "ModuleGuid"), moduleGuid) ||
+                    !IsGuid(InstallationInfo.GetValue(values, "InstanceGuid"), instance))
+                {
+                    continue;
+                }
+                string published = InstallationInfo.GetValue(values, "ProtocolVersion");
+                Version protocolVersion;
+                if (requiredProtocolVersion != null && published != null && !published.Contains("."))
+                    published += ".0";
+                if (requiredProtocolVersion != null &&
+                    (!Version.TryParse(published, out protocolVersion) || protocolVersion < requiredProtocolVersion))
                 {
                     Log.Verbose("Skipping server {0}: protocol version below {1}", scp.DN, requiredProtocolVersion);
                     continue;
@@ -64,6 +70,12 @@ namespace Zalmevik.Garratia.Vegas.Common
                 endpoints.Add(new ServiceEndpoint(host, port, binding.Substring(separator + 1)));
             }
             return endpoints;
+        }
+
+        private static bool IsGuid(string text, Guid guid)
+        {
+            Guid value;
+            return Guid.TryParse(text, out value) && value == guid;
         }
     }
 }
