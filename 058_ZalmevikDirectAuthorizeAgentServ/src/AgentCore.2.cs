@@ -20,6 +20,7 @@ using System.Collections.Concurrent;
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {
     using Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource;
+    using StartAuthenticationReply = Zalmevik.DirectAuthorize.Agent.Common.StartAuthenticationReply;
     using KeyType = Zalmevik.DirectAuthorize.Common.DPAPICrypt.KeyType;
 
     public partial class AgentCore : IDisposable, IAgentState

@@ -9,6 +9,7 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
+using DataProtector = Zalmevik.DirectAuthorize.Common.DataProtector;
 using TokenElevationType = Zalmevik.Garratia.TokenElevationType;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service

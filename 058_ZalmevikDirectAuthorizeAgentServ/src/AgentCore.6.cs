@@ -13,6 +13,7 @@ using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.AuditTrail.Common;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
+using DataProtector = Zalmevik.DirectAuthorize.Common.DataProtector;
 using Zalmevik.DirectAuthorize.Mfa;
 using Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource;
 using SamName = Zalmevik.Garratia.DirectoryServices.SamName;

@@ -42,9 +42,9 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
         private AuditEventDefinition m_auditEventsDef;
 
         private readonly Dictionary<int, Session> m_sessions = new Dictionary<int, Session>();
-        private readonly Dictionary<int, RunAsSession> m_runAsSession = new Dictionary<int, RunAsSession>();
+        private readonly AgingDictionary<int, RunAsSession> m_runAsSession = new AgingDictionary<int, RunAsSession>();
         private readonly Dictionary<int, RunWithVaultedAccountSession> m_runWithVautledAccountSession = new Dictionary<int, RunWithVaultedAccountSession>();
-        private readonly Dictionary<int, List<CloudManagedAccount>> m_cloudManagedAccountSessions = new Dictionary<int, List<CloudManagedAccount>>();
+        private readonly Dictionary<int, Dictionary<string, CloudManagedAccount>> m_cloudManagedAccountSessions = new Dictionary<int, Dictionary<string, CloudManagedAccount>>();
         private readonly Dictionary<Luid, LogonInfo> m_logonInfo = new Dictionary<Luid, LogonInfo>();
         private readonly Dictionary<Guid, LoopBackInfo> m_loopBackInfo = new Dictionary<Guid, LoopBackInfo>();
         private readonly Dictionary<int, PendingServerRequest> m_pendingServerRequests = new Dictionary<int, PendingServerRequest>();
