@@ -23,6 +23,11 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
     /// </summary>
     public partial class AgentCore
     {
+        private const int WIN10_MAJOR_VERSION = 10;
+        private const int ERROR_LOGON_FAILURE = 1326;
+        private const int ERROR_BAD_USERNAME_PASSWORD = ERROR_LOGON_FAILURE;
+        private const int ERROR_LOGON_TYPE_NOT_GRANTED = 1385;
+
         private readonly object m_stateMutex = new object();
         private readonly object m_mutex = new object();
         private AgentState m_currentState = AgentState.Stopped;
@@ -46,6 +51,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
         private readonly Dictionary<int, RunWithVaultedAccountSession> m_runWithVautledAccountSession = new Dictionary<int, RunWithVaultedAccountSession>();
         private readonly Dictionary<int, Dictionary<string, CloudManagedAccount>> m_cloudManagedAccountSessions = new Dictionary<int, Dictionary<string, CloudManagedAccount>>();
         private readonly Dictionary<Luid, LogonInfo> m_logonInfo = new Dictionary<Luid, LogonInfo>();
+        private readonly Dictionary<Guid, AccessTokenInfo> m_accessTokenInfo = new Dictionary<Guid, AccessTokenInfo>();
         private readonly Dictionary<Guid, LoopBackInfo> m_loopBackInfo = new Dictionary<Guid, LoopBackInfo>();
         private readonly Dictionary<int, PendingServerRequest> m_pendingServerRequests = new Dictionary<int, PendingServerRequest>();
         private readonly ConcurrentDictionary<string, MfaSession> m_mfaSession = new ConcurrentDictionary<string, MfaSession>();

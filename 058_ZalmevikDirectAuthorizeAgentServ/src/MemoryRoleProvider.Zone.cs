@@ -20,6 +20,10 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
     /// </summary>
     public partial class MemoryRoleProvider
     {
+        // Display names of the two special assignee SIDs (S-1-5-37-38, S-1-5-37-37), as dzdump shows them
+        private const string AllAdAccounts = "All Active Directory Accounts";
+        private const string AllLocalWindowsAccounts = "All Local Windows Accounts";
+
         private readonly object m_zoneMutex = new object();
         private readonly IRoleSource m_roleSource;
         private readonly string m_machineName = Environment.MachineName;
