@@ -9,7 +9,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         /// Sent as its int value: None=0, GeneralFails=1, RoleNotFound=2, AuthenticateFails=3.
         /// Reordering the members changes those numbers on the wire.
         /// </summary>
-        public enum ErrorTypeEnum { None, GeneralFails, RoleNotFound, AuthenticateFails }
+        public enum ErrorTypeEnum { None, GeneralFails, RoleNotFound, AuthenticateFails, LogonFailed = AuthenticateFails, WindowsAuthFailed = GeneralFails }
 
         public List<Role> LocalRoles { get; set; } 
         public List<Role> NetworkRoles { get; set; }
