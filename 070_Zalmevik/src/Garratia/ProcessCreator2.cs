@@ -8,12 +8,14 @@ namespace Zalmevik.Garratia
     /// Starts processes for a service: in a user's logon session (on a named desktop of that
     /// session's window station). Needs LocalSystem.
     /// </summary>
-    public static class ProcessCreator2
+    public static partial class ProcessCreator2
     {
         public enum ProcessType
         {
             /// <summary>Under the service's own account, placed in the given session.</summary>
             CreateInSession,
+            /// <summary>A Windows (GUI subsystem) helper under the service's account, placed in the given session.</summary>
+            Windows = CreateInSession,
         }
 
         public static void Start(ProcessType type, uint sessionId, string commandLine)
