@@ -107,6 +107,17 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             }
         }
 
+        /// <summary>
+        /// The logon the agent made for a role; an exception for a logon it does not know
+        /// </summary>
+        private LogonInfo GetLogonInfo(Luid dzLogonId)
+        {
+            LogonInfo logonInfo;
+            if (!TryGetLogonInfo(dzLogonId, out logonInfo))
+                throw new Exception(SafeFormat.Format("Logon {0} is not a DirectAuthorize logon", dzLogonId));
+            return logonInfo;
+        }
+
         private bool RemoveLogonInfo(Luid dzLogonId)
         {
             lock (m_logonInfo)

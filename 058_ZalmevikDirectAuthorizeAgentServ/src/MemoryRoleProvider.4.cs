@@ -1,4 +1,5 @@
 using Zalmevik.Garratia;
+using Cfw = Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Agent.Service.Properties;

@@ -49,7 +49,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
         /// The assignments of the user and the user's groups: the zone's own assignments first,
         /// then those the role source holds for them in other zones.
         /// </summary>
-        private IEnumerable<RoleAssignment> GetRoleAssignments(Dictionary<SerializableSid, RoleAssignmentList> roleAssignments,
+        private RoleAssignmentList GetRoleAssignments(Dictionary<SerializableSid, RoleAssignmentList> roleAssignments,
             SecurityIdentifier userSid, TimeSpan maximumAge, bool expectCacheHit)
         {
             var sids = GetUserSids(userSid, maximumAge, expectCacheHit);
@@ -100,14 +100,21 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             }
 
             // An assignment found both in the zone data and in the source counts once.
-            return assignments
+            var userAssignments = new RoleAssignmentList { Sid = userSid };
+            userAssignments.AddRange(assignments
                 .GroupBy(a => SafeFormat.Format("{0}|{1}|{2}", a.ZoneHandle, a.RoleHandle, a.Sid))
-                .Select(g => g.First());
+                .Select(g => g.First()));
+            return userAssignments;
         }
 
         private RoleDefinition GetRoleDefinition(string roleHandle)
         {
-            var result = GetRoleDefinitions(new[] { roleHandle }, AgentSettings.CacheExpiration, true, false).Single();
+            return GetRoleDefinition(roleHandle, AgentSettings.CacheExpiration, true);
+        }
+
+        private RoleDefinition GetRoleDefinition(string roleHandle, TimeSpan maximumAge, bool expectCacheHit)
+        {
+            var result = GetRoleDefinitions(new[] { roleHandle }, maximumAge, expectCacheHit, false).Single();
             if (result.Exception != null)
                 throw new RoleNotFoundException(SafeFormat.Format("Role '{0}' is not available: {1}", roleHandle, result.Exception.Message));
             return result.Value;
@@ -116,6 +123,14 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
         private RoleDefinition GetRoleDefinition(RoleReference roleReference)
         {
             return GetRoleDefinition(roleReference.ToString());
+        }
+
+        /// <summary>
+        /// The rights of the role that resolve, from the cache when fresh enough
+        /// </summary>
+        private IEnumerable<Right> GetRights(RoleDefinition roleDefinition)
+        {
+            return GetRights(roleDefinition, AgentSettings.CacheExpiration, true);
         }
 
         /// <summary>

@@ -36,16 +36,16 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
         private List<ZoneLocalUser> m_managedLocalUsers;
         private List<ZoneLocalGroup> m_managedLocalGroups;
 
-        private readonly CacheDictionary<string, SamName> m_sids = new CacheDictionary<string, SamName>();
-        private readonly CacheDictionary<string, SerializableSid> m_names = new CacheDictionary<string, SerializableSid>();
-        private readonly CacheDictionary<string, Assignee> m_assignees = new CacheDictionary<string, Assignee>();
-        private readonly CacheDictionary<string, RoleAssignmentList> m_roleAssignments = new CacheDictionary<string, RoleAssignmentList>();
-        private readonly CacheDictionary<string, RoleDefinition> m_roleDefinitions = new CacheDictionary<string, RoleDefinition>();
-        private readonly CacheDictionary<string, Right> m_rights = new CacheDictionary<string, Right>();
-        private readonly CacheDictionary<string, AccessTokenInfo> m_accessTokenInfo = new CacheDictionary<string, AccessTokenInfo>();
-        private readonly CacheDictionary<string, SamName> m_sidsNonExpiring = new CacheDictionary<string, SamName>();
-        private readonly CacheDictionary<string, SerializableSid> m_namesNonExpiring = new CacheDictionary<string, SerializableSid>();
-        private readonly CacheDictionary<string, AccessTokenInfo> m_accessTokenInfoNonExpiring = new CacheDictionary<string, AccessTokenInfo>();
+        private CacheDictionary<string, SamName> m_sids = new CacheDictionary<string, SamName>();
+        private CacheDictionary<string, SerializableSid> m_names = new CacheDictionary<string, SerializableSid>();
+        private CacheDictionary<string, Assignee> m_assignees = new CacheDictionary<string, Assignee>();
+        private CacheDictionary<string, RoleAssignmentList> m_roleAssignments = new CacheDictionary<string, RoleAssignmentList>();
+        private CacheDictionary<string, RoleDefinition> m_roleDefinitions = new CacheDictionary<string, RoleDefinition>();
+        private CacheDictionary<string, Right> m_rights = new CacheDictionary<string, Right>();
+        private CacheDictionary<string, AccessTokenInfo> m_accessTokenInfo = new CacheDictionary<string, AccessTokenInfo>();
+        private CacheDictionary<string, SamName> m_sidsNonExpiring = new CacheDictionary<string, SamName>();
+        private CacheDictionary<string, SerializableSid> m_namesNonExpiring = new CacheDictionary<string, SerializableSid>();
+        private CacheDictionary<string, AccessTokenInfo> m_accessTokenInfoNonExpiring = new CacheDictionary<string, AccessTokenInfo>();
         private readonly HashSet<string> m_roleHandles = new HashSet<string>();
         private readonly Dictionary<SecurityIdentifier, Tuple<bool, DateTime>> m_mfaRequiredCache = new Dictionary<SecurityIdentifier, Tuple<bool, DateTime>>();
         private PersistentCacheDictionary<UserExplicitUPN> m_UserExplicitUPN;
