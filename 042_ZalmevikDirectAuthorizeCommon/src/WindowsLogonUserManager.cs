@@ -11,7 +11,8 @@ namespace Zalmevik.DirectAuthorize.Common
     public enum AccountType
     {
         User,
-        Group
+        Group,
+        Unknown
     }
 
     /// <summary>

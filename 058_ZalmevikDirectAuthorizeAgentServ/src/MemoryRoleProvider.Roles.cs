@@ -16,6 +16,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
     /// </summary>
     public partial class MemoryRoleProvider
     {
+        private static readonly SecurityIdentifier NetworkSid = new SecurityIdentifier(WellKnownSidType.NetworkSid, null);
+
         /// <summary>
         /// The domain can be reached (the agent's bindings are up)
         /// </summary>

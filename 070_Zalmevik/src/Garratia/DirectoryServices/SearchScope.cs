@@ -7,6 +7,7 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// </summary>
         Base = 0,
         OneLevel,
-        Subtree
+        Subtree,
+        WholeSubtree = Subtree
     }
 }
