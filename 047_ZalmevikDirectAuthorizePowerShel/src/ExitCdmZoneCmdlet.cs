@@ -124,7 +124,7 @@ namespace Zalmevik.DirectAuthorize.PowerShell
 				}
 				result = this.m_changeZone.Run(false, true, null, this.DomainController);
 			}
-			catch (RemoveComputerOverrideAndRoleAssignmentException e)
+			catch (RemoveComputerRoleAssignmentException e)
 			{
 				this.WriteWarning(e.Message);
 			}
@@ -291,7 +291,7 @@ namespace Zalmevik.DirectAuthorize.PowerShell
 				}
 
 				currentIdentity = WindowsIdentity.GetCurrent();
-				ClientAudit.SendLeaveFromZoneFailure(currentIdentity.User, zoneCannonicalName, domainName, msg);
+				ClientAudit.SendLeaveFromZoneFailure(currentIdentity.User, zoneCannonicalName, domainName, msg, false);
 			}
 			finally
 			{

@@ -1,5 +1,4 @@
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
@@ -13,13 +12,15 @@ using System.Net;
 using System.Security.Principal;
 using System.Text;
 using CallResponse = Zalmevik.DirectAuthorize.Agent.Common.RestResponses.CallResponse;
+using RemoveProxyCredentialsReply = Zalmevik.DirectAuthorize.Agent.Common.RemoveProxyCredentialsReply;
+using RemoveProxyCredentialsRequest = Zalmevik.DirectAuthorize.Agent.Common.RemoveProxyCredentialsRequest;
 using Newtonsoft.Json;
 using System.Collections.Concurrent;
-using CallDetailRequest = Zalmevik.DirectAuthorize.Agent.Common.RestResponses.CallDetailRequest;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {
     using Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource;
+    using StartAuthenticationReply = Zalmevik.DirectAuthorize.Agent.Common.StartAuthenticationReply;
     using KeyType = Zalmevik.DirectAuthorize.Common.DPAPICrypt.KeyType;
 
     public partial class AgentCore : IDisposable, IAgentState
@@ -175,12 +176,12 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
 
                 if (TryCreateMfaSession(user, clientContext.ProcessId, ref sessionId, out session))
                 {
-                    CloudHttpService.Type type = CloudHttpService.Type.PasswordResetApp;
+                    CloudHttpService.Type type = CloudHttpService.Type.selfservicepasswordreset;
                     AnalyticsData entityObj = null;
                     // Unlock uses the unlock app and sends no analytics. Every other operation
                     // uses the password-reset app and collects session analytics.
                     if (request.Operation == AccountOperationRequest.OperationType.Unlock)
-                        type = CloudHttpService.Type.UnlockApp;
+                        type = CloudHttpService.Type.selfserviceunlock;
                     else
                     {
                         //for password reset, the session analytics data is collected

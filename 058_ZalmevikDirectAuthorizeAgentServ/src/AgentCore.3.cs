@@ -14,7 +14,6 @@ using System.ServiceProcess;
 using System.Threading;
 using System.Xml.Serialization;
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.Core;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;

@@ -8,12 +8,12 @@ using System.Security.AccessControl;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.AuditTrail.Common;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Common;
+using DataProtector = Zalmevik.DirectAuthorize.Common.DataProtector;
 using Zalmevik.DirectAuthorize.Mfa;
 using Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource;
 using SamName = Zalmevik.Garratia.DirectoryServices.SamName;
@@ -22,7 +22,6 @@ using System.Linq;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
 using Zalmevik.DirectAuthorize.Wrapper.Install.Common;
-using PRC = Zalmevik.DirectAuthorize.Common.Properties.Resources;
 
 
 namespace Zalmevik.DirectAuthorize.Agent.Service

@@ -7,8 +7,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
     using System.ServiceProcess;
     using System.Threading;
     using Zalmevik.Garratia;
-    using Zalmevik.Garratia.AuditTrail;
     using Zalmevik.Garratia.Core;
+    using Zalmevik.Garratia.NativeCode;
     using Zalmevik.Garratia.DirectoryServices;
     using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
     using Zalmevik.DirectAudit.Common.Dz;

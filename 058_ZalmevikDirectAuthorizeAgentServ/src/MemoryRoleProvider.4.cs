@@ -1,5 +1,5 @@
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
+using Cfw = Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Agent.Service.Properties;

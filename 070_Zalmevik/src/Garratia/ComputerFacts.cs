@@ -9,7 +9,7 @@ namespace Zalmevik.Garratia
     /// <summary>
     /// Local accounts of this computer
     /// </summary>
-    public static class Account
+    public static partial class Account
     {
         /// <summary>
         /// SID of the computer's own account domain (the prefix of its local accounts' SIDs)
@@ -83,7 +83,7 @@ namespace Zalmevik.Garratia
     /// <summary>
     /// File facts beyond FileInfo
     /// </summary>
-    public static class ExtendedFileInfo
+    public partial class ExtendedFileInfo
     {
         public static IdentityReference GetFileOwner(string path)
         {

@@ -313,6 +313,8 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
             }
         }
 
+        private string m_defaultGlobalCatalog;
+
         /// <summary>
         /// The domain controller this forest connection is bound to.
         /// </summary>
@@ -322,12 +324,18 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
         }
 
         /// <summary>
-        /// A global catalog server of the forest, chosen by the locator.
+        /// A global catalog server of the forest: the one set, else one chosen by the locator.
         /// </summary>
         public string DefaultGlobalCatalog
         {
+            set
+            {
+                m_defaultGlobalCatalog = value;
+            }
             get
             {
+                if (!string.IsNullOrEmpty(m_defaultGlobalCatalog))
+                    return m_defaultGlobalCatalog;
                 using (System.DirectoryServices.ActiveDirectory.GlobalCatalog gc = System.DirectoryServices.ActiveDirectory.GlobalCatalog.FindOne(ForestContext))
                 {
                     return gc.Name;
