@@ -200,8 +200,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
             {
                 return;
             }
-            m_loginAuthServer.Text = instanceDialog.SelectedTenant.DnsSafeHost;
-            m_loginAuthServer.Tag = instanceDialog.SelectedTenant;
+            m_loginAuthServer.Text = instanceDialog.SelectedTenant.Url.DnsSafeHost;
+            m_loginAuthServer.Tag = instanceDialog.SelectedTenant.Url;
             UpdateControls();
         }
 
@@ -210,7 +210,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
             UpdateControls();
         }
 
-        private void m_mfaUserList_Changed()
+        private void m_mfaUserList_Changed(object sender, EventArgs e)
         {
             UpdateControls();
         }

@@ -292,7 +292,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                 {
 					// The user agent is notified only when its named pipe appears within the
 					// configured timeout.
-					if (!Zalmevik.Garratia.Core.WindowsApi.NamedPipeDoesNotExist("DirectAuthorizeUser", AgentSettings.ConnectAgentTimeout))
+					if (!Zalmevik.Garratia.WindowsApi.NamedPipeDoesNotExist("DirectAuthorizeUser", AgentSettings.ConnectAgentTimeout))
 					{
 						string error = Zalmevik.DirectAuthorize.Agent.Client.Client.NotifyChangeZone(
 							Zalmevik.DirectAuthorize.Agent.Common.ZoneChangeType.JoinZone);

@@ -32,7 +32,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                 m_model.Validate();
                 isDataValid = true;
             }
-            catch (Common.SecurityVulnerabilityException securityVulnerabilityEx)
+            catch (DirectAuthorize.Common.SecurityVulnerabilityException securityVulnerabilityEx)
             {
                 // Override the default message, don't print the command line
                 MessageBox.ShowError(Resources.ERROR_NOTIFICATION_SECURITY_VULNERABILITY);

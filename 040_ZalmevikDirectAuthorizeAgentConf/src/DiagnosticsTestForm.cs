@@ -15,6 +15,8 @@ using Zalmevik.DirectAuthorize.Mfa;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Agent.Config.Properties;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
 
 
 

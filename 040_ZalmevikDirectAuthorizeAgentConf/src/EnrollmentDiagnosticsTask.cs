@@ -1,6 +1,7 @@
 using Zalmevik.Garratia;
 using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Common;
+using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Mfa;
 using System;
 using System.Collections.Generic;

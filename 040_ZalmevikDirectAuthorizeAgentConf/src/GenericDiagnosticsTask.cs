@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Zalmevik.DirectAuthorize.Agent.Client;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Mfa;
+using AlternativeMFASource = Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource;
 
 namespace Zalmevik.DirectAuthorize.Agent.Config
 {
@@ -32,10 +33,10 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
             // unknown ids, runs the cloud checks.
             switch ((AlternativeMFASource.MfaSourceId)AgentSettings.MfaSource)
             {
-                case AlternativeMFASource.MfaSourceId.RADIUS:
+                case AlternativeMFASource.MfaSourceId.Radius:
                     this.AddRadiusTests();
                     break;
-                case AlternativeMFASource.MfaSourceId.ZalmevikCloud:
+                case AlternativeMFASource.MfaSourceId.Zalmevik:
                 default:
                     this.AddZalmevikMfaTests();
                     break;

@@ -74,7 +74,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
             this.m_context = new WindowsFormsSynchronizationContext();
             // The context must exist before the watcher starts, because the Changed handler uses
             // it. Only value writes under the agent key (last-set changes) cause a refresh.
-            this.m_registryWatcher = new RegistryWatcher(RegistryHive.LocalMachine, RegistrySchema.Agent.AGENT_REG_KEY, RegistryWatcher.RegChangeNotifyFilter.REG_NOTIFY_CHANGE_LAST_SET);
+            this.m_registryWatcher = new RegistryWatcher(RegistryHive.LocalMachine, RegistrySchema.Agent.AGENT_REG_KEY, RegistryWatcher.RegChangeNotifyFilter.Value);
             this.m_registryWatcher.Changed += RegistryWatcherChanged;
             this.m_registryWatcher.Start();
             // The first load runs after the watcher has started, so a value written during the

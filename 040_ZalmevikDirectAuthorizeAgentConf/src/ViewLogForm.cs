@@ -15,6 +15,7 @@ using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Agent.Config.Properties;
 
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using StreamReader = System.IO.StreamReader;
 
 namespace Zalmevik.DirectAuthorize.Agent.Config
 {

@@ -16,6 +16,7 @@ using Zalmevik.DirectAuthorize.Mfa;
 using Microsoft.Win32;
 using Zalmevik.Garratia.Windows.PropertyPage;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
 
 namespace Zalmevik.DirectAuthorize.Agent.Config
 {

@@ -39,6 +39,17 @@ namespace Zalmevik.DirectAuthorize.Common
         }
 
         /// <summary>
+        /// The installer's records as text, one "name = value" line each (for a diagnostics file).
+        /// </summary>
+        public static string Export()
+        {
+            return SafeFormat.Format("{0} = {1}\r\n{2} = {3}\r\n{4} = {5}",
+                PRIVILEGE_ONLY, IsPrivilegeOnly(),
+                DZ_WIN_CRED_PROV_ENABLED, IsDzWinCredProvEnabled(),
+                NEW_AGENT_CRED_PROV_ENABLED, IsNewAgentCredProvEnabled());
+        }
+
+        /// <summary>
         /// Restarts the computer now.
         /// </summary>
         public static void Restart()

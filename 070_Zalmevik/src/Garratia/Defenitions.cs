@@ -29,6 +29,8 @@ namespace Zalmevik.Garratia
         Info = Information,
         Debug = Verbose,
         Raw = Trace,
+        None = Off,
+        Informational = Information,
         ALL = All
     }
 
