@@ -45,6 +45,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         Command = Cmd,
         ControlPanelExtension = Cpl,
         PowerShell = Ps,
+        Ps1 = Ps,
         WindowsScript = Wsf
     }
 
@@ -125,6 +126,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         PASSWORD = Password,
         WindowsAuth = Password,
         Windows = Password,
+        Static = Password,
         Mfa = 2,
         MFA = Mfa,
         PasswordMfa = Password | Mfa,
@@ -176,17 +178,30 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
 {
     /// <summary>
     /// The kinds of logon a role permits (flags); the Authorization Center names them
-    /// LogonTypeLocal, LogonTypeDesktop and LogonTypePs
+    /// LogonTypeLocal, LogonTypeDesktop and LogonTypePs, the agent names a session's logon
+    /// ConsoleLogon, RemoteLogon (RDP), RemotePsSession, and adds Unlock when a session is unlocked
     /// </summary>
     [System.Flags]
     public enum LogonType
     {
         NotSet = 0,
+        None = NotSet,
+        Unspecified = NotSet,
         Console = 1,
         LogonTypeLocal = Console,
+        Local = Console,
+        ConsoleLogon = Console,
         Remote = 2,
         LogonTypeDesktop = Remote,
+        RemoteLogon = Remote,
+        RemoteDesktop = Remote,
+        RemoteDesktopProtocol = Remote,
+        RemoteInteractive = Remote,
         PowerShellRemote = 4,
-        LogonTypePs = PowerShellRemote
+        LogonTypePs = PowerShellRemote,
+        PsRemote = PowerShellRemote,
+        RemotePsSession = PowerShellRemote,
+        Unlock = 8,
+        Any = Console | Remote | PowerShellRemote
     }
 }

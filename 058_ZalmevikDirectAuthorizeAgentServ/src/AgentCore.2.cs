@@ -1,5 +1,4 @@
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using static Zalmevik.DirectAuthorize.Agent.Common.RestResponses;
@@ -15,7 +14,6 @@ using System.Text;
 using CallResponse = Zalmevik.DirectAuthorize.Agent.Common.RestResponses.CallResponse;
 using Newtonsoft.Json;
 using System.Collections.Concurrent;
-using CallDetailRequest = Zalmevik.DirectAuthorize.Agent.Common.RestResponses.CallDetailRequest;
 
 namespace Zalmevik.DirectAuthorize.Agent.Service
 {

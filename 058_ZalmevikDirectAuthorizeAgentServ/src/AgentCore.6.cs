@@ -8,7 +8,6 @@ using System.Security.AccessControl;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.AuditTrail.Common;
@@ -22,7 +21,6 @@ using System.Linq;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
 using Zalmevik.DirectAuthorize.Wrapper.Install.Common;
-using PRC = Zalmevik.DirectAuthorize.Common.Properties.Resources;
 
 
 namespace Zalmevik.DirectAuthorize.Agent.Service

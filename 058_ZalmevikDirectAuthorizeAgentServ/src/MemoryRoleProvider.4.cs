@@ -1,5 +1,4 @@
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.AuditTrail;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.DirectAuthorize.Agent.Common;
 using Zalmevik.DirectAuthorize.Agent.Service.Properties;
