@@ -767,7 +767,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
         {
             WindowsCredentials newCredentials;
             ImpersonationContext context = WindowsCredentials.Ask(
-                out newCredentials, message, handle: formHandle, successCallback: (c, err) =>
+                out newCredentials, message, username: null, parentHandle: formHandle, impersonateFails: (c, err) =>
                 {
                     if (auditTrail != null)
                     {
@@ -1297,7 +1297,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                         // again, so the dialog stays busy. A cancelled prompt returns false, which
                         // clears IsBusy.
                         if ((m_argsCache.Credentials = WindowsCredentials.Ask(
-                            message, defaultUsername:userId, handle: m_formHandle, lastErrorCode: error)) != null)
+                            message, username:userId, parentHandle: m_formHandle, lastErrorCode: error)) != null)
                         {
                             // prompt for Windows login if failed because of the current user does not have Windows login right
                             // try change zone again

@@ -11,6 +11,20 @@ namespace Zalmevik.DirectControl.Util
     {
         private static readonly Regex EMAIL = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 
+        /// <summary>
+        /// Whether the text is a DNS name: dot-separated labels of letters, digits and hyphens,
+        /// each 1 to 63 characters, not starting or ending with a hyphen, 253 characters at most.
+        /// </summary>
+        public static bool IsValidDnsName(string name)
+        {
+            if (string.IsNullOrEmpty(name) || name.Length > 253)
+            {
+                return false;
+            }
+            return Regex.IsMatch(name.TrimEnd('.'),
+                @"^(?!-)[A-Za-z0-9-]{1,63}(?<!-)(\.(?!-)[A-Za-z0-9-]{1,63}(?<!-))*$");
+        }
+
         public static bool IsValidEmail(string email)
         {
             return !String.IsNullOrEmpty(email) && EMAIL.IsMatch(email);

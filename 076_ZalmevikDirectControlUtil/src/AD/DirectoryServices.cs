@@ -92,6 +92,36 @@ namespace Zalmevik.DirectControl.Util.AD
             return GetDomainNameFromDN(GetDNFromLdapPath(path));
         }
 
+        /// <summary>
+        /// The canonical name of the object an ADsPath names: its DNS domain, then the other RDN
+        /// values from the top down, joined with '/' (LDAP://dc1/CN=Z,OU=Zones,DC=a,DC=b gives
+        /// a.b/Zones/Z).
+        /// </summary>
+        public static string GetCanonicalNameFromLdapPath(string path)
+        {
+            var names = new System.Collections.Generic.List<string>();
+            foreach (string part in GetDNFromLdapPath(path).Split(','))
+            {
+                string rdn = part.Trim();
+                int equals = rdn.IndexOf('=');
+                if (equals > 0 && !rdn.StartsWith("DC=", StringComparison.OrdinalIgnoreCase))
+                {
+                    names.Insert(0, rdn.Substring(equals + 1));
+                }
+            }
+            names.Insert(0, GetDomainNameFromLdapPath(path));
+            return string.Join("/", names.ToArray());
+        }
+
+        /// <summary>
+        /// The DNS domain of a canonical name: the part before the first '/'.
+        /// </summary>
+        public static string GetDomainNameFromCanonicalName(string canonicalName)
+        {
+            int slash = canonicalName.IndexOf('/');
+            return slash < 0 ? canonicalName : canonicalName.Substring(0, slash);
+        }
+
         public static string GetLdapPathFromDN(string server, string dn)
         {
             return String.IsNullOrEmpty(server) ? LDAP + dn : LDAP + server + "/" + dn;
