@@ -151,7 +151,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                     IEnumerable<string> users;
                     AgentSettings.ZonelessMfaSids = CloudConfig.GetZonelessMfaSids(out users);
                     // user names
-                    AgentSettings.EffectiveZonelessMfaUsers = users;
+                    AgentSettings.ZonelessMfaUsersForDisplay = users;
                 }
                 catch (Exception error)
                 {
