@@ -316,6 +316,14 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
         private string m_defaultGlobalCatalog;
 
         /// <summary>
+        /// The domain controller this forest connection is bound to.
+        /// </summary>
+        public Server DomainController
+        {
+            get { return BoundServer; }
+        }
+
+        /// <summary>
         /// A global catalog server of the forest: the one set, else one chosen by the locator.
         /// </summary>
         public string DefaultGlobalCatalog

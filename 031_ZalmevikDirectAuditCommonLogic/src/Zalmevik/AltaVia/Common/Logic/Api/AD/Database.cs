@@ -223,7 +223,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
             m_sites = new SiteCollection(sites, GatewayDatabase.SiteType.ADSite);
 
             String[] subnets = m_schema.GetValue<String[]>(crammedDatabase, DatabaseAttribute.Subnet);
-            m_subnets = new SiteCollection(subnets, GatewayDatabase.SiteType.ADSubnet);
+            m_subnets = new SiteCollection(subnets, GatewayDatabase.SiteType.Subnet);
         }
 
         #endregion Constructor
@@ -320,6 +320,22 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         }
 
         #endregion BindingInfo
+
+        #region AdditionalConnectionParameters
+
+        /// <summary>
+        /// The connection parameters of the binding other than its server and database (null:
+        /// none)
+        /// </summary>
+        public String AdditionalConnectionParameters
+        {
+            get
+            {
+                return DB.Database.ExtractAdditionalConnectionParameters(m_bindingInfo);
+            }
+        }
+
+        #endregion AdditionalConnectionParameters
 
         #region Type
 
