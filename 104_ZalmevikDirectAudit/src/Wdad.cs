@@ -32,6 +32,7 @@ using Log = Zalmevik.Garratia.Log;
 using AgentSettings = Zalmevik.DirectAudit.Common.Logic.AgentSettings;
 using RegistrySchema = Zalmevik.DirectAudit.Common.Logic.RegistrySchema;
 using DesktopInfo = Zalmevik.DirectAudit.Common.Logic.DesktopInfo;
+using NotFoundException = Zalmevik.Garratia.Vegas.Common.NotFoundException;
 
 namespace Zalmevik.DirectAudit
 {
