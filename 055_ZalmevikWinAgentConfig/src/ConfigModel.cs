@@ -154,10 +154,8 @@ namespace Zalmevik.WinAgent.Config
 
             try
             {
-                var forest = ADForest.CreateInstance(SystemInfo.GetDomainName());
-                forest.Connect();
                 var provider = new Provider();
-                provider.Connect(forest);
+                provider.Connect(SystemInfo.GetDomainName());
                 list.LoadInstallations(provider, AuditSettings.InstallationId);
             }
             catch (Exception ex)

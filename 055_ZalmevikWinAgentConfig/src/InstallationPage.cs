@@ -48,7 +48,7 @@ namespace Zalmevik.WinAgent.Config
             if (m_model.HasInstallationError)
             {
                 UpdateVisible();
-                Wizard.StepNext();
+                ((Zalmevik.WinAgent.Config.Wizard)Wizard).StepNext();
             }
 
 		}

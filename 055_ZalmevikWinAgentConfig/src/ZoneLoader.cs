@@ -387,7 +387,7 @@ namespace Zalmevik.WinAgent.Config
 			// Opens its own forest connection on the calling thread. It returns false when the
 			// object is missing or its marker does not match.
 			using (ADForest forest = ADForest.CreateInstance(SystemInfo.GetDomainName()))
-			using (DirectoryObject obj = forest.GetDirectoryObject(zoneGuid))
+			using (DirectoryObject obj = forest.GetDirectoryObject(zoneGuid.Guid))
 			{
 				if (obj == null || !obj.IsExists)
 				{
