@@ -11,7 +11,7 @@ namespace Zalmevik.DirectAuthorize.Common
     /// <summary>
     /// Get and set agent setting values in registry. Values are stored under "HKLM\Software\Zalmevik\DirectAuthorize\Agent". 
     /// </summary>
-    public static class AgentSettings
+    public static partial class AgentSettings
     {
         #region const definition
 

@@ -16,7 +16,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
     /// Enrolls this machine with a tenant and removes the enrollment. The factory method used
     /// decides how the tenant is found.
     /// </summary>
-    public class CloudJoin
+    public partial class CloudJoin
     {
         public enum EnrollResult
         {
