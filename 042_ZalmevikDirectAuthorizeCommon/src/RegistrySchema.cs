@@ -510,12 +510,12 @@ namespace Zalmevik.DirectAuthorize.Common
             public const string DESTKOP_LOCAL_ROLE_DEFAULT = "DestkopLocalRoleDefault";
             public const string DESTKOP_LOCAL_ROLE_DEFAULT_DEFAULT = @"";
             public const bool DESTKOP_LOCAL_ROLE_DEFAUL_GP = true;
-            public const bool DESTKOP_MAPNETWORKDRIVES_DEFAULT = false;
+            public const string DESTKOP_MAPNETWORKDRIVES_DEFAULT = "DestkopMapNetworkDrivesDefault";
             public const bool DESTKOP_MAPNETWORKDRIVES_DEFAULT_DEFAULT = false;
             public const bool DESTKOP_MAPNETWORKDRIVES_DEFAULT_GP = true;
             public const string DESTKOP_NETWORK_ROLE_DEFAULT = "DestkopNetworkRoleDefault";
             public const string DESTKOP_NETWORK_ROLE_DEFAULT_DEFAULT = @"";
-            public const bool DESTKOP_USE_RESTRICTED_TOKEN_DEFAULT = false;
+            public const string DESTKOP_USE_RESTRICTED_TOKEN_DEFAULT = "DestkopUseRestrictedTokenDefault";
             public const bool DESTKOP_USE_RESTRICTED_TOKEN_DEFAULT_DEFAULT = false;
             public const bool DESTKOP_USE_RESTRICTED_TOKEN_DEFAULT_GP = true;
             public const string DZ_SESSION_PRIVILEGE_DESKTOP_DISABLED = "DzSessionPrivilegeDesktopDisabled";

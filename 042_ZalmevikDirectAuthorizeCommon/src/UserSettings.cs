@@ -11,7 +11,7 @@ namespace Zalmevik.DirectAuthorize.Common
     /// Reads and writes per-user registry settings under the given root key, usually
     /// HKEY_CURRENT_USER.
     /// </summary>
-    public class UserSettings
+    public partial class UserSettings
     {
         /// <summary>
         /// Bound to HKEY_CURRENT_USER of whoever runs the process.

@@ -14,6 +14,7 @@ using Zalmevik.DirectAuthorize.SysTray.Properties;
 using Zalmevik.DirectAudit.Common.Logic;
 using DesktopInfo = Zalmevik.DirectAuthorize.Agent.Common.DesktopInfo;
 using AgentSettings = Zalmevik.DirectAuthorize.Common.AgentSettings;
+using RegistrySchema = Zalmevik.DirectAuthorize.Common.RegistrySchema;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectAuthorize.SysTray

@@ -568,7 +568,7 @@ namespace Zalmevik.DirectAuthorize.SysTray
                 }
                 else
                 {
-                    MessageBox.ShowError("The program {0} cannot start. {1}.".Format(fileName, exWin32.Message));
+                    MessageBox.ShowError(string.Format("The program {0} cannot start. {1}.", fileName, exWin32.Message));
                 }
             }
             catch (Exception ex)
