@@ -292,7 +292,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                 {
 					// The user agent is notified only when its named pipe appears within the
 					// configured timeout.
-					if (!Zalmevik.Garratia.Core.WindowsApi.NamedPipeDoesNotExist("DirectAuthorizeUser", AgentSettings.ConnectAgentTimeout))
+					if (!Zalmevik.Garratia.WindowsApi.NamedPipeDoesNotExist("DirectAuthorizeUser", AgentSettings.ConnectAgentTimeout))
 					{
 						string error = Zalmevik.DirectAuthorize.Agent.Client.Client.NotifyChangeZone(
 							Zalmevik.DirectAuthorize.Agent.Common.ZoneChangeType.JoinZone);
@@ -767,7 +767,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
         {
             WindowsCredentials newCredentials;
             ImpersonationContext context = WindowsCredentials.Ask(
-                out newCredentials, message, handle: formHandle, successCallback: (c, err) =>
+                out newCredentials, message, username: null, parentHandle: formHandle, impersonateFails: (c, err) =>
                 {
                     if (auditTrail != null)
                     {
@@ -1297,7 +1297,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                         // again, so the dialog stays busy. A cancelled prompt returns false, which
                         // clears IsBusy.
                         if ((m_argsCache.Credentials = WindowsCredentials.Ask(
-                            message, defaultUsername:userId, handle: m_formHandle, lastErrorCode: error)) != null)
+                            message, username:userId, parentHandle: m_formHandle, lastErrorCode: error)) != null)
                         {
                             // prompt for Windows login if failed because of the current user does not have Windows login right
                             // try change zone again
