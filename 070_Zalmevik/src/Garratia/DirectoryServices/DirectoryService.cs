@@ -269,7 +269,7 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// <summary>
         /// Searches the whole of every domain naming context.
         /// </summary>
-        public virtual IDirectoryObjectCollection Find(SearchFilter filter, params AttributeType[] propertiesToLoad)
+        public virtual FoundInContexts Find(SearchFilter filter, params AttributeType[] propertiesToLoad)
         {
             return Find(filter, false, propertiesToLoad);
         }
@@ -278,7 +278,7 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// Searches the whole of every domain naming context; with useOnlyCachedValues the found
         /// objects answer from the attributes the search loaded.
         /// </summary>
-        public virtual IDirectoryObjectCollection Find(SearchFilter filter, bool useOnlyCachedValues, params AttributeType[] propertiesToLoad)
+        public virtual FoundInContexts Find(SearchFilter filter, bool useOnlyCachedValues, params AttributeType[] propertiesToLoad)
         {
             FoundInContexts found = new FoundInContexts();
             foreach (NamingContext nc in NamingContexts)
@@ -293,9 +293,10 @@ namespace Zalmevik.Garratia.DirectoryServices
 
         /// <summary>
         /// The results of one search in each naming context, enumerated one after the other; as
-        /// with one search, an object is usable until the next is read.
+        /// with one search, an object is usable until the next is read. Callers read it as either
+        /// collection; it is read-only.
         /// </summary>
-        private class FoundInContexts : IDirectoryObjectCollection
+        public class FoundInContexts : IDirectoryObjectCollection, ICollection<DirectoryObject>
         {
             private readonly List<IDirectoryObjectCollection> m_results = new List<IDirectoryObjectCollection>();
 
@@ -303,6 +304,13 @@ namespace Zalmevik.Garratia.DirectoryServices
             {
                 m_results.Add(results);
             }
+
+            public bool IsReadOnly { get { return true; } }
+            void ICollection<DirectoryObject>.Add(DirectoryObject item) { throw new NotSupportedException(); }
+            void ICollection<DirectoryObject>.Clear() { throw new NotSupportedException(); }
+            bool ICollection<DirectoryObject>.Remove(DirectoryObject item) { throw new NotSupportedException(); }
+            public bool Contains(DirectoryObject item) { return this.Any(found => found.Equals(item)); }
+            public void CopyTo(DirectoryObject[] array, int index) { this.ToList().CopyTo(array, index); }
 
             public int Count
             {
