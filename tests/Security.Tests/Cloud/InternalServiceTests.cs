@@ -96,18 +96,28 @@ namespace Security.Tests.Cloud
             return JsonConvert.DeserializeObject<string>((string)JArray.Parse(call["args"])[0]["Json"]);
         }
 
+        /// <summary>
+        /// As InterfaceRpcClient sends it: the argument carries the parameter's declared type.
+        /// </summary>
+        private static JObject Write(string method, Type parameterType, object arg, Action<RpcContext> context)
+        {
+            var callInfo = JsonConvert.SerializeObject(new { TypeFullName = typeof(IInternalService).FullName, MethodShortName = method, RpcClientVersion = 2 });
+            var args = JsonConvert.SerializeObject(new[] { new JsonArgument { Name = "ev", Type = TypeSystem.GetTypeName(parameterType), Json = JsonConvert.SerializeObject(arg) } });
+            return JObject.Parse(((RpcHostEndpointRegistrar)RpcHostEndpointRegistrar.Endpoint).ExecuteJsonMethod(method, callInfo, args, context));
+        }
+
         [Fact]
         public void EventsWrittenToTheConnectorReachTheCloud()
         {
             var ev = new Dictionary<string, object> { { "EventId", 4624 }, { "User", "alice" } };
             var batch = new List<Dictionary<string, object>> { ev, new Dictionary<string, object> { { "EventId", 4634 } } };
 
-            var anonymous = ConnectorRpcTests.Call(typeof(IInternalService).FullName, "WriteEvent", null, ev);
+            var anonymous = Write("WriteEvent", typeof(IDictionary<string, object>), ev, null);
             Assert.Equal(JTokenType.Object, anonymous["Exception"].Type);
 
-            var one = ConnectorRpcTests.Call(typeof(IInternalService).FullName, "WriteEvent", c => c.Username = "EXAMPLE\\tool", ev);
+            var one = Write("WriteEvent", typeof(IDictionary<string, object>), ev, c => c.Username = "EXAMPLE\\tool");
             Assert.True(one["Exception"].Type == JTokenType.Null, one.ToString());
-            var many = ConnectorRpcTests.Call(typeof(IInternalService).FullName, "WriteEvents", c => c.Username = "EXAMPLE\\tool", batch);
+            var many = Write("WriteEvents", typeof(IEnumerable<IDictionary<string, object>>), batch, c => c.Username = "EXAMPLE\\tool");
             Assert.True(many["Exception"].Type == JTokenType.Null, many.ToString());
 
             NameValueCollection[] calls;
@@ -115,6 +125,22 @@ namespace Security.Tests.Cloud
             Assert.Equal(new[] { "ForwardedWriteEvent", "ForwardedWriteEvent" }, calls.Select(c => c["method"]).ToArray());
             Assert.Equal("alice", (string)JObject.Parse(ForwardedEvent(calls[0]))["User"]);
             Assert.Equal(new[] { 4624, 4634 }, JArray.Parse(ForwardedEvent(calls[1])).Select(e => (int)e["EventId"]).ToArray());
+        }
+    }
+
+    /// <summary>
+    /// 072's own client looks for a running local "adproxy" service (for this connector's id), then,
+    /// AD-integrated only, the connectors' SCPs; here neither exists, and the caller is told that no
+    /// connector is reachable.
+    /// </summary>
+    public class QueryClientTests
+    {
+        [Fact]
+        public void WithoutAReachableConnectorTheCallerIsToldSo()
+        {
+            var ev = new Dictionary<string, object> { { "EventId", 4624 } };
+
+            Assert.Throws<Zalmevik.Cloud.Core.ProxyNotFoundException>(() => Zalmevik.Cloud.Query.InternalClient.WriteEvent(ev, "connector-1"));
         }
     }
 }
