@@ -33,7 +33,6 @@ namespace Security.Tests.Cloud
 
         public InternalServiceTests()
         {
-            GC.KeepAlive(typeof(Zalmevik.Cloud.Core.ADProxy.InternalService));
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int cloudPort = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -101,7 +100,7 @@ namespace Security.Tests.Cloud
         /// </summary>
         private static JObject Write(string method, Type parameterType, object arg, Action<RpcContext> context)
         {
-            var callInfo = JsonConvert.SerializeObject(new { TypeFullName = typeof(IInternalService).FullName, MethodShortName = method, RpcClientVersion = 2 });
+            var callInfo = JsonConvert.SerializeObject(new { TypeFullName = TypeSystem.GetTypeName(typeof(IInternalService)), MethodShortName = method, RpcClientVersion = 2 });
             var args = JsonConvert.SerializeObject(new[] { new JsonArgument { Name = "ev", Type = TypeSystem.GetTypeName(parameterType), Json = JsonConvert.SerializeObject(arg) } });
             return JObject.Parse(((RpcHostEndpointRegistrar)RpcHostEndpointRegistrar.Endpoint).ExecuteJsonMethod(method, callInfo, args, context));
         }
