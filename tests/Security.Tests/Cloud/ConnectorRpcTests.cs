@@ -36,7 +36,8 @@ namespace Security.Tests.Cloud
                 typeof(Zalmevik.Cloud.InboundProvisioning.Plugin.InboundProvisioningRpc),
                 typeof(Zalmevik.Cloud.Mobile.DerivedCredsPlugin.ScepClient),
                 typeof(Zalmevik.Cloud.Core.ProxySignalR.ProxySignalRRpcEndpoint),
-                typeof(Zalmevik.Cloud.Saas.ProxyPlugin.SaasController), typeof(Zalmevik.Cloud.Core.ADProxy.InternalService)
+                typeof(Zalmevik.Cloud.Saas.ProxyPlugin.SaasController), typeof(Zalmevik.Cloud.Core.ADProxy.InternalService),
+                typeof(Zalmevik.Cloud.Core.ProxyLDAP.ProxyLDAPRpcService)
             });
         }
 

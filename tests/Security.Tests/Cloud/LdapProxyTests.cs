@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Zalmevik.Cloud.Core.Interfaces;
+using Zalmevik.Dravonex.Rpc;
+
+namespace Security.Tests.Cloud
+{
+    /// <summary>
+    /// J33: the cloud configures the connector's LDAP directories (ProxyLDAPRpcService through the
+    /// RPC registrar) and asks about a directory it has removed. A configured directory's operations
+    /// open an LdapConnection, which Mono's System.DirectoryServices.Protocols does not implement
+    /// (NonPooledDNContext: new LdapDirectoryIdentifier throws NotImplementedException), so they are
+    /// not run here.
+    /// </summary>
+    public class LdapProxyTests
+    {
+        [Fact]
+        public void ARemovedDirectoryIsNoLongerServed()
+        {
+            string iface = TypeSystem.GetTypeName(typeof(ILDAPDirectoryServiceRpc));
+            var cloud = ConnectorRpcTests.FromCloud();
+            var configs = new List<LDAPConfigV2>
+            {
+                new LDAPConfigV2 { DirectoryServiceUuid = "ds-a", ServiceInstanceName = "Corp", HostNameAsString = "127.0.0.1:389", BaseDN = "dc=example,dc=org" },
+                new LDAPConfigV2 { DirectoryServiceUuid = "ds-b", ServiceInstanceName = "Lab", HostNameAsString = "127.0.0.1:389", BaseDN = "dc=lab,dc=org" }
+            };
+
+            var set = ConnectorRpcTests.Call(iface, "SetLDAPConfig", cloud, configs);
+            Assert.True(set["Exception"].Type == JTokenType.Null, set.ToString());
+            var removed = ConnectorRpcTests.Call(iface, "RemoveLDAPConfig", cloud, "ds-b");
+            Assert.True(removed["Exception"].Type == JTokenType.Null, removed.ToString());
+
+            var group = ConnectorRpcTests.Call(iface, "GetGroup", cloud, "ds-b", "admins");
+            Assert.Contains("There is no configuration for Directory Service: ds-b", group["Exception"].ToString());
+        }
+    }
+}
