@@ -35,7 +35,15 @@ namespace Zalmevik.Garratia
             return value;
         }
 
-        public static bool IsNullOrEmpty<T>(ICollection<T> collection)
+        /// <summary>
+        /// "&lt;none&gt;" for a null or empty string; the string itself otherwise.
+        /// </summary>
+        public static string NoneIfNullOrEmpty(string value)
+        {
+            return string.IsNullOrEmpty(value) ? "<none>" : value;
+        }
+
+        public static bool IsNullOrEmpty<T>(this ICollection<T> collection)
         {
             return collection == null || collection.Count == 0;
         }
@@ -111,6 +119,14 @@ namespace Zalmevik.Garratia
         public static string ListToString<T>(this IEnumerable<T> list)
         {
             return list == null ? "<null>" : "(" + string.Join(", ", System.Linq.Enumerable.Select(list, x => x == null ? "<null>" : x.ToString())) + ")";
+        }
+
+        /// <summary>
+        /// As ListToString, each item written by <paramref name="format"/>.
+        /// </summary>
+        public static string ListToString<T>(this IEnumerable<T> list, Func<T, string> format)
+        {
+            return list == null ? "<null>" : ListToString(System.Linq.Enumerable.Select(list, x => x == null ? "<null>" : format(x)));
         }
 
         /// <summary>
