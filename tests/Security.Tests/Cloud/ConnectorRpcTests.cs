@@ -83,6 +83,16 @@ namespace Security.Tests.Cloud
             Assert.Equal(0, p.ExitCode);
         }
 
+        /// <summary>
+        /// Mono's registry drops a key once its last value is deleted (as the fixtures' clean-up
+        /// may do), which leaves Settings' cached key handles pointing at a deleted key.
+        /// </summary>
+        internal static void ForgetSettingsKey()
+        {
+            foreach (var field in new[] { "m_writerKey", "m_readerKey" })
+                typeof(Zalmevik.Cloud.Core.ProxyLib.Settings).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        }
+
         internal static Action<RpcContext> FromCloud()
         {
             var cert = CloudCertificate();

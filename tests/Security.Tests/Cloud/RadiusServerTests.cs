@@ -41,6 +41,7 @@ namespace Security.Tests.Cloud
             m_cloud.Start();
             new Thread(ServeCloud) { IsBackground = true }.Start();
 
+            ConnectorRpcTests.ForgetSettingsKey();
             using (var key = Registry.LocalMachine.CreateSubKey("Software\\Zalmevik\\Cloud"))
             {
                 foreach (var name in SettingNames)
@@ -64,6 +65,7 @@ namespace Security.Tests.Cloud
                         key.SetValue(saved.Key, saved.Value);
                 }
             }
+            ConnectorRpcTests.ForgetSettingsKey();
         }
 
         private static int FreeTcpPort()
