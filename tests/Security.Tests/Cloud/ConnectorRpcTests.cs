@@ -35,7 +35,9 @@ namespace Security.Tests.Cloud
                 typeof(Zalmevik.Cloud.ReverseProxy.ProxyService.ReverseProxyRpcController), typeof(Zalmevik.Cloud.iOS.Proxy.MobileInternalProxy),
                 typeof(Zalmevik.Cloud.InboundProvisioning.Plugin.InboundProvisioningRpc),
                 typeof(Zalmevik.Cloud.Mobile.DerivedCredsPlugin.ScepClient),
-                typeof(Zalmevik.Cloud.Core.ProxySignalR.ProxySignalRRpcEndpoint)
+                typeof(Zalmevik.Cloud.Core.ProxySignalR.ProxySignalRRpcEndpoint),
+                typeof(Zalmevik.Cloud.Saas.ProxyPlugin.SaasController), typeof(Zalmevik.Cloud.Core.ADProxy.InternalService),
+                typeof(Zalmevik.Cloud.Core.ProxyLDAP.ProxyLDAPRpcService)
             });
         }
 
@@ -79,6 +81,16 @@ namespace Security.Tests.Cloud
             p.StandardError.ReadToEnd();
             p.WaitForExit();
             Assert.Equal(0, p.ExitCode);
+        }
+
+        /// <summary>
+        /// Mono's registry drops a key once its last value is deleted (as the fixtures' clean-up
+        /// may do), which leaves Settings' cached key handles pointing at a deleted key.
+        /// </summary>
+        internal static void ForgetSettingsKey()
+        {
+            foreach (var field in new[] { "m_writerKey", "m_readerKey" })
+                typeof(Zalmevik.Cloud.Core.ProxyLib.Settings).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         }
 
         internal static Action<RpcContext> FromCloud()
