@@ -130,11 +130,11 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App
                 if (m_tree == null)
                     m_tree = m_loadTree();
                 BuildNodes();
+                IsTreeOutdated = false;
                 ((BackgroundWorker)sender).ReportProgress(100);
             };
             m_loader.ProgressChanged += (sender, e) =>
             {
-                IsTreeOutdated = false;
                 FeatureLoadedChanged(this, e);
             };
             m_loader.RunWorkerCompleted += (sender, e) =>

@@ -22,11 +22,15 @@ namespace Security.Tests.PowerShell
         private readonly TextWriterTraceListener m_listener;
         private readonly LoggingLevel m_level = Log.LoggingLevel;
         private readonly LoggingLevel m_agentLevel = AgentSettings.LoggingLevel;
+        // Raw handlers that other parts loaded into this test process hook onto Log (and reset its level).
+        private static readonly FieldInfo s_rawField = typeof(Log).GetField("RawTraceListeners", BindingFlags.Static | BindingFlags.NonPublic);
+        private readonly object m_raw = s_rawField.GetValue(null);
 
         public CdmZoneCmdletTests()
         {
             m_listener = new TextWriterTraceListener(m_log);
             Log.Listeners.Add(m_listener);
+            s_rawField.SetValue(null, null);
             // The cmdlet takes its log level from the agent settings; verbose shows the steps it takes.
             AgentSettings.LoggingLevel = LoggingLevel.Verbose | LoggingLevel.Information | LoggingLevel.Warning | LoggingLevel.Error;
         }
@@ -36,6 +40,7 @@ namespace Security.Tests.PowerShell
             Log.Listeners.Remove(m_listener);
             AgentSettings.LoggingLevel = m_agentLevel;
             Log.LoggingLevel = m_level;
+            s_rawField.SetValue(null, m_raw);
         }
 
         /// <summary>
