@@ -218,12 +218,26 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         /// <summary>
         /// A web proxy is set by hand (WebProxy.Url), optionally with its own account.
         /// </summary>
-        public static bool UseManualWebProxy { get { return !string.IsNullOrEmpty(GetString("WebProxy.Url", null)); } }
-        public static string WebProxyUsername { get { return GetString("WebProxy.Username", null); } }
-        public static string WebProxyPassword { get { return GetString("WebProxy.Password", string.Empty); } }
+        public static bool UseManualWebProxy { get { return GetBool("WebProxy.Manual", !string.IsNullOrEmpty(GetString("WebProxy.Url", null))); } set { SetBool("WebProxy.Manual", value); } }
+        public static string WebProxyUsername { get { return GetString("WebProxy.Username", null); } set { SetString("WebProxy.Username", value); } }
+        public static string WebProxyPassword { get { return GetString("WebProxy.Password", string.Empty); } set { SetString("WebProxy.Password", value); } }
+
+        /// <summary>
+        /// The hand-set proxy's host and port (the connector configuration's fields); they make up
+        /// the proxy address while UseManualWebProxy is on.
+        /// </summary>
+        public static string WebProxyHost { get { return GetString("WebProxy.Host", null); } set { SetString("WebProxy.Host", value); } }
+        public static int WebProxyPort { get { return GetInt("WebProxy.Port", 0); } set { SetInt("WebProxy.Port", value); } }
+
+        /// <summary>
+        /// The on-premises registration service the connector registers with, where one is given.
+        /// </summary>
+        public static string RegistrationUrl { get { return GetString("registrationUrl", null); } set { SetString("registrationUrl", value); } }
 
         public static void RefreshWebProxySettings(string proxyUrl, string bypassList, Action onInvalidUrl)
         {
+            if (proxyUrl == null && UseManualWebProxy && !string.IsNullOrEmpty(WebProxyHost))
+                proxyUrl = "http://" + WebProxyHost + (WebProxyPort > 0 ? ":" + WebProxyPort : string.Empty);
             proxyUrl = proxyUrl ?? GetString("WebProxy.Url", null);
             bypassList = bypassList ?? GetString("WebProxy.BypassList", null);
             if (string.IsNullOrWhiteSpace(proxyUrl))
@@ -236,7 +250,10 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                 return;
             }
             var bypass = (bypassList ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(b => b.Trim()).ToArray();
-            WebRequest.DefaultWebProxy = new WebProxy(address, GetBool("WebProxy.BypassOnLocal", true), bypass) { UseDefaultCredentials = true };
+            var proxy = new WebProxy(address, GetBool("WebProxy.BypassOnLocal", true), bypass) { UseDefaultCredentials = true };
+            if (!string.IsNullOrEmpty(WebProxyUsername))
+                proxy.Credentials = new NetworkCredential(WebProxyUsername, WebProxyPassword);
+            WebRequest.DefaultWebProxy = proxy;
         }
 
         #endregion

@@ -7,7 +7,7 @@ using Zalmevik.Garratia;
 using Zalmevik.Cloud.Mobile.Model;
 using Zalmevik.Cloud.Mobile.Properties;
 using Zalmevik.Cloud.Core.ProxyLib;
-using Resx = Zalmevik.Garratia.Resources.Resx;
+using Resx = Zalmevik.Cloud.Mobile.Resx;
 using Zalmevik.Garratia.Windows;
 
 namespace Zalmevik.Cloud.Mobile

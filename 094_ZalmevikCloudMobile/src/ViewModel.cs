@@ -45,6 +45,20 @@ namespace Zalmevik.Cloud.Mobile
         {
             MessagePrompt?.Invoke(this, new MessagePromptEventArgs(MessagePromptEventArgs.MessageType.Error, message));
         }
+
+        /// <summary>
+        /// Asks the view; true where the user agreed (no view listening counts as no).
+        /// </summary>
+        protected bool OnConfirm(ConfirmPromptEventArgs.ConfirmType type, string message)
+        {
+            var args = new ConfirmPromptEventArgs(type, message) { Cancel = true };
+            if (ConfirmPrompt != null)
+            {
+                args.Cancel = false;
+                ConfirmPrompt(this, args);
+            }
+            return !args.Cancel;
+        }
     }
 
     /// <summary>
