@@ -9,7 +9,6 @@ using Zalmevik.Garratia.Windows;
 using Zalmevik.Cloud.Mobile.Model;
 using Zalmevik.Cloud.Mobile.ProxyClient;
 using Zalmevik.Cloud.Mobile.Properties;
-using Zalmevik.Cloud.Mobile.UI;
 
 namespace Zalmevik.Cloud.Mobile
 {

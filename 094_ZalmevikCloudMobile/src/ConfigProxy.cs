@@ -7,9 +7,7 @@ using System;
 using System.Windows.Forms;
 using System.IO;
 using System.Threading.Tasks;
-using Zalmevik.Dravonex.Skunkworks;
 using System.Threading;
-using Zalmevik.Garratia.Rpc;
 using Microsoft.Win32;
 
 namespace Zalmevik.Cloud.Mobile

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Zalmevik.Garratia.Windows.Forms;
 using Zalmevik.Cloud.Mobile.Model;
 using Zalmevik.Cloud.Mobile.Properties;
 

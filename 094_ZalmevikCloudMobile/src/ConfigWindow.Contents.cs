@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Windows.Forms;
-using Zalmevik.Garratia.Windows.Forms;
 using Zalmevik.Cloud.Mobile.Model;
 using Zalmevik.Cloud.Mobile.Properties;
 

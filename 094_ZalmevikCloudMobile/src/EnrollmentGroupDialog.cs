@@ -9,7 +9,6 @@ using Zalmevik.Garratia.Windows;
 using Zalmevik.Cloud.Core;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.iOS.Proxy;
-using Zalmevik.Cloud.Mobile.Core;
 using Zalmevik.Cloud.Mobile.Model;
 using Properties = Zalmevik.Cloud.Mobile.Properties;
 

@@ -9,7 +9,6 @@ namespace Zalmevik.Cloud.Mobile
     using System.Threading.Tasks;
     using System.Windows.Forms;
     using Microsoft.Win32;
-    using Core.Interfaces.OSSpecific;
     using Zalmevik.Garratia.Windows;
     using Zalmevik.Cloud.Mobile.Model;
     using Zalmevik.Cloud.Mobile.Properties;

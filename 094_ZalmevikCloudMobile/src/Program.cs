@@ -11,7 +11,6 @@ namespace Zalmevik.Cloud.Mobile
     using System.DirectoryServices.ActiveDirectory;
     using Zalmevik.Garratia.Windows;
     using Zalmevik.Dravonex.Rpc;
-    using Core.Interfaces.OSSpecific;
     using Core.ProxyLib;
     using Log = ProxyClient.Log;
     using MessageBox = Zalmevik.Garratia.Windows.MessageBox;

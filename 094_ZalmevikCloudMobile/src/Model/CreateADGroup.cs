@@ -2,7 +2,6 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
 using Zalmevik.Garratia.Windows;
-using Zalmevik.Cloud.Mobile.Proxy;
 using Zalmevik.Cloud.Mobile.Properties;
 using System;
 using System.ComponentModel;

@@ -6,7 +6,6 @@ using Zalmevik.Cloud.Core.Interfaces;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.Mobile.ProxyClient;
 using Zalmevik.Cloud.Mobile.Properties;
-using Zalmevik.Cloud.Mobile.Proxy;
 using System.Threading;
 using Settings = Zalmevik.Cloud.Core.ProxyLib.Settings;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Zalmevik.Cloud.Mobile.Proxy;
 using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
 
 namespace Zalmevik.Cloud.Mobile.View

@@ -2,8 +2,6 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.Cloud.Core.Interfaces;
 using Zalmevik.Cloud.Core.ProxyLib;
-using Zalmevik.Cloud.Mobile.Proxy;
-using Zalmevik.Cloud.Mobile.Proxy.Model.ConnectionTestModule;
 using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
 using System;
 using System.Collections.Generic;

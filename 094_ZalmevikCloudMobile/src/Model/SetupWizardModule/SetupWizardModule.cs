@@ -4,14 +4,11 @@ using System.DirectoryServices.ActiveDirectory;
 using System;
 using Zalmevik.Garratia;
 using Zalmevik.Cloud.Core.ProxyLib;
-using Zalmevik.Cloud.Mobile.CoreLib;
-using Zalmevik.Cloud.Mobile.Model.SettingType;
 using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
 using Zalmevik.Cloud.Mobile.ProxyClient;
 using System.Linq;
 using System.Security;
 using System.Threading.Tasks;
-using Zalmevik.Garratia.Native.Windows;
 using Zalmevik.Cloud.Mobile.Properties;
 
 namespace Zalmevik.Cloud.Mobile.Model.SetupWizardModule

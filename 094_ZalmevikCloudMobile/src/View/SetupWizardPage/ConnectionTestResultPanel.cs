@@ -4,7 +4,6 @@ using System.Windows.Forms.Design;
 using System.ComponentModel;
 
 using Zalmevik.Cloud.Mobile.Model;
-using Zalmevik.Cloud.Mobile.Proxy;
 using Zalmevik.Garratia.Windows.Wizard;
 using Zalmevik.Cloud.Mobile.ProxyClient;
 

@@ -1,5 +1,4 @@
 using Zalmevik.Cloud.Core.ProxyLib;
-using Zalmevik.Cloud.Mobile.Proxy;
 using System.Windows.Forms;
 using System;
 using System.Drawing;

@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Forms;
-using Zalmevik.Cloud.Core.Proxy;
 using Zalmevik.Garratia.Windows.Wizard;
 using Zalmevik.Cloud.Mobile.Model;
-using Zalmevik.Cloud.Mobile.Proxy;
 
 
 namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage

@@ -2,8 +2,6 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
 {
     using Zalmevik.Garratia.Windows.Wizard;
     using Zalmevik.Cloud.Core.ProxyLib;
-    using Zalmevik.Cloud.Mobile.ViewModel;
-    using Zalmevik.Cloud.Mobile.ViewModel.SetupWizardPageModel;
     using System;
     using System.Diagnostics;
     using System.Windows.Forms;

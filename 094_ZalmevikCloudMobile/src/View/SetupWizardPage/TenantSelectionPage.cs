@@ -5,9 +5,6 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
     using System.Windows.Forms;
 
     using Zalmevik.Garratia.Windows.Wizard;
-    using Zalmevik.Cloud.Mobile.ViewModel;
-    using Zalmevik.Cloud.Mobile.ViewModel.LogicalReg;
-    using Zalmevik.Cloud.Mobile.ViewModel.SetupWizardPageModel;
     using Zalmevik.Cloud.Mobile.Properties;
     using System.Collections.Generic;
 

@@ -7,7 +7,6 @@ using Zalmevik.Garratia.Windows;
 using Zalmevik.Garratia.Windows.Wizard;
 
 using Zalmevik.Cloud.Mobile;
-using Zalmevik.Cloud.Core.Cloud.model;
 
 namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
 {

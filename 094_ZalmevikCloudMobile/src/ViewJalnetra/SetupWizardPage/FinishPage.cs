@@ -1,4 +1,4 @@
-using Zalmevik.Cloud.Mobile.View.Properties;
+using Zalmevik.Cloud.Mobile.Properties;
 using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
 using System.Windows.Forms;
 

@@ -1,7 +1,5 @@
-using Zalmevik.Cloud.Mobile.Interfaces.Utility;
-using Zalmevik.Cloud.Mobile.View.Properties;
+using Zalmevik.Cloud.Mobile.Properties;
 using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
-using Zalmevik.Cloud.Mobile.ViewModel.SetupWizardPage;
 
 namespace Zalmevik.Cloud.Mobile.ViewJalnetra.SetupWizardPage
 {

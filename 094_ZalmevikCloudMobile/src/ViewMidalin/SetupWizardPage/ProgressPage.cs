@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using Zalmevik.Cloud.Mobile.View.Component;
 using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
 
 namespace Zalmevik.Cloud.Mobile.ViewMidalin.SetupWizardPage
