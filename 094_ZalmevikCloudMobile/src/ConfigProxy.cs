@@ -3,6 +3,8 @@ using Zalmevik.Garratia.Windows;
 using Zalmevik.Cloud.Mobile.Model;
 using Zalmevik.Cloud.Mobile.Properties;
 using Zalmevik.Cloud.Mobile.View;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using SetupWizard = Zalmevik.Cloud.Mobile.Model.SetupWizard;
 using System;
 using System.Windows.Forms;
 using System.IO;

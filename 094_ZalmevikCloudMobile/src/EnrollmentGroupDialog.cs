@@ -11,6 +11,7 @@ using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.iOS.Proxy;
 using Zalmevik.Cloud.Mobile.Model;
 using Properties = Zalmevik.Cloud.Mobile.Properties;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.Cloud.Mobile
 {

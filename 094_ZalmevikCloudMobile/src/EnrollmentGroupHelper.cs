@@ -11,6 +11,8 @@ using Zalmevik.Garratia.DirectoryServices;
 using System.Security.Principal;
 using Zalmevik.Cloud.Core.Interfaces;
 using Zalmevik.Cloud.iOS.Proxy;
+using Log = Zalmevik.Cloud.Mobile.ProxyClient.Log;
+using Settings = Zalmevik.Cloud.Core.ProxyLib.Settings;
 
 namespace Zalmevik.Cloud.Mobile
 {

@@ -21,6 +21,14 @@ namespace Zalmevik.Cloud.Mobile
         /// User select Cancel
         /// </summary>
         Cancelled,
+        /// <summary>
+        /// User closed the window
+        /// </summary>
+        Aborted,
+        /// <summary>
+        /// Closed for any other reason
+        /// </summary>
+        Error,
     }
 
     /// <summary>

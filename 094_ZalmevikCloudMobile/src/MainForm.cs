@@ -83,7 +83,7 @@ namespace Zalmevik.Cloud.Mobile
 
             var configPageList = new List<ConfigPageBase>();
             bool isGpModeDisabled = Zalmevik.Cloud.iOS.Proxy.iOSSettings.GpMode == Zalmevik.Cloud.Core.Interfaces.GpMode.Disabled.ToString();
-            bool isOuFilterMode = Zalmevik.Cloud.iOS.Proxy.iOSSettings.OuManagementMode == Zalmevik.Cloud.Core.Interfaces.OuManagementMode.Filtered.ToString();
+            bool isOuFilterMode = Zalmevik.Cloud.iOS.Proxy.iOSSettings.OuManagementMode == Zalmevik.Cloud.Core.Interfaces.OuManagementMode.AdOuManagement.ToString();
             bool shouldShowMobileSettings = Zalmevik.Cloud.iOS.Proxy.iOSSettings.MustShowMobileSettings;
 
             configPageList.Add(new ConfigStatus(this.m_proxyControllerModel, this.m_proxySettingsModel));

@@ -172,7 +172,7 @@ namespace Zalmevik.Cloud.Mobile.Model
         public void BrowseContainer(IWin32Window owner)
         {
             using (ADForest forest = GetForest())
-            using (var browser = new DomainBrowser(forest, DomainBrowser.BrowserScope.Domain,
+            using (var browser = new DomainBrowser(forest, DomainBrowser.BrowserScope.LocalDomain,
                 false, true, ClassType.OU, ClassType.Container))
             {
                 if (browser.ShowDialog(owner) == DialogResult.OK)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using Zalmevik.Cloud.iOS.Proxy;
+using Log = Zalmevik.Cloud.Mobile.ProxyClient.Log;
 using Zalmevik.Garratia;
 
 namespace Zalmevik.Cloud.Mobile.Model

@@ -5,6 +5,7 @@ using System.ServiceProcess;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Zalmevik.Cloud.iOS.Proxy;
+using Log = Zalmevik.Cloud.Mobile.ProxyClient.Log;
 using Settings = Zalmevik.Cloud.Core.ProxyLib.Settings;
 
 namespace Zalmevik.Cloud.Mobile.Model

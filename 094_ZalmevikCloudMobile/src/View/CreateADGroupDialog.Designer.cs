@@ -143,7 +143,7 @@ namespace Zalmevik.Cloud.Mobile.View
         {
             using (var directoryService = ADForest.CreateInstance())
             using (var dlg = new DomainBrowser(directoryService,
-                    DomainBrowser.BrowserScope.CurrentForest,
+                    DomainBrowser.BrowserScope.EntireDirectory,
                     false,
                     true,
                     ClassType.OU, ClassType.Container)

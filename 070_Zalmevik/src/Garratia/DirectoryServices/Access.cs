@@ -22,6 +22,7 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// This is a separate high bit, not the union of the lower rights, so tests for single
         /// rights do not match it.
         /// </summary>
-        FullControl = unchecked((int)0x80000000)
+        FullControl = unchecked((int)0x80000000),
+        GenericAll = FullControl
     }
 }

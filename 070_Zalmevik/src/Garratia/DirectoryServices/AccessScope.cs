@@ -15,6 +15,9 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// </summary>
         SelfAndChildren = ThisObjectOnly | Children,
         ChildrenAndDescendents = Children | DescendentsOfChildren,
-        All = ThisObjectOnly | Children | DescendentsOfChildren
+        All = ThisObjectOnly | Children | DescendentsOfChildren,
+        // Other names of the same scopes.
+        ThisObject = ThisObjectOnly,
+        Subtree = All
     }
 }

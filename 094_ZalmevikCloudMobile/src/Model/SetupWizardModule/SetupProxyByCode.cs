@@ -233,7 +233,7 @@ namespace Zalmevik.Cloud.Mobile.Model.SetupWizardModule
                     throw new ZalmevikException(Resx.GetString(() => Cloud.Mobile.Properties.Resources.ERROR_DEVICE_CONTAINER_EMPTY));
                 }
 
-                Proxy currentProxy = new Proxy(Environment.MachineName, Account.GetComputerSid().ToString());
+                Proxy currentProxy = new Proxy(Environment.MachineName, Core.ProxyLib.Account.GetComputerSid());
                 if (EnrollmentGroupHelper.DelegateContainerPermissionToProxy(container, currentProxy))
                 {
                     // Logged only when delegation returns true. A false result is neither logged

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Security;
 using System.Threading.Tasks;
 using Zalmevik.Cloud.Mobile.Properties;
+using Log = Zalmevik.Cloud.Mobile.ProxyClient.Log;
 
 namespace Zalmevik.Cloud.Mobile.Model.SetupWizardModule
 {

@@ -32,7 +32,12 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
         /// <summary>
         /// Not done yet, pending
         /// </summary>
-        Pending
+        Pending,
+
+        /// <summary>
+        /// Not checked: the domain is not monitored
+        /// </summary>
+        Skipped
     }
 
     ///<summary>
