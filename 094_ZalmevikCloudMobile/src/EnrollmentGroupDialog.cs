@@ -147,7 +147,7 @@ namespace Zalmevik.Cloud.Mobile
 
             public void BrowseContainer(IWin32Window owner)
             {
-                var container = Helper.BrowseDeviceContainer(this, owner, m_proxyId);
+                var container = EnrollmentGroupHelper.BrowseDeviceContainer(this, owner, m_proxyId);
                 // A cancelled or empty browse leaves the current container unchanged.
                 if (!String.IsNullOrEmpty(container))
                     DeviceContainer = container;
@@ -155,12 +155,12 @@ namespace Zalmevik.Cloud.Mobile
 
             public void CreateGroup(IWin32Window owner)
             {
-                Helper.CreateGroup(this, owner, name => { GroupName = name; }, sid => { GroupSid = sid; });
+                EnrollmentGroupHelper.CreateGroup(this, owner, name => { GroupName = name; }, sid => { GroupSid = sid; });
             }
 
             public void BrowseGroup(IWin32Window owner)
             {
-                Helper.BrowseGroup(this, owner, name => { GroupName = name; }, sid => { GroupSid = sid; });
+                EnrollmentGroupHelper.BrowseGroup(this, owner, name => { GroupName = name; }, sid => { GroupSid = sid; });
             }
 
             /// <summary>
@@ -178,7 +178,7 @@ namespace Zalmevik.Cloud.Mobile
 
                     // A null SID means the name was typed or changed since the last pick, so it is
                     // resolved from the name here.
-                    if (GroupSid == null) GroupSid = Helper.GetGroupSid(GroupName);
+                    if (GroupSid == null) GroupSid = EnrollmentGroupHelper.GetGroupSid(GroupName);
 
                     // The duplicate check skips the group being edited: keeping the same group is
                     // allowed, but picking a group another entry already uses is rejected. SIDs
@@ -187,7 +187,7 @@ namespace Zalmevik.Cloud.Mobile
                         m_currentGroups.Any(g => String.Equals(g.GroupSid, GroupSid, StringComparison.OrdinalIgnoreCase)))
                         throw new ZalmevikException(Resx.GetString(() => Properties.Resources.ERROR_JOINED_GROUP_EXISTS));
 
-                    if (!Helper.IsGroupExists(GroupSid))
+                    if (!EnrollmentGroupHelper.IsGroupExists(GroupSid))
                         throw new ZalmevikException(Resx.GetString(() => Properties.Resources.ERROR_JOINED_GROUP_INVALID));
 
                     // The container must belong to one of the current forest's domains; otherwise
@@ -203,7 +203,7 @@ namespace Zalmevik.Cloud.Mobile
                         {
                             // Helper.ValidateDeviceContainer may already have shown its own
                             // message, so this returns false without calling OnErrorMessage.
-                            if (!Helper.ValidateDeviceContainer(this, container, false, sids, DeviceContainer))
+                            if (!EnrollmentGroupHelper.ValidateDeviceContainer(this, container, false, sids, DeviceContainer))
                                 return false;
 
                             // The container may have been typed in another accepted form; the text

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Xml.Linq;
-using Zalmevik.Garratia.DirectoryServices;
 
 namespace Zalmevik.Cloud.Mobile
 {
@@ -75,14 +74,6 @@ namespace Zalmevik.Cloud.Mobile
         public static string SelectFirstNonEmptyString<T>(this IEnumerable<T> items, Func<T, string> selector)
         {
             return items.Select(selector).FirstOrDefault(s => !string.IsNullOrEmpty(s));
-        }
-
-        /// <summary>
-        /// The one object a search found, or null where it found none.
-        /// </summary>
-        public static DirectoryObject GetOne(this ICollection<DirectoryObject> objects)
-        {
-            return objects == null ? null : objects.FirstOrDefault();
         }
 
         internal static string PropertyName(LambdaExpression property)

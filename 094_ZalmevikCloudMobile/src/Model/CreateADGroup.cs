@@ -291,7 +291,7 @@ namespace Zalmevik.Cloud.Mobile.Model
                     using (DirectoryEntry groupEntry = group.DirectoryEntry)
                     {
                         string groupName = null, groupSid = null;
-                        Helper.RetrieveGroupInfo(groupEntry.Path, name => groupName = name, sid => groupSid = sid);
+                        EnrollmentGroupHelper.RetrieveGroupInfo(groupEntry.Path, name => groupName = name, sid => groupSid = sid);
 
                         e.Result = new { GroupName = groupName, GroupSid = groupSid };
                     }

@@ -268,9 +268,9 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// <summary>
         /// Searches the whole of every domain naming context.
         /// </summary>
-        public virtual ICollection<DirectoryObject> Find(SearchFilter filter, params AttributeType[] propertiesToLoad)
+        public virtual DirectoryObjectList Find(SearchFilter filter, params AttributeType[] propertiesToLoad)
         {
-            List<DirectoryObject> found = new List<DirectoryObject>();
+            DirectoryObjectList found = new DirectoryObjectList();
             foreach (NamingContext nc in NamingContexts)
             {
                 if (nc is ActiveDirectory.ADDomain && nc.DirectoryObject != null)
@@ -287,9 +287,9 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// <summary>
         /// As Find, with the objects' values kept from the search (no reload when read).
         /// </summary>
-        public virtual ICollection<DirectoryObject> Find(SearchFilter filter, bool useOnlyCachedValues, params AttributeType[] propertiesToLoad)
+        public virtual DirectoryObjectList Find(SearchFilter filter, bool useOnlyCachedValues, params AttributeType[] propertiesToLoad)
         {
-            List<DirectoryObject> found = new List<DirectoryObject>();
+            DirectoryObjectList found = new DirectoryObjectList();
             foreach (NamingContext nc in NamingContexts)
             {
                 if (nc is ActiveDirectory.ADDomain && nc.DirectoryObject != null)

@@ -548,7 +548,7 @@ namespace Zalmevik.Cloud.Mobile.Model.SetupWizardModule
                 // null included, takes the permission-check branch.
                 if (Cloud.iOS.Proxy.iOSSettings.GpMode != GpMode.Disabled.ToString())
                 {
-                    Proxy currentProxy = new Proxy(Environment.MachineName, Account.GetComputerSid().ToString());
+                    Proxy currentProxy = new Proxy(Environment.MachineName, Core.ProxyLib.Account.GetComputerSid());
                     // The result is true when at least one policy container still needs permission
                     // for this machine's name and computer SID. An empty list gives false. A null
                     // list makes Where throw ArgumentNullException, which Run reports through its
