@@ -13,6 +13,8 @@ using Zalmevik.Cloud.Core.Interfaces;
 using Zalmevik.Cloud.iOS.Proxy;
 using Log = Zalmevik.Cloud.Mobile.ProxyClient.Log;
 using Settings = Zalmevik.Cloud.Core.ProxyLib.Settings;
+using System.Windows.Forms;
+using Zalmevik.Garratia.Windows;
 
 namespace Zalmevik.Cloud.Mobile
 {
@@ -287,6 +289,114 @@ namespace Zalmevik.Cloud.Mobile
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Lets the user pick an OU or container of the current domain; its DN, or null where
+        /// the user cancelled.
+        /// </summary>
+        public static string BrowseDeviceContainer(ViewModel model, IWin32Window owner, string proxyId)
+        {
+            try
+            {
+                using (ADForest forest = ADForest.CreateInstance())
+                using (var browser = new DomainBrowser(forest, DomainBrowser.BrowserScope.LocalDomain, false, true, ClassType.OU, ClassType.Container))
+                {
+                    return browser.ShowDialog(owner) == DialogResult.OK && browser.SelectedEntry != null
+                        ? browser.SelectedEntry.DN.ToString()
+                        : null;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Failed to browse device container: {0}", ex);
+                model.OnErrorMessage(ex.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Creates a new group in AD through the create-group dialog and hands on its name and
+        /// "domain\SID".
+        /// </summary>
+        public static void CreateGroup(ViewModel model, IWin32Window owner, Action<string> nameAction, Action<string> sidAction)
+        {
+            using (var dialog = new View.CreateADGroupDialog())
+            {
+                if (dialog.ShowDialog(owner) == DialogResult.OK)
+                {
+                    nameAction(dialog.CreatedGroupName);
+                    sidAction(dialog.CreatedGroupSid);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Lets the user pick a group of the forest and hands on its name and "domain\SID".
+        /// </summary>
+        public static void BrowseGroup(ViewModel model, IWin32Window owner, Action<string> nameAction, Action<string> sidAction)
+        {
+            try
+            {
+                using (ADForest forest = ADForest.CreateInstance())
+                using (var browser = new DomainBrowser(forest, DomainBrowser.BrowserScope.EntireDirectory, ClassType.Group))
+                {
+                    if (browser.ShowDialog(owner) == DialogResult.OK && browser.SelectedEntry != null)
+                    {
+                        var group = browser.SelectedEntry;
+                        nameAction(group.CanonicalName.ToString());
+                        sidAction(CombineName(ADUtility.DomainFromDN(group.DN.ToString()), Sid.Get((byte[])group.Properties[AttributeType.ObjectSid]).ToString()));
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Failed to browse group: {0}", ex);
+                model.OnErrorMessage(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// "domain\SID" of the group with that name, or null where there is none.
+        /// </summary>
+        public static string GetGroupSid(string groupName)
+        {
+            string groupSid = null;
+            FindGroup(groupName, name => { }, sid => groupSid = sid);
+            return groupSid;
+        }
+
+        /// <summary>
+        /// The container must be an OU, container or domain, and the connectors (proxySids, their
+        /// computer accounts) need rights on it; unless silent the user is told what is wrong and
+        /// offered to delegate the missing rights.
+        /// </summary>
+        public static bool ValidateDeviceContainer(ViewModel model, DirectoryObject container, bool silent, IEnumerable<string> proxySids, string containerDN)
+        {
+            try
+            {
+                VerifyContainer(container, containerDN);
+            }
+            catch (ZalmevikException ex)
+            {
+                if (!silent)
+                {
+                    model.OnErrorMessage(ex.Message);
+                }
+                return false;
+            }
+
+            bool allGranted = (proxySids ?? Enumerable.Empty<string>()).All(sid =>
+                container.ObjectSecurity.AccessCheck(Access.CreateChild, ClassType.Computer, ClassType.Container, AccessScope.ThisObject, Sid.Get(sid)) &&
+                container.ObjectSecurity.AccessCheck(Access.DeleteChild, ClassType.Computer, AccessScope.Subtree, Sid.Get(sid)) &&
+                container.ObjectSecurity.AccessCheck(Access.GenericAll, ClassType.Computer, AccessScope.Subtree, Sid.Get(sid)));
+            if (allGranted || silent)
+            {
+                return allGranted;
+            }
+
+            return DelegateContainerPermission(containerDN ?? container.DN.ToString(),
+                message => model.OnConfirm(ConfirmPromptEventArgs.ConfirmType.Question, message));
         }
 
         #region Private Helper Functions

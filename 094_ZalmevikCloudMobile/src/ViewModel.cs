@@ -41,7 +41,7 @@ namespace Zalmevik.Cloud.Mobile
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        protected void OnErrorMessage(string message)
+        protected internal void OnErrorMessage(string message)
         {
             MessagePrompt?.Invoke(this, new MessagePromptEventArgs(MessagePromptEventArgs.MessageType.Error, message));
         }
@@ -49,7 +49,7 @@ namespace Zalmevik.Cloud.Mobile
         /// <summary>
         /// Asks the view; true where the user agreed (no view listening counts as no).
         /// </summary>
-        protected bool OnConfirm(ConfirmPromptEventArgs.ConfirmType type, string message)
+        protected internal bool OnConfirm(ConfirmPromptEventArgs.ConfirmType type, string message)
         {
             var args = new ConfirmPromptEventArgs(type, message) { Cancel = true };
             if (ConfirmPrompt != null)

@@ -107,6 +107,20 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
         }
 
         /// <summary>
+        /// The domain's functional level (msDS-Behavior-Version of its root); -1 where the root
+        /// does not say.
+        /// </summary>
+        public DomainFunctionality Functionality
+        {
+            get
+            {
+                DirectoryObject root = DirectoryObject;
+                object version = root == null ? null : root.Properties[AttributeType.MSDSBehaviorVersion].Value;
+                return version == null ? (DomainFunctionality)(-1) : (DomainFunctionality)Convert.ToInt32(version);
+            }
+        }
+
+        /// <summary>
         /// A domain controller of this domain: the one given, else the domain's DNS name (the
         /// locator picks a controller).
         /// </summary>
