@@ -55,7 +55,7 @@ namespace Zalmevik.Cloud.Mobile
         /// </summary>
         public static void Register(Action<RegistrationRequestv4> fill)
         {
-            var url = Settings.RegistrationUrl ?? Settings.CoreUrl;
+            var url = string.IsNullOrEmpty(Settings.RegistrationUrl) ? Settings.CoreUrl : Settings.RegistrationUrl;
             if (string.IsNullOrEmpty(url))
             {
                 throw new ZalmevikException(Resx.GetString(() => Resources.ERROR_TEXT_NULL_CLOUD_URL));
