@@ -1,0 +1,66 @@
+using System;
+using System.Net;
+using Xunit;
+using Zalmevik.Cloud.Core.ProxyLib;
+using Zalmevik.Cloud.Mobile;
+using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
+
+namespace Security.Tests.Mobile
+{
+    /// <summary>
+    /// J43: 094's setup wizard drives the connector's settings. Its web proxy page model (the
+    /// setup module behind the wizard pages) takes the values the page puts in, marks the
+    /// connection test for a rerun, and on Next stores them in the connector's settings (the
+    /// registry; Mono keeps its own under MONO_REGISTRY_PATH) and points this process's web
+    /// requests at that proxy; the next wizard run starts from the stored values.
+    /// </summary>
+    public class ConnectorSetupWizardTests
+    {
+        private static object NewSetupModule()
+        {
+            var type = typeof(ISetupWizardView).Assembly.GetType("Zalmevik.Cloud.Mobile.Model.SetupWizardModule.SetupProxyByCode", true);
+            return Activator.CreateInstance(type, new object[] { true });
+        }
+
+        [Fact]
+        public void WebProxyPage_Next_StoresProxyAndUsesIt()
+        {
+            int port = new Random().Next(20000, 60000);
+            var module = NewSetupModule();
+            var page = (IWebProxyPageModel)module;
+            var test = (IConnectionTestModel)module;
+            test.IsAutoRestartTest = false;
+
+            page.UserEnabled = true;
+            page.Address = "127.0.0.1";
+            page.Port = port;
+            page.UserName = "proxyuser";
+            page.Password = "proxypass";
+            Assert.True(test.IsAutoRestartTest);
+
+            var saved = WebRequest.DefaultWebProxy;
+            try
+            {
+                Assert.True((bool)module.GetType().GetMethod("ExecutePostEvent").Invoke(module, new[] { module }));
+
+                Assert.True(Settings.UseManualWebProxy);
+                Assert.Equal("127.0.0.1", Settings.WebProxyHost);
+                Assert.Equal(port, Settings.WebProxyPort);
+                Assert.Equal("proxyuser", Settings.WebProxyUsername);
+                var target = new Uri("https://cloud.example.test/");
+                Assert.Equal(new Uri("http://127.0.0.1:" + port + "/"), WebRequest.DefaultWebProxy.GetProxy(target));
+                Assert.Equal("proxyuser", ((NetworkCredential)WebRequest.DefaultWebProxy.Credentials).UserName);
+
+                var next = (IWebProxyPageModel)NewSetupModule();
+                Assert.True(next.UserEnabled);
+                Assert.Equal("127.0.0.1", next.Address);
+                Assert.Equal(port, next.Port);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = saved;
+                Settings.UseManualWebProxy = false;
+            }
+        }
+    }
+}
