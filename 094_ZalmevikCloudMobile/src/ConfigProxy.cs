@@ -3,13 +3,13 @@ using Zalmevik.Garratia.Windows;
 using Zalmevik.Cloud.Mobile.Model;
 using Zalmevik.Cloud.Mobile.Properties;
 using Zalmevik.Cloud.Mobile.View;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using SetupWizard = Zalmevik.Cloud.Mobile.Model.SetupWizard;
 using System;
 using System.Windows.Forms;
 using System.IO;
 using System.Threading.Tasks;
-using Zalmevik.Dravonex.Skunkworks;
 using System.Threading;
-using Zalmevik.Garratia.Rpc;
 using Microsoft.Win32;
 
 namespace Zalmevik.Cloud.Mobile

@@ -41,9 +41,23 @@ namespace Zalmevik.Cloud.Mobile
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        protected void OnErrorMessage(string message)
+        protected internal void OnErrorMessage(string message)
         {
             MessagePrompt?.Invoke(this, new MessagePromptEventArgs(MessagePromptEventArgs.MessageType.Error, message));
+        }
+
+        /// <summary>
+        /// Asks the view; true where the user agreed (no view listening counts as no).
+        /// </summary>
+        protected internal bool OnConfirm(ConfirmPromptEventArgs.ConfirmType type, string message)
+        {
+            var args = new ConfirmPromptEventArgs(type, message) { Cancel = true };
+            if (ConfirmPrompt != null)
+            {
+                args.Cancel = false;
+                ConfirmPrompt(this, args);
+            }
+            return !args.Cancel;
         }
     }
 

@@ -2,7 +2,6 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
 using Zalmevik.Garratia.Windows;
-using Zalmevik.Cloud.Mobile.Proxy;
 using Zalmevik.Cloud.Mobile.Properties;
 using System;
 using System.ComponentModel;
@@ -173,7 +172,7 @@ namespace Zalmevik.Cloud.Mobile.Model
         public void BrowseContainer(IWin32Window owner)
         {
             using (ADForest forest = GetForest())
-            using (var browser = new DomainBrowser(forest, DomainBrowser.BrowserScope.Domain,
+            using (var browser = new DomainBrowser(forest, DomainBrowser.BrowserScope.LocalDomain,
                 false, true, ClassType.OU, ClassType.Container))
             {
                 if (browser.ShowDialog(owner) == DialogResult.OK)
@@ -292,7 +291,7 @@ namespace Zalmevik.Cloud.Mobile.Model
                     using (DirectoryEntry groupEntry = group.DirectoryEntry)
                     {
                         string groupName = null, groupSid = null;
-                        Helper.RetrieveGroupInfo(groupEntry.Path, name => groupName = name, sid => groupSid = sid);
+                        EnrollmentGroupHelper.RetrieveGroupInfo(groupEntry.Path, name => groupName = name, sid => groupSid = sid);
 
                         e.Result = new { GroupName = groupName, GroupSid = groupSid };
                     }

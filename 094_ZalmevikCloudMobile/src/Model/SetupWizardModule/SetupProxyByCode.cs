@@ -2,8 +2,6 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.Cloud.Core.Interfaces;
 using Zalmevik.Cloud.Core.ProxyLib;
-using Zalmevik.Cloud.Mobile.Proxy;
-using Zalmevik.Cloud.Mobile.Proxy.Model.ConnectionTestModule;
 using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
 using System;
 using System.Collections.Generic;
@@ -235,7 +233,7 @@ namespace Zalmevik.Cloud.Mobile.Model.SetupWizardModule
                     throw new ZalmevikException(Resx.GetString(() => Cloud.Mobile.Properties.Resources.ERROR_DEVICE_CONTAINER_EMPTY));
                 }
 
-                Proxy currentProxy = new Proxy(Environment.MachineName, Account.GetComputerSid().ToString());
+                Proxy currentProxy = new Proxy(Environment.MachineName, Core.ProxyLib.Account.GetComputerSid());
                 if (EnrollmentGroupHelper.DelegateContainerPermissionToProxy(container, currentProxy))
                 {
                     // Logged only when delegation returns true. A false result is neither logged
@@ -550,7 +548,7 @@ namespace Zalmevik.Cloud.Mobile.Model.SetupWizardModule
                 // null included, takes the permission-check branch.
                 if (Cloud.iOS.Proxy.iOSSettings.GpMode != GpMode.Disabled.ToString())
                 {
-                    Proxy currentProxy = new Proxy(Environment.MachineName, Account.GetComputerSid().ToString());
+                    Proxy currentProxy = new Proxy(Environment.MachineName, Core.ProxyLib.Account.GetComputerSid());
                     // The result is true when at least one policy container still needs permission
                     // for this machine's name and computer SID. An empty list gives false. A null
                     // list makes Where throw ArgumentNullException, which Run reports through its
