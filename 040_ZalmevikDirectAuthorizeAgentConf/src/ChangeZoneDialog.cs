@@ -14,9 +14,9 @@ using Zalmevik.DirectAuthorize.Common.UI;
 using Zalmevik.DirectAuthorize.Mfa;
 using Zalmevik.DirectControl.API;
 using Zalmevik.DirectControl.UI;
-using Zalmevik.DirectControl.UI.DomainBrowser;
 using Zalmevik.DirectControl.Util.AD;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using ObjectPicker = Zalmevik.DirectControl.UI.ObjectPicker;
 
 namespace Zalmevik.DirectAuthorize.Agent.Config
 {

@@ -6,15 +6,12 @@ using System.Linq;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.Windows;
-using Zalmevik.DirectAuthorize.Agent.Common.API;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Mfa;
 using Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource;
-using Zalmevik.DirectAuthorize.Agent.GolangWrapper;
 using static Zalmevik.DirectAuthorize.Common.RegistrySchema;
 using static Zalmevik.DirectAuthorize.Common.RegistrySchema.Agent;
 using Zalmevik.DirectAuthorize.Agent.Config.Properties;
-using Zalmevik.Garratia.Windows.Advapi;
 
 namespace Zalmevik.DirectAuthorize.Agent.Config
 {

@@ -1,3 +1,4 @@
+using Cfw = Zalmevik.Garratia;
 namespace Zalmevik.WinAgent.Config
 {
     using System;

@@ -1,4 +1,3 @@
-using Zalmevik.DirectAuthorize.Agent.Common.Diagnostics;
 using System.Windows.Forms;
 
 namespace Zalmevik.DirectAuthorize.Agent.Config.UserControls
