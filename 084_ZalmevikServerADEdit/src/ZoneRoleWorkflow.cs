@@ -12,6 +12,7 @@ using Zalmevik.Garratia;
 using Zalmevik.Dravonex.Core;
 using Zalmevik.Server.Audit;
 using Zalmevik.Server.Interface;
+using Connection = Zalmevik.Server.Interface.Connection;
 using log4net;
 using System.Net;
 
@@ -20,7 +21,7 @@ namespace Zalmevik.Server.ADEdit
     /// <summary>
     /// Thrown only by FindSingleComputer when a name search returns more than one computer.
     /// GetZoneStatus catches this type on its own, apart from other errors, and maps it to
-    /// UnableToDetermine.
+    /// UndeterminedNonUniqueResourceName.
     /// </summary>
     public class MultipleComputersFoundException : Exception
     {
@@ -149,7 +150,7 @@ namespace Zalmevik.Server.ADEdit
                 IRoleAssignment roleAssignment;
                 switch (assignment.ScopeType)
                 {
-                    case ScopeType.HierarchicalZoneComputer:
+                    case ScopeType.Computer:
                         // Find target computer
                         var computer = FindSingleComputer(cims, assignment.ScopeName);
                         // Windows targets, and Unix targets with workflow version 1 or higher, get
@@ -410,7 +411,7 @@ namespace Zalmevik.Server.ADEdit
             s_logger.DebugFormat("conn = {0}, fqdn = '{1}'", conn, fqdn ?? "<none>");
             IPAddress unused;
             // IP addresses are refused because computers are matched by name. GetZoneStatus maps
-            // the same case to Unknown instead of throwing.
+            // the same case to UndeterminedMissingDNSHostname instead of throwing.
             if (IPAddress.TryParse(fqdn, out unused))
             {
                 throw new Exception($"Specifying computer by IP is not supported");
@@ -440,7 +441,7 @@ namespace Zalmevik.Server.ADEdit
                 IPAddress address;
                 if (IPAddress.TryParse(fqdn, out address))
                 {
-                    status = ZoneStatus.Unknown;
+                    status = ZoneStatus.UndeterminedMissingDNSHostname;
                 }
                 else
                 {
@@ -449,17 +450,17 @@ namespace Zalmevik.Server.ADEdit
                     s_logger.DebugFormat("Computer {0} is joined to {1}", fqdn, zoneDn);
                     // An empty zone DN counts as not joined. Any lookup failure other than a
                     // duplicate match, including "not found", "disabled" or "orphan", is also
-                    // reported as NotZoneJoined.
-                    status = string.IsNullOrEmpty(zoneDn) ? ZoneStatus.NotZoneJoined : ZoneStatus.ZoneJoined;
+                    // reported as NotJoined.
+                    status = string.IsNullOrEmpty(zoneDn) ? ZoneStatus.NotJoined : ZoneStatus.Joined;
                 }
             }
             catch (MultipleComputersFoundException)
             {
-                status = ZoneStatus.UnableToDetermine;
+                status = ZoneStatus.UndeterminedNonUniqueResourceName;
             }
             catch (Exception ex)
             {
-                status = ZoneStatus.NotZoneJoined;
+                status = ZoneStatus.NotJoined;
                 s_logger.DebugFormat("Computer {0} isn't zone joined: {1}", fqdn, ex.Message);
             }
             return status;
@@ -596,7 +597,7 @@ namespace Zalmevik.Server.ADEdit
             }
             catch (Exception ex)
             {
-                s_logger.Warn($"Failed to retrieve sid for user {name.NoneIfNullOrEmpty()}. { ex.Message }");
+                s_logger.Warn($"Failed to retrieve sid for user {FormatUtils.NoneIfNullOrEmpty(name)}. { ex.Message }");
             }
 
             return null;
@@ -614,7 +615,7 @@ namespace Zalmevik.Server.ADEdit
             }
             catch (Exception ex)
             {
-                s_logger.Warn($"Failed to retrieve UPN for user {userDN.NoneIfNullOrEmpty()}. {ex.Message}");
+                s_logger.Warn($"Failed to retrieve UPN for user {FormatUtils.NoneIfNullOrEmpty(userDN)}. {ex.Message}");
             }
 
             return null;

@@ -1241,5 +1241,5 @@ namespace Zalmevik.Server.Interface
     public enum ThrowBehavior { NoThrow, Throw }
     public enum UdpClientSettings { SendTimeout, ReceiveTimeout, ReceiveBufferSize, Ttl }
     public enum UdpResponseInfo { Address, Port }
-    public enum ZoneRoleType { Generic, Windows, Unix }
+    public enum ZoneRoleType { Generic, Windows, Unix, Mixed, PamDelegation, WorkstationRole }
 }

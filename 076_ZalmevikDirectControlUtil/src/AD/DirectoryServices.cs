@@ -250,5 +250,21 @@ namespace Zalmevik.DirectControl.Util.AD
                 return null;
             }
         }
+
+        /// <summary>
+        /// The user account with the given name ("user", "DOMAIN\\user" or "user@domain") in the
+        /// default naming context of the connection's server; null when there is none.
+        /// </summary>
+        public static DirectoryEntry FindUser(string name, string[] propertiesToLoad, Connection connection)
+        {
+            string account = name.Substring(name.IndexOf('\\') + 1);
+            string filter = String.Format("(&(objectClass=user)(|(sAMAccountName={0})(userPrincipalName={0})))", account);
+            using (DirectoryEntry root = GetDCDirectoryEntry(connection.Server, connection.UserName, connection.Password))
+            using (DirectorySearcher searcher = new DirectorySearcher(root, filter, propertiesToLoad))
+            {
+                SearchResult result = searcher.FindOne();
+                return result == null ? null : new DirectoryEntryEx(result.Path, connection.UserName, connection.Password);
+            }
+        }
     }
 }
