@@ -503,8 +503,9 @@ namespace Zalmevik.DirectControl.API.Searcher
                 }
             }
             var list = new List<T>();
-            using (var root = Cims.GetEntry(baseDn))
-            using (var searcher = new DirectorySearcher(root, "(&" + string.Concat(m_conditions) + ")"))
+            // The root and the searcher stay open: the entries found may read through their
+            // connection (Mono's do).
+            var searcher = new DirectorySearcher(Cims.GetEntry(baseDn), "(&" + string.Concat(m_conditions) + ")");
             using (var results = searcher.FindAll())
             {
                 foreach (SearchResult result in results)
