@@ -388,7 +388,11 @@ namespace Zalmevik.DirectControl.API
         {
             if (m_entry == null)
             {
-                m_entry = m_computer.Entry.Children.Add("CN=" + Guid.NewGuid(), "msDS-AzRole");
+                var name = Guid.NewGuid().ToString();
+                m_entry = m_computer.Entry.Children.Add("CN=" + name, "msDS-AzRole");
+                // Set as well as named: Mono's Children.Add does not pass the class on.
+                m_entry.Properties["objectClass"].Value = "msDS-AzRole";
+                m_entry.Properties["cn"].Value = name;
             }
             m_entry.Properties["msDS-MembersForAzRole"].Value = TrusteeDn;
             m_entry.Properties["msDS-TasksForAzRole"].Value = ((Role)Role).Dn;
@@ -494,14 +498,7 @@ namespace Zalmevik.DirectControl.API.Searcher
 
         public IEnumerable<T> FindAll()
         {
-            var baseDn = BaseDn;
-            if (baseDn == null)
-            {
-                using (var rootDse = Cims.GetEntry("RootDSE"))
-                {
-                    baseDn = (string)rootDse.Properties["defaultNamingContext"].Value;
-                }
-            }
+            var baseDn = BaseDn ?? DefaultNamingContext();
             var list = new List<T>();
             // The root and the searcher stay open: the entries found may read through their
             // connection (Mono's do).
@@ -514,6 +511,27 @@ namespace Zalmevik.DirectControl.API.Searcher
                 }
             }
             return list;
+        }
+
+        /// <summary>
+        /// The server's default naming context, from its root DSE: bound as RootDSE (ADSI), or read
+        /// by a base search of the server root where the LDAP client cannot bind RootDSE (Mono's),
+        /// whose first naming context is then the default.
+        /// </summary>
+        private string DefaultNamingContext()
+        {
+            try
+            {
+                using (var rootDse = Cims.GetEntry("RootDSE"))
+                {
+                    return (string)rootDse.Properties["defaultNamingContext"].Value;
+                }
+            }
+            catch (Exception)
+            {
+                var searcher = new DirectorySearcher(Cims.GetEntry(""), "(objectClass=*)", new[] { "namingContexts" }, SearchScope.Base);
+                return (string)searcher.FindOne().Properties["namingContexts"][0];
+            }
         }
 
         public T FindOne()

@@ -35,7 +35,8 @@ namespace Security.Tests.Cloud
                 typeof(Zalmevik.Cloud.ReverseProxy.ProxyService.ReverseProxyRpcController), typeof(Zalmevik.Cloud.iOS.Proxy.MobileInternalProxy),
                 typeof(Zalmevik.Cloud.InboundProvisioning.Plugin.InboundProvisioningRpc),
                 typeof(Zalmevik.Cloud.Mobile.DerivedCredsPlugin.ScepClient),
-                typeof(Zalmevik.Cloud.Core.ProxySignalR.ProxySignalRRpcEndpoint)
+                typeof(Zalmevik.Cloud.Core.ProxySignalR.ProxySignalRRpcEndpoint),
+                typeof(Zalmevik.Server.ADEdit.ZoneRoleWorkflow)
             });
         }
 
