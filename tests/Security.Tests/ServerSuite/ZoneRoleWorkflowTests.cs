@@ -40,27 +40,30 @@ namespace Security.Tests.ServerSuite
             m_port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             m_slapd = Process.Start(new ProcessStartInfo("/usr/sbin/slapd", $"-d 0 -f {m_dir}/slapd.conf -h ldap://127.0.0.1:{m_port}/") { UseShellExecute = false });
-            Run("ldapadd", $"-x -H ldap://127.0.0.1:{m_port} -D cn=admin,{Suffix} -w secret", string.Join("\n",
+            File.WriteAllText(Path.Combine(m_dir, "zones.ldif"), string.Join("\n",
                 $"dn: {Suffix}", "objectClass: dcObject", "objectClass: organization", "o: example", "dc: example", "",
                 $"dn: cn=Zones,{Suffix}", "objectClass: container", "cn: Zones", "",
                 $"dn: cn=Global,cn=Zones,{Suffix}", "objectClass: container", "cn: Global", "displayName: $CimsZoneVersion7", "",
                 $"dn: cn=Classic,cn=Zones,{Suffix}", "objectClass: container", "cn: Classic", "displayName: $CimsZoneVersion4", ""));
-        }
-
-        private static void Run(string program, string args, string input)
-        {
-            for (int attempt = 0; ; attempt++)
+            try
             {
-                var p = Process.Start(new ProcessStartInfo(program, args) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
-                p.StandardInput.Write(input);
-                p.StandardInput.Close();
-                string error = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                if (p.ExitCode == 0)
-                    return;
                 // slapd may still be opening its port.
-                Assert.True(attempt < 20, error);
-                Thread.Sleep(250);
+                for (int attempt = 0; ; attempt++)
+                {
+                    var add = Process.Start(new ProcessStartInfo("ldapadd", $"-x -H ldap://127.0.0.1:{m_port} -D cn=admin,{Suffix} -w secret -f {m_dir}/zones.ldif") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+                    string error = add.StandardError.ReadToEnd();
+                    add.StandardOutput.ReadToEnd();
+                    add.WaitForExit();
+                    if (add.ExitCode == 0)
+                        break;
+                    Assert.True(attempt < 20, error);
+                    Thread.Sleep(250);
+                }
+            }
+            catch
+            {
+                Dispose();
+                throw;
             }
         }
 
