@@ -37,7 +37,7 @@ namespace Security.Tests.Cloud
                 typeof(Zalmevik.Cloud.Mobile.DerivedCredsPlugin.ScepClient),
                 typeof(Zalmevik.Cloud.Core.ProxySignalR.ProxySignalRRpcEndpoint),
                 typeof(Zalmevik.Cloud.Saas.ProxyPlugin.SaasController), typeof(Zalmevik.Cloud.Core.ADProxy.InternalService),
-                typeof(Zalmevik.Cloud.Core.ProxyLDAP.ProxyLDAPRpcService)
+                typeof(Zalmevik.Cloud.Core.ProxyLDAP.ProxyLDAPRpcService), typeof(Zalmevik.Server.ADEdit.ZoneRoleWorkflow)
             });
         }
 
