@@ -154,7 +154,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
 
             public bool NoLogMessageChecked
             {
-                get { return m_logLevel == LoggingLevel.None; }
+                get { return m_logLevel == LoggingLevel.Off; }
                 set
                 {
                     if (!value) return;
@@ -164,7 +164,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                     // is raised so all six buttons re-read their state, and Description is raised
                     // because its label binding never pushes values and only refreshes on this
                     // notification.
-                    ChangeProperty(ref m_logLevel, LoggingLevel.None, "NoLogMessageChecked", "ErrorMessagesChecked", "WarningMessagesChecked", "InformationalMessagesChecked", "VerboseMessagesChecked", "TraceMessagesChecked", "Description");
+                    ChangeProperty(ref m_logLevel, LoggingLevel.Off, "NoLogMessageChecked", "ErrorMessagesChecked", "WarningMessagesChecked", "InformationalMessagesChecked", "VerboseMessagesChecked", "TraceMessagesChecked", "Description");
                 }
             }
 
@@ -223,7 +223,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                 {
                     switch (m_logLevel)
                     {
-                        case LoggingLevel.None: return Resources.DESC_LOG_OPTIONS_LEVEL_NONE;
+                        case LoggingLevel.Off: return Resources.DESC_LOG_OPTIONS_LEVEL_NONE;
                         case LoggingLevel.Error: return Resources.DESC_LOG_OPTIONS_LEVEL_ERROR;
                         case LoggingLevel.Warning: return Resources.DESC_LOG_OPTIONS_LEVEL_WARNING;
                         case LoggingLevel.Informational: return Resources.DESC_LOG_OPTIONS_LEVEL_INFORMATIONAL;

@@ -29,7 +29,6 @@ namespace Zalmevik.Garratia
         Info = Information,
         Debug = Verbose,
         Raw = Trace,
-        None = Off,
         Informational = Information,
         ALL = All
     }
