@@ -110,7 +110,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         public Luid BaseLogonId { get; set; }
         public Guid LogonGuid { get; set; }
         public SerializableSid ElevatedAccount { get; set; }
-        public RoleReference LocalRole { get; set; }
+        public string LocalRole { get; set; }
         public List<string> NetworkRoles { get; set; }
         public List<string> NetworkRolesV1 { get; set; }
 
@@ -137,7 +137,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
             BaseLogonId = simpleBinaryReader.ReadLuid();
             LogonGuid = simpleBinaryReader.ReadGuid();
             ElevatedAccount = simpleBinaryReader.Read<SerializableSid>();
-            LocalRole = simpleBinaryReader.Read<RoleReference>();
+            LocalRole = simpleBinaryReader.ReadString();
             NetworkRoles = simpleBinaryReader.ReadStringList();
             NetworkRolesV1 = simpleBinaryReader.ReadStringList();
         }
@@ -404,6 +404,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         public int ProcessId { get; set; }
         public SerializableSid UserSid { get; set; }
         public string RoleName { get; set; }
+        public Luid BaseLogonId { get; set; }
+        public Luid DzLogonId { get; set; }
 
         public GetApplicationLogonAccessTokenRequest()
         {
@@ -417,6 +419,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
             simpleBinaryWriter.Write(ProcessId);
             simpleBinaryWriter.Write(UserSid);
             simpleBinaryWriter.Write(RoleName);
+            simpleBinaryWriter.Write(BaseLogonId);
+            simpleBinaryWriter.Write(DzLogonId);
         }
 
         public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
@@ -425,6 +429,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
             ProcessId = simpleBinaryReader.ReadInt32();
             UserSid = simpleBinaryReader.Read<SerializableSid>();
             RoleName = simpleBinaryReader.ReadString();
+            BaseLogonId = simpleBinaryReader.ReadLuid();
+            DzLogonId = simpleBinaryReader.ReadLuid();
         }
 
         public override string ToString()
@@ -799,7 +805,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
     public class IsPsRemotePermittedReply : AgentMessage
     {
         public bool IsPermitted { get; set; }
-        public uint Reason { get; set; }
+        public string Reason { get; set; }
         public string Role { get; set; }
 
         public IsPsRemotePermittedReply()
@@ -818,14 +824,14 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
         public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
         {
             IsPermitted = simpleBinaryReader.ReadBool();
-            Reason = simpleBinaryReader.ReadUInt32();
+            Reason = simpleBinaryReader.ReadString();
             Role = simpleBinaryReader.ReadString();
         }
 
         public override string ToString()
         {
             return SafeFormat.Format("(IsPermitted={0}, Reason={1}, Role='{2}')",
-                IsPermitted, Reason, Utilities.NoneIfNullOrEmpty(Role));
+                IsPermitted, Utilities.NoneIfNullOrEmpty(Reason), Utilities.NoneIfNullOrEmpty(Role));
         }
     }
 

@@ -11,7 +11,7 @@ namespace Zalmevik.DirectAuthorize.Common
     /// </summary>
     /// <typeparam name="TKey"></typeparam>
     /// <typeparam name="TValue"></typeparam>
-    public class CacheDictionary<TKey, TValue> : IDictionary<TKey, TValue> where TValue : Serializable, new()
+    public class CacheDictionary<TKey, TValue> : IDictionary<TKey, TValue>, IDisposable where TValue : Serializable, new()
     {
         /// <summary>
         /// This field is both the store and the monitor for Wait and Pulse. Every access to it,
@@ -316,6 +316,14 @@ namespace Zalmevik.DirectAuthorize.Common
         public CacheDictionary()
         {
             m_dictionary = new Dictionary<TKey, CacheEntry>();
+        }
+
+        /// <summary>
+        /// Drops every entry.
+        /// </summary>
+        public void Dispose()
+        {
+            Clear();
         }
 
         /// <summary>

@@ -44,6 +44,16 @@ namespace Zalmevik.DirectAuthorize.Common
             EncryptProperty = encryptProperty;
         }
 
+        public AuthenticationFailureException(SamName user, int errorCode, ushort authType, string sessionId, AuthenticationPackage.EncryptProperty encryptProperty, string message)
+            : base(message)
+        {
+            User = user;
+            ErrorCode = errorCode;
+            AuthType = authType;
+            SessionId = sessionId;
+            EncryptProperty = encryptProperty;
+        }
+
         public SamName User { get; private set; }
         public int ErrorCode { get; private set; }
         /// <summary>

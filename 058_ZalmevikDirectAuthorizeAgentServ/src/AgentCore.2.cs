@@ -21,6 +21,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
 {
     using Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource;
     using StartAuthenticationReply = Zalmevik.DirectAuthorize.Agent.Common.StartAuthenticationReply;
+    using StartAuthenticationRequest = Zalmevik.DirectAuthorize.Agent.Common.StartAuthenticationRequest;
     using KeyType = Zalmevik.DirectAuthorize.Common.DPAPICrypt.KeyType;
 
     public partial class AgentCore : IDisposable, IAgentState

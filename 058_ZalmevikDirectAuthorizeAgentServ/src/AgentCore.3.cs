@@ -453,7 +453,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 throw new ArgumentException("UserName in request may not be null or empty", "request.UserName");
             // Input is checked before any lock is taken, so malformed requests fail without
             // waiting on initialization.
-            VerifyLogonType(request.LogonType);
+            MemoryRoleProvider.VerifyLogonType(request.LogonType);
 
             if ((request.UserSid == null) || (request.UserSid.Value == null))
                 throw new ArgumentNullException("request.UserSid");

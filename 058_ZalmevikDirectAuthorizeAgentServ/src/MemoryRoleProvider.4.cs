@@ -793,7 +793,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 throw new ArgumentException("Application may not be null or empty", nameof(application));
         }
 
-        private static void VerifyLogonType(LogonType logonType)
+        internal static void VerifyLogonType(LogonType logonType)
         {
             // Exactly one of Remote and Console must be set; other flags in the value are not
             // checked.

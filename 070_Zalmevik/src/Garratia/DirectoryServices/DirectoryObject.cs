@@ -1051,6 +1051,22 @@ namespace Zalmevik.Garratia.DirectoryServices
 		}
 
 		/// <summary>
+		/// The value of the "key:value" entry of a multi-valued attribute (SetCrammedData), or null.
+		/// </summary>
+		public virtual string GetCrammedData(string key, AttributeType attribute)
+		{
+			ThrowIfDisposed();
+			foreach (object entry in this.Properties[attribute])
+			{
+				string text = entry as string;
+				int pos = text == null ? -1 : text.IndexOf(':');
+				if (pos >= 0 && string.Equals(text.Substring(0, pos), key, StringComparison.OrdinalIgnoreCase))
+					return text.Substring(pos + 1);
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// Sets one "key:value" entry of a multi-valued attribute that holds such entries (other
 		/// keys stay) and commits the object.
 		/// </summary>

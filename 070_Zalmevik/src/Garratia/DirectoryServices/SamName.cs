@@ -197,6 +197,23 @@ namespace Zalmevik.Garratia.DirectoryServices
         }
 
         /// <summary>
+        /// The UPN stored for the account, or null when it has none (no composed name).
+        /// </summary>
+        public string ToExplicitUpn(SecurityIdentifier sid = null)
+        {
+            try
+            {
+                string upn = NameFormats.TranslateName(this.ToString(), NameFormats.ExtendedNameFormat.NameSamCompatible, NameFormats.ExtendedNameFormat.NameUserPrincipalName);
+                return string.IsNullOrEmpty(upn) ? null : upn;
+            }
+            catch (Exception e)
+            {
+                Log.Verbose("Failed to translate from samName {0} to upn: {1}", this, e);
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Unlike ToUpn this never reads a stored UPN attribute; it always builds user@domain from
         /// the best domain it can find.
         /// </summary>
