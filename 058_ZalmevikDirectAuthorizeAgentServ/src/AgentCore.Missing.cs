@@ -244,19 +244,20 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             List<SidAndAttributes> additionalGroups;
             ElevatedAccount account;
             bool shouldAudit;
-            string elevatedActionParameters, elevatedActionOutput;
-            bool windowsAuthRequired;
-            roleProvider.GetRunAsAccessTokenInfo(runAsSession.CurrentUserSid, runAsSession.Application, runAsSession.Arguments, null,
+            string bestApplication, bestArguments;
+            bool useDefaultStartIn;
+            roleProvider.GetRunAsAccessTokenInfo(runAsSession.CurrentUserSid, runAsSession.Application, runAsSession.Arguments, runAsSession.BestRight,
                 runAsSession.SelectedLocalRole, runAsSession.SelectedNetworkRoles, ServerAudit.IsAuditingAvailable(), out accessTokenInfo,
-                out additionalGroups, out account, out shouldAudit, out elevatedActionParameters, out elevatedActionOutput, out windowsAuthRequired);
+                out additionalGroups, out account, out shouldAudit, out bestApplication, out bestArguments, out useDefaultStartIn);
 
+            // The right may name the program and arguments to run in place of the requested ones.
             LogonInfo logonInfo;
             threadId = clientContext.ThreadId;
-            RunProcess(clientContext, runAsSession.UserToken ?? clientContext.AccessToken, runAsSession.Application, runAsSession.Arguments,
-                runAsSession.StartIn, runAsSession.DesktopName, null, runAsSession.SelectedLocalRole, runAsSession.SelectedNetworkRoles,
-                accessTokenInfo, additionalGroups, account, shouldAudit, runAsSession.UseRestrictedToken, runAsSession.ParentProcessId,
-                false, runAsSession.WaitForExit, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, null, out logonInfo,
-                out processId, out processHandle, runAsSession.MapNetworkDrives);
+            RunProcess(clientContext, runAsSession.UserToken ?? clientContext.AccessToken, bestApplication ?? runAsSession.Application,
+                bestArguments ?? runAsSession.Arguments, useDefaultStartIn ? null : runAsSession.StartIn, runAsSession.DesktopName, null,
+                runAsSession.SelectedLocalRole, runAsSession.SelectedNetworkRoles, accessTokenInfo, additionalGroups, account, shouldAudit,
+                runAsSession.UseRestrictedToken, runAsSession.ParentProcessId, false, false, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, null,
+                out logonInfo, out processId, out processHandle, runAsSession.MapNetworkDrives);
         }
 
         /// <summary>
