@@ -2,7 +2,7 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAuthorize.Common;
-using Zalmevik.DirectAuthorize.Mfa.ConfigClient;
+using Zalmevik.DirectAuthorize.Mfa;
 using Zalmevik.WinAgent.ServiceConfig.Properties;
 using Zalmevik.WinAgent.ServiceConfig.View;
 using Zalmevik.WinAgent.ServiceConfig.ViewModel;

@@ -2,7 +2,6 @@ using System;
 using System.Security.Principal;
 using Microsoft.Win32;
 using System.Windows;
-using Zalmevik.DirectControl.ZoneAgent;
 using Zalmevik.WinAgent.ServiceConfig.Util;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.Windows;

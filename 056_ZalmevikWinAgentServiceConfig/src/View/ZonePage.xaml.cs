@@ -1,7 +1,5 @@
-using Zalmevik.Garratia.Logging;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.WinAgent.ServiceConfig.Model;
-using Zalmevik.WinAgent.ServiceConfig.Resources;
 using Zalmevik.WinAgent.ServiceConfig.Util;
 using Zalmevik.WinAgent.ServiceConfig.ViewModel;
 using System.Windows;

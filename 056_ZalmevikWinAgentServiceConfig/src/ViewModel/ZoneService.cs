@@ -17,8 +17,6 @@ using Zalmevik.DirectAuthorize.Agent.Config;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Common.UI;
 using Zalmevik.DirectAuthorize.Mfa;
-using Zalmevik.DirectControl.UI.MMC.Localization;
-using Zalmevik.DirectControl.UI.MMC.NGZone;
 
 using two = Zalmevik.Garratia;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
@@ -645,7 +643,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
 
         public void ShowSettings()
         {
-            System.Windows.Window wnd = Zalmevik.WinAgent.ServiceConfig.Util.CurrentActiveWindow.Current();
+            System.Windows.Window wnd = CurrentActiveWindow.Current();
             Action<IDisposable> addAction = null;
             // Before the settings form opens, resources held by the main page's container are
             // disposed. The form then registers new ones through addAction. Without a MainPage,
