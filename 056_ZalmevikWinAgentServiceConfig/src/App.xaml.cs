@@ -140,7 +140,7 @@ namespace Zalmevik.WinAgent.ServiceConfig {
                     if (ZoneService.IsConnected())
                     {   // control panel installed
 
-                        ViewModel.Util.RestartWithPrompt(null);
+                        Util.Util.RestartWithPrompt(null);
 
                     }
                 }

@@ -1,3 +1,4 @@
+using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.WinAgent.ServiceConfig.Model;

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using Zalmevik.DirectAuthorize.Agent.Common.Logic.Proxy;
 using Zalmevik.DirectAuthorize.Common;
+using Zalmevik.Garratia;
 using Zalmevik.WinAgent.ServiceConfig.Model;
 
 namespace Zalmevik.WinAgent.ServiceConfig.ViewModel

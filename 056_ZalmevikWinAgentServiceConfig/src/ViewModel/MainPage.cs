@@ -673,7 +673,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
                 // The prompt appears only when identity or zone is connected and the agent service
                 // exists but is stopped.
                 if (service.Exists && service.IsStopped) {
-                    Util.RestartWithPrompt(ServiceConfig.Properties.Resources.QUESTION_RESTART_PENDING_SERVICE);
+                    Util.Util.RestartWithPrompt(ServiceConfig.Properties.Resources.QUESTION_RESTART_PENDING_SERVICE);
                 }
             }
         }
@@ -710,7 +710,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
                 scpId = Zalmevik.DirectAuthorize.Common.AgentSettings.ComputerScp;
                 if (scpId != null)
                 {
-                    using (Zalmevik.Garratia.DirectoryServices.DirectoryObject? computer = forest.GetDirectoryObject(scpId))
+                    using (Zalmevik.Garratia.DirectoryServices.DirectoryObject? computer = forest.GetDirectoryObject(scpId.Guid))
                     {
                         retVal = (computer != null);
                     }

@@ -194,7 +194,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
                 // The zone-change notification goes out only when the named pipe exists within
                 // ConnectAgentTimeout, so the leave does not fail when no user-side listener is
                 // running.
-                if (!two.Core.WindowsApi.NamedPipeDoesNotExist("DirectAuthorizeUser", AgentSettings.ConnectAgentTimeout))
+                if (!two.WindowsApi.NamedPipeDoesNotExist("DirectAuthorizeUser", AgentSettings.ConnectAgentTimeout))
                 {
                     Zalmevik.DirectAuthorize.Agent.Client.Client.NotifyChangeZone(Zalmevik.DirectAuthorize.Agent.Common.ZoneChangeType.ChangeZoneBegin);
                 }
@@ -264,7 +264,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
             SecurityIdentifier sid = null;
             try
             {
-                string sidString = Cfw.DirectoryServices.Account.LookupAccountName(null, user);
+                string sidString = Cfw.Account.LookupAccountName(null, user);
                 if (!String.IsNullOrEmpty(sidString))
                 {
                     sid = new SecurityIdentifier(sidString);
@@ -586,7 +586,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
             {
                 // With no tenant URI there is nothing to unenroll, so the result is reported as
                 // success.
-                e.Result = Zalmevik.DirectAuthorize.Mfa.CloudJoin.EnrollResult.Success;
+                e.Result = Zalmevik.DirectAuthorize.Mfa.CloudJoin.EnrollResult.Completed;
             }
         }
 
