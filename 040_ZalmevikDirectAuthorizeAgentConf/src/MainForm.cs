@@ -12,7 +12,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
     /// troubleshooting panel (diagnostics, authorization cache, logs). Everything shown comes
     /// from a Model, which refreshes itself when the agent's settings change.
     /// </summary>
-    class MainForm : Form
+    public class MainForm : Form
     {
         private readonly Model m_model;
         private readonly Label m_zoneValue = new Label();
@@ -28,7 +28,16 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
         {
         }
 
-        protected MainForm(Model model)
+        /// <summary>
+        /// Opened from the service configuration: the model, with its registry watcher, is also
+        /// handed to the host's container (addDisposable) so the host can release it.
+        /// </summary>
+        public MainForm(Action<IDisposable> addDisposable) : this()
+        {
+            addDisposable?.Invoke(m_model);
+        }
+
+        private protected MainForm(Model model)
         {
             m_model = model;
             Text = "Zalmevik Agent Control Panel";

@@ -172,7 +172,7 @@ namespace Zalmevik.DirectAuthorize.Common
                                 }
                                 catch (Exception e)
                                 {
-                                    throw new RemoveComputerRoleAssignmentException(string.Format("Cannot remove the overrides and role assignments of computer {0}: {1}", Environment.MachineName, e.Message), e);
+                                    throw new RemoveComputerOverrideAndRoleAssignmentException(string.Format("Cannot remove the overrides and role assignments of computer {0}: {1}", Environment.MachineName, e.Message), e, true, true);
                                 }
                             }
                             else

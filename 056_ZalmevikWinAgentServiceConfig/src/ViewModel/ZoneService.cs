@@ -17,6 +17,7 @@ using Zalmevik.DirectAuthorize.Agent.Config;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Common.UI;
 using Zalmevik.DirectAuthorize.Mfa;
+using Zalmevik.DirectControl.UI.MMC.NGZone;
 
 using two = Zalmevik.Garratia;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
@@ -396,7 +397,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
                         // other case the prompt starts empty.
                         string originalInput = (errorCode == 1326) && m_disconnectArgs.Credentials != null ? m_disconnectArgs.Credentials.OriginalInput : null;
 
-                        m_disconnectArgs.Credentials = CredUI.AskForAltCredentials(error, originalInput, errorCode);
+                        m_disconnectArgs.Credentials = WindowsCredentials.Ask(error, originalInput, IntPtr.Zero, errorCode);
                         // If the credential dialog returns null, the flow falls through to
                         // FinishDisconnect, which ends the disconnect.
                         if (m_disconnectArgs.Credentials != null)
@@ -648,11 +649,11 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
             // Before the settings form opens, resources held by the main page's container are
             // disposed. The form then registers new ones through addAction. Without a MainPage,
             // addAction stays null.
-            System.Windows.Controls.Page mainPage = wnd.DataContext as Bootstrap.MainPage;
+            MainPage mainPage = wnd.DataContext as MainPage;
             if (mainPage != null)
             {
-                ((Bootstrap.MainPage)mainPage).DisposeContainer.Dispose();
-                addAction = ((obj) => ((Bootstrap.MainPage)mainPage).DisposeContainer.Add(obj));
+                mainPage.DisposeContainer.Dispose();
+                addAction = ((obj) => mainPage.DisposeContainer.Add(obj));
             }
 
             using (MainForm mainForm = new MainForm(addAction))
