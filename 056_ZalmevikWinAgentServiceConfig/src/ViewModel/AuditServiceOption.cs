@@ -37,7 +37,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
         /// </summary>
         public bool? Connect(System.Windows.Window parent)
         {
-            AuditPage dlg = new AuditPage();
+            View.AuditPage dlg = new View.AuditPage();
             // Owner is set before ShowDialog so the dialog stays above and centred on the caller's
             // window.
             dlg.Owner = parent;
