@@ -2,7 +2,7 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAuthorize.Common;
-using Zalmevik.DirectAuthorize.Mfa.ConfigClient;
+using Zalmevik.DirectAuthorize.Mfa;
 using Zalmevik.WinAgent.ServiceConfig.Properties;
 using Zalmevik.WinAgent.ServiceConfig.View;
 using Zalmevik.WinAgent.ServiceConfig.ViewModel;
@@ -140,7 +140,7 @@ namespace Zalmevik.WinAgent.ServiceConfig {
                     if (ZoneService.IsConnected())
                     {   // control panel installed
 
-                        ViewModel.Util.RestartWithPrompt(null);
+                        Util.Util.RestartWithPrompt(null);
 
                     }
                 }

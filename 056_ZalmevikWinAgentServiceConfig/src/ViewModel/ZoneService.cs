@@ -17,7 +17,6 @@ using Zalmevik.DirectAuthorize.Agent.Config;
 using Zalmevik.DirectAuthorize.Common;
 using Zalmevik.DirectAuthorize.Common.UI;
 using Zalmevik.DirectAuthorize.Mfa;
-using Zalmevik.DirectControl.UI.MMC.Localization;
 using Zalmevik.DirectControl.UI.MMC.NGZone;
 
 using two = Zalmevik.Garratia;
@@ -196,7 +195,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
                 // The zone-change notification goes out only when the named pipe exists within
                 // ConnectAgentTimeout, so the leave does not fail when no user-side listener is
                 // running.
-                if (!two.Core.WindowsApi.NamedPipeDoesNotExist("DirectAuthorizeUser", AgentSettings.ConnectAgentTimeout))
+                if (!two.WindowsApi.NamedPipeDoesNotExist("DirectAuthorizeUser", AgentSettings.ConnectAgentTimeout))
                 {
                     Zalmevik.DirectAuthorize.Agent.Client.Client.NotifyChangeZone(Zalmevik.DirectAuthorize.Agent.Common.ZoneChangeType.ChangeZoneBegin);
                 }
@@ -266,7 +265,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
             SecurityIdentifier sid = null;
             try
             {
-                string sidString = Cfw.DirectoryServices.Account.LookupAccountName(null, user);
+                string sidString = Cfw.Account.LookupAccountName(null, user);
                 if (!String.IsNullOrEmpty(sidString))
                 {
                     sid = new SecurityIdentifier(sidString);
@@ -398,7 +397,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
                         // other case the prompt starts empty.
                         string originalInput = (errorCode == 1326) && m_disconnectArgs.Credentials != null ? m_disconnectArgs.Credentials.OriginalInput : null;
 
-                        m_disconnectArgs.Credentials = CredUI.AskForAltCredentials(error, originalInput, errorCode);
+                        m_disconnectArgs.Credentials = WindowsCredentials.Ask(error, originalInput, IntPtr.Zero, errorCode);
                         // If the credential dialog returns null, the flow falls through to
                         // FinishDisconnect, which ends the disconnect.
                         if (m_disconnectArgs.Credentials != null)
@@ -588,7 +587,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
             {
                 // With no tenant URI there is nothing to unenroll, so the result is reported as
                 // success.
-                e.Result = Zalmevik.DirectAuthorize.Mfa.CloudJoin.EnrollResult.Success;
+                e.Result = Zalmevik.DirectAuthorize.Mfa.CloudJoin.EnrollResult.Completed;
             }
         }
 
@@ -645,16 +644,16 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
 
         public void ShowSettings()
         {
-            System.Windows.Window wnd = Zalmevik.WinAgent.ServiceConfig.Util.CurrentActiveWindow.Current();
+            System.Windows.Window wnd = CurrentActiveWindow.Current();
             Action<IDisposable> addAction = null;
             // Before the settings form opens, resources held by the main page's container are
             // disposed. The form then registers new ones through addAction. Without a MainPage,
             // addAction stays null.
-            System.Windows.Controls.Page mainPage = wnd.DataContext as Bootstrap.MainPage;
+            MainPage mainPage = wnd.DataContext as MainPage;
             if (mainPage != null)
             {
-                ((Bootstrap.MainPage)mainPage).DisposeContainer.Dispose();
-                addAction = ((obj) => ((Bootstrap.MainPage)mainPage).DisposeContainer.Add(obj));
+                mainPage.DisposeContainer.Dispose();
+                addAction = ((obj) => mainPage.DisposeContainer.Add(obj));
             }
 
             using (MainForm mainForm = new MainForm(addAction))
