@@ -34,14 +34,6 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
     }
 
     /// <summary>
-    /// AgentSettings.MfaSource value past the sources of MfaSourceId: the offline (YubiKey) profile.
-    /// </summary>
-    internal static class MfaSource
-    {
-        public const int Offline = (int)MfaSourceId.Radius + 1;
-    }
-
-    /// <summary>
     /// Category ids of the audit event definition file.
     /// </summary>
     internal static class AuditEventDefinitionCategoryIDEnum
