@@ -15,6 +15,9 @@ using static Zalmevik.DirectAudit.Configuration.Controls.ServicePanel;
 using Zalmevik.DirectAudit.Configuration.Logic;
 using Zalmevik.DirectAudit.Configuration.Wizards.ConfigureReporting;
 using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using Installation = Zalmevik.DirectAudit.Common.Logic.Api.AD.Installation;
+using ManagementDatabase = Zalmevik.DirectAudit.Common.Logic.Api.AD.ManagementDatabase;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectAudit.Configuration.Dialogs
 {
@@ -54,7 +57,7 @@ namespace Zalmevik.DirectAudit.Configuration.Dialogs
                 // A running service is reported as RUNNING regardless of the stored state, so a
                 // stale state in the settings cannot hide a live service.
                 var currentReportingEngineState = new Service(AuditServerSettings.ReportingServiceName).Status == ServiceStatus.RUNNING
-                    ? ReportingEngineState.RUNNING
+                    ? ReportingEngineState.Running
                     : AuditServerSettings.CurrentReportingEngineState;
                 string currentReportingEngineStateDescription =
                     AuditServerSettings.CurrentReportingEngineStateDescription;
@@ -74,7 +77,7 @@ namespace Zalmevik.DirectAudit.Configuration.Dialogs
                 Log.Verbose("Current status description: {0}", currentReportingEngineStateDescription);
                 Log.Verbose("Last synced: {0}", lastSynced);
 
-                bool isRunning = currentReportingEngineState == ReportingEngineState.RUNNING;
+                bool isRunning = currentReportingEngineState == ReportingEngineState.Running;
 
                 this.m_configuredInstallation.Text = configuredInstallation;
                 // Current installation and database are passed through StringOrNA with the running

@@ -1,12 +1,22 @@
 extern alias gateway;
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Principal;
 
 using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.Common.SqlClr;
 
 using NameGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.ManagementDatabaseNameGet;
 using UserAccountList = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.UserAccountList;
+using UserAccountAdd = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.UserAccountAdd;
+using SqlLoginAdd = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.SqlLoginAdd;
+using IsSqlServerAuthenticationEnabled = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.IsSqlServerAuthenticationEnabled;
+using ServiceAccountDomainSidGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.GatewayServiceAccountDomainSidGet;
+using PermissionGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.GetManagementDatabasePermission;
+using ManagementDatabaseRight = gateway::Zalmevik.DirectAudit.GatewayDatabase.ManagementDatabaseRight;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {
@@ -76,6 +86,114 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                     accounts.Add(new Account(output.UserName, output.Sid, output.Type));
                 }
                 return accounts;
+            }
+        }
+
+        /// <summary>
+        /// Whether the current user may add SQL logins and user accounts to the management database.
+        /// </summary>
+        public bool AllowManageAccount
+        {
+            get
+            {
+                if (Install.IsAdministrator)
+                {
+                    return true;
+                }
+                Log.Verbose("GatewayDatabase.GetManagementDatabasePermission: {0}", ConnectionString);
+                PermissionGet.Output output = StoredProcedure<PermissionGet, PermissionGet.Input, PermissionGet.Output, PermissionGet.Variables>
+                    .ExecuteNonQuery(ConnectionString, new PermissionGet.Input());
+                ManagementDatabaseRight rights = (ManagementDatabaseRight)output.AccessRight;
+                return (rights & ManagementDatabaseRight.ManageSQLLogin) == ManagementDatabaseRight.ManageSQLLogin;
+            }
+        }
+
+        /// <summary>
+        /// Whether SQL Server authentication is enabled on the management database's server.
+        /// </summary>
+        public bool SqlServerAuthenticationEnabled
+        {
+            get
+            {
+                bool result = false;
+                try
+                {
+                    Log.Verbose("GatewayDatabase.IsSqlServerAuthenticationEnabled: {0}", ConnectionString);
+                    result = StoredProcedure<IsSqlServerAuthenticationEnabled, IsSqlServerAuthenticationEnabled.Input, IsSqlServerAuthenticationEnabled.Output, IsSqlServerAuthenticationEnabled.Variables>
+                        .ExecuteNonQuery(ConnectionString, new IsSqlServerAuthenticationEnabled.Input()).Result;
+                }
+                catch (SqlException e)
+                {
+                    Log.Error("Failed to check whether SQL Server authentication enabled. (connection={0}) Reason: {1}", ConnectionString, e.Message);
+                    ExceptionHandler.HandleSqlException(e);
+                }
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// The domain sid of the SQL Server service account of the management database (null: none).
+        /// </summary>
+        public SecurityIdentifier ServiceAccountDomainSid
+        {
+            get
+            {
+                SecurityIdentifier sid = null;
+                try
+                {
+                    Log.Verbose("GatewayDatabase.GatewayServiceAccountDomainSidGet: {0}", ConnectionString);
+                    ServiceAccountDomainSidGet.Output output = StoredProcedure<ServiceAccountDomainSidGet, ServiceAccountDomainSidGet.Input, ServiceAccountDomainSidGet.Output, ServiceAccountDomainSidGet.Variables>
+                        .ExecuteNonQuery(ConnectionString, new ServiceAccountDomainSidGet.Input());
+                    if (output.Sid != null)
+                        sid = new SecurityIdentifier(output.Sid, 0);
+                }
+                catch (SqlException e)
+                {
+                    Log.Error("Failed to get the domain sid of the service account. (connection={0}) Reason: {1}", ConnectionString, e.Message);
+                    ExceptionHandler.HandleSqlException(e);
+                }
+                return sid;
+            }
+        }
+
+        /// <summary>
+        /// Creates a SQL Server login with the given password on the management database's server.
+        /// </summary>
+        public void CreateSqlLogin(string loginName, SecureString password)
+        {
+            IntPtr ptr = password == null ? IntPtr.Zero : Marshal.SecureStringToGlobalAllocUnicode(password);
+            try
+            {
+                Log.Verbose("GatewayDatabase.SqlLoginAdd: {0} {1}", ConnectionString, loginName);
+                StoredProcedure<SqlLoginAdd, SqlLoginAdd.Input, SqlLoginAdd.Output, SqlLoginAdd.Variables>
+                    .ExecuteNonQuery(ConnectionString, new SqlLoginAdd.Input(loginName, password == null ? string.Empty : Marshal.PtrToStringUni(ptr)));
+            }
+            catch (SqlException e)
+            {
+                Log.Error("Failed to create sql login {0}. (connection={1}) Reason: {2}", loginName, ConnectionString, e.Message);
+                ExceptionHandler.HandleSqlException(e);
+            }
+            finally
+            {
+                if (ptr != IntPtr.Zero) Marshal.ZeroFreeGlobalAllocUnicode(ptr);
+            }
+        }
+
+        /// <summary>
+        /// Grants the account (Windows account or SQL login) access to the management database.
+        /// </summary>
+        public void AddUserAccount(string loginName)
+        {
+            try
+            {
+                Log.Verbose("GatewayDatabase.UserAccountAdd: {0} {1}", ConnectionString, loginName);
+                StoredProcedure<UserAccountAdd, UserAccountAdd.Input, UserAccountAdd.Output, UserAccountAdd.Variables>
+                    .ExecuteNonQuery(ConnectionString, new UserAccountAdd.Input(loginName));
+            }
+            catch (SqlException e)
+            {
+                Log.Error("Failed to add user account {0}. (connection={1}) Reason: {2}", loginName, ConnectionString, e.Message);
+                ExceptionHandler.HandleSqlException(e);
             }
         }
     }

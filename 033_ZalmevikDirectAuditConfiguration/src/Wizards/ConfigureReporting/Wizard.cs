@@ -729,7 +729,7 @@ namespace Zalmevik.DirectAudit.Configuration.Wizards.ConfigureReporting
             Log.Verbose("GetManagementDatabase.mgntDb ServerName:{0}, dbName:{1}, ConnectionParameters:{2}", mgntDbAD.ServerName, mgntDbAD.DatabaseName, mgntDbAD.AdditionalConnectionParameters);
 
             Connection connect = new Connection(mgntDbAD.ServerName, mgntDbAD.DatabaseName, mgntDbAD.AdditionalConnectionParameters);
-            Zalmevik.DirectAudit.Common.Logic.Api.DB.Install installDB = connect.LoadInstall();
+            Zalmevik.DirectAudit.Common.Logic.Api.DB.Installation installDB = connect.LoadInstall();
 
             // The AD entry is matched to its database record by server and database name, ignoring
             // case; with no match the result is null, not an exception.
