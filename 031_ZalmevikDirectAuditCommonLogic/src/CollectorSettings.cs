@@ -724,6 +724,69 @@ namespace Zalmevik.DirectAudit.Common.Logic
             }
         }
 
+        /// <summary>
+        /// Gets or sets the SSL port number for collector service (0: no SSL port)
+        /// </summary>
+        public static int SSLPortNumber
+        {
+            get
+            {
+                int port = RegistryReader.GetMachineInt(
+                    RegistrySchema.Collector.COLLECTOR_KEY,
+                    RegistrySchema.Collector.SSL_PORT_NUMBER,
+                    RegistrySchema.Collector.SSL_PORT_NUMBER_GP,
+                    0);
+
+                Log.Verbose("Get collector SSL port number: {0}", port);
+                return port;
+            }
+
+            set
+            {
+                Log.Verbose("Set collector SSL port number: {0}", value);
+                WriteMachineInt(
+                    RegistrySchema.Collector.COLLECTOR_KEY,
+                    RegistrySchema.Collector.SSL_PORT_NUMBER,
+                    value);
+            }
+        }
+
+        /// <summary>
+        /// Gets the SSL port the running collector service listens on (0: none)
+        /// </summary>
+        public static int CurrentSSLPortNumber
+        {
+            get
+            {
+                int portNumber = RegistryReader.GetMachineInt(
+                    RegistrySchema.Collector.COLLECTOR_KEY,
+                    RegistrySchema.Collector.CURRENT_SSL_PORT_NUMBER,
+                    RegistrySchema.Collector.CURRENT_SSL_PORT_NUMBER_GP,
+                    RegistrySchema.Collector.CURRENT_SSL_PORT_NUMBER_DEFAULT);
+
+                Log.Verbose("Get collector current SSL port number: {0}", portNumber);
+                return portNumber;
+            }
+        }
+
+        /// <summary>
+        /// Gets whether the collector may take SSL traffic (a second, SSL port)
+        /// </summary>
+        public static bool AllowSSLTraffic
+        {
+            get
+            {
+                bool allow = RegistryReader.GetMachineBool(
+                    RegistrySchema.Collector.COLLECTOR_KEY,
+                    RegistrySchema.Collector.ALLOW_SSL_TRAFFIC,
+                    RegistrySchema.Collector.ALLOW_SSL_TRAFFIC_GP,
+                    RegistrySchema.Collector.ALLOW_SSL_TRAFFIC_DEFAULT);
+
+                Log.Verbose("Allow SSL traffic: {0}", allow);
+                return allow;
+            }
+        }
+
         #region Advanced settings
         /// <summary>
         /// Gets collector compression level

@@ -155,6 +155,18 @@ namespace Zalmevik.DirectAudit.Common.Logic
             public static readonly int CURRENT_PORT_NUMBER_DEFAULT = 0;
             public static readonly bool CURRENT_PORT_NUMBER_GP = false;
 
+            public static readonly string SSL_PORT_NUMBER = "SSLPort";
+            public static readonly int SSL_PORT_NUMBER_DEFAULT = 5064;
+            public static readonly bool SSL_PORT_NUMBER_GP = false;
+
+            public static readonly string CURRENT_SSL_PORT_NUMBER = "CurrentSSLPortNumber";
+            public static readonly int CURRENT_SSL_PORT_NUMBER_DEFAULT = 0;
+            public static readonly bool CURRENT_SSL_PORT_NUMBER_GP = false;
+
+            public static readonly string ALLOW_SSL_TRAFFIC = "AllowSSLTraffic";
+            public static readonly bool ALLOW_SSL_TRAFFIC_DEFAULT = false;
+            public static readonly bool ALLOW_SSL_TRAFFIC_GP = true;
+
             /// <summary>
             /// These defaults have no value name in this class, so the schema defines no registry
             /// value that can override them.

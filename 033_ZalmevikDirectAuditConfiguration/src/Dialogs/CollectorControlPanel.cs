@@ -13,6 +13,7 @@ using Zalmevik.DirectAudit.Configuration.Logic;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
+using Installation = Zalmevik.DirectAudit.Common.Logic.Api.AD.Installation;
 using static Zalmevik.DirectAudit.Configuration.Controls.ServicePanel;
 using audit::Zalmevik.DirectAudit.AuditDatabase;
 using Zalmevik.DirectAudit.Common.PropertyPages.Options;

@@ -72,7 +72,7 @@ namespace Zalmevik.DirectAudit.Configuration.Wizards.ConfigureCollector
                 else
                 {
                     m_sqlLogin.Text = CollectorSettings.SqlLoginName;
-                    m_sqlPassword.SecurePassword = CollectorSettings.SqlPassword;
+                    m_sqlPassword.SecurePassword = CollectorSettings.SqlPassword.ConvertToSecureString(null);
                 }
             }
             m_windowsLogin.Text = SystemInfo.GetComputerAccountName();
