@@ -1,4 +1,5 @@
 using Zalmevik.Garratia;
+using Zalmevik.Garratia.Windows.Threading;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Logic;
 
@@ -14,6 +15,9 @@ namespace Zalmevik.DirectAudit.Common.Controls
         /// </summary>
         private partial class InitializeThread : WorkerThread<InitializeThread.ProgressData, InitializeThread.ResultData>
         {
+            /// <summary> The servers come as progress; the thread has no result of its own. </summary>
+            internal struct ResultData { }
+
             /// <summary>
             /// Expose worker thread name.
             /// </summary>

@@ -1,4 +1,5 @@
 using Zalmevik.Garratia;
+using Zalmevik.Garratia.Windows.Threading;
 
 namespace Zalmevik.DirectAudit.Common.Controls
 {
@@ -12,6 +13,9 @@ namespace Zalmevik.DirectAudit.Common.Controls
         /// </summary>
         private partial class LoadOptionThread : WorkerThread<LoadOptionThread.ProgressData, LoadOptionThread.ResultData>
         {
+            /// <summary> The thread reports no progress, only its result. </summary>
+            internal struct ProgressData { }
+
             internal struct ResultData
             {
                 /// <summary>

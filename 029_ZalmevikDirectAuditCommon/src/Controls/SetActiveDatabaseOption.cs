@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Zalmevik.Garratia;
+using Zalmevik.Garratia.Windows.Threading;
 using Zalmevik.DirectAudit.Common.Properties;
 
 namespace Zalmevik.DirectAudit.Common.Controls

@@ -7,6 +7,8 @@ using System.Windows.Forms;
 
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
+using Zalmevik.Garratia.Windows.Threading;
+using Zalmevik.DirectControl.Util;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Properties;
 
@@ -23,6 +25,9 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
         #region members
         private partial class LoadServerThread : WorkerThread<LoadServerThread.ProgressData, LoadServerThread.ResultData>
         {
+            /// <summary> The servers come as progress; the thread has no result of its own. </summary>
+            internal struct ResultData { }
+
             #region contants
             private const string COLUMN_NAME = "Name";
             private const string COLUMN_VERSION = "Version";
