@@ -4,7 +4,7 @@ using Zalmevik.DirectAudit.Common.Properties;
 
 namespace Zalmevik.DirectAudit.Common.Wizards
 {
-    public partial class WizardWelcomePage : Cfw.Windows.Wizard.WizardWelcomePage
+    public partial class WizardWelcomePage : Zalmevik.Garratia.Windows.Wizard.WizardWelcomePage
     {
         public WizardWelcomePage()
         {
