@@ -1,3 +1,4 @@
+extern alias gateway;
 #pragma warning disable 618
 #pragma warning disable 6503
 namespace Zalmevik.DirectAudit.Common.Dialogs
@@ -10,7 +11,7 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
     using Zalmevik.Garratia.Windows;
     using Zalmevik.Garratia.DirectoryServices;
     using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-    using Zalmevik.DirectAudit.GatewayDatabase;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 
     /// <summary>
     /// Information about the item selected in the object picker dialog.
