@@ -5,6 +5,8 @@ using System.Windows.Forms;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.Garratia.Windows.Wizard;
+using Zalmevik.Garratia.Windows.Threading;
+using Zalmevik.DirectControl.Util;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
@@ -21,6 +23,9 @@ namespace Zalmevik.DirectAudit.Common.Wizards
         /// </summary>
         protected abstract partial class LoadDefaultNameThread : WorkerThread<LoadDefaultNameThread.ProgressData, LoadDefaultNameThread.ResultData>
         {
+            /// <summary> The thread reports no progress, only its result. </summary>
+            public struct ProgressData { }
+
             /// <summary>
             /// Carries the chosen display name back to the page. Name is the last candidate tried,
             /// so it is set even when validation failed for a reason other than a duplicate.
