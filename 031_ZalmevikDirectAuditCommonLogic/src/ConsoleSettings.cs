@@ -296,5 +296,27 @@ namespace Zalmevik.DirectAudit.Common.Logic
 					RegistrySchema.Console.QUERY_RESULT_THREAD_SWITCH_INTERVAL_DEFAULT);
 			}
 		}
+
+		/// <summary>
+		/// Get/set whether the query results show the total logon time.
+		/// </summary>
+		public static bool DisplayTotalLogonTime
+		{
+			get
+			{
+				return Cfw.RegistryReader.GetUserBool(
+					RegistrySchema.Console.CONSOLE_KEY,
+					RegistrySchema.Console.DISPLAY_TOTAL_LOGON_TIME,
+					RegistrySchema.Console.DISPLAY_TOTAL_LOGON_TIME_GP,
+					RegistrySchema.Console.DISPLAY_TOTAL_LOGON_TIME_DEFAULT);
+			}
+			set
+			{
+				Cfw.RegistryWriter.WriteUserBool(
+					RegistrySchema.Console.CONSOLE_KEY,
+					RegistrySchema.Console.DISPLAY_TOTAL_LOGON_TIME,
+					value);
+			}
+		}
 	}
 }

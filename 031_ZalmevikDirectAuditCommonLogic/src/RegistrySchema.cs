@@ -593,6 +593,10 @@ namespace Zalmevik.DirectAudit.Common.Logic
             /// </summary>
             public static readonly int QUERY_RESULT_THREAD_SWITCH_INTERVAL_DEFAULT = 0;
             public static readonly bool QUERY_RESULT_THREAD_SWITCH_INTERVAL_GP = false;
+
+            public static readonly string DISPLAY_TOTAL_LOGON_TIME = "DisplayTotalLogonTime";
+            public static readonly bool DISPLAY_TOTAL_LOGON_TIME_DEFAULT = false;
+            public static readonly bool DISPLAY_TOTAL_LOGON_TIME_GP = false;
         }
 
         public class ZalmevikCommon

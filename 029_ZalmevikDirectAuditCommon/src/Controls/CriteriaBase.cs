@@ -1,6 +1,7 @@
+extern alias gateway;
 using System.Windows.Forms;
 
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
 
 namespace Zalmevik.DirectAudit.Common.Controls
 {

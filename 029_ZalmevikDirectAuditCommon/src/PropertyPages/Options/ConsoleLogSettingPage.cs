@@ -27,7 +27,7 @@ namespace Zalmevik.DirectAudit.Common.PropertyPages.Options
         {
             // Loading always succeeds; values come from the live log, not from saved settings.
             WarningMessage = Resources.STRING_CONSOLE_OPTIONS_WARNING_MESSAGE;
-            LoggingLevel = Cfw.Log.LoggingLevel;
+            LoggingLevel = Zalmevik.Garratia.Log.LoggingLevel;
             LogPath = Snapin.LogDirectory;
             return true;
         }
@@ -44,7 +44,7 @@ namespace Zalmevik.DirectAudit.Common.PropertyPages.Options
             {
                 // The running log and snap-in change at once; the two ConsoleSettings lines
                 // persist the same values for later sessions.
-                Cfw.Log.LoggingLevel = LoggingLevel;
+                Zalmevik.Garratia.Log.LoggingLevel = LoggingLevel;
                 Snapin.LogDirectory = LogPath;
                 ConsoleSettings.LoggingLevel = LoggingLevel;
                 ConsoleSettings.LogDirectory = LogPath;

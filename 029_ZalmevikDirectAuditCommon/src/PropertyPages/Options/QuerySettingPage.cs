@@ -4,7 +4,7 @@ using System;
 
 namespace Zalmevik.DirectAudit.Common.PropertyPages.Options
 {
-    public partial class QuerySettingPage : Cfw.Windows.PropertyPage.PropertyPage
+    public partial class QuerySettingPage : Zalmevik.Garratia.Windows.PropertyPage.PropertyPage
     {
         /// <summary>
         /// The snap-in argument is not kept by this page.
