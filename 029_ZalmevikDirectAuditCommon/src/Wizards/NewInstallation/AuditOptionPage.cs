@@ -5,7 +5,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.NewInstallation
     /// <summary>
     /// This wizard page allows users to select the generate audit options.
     /// </summary>
-    public partial class AuditOptionPage : Cfw.Windows.Wizard.WizardPage
+    public partial class AuditOptionPage : Zalmevik.Garratia.Windows.Wizard.WizardPage
     {
         /// <summary>
         /// Constructor.
