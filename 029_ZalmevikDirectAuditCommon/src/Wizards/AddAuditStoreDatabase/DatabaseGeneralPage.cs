@@ -47,7 +47,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase
 			if (!String.IsNullOrEmpty(m_defaultName))
 			{
 				m_nameThread = new LoadNameThread();
-				m_nameThread.Completed += new EventHandler<Zalmevik.Garratia.WorkerThread<LoadDefaultNameThread.ProgressData, LoadDefaultNameThread.ResultData>.CompletedEventArgs>(LoadDefaultNameCompleted);
+				m_nameThread.Completed += new EventHandler<Zalmevik.Garratia.Windows.Threading.WorkerThread<LoadDefaultNameThread.ProgressData, LoadDefaultNameThread.ResultData>.CompletedEventArgs>(LoadDefaultNameCompleted);
 				// The format is handed to the worker so that a name already in use can be turned
 				// into a different candidate.
 				m_nameThread.Start(this, m_connection, m_defaultName, m_duplicatedNameFormat);
