@@ -13,6 +13,8 @@ using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Properties;
 
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using Zalmevik.Garratia.Windows.Threading;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.NewInstallation
 {
@@ -210,6 +212,9 @@ namespace Zalmevik.DirectAudit.Common.Wizards.NewInstallation
         /// </summary>
         private class InitializeThread : WorkerThread<InitializeThread.ProgressData, InitializeThread.ResultData>
         {
+            /// <summary> The thread reports no progress, only its result. </summary>
+            public struct ProgressData { }
+
             public struct ResultData
             {
                 public string Name;
