@@ -7,6 +7,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
     {
         WindowsAndUnix = 1,
         Unix = 2,
+        // The kinds of database an account setup script is composed for (029's CreateScriptTask).
+        SqlServer,
+        MSAccess,
     }
 
     /// <summary>

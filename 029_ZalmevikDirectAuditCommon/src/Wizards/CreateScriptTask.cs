@@ -1,4 +1,5 @@
 #define CODE_ANALYSIS
+extern alias gateway;
 
 using System;
 using System.Collections.Generic;
@@ -13,7 +14,9 @@ using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.Properties;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using Account = Zalmevik.DirectAudit.Common.Logic.Api.DB.Account;
+using DatabaseVersion = Zalmevik.DirectAudit.Common.SqlClr.DatabaseVersion;
 
 namespace Zalmevik.DirectAudit.Common.Wizards
 {

@@ -193,6 +193,11 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             return _AuditDatabaseSqlScripts.GetSetupServerScript(database, dataLocation, logLocation, false);
         }
 
+        public static string GetSetupServerScript(string database, string dataLocation, string logLocation, bool isAwsRds)
+        {
+            return _AuditDatabaseSqlScripts.GetSetupServerScript(database, dataLocation, logLocation, isAwsRds);
+        }
+
         /// <summary>
         /// This overload passes false where the other overload passes the setup user name.
         /// </summary>
@@ -204,6 +209,11 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         public static string GetSetupDatabaseScript(string database, string fullTextLocation, string setupUserName, string customExecuteAs)
         {
             return _AuditDatabaseSqlScripts.GetSetupDatabaseScript(database, fullTextLocation, System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.AuditDatabase.dll"), setupUserName, customExecuteAs, false, null);
+        }
+
+        public static string GetSetupDatabaseScript(string database, string fullTextLocation, string setupUserName, string customExecuteAs, bool isAwsRds, bool? integrityCheckEnabled)
+        {
+            return _AuditDatabaseSqlScripts.GetSetupDatabaseScript(database, fullTextLocation, System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.AuditDatabase.dll"), setupUserName, customExecuteAs, isAwsRds, integrityCheckEnabled);
         }
 
         /// <summary>

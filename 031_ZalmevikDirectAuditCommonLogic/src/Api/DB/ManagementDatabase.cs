@@ -17,6 +17,9 @@ using IsSqlServerAuthenticationEnabled = gateway::Zalmevik.DirectAudit.GatewayDa
 using ServiceAccountDomainSidGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.GatewayServiceAccountDomainSidGet;
 using PermissionGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.GetManagementDatabasePermission;
 using ManagementDatabaseRight = gateway::Zalmevik.DirectAudit.GatewayDatabase.ManagementDatabaseRight;
+using OutgoingAccountGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.OutgoingAccountGet;
+using OutgoingAccountSet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.OutgoingAccountSet;
+using _GatewayDatabaseSqlScripts = gateway::Zalmevik.DirectAudit.GatewayDatabase.SqlScripts;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {
@@ -154,6 +157,44 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 }
                 return sid;
             }
+        }
+
+        /// <summary>
+        /// The account the management database connects to the audit store databases with
+        /// (null: none set).
+        /// </summary>
+        public Account OutgoingAccount
+        {
+            get
+            {
+                Log.Verbose("GatewayDatabase.OutgoingAccountGet: {0}", ConnectionString);
+                OutgoingAccountGet.Output output = StoredProcedure<OutgoingAccountGet, OutgoingAccountGet.Input, OutgoingAccountGet.Output, OutgoingAccountGet.Variables>
+                    .ExecuteNonQuery(ConnectionString, new OutgoingAccountGet.Input());
+                return output.Count > 0 ? new Account(output.UserName, output.Password, output.IsWindowsAuthentication, output.UserSid) : null;
+            }
+            set
+            {
+                Log.Verbose("GatewayDatabase.OutgoingAccountSet: {0} {1} {2}", ConnectionString, value.UserName, value.IsWindowsAuthentication);
+                StoredProcedure<OutgoingAccountSet, OutgoingAccountSet.Input, OutgoingAccountSet.Output, OutgoingAccountSet.Variables>
+                    .ExecuteNonQuery(ConnectionString, new OutgoingAccountSet.Input(value.IsWindowsAuthentication, value.UserName, value.Password));
+            }
+        }
+
+        /// <summary>
+        /// The script that creates the management database on its server.
+        /// </summary>
+        public static string GetSetupServerScript(string database, string dataLocation, string logLocation)
+        {
+            return _GatewayDatabaseSqlScripts.GetSetupServerScript(database, dataLocation, logLocation);
+        }
+
+        /// <summary>
+        /// The script that creates the management database's tables and procedures, with the
+        /// gateway assembly embedded in this assembly.
+        /// </summary>
+        public static string GetSetupDatabaseScript(string database, string fullTextLocation, string customExecuteAs)
+        {
+            return _GatewayDatabaseSqlScripts.GetSetupDatabaseScript(database, fullTextLocation, System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Zalmevik.DirectAudit.Common.Logic.Zalmevik.DirectAudit.GatewayDatabase.dll"), customExecuteAs, false);
         }
 
         /// <summary>
