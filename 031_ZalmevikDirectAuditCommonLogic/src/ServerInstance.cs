@@ -1,8 +1,16 @@
+extern alias audit;
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Net;
 using Microsoft.Win32;
+using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
+using Zalmevik.DirectAudit.Common.Logic.Api;
+using Zalmevik.DirectAudit.Common.SqlClr;
+
+using Database = Zalmevik.DirectAudit.Common.Logic.Api.DB.Database;
+using SqlLoginList = audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures.SqlLoginList;
 
 namespace Zalmevik.DirectAudit.Common.Logic
 {
@@ -73,6 +81,98 @@ namespace Zalmevik.DirectAudit.Common.Logic
             {
                 return server;
             }
+        }
+
+        /// <summary>
+        /// The user databases of the server (the system databases master, tempdb, model and msdb
+        /// left out), by name.
+        /// </summary>
+        public static IEnumerable<string> GetDatabases(string server, string additionalConnectionParameters)
+        {
+            return ReadNames(new ImpersonateConnectionInfo(server, null, null, null, additionalConnectionParameters),
+                "SELECT name FROM sys.databases WHERE database_id > 4 ORDER BY name");
+        }
+
+        /// <summary>
+        /// The SQL Server authentication logins of the server, read in master.
+        /// </summary>
+        public static IEnumerable<string> GetSqlLogins(string server, string additionalConnectionParameters)
+        {
+            return ReadNames(new ImpersonateConnectionInfo(server, null, null, null, additionalConnectionParameters),
+                "SELECT name FROM sys.server_principals WHERE type = 'S' ORDER BY name");
+        }
+
+        /// <summary>
+        /// The SQL Server authentication logins as the audit store database lists them (its
+        /// SqlLoginList procedure).
+        /// </summary>
+        public static IEnumerable<string> GetSqlLogins(string server, string database, string additionalConnectionParameters)
+        {
+            List<string> logins = new List<string>();
+            string connectionString = Database.GetConnectionString(server, database, false);
+            Log.Verbose("AuditDatabase.SqlLoginList: {0}", connectionString);
+            foreach (SqlLoginList.Output output in StoredProcedure<SqlLoginList, SqlLoginList.Input>.Execute(connectionString, new SqlLoginList.Input()))
+            {
+                logins.Add(output.Login);
+            }
+            return logins;
+        }
+
+        /// <summary>
+        /// The fully qualified name of an Amazon RDS SQL Server. Its endpoint is no machine of the
+        /// forest, so the host name the server gives for itself is joined with the DNS domain that
+        /// the forest resolves for the endpoint.
+        /// </summary>
+        public static string GetAwsRdsFqdnServerName(ADForest forest, Connection connection, ImpersonateConnectionInfo info, string server)
+        {
+            string host = null;
+            using (ImpersonateConnection impersonateConnection = ImpersonateConnection.Impersonate(info))
+            {
+                try
+                {
+                    using (SqlConnection sc = impersonateConnection.GetServerConnection())
+                    {
+                        sc.Open();
+                        using (SqlCommand cmd = sc.CreateCommand("SELECT CAST(SERVERPROPERTY('MachineName') AS nvarchar(128))"))
+                        {
+                            host = cmd.ExecuteScalar() as string;
+                        }
+                    }
+                }
+                catch (SqlException ex)
+                {
+                    Log.Error("Failed to read the machine name of Amazon RDS SQL Server {0}, error={1}", server, ex.Message);
+                    ExceptionHandler.HandleSqlException(ex);
+                }
+            }
+            if (string.IsNullOrEmpty(host))
+            {
+                return server;
+            }
+            string resolved = GetMachine(GetFqdnServerName(forest, server));
+            int dot = resolved.IndexOf('.');
+            return host + (dot > 0 ? resolved.Substring(dot) : string.Empty) + server.Substring(GetMachine(server).Length);
+        }
+
+        private static IEnumerable<string> ReadNames(ImpersonateConnectionInfo info, string sql)
+        {
+            List<string> names = new List<string>();
+            using (ImpersonateConnection impersonateConnection = ImpersonateConnection.Impersonate(info))
+            {
+                using (SqlConnection sc = impersonateConnection.GetServerConnection())
+                {
+                    sc.Open();
+                    using (SqlCommand cmd = sc.CreateCommand(sql))
+                    using (SqlDataReader reader = cmd.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            names.Add(reader.GetString(0));
+                        }
+                    }
+                }
+            }
+            return names;
         }
     }
 }

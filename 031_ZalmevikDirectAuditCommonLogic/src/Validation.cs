@@ -121,6 +121,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the management database, reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateManagementDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ValidateManagementDatabase(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
+        }
+
+        /// <summary>
         ///     Validates the management database.
         /// </summary>
         /// <param name="connection">The connection.</param>
@@ -212,6 +220,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         public static void ValidateAuditStoreDatabase(Connection connection, string server, string database)
         {
             ValidateAuditStoreDatabase(connection, server, database, false);
+        }
+
+        /// <summary>
+        ///     Validates the audit store database, reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateAuditStoreDatabase(Connection connection, string server, string database, string additionalConnectionParameters, bool needCheckGuid)
+        {
+            ValidateAuditStoreDatabase(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters), needCheckGuid);
         }
 
         /// <summary>
@@ -752,6 +768,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         {
             ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database);
             ValidateV1DirectAuditDatabase(connection, info);
+        }
+
+        /// <summary>
+        ///     Validates the v1 direct audit database, reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateV1DirectAuditDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ValidateV1DirectAuditDatabase(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
         }
 
         /// <summary>
@@ -1376,6 +1400,44 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Determines whether the database is a V1 DirectAudit database (the check reaches it as the
+        ///     current user, like the overload without additional connection parameters).
+        /// </summary>
+        public static bool IsV1DirectAuditDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            return IsV1DirectAuditDatabase(connection, server, database);
+        }
+
+        /// <summary>
+        ///     Determines whether the server is an Amazon RDS SQL Server: every RDS instance holds the
+        ///     rdsadmin database.
+        /// </summary>
+        public static bool IsAwsRdsSqlServer(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters);
+            using (ImpersonateConnection impersonateConnection = ImpersonateConnection.Impersonate(info))
+            {
+                try
+                {
+                    using (SqlConnection sc = impersonateConnection.GetServerConnection())
+                    {
+                        sc.Open();
+                        using (SqlCommand cmd = sc.CreateCommand("SELECT DB_ID('rdsadmin')"))
+                        {
+                            return !(cmd.ExecuteScalar() is DBNull);
+                        }
+                    }
+                }
+                catch (SqlException ex)
+                {
+                    Log.Error("Failed to check whether {0} is an Amazon RDS SQL Server, error={1}", server, ex.Message);
+                    ExceptionHandler.HandleSqlException(ex);
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
         ///     Determines whether [is V1 direct audit database] [the specified connection].
         /// </summary>
         /// <param name="connection">The connection.</param>
@@ -1552,6 +1614,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         {
             ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database);
             return IsEmptyDatabase(connection, info);
+        }
+
+        /// <summary>
+        ///     Determines whether the database, reached with the additional connection parameters, is empty.
+        /// </summary>
+        public static bool IsEmptyDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            return IsEmptyDatabase(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
         }
 
         /// <summary>

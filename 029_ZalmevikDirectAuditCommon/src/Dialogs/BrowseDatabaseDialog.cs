@@ -1,16 +1,17 @@
+extern alias gateway;
 using System;
 using System.ComponentModel;
 using System.Data.SqlClient;
 using System.Drawing;
 using System.Windows.Forms;
-using Zalmevik.Garratia.Expression;
+using Zalmevik.Garratia.Windows.Threading;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.Csi.AD.UIModel;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using DatabaseType = Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectAudit.Common.Dialogs
@@ -201,6 +202,9 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
 
             }
 
+            /// <summary> The databases come as progress; the thread has no result of its own. </summary>
+            internal struct ResultData { }
+
             protected override string Name { get { return "Load database thread"; } }
 
             /// <summary>
@@ -243,13 +247,13 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
                         // replace it with a resolved name that applies to that database only.
                         fqdnServer = server;
                         // Stays Unknown if no type branch matches, for example any DatabaseType
-                        // other than Management or AuditData.
+                        // other than ManagementDatabase or AuditStoreDatabase.
                         BrowseDatabaseResult dbType = BrowseDatabaseResult.Unknown;
                         try
                         {
                             // validate database name, disallow to select a database with invalid name (System namespace collision)
                             Validation.ValidateDatabaseName(database);
-                            if (type == DatabaseType.Management)
+                            if (type == DatabaseType.ManagementDatabase)
                             {
                                 // An empty database is accepted for the management role without
                                 // further checks. Only non-empty ones must pass management
@@ -263,7 +267,7 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
                                 // the catch blocks below, which assign the status.
                                 dbType = BrowseDatabaseResult.Valid;
                             }
-                            else if (type == DatabaseType.AuditData)
+                            else if (type == DatabaseType.AuditStoreDatabase)
                             {
                                 if (isV1DirectAudit)
                                 {
@@ -284,7 +288,7 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
                                     // resolved name rather than the name the user entered.
                                     if (Validation.IsAwsRdsSqlServer(connection, server, database, additionalConnectionParameters))
                                     {
-                                        ImpersonateConnectionInfo impersonateConnectionInfo = new ImpersonateConnectionInfo(server, database, additionalConnectionParameters);
+                                        ImpersonateConnectionInfo impersonateConnectionInfo = new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters);
 
                                         fqdnServer = ServerInstance.GetAwsRdsFqdnServerName(connection.ADForest, connection, impersonateConnectionInfo, server);
                                     }
