@@ -1059,6 +1059,34 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the create database permission. Amazon RDS gives no one sysadmin, so there the
+        ///     server permission CREATE ANY DATABASE is asked for instead.
+        /// </summary>
+        public static void ValidateCreateDatabasePermission(ImpersonateConnectionInfo info, bool isAwsRds)
+        {
+            if (!isAwsRds)
+            {
+                ValidateCreateDatabasePermission(info);
+                return;
+            }
+            try
+            {
+                Log.Verbose("Validate create database permission on Amazon RDS {0}", info.Server);
+                SqlPermission sp = new SqlPermission(new ImpersonateConnectionInfo(info.Server, info.Username, info.Password));
+                if (!sp.GrantedPermissions("null", SqlSecurableClass.Server, new[] { SqlPermissionType.CreateAnyDatabase }))
+                {
+                    Log.Error("Current user does not have create any database permission on {0}", info.Server);
+                    throw new UnauthorizedException(Resources.ERROR_INSUFFICIENT_PERMISSION_ON_SERVER);
+                }
+            }
+            catch (SqlException ex)
+            {
+                Log.Error("Error occurs when validating create database permission {0}, error={1}", info.Server, ex.Message);
+                ExceptionHandler.HandleSqlException(ex);
+            }
+        }
+
+        /// <summary>
         ///     Validates the create database permission.
         /// </summary>
         /// <param name="info">The Impersonate Connection Info.</param>
@@ -1081,6 +1109,35 @@ namespace Zalmevik.DirectAudit.Common.Logic
             catch (SqlException ex)
             {
                 Log.Error("Error occurs when validating create database permission {0}, error={1}", serverInfo.Server, ex.Message);
+                ExceptionHandler.HandleSqlException(ex);
+            }
+        }
+
+        /// <summary>
+        ///     Validates the insert database schema permission. On Amazon RDS the server settings
+        ///     (configure options, trustworthy, CLR) are set through its parameter groups, not by the
+        ///     user, so there only dbo or db_owner of the database is asked for.
+        /// </summary>
+        public static void ValidateInsertDatabaseSchemaPermission(ImpersonateConnectionInfo info, bool isAwsRds)
+        {
+            if (!isAwsRds)
+            {
+                ValidateInsertDatabaseSchemaPermission(info);
+                return;
+            }
+            try
+            {
+                Log.Verbose("Validate insert database schema permission on Amazon RDS {0} {1}", info.Server, info.Database);
+                SqlPermission sp = new SqlPermission(info);
+                if (!sp.IsDbo(info.Database) && !sp.IsRoleMember(SqlDatabaseRole.Owner))
+                {
+                    Log.Error("Current user is not dbo or db_owner of {0} {1}", info.Server, info.Database);
+                    throw new UnauthorizedException(Resources.ERROR_INSUFFICIENT_PERMISSION_ON_DATABASE);
+                }
+            }
+            catch (SqlException ex)
+            {
+                Log.Error("Error occurs when validating insert database schema permission {0} {1}, error={2}", info.Server, info.Database, ex.Message);
                 ExceptionHandler.HandleSqlException(ex);
             }
         }
@@ -1175,6 +1232,28 @@ namespace Zalmevik.DirectAudit.Common.Logic
         {
             ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database);
             return ValidateDatabaseVersion(connection, info, databaseType);
+        }
+
+        /// <summary>
+        ///     Validates the database version; with throwOnBreaking false an incompatible version is
+        ///     handed back for the caller to judge instead of thrown.
+        /// </summary>
+        public static DatabaseVersion ValidateDatabaseVersion(Connection connection, ImpersonateConnectionInfo info, DatabaseType databaseType, bool throwOnBreaking)
+        {
+            if (throwOnBreaking)
+            {
+                return ValidateDatabaseVersion(connection, info, databaseType);
+            }
+            Log.Verbose("Load database version on {0} {1} ({2})", info.Server, info.Database, databaseType);
+            switch (databaseType)
+            {
+                case DatabaseType.AuditStoreDatabase:
+                    return DatabaseVersionControl.Load(connection, info, VersionDatabaseType.AuditStoreDatabase);
+                case DatabaseType.ManagementDatabase:
+                    return DatabaseVersionControl.Load(connection, info, VersionDatabaseType.AuditServer);
+                default:
+                    return DatabaseVersionControl.Load(connection, info, VersionDatabaseType.Reporting);
+            }
         }
 
         /// <summary>
@@ -1360,6 +1439,36 @@ namespace Zalmevik.DirectAudit.Common.Logic
         public static void ValidateServer(ImpersonateConnectionInfo info)
         {
             ValidateServer(null, info);
+        }
+
+        /// <summary>
+        ///     Validates the server version; an Amazon RDS server answers the same server properties.
+        /// </summary>
+        public static void ValidateServer(ImpersonateConnectionInfo info, bool isAwsRds)
+        {
+            Log.Verbose("Validate server {0} (Amazon RDS: {1})", info.Server, isAwsRds);
+            ValidateServer(null, info);
+        }
+
+        /// <summary>
+        ///     Validates additional connection string parameters: they must parse as connection
+        ///     string keywords SQL Server knows. None at all is valid.
+        /// </summary>
+        public static void ValidateAdditionalConnectionParameters(string additionalConnectionParameters)
+        {
+            if (string.IsNullOrEmpty(additionalConnectionParameters))
+            {
+                return;
+            }
+            try
+            {
+                new SqlConnectionStringBuilder(additionalConnectionParameters);
+            }
+            catch (ArgumentException ex)
+            {
+                Log.Error("Invalid additional connection parameters '{0}', error={1}", additionalConnectionParameters, ex.Message);
+                throw new ValidationException(ex.Message, ex);
+            }
         }
 
         /// <summary>

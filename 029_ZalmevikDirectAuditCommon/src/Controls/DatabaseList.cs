@@ -10,7 +10,7 @@ using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Properties;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using DatabaseType = Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType;
 
 namespace Zalmevik.DirectAudit.Common.Controls
 {
@@ -37,8 +37,8 @@ namespace Zalmevik.DirectAudit.Common.Controls
         public DatabaseList()
         {
             InitializeComponent();
-            // New lists browse Session databases unless DatabaseType is changed.
-            m_databaseType = DatabaseType.Session;
+            // New lists browse audit store (session) databases unless DatabaseType is changed.
+            m_databaseType = DatabaseType.AuditStoreDatabase;
         }
 
         /// <summary>
@@ -153,9 +153,9 @@ namespace Zalmevik.DirectAudit.Common.Controls
 
             /*
              * This method is only called from the mouse click event handler - thus we need to show error messages
-             * Bug 29693 -- When databasetype is Configuration and it's not a v1 status DB, do not get FqdnName
+             * Bug 29693 -- When databasetype is the management (configuration) one and it's not a v1 status DB, do not get FqdnName
              */
-            if ( m_databaseType != DatabaseType.Configuration || m_isV1DirectAudit )
+            if ( m_databaseType != DatabaseType.ManagementDatabase || m_isV1DirectAudit )
             {
                 try
                 {
@@ -165,7 +165,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
                 {
                     // If the lookup fails, a warning is shown and the browse goes ahead with the
                     // unresolved name.
-                    Cfw.Windows.MessageBox.ShowWarning( exception.Message );
+                    Zalmevik.Garratia.Windows.MessageBox.ShowWarning( exception.Message );
                 }
             }
             // No dialog opens without a server name.

@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
@@ -11,7 +12,10 @@ using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.Properties;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
+using DatabaseType = Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType;
+using Account = Zalmevik.DirectAudit.Common.Logic.Api.DB.Account;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectAudit.Common.Wizards
@@ -415,7 +419,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards
                             // Check if SQL Server is running in SQL Server authentication.
 
                             // First check if the data-gateway uses SQL Server authentication
-                            Install database = m_connection.LoadInstall();
+                            Logic.Api.DB.Installation database = m_connection.LoadInstall();
                             dgAccount = database.GetManagementDatabase(m_connection.DatabaseId).OutgoingAccount;
 
                             // An account using Windows Authentication works under either server
@@ -489,7 +493,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards
                         m_taskType = DatabaseTaskType.AddDatabase;
 
                         //1- Check the database version to make sure it support by the current version.
-                        DatabaseVersionDifferenceResult checkResult = Validation.ValidateDatabaseVersion(m_connection, info, m_databaseType, false);
+                        DatabaseVersion checkResult = Validation.ValidateDatabaseVersion(m_connection, info, m_databaseType, false);
                         // Only an Unsupported difference blocks; other version differences
                         // returned by the check are allowed through to the caller.
                         if (checkResult.HasDifference(DatabaseVersionDifferenceType.Unsupported))
@@ -810,7 +814,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards
             resources.ApplyResources(this.m_existingDatabase, "m_existingDatabase");
             this.m_existingDatabase.CheckDatabaseGuid = false;
             this.m_existingDatabase.Connection = null;
-            this.m_existingDatabase.DatabaseType = Zalmevik.DirectAudit.GatewayDatabase.DatabaseType.AuditingDatabase;
+            this.m_existingDatabase.DatabaseType = Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType.AuditStoreDatabase;
             this.m_existingDatabase.IsV1DirectAudit = false;
             this.m_existingDatabase.MaxLength = 0;
             this.m_existingDatabase.Name = "m_existingDatabase";
