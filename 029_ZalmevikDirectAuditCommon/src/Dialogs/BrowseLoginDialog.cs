@@ -1,12 +1,11 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Zalmevik.Garratia.Expression;
+using Zalmevik.Garratia.Windows.Threading;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.Common.Logic;
 using System.Data.SqlClient;
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.Csi.AD.UIModel;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectAudit.Common.Dialogs
@@ -130,6 +129,9 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
                 Login = login;
             }
         }
+
+        /// <summary> The logins come as progress; the thread has no result of its own. </summary>
+        private struct ResultData { }
         #endregion
 
         #region ----> Load login thread <----

@@ -1,17 +1,18 @@
+extern alias gateway;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.Windows.Forms;
 
 
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.DataAccess;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.Garratia.Windows.Wizard;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Properties;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using DatabaseType = Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType;
 
 
 namespace Zalmevik.DirectAudit.Common.Wizards.NewInstallation

@@ -18,6 +18,7 @@ using Zalmevik.DirectAudit.Common.Properties;
 using System.Diagnostics.CodeAnalysis;
 
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using StreamReader = System.IO.StreamReader;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.NewInstallation
 {
