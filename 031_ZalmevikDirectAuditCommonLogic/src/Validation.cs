@@ -121,6 +121,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the management database, reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateManagementDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ValidateManagementDatabase(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
+        }
+
+        /// <summary>
         ///     Validates the management database.
         /// </summary>
         /// <param name="connection">The connection.</param>
@@ -212,6 +220,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         public static void ValidateAuditStoreDatabase(Connection connection, string server, string database)
         {
             ValidateAuditStoreDatabase(connection, server, database, false);
+        }
+
+        /// <summary>
+        ///     Validates the audit store database, reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateAuditStoreDatabase(Connection connection, string server, string database, string additionalConnectionParameters, bool needCheckGuid)
+        {
+            ValidateAuditStoreDatabase(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters), needCheckGuid);
         }
 
         /// <summary>
@@ -755,6 +771,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the v1 direct audit database, reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateV1DirectAuditDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ValidateV1DirectAuditDatabase(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
+        }
+
+        /// <summary>
         ///     Validates the v1 direct audit database.
         /// </summary>
         /// <param name="connection">The connection.</param>
@@ -1035,6 +1059,34 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the create database permission. Amazon RDS gives no one sysadmin, so there the
+        ///     server permission CREATE ANY DATABASE is asked for instead.
+        /// </summary>
+        public static void ValidateCreateDatabasePermission(ImpersonateConnectionInfo info, bool isAwsRds)
+        {
+            if (!isAwsRds)
+            {
+                ValidateCreateDatabasePermission(info);
+                return;
+            }
+            try
+            {
+                Log.Verbose("Validate create database permission on Amazon RDS {0}", info.Server);
+                SqlPermission sp = new SqlPermission(new ImpersonateConnectionInfo(info.Server, info.Username, info.Password));
+                if (!sp.GrantedPermissions("null", SqlSecurableClass.Server, new[] { SqlPermissionType.CreateAnyDatabase }))
+                {
+                    Log.Error("Current user does not have create any database permission on {0}", info.Server);
+                    throw new UnauthorizedException(Resources.ERROR_INSUFFICIENT_PERMISSION_ON_SERVER);
+                }
+            }
+            catch (SqlException ex)
+            {
+                Log.Error("Error occurs when validating create database permission {0}, error={1}", info.Server, ex.Message);
+                ExceptionHandler.HandleSqlException(ex);
+            }
+        }
+
+        /// <summary>
         ///     Validates the create database permission.
         /// </summary>
         /// <param name="info">The Impersonate Connection Info.</param>
@@ -1057,6 +1109,35 @@ namespace Zalmevik.DirectAudit.Common.Logic
             catch (SqlException ex)
             {
                 Log.Error("Error occurs when validating create database permission {0}, error={1}", serverInfo.Server, ex.Message);
+                ExceptionHandler.HandleSqlException(ex);
+            }
+        }
+
+        /// <summary>
+        ///     Validates the insert database schema permission. On Amazon RDS the server settings
+        ///     (configure options, trustworthy, CLR) are set through its parameter groups, not by the
+        ///     user, so there only dbo or db_owner of the database is asked for.
+        /// </summary>
+        public static void ValidateInsertDatabaseSchemaPermission(ImpersonateConnectionInfo info, bool isAwsRds)
+        {
+            if (!isAwsRds)
+            {
+                ValidateInsertDatabaseSchemaPermission(info);
+                return;
+            }
+            try
+            {
+                Log.Verbose("Validate insert database schema permission on Amazon RDS {0} {1}", info.Server, info.Database);
+                SqlPermission sp = new SqlPermission(info);
+                if (!sp.IsDbo(info.Database) && !sp.IsRoleMember(SqlDatabaseRole.Owner))
+                {
+                    Log.Error("Current user is not dbo or db_owner of {0} {1}", info.Server, info.Database);
+                    throw new UnauthorizedException(Resources.ERROR_INSUFFICIENT_PERMISSION_ON_DATABASE);
+                }
+            }
+            catch (SqlException ex)
+            {
+                Log.Error("Error occurs when validating insert database schema permission {0} {1}, error={2}", info.Server, info.Database, ex.Message);
                 ExceptionHandler.HandleSqlException(ex);
             }
         }
@@ -1151,6 +1232,28 @@ namespace Zalmevik.DirectAudit.Common.Logic
         {
             ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database);
             return ValidateDatabaseVersion(connection, info, databaseType);
+        }
+
+        /// <summary>
+        ///     Validates the database version; with throwOnBreaking false an incompatible version is
+        ///     handed back for the caller to judge instead of thrown.
+        /// </summary>
+        public static DatabaseVersion ValidateDatabaseVersion(Connection connection, ImpersonateConnectionInfo info, DatabaseType databaseType, bool throwOnBreaking)
+        {
+            if (throwOnBreaking)
+            {
+                return ValidateDatabaseVersion(connection, info, databaseType);
+            }
+            Log.Verbose("Load database version on {0} {1} ({2})", info.Server, info.Database, databaseType);
+            switch (databaseType)
+            {
+                case DatabaseType.AuditStoreDatabase:
+                    return DatabaseVersionControl.Load(connection, info, VersionDatabaseType.AuditStoreDatabase);
+                case DatabaseType.ManagementDatabase:
+                    return DatabaseVersionControl.Load(connection, info, VersionDatabaseType.AuditServer);
+                default:
+                    return DatabaseVersionControl.Load(connection, info, VersionDatabaseType.Reporting);
+            }
         }
 
         /// <summary>
@@ -1339,6 +1442,36 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the server version; an Amazon RDS server answers the same server properties.
+        /// </summary>
+        public static void ValidateServer(ImpersonateConnectionInfo info, bool isAwsRds)
+        {
+            Log.Verbose("Validate server {0} (Amazon RDS: {1})", info.Server, isAwsRds);
+            ValidateServer(null, info);
+        }
+
+        /// <summary>
+        ///     Validates additional connection string parameters: they must parse as connection
+        ///     string keywords SQL Server knows. None at all is valid.
+        /// </summary>
+        public static void ValidateAdditionalConnectionParameters(string additionalConnectionParameters)
+        {
+            if (string.IsNullOrEmpty(additionalConnectionParameters))
+            {
+                return;
+            }
+            try
+            {
+                new SqlConnectionStringBuilder(additionalConnectionParameters);
+            }
+            catch (ArgumentException ex)
+            {
+                Log.Error("Invalid additional connection parameters '{0}', error={1}", additionalConnectionParameters, ex.Message);
+                throw new ValidationException(ex.Message, ex);
+            }
+        }
+
+        /// <summary>
         ///     Validates the server version.
         /// </summary>
         /// <param name="connection">The Audit Server Connection.</param>
@@ -1373,6 +1506,44 @@ namespace Zalmevik.DirectAudit.Common.Logic
             // This goes straight to the server with no audit server connection, so it always uses
             // the direct SERVERPROPERTY query.
             return new Version(GetServerProperty<string>(null, info, PRODUCT_VERSION));
+        }
+
+        /// <summary>
+        ///     Determines whether the database is a V1 DirectAudit database (the check reaches it as the
+        ///     current user, like the overload without additional connection parameters).
+        /// </summary>
+        public static bool IsV1DirectAuditDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            return IsV1DirectAuditDatabase(connection, server, database);
+        }
+
+        /// <summary>
+        ///     Determines whether the server is an Amazon RDS SQL Server: every RDS instance holds the
+        ///     rdsadmin database.
+        /// </summary>
+        public static bool IsAwsRdsSqlServer(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters);
+            using (ImpersonateConnection impersonateConnection = ImpersonateConnection.Impersonate(info))
+            {
+                try
+                {
+                    using (SqlConnection sc = impersonateConnection.GetServerConnection())
+                    {
+                        sc.Open();
+                        using (SqlCommand cmd = sc.CreateCommand("SELECT DB_ID('rdsadmin')"))
+                        {
+                            return !(cmd.ExecuteScalar() is DBNull);
+                        }
+                    }
+                }
+                catch (SqlException ex)
+                {
+                    Log.Error("Failed to check whether {0} is an Amazon RDS SQL Server, error={1}", server, ex.Message);
+                    ExceptionHandler.HandleSqlException(ex);
+                }
+            }
+            return false;
         }
 
         /// <summary>
@@ -1552,6 +1723,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         {
             ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database);
             return IsEmptyDatabase(connection, info);
+        }
+
+        /// <summary>
+        ///     Determines whether the database, reached with the additional connection parameters, is empty.
+        /// </summary>
+        public static bool IsEmptyDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            return IsEmptyDatabase(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
         }
 
         /// <summary>
