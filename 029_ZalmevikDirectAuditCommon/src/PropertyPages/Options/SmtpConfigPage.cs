@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Zalmevik.Garratia.Windows.PropertyPage;
 using Zalmevik.DirectAudit.Common.Controls;
-using ConstantKeys = Zalmevik.DirectAudit.Common.Properties.ConstantKeys;
 
 namespace Zalmevik.DirectAudit.Common.PropertyPages.Options
 {
