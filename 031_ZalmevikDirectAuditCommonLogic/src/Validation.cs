@@ -1911,6 +1911,32 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the site of a new audit store that takes the agents of the given systems:
+        ///     the site may not be used by another store that takes the same systems or both.
+        /// </summary>
+        /// <exception cref="AlreadyExistsException">Already exists.</exception>
+        public static void ValidateAuditStoreSite(Connection connection, string site, AffinityType affinity)
+        {
+            if (connection == null)
+            {
+                throw new ArgumentNullException("connection");
+            }
+
+            try
+            {
+                if (StoredProcedure<AuditStoreSiteExistsV2, AuditStoreSiteExistsV2.Input, AuditStoreSiteExistsV2.Output, AuditStoreSiteExistsV2.Variables>.ExecuteNonQuery(connection.ConnectionString, new AuditStoreSiteExistsV2.Input(-1, site, (byte)affinity)).Exists)
+                {
+                    throw new AlreadyExistsException(string.Format(CultureInfo.CurrentCulture, Resources.ERROR_SITE_ALREADY_USED_IN_AUDIT_DB, site));
+                }
+            }
+            catch (SqlException ex)
+            {
+                Log.Error("Error occurs when validating Audit Store site {0} {1}, error={2}", site, affinity, ex.Message);
+                ExceptionHandler.HandleSqlException(ex);
+            }
+        }
+
+        /// <summary>
         ///     Determines whether [is management database user] [the specified connection string].
         /// </summary>
         /// <param name="connectionString">The connection string.</param>

@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,10 +9,11 @@ using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.Garratia.Windows.Wizard;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
 using Zalmevik.DirectAudit.Common.Dialogs;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 
 namespace Zalmevik.DirectAudit.Common.Wizards
 {
@@ -170,7 +172,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards
             // without regard to case.
             if (!m_siteList.Items.ContainsKey(site))
             {
-                ListViewItem item = new ListViewItem(new string[] { site, Site.GetType(type) });
+                ListViewItem item = new ListViewItem(new string[] { site, Logic.Api.Site.GetType(type) });
                 item.Name = site;
                 item.Tag = type;
                 m_siteList.Items.Add(item);

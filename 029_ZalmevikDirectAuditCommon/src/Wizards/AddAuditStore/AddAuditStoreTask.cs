@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -6,7 +7,7 @@ using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.Properties;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using Api = Zalmevik.DirectAudit.Common.Logic.Api;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
@@ -256,8 +257,9 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
 
             // Step 4
             Log.Verbose("Grant full permission to current user on this Audit Store");      
-            // The trustee type is left unknown, so the SID alone identifies the administrator.
-            Api.DB.Trustee trustee = new Api.DB.Trustee(m_data.AdministratorSid, TrusteeType.UnknownType);
+            // The trustee type is not known here, so it is taken as a user, the Trustee class's own
+            // default for an unknown type; the SID alone identifies the administrator.
+            Api.DB.Trustee trustee = new Api.DB.Trustee(m_data.AdministratorSid, TrusteeType.User);
             auditStore.AddPermission(trustee, Api.DB.AuditStore.AdministratorPermission);
 
             return new AddAuditStoreResult {AuditStore = new AddedAuditStoreData(auditStore) };

@@ -1,3 +1,4 @@
+extern alias gateway;
 namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
 {
     using System.Drawing;
@@ -5,7 +6,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
     using Zalmevik.Garratia.Windows.Wizard;
     using Zalmevik.DirectAudit.Common.Logic;
     using Zalmevik.DirectAudit.Common.Logic.Api;
-    using Zalmevik.DirectAudit.GatewayDatabase;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 
     /// <summary>
     /// AffinityPage is the page to get Affinity for AuditStore.
@@ -35,7 +36,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
             {
                 if (this.m_winAndUnixRadioBtn.Checked)
                 {
-                    return AffinityType.Combo;
+                    return AffinityType.WindowsAndUnix;
                 }
 
                 if (this.m_winRadioBtn.Checked)

@@ -98,7 +98,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
 
             if (e.Error != null)
             {
-                Cfw.Windows.MessageBox.ShowGlobalExceptionDialog(e.Error);
+                Zalmevik.Garratia.Windows.MessageBox.ShowGlobalExceptionDialog(e.Error);
             }
         }
 
@@ -117,14 +117,14 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
         {
             try
             {
-                using (new Cfw.Windows.CursorSwitch(this, Cursors.WaitCursor))
+                using (new Zalmevik.DirectControl.Util.CursorSwitch(this, Cursors.WaitCursor))
                 {
                     Validation.ValidateAuditStoreDisplayName(m_connection, this.DisplayName);
                 }
             }
-            catch (Cfw.ZalmevikException ex)
+            catch (Zalmevik.Garratia.ZalmevikException ex)
             {
-                Cfw.Windows.MessageBox.ShowWarning(ex.Message);
+                Zalmevik.Garratia.Windows.MessageBox.ShowWarning(ex.Message);
                 args.Cancel = true;
             }
         }
@@ -251,7 +251,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
             this.m_helpProvider.SetShowHelp(this, false);
             this.Title = "General Information";
             this.Load += new System.EventHandler(this.GeneralPage_Load);
-            this.Next += new Cfw.Windows.Wizard.Wizard.WizardEventHandler(this.GeneralPage_Next);
+            this.Next += new Zalmevik.Garratia.Windows.Wizard.Wizard.WizardEventHandler(this.GeneralPage_Next);
             this.panel3.ResumeLayout(false);
             this.panel2.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.m_headerIcon)).EndInit();
@@ -266,8 +266,11 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
         /// <summary>
         /// Finds an unused default audit store name.
         /// </summary>
-        private partial class InitializeThread : Cfw.WorkerThread<InitializeThread.ProgressData, InitializeThread.ResultData>
+        private partial class InitializeThread : Zalmevik.Garratia.Windows.Threading.WorkerThread<InitializeThread.ProgressData, InitializeThread.ResultData>
         {
+            /// <summary> The thread reports no progress, only its result. </summary>
+            public struct ProgressData { }
+
 
             /// <summary>
             /// a struct for results
@@ -324,11 +327,11 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
                         count++;
                         auditStoreName = String.Format(System.Globalization.CultureInfo.CurrentCulture, DUPLICATED_NAME_FORMAT, readableName,
                             count.ToString(System.Globalization.CultureInfo.CurrentCulture));
-                        Cfw.Log.Error("AuditStore name already exists, error={0}", ex);
+                        Zalmevik.Garratia.Log.Error("AuditStore name already exists, error={0}", ex);
                     }
-                    catch (Cfw.ZalmevikException ex)
+                    catch (Zalmevik.Garratia.ZalmevikException ex)
                     {
-                        Cfw.Log.Error("Failed to validate audit store name, error={0}", ex);
+                        Zalmevik.Garratia.Log.Error("Failed to validate audit store name, error={0}", ex);
                     }
                 }
                 while (false == done);

@@ -1,7 +1,8 @@
+extern alias gateway;
 namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
 {
     using Zalmevik.DirectAudit.Common.Logic.Api;
-    using Zalmevik.DirectAudit.GatewayDatabase;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 
     /// <summary>
     /// SitePage of AuditStore wizard.
@@ -17,7 +18,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
         /// <param name="forest">Accessor for getting ADSites and Subnets given a forest connection.</param>
         /// <param name="defaultSites">default Ad Site list</param>
         /// <param name="defaultSubnets">default Subnet list</param>
-        public SitePage(Connection connection, Cfw.DirectoryServices.ActiveDirectory.ADForest forest, string[] defaultSites, string[] defaultSubnets)
+        public SitePage(Connection connection, Zalmevik.Garratia.DirectoryServices.ActiveDirectory.ADForest forest, string[] defaultSites, string[] defaultSubnets)
             : base(connection, forest, defaultSites, defaultSubnets)
         {
             this.InitializeComponent();

@@ -10,7 +10,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
     /// <summary>
     /// Wizard to add an Audit Store.
     /// </summary>
-    public class Wizard : Cfw.Windows.Wizard.Wizard
+    public class Wizard : Zalmevik.Garratia.Windows.Wizard.Wizard
     {
         private Connection m_connection;
         private Callback m_callback;
@@ -242,7 +242,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
             // Cannot cancel while worker threads are still running
             if (m_commitThread != null && m_commitThread.IsBusy)
             {
-                Cfw.Windows.MessageBox.ShowWarning(Resources.OPERATION_CANNOT_CANCEL);
+                Zalmevik.Garratia.Windows.MessageBox.ShowWarning(Resources.OPERATION_CANNOT_CANCEL);
                 args.Cancel = true;
             }
         }
@@ -330,7 +330,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStore
         /// <summary>
         /// Custom thread that performs the add audit store operation.
         /// </summary>
-        private class CommitThread : Cfw.WorkerThread<CommitThread.ProgressData, AddAuditStoreResult>
+        private class CommitThread : Zalmevik.Garratia.Windows.Threading.WorkerThread<CommitThread.ProgressData, AddAuditStoreResult>
         {
             /// <summary>
             /// Progress data reported by the thread.

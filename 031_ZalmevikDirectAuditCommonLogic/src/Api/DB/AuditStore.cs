@@ -917,6 +917,11 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             }
         }
         /// <summary>
+        /// The systems (Windows, UNIX or both) whose agents this Audit Store takes, as it was added.
+        /// </summary>
+        public AffinityType SystemTypeAffinity { get; internal set; }
+
+        /// <summary>
         /// Gets the number of disconnected collectors.
         /// </summary>
         public int DisconnectedCollectorCount

@@ -1367,6 +1367,46 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         }
 
         /// <summary>
+        /// Add an Audit Store that serves the agents of the given systems.
+        /// </summary>
+        /// <param name="name">The name of the Audit Store.</param>
+        /// <param name="affinity">The systems (Windows, UNIX or both) whose agents the Audit Store takes.</param>
+        /// <returns>The Audit Store added.</returns>
+        public AuditStore AddAuditStore(string name, bool enableReporting, AffinityType affinity)
+        {
+            AuditStore auditStore = null;
+            try
+            {
+                Guid guid = Guid.NewGuid();
+                Log.Verbose("GatewayDatabase.AuditStoreAddV5: {0} {1} {2} {3}", m_connection.ConnectionString, guid, name, affinity);
+                AuditStoreAddV5.Output response = StoredProcedure<AuditStoreAddV5, AuditStoreAddV5.Input, AuditStoreAddV5.Output, AuditStoreAddV5.Variables>.ExecuteNonQuery(
+                    m_connection.ConnectionString, new AuditStoreAddV5.Input(guid, name, false, false, enableReporting, false, (byte)affinity));
+                Log.Verbose("GatewayDatabase.AuditStoreAddV5 result: {0} {1}", response.Count, response.Id);
+                if (response.Count > 0)
+                {
+                    byte[] userSid = GetUserSid(m_connection.ConnectionString);
+                    StoredProcedure<AuditStoreAdministratorSet, AuditStoreAdministratorSet.Input, AuditStoreAdministratorSet.Output, AuditStoreAdministratorSet.Variables>.ExecuteNonQuery(
+                        m_connection.ConnectionString, new AuditStoreAdministratorSet.Input(response.Id, userSid));
+                    auditStore = new AuditStore(this, response.Id, guid, name, false, false, 0 /*dummyDatabaseId*/, enableReporting);
+                    auditStore.SystemTypeAffinity = affinity;
+                }
+                AuditTrail.NotifyAddAuditStoreSucceeded(Name, name);
+            }
+            catch (SqlException se)
+            {
+                Log.Error("Failed to add Audit Store. (connection={0}) Reason: {1}", m_connection.ConnectionString, se.Message);
+                AuditTrail.NotifyAddAuditStoreFailed(Name, name, AuditTrail.GetExceptionMessage(se));
+                ExceptionHandler.HandleSqlException(se);
+            }
+            catch (Exception e)
+            {
+                AuditTrail.NotifyAddAuditStoreFailed(Name, name, e.Message);
+                throw;
+            }
+            return auditStore;
+        }
+
+        /// <summary>
         /// Remove an Audit Store from this installation.
         /// </summary>
         /// <param name="auditStoreId">The id of the Audit Store to remove.</param>
