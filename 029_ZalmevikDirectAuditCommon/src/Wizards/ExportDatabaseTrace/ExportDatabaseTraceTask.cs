@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -7,7 +8,8 @@ using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using DatabaseType = gateway::Zalmevik.DirectAudit.GatewayDatabase.DatabaseType;
 using Zalmevik.DirectAudit.Common.Properties;
 using System.Globalization;
 using System.Windows.Forms;
@@ -216,7 +218,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
 							exportTraceApi = managementDb.ExportTrace;
 						}
 						break;
-					case DatabaseType.AuditStore:
+					case DatabaseType.Audit:
 						{
 							//
 							// Get audit store database trace files.

@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -10,7 +11,7 @@ using Zalmevik.Garratia.Windows.Wizard;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Properties;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using System.IO;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
@@ -18,7 +19,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
     /// <summary>
     /// Export Database Trace Wizard is used to export database trace from AuditStore
     /// </summary>
-    public class Wizard : Cfw.Windows.Wizard.Wizard
+    public class Wizard : Zalmevik.Garratia.Windows.Wizard.Wizard
     {
         //
         // Data
@@ -39,7 +40,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
         //
         // Wizard members
         //
-        private AD.Provider m_provider;
+        private Logic.Api.AD.Provider m_provider;
         private Connection m_connection;
         private IList<SelectedDatabase> m_selectedDatabases;
         private DatabaseType? m_selectedDatabaseType;
@@ -65,7 +66,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
         /// </summary>
         /// <param name="connection">The connection to the AuditStore</param>
         /// <param name="selectedDatabases">The databases whose trace is exported</param>
-        public Wizard(AD.Provider provider, Connection connection, IList<SelectedDatabase> selectedDatabases)
+        public Wizard(Logic.Api.AD.Provider provider, Connection connection, IList<SelectedDatabase> selectedDatabases)
         {
             // Required by the Windows Form designer
             InitializeComponent();
@@ -146,11 +147,11 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
             {
                 switch (m_selectedDatabaseType.Value)
                 {
-                    case DatabaseType.Normalized:
+                    case DatabaseType.Management:
                         m_criteriaPage.NextPage = m_incomingUserPage;
                         m_incomingUserPage.NextPage = m_filePathPage;
                         break;
-                    case DatabaseType.Raw:
+                    case DatabaseType.Audit:
                         m_criteriaPage.NextPage = m_incomingCollectorPage;
                         m_incomingCollectorPage.NextPage = m_incomingDatabasePage;
                         m_incomingDatabasePage.NextPage = m_filePathPage;
@@ -214,7 +215,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
         }
 
 
-        void CommitCompleted(object sender, Cfw.WorkerThread<CommitThread.ProgressData, ExportDatabaseTraceResult>.CompletedEventArgs e)
+        void CommitCompleted(object sender, Zalmevik.Garratia.Windows.Threading.WorkerThread<CommitThread.ProgressData, ExportDatabaseTraceResult>.CompletedEventArgs e)
         {
             try
             {
@@ -254,7 +255,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
         }
 
 
-        private void CommitProgressChanged(object sender, Cfw.WorkerThread<CommitThread.ProgressData, ExportDatabaseTraceResult>.ProgressChangedEventArgs e)
+        private void CommitProgressChanged(object sender, Zalmevik.Garratia.Windows.Threading.WorkerThread<CommitThread.ProgressData, ExportDatabaseTraceResult>.ProgressChangedEventArgs e)
         {
             foreach (CommitThread.ProgressData progressData in e.ProgressObjects)
             {
@@ -334,7 +335,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
             {
                 switch (m_selectedDatabaseType.Value)
                 {
-                    case DatabaseType.Normalized:
+                    case DatabaseType.Management:
                         {
                             IList<string> incomingUsers = m_incomingUserPage.IncomingUsers;
                             summary.AppendLine(incomingUsers.Count>1 ? Resources.EXPORT_TRACE_INCOMING_USERS : Resources.EXPORT_TRACE_INCOMING_USER);
@@ -344,7 +345,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
                             }
                         }
                         break;
-                    case DatabaseType.Raw:
+                    case DatabaseType.Audit:
                         {
                             IList<string> incomingCollectors = m_incomingCollectorPage.IncomingCollectors;
                             summary.AppendLine(incomingCollectors.Count > 1 ? Resources.EXPORT_TRACE_INCOMING_COLLECTORS : Resources.EXPORT_TRACE_INCOMING_COLLECTOR);
@@ -452,7 +453,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
             this.Title = "Export Database Trace Wizard";
             this.Cancel += new Zalmevik.Garratia.Windows.Wizard.Wizard.WizardEventHandler(this.Wizard_Cancel);
             this.Next += new Zalmevik.Garratia.Windows.Wizard.Wizard.WizardEventHandler(this.Wizard_Next);
-            this.WizardClosing += new Cfw.Windows.Wizard.Wizard.WizardEventHandler(this.Wizard_Cancel);
+            this.WizardClosing += new Zalmevik.Garratia.Windows.Wizard.Wizard.WizardEventHandler(this.Wizard_Cancel);
             ((System.ComponentModel.ISupportInitialize)(this.m_headerIcon)).EndInit();
             this.ResumeLayout(false);
             this.HelpRequested += new System.Windows.Forms.HelpEventHandler(Wizard_HelpRequested);
@@ -463,7 +464,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
 
         #region Audit Store Commit Thread
 
-        private class CommitThread : Cfw.WorkerThread<CommitThread.ProgressData, ExportDatabaseTraceResult>
+        private class CommitThread : Zalmevik.Garratia.Windows.Threading.WorkerThread<CommitThread.ProgressData, ExportDatabaseTraceResult>
         {
             protected override string Name
             {

@@ -17,6 +17,8 @@ using IsSqlServerAuthenticationEnabled = gateway::Zalmevik.DirectAudit.GatewayDa
 using ServiceAccountDomainSidGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.GatewayServiceAccountDomainSidGet;
 using PermissionGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.GetManagementDatabasePermission;
 using ManagementDatabaseRight = gateway::Zalmevik.DirectAudit.GatewayDatabase.ManagementDatabaseRight;
+using TraceGetFiles = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.TraceGetFiles;
+using TraceExport = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.TraceExport;
 
 namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 {
@@ -194,6 +196,54 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             {
                 Log.Error("Failed to add user account {0}. (connection={1}) Reason: {2}", loginName, ConnectionString, e.Message);
                 ExceptionHandler.HandleSqlException(e);
+            }
+        }
+
+        /// <summary>
+        /// The management database's own SQL trace files. Returns the list, left empty, when the
+        /// query fails and HandleSqlException returns without throwing.
+        /// </summary>
+        public IList<string> GetTraceFiles()
+        {
+            IList<string> traceFiles = new List<string>();
+            try
+            {
+                Log.Verbose("GatewayDatabase.TraceGetFiles: {0}", ConnectionString);
+                foreach (TraceGetFiles.Output sqlData in StoredProcedure<TraceGetFiles, TraceGetFiles.Input>
+                    .Execute(ConnectionString, new TraceGetFiles.Input()))
+                {
+                    traceFiles.Add(sqlData.TraceFile);
+                }
+                Log.Verbose("GatewayDatabase.TraceGetFiles result count: {0}", traceFiles.Count);
+            }
+            catch (SqlException ex)
+            {
+                Log.Error("Failed to get trace files. (connection={0}) Reason: {1}", ConnectionString, ex.Message);
+                ExceptionHandler.HandleSqlException(ex);
+            }
+            return traceFiles;
+        }
+
+        /// <summary>
+        /// Streams the rows of one of the management database's trace files, filtered by time,
+        /// session login names and host names, to dataReaderExporter.
+        /// </summary>
+        public void ExportTrace(string traceFile, DateTime fromDateTime, DateTime toDateTime,
+            IList<string> sessionLoginNames, IList<string> hostNames, gateway::Zalmevik.DirectAudit.GatewayDatabase.IDataReaderExporter dataReaderExporter)
+        {
+            try
+            {
+                string sessionLoginNamesString = StoredProcedure<TraceExport, TraceExport.Input>.ConvertToInput(sessionLoginNames);
+                string hostNamesString = StoredProcedure<TraceExport, TraceExport.Input>.ConvertToInput(hostNames);
+                Log.Verbose("GatewayDatabase.TraceExport: {0}, {1}, {2}, {3}, ({4}), ({5})", ConnectionString, traceFile, fromDateTime, toDateTime, sessionLoginNamesString, hostNamesString);
+                GatewayStoredProcedure<TraceExport, TraceExport.Input>
+                    .Execute(ConnectionString, new TraceExport.Input(traceFile, fromDateTime, toDateTime, sessionLoginNamesString, hostNamesString),
+                    System.Data.CommandBehavior.Default, dataReaderExporter);
+            }
+            catch (SqlException ex)
+            {
+                Log.Error("Failed to export trace. (connection={0}) Reason: {1}", ConnectionString, ex.Message);
+                ExceptionHandler.HandleSqlException(ex);
             }
         }
     }
