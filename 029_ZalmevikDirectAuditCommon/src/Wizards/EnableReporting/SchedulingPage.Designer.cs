@@ -153,7 +153,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
             if (!string.IsNullOrEmpty(m_frequency.Text) && !IsSyncFrequencyValid(m_frequency.Text))
             {
                 m_frequency.Text = string.Empty;
-                Cfw.Windows.MessageBox.ShowError(Properties.Resources.ERROR_INVALID_SYNC_FREQUENCY);
+                Zalmevik.Garratia.Windows.MessageBox.ShowError(Properties.Resources.ERROR_INVALID_SYNC_FREQUENCY);
             }
 
             StateChangedHandler(sender, e);

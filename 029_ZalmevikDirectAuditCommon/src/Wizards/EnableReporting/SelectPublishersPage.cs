@@ -9,6 +9,7 @@ using System.ComponentModel.Design;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.Garratia.Windows.Wizard;
+using Zalmevik.Garratia.Windows.Threading;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
 using Zalmevik.DirectAudit.Common.Logic.Api;
@@ -47,8 +48,8 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
         protected void LoadData()
         {
             m_thread = new LoadDataThread();
-            m_thread.ProgressChanged += new EventHandler<Cfw.WorkerThread<LoadDataThread.ProgressData, LoadDataThread.ResultData>.ProgressChangedEventArgs>(LoadDataProgress);
-            m_thread.Completed += new EventHandler<Cfw.WorkerThread<LoadDataThread.ProgressData, LoadDataThread.ResultData>.CompletedEventArgs>(LoadDataCompleted);
+            m_thread.ProgressChanged += new EventHandler<WorkerThread<LoadDataThread.ProgressData, LoadDataThread.ResultData>.ProgressChangedEventArgs>(LoadDataProgress);
+            m_thread.Completed += new EventHandler<WorkerThread<LoadDataThread.ProgressData, LoadDataThread.ResultData>.CompletedEventArgs>(LoadDataCompleted);
             // The page itself is passed to Start. The progress and completion handlers touch the
             // ListView, so they are expected to run on this page's UI thread.
             m_thread.Start(this, m_connection);
@@ -58,7 +59,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
             AddLoadingItem();
         }
 
-        private void LoadDataProgress(object sender, Cfw.WorkerThread<LoadDataThread.ProgressData, LoadDataThread.ResultData>.ProgressChangedEventArgs e)
+        private void LoadDataProgress(object sender, WorkerThread<LoadDataThread.ProgressData, LoadDataThread.ResultData>.ProgressChangedEventArgs e)
         {
             foreach (LoadDataThread.ProgressData progressData in e.ProgressObjects)
             {
@@ -77,7 +78,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
             }
         }
 
-        private void LoadDataCompleted(object sender, Cfw.WorkerThread<LoadDataThread.ProgressData, LoadDataThread.ResultData>.CompletedEventArgs e)
+        private void LoadDataCompleted(object sender, WorkerThread<LoadDataThread.ProgressData, LoadDataThread.ResultData>.CompletedEventArgs e)
         {
             // A failed load can end without the final progress report, so the loading row is
             // cleared here too.
@@ -85,13 +86,16 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
 
             if (e.Error != null)
             {
-                Cfw.Log.Error("Error occurs when loading Audit Stores, error={0}", e.Error.Message);
+                Log.Error("Error occurs when loading Audit Stores, error={0}", e.Error.Message);
                 Zalmevik.Garratia.Windows.MessageBox.ShowGlobalExceptionDialog(e.Error);
             }
         }
 
-        private partial class LoadDataThread : Cfw.WorkerThread<LoadDataThread.ProgressData, LoadDataThread.ResultData>
+        private partial class LoadDataThread : WorkerThread<LoadDataThread.ProgressData, LoadDataThread.ResultData>
         {
+            /// <summary> The thread reports the audit stores as progress; it gives no result. </summary>
+            internal struct ResultData { }
+
             internal struct ProgressData
             {
                 public bool IsLoading;

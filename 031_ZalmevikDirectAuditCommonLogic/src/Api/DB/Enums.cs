@@ -77,6 +77,25 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
     }
 
     /// <summary>
+    /// Unit of the reporting data sync interval, as the management database stores it
+    /// (SystemProperty ReportingSyncIntervalUnit, ReportingSyncFrequencySet/Get).
+    /// </summary>
+    public enum ReportingSyncIntervalUnitType
+    {
+        Hours,
+        Minutes,
+    }
+
+    /// <summary>
+    /// Half of the day of the reporting data sync start hour.
+    /// </summary>
+    public enum ReportingSyncScheduleUnitType
+    {
+        am,
+        pm,
+    }
+
+    /// <summary>
     /// The type a database reports itself as (DatabaseTypeGet).
     /// </summary>
     public enum DatabaseType
