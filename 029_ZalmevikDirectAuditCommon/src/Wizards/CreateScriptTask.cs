@@ -353,5 +353,19 @@ namespace Zalmevik.DirectAudit.Common.Wizards
             scripttext.AppendLine(ComposeAddAccountsScript(connection, AuditStoreDatabaseType.MSAccess, database, false));
             return CreateScriptFile(scriptLocation, nameFormat, scripttext.ToString());
         }
+
+        internal static string CreateReportingServerScriptFile(string database, string scriptLocation, string nameFormat)
+        {
+            // As for the other server scripts, the data and log locations are left empty.
+            string script = ReportingDatabase.GetSetupServerScript(database, string.Empty, string.Empty);
+            return CreateScriptFile(scriptLocation, nameFormat, script);
+        }
+
+        internal static string CreateReportingDatabaseScriptFile(string database, string scriptLocation, string nameFormat, string reportingEngine)
+        {
+            // The reporting engine's account is granted its role in the new database by the script.
+            string script = ReportingDatabase.GetSetupDatabaseScript(database, string.Empty, reportingEngine);
+            return CreateScriptFile(scriptLocation, nameFormat, script);
+        }
     }
 }

@@ -1,3 +1,4 @@
+extern alias gateway;
 namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
 {
     using System;
@@ -9,7 +10,8 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
     using Zalmevik.DirectAudit.Common.Logic.Api;
     using Zalmevik.DirectAudit.Common.Logic.Api.DB;
     using Zalmevik.DirectAudit.Common.SqlClr;
-    using Zalmevik.DirectAudit.GatewayDatabase;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+    using StoredProcedures = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
     /// <summary>
     /// Runs the reporting part of the wizard in one of three ways: disables reporting, enables it
@@ -128,7 +130,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
                     errorMessage.AppendLine(message);
                 }
             }
-            else if (m_data.Mode == ReportingOperationMode.EnableReporting)
+            else if (m_data.Mode == ReportingOperationMode.ConfigureReporting)
             {
                 // Enable the reporting.
                 {
@@ -171,7 +173,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
                                 manDatabase.ServerName,
                                 manDatabase.DatabaseName);
                             using (var imp = ImpersonateConnection.Impersonate(new ImpersonateConnectionInfo(
-                                manDatabase.ServerName, manDatabase.DatabaseName, null)))
+                                manDatabase.ServerName, manDatabase.DatabaseName, null, null, null)))
                             {
                                 StoredProcedures.UserAccountAdd.Input spInput =
                                     new StoredProcedures.UserAccountAdd.Input(m_data.ReportingEngine);
