@@ -51,6 +51,29 @@ namespace Zalmevik.Garratia
             return disk;
         }
 
+        /// <summary>
+        /// The screen rectangle of the window.
+        /// </summary>
+        public static System.Drawing.Rectangle GetWindowRectangle(int hWnd)
+        {
+            RECT rect;
+            if (!GetWindowRect(new IntPtr(hWnd), out rect))
+                throw new Win32Exception(Marshal.GetLastWin32Error());
+            return System.Drawing.Rectangle.FromLTRB(rect.Left, rect.Top, rect.Right, rect.Bottom);
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct RECT
+        {
+            public int Left;
+            public int Top;
+            public int Right;
+            public int Bottom;
+        }
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool GetWindowRect(IntPtr hWnd, out RECT rect);
+
         public class DiskInfoStruct
         {
             public ulong FreeBytesAvailable;
