@@ -12,8 +12,6 @@ using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
-using Zalmevik.DirectAudit.Common.Logic.Api.Wizard;
-using Zalmevik.DirectAudit.Common.Logic.Database;
 using Zalmevik.DirectAudit.Common.Properties;
 using DBResources = Zalmevik.DirectAudit.Common.Properties.Resources;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;

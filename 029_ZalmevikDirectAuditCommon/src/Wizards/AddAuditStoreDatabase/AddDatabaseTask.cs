@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -5,14 +6,14 @@ using System.Text;
 
 using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.Common.Logic;
-using Zalmevik.DirectAudit.Common.Logic.Task;
+using DB = Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using System.Security.Permissions;
 using System.Security.Principal;
 using Zalmevik.DirectAudit.Common.Properties;
 using System.Diagnostics.CodeAnalysis;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 
 namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase

@@ -13,10 +13,11 @@ using Zalmevik.DirectAudit.Common.Controls;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
-using Zalmevik.DirectAudit.GatewayDatabase;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.Properties;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
+using Account = Zalmevik.DirectAudit.Common.Logic.Api.DB.Account;
 
 #endregion
 
@@ -59,7 +60,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase
             // SetDefaultDatabaseName truncates to whatever MaxLength is set here.
             m_database.MaxLength = 123;
             m_existingDatabase.MaxLength = 128;
-            m_existingDatabase.DatabaseType = GatewayDatabase.DatabaseType.AuditStoreDB;
+            m_existingDatabase.DatabaseType = DatabaseType.AuditStoreDatabase;
             m_existingDatabase.Provider = provider;
             m_existingDatabase.Connection = connection;
             m_existingDatabase.CheckDatabaseGuid = true;
@@ -229,7 +230,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase
                     // TaskType is set before the version check, so after a failed check it still
                     // reads AddDatabase.
                     m_taskType = DatabaseTaskType.AddDatabase;
-                    DatabaseVersionDifference diff = Validation.ValidateDatabaseVersion(m_connection, info, GatewayDatabase.DatabaseType.AuditStoreDB, false);
+                    DatabaseVersion diff = Validation.ValidateDatabaseVersion(m_connection, info, DatabaseType.AuditStoreDatabase, false);
                     // Only a mismatch with the assembly version is fatal here. Other kinds of
                     // difference in the result are accepted.
                     if (diff.HasDifference(DatabaseVersionDifferenceType.DatabaseVersionMismatchAssembly))
@@ -481,7 +482,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase
             this.m_existingDatabase.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             this.m_existingDatabase.CheckDatabaseGuid = false;
             this.m_existingDatabase.Connection = null;
-            this.m_existingDatabase.DatabaseType = default(GatewayDatabase.DatabaseType);
+            this.m_existingDatabase.DatabaseType = default(DatabaseType);
             this.m_existingDatabase.IsV1DirectAudit = false;
             this.m_existingDatabase.Location = new Point(94, 3);
             this.m_existingDatabase.MaxLength = 0;

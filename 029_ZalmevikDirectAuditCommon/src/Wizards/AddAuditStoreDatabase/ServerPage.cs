@@ -4,7 +4,6 @@ using System.Data;
 using System.Windows.Forms;
 
 using Zalmevik.Garratia;
-using Zalmevik.Garratia.Data;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.Garratia.Windows.Wizard;
 using Zalmevik.DirectAudit.Common.Controls;
@@ -14,6 +13,7 @@ using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase
 {

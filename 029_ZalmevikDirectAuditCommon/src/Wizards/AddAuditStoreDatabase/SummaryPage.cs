@@ -1,10 +1,10 @@
+extern alias gateway;
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Data.SqlClient;
 
-using Zalmevik.Garratia.Data;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.Garratia.Windows.Wizard;
 
@@ -12,7 +12,7 @@ using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Controls;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase

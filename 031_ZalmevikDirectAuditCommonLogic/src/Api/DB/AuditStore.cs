@@ -1764,6 +1764,20 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         }
 
         /// <summary>
+        /// Adds the database as the overload without parameters does, and keeps the additional
+        /// connection parameters it is reached with on the returned database.
+        /// </summary>
+        public AuditStoreDatabase AddAuditStoreDatabase(string name, string server, string database, string additionalConnectionParameters, bool isAttach)
+        {
+            AuditStoreDatabase storeDatabase = AddAuditStoreDatabase(name, server, database, isAttach);
+            if (storeDatabase != null)
+            {
+                storeDatabase.AdditionalConnectionParameters = additionalConnectionParameters;
+            }
+            return storeDatabase;
+        }
+
+        /// <summary>
         /// Gives the database a GUID if it has none, stamps it with this installation's name, then
         /// registers it in the gateway. These steps do not share a transaction, so a failed
         /// registration can leave the GUID and installation already written.

@@ -99,9 +99,14 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         /// </summary>
         public static void Setup(string installationName, string auditStoreName, ImpersonateConnectionInfo info, string dataLocation, string logLocation, string fullTextLocation, string setupUserName, string customExecuteAs)
         {
+            Setup(installationName, auditStoreName, info, dataLocation, logLocation, fullTextLocation, setupUserName, customExecuteAs, false, null);
+        }
+
+        public static void Setup(string installationName, string auditStoreName, ImpersonateConnectionInfo info, string dataLocation, string logLocation, string fullTextLocation, string setupUserName, string customExecuteAs, bool isAwsRds, bool? integrityCheckEnabled)
+        {
             try
             {
-                Setup(info, dataLocation, logLocation, fullTextLocation, setupUserName, customExecuteAs);
+                Setup(info, dataLocation, logLocation, fullTextLocation, setupUserName, customExecuteAs, isAwsRds, integrityCheckEnabled);
             }
             catch (Exception ex)
             {
@@ -116,6 +121,15 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 
         public static void Setup(ImpersonateConnectionInfo info, string dataLocation, string logLocation, string fullTextLocation, string setupUserName, string customExecuteAs)
         {
+            Setup(info, dataLocation, logLocation, fullTextLocation, setupUserName, customExecuteAs, false, null);
+        }
+
+        /// <summary>
+        /// On Amazon RDS SQL Server the server script leaves out what RDS refuses; the integrity
+        /// check setting goes into the database script.
+        /// </summary>
+        public static void Setup(ImpersonateConnectionInfo info, string dataLocation, string logLocation, string fullTextLocation, string setupUserName, string customExecuteAs, bool isAwsRds, bool? integrityCheckEnabled)
+        {
             // Trustworthy is read before impersonating. A database whose is_trustworthy_on is
             // false is treated as a cloud database, and the server script is generated differently
             // for it.
@@ -127,7 +141,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 // The server script runs before the database script, because the database script
                 // targets the database the server script prepares. A failure in the first step is
                 // passed to HandleSqlException before the second step is tried.
-                string setupServerScript = _AuditDatabaseSqlScripts.GetSetupServerScript(info.Database, dataLocation, logLocation, isCloud);
+                string setupServerScript = _AuditDatabaseSqlScripts.GetSetupServerScript(info.Database, dataLocation, logLocation, isCloud || isAwsRds);
                 try
                 {
                     Database.Execute(con.ServerConnectionString, setupServerScript);
@@ -142,7 +156,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 // EXECUTE AS account.
                 try
                 {
-                    Database.Execute(con.ServerConnectionString, GetSetupDatabaseScript(info.Database, fullTextLocation, setupUserName, customExecuteAs));
+                    Database.Execute(con.ServerConnectionString, GetSetupDatabaseScript(info.Database, fullTextLocation, setupUserName, customExecuteAs, isAwsRds, integrityCheckEnabled));
                 }
                 catch (SqlException ex)
                 {
@@ -956,6 +970,14 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         /// Renaming is governed by the store's manage-database permission, not by a separate one.
         /// </summary>
         public Boolean AllowModifyName
+        {
+            get { return m_auditStore.AllowManageDatabase; }
+        }
+
+        /// <summary>
+        /// Removing the database is governed by the store's manage-database permission too.
+        /// </summary>
+        public Boolean AllowDelete
         {
             get { return m_auditStore.AllowManageDatabase; }
         }

@@ -58,6 +58,21 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         public abstract string DatabaseName { get; }
 
         /// <summary>
+        /// The machine the database's SQL Server runs on.
+        /// </summary>
+        public string MachineName
+        {
+            get { return ServerInstance.GetMachine(ServerName); }
+        }
+
+        /// <summary>
+        /// The connection string parameters the database is reached with besides server and
+        /// database (null: none). The gateway procedures of this build store none, so only a
+        /// database added with them holds them.
+        /// </summary>
+        public string AdditionalConnectionParameters { get; protected internal set; }
+
+        /// <summary>
         /// A connection string to the database itself, with the caller's Windows identity.
         /// </summary>
         public string ConnectionString

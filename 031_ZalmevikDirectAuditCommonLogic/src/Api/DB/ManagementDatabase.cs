@@ -17,6 +17,7 @@ using IsSqlServerAuthenticationEnabled = gateway::Zalmevik.DirectAudit.GatewayDa
 using ServiceAccountDomainSidGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.GatewayServiceAccountDomainSidGet;
 using PermissionGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.GetManagementDatabasePermission;
 using ManagementDatabaseRight = gateway::Zalmevik.DirectAudit.GatewayDatabase.ManagementDatabaseRight;
+using DatabaseVersionGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.DatabaseVersionGet;
 using OutgoingAccountGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.OutgoingAccountGet;
 using OutgoingAccountSet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.OutgoingAccountSet;
 using _GatewayDatabaseSqlScripts = gateway::Zalmevik.DirectAudit.GatewayDatabase.SqlScripts;
@@ -158,6 +159,23 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                     ExceptionHandler.HandleSqlException(e);
                 }
                 return sid;
+            }
+        }
+
+        /// <summary>
+        /// The version the management database reports (null: it reports none).
+        /// </summary>
+        public Version DatabaseVersion
+        {
+            get
+            {
+                Log.Verbose("GatewayDatabase.DatabaseVersionGet: {0}", ConnectionString);
+                foreach (DatabaseVersionGet.Output output in StoredProcedure<DatabaseVersionGet, DatabaseVersionGet.Input, DatabaseVersionGet.Output, DatabaseVersionGet.Variables>
+                    .Execute(ConnectionString, new DatabaseVersionGet.Input()))
+                {
+                    return new Version(output.Version);
+                }
+                return null;
             }
         }
 
