@@ -231,6 +231,15 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the audit store database, reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateAuditStoreDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ValidateAuditStoreDatabase(connection, server, database, additionalConnectionParameters, false);
+        }
+
+
+        /// <summary>
         ///     Validates the audit store database.
         /// </summary>
         /// <param name="connection">The connection.</param>
@@ -653,6 +662,16 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates if an audit store database, reached with the additional connection
+        ///     parameters, can be added to the installation.
+        /// </summary>
+        public static void ValidateAddAuditStoreDatabaseInstallation(string server, string database, string additionalConnectionParameters, string installationName, Connection connection)
+        {
+            ValidateAddAuditStoreDatabaseInstallation(installationName, connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
+        }
+
+
+        /// <summary>
         ///     Validates if an audit store databse can be set to active.
         /// </summary>
         /// <param name="connection">The connection.</param>
@@ -685,6 +704,17 @@ namespace Zalmevik.DirectAudit.Common.Logic
                 ExceptionHandler.HandleSqlException(ex);
             }
         }
+
+        /// <summary>
+        ///     Validates if an audit store database can be set to active. The management database
+        ///     names the database by server and database, so the additional connection parameters
+        ///     take no part.
+        /// </summary>
+        public static void ValidateSetActiveAuditStoreDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ValidateSetActiveAuditStoreDatabase(connection, server, database);
+        }
+
 
         /// <summary>
         ///     Gets the record count of the audit store database.
@@ -759,6 +789,17 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Determines whether the audit store database is already retired from another audit
+        ///     store. The management database names the database by server and database, so the
+        ///     additional connection parameters take no part.
+        /// </summary>
+        public static bool IsRetiredFromAnotherAuditStore(Connection connection, int auditStoreId, string server, string database, string additionalConnectionParameters)
+        {
+            return IsRetiredFromAnotherAuditStore(connection, auditStoreId, server, database);
+        }
+
+
+        /// <summary>
         ///     Validates the v1 direct audit database.
         /// </summary>
         /// <param name="connection">The connection.</param>
@@ -812,6 +853,15 @@ namespace Zalmevik.DirectAudit.Common.Logic
             ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database);
             return DatabaseExists(connection, info);
         }
+
+        /// <summary>
+        ///     Check if a database, reached with the additional connection parameters, exists.
+        /// </summary>
+        public static bool DatabaseExists(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            return DatabaseExists(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
+        }
+
 
         /// <summary>
         ///     Check if a database exists.
@@ -1257,6 +1307,15 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the version of a database reached with the additional connection parameters.
+        /// </summary>
+        public static DatabaseVersion ValidateDatabaseVersion(Connection connection, string server, string database, string additionalConnectionParameters, DatabaseType databaseType, bool throwOnBreaking)
+        {
+            return ValidateDatabaseVersion(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters), databaseType, throwOnBreaking);
+        }
+
+
+        /// <summary>
         ///     Validates the database version.
         /// </summary>
         /// <param name="connection">The Database Connection.</param>
@@ -1495,6 +1554,15 @@ namespace Zalmevik.DirectAudit.Common.Logic
                 throw new ValidationException(Resources.ERROR_FULL_TEXT_NOT_INSTALLED);
             }
         }
+
+        /// <summary>
+        ///     Validates the server of a database reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateServer(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ValidateServer(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
+        }
+
 
         /// <summary>
         ///     Gets the SQL server version.

@@ -1,5 +1,5 @@
 using Zalmevik.DirectAudit.Common.Controls;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
 {
@@ -168,7 +168,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
             this.Name = "DatabasePage";
             this.m_helpProvider.SetShowHelp(this, false);
             this.Title = "Database";
-            this.Next += new Cfw.Windows.Wizard.Wizard.WizardEventHandler(this.DatabasePage_Next);
+            this.Next += new Zalmevik.Garratia.Windows.Wizard.Wizard.WizardEventHandler(this.DatabasePage_Next);
             this.Load += new System.EventHandler(this.DatabasePage_Load);
             this.panel3.ResumeLayout(false);
             this.panel2.ResumeLayout(false);

@@ -5,7 +5,7 @@ using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using Installation = Zalmevik.DirectAudit.Common.Logic.Api.DB.Installation;
 using System;
 using System.Diagnostics;
 using System.Globalization;
@@ -33,7 +33,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
             InitializeComponent();
             // The database name is capped at 128 characters.
             m_existingDatabase.MaxLength = 128;
-            m_existingDatabase.DatabaseType = DatabaseType.DA_AUDIT_STORE;
+            m_existingDatabase.DatabaseType = DatabaseType.AuditStoreDatabase;
             m_existingDatabase.Provider = provider;
             m_existingDatabase.Connection = connection;
         }
@@ -101,7 +101,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
                 }
                 catch (DirectAuditException ex)
                 {
-                    Cfw.Log.Error("Error occurs when resolving the FQDN of the server name: {0}, error={1}", fqdnServerName, ex.Message);
+                    Zalmevik.Garratia.Log.Error("Error occurs when resolving the FQDN of the server name: {0}, error={1}", fqdnServerName, ex.Message);
                 }
                 return fqdnServerName;
             }
@@ -111,7 +111,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
         {
             // Built from the unresolved server name, because it is used to resolve the AWS RDS
             // FQDN.
-            var impersonateConn = new ImpersonateConnectionInfo(ServerName, DatabaseName, AdditionalConnectionParameters);
+            var impersonateConn = new ImpersonateConnectionInfo(ServerName, DatabaseName, null, null, AdditionalConnectionParameters);
 
             // The FQDN is resolved before any other check, because every later call uses
             // FqdnServerName rather than the name typed in the server list.
@@ -141,8 +141,8 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
             }
             catch (AlreadyUsedByAnotherInstallationException exp)
             {
-                Cfw.Log.Trace("This database is already used by another installation, error={0}",exp.Message);
-                if (Cfw.Windows.MessageBox.ShowWarningQuestion(
+                Zalmevik.Garratia.Log.Trace("This database is already used by another installation, error={0}",exp.Message);
+                if (Zalmevik.Garratia.Windows.MessageBox.ShowWarningQuestion(
                     Properties.Resources.STRING_DATABASE_USERD_BY_ANOTHER_INSTALLATION,
                     MessageBoxButtons.YesNo) == DialogResult.No)
                 {
@@ -169,11 +169,11 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
                 // If the user accepts an insufficient or undetermined patch level, databaseVersion
                 // stays null and is still passed to ShowDatabaseUpgradeMessage.
                 databaseVersion = Validation.ValidateDatabaseVersion(m_connection, FqdnServerName, DatabaseName, AdditionalConnectionParameters,
-                         DatabaseType.DA_AUDIT_STORE, true);
+                         DatabaseType.AuditStoreDatabase, true);
             }
             catch (InsufficientDatabasePatchLevelException)
             {
-                if (Cfw.Windows.MessageBox.ShowWarningQuestion(Properties.Resources.CONFIRM_ATTACH_DB_WITH_INSUFFICIENT_PATCH_LEVEL, 
+                if (Zalmevik.Garratia.Windows.MessageBox.ShowWarningQuestion(Properties.Resources.CONFIRM_ATTACH_DB_WITH_INSUFFICIENT_PATCH_LEVEL, 
                     MessageBoxButtons.YesNo) == DialogResult.No)
                 {
                     throw;
@@ -181,7 +181,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
             }
             catch (UndeterminedDatabasePatchLevelException)
             {
-                if (Cfw.Windows.MessageBox.ShowWarningQuestion(Properties.Resources.CONFIRM_ATTACH_DB_WITH_UNDETERMINED_PATCH_LEVEL,
+                if (Zalmevik.Garratia.Windows.MessageBox.ShowWarningQuestion(Properties.Resources.CONFIRM_ATTACH_DB_WITH_UNDETERMINED_PATCH_LEVEL,
                     MessageBoxButtons.YesNo) == DialogResult.No)
                 {
                     throw;
@@ -199,7 +199,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
                     upgradeDbDialog.ShowDialog(this);
                     if (upgradeDbDialog.Error != null)
                     {
-                        if (Cfw.Windows.MessageBox.ShowWarningQuestion(
+                        if (Zalmevik.Garratia.Windows.MessageBox.ShowWarningQuestion(
                             Properties.Resources.CONFIRM_GENERATE_UPGRADE_SCRIPTS)
                             == DialogResult.Yes)
                         {
@@ -208,14 +208,14 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
                                 sfd.Filter = "SQL Server files (*.sql)|*.sql";
                                 if (sfd.ShowDialog() == DialogResult.OK)
                                 {
-                                    using (new Cfw.Windows.CursorSwitch(this, Cursors.WaitCursor))
+                                    using (new Zalmevik.DirectControl.Util.CursorSwitch(this, Cursors.WaitCursor))
                                     {
                                         try
                                         {
                                             System.IO.File.WriteAllText(sfd.FileName, DatabaseVersionControl.GenerateUpgradeScript(
-                                                m_connection, new ImpersonateConnectionInfo(FqdnServerName, DatabaseName, AdditionalConnectionParameters), VersionDatabaseType.DirectAudit),
+                                                m_connection, new ImpersonateConnectionInfo(FqdnServerName, DatabaseName, null, null, AdditionalConnectionParameters), VersionDatabaseType.DirectAudit),
                                                 Encoding.Default);
-                                            Cfw.Windows.MessageBox.ShowInformation(string.Format(Properties.Resources.GENERATE_UPGRADE_SCRIPT_SUCCEEDED, sfd.FileName));
+                                            Zalmevik.Garratia.Windows.MessageBox.ShowInformation(string.Format(Properties.Resources.GENERATE_UPGRADE_SCRIPT_SUCCEEDED, sfd.FileName));
                                         }
                                         catch (Exception ex)
                                         {
@@ -274,9 +274,9 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
         /// Every validation exception is turned into args.Cancel, so the wizard stays on this page.
         /// Exceptions of other types still propagate.
         /// </summary>
-        private void DatabasePage_Next(object sender, Cfw.Windows.Wizard.Wizard.WizardEventArgs args)
+        private void DatabasePage_Next(object sender, Zalmevik.Garratia.Windows.Wizard.Wizard.WizardEventArgs args)
         {
-            using (new Cfw.Windows.CursorSwitch(this, Cursors.WaitCursor))
+            using (new Zalmevik.DirectControl.Util.CursorSwitch(this, Cursors.WaitCursor))
             {
                 try
                 {
@@ -284,40 +284,40 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
                 }
                 catch (AuthenticationException ex)
                 {
-                    Cfw.Log.Error("Current user do not have enough permission to validate database, error={0}", ex.Message);
+                    Zalmevik.Garratia.Log.Error("Current user do not have enough permission to validate database, error={0}", ex.Message);
                     args.Cancel = true;
-                    Cfw.Windows.MessageBox.ShowError(ex.Message);
+                    Zalmevik.Garratia.Windows.MessageBox.ShowError(ex.Message);
                 }
                 catch (UnauthorizedException ex)
                 {
-                    Cfw.Log.Error("Current user do not have enough permission to validate database, error={0}", ex.Message);
+                    Zalmevik.Garratia.Log.Error("Current user do not have enough permission to validate database, error={0}", ex.Message);
                     args.Cancel = true;
-                    Cfw.Windows.MessageBox.ShowError(ex.Message);
+                    Zalmevik.Garratia.Windows.MessageBox.ShowError(ex.Message);
                 }
                 catch (AlreadyUsedByAnotherInstallationException ex)
                 {
                     // No message box here, because the user was already asked and declined in
                     // ValidateDatabase.
-                    Cfw.Log.Error("The database Already Used By Another Installation, error={0}", ex.Message);
+                    Zalmevik.Garratia.Log.Error("The database Already Used By Another Installation, error={0}", ex.Message);
                     args.Cancel = true;
                 }
                 catch (UpgradeScriptGeneratedException)
                 {
-                    Cfw.Log.Verbose("Upgrade scripts generated. Exiting...");
+                    Zalmevik.Garratia.Log.Verbose("Upgrade scripts generated. Exiting...");
                     args.Cancel = true;
                     Wizard.Close();
                 }
                 catch (DirectAuditException ex)
                 {
                     args.Cancel = true;
-                    Cfw.Windows.MessageBox.ShowError(ex.Message);
+                    Zalmevik.Garratia.Windows.MessageBox.ShowError(ex.Message);
                 }
                 // The retired-database check runs only when validation passed. The user must
                 // answer Yes explicitly to continue.
                 if(!args.Cancel)
                 {
                     if (Validation.IsRetiredFromAnotherAuditStore(m_connection, m_auditStoreId, FqdnServerName, DatabaseName, AdditionalConnectionParameters) &&
-                        Cfw.Windows.MessageBox.ShowWarningQuestion(Properties.Resources.WARN_RETIRED_DB_FROM_ANOTHER_AUDIT_STORE) != DialogResult.Yes)
+                        Zalmevik.Garratia.Windows.MessageBox.ShowWarningQuestion(Properties.Resources.WARN_RETIRED_DB_FROM_ANOTHER_AUDIT_STORE) != DialogResult.Yes)
                     {
                         args.Cancel = true;
                     }
@@ -331,7 +331,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
             m_setActiveDatabaseOptionLoaded = true;
             if(e.Error != null)
             {
-                Cfw.Windows.MessageBox.ShowGlobalExceptionDialog(e.Error);
+                Zalmevik.Garratia.Windows.MessageBox.ShowGlobalExceptionDialog(e.Error);
             }
             StateChangedHandler(sender, e);
         }

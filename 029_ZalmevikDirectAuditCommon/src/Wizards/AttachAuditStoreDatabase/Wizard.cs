@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Globalization;
 using System.Text;
@@ -10,7 +11,8 @@ using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using Zalmevik.Garratia.Windows.Threading;
 using Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
@@ -28,7 +30,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
         private Callback m_callback;
         private CommitThread m_commitThread;
 
-        private DatabaseGeneralPage m_generalPage;
+        private AddAuditStoreDatabase.DatabaseGeneralPage m_generalPage;
         private DatabasePage m_databasePage;
         private WizardSummaryPage m_summaryPage;
         private WizardProgressPage m_progressPage;
@@ -53,7 +55,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
 
         private void InitializePages()
         {
-            m_generalPage = new DatabaseGeneralPage(m_connection, m_auditStoreId);
+            m_generalPage = new AddAuditStoreDatabase.DatabaseGeneralPage(m_connection, m_auditStoreId);
 
             m_databasePage = new DatabasePage(m_provider, m_connection, m_auditStoreId);
 
