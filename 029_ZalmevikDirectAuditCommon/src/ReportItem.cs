@@ -2,6 +2,7 @@ namespace Zalmevik.DirectAudit.Common
 {
     using System;
     using Zalmevik.Garratia.Windows.MMCLib;
+    using Zalmevik.DirectControl.MMC;
 
     /// <summary>
     /// The result pane item.

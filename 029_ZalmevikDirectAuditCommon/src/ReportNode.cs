@@ -7,6 +7,7 @@ namespace Zalmevik.DirectAudit.Common
 	using System.Runtime.InteropServices;
 	using Zalmevik.Garratia;
 	using Zalmevik.Garratia.Windows.MMCLib;
+	using Zalmevik.DirectControl.MMC;
 	using System.Security.Permissions;
 
     /// <summary>

@@ -70,6 +70,29 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 		void GetColumnFilter(uint nColumn, ref uint pdwType, ref MMC_FILTERDATA pFilterData);
 	}
 
+	/// <summary>
+	/// The console's scope pane (only its first methods, up to SetItem, are declared).
+	/// </summary>
+	[ComImport, Guid("BEDEB620-F24D-11CF-8AFC-00AA003CA9F6"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+	public interface IConsoleNameSpace
+	{
+		void InsertItem(ref SCOPEDATAITEM item);
+		void DeleteItem(IntPtr hItem, int fDeleteThis);
+		void SetItem(ref SCOPEDATAITEM item);
+	}
+
+	/// <summary>
+	/// The console's verb bar (cut, copy, delete, properties, refresh ...).
+	/// </summary>
+	[ComImport, Guid("E49F7A60-74AF-11D0-A286-00C04FD8FE93"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+	public interface IConsoleVerb
+	{
+		void GetVerbState(MMC_CONSOLE_VERB eCmdID, MMC_BUTTON_STATE nState, out int pState);
+		void SetVerbState(MMC_CONSOLE_VERB eCmdID, MMC_BUTTON_STATE nState, int bState);
+		void SetDefaultVerb(MMC_CONSOLE_VERB eCmdID);
+		void GetDefaultVerb(out MMC_CONSOLE_VERB peCmdID);
+	}
+
 	[ComImport, Guid("43136EB8-D36C-11CF-ADBC-00AA00A80033"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	public interface IImageList
 	{
@@ -130,6 +153,34 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 		public uint lInsertionPointID;
 		public int fFlags;
 		public int fSpecialFlags;
+	}
+
+	/// <summary>
+	/// Context menu item flags (MF_*).
+	/// </summary>
+	public enum CONTEXTMENU_FLAGS : int
+	{
+		GRAYED = 0x0001,
+		CHECKED = 0x0008,
+		POPUP = 0x0010
+	}
+
+	/// <summary>
+	/// Context menu item special flags (CCM_SPECIAL_*).
+	/// </summary>
+	public enum CONTEXTMENU_SPECIAL_FLAGS : int
+	{
+		SEPARATOR = 0x0001,
+		POPUPGOODIFENABLED = 0x0002,
+		DEFAULTITEM = 0x0004
+	}
+
+	/// <summary>
+	/// Where the console allows items in a context menu (CCM_INSERTIONALLOWED_*).
+	/// </summary>
+	public enum CONTEXTMENU_INSERTIONPOINTS : uint
+	{
+		TOP = 0x0001
 	}
 
 	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]

@@ -168,6 +168,29 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 		}
 
 		/// <summary>
+		/// The console's scope pane while the snap-in is loaded; null otherwise.
+		/// </summary>
+		public IConsoleNameSpace ConsoleNameSpace { get; set; }
+
+		/// <summary>
+		/// The index of icon among the snap-in's images (added when it is not there yet), which
+		/// both panes are loaded from.
+		/// </summary>
+		public int ScopePaneGetIcon(System.Drawing.Icon icon)
+		{
+			int index = m_images.IndexOf(icon);
+			return index >= 0 ? index : AddImage(icon);
+		}
+
+		/// <summary>
+		/// The result pane is loaded from the same images as the scope pane.
+		/// </summary>
+		public int ResultPaneGetIcon(System.Drawing.Icon icon)
+		{
+			return ScopePaneGetIcon(icon);
+		}
+
+		/// <summary>
 		/// The node under the root whose console scope item is hScopeItem; null when none is.
 		/// </summary>
 		public BaseNode FindNodeByHScope(IntPtr hScopeItem)
@@ -231,10 +254,22 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 		protected BaseNode m_ParentNode;
 		private readonly System.Collections.Generic.List<BaseNode> m_children = new System.Collections.Generic.List<BaseNode>();
 		private string m_displayName;
-		private int m_smallImage;
-		private int m_largeImage;
-		private int m_openImage;
-		private int m_closedImage;
+		protected int m_nSmallImage;
+		protected int m_nLargeImage;
+		protected int m_nOpenImage;
+		protected int m_nClosedImage;
+		/// <summary>
+		/// Images of the node's panes.
+		/// </summary>
+		protected System.Collections.Generic.IList<System.Drawing.Icon> m_Images;
+		/// <summary>
+		/// The node's cookie: the lParam of its row when it is listed in a result pane. Node
+		/// cookies count down from the top of the range, result item cookies up from 1.
+		/// </summary>
+		protected IntPtr m_iCookie = new IntPtr(System.Threading.Interlocked.Decrement(ref g_lastCookie));
+		private static int g_lastCookie = int.MaxValue;
+		protected static readonly object OnAddResultPaneImagesKey = new object();
+		protected readonly NodeEvents m_events = new NodeEvents();
 
 		public BaseNode(SnapinBase snapin)
 			: this(snapin, (BaseNode)null)
@@ -286,26 +321,26 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 
 		public virtual int SmallImageIndex
 		{
-			get { return m_smallImage; }
-			set { m_smallImage = value; }
+			get { return m_nSmallImage; }
+			set { m_nSmallImage = value; }
 		}
 
 		public virtual int LargeImageIndex
 		{
-			get { return m_largeImage; }
-			set { m_largeImage = value; }
+			get { return m_nLargeImage; }
+			set { m_nLargeImage = value; }
 		}
 
 		public virtual int OpenImageIndex
 		{
-			get { return m_openImage; }
-			set { m_openImage = value; }
+			get { return m_nOpenImage; }
+			set { m_nOpenImage = value; }
 		}
 
 		public virtual int ClosedImageIndex
 		{
-			get { return m_closedImage; }
-			set { m_closedImage = value; }
+			get { return m_nClosedImage; }
+			set { m_nClosedImage = value; }
 		}
 
 		public System.Collections.Generic.IList<BaseNode> Children
@@ -314,6 +349,23 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 		}
 
 		public event NodeNotificationHandler OnDblClickEvent;
+
+		/// <summary>
+		/// Raised when the console asks the node for the images of its result pane.
+		/// </summary>
+		public event NodeNotificationHandler AddResultPaneImages
+		{
+			add { m_events.AddHandler(OnAddResultPaneImagesKey, value); }
+			remove { m_events.RemoveHandler(OnAddResultPaneImagesKey, value); }
+		}
+
+		/// <summary>
+		/// The console asks for the images of the result pane.
+		/// </summary>
+		public virtual void OnAddResultPaneImages(IImageList il)
+		{
+			m_events.Fire(OnAddResultPaneImagesKey, this, new AddImagesArgs(il));
+		}
 
 		/// <summary>
 		/// Makes node a child of this node.
@@ -438,6 +490,57 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 		protected bool IsInsertionAllowed(uint flag, uint insertionAllowed)
 		{
 			return (flag & insertionAllowed) != 0;
+		}
+	}
+
+	/// <summary>
+	/// A node's event handlers, by key.
+	/// </summary>
+	public class NodeEvents
+	{
+		private readonly System.Collections.Generic.Dictionary<object, NodeNotificationHandler> m_handlers = new System.Collections.Generic.Dictionary<object, NodeNotificationHandler>();
+
+		public void AddHandler(object key, NodeNotificationHandler value)
+		{
+			NodeNotificationHandler handler;
+			m_handlers.TryGetValue(key, out handler);
+			m_handlers[key] = handler + value;
+		}
+
+		public void RemoveHandler(object key, NodeNotificationHandler value)
+		{
+			NodeNotificationHandler handler;
+			if (m_handlers.TryGetValue(key, out handler))
+			{
+				m_handlers[key] = handler - value;
+			}
+		}
+
+		public void Fire(object key, object sender, NodeEventArgs args)
+		{
+			NodeNotificationHandler handler;
+			m_handlers.TryGetValue(key, out handler);
+			if (handler != null)
+			{
+				handler(sender, args);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Loading the snap-in's images into a console image list.
+	/// </summary>
+	public static class ImageListLoader
+	{
+		/// <summary>
+		/// Sets each icon into the console's image list at its own index.
+		/// </summary>
+		public static void LoadImageList(this System.Collections.Generic.IList<System.Drawing.Icon> images, IImageList il)
+		{
+			for (int i = 0; i < images.Count; i++)
+			{
+				il.ImageListSetIcon(images[i].Handle, i);
+			}
 		}
 	}
 }

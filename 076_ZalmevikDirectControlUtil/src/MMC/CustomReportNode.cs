@@ -29,11 +29,18 @@ namespace Zalmevik.DirectControl.MMC
                 Filter = filter;
             }
 
+            public Column(int id, string title, int format, int width, MMC_FILTER_TYPE filter, SortType sortType)
+                : this(id, title, format, width, filter)
+            {
+                SortType = sortType;
+            }
+
             public int ID { get; private set; }
             public string Title { get; private set; }
             public int Format { get; private set; }
             public int Width { get; private set; }
             public MMC_FILTER_TYPE Filter { get; private set; }
+            public SortType SortType { get; private set; }
         }
 
         /// <summary>
@@ -55,16 +62,96 @@ namespace Zalmevik.DirectControl.MMC
         private readonly Dictionary<IntPtr, ResultItem> m_results = new Dictionary<IntPtr, ResultItem>();
         private readonly List<ResultItem> m_selected = new List<ResultItem>();
         private int m_nextCookie = 1;
+        private ViewMode m_viewMode = ViewMode.Report;
+        private IConsoleVerb m_consoleVerb;
+
+        /// <summary>
+        /// The items of the report by cookie (the same items GetResultItem finds).
+        /// </summary>
+        protected readonly IDictionary m_data;
 
         public CustomReportNode(SnapinBase snapin)
             : base(snapin)
         {
+            m_data = m_results;
         }
 
         /// <summary>
         /// The console's result pane while this node shows in it; null otherwise.
         /// </summary>
         public IResultData ResultData { get; set; }
+
+        /// <summary>
+        /// Shows the report in that view (report, filtered, icons ...).
+        /// </summary>
+        protected void SetViewMode(ViewMode mode)
+        {
+            m_viewMode = mode;
+            if (ResultData != null)
+            {
+                ResultData.SetViewMode((int)mode);
+            }
+        }
+
+        /// <summary>
+        /// Every view but the large-icon one shows small icons.
+        /// </summary>
+        protected bool IsUseSmallIcons()
+        {
+            return m_viewMode != ViewMode.Icon;
+        }
+
+        /// <summary>
+        /// The console asks for the text or image of a row; the node gives the image of its items.
+        /// </summary>
+        public virtual void GetDisplayInfo(ref RESULTDATAITEM rdi)
+        {
+            ResultItem item = GetResultItem(rdi.lParam);
+            if (item != null && (rdi.mask & (uint)RDI.IMAGE) != 0)
+            {
+                rdi.nImage = item.GetImageIndex(IsUseSmallIcons());
+            }
+        }
+
+        /// <summary>
+        /// The view the result pane shows, with its options; null for the default report list.
+        /// </summary>
+        public virtual string GetResultViewType(ref int pViewOptions)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// The node was selected: it sets its verbs on the console's verb bar.
+        /// </summary>
+        public void OnSelectScope(IConsoleVerb consoleVerb)
+        {
+            m_consoleVerb = consoleVerb;
+            SetScopeVerbs();
+        }
+
+        /// <summary>
+        /// The verbs (cut, delete, properties, refresh ...) the node offers when selected.
+        /// </summary>
+        protected virtual void SetScopeVerbs()
+        {
+        }
+
+        protected void SetVerbState(MMC_CONSOLE_VERB verb, MMC_BUTTON_STATE state, bool value)
+        {
+            if (m_consoleVerb != null)
+            {
+                m_consoleVerb.SetVerbState(verb, state, value ? 1 : 0);
+            }
+        }
+
+        protected void SetDefaultVerb(MMC_CONSOLE_VERB verb)
+        {
+            if (m_consoleVerb != null)
+            {
+                m_consoleVerb.SetDefaultVerb(verb);
+            }
+        }
 
         protected virtual Column[] GetColumns()
         {
