@@ -2464,6 +2464,13 @@ namespace Zalmevik.DirectAudit.Common.Logic
         /// <param name="userName">The username used to connect to database server</param>
         /// <param name="password">The password used to connect to database server</param>
         /// <returns>SQL logins with SYSADMIN role</returns>
+        public static string[] GetExecuteAsSysadmins(string databaseServer, string userName, string password, string additionalConnectionParameters)
+        {
+            // The connection strings of this build carry no additional parameters (see
+            // ImpersonateConnection), so they take no part.
+            return GetExecuteAsSysadmins(databaseServer, userName, password);
+        }
+
         public static string[] GetExecuteAsSysadmins(string databaseServer, string userName, string password)
         {
             List<string> logins = new List<string>();
@@ -2503,6 +2510,12 @@ namespace Zalmevik.DirectAudit.Common.Logic
         /// <param name="login">The login.</param>
         /// <returns><c>true</c> if has sysadmin rights.</returns>
         /// <exception cref="System.FormatException">The sysadmin format is incorrect.</exception>
+        public static bool ValidateSysadminRights(string databaseServer, string userName, string password, string additionalConnectionParameters, string login)
+        {
+            SqlPermission sp = new SqlPermission(new ImpersonateConnectionInfo(databaseServer, null, userName, password, additionalConnectionParameters));
+            return sp.IsRoleMember(SqlServerRole.SysAdmin, login);
+        }
+
         public static bool ValidateSysadminRights(string databaseServer, string userName, string password, string login)
         {
             SqlPermission sp = new SqlPermission(new ImpersonateConnectionInfo(databaseServer, userName, password));

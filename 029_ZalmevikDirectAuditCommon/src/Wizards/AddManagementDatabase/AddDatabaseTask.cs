@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -10,6 +11,8 @@ using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.Properties;
+using Account = Zalmevik.DirectAudit.Common.Logic.Api.DB.Account;
+using Subnet = Zalmevik.DirectAudit.Common.Logic.Api.Subnet;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.AddManagementDatabase
 {
@@ -263,7 +266,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddManagementDatabase
                 //Since this is the Database created by current user, he/she 
                 //will be the administrator
                 Log.Verbose("Granting administrator permissions to current user");
-                Trustee trustee = new Trustee(sidValue, Zalmevik.DirectAudit.GatewayDatabase.TrusteeType.User);
+                Trustee trustee = new Trustee(sidValue, gateway::Zalmevik.DirectAudit.GatewayDatabase.TrusteeType.User);
                 // The grant comes last, after publication, so it runs even when earlier steps only
                 // logged errors.
                 managementDB.AddPermission(trustee, ManagementDatabase.AdministratorPermission);

@@ -7,15 +7,9 @@ using System.Data.SqlClient;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
-using Zalmevik.DirectAudit.Common.Logic.Data;
-using Zalmevik.DirectAudit.Common.Logic.Data.Audit;
-using Zalmevik.DirectAudit.Common.Logic.Data.Monitoring;
 using Zalmevik.DirectAudit.Common.Properties;
-using Zalmevik.DirectAudit.Common.Ui;
-using Zalmevik.DirectAudit.GatewayDatabase;
 using Zalmevik.DirectAudit.Common.Wizards;
 using System.Security.Principal;
-using Zalmevik.DirectAudit.Common.Logic.Api.Zone;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.AddManagementDatabase
 {
@@ -167,7 +161,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddManagementDatabase
         /// The management database is always created with the Standard database type.
         /// </summary>
         public DatabasePage(Provider provider, Connection connection)
-            : base(provider, connection, DatabaseType.Standard)
+            : base(provider, connection, Logic.Api.DB.DatabaseType.ManagementDatabase)
         {
             InitializeComponent();
         }

@@ -11,6 +11,7 @@ using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Properties;
 using AdConnection = Zalmevik.DirectAudit.Common.Logic.Api.Connection;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.AddManagementDatabase
 {
@@ -176,7 +177,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddManagementDatabase
         /// Fills the final page from the commit outcome. Control always moves to the final page,
         /// even on error or if an exception is thrown here.
         /// </summary>
-        private void CommitCompleted(object sender, Zalmevik.Garratia.WorkerThread<CommitThread.ProgressData, AddDatabaseResult>.CompletedEventArgs e)
+        private void CommitCompleted(object sender, Zalmevik.Garratia.Windows.Threading.WorkerThread<CommitThread.ProgressData, AddDatabaseResult>.CompletedEventArgs e)
         {
             try
             {
@@ -260,7 +261,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddManagementDatabase
         /// Only the last progress item in a batch has a visible effect, because each one overwrites
         /// the page. A value above the maximum is clamped, for example 5 of 4 is shown as 4.
         /// </summary>
-        private void CommitProgressChanged(object sender, Zalmevik.Garratia.WorkerThread<CommitThread.ProgressData, AddDatabaseResult>.ProgressChangedEventArgs e)
+        private void CommitProgressChanged(object sender, Zalmevik.Garratia.Windows.Threading.WorkerThread<CommitThread.ProgressData, AddDatabaseResult>.ProgressChangedEventArgs e)
         {
             // update the progress page
             foreach (CommitThread.ProgressData progressData in e.ProgressObjects)
@@ -491,7 +492,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddManagementDatabase
         /// <summary>
         /// Thread that adds the management database
         /// </summary>
-        private class CommitThread : Zalmevik.Garratia.WorkerThread<CommitThread.ProgressData, AddDatabaseResult>
+        private class CommitThread : Zalmevik.Garratia.Windows.Threading.WorkerThread<CommitThread.ProgressData, AddDatabaseResult>
         {
             /// <summary>
             /// Allocation for name of the subthread

@@ -1216,6 +1216,20 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         }
 
         /// <summary>
+        /// Adds the Audit Server as the overload without parameters does, and keeps the additional
+        /// connection parameters it is reached with on the returned database.
+        /// </summary>
+        public ManagementDatabase AddManagementDatabase(string server, string database, string additionalConnectionParameters)
+        {
+            ManagementDatabase result = AddManagementDatabase(server, database);
+            if (result != null)
+            {
+                result.AdditionalConnectionParameters = additionalConnectionParameters;
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Add an Audit Server connection to this installation.
         /// </summary>
         /// <param name="server">The SQL Server for the Audit Server.</param>

@@ -2,6 +2,8 @@ extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Security.Principal;
@@ -17,6 +19,12 @@ using IsSqlServerAuthenticationEnabled = gateway::Zalmevik.DirectAudit.GatewayDa
 using ServiceAccountDomainSidGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.GatewayServiceAccountDomainSidGet;
 using PermissionGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.GetManagementDatabasePermission;
 using ManagementDatabaseRight = gateway::Zalmevik.DirectAudit.GatewayDatabase.ManagementDatabaseRight;
+using AdministratorSet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.ManagementDatabaseAdministratorSet;
+using OwnerSet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.ManagementDatabaseOwnerSet;
+using NameUpdate = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.ManagementDatabaseNameUpdate;
+using SiteSet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.ManagementDatabaseSiteSet;
+using PermissionAdd = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.ManagementDatabasePermissionAdd;
+using SiteEntry = gateway::Zalmevik.DirectAudit.GatewayDatabase.SiteEntry;
 using DatabaseVersionGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.DatabaseVersionGet;
 using OutgoingAccountGet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.OutgoingAccountGet;
 using OutgoingAccountSet = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.OutgoingAccountSet;
@@ -35,6 +43,25 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         private readonly Guid m_guid;
         private readonly string m_server;
         private readonly string m_database;
+        private string m_name;
+        private bool m_nameDirty;
+        private DatabaseStatus? m_status;
+
+        /// <summary>
+        /// Every defined right; an administrator holds them all.
+        /// </summary>
+        public static readonly ManagementDatabaseRight FullPermission = GetFullPermission();
+        public static readonly ManagementDatabaseRight AdministratorPermission = FullPermission;
+
+        static ManagementDatabaseRight GetFullPermission()
+        {
+            ManagementDatabaseRight permission = 0;
+            foreach (ManagementDatabaseRight right in Enum.GetValues(typeof(ManagementDatabaseRight)))
+            {
+                permission |= right;
+            }
+            return permission;
+        }
 
         internal ManagementDatabase(Installation install, int id)
             : this(install, id, Guid.Empty, install.Connection.ServerName, install.Connection.DatabaseName)
@@ -71,10 +98,20 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         {
             get
             {
+                if (m_nameDirty)
+                {
+                    return m_name;
+                }
                 Log.Verbose("GatewayDatabase.ManagementDatabaseNameGet: {0}", ConnectionString);
                 NameGet.Output output = StoredProcedure<NameGet, NameGet.Input, NameGet.Output, NameGet.Variables>
                     .ExecuteNonQuery(ConnectionString, new NameGet.Input());
                 return output.Count > 0 ? output.Name : string.Empty;
+            }
+            // The name is written to the management database by Commit.
+            set
+            {
+                m_name = value;
+                m_nameDirty = true;
             }
         }
 
@@ -159,6 +196,185 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                     ExceptionHandler.HandleSqlException(e);
                 }
                 return sid;
+            }
+        }
+
+        /// <summary>
+        /// Whether the management database answers (queried once, then cached).
+        /// </summary>
+        public DatabaseStatus Status
+        {
+            get
+            {
+                if (m_status == null)
+                {
+                    try
+                    {
+                        using (SqlConnection connection = new SqlConnection(ConnectionString))
+                        {
+                            connection.Open();
+                        }
+                        m_status = DatabaseStatus.Connected;
+                    }
+                    catch (SqlException e)
+                    {
+                        Log.Error("Failed to connect to the management database. (connection={0}) Reason: {1}", ConnectionString, e.Message);
+                        m_status = DatabaseStatus.Disconnected;
+                    }
+                }
+                return m_status.Value;
+            }
+        }
+
+        /// <summary>
+        /// Writes a changed name to the management database.
+        /// </summary>
+        public void Commit()
+        {
+            if (m_nameDirty)
+            {
+                try
+                {
+                    Log.Verbose("GatewayDatabase.ManagementDatabaseNameUpdate: {0} {1}", ConnectionString, m_name);
+                    NameUpdate.Output output = StoredProcedure<NameUpdate, NameUpdate.Input, NameUpdate.Output, NameUpdate.Variables>
+                        .ExecuteNonQuery(ConnectionString, new NameUpdate.Input(m_name));
+                    Log.Verbose("GatewayDatabase.ManagementDatabaseNameUpdate result: {0}", output.Count);
+                    m_nameDirty = false;
+                }
+                catch (SqlException e)
+                {
+                    Log.Error("Failed to update the management database name to {1}. (connection={0}) Reason: {2}", ConnectionString, m_name, e.Message);
+                    ExceptionHandler.HandleSqlException(e);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sets the sites and subnets the management database serves (replacing the ones it has).
+        /// </summary>
+        public void SetSites(Site[] sites)
+        {
+            List<SiteEntry> siteEntries = new List<SiteEntry>();
+            foreach (Site site in sites)
+            {
+                Log.Verbose("Site entry: {0} {1}", site.Name, site.Type);
+                siteEntries.Add(new SiteEntry(site.Name, (int)site.Type));
+            }
+            MemoryStream memoryStream = new MemoryStream();
+            new BinaryFormatter().Serialize(memoryStream, siteEntries.ToArray());
+            try
+            {
+                Log.Verbose("GatewayDatabase.ManagementDatabaseSiteSet: {0}", ConnectionString);
+                SiteSet.Output output = StoredProcedure<SiteSet, SiteSet.Input, SiteSet.Output, SiteSet.Variables>
+                    .ExecuteNonQuery(ConnectionString, new SiteSet.Input(memoryStream.GetBuffer()));
+                Log.Verbose("GatewayDatabase.ManagementDatabaseSiteSet result: {0}", output.Count);
+            }
+            catch (SqlException e)
+            {
+                Log.Error("Failed to set sites. (connection={0}) Reason: {1}", ConnectionString, e.Message);
+                ExceptionHandler.HandleSqlException(e);
+            }
+        }
+
+        /// <summary>
+        /// Grants the trustee the rights on the management database; null when nothing was added.
+        /// </summary>
+        public AccessControlEntry AddPermission(Trustee trustee, ManagementDatabaseRight accessRights)
+        {
+            if (trustee == null)
+            {
+                throw new ArgumentNullException("trustee");
+            }
+            AccessControlEntry entry = null;
+            try
+            {
+                Log.Verbose("GatewayDatabase.ManagementDatabasePermissionAdd: {0} {1} {2} {3}", ConnectionString, Convert.ToBase64String(trustee.SidBytes), trustee.Type, accessRights);
+                PermissionAdd.Output output = StoredProcedure<PermissionAdd, PermissionAdd.Input, PermissionAdd.Output, PermissionAdd.Variables>
+                    .ExecuteNonQuery(ConnectionString, new PermissionAdd.Input(trustee.SidBytes, (int)trustee.Type, (int)accessRights));
+                Log.Verbose("GatewayDatabase.ManagementDatabasePermissionAdd result: {0}", output.Count);
+                if (output.Count > 0)
+                {
+                    entry = new AccessControlEntry(trustee, (int)accessRights);
+                }
+            }
+            catch (SqlException e)
+            {
+                Log.Error("Failed to add management database ace. (connection={0}) Reason: {1}", ConnectionString, e.Message);
+                ExceptionHandler.HandleSqlException(e);
+            }
+            return entry;
+        }
+
+        /// <summary>
+        /// Creates the management database on its server (server script, then database script);
+        /// a failure is recorded in the installation's audit trail and thrown on.
+        /// </summary>
+        public static void Setup(string installationName, ImpersonateConnectionInfo info, string dataLocation, string logLocation, string fullTextLocation, string customExecuteAs)
+        {
+            try
+            {
+                using (ImpersonateConnection con = ImpersonateConnection.Impersonate(info))
+                {
+                    try
+                    {
+                        Database.Execute(con.ServerConnectionString, GetSetupServerScript(info.Database, dataLocation, logLocation));
+                        Database.Execute(con.ServerConnectionString, GetSetupDatabaseScript(info.Database, fullTextLocation, customExecuteAs));
+                    }
+                    catch (SqlException ex)
+                    {
+                        Log.Error("Error occurs when setup management database (connection={0}) Reason: {1}", con.ServerConnectionString, ex.Message);
+                        ExceptionHandler.HandleSqlException(ex);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                AuditTrail.NotifyAddManagementDatabaseFailed(installationName, info.Database,
+                    (ex is SqlException) ? AuditTrail.GetExceptionMessage(ex as SqlException) : ex.Message);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Makes the user with the sid an administrator of the management database.
+        /// </summary>
+        public static void SetupAdministrator(ImpersonateConnectionInfo info, string userName, byte[] sid)
+        {
+            using (ImpersonateConnection con = ImpersonateConnection.Impersonate(info))
+            {
+                try
+                {
+                    Log.Verbose("GatewayDatabase.ManagementDatabaseAdministratorSet: {0} {1}", con.ConnectionString, userName);
+                    AdministratorSet.Output output = StoredProcedure<AdministratorSet, AdministratorSet.Input, AdministratorSet.Output, AdministratorSet.Variables>
+                        .ExecuteNonQuery(con.ConnectionString, new AdministratorSet.Input(sid));
+                    Log.Verbose("GatewayDatabase.ManagementDatabaseAdministratorSet result: {0}", output.Count);
+                }
+                catch (SqlException ex)
+                {
+                    Log.Error("Failed to set the management database administrator {0}. (connection={1}) Reason: {2}", userName, con.ConnectionString, ex.Message);
+                    ExceptionHandler.HandleSqlException(ex);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Records the owner of the management database.
+        /// </summary>
+        public static void SetupOwner(ImpersonateConnectionInfo info)
+        {
+            using (ImpersonateConnection con = ImpersonateConnection.Impersonate(info))
+            {
+                try
+                {
+                    Log.Verbose("GatewayDatabase.ManagementDatabaseOwnerSet: {0}", con.ConnectionString);
+                    StoredProcedure<OwnerSet, OwnerSet.Input, OwnerSet.Output, OwnerSet.Variables>
+                        .ExecuteNonQuery(con.ConnectionString, new OwnerSet.Input());
+                }
+                catch (SqlException ex)
+                {
+                    Log.Error("Failed to set the management database owner. (connection={0}) Reason: {1}", con.ConnectionString, ex.Message);
+                    ExceptionHandler.HandleSqlException(ex);
+                }
             }
         }
 
