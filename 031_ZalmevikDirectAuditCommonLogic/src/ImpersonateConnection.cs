@@ -64,12 +64,12 @@ namespace Zalmevik.DirectAudit.Common.Logic
         /// <summary>
         /// The connection string for a database connection.
         /// </summary>
-        public string ConnectionString => Database.GetConnectionString(m_info.Server, m_info.Database, false, m_isSqlAuthentication, m_info.Username, m_info.Password);
+        public string ConnectionString => Database.AddConnectionParameters(Database.GetConnectionString(m_info.Server, m_info.Database, false, m_isSqlAuthentication, m_info.Username, m_info.Password), m_info.AdditionalConnectionParameters);
 
         /// <summary>
         /// The connection string for a server connection.
         /// </summary>
-        public string ServerConnectionString => Database.GetConnectionString(m_info.Server, null, false, m_isSqlAuthentication, m_info.Username, m_info.Password);
+        public string ServerConnectionString => Database.AddConnectionParameters(Database.GetConnectionString(m_info.Server, null, false, m_isSqlAuthentication, m_info.Username, m_info.Password), m_info.AdditionalConnectionParameters);
 
         #region Private Members
 

@@ -2464,17 +2464,19 @@ namespace Zalmevik.DirectAudit.Common.Logic
         /// <param name="userName">The username used to connect to database server</param>
         /// <param name="password">The password used to connect to database server</param>
         /// <returns>SQL logins with SYSADMIN role</returns>
-        public static string[] GetExecuteAsSysadmins(string databaseServer, string userName, string password, string additionalConnectionParameters)
-        {
-            // The connection strings of this build carry no additional parameters (see
-            // ImpersonateConnection), so they take no part.
-            return GetExecuteAsSysadmins(databaseServer, userName, password);
-        }
-
         public static string[] GetExecuteAsSysadmins(string databaseServer, string userName, string password)
         {
+            return GetExecuteAsSysadmins(databaseServer, userName, password, null);
+        }
+
+        /// <summary>
+        ///     Gets the SQL logins with SYSADMIN role of a server reached with the additional
+        ///     connection parameters.
+        /// </summary>
+        public static string[] GetExecuteAsSysadmins(string databaseServer, string userName, string password, string additionalConnectionParameters)
+        {
             List<string> logins = new List<string>();
-            using (SqlConnection conn = new SqlConnection(Database.GetConnectionString(databaseServer, null, true, !string.IsNullOrEmpty(userName), userName, password)))
+            using (SqlConnection conn = new SqlConnection(Database.AddConnectionParameters(Database.GetConnectionString(databaseServer, null, true, !string.IsNullOrEmpty(userName), userName, password), additionalConnectionParameters)))
             {
                 conn.Open();
                 // The local system account name is resolved from its well-known SID instead of

@@ -114,5 +114,19 @@ namespace Security.Tests.DirectAudit
                 Assert.EndsWith(",1", page.FqdnServerName);
             }
         }
+
+        /// <summary>
+        /// The pages' advanced options (additional connection parameters) reach the connection the
+        /// logic opens, on the database and on the server alone.
+        /// </summary>
+        [Fact]
+        public void AdditionalConnectionParametersReachTheConnection()
+        {
+            using (ImpersonateConnection connection = ImpersonateConnection.Impersonate(new ImpersonateConnectionInfo("sql01", "AuditDb1", null, null, "Connect Timeout=7")))
+            {
+                Assert.Equal(7, new System.Data.SqlClient.SqlConnectionStringBuilder(connection.ConnectionString).ConnectTimeout);
+                Assert.Equal(7, new System.Data.SqlClient.SqlConnectionStringBuilder(connection.ServerConnectionString).ConnectTimeout);
+            }
+        }
     }
 }

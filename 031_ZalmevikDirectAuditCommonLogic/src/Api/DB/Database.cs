@@ -115,6 +115,15 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         }
 
         /// <summary>
+        /// The connection string with the additional parameters after it (unchanged when there
+        /// are none).
+        /// </summary>
+        public static string AddConnectionParameters(string connectionString, string additionalConnectionParameters)
+        {
+            return string.IsNullOrEmpty(additionalConnectionParameters) ? connectionString : connectionString + ";" + additionalConnectionParameters;
+        }
+
+        /// <summary>
         /// The parameters of a connection string other than its server, database and security
         /// ones; null when there are none.
         /// </summary>
