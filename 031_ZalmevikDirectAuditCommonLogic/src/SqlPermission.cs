@@ -52,6 +52,10 @@ namespace Zalmevik.DirectAudit.Common.Logic
         {
             m_info = new ImpersonateConnectionInfo(server, database);
         }
+        public SqlPermission(string server, string database, string additionalConnectionParameters)
+        {
+            m_info = new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters);
+        }
         public SqlPermission(ImpersonateConnectionInfo info)
         {
             m_info = info;

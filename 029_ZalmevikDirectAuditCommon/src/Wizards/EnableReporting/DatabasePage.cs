@@ -1,9 +1,11 @@
+extern alias gateway;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using DatabaseType = Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
 {

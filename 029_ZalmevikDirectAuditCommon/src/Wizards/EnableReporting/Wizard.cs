@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -14,9 +15,12 @@ using Zalmevik.Garratia.Windows.Wizard;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-using Zalmevik.DirectAudit.Common.Logic.Task;
+using static Zalmevik.DirectAudit.Common.Logic.Task;
 using Zalmevik.DirectAudit.Common.Logic.Api;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using DatabaseType = Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType;
+using Zalmevik.Garratia.Windows.Threading;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
 {
@@ -259,7 +263,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
         private void InitializePages()
         {
             // Create pages
-            m_reportingServerDatabasePage = new DatabasePage(m_provider, m_connection, DatabaseType.Reporting);
+            m_reportingServerDatabasePage = new DatabasePage(m_provider, m_connection, DatabaseType.ReportingDatabase);
             m_selectPublishersPage = new SelectPublishersPage(m_connection);
             m_schedulingPage = new SchedulingPage();
             m_credPage = new UserCredentialsPage();
