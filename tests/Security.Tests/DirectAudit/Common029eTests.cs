@@ -194,5 +194,60 @@ namespace Security.Tests.DirectAudit
                 Assert.Equal(expected, page.SyncStartSchedule);
             }
         }
+
+        /// <summary>
+        /// The enable-reporting summary page's "show scripts": both reporting setup scripts are
+        /// written to the user's documents folder (server script, then the database script that
+        /// grants the chosen reporting engine) and opened in Notepad, here a stand-in on the PATH
+        /// that records what it was asked to open. Moving the Notepad window is a user32 call,
+        /// where Mono stops.
+        /// </summary>
+        [Fact]
+        public void Summary_ShowScripts_WritesAndOpensBothReportingScripts()
+        {
+            string bin = Path.Combine(Path.GetTempPath(), "029e-bin-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(bin);
+            string opened = Path.Combine(bin, "opened.txt");
+            string notepad = Path.Combine(bin, "notepad.exe");
+            File.WriteAllText(notepad, "#!/bin/sh\necho \"$1\" >> '" + opened + "'\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + notepad).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
+            string serverScript = null, databaseScript = null;
+            Exception windowMove;
+            try
+            {
+                using (Form host = new Form())
+                {
+                    Zalmevik.DirectAudit.Common.Wizards.EnableReporting.SummaryPage page = new Zalmevik.DirectAudit.Common.Wizards.EnableReporting.SummaryPage();
+                    page.DatabaseName = "DirectAuditReport";
+                    page.ReportingEngine = @"CORP\REPORTS01$";
+                    page.ButtonVisible = true;
+                    host.Controls.Add(page);
+                    host.Show();
+                    Application.DoEvents();
+                    windowMove = Record.Exception(() => Field<Button>(page, "m_button").PerformClick());
+                    serverScript = Field<string>(page, "m_serverScriptFile");
+                    databaseScript = Field<string>(page, "m_databaseScriptFile");
+                }
+                Pump(() => File.Exists(opened) && File.ReadAllLines(opened).Length == 2);
+
+                Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Path.GetDirectoryName(serverScript));
+                Assert.StartsWith("Script1_Reporting_Setup_Server_", Path.GetFileName(serverScript));
+                Assert.StartsWith("Script2_Reporting_Database_", Path.GetFileName(databaseScript));
+                Assert.Contains("DirectAuditReport", File.ReadAllText(serverScript));
+                Assert.Contains(@"CORP\REPORTS01$", File.ReadAllText(databaseScript));
+                Assert.Equal(new[] { serverScript, databaseScript }, File.ReadAllLines(opened));
+                Assert.True(windowMove == null || windowMove is DllNotFoundException || windowMove is EntryPointNotFoundException, windowMove?.ToString());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                foreach (string script in new[] { serverScript, databaseScript })
+                {
+                    if (script != null && File.Exists(script)) File.Delete(script);
+                }
+            }
+        }
     }
 }
