@@ -193,6 +193,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
             {
                 exportDataList.Add(new ExportDatabaseTraceData()
                 {
+                    AuditStoreId = database.AuditStoreId,
                     DatabaseId = database.Id,
                     DatabaseType = database.DatabaseType,
                     DatabaseName = database.DatabaseName,
