@@ -129,47 +129,54 @@ namespace Security.Tests.DirectAudit
         }
 
         /// <summary>
-        /// The scheduling page's interval and unit, as the wizard reads them into the reporting
-        /// configuration data, reach the management database's ReportingSyncFrequencySet call the
-        /// task makes: minutes typed in by hand are stored as unit 1, the default 24 hours as 0.
+        /// The enable-reporting wizard from its scheduling page (the pages before it need Active
+        /// Directory and a SQL Server): minutes typed in by hand and a 10 pm start go through the
+        /// detect step into the reporting configuration the commit step hands the task, and from
+        /// there into the management database's ReportingSyncFrequencySet call (unit 1 =
+        /// minutes). The commit then fails on the unreachable management database and the wizard
+        /// ends on its final page saying so.
         /// </summary>
         [Fact]
-        public void Scheduling_IntervalAndUnitReachTheReportingConfiguration()
+        public void EnableReporting_SchedulingReachesTheReportingConfigurationAndTheCommitEnds()
         {
-            ReportingConfigurationData minutes = new ReportingConfigurationData();
-            ReportingConfigurationData hours = new ReportingConfigurationData();
-            using (Form host = new Form())
+            Connection connection = new Connection("127.0.0.1,1", "DAManagement");
+            List<string> walked = new List<string>();
+            ReportingConfigurationData data;
+            string final;
+            using (Zalmevik.DirectAudit.Common.Wizards.EnableReporting.Wizard wizard = new Zalmevik.DirectAudit.Common.Wizards.EnableReporting.Wizard(null, connection))
             {
-                SchedulingPage page = new SchedulingPage { Dock = DockStyle.Fill };
-                host.Controls.Add(page);
-                host.Show();
+                SchedulingPage page = Field<SchedulingPage>(wizard, "m_schedulingPage");
+                wizard.CurrentWizardPage = page;
+                wizard.Show();
                 Application.DoEvents();
-
-                int interval;
-                ReportingSyncIntervalUnitType unit;
-                page.GetSyncFrequency(out interval, out unit);
-                hours.SyncInterval = interval;
-                hours.SyncIntervalUnit = unit;
-                hours.SyncSchedule = page.SyncStartSchedule;
-
                 Field<ComboBox>(page, "m_frequencyUnit").SelectedIndex = 1;
                 ComboBox frequency = Field<ComboBox>(page, "m_frequency");
                 frequency.SelectedIndex = -1;                           // typing leaves the list
                 frequency.Text = "45";
-                Assert.True(page.IsValid);
-                page.GetSyncFrequency(out interval, out unit);
-                minutes.SyncInterval = interval;
-                minutes.SyncIntervalUnit = unit;
-                minutes.SyncSchedule = page.SyncStartSchedule;
+                Field<CheckBox>(page, "m_setSchedule").Checked = true;
+                Field<ComboBox>(page, "m_schedule").SelectedIndex = 9;  // 10
+                Field<ComboBox>(page, "m_scheduleUnit").SelectedIndex = 1;  // pm
+                Button next = ModalDriver.Find<Button>(wizard, "m_nextButton");
+                next.PerformClick();                                    // detect
+                Pump(() => wizard.CurrentWizardPage is Zalmevik.DirectAudit.Common.Wizards.EnableReporting.SummaryPage);
+                walked.Add(wizard.CurrentWizardPage.GetType().Name);
+                data = Field<object>(wizard, "m_detectResult").GetType().GetField("ReportingConfiguration").GetValue(Field<object>(wizard, "m_detectResult")) as ReportingConfigurationData;
+                next.PerformClick();                                    // progress: the commit starts
+                Pump(() => wizard.CurrentWizardPage is WizardFinalPage);
+                walked.Add(wizard.CurrentWizardPage.GetType().Name);
+                final = ((WizardFinalPage)wizard.CurrentWizardPage).Summary;
+                wizard.Close();
             }
 
-            Assert.Equal(new object[] { 24, ReportingSyncIntervalUnitType.Hours, -1 }, new object[] { hours.SyncInterval, hours.SyncIntervalUnit, hours.SyncSchedule });
-            Assert.Equal(new object[] { 45, ReportingSyncIntervalUnitType.Minutes }, new object[] { minutes.SyncInterval, minutes.SyncIntervalUnit });
+            Assert.Equal(new[] { "SummaryPage", "WizardFinalPage" }, walked.ToArray());
+            Assert.Equal(new object[] { ReportingOperationMode.ConfigureReporting, 45, ReportingSyncIntervalUnitType.Minutes, 22 },
+                new object[] { data.Mode, data.SyncInterval, data.SyncIntervalUnit, data.SyncSchedule });
+            Assert.StartsWith("Enable reporting final failed: ", final);
 
             SqlCommand command = GatewayCall<SyncSet, SyncSet.Input, SyncSet.Output, SyncSet.Variables>
-                .Command(new SyncSet.Input(minutes.SyncInterval, (int)minutes.SyncIntervalUnit, minutes.SyncSchedule));
+                .Command(new SyncSet.Input(data.SyncInterval, (int)data.SyncIntervalUnit, data.SyncSchedule));
             Assert.Equal("ReportingSyncFrequencySet", command.CommandText);
-            Assert.Equal(new object[] { 45, 1, -1 }, new[] { "@interval", "@intervalUnit", "@schedule" }.Select(n => command.Parameters[n].Value).ToArray());
+            Assert.Equal(new object[] { 45, 1, 22 }, new[] { "@interval", "@intervalUnit", "@schedule" }.Select(n => command.Parameters[n].Value).ToArray());
         }
 
         /// <summary>
