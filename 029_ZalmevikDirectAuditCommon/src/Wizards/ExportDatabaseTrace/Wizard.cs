@@ -139,8 +139,8 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
             m_finalPage.OptionVisible = false;
 
             this.FirstWizardPage = m_criteriaPage;
-            // The page chain depends on the common database type: Normalized adds the
-            // incoming-user filter, Raw adds the incoming collector and audit server filters, and
+            // The page chain depends on the common database type: Management adds the
+            // incoming-user filter, Audit adds the incoming collector and audit server filters, and
             // a mixed selection or any other type goes straight from the criteria page to the file
             // path page.
             if (m_selectedDatabaseType.HasValue)
