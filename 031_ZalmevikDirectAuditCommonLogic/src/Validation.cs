@@ -121,6 +121,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the management database, reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateManagementDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ValidateManagementDatabase(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
+        }
+
+        /// <summary>
         ///     Validates the management database.
         /// </summary>
         /// <param name="connection">The connection.</param>
@@ -213,6 +221,23 @@ namespace Zalmevik.DirectAudit.Common.Logic
         {
             ValidateAuditStoreDatabase(connection, server, database, false);
         }
+
+        /// <summary>
+        ///     Validates the audit store database, reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateAuditStoreDatabase(Connection connection, string server, string database, string additionalConnectionParameters, bool needCheckGuid)
+        {
+            ValidateAuditStoreDatabase(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters), needCheckGuid);
+        }
+
+        /// <summary>
+        ///     Validates the audit store database, reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateAuditStoreDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ValidateAuditStoreDatabase(connection, server, database, additionalConnectionParameters, false);
+        }
+
 
         /// <summary>
         ///     Validates the audit store database.
@@ -637,6 +662,16 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates if an audit store database, reached with the additional connection
+        ///     parameters, can be added to the installation.
+        /// </summary>
+        public static void ValidateAddAuditStoreDatabaseInstallation(string server, string database, string additionalConnectionParameters, string installationName, Connection connection)
+        {
+            ValidateAddAuditStoreDatabaseInstallation(installationName, connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
+        }
+
+
+        /// <summary>
         ///     Validates if an audit store databse can be set to active.
         /// </summary>
         /// <param name="connection">The connection.</param>
@@ -669,6 +704,17 @@ namespace Zalmevik.DirectAudit.Common.Logic
                 ExceptionHandler.HandleSqlException(ex);
             }
         }
+
+        /// <summary>
+        ///     Validates if an audit store database can be set to active. The management database
+        ///     names the database by server and database, so the additional connection parameters
+        ///     take no part.
+        /// </summary>
+        public static void ValidateSetActiveAuditStoreDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ValidateSetActiveAuditStoreDatabase(connection, server, database);
+        }
+
 
         /// <summary>
         ///     Gets the record count of the audit store database.
@@ -743,6 +789,17 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Determines whether the audit store database is already retired from another audit
+        ///     store. The management database names the database by server and database, so the
+        ///     additional connection parameters take no part.
+        /// </summary>
+        public static bool IsRetiredFromAnotherAuditStore(Connection connection, int auditStoreId, string server, string database, string additionalConnectionParameters)
+        {
+            return IsRetiredFromAnotherAuditStore(connection, auditStoreId, server, database);
+        }
+
+
+        /// <summary>
         ///     Validates the v1 direct audit database.
         /// </summary>
         /// <param name="connection">The connection.</param>
@@ -752,6 +809,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         {
             ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database);
             ValidateV1DirectAuditDatabase(connection, info);
+        }
+
+        /// <summary>
+        ///     Validates the v1 direct audit database, reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateV1DirectAuditDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ValidateV1DirectAuditDatabase(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
         }
 
         /// <summary>
@@ -788,6 +853,15 @@ namespace Zalmevik.DirectAudit.Common.Logic
             ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database);
             return DatabaseExists(connection, info);
         }
+
+        /// <summary>
+        ///     Check if a database, reached with the additional connection parameters, exists.
+        /// </summary>
+        public static bool DatabaseExists(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            return DatabaseExists(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
+        }
+
 
         /// <summary>
         ///     Check if a database exists.
@@ -1035,6 +1109,34 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the create database permission. Amazon RDS gives no one sysadmin, so there the
+        ///     server permission CREATE ANY DATABASE is asked for instead.
+        /// </summary>
+        public static void ValidateCreateDatabasePermission(ImpersonateConnectionInfo info, bool isAwsRds)
+        {
+            if (!isAwsRds)
+            {
+                ValidateCreateDatabasePermission(info);
+                return;
+            }
+            try
+            {
+                Log.Verbose("Validate create database permission on Amazon RDS {0}", info.Server);
+                SqlPermission sp = new SqlPermission(new ImpersonateConnectionInfo(info.Server, info.Username, info.Password));
+                if (!sp.GrantedPermissions("null", SqlSecurableClass.Server, new[] { SqlPermissionType.CreateAnyDatabase }))
+                {
+                    Log.Error("Current user does not have create any database permission on {0}", info.Server);
+                    throw new UnauthorizedException(Resources.ERROR_INSUFFICIENT_PERMISSION_ON_SERVER);
+                }
+            }
+            catch (SqlException ex)
+            {
+                Log.Error("Error occurs when validating create database permission {0}, error={1}", info.Server, ex.Message);
+                ExceptionHandler.HandleSqlException(ex);
+            }
+        }
+
+        /// <summary>
         ///     Validates the create database permission.
         /// </summary>
         /// <param name="info">The Impersonate Connection Info.</param>
@@ -1057,6 +1159,35 @@ namespace Zalmevik.DirectAudit.Common.Logic
             catch (SqlException ex)
             {
                 Log.Error("Error occurs when validating create database permission {0}, error={1}", serverInfo.Server, ex.Message);
+                ExceptionHandler.HandleSqlException(ex);
+            }
+        }
+
+        /// <summary>
+        ///     Validates the insert database schema permission. On Amazon RDS the server settings
+        ///     (configure options, trustworthy, CLR) are set through its parameter groups, not by the
+        ///     user, so there only dbo or db_owner of the database is asked for.
+        /// </summary>
+        public static void ValidateInsertDatabaseSchemaPermission(ImpersonateConnectionInfo info, bool isAwsRds)
+        {
+            if (!isAwsRds)
+            {
+                ValidateInsertDatabaseSchemaPermission(info);
+                return;
+            }
+            try
+            {
+                Log.Verbose("Validate insert database schema permission on Amazon RDS {0} {1}", info.Server, info.Database);
+                SqlPermission sp = new SqlPermission(info);
+                if (!sp.IsDbo(info.Database) && !sp.IsRoleMember(SqlDatabaseRole.Owner))
+                {
+                    Log.Error("Current user is not dbo or db_owner of {0} {1}", info.Server, info.Database);
+                    throw new UnauthorizedException(Resources.ERROR_INSUFFICIENT_PERMISSION_ON_DATABASE);
+                }
+            }
+            catch (SqlException ex)
+            {
+                Log.Error("Error occurs when validating insert database schema permission {0} {1}, error={2}", info.Server, info.Database, ex.Message);
                 ExceptionHandler.HandleSqlException(ex);
             }
         }
@@ -1152,6 +1283,37 @@ namespace Zalmevik.DirectAudit.Common.Logic
             ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database);
             return ValidateDatabaseVersion(connection, info, databaseType);
         }
+
+        /// <summary>
+        ///     Validates the database version; with throwOnBreaking false an incompatible version is
+        ///     handed back for the caller to judge instead of thrown.
+        /// </summary>
+        public static DatabaseVersion ValidateDatabaseVersion(Connection connection, ImpersonateConnectionInfo info, DatabaseType databaseType, bool throwOnBreaking)
+        {
+            if (throwOnBreaking)
+            {
+                return ValidateDatabaseVersion(connection, info, databaseType);
+            }
+            Log.Verbose("Load database version on {0} {1} ({2})", info.Server, info.Database, databaseType);
+            switch (databaseType)
+            {
+                case DatabaseType.AuditStoreDatabase:
+                    return DatabaseVersionControl.Load(connection, info, VersionDatabaseType.AuditStoreDatabase);
+                case DatabaseType.ManagementDatabase:
+                    return DatabaseVersionControl.Load(connection, info, VersionDatabaseType.AuditServer);
+                default:
+                    return DatabaseVersionControl.Load(connection, info, VersionDatabaseType.Reporting);
+            }
+        }
+
+        /// <summary>
+        ///     Validates the version of a database reached with the additional connection parameters.
+        /// </summary>
+        public static DatabaseVersion ValidateDatabaseVersion(Connection connection, string server, string database, string additionalConnectionParameters, DatabaseType databaseType, bool throwOnBreaking)
+        {
+            return ValidateDatabaseVersion(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters), databaseType, throwOnBreaking);
+        }
+
 
         /// <summary>
         ///     Validates the database version.
@@ -1339,6 +1501,36 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the server version; an Amazon RDS server answers the same server properties.
+        /// </summary>
+        public static void ValidateServer(ImpersonateConnectionInfo info, bool isAwsRds)
+        {
+            Log.Verbose("Validate server {0} (Amazon RDS: {1})", info.Server, isAwsRds);
+            ValidateServer(null, info);
+        }
+
+        /// <summary>
+        ///     Validates additional connection string parameters: they must parse as connection
+        ///     string keywords SQL Server knows. None at all is valid.
+        /// </summary>
+        public static void ValidateAdditionalConnectionParameters(string additionalConnectionParameters)
+        {
+            if (string.IsNullOrEmpty(additionalConnectionParameters))
+            {
+                return;
+            }
+            try
+            {
+                new SqlConnectionStringBuilder(additionalConnectionParameters);
+            }
+            catch (ArgumentException ex)
+            {
+                Log.Error("Invalid additional connection parameters '{0}', error={1}", additionalConnectionParameters, ex.Message);
+                throw new ValidationException(ex.Message, ex);
+            }
+        }
+
+        /// <summary>
         ///     Validates the server version.
         /// </summary>
         /// <param name="connection">The Audit Server Connection.</param>
@@ -1364,6 +1556,15 @@ namespace Zalmevik.DirectAudit.Common.Logic
         }
 
         /// <summary>
+        ///     Validates the server of a database reached with the additional connection parameters.
+        /// </summary>
+        public static void ValidateServer(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ValidateServer(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
+        }
+
+
+        /// <summary>
         ///     Gets the SQL server version.
         /// </summary>
         /// <param name="info">The Impersonate Connection Info.</param>
@@ -1373,6 +1574,44 @@ namespace Zalmevik.DirectAudit.Common.Logic
             // This goes straight to the server with no audit server connection, so it always uses
             // the direct SERVERPROPERTY query.
             return new Version(GetServerProperty<string>(null, info, PRODUCT_VERSION));
+        }
+
+        /// <summary>
+        ///     Determines whether the database is a V1 DirectAudit database (the check reaches it as the
+        ///     current user, like the overload without additional connection parameters).
+        /// </summary>
+        public static bool IsV1DirectAuditDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            return IsV1DirectAuditDatabase(connection, server, database);
+        }
+
+        /// <summary>
+        ///     Determines whether the server is an Amazon RDS SQL Server: every RDS instance holds the
+        ///     rdsadmin database.
+        /// </summary>
+        public static bool IsAwsRdsSqlServer(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters);
+            using (ImpersonateConnection impersonateConnection = ImpersonateConnection.Impersonate(info))
+            {
+                try
+                {
+                    using (SqlConnection sc = impersonateConnection.GetServerConnection())
+                    {
+                        sc.Open();
+                        using (SqlCommand cmd = sc.CreateCommand("SELECT DB_ID('rdsadmin')"))
+                        {
+                            return !(cmd.ExecuteScalar() is DBNull);
+                        }
+                    }
+                }
+                catch (SqlException ex)
+                {
+                    Log.Error("Failed to check whether {0} is an Amazon RDS SQL Server, error={1}", server, ex.Message);
+                    ExceptionHandler.HandleSqlException(ex);
+                }
+            }
+            return false;
         }
 
         /// <summary>
@@ -1552,6 +1791,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         {
             ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(server, database);
             return IsEmptyDatabase(connection, info);
+        }
+
+        /// <summary>
+        ///     Determines whether the database, reached with the additional connection parameters, is empty.
+        /// </summary>
+        public static bool IsEmptyDatabase(Connection connection, string server, string database, string additionalConnectionParameters)
+        {
+            return IsEmptyDatabase(connection, new ImpersonateConnectionInfo(server, database, null, null, additionalConnectionParameters));
         }
 
         /// <summary>
@@ -2217,6 +2464,13 @@ namespace Zalmevik.DirectAudit.Common.Logic
         /// <param name="userName">The username used to connect to database server</param>
         /// <param name="password">The password used to connect to database server</param>
         /// <returns>SQL logins with SYSADMIN role</returns>
+        public static string[] GetExecuteAsSysadmins(string databaseServer, string userName, string password, string additionalConnectionParameters)
+        {
+            // The connection strings of this build carry no additional parameters (see
+            // ImpersonateConnection), so they take no part.
+            return GetExecuteAsSysadmins(databaseServer, userName, password);
+        }
+
         public static string[] GetExecuteAsSysadmins(string databaseServer, string userName, string password)
         {
             List<string> logins = new List<string>();
@@ -2256,6 +2510,12 @@ namespace Zalmevik.DirectAudit.Common.Logic
         /// <param name="login">The login.</param>
         /// <returns><c>true</c> if has sysadmin rights.</returns>
         /// <exception cref="System.FormatException">The sysadmin format is incorrect.</exception>
+        public static bool ValidateSysadminRights(string databaseServer, string userName, string password, string additionalConnectionParameters, string login)
+        {
+            SqlPermission sp = new SqlPermission(new ImpersonateConnectionInfo(databaseServer, null, userName, password, additionalConnectionParameters));
+            return sp.IsRoleMember(SqlServerRole.SysAdmin, login);
+        }
+
         public static bool ValidateSysadminRights(string databaseServer, string userName, string password, string login)
         {
             SqlPermission sp = new SqlPermission(new ImpersonateConnectionInfo(databaseServer, userName, password));

@@ -1,4 +1,5 @@
 #define CODE_ANALYSIS
+extern alias gateway;
 
 using System;
 using System.Collections.Generic;
@@ -13,7 +14,9 @@ using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.Properties;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using Account = Zalmevik.DirectAudit.Common.Logic.Api.DB.Account;
+using DatabaseVersion = Zalmevik.DirectAudit.Common.SqlClr.DatabaseVersion;
 
 namespace Zalmevik.DirectAudit.Common.Wizards
 {
@@ -349,6 +352,20 @@ namespace Zalmevik.DirectAudit.Common.Wizards
             // never emitted for this script.
             scripttext.AppendLine(ComposeAddAccountsScript(connection, AuditStoreDatabaseType.MSAccess, database, false));
             return CreateScriptFile(scriptLocation, nameFormat, scripttext.ToString());
+        }
+
+        internal static string CreateReportingServerScriptFile(string database, string scriptLocation, string nameFormat)
+        {
+            // As for the other server scripts, the data and log locations are left empty.
+            string script = ReportingDatabase.GetSetupServerScript(database, string.Empty, string.Empty);
+            return CreateScriptFile(scriptLocation, nameFormat, script);
+        }
+
+        internal static string CreateReportingDatabaseScriptFile(string database, string scriptLocation, string nameFormat, string reportingEngine)
+        {
+            // The reporting engine's account is granted its role in the new database by the script.
+            string script = ReportingDatabase.GetSetupDatabaseScript(database, string.Empty, reportingEngine);
+            return CreateScriptFile(scriptLocation, nameFormat, script);
         }
     }
 }
