@@ -1337,6 +1337,9 @@ namespace Zalmevik.DirectAudit.Common.Logic
                 case DatabaseType.ReportingDatabase:
                     version = DatabaseVersionControl.Load(connection, info, VersionDatabaseType.Reporting);
                     break;
+                case DatabaseType.V1DirectAudit:
+                    version = DatabaseVersionControl.Load(connection, info, VersionDatabaseType.V1DirectAudit);
+                    break;
             }
 
             // A version that fails to load is logged and returned rather than thrown. Callers must

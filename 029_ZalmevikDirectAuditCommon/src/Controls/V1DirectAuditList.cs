@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Zalmevik.Garratia;
+using Zalmevik.Garratia.Windows.Threading;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Properties;
@@ -120,6 +121,9 @@ namespace Zalmevik.DirectAudit.Common.Controls
 
         private partial class InitializeThread : WorkerThread<V1DirectAuditData, InitializeThread.ResultData>
         {
+            /// <summary> The thread reports the installations it finds, and no result. </summary>
+            public struct ResultData { }
+
             public InitializeThread()
             {
             }

@@ -93,7 +93,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachV1DirectAuditDatabase
             this.m_machine = database.MachineName;
             // AllowDelete and Status are captured as they stand at attach time, so the wizard
             // shows the state seen right after the attach, not a live value.
-            this.m_allowDelete = database.AllowDelete;
+            this.m_allowDelete = database.AllowRemoveDatabase;
             this.m_status = database.Status;
         }
 

@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -6,12 +7,11 @@ using System.Text;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-using Zalmevik.DirectAudit.Common.Logic.Task;
+using Account = Zalmevik.DirectAudit.Common.Logic.Api.DB.Account;
 using System.Globalization;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.Common.Properties;
-using Zalmevik.DirectAudit.GatewayDatabase;
-using Zalmevik.DirectAudit.Common.Wizards.AddDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using System.Security.Permissions;
 using System.Security.Principal;
 

@@ -118,7 +118,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachV1DirectAuditDatabase
             resources.ApplyResources(this.m_database, "m_database");
             this.m_database.CheckDatabaseGuid = false;
             this.m_database.Connection = null;
-            this.m_database.DatabaseType = global::Zalmevik.DirectAudit.GatewayDatabase.DatabaseType.V1DirectAudit;
+            this.m_database.DatabaseType = global::Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType.V1DirectAudit;
             this.m_database.IsV1DirectAudit = true;
             this.m_database.MaxLength = 0;
             this.m_database.Name = "m_database";

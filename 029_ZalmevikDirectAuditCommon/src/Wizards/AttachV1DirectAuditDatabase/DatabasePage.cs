@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Windows.Forms;
 using Zalmevik.Garratia.Windows.Wizard;
@@ -5,14 +6,14 @@ using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Controls;
 using Zalmevik.DirectAudit.Common.Properties;
 using Zalmevik.Garratia.Windows;
-using Zalmevik.Garratia.Exceptions;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
 using System.Security;
 using Zalmevik.DirectAudit.Common.Dialogs;
 using Microsoft.VisualBasic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.Garratia;
-using Zalmevik.DirectAudit.GatewayDatabase;
-using Zalmevik.DirectAudit.Common.Wizards.AddDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using DatabaseType = Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.AttachV1DirectAuditDatabase
 {

@@ -8,7 +8,6 @@ using ADResult = System.Collections.Generic.KeyValuePair<string, string[]>;
 using Zalmevik.Garratia.Windows.Wizard;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-using Zalmevik.DirectAudit.Common.Logic.Task;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Wizards.EnableReporting;
 

@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Drawing;
 using System.ComponentModel;
@@ -9,9 +10,10 @@ using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.Garratia.Windows.Wizard;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
+using Zalmevik.Garratia.Windows.Threading;
 using Zalmevik.DirectAudit.Common.Logic;
-using Zalmevik.DirectAudit.Common.Logic.Task;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
 using ProvProperties = Zalmevik.DirectAudit.Common.Properties;
 using WizProperties = Zalmevik.DirectAudit.Common.Properties;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
@@ -22,7 +24,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachV1DirectAuditDatabase
     /// <summary>
     /// Wizard to add audit database
     /// </summary>
-    public class Wizard : Cfw.Windows.Wizard.Wizard
+    public class Wizard : Zalmevik.Garratia.Windows.Wizard.Wizard
     {
         // ---------------------------------------------------------------
         // Private variables
@@ -399,7 +401,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachV1DirectAuditDatabase
                     catch (DirectAuditException e)
                     {
                         args.Cancel = true;
-                        Cfw.Windows.MessageBox.ShowWarning(e.Message);
+                        Zalmevik.Garratia.Windows.MessageBox.ShowWarning(e.Message);
                         Log.Error("Invalid database or user does not have enough permission to add database, error={0}",
                             e.Message);
                     }
@@ -450,7 +452,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachV1DirectAuditDatabase
             // is never abandoned mid-run.
             if ((m_commitThread != null) && m_commitThread.IsBusy)
             {
-                Cfw.Windows.MessageBox.ShowWarning(ProvProperties.Resources.ADD_V1_DB_CANNOT_CANCEL);
+                Zalmevik.Garratia.Windows.MessageBox.ShowWarning(ProvProperties.Resources.ADD_V1_DB_CANNOT_CANCEL);
                 args.Cancel = true;
             }
         }

@@ -91,6 +91,22 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         }
 
         /// <summary>
+        /// The version-1 DirectAudit installations published in the forest: those whose published
+        /// version number is 1.x.
+        /// </summary>
+        public IEnumerable<Installation> FindV1DirectAudit()
+        {
+            foreach (Installation installation in FindInstallations())
+            {
+                System.Version version;
+                if (System.Version.TryParse(installation.Version, out version) && version.Major == 1)
+                {
+                    yield return installation;
+                }
+            }
+        }
+
+        /// <summary>
         /// Whether any installation is published in the forest.
         /// </summary>
         public bool HasInstallation

@@ -2375,6 +2375,20 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         }
 
         /// <summary>
+        /// Attaches the version-1 database as the overload without parameters does, and keeps the
+        /// additional connection parameters it is reached with on the returned database.
+        /// </summary>
+        public V1DirectAuditDatabase AddV1DirectAuditDatabase(string name, string server, string database, string additionalConnectionParameters)
+        {
+            V1DirectAuditDatabase storeDatabase = AddV1DirectAuditDatabase(name, server, database);
+            if (storeDatabase != null)
+            {
+                storeDatabase.AdditionalConnectionParameters = additionalConnectionParameters;
+            }
+            return storeDatabase;
+        }
+
+        /// <summary>
         /// Same GUID, installation and registration sequence as AddAuditStoreDatabase but with the
         /// community type. It always records an attach event, even when the gateway added no row
         /// and null is returned.

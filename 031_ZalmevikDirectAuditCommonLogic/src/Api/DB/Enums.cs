@@ -103,5 +103,6 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         ManagementDatabase = 0,
         AuditStoreDatabase = 1,
         ReportingDatabase = 2,
+        V1DirectAudit = 3,
     }
 }
