@@ -15,6 +15,7 @@ using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.Garratia.Windows.MMCLib;
 using Zalmevik.Garratia.Windows.PropertyPage;
 using AddAuditStoreWizard = Zalmevik.DirectAudit.Common.Wizards.AddAuditStore.Wizard;
+using AttachV1Wizard = Zalmevik.DirectAudit.Common.Wizards.AttachV1DirectAuditDatabase.Wizard;
 using ReportItem = Zalmevik.DirectAudit.Common.ReportItem;
 using Menu = Zalmevik.DirectAudit.Common.Menu;
 using AffinityType = gateway::Zalmevik.DirectAudit.GatewayDatabase.AffinityType;
@@ -151,6 +152,40 @@ namespace Security.Tests.DirectAudit
             // The check could not reach the database: the warning is shown and the wizard stays.
             Assert.NotNull(warning);
             Assert.Same(sitePage, wizard.CurrentWizardPage);
+            wizard.Close();
+        }
+
+        [Fact]
+        public void AttachV1Wizard_HandsTheTypedDatabaseToItsCheckAndStaysWhenTheServerIsUnreachable()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Connection connection = new Connection("localhost," + port, "DirectAudit", null, "sa", "secret");
+
+            AttachV1Wizard wizard = new AttachV1Wizard(new Zalmevik.DirectAudit.Common.Logic.Api.AD.Provider(), connection, 1, data => { });
+            var databasePage = (Zalmevik.DirectAudit.Common.Wizards.AttachV1DirectAuditDatabase.DatabasePage)typeof(AttachV1Wizard)
+                .GetField("m_databasePage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(wizard);
+
+            // The general page needs the management database to suggest a name, so the wizard is
+            // opened on the database page; the directory search of version-1 installations finds
+            // none without a forest.
+            wizard.ShowWizard(databasePage, false);
+            Application.DoEvents();
+            ModalDriver.Find<RadioButton>(databasePage, "m_selectOption").Checked = true;
+            ModalDriver.All(ModalDriver.Find<Control>(databasePage, "m_server")).OfType<ComboBox>().First().Text = "localhost," + port;
+            ModalDriver.All(ModalDriver.Find<Control>(databasePage, "m_database")).OfType<ComboBox>().First().Text = "DirectAuditV1";
+            Assert.Equal("DirectAuditV1", databasePage.DatabaseName);
+
+            string error = null;
+            ModalDriver.Drive(f => f.GetType().Name == "MessageBoxForm", f => { error = f.Text; f.Close(); });
+            ModalDriver.Find<Button>(wizard, "m_nextButton").PerformClick();
+            Application.DoEvents();
+
+            Assert.NotNull(error);
+            Assert.Same(databasePage, wizard.CurrentWizardPage);
+            Assert.False(databasePage.HasPermission);
             wizard.Close();
         }
 
