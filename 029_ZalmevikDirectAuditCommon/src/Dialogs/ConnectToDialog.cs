@@ -13,6 +13,7 @@ using Zalmevik.DirectAudit.Common.Properties;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
 
 
 namespace Zalmevik.DirectAudit.Common.Dialogs
@@ -105,7 +106,7 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
         private void m_browseButton_Click(object sender, EventArgs e)
         {
             using (DomainBrowser dialog = new DomainBrowser(m_session.Provider.Forest,
-				DomainBrowser.BrowserScope.Enterprise, true, new ClassType[] { ClassType.DomainDns }))
+				DomainBrowser.BrowserScope.EntireDirectory, true, new ClassType[] { ClassType.DomainDns }))
             {
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {

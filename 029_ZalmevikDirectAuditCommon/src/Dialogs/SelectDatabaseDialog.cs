@@ -11,7 +11,8 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
     using Zalmevik.DirectAudit.Common.Controls;
     using Zalmevik.DirectAudit.Common.Logic;
     using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-    using Zalmevik.DirectAudit.GatewayDatabase;
+    using Session = Zalmevik.DirectAudit.Common.Session;
+    using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
     
     /// <summary>
     /// Dialog to select which instance of the DirectAudit database to connect to.

@@ -20,7 +20,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         /// </summary>
         public void Connect()
         {
-            Connect(null);
+            Connect((string)null);
         }
 
         /// <summary>
@@ -32,6 +32,29 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
             Dispose();
             m_forest = ADForest.CreateInstance(domain);
             m_forest.Connect();
+        }
+
+        /// <summary>
+        /// Uses a forest already connected (for example one picked in the domain browser).
+        /// </summary>
+        public void Connect(ADForest forest)
+        {
+            Log.Verbose("Provider using forest '{0}'", forest);
+            Dispose();
+            m_forest = forest;
+        }
+
+        /// <summary>
+        /// Where installations are looked for; null: the whole forest.
+        /// </summary>
+        public DirectoryObject SearchRoot { get; set; }
+
+        /// <summary>
+        /// The domain of the forest that the provider is connected to.
+        /// </summary>
+        public ADDomain Domain
+        {
+            get { return m_forest.ConnectedDomain; }
         }
 
         /// <summary>
@@ -166,7 +189,10 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         private IEnumerable<Installation> LoadInstallations(SearchFilter filter)
         {
             List<Installation> installations = new List<Installation>();
-            foreach (DirectoryObject directoryObject in m_forest.Find(filter, InstallationSchema.ReadAttributes))
+            IEnumerable<DirectoryObject> found = SearchRoot != null
+                ? (IEnumerable<DirectoryObject>)SearchRoot.Find(SearchScope.Subtree, filter, InstallationSchema.ReadAttributes)
+                : m_forest.Find(filter, InstallationSchema.ReadAttributes);
+            foreach (DirectoryObject directoryObject in found)
             {
                 installations.Add(Installation.Load(directoryObject));
             }
