@@ -917,6 +917,11 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             }
         }
         /// <summary>
+        /// The systems (Windows, UNIX or both) whose agents this Audit Store takes, as it was added.
+        /// </summary>
+        public AffinityType SystemTypeAffinity { get; internal set; }
+
+        /// <summary>
         /// Gets the number of disconnected collectors.
         /// </summary>
         public int DisconnectedCollectorCount
@@ -1756,6 +1761,20 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 
                 return result;
             }
+        }
+
+        /// <summary>
+        /// Adds the database as the overload without parameters does, and keeps the additional
+        /// connection parameters it is reached with on the returned database.
+        /// </summary>
+        public AuditStoreDatabase AddAuditStoreDatabase(string name, string server, string database, string additionalConnectionParameters, bool isAttach)
+        {
+            AuditStoreDatabase storeDatabase = AddAuditStoreDatabase(name, server, database, isAttach);
+            if (storeDatabase != null)
+            {
+                storeDatabase.AdditionalConnectionParameters = additionalConnectionParameters;
+            }
+            return storeDatabase;
         }
 
         /// <summary>
