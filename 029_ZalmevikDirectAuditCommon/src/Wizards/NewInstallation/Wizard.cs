@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -10,12 +11,11 @@ using Zalmevik.Garratia.Windows;
 using Zalmevik.Garratia.Windows.Wizard;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api;
-using Zalmevik.DirectAudit.Common.Logic.Helper;
-using Zalmevik.DirectAudit.Common.Logic.Task;
-using Zalmevik.DirectAudit.Common.Pages.Database;
 using Zalmevik.DirectAudit.Common.Properties;
-using Zalmevik.DirectAudit.CommonControls;
-using Zalmevik.DirectAudit.GatewayDatabase;
+using Zalmevik.Garratia.Windows.Threading;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using DatabaseType = Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType;
+using CursorSwitch = Zalmevik.DirectControl.Util.CursorSwitch;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectAudit.Common.Wizards.NewInstallation
@@ -23,7 +23,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.NewInstallation
     /// <summary>
     /// Class of the new installation wizard.
     /// </summary>
-    public partial class Wizard : Cfw.Windows.Wizard.Wizard
+    public partial class Wizard : Zalmevik.Garratia.Windows.Wizard.Wizard
     {
         #region Private members
         Session m_session;
@@ -78,7 +78,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.NewInstallation
             // initialize pages
             //
             m_generalPage = new GeneralPage(m_session.Provider);
-            m_databasePage = new DatabasePage(m_session.Provider, DatabaseType.GatewayDatabase);
+            m_databasePage = new DatabasePage(m_session.Provider, DatabaseType.ManagementDatabase);
             m_databaseAdvancedSettingsPage = new DatabaseAdvancedSettingsPage();
             m_credPage = new UserCredentialsPage();
             m_scriptPage = new ScriptFilePage();
