@@ -7,6 +7,9 @@ using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Wizards.NewInstallation;
 using Zalmevik.Garratia.Windows.Wizard;
 using DatabaseType = Zalmevik.DirectAudit.Common.Logic.Api.DB.DatabaseType;
+using NewInstallationWizard = Zalmevik.DirectAudit.Common.Wizards.NewInstallation.Wizard;
+using Session = Zalmevik.DirectAudit.Common.Session;
+using Wizard = Zalmevik.Garratia.Windows.Wizard.Wizard;
 
 namespace Security.Tests.DirectAudit
 {
@@ -26,17 +29,17 @@ namespace Security.Tests.DirectAudit
         /// <summary>
         /// J07 create an installation: the licence page of the new-installation wizard takes no key
         /// that fails the licence check: a warning is shown, the key stays out of the list and,
-        /// with no valid licence key, the page stays invalid (the wizard cannot go on).
+        /// with no valid licence key, the page stays invalid and the wizard's Next stays off.
         /// </summary>
         [Fact]
-        public void LicensePage_RefusesAKeyThatIsNoLicenceAndStaysInvalid()
+        public void LicensePage_RefusesAKeyThatIsNoLicenceAndKeepsNextOff()
         {
             LicensePage page = new LicensePage();
             Wizard wizard = new Wizard("New Installation Wizard");
             wizard.FirstWizardPage = page;
             string warning = null;
             int keys = -1;
-            bool addEnabled = false;
+            bool nextEnabled = true, addEnabled = false;
 
             ModalDriver.Drive(f => f == wizard, f =>
             {
@@ -46,15 +49,71 @@ namespace Security.Tests.DirectAudit
                 ModalDriver.Drive(IsMessageBox, m => { warning = ModalDriver.All(m).OfType<Label>().Select(l => l.Text).FirstOrDefault(t => t.Length > 0) ?? m.Text; m.Close(); });
                 add.PerformClick();
                 keys = ModalDriver.Find<ListView>(page, "m_keyList").Items.Count;
+                nextEnabled = ModalDriver.Find<Button>(f, "m_nextButton").Enabled;
                 f.Close();
             });
-            wizard.ShowDialog();
+            wizard.ShowWizardDialog();
 
             Assert.True(addEnabled);
             Assert.NotNull(warning);
             Assert.Equal(0, keys);
             Assert.Empty(page.LicenseKeys);
             Assert.False(page.IsValid);
+            Assert.False(nextEnabled);
+        }
+
+        /// <summary>
+        /// J07 create an installation: the new-installation wizard opens on its general page (the
+        /// name search in Active Directory fails here: no forest, and its error is shown and
+        /// dismissed). Next stays off until a name is typed; a name over 64 characters is refused at
+        /// Next with a warning and the wizard stays on the page; Cancel closes it.
+        /// </summary>
+        [Fact]
+        public void NewInstallationWizard_RefusesANameOverSixtyFourCharacters()
+        {
+            Session session = new Session(new Provider(), null);
+            NewInstallationWizard wizard = new NewInstallationWizard(session);
+            string searchError = null, warning = null;
+            bool nextBeforeName = true, nextWithName = false;
+            WizardPage before = null, after = null;
+            int ticks = 0;
+            Timer timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                Form other = Application.OpenForms.Cast<Form>().LastOrDefault(f => f != wizard && f.Visible);
+                if (searchError == null && other == null && ++ticks < 150)
+                {
+                    return;
+                }
+                timer.Stop();
+                if (other != null)
+                {
+                    searchError = other.GetType().Name;
+                    other.Close();
+                }
+                TextBox name = ModalDriver.Find<TextBox>(wizard, "m_name");
+                Button next = ModalDriver.Find<Button>(wizard, "m_nextButton");
+                name.Text = string.Empty;
+                nextBeforeName = next.Enabled;
+                name.Text = new string('n', 65);
+                nextWithName = next.Enabled;
+                before = wizard.CurrentWizardPage;
+                ModalDriver.Drive(IsMessageBox, m => { warning = m.Text; m.Close(); });
+                next.PerformClick();
+                after = wizard.CurrentWizardPage;
+                ModalDriver.Find<Button>(wizard, "m_cancelButton").PerformClick();
+            };
+            timer.Start();
+
+            DialogResult result = wizard.ShowWizardDialog();
+
+            Assert.NotNull(searchError);
+            Assert.False(nextBeforeName);
+            Assert.True(nextWithName);
+            Assert.NotNull(warning);
+            Assert.IsType<GeneralPage>(before);
+            Assert.Same(before, after);
+            Assert.Equal(DialogResult.Cancel, result);
         }
 
         /// <summary>
