@@ -1,3 +1,4 @@
+extern alias gateway;
 namespace Zalmevik.DirectAudit.Common
 {
     using Zalmevik.Garratia;
@@ -6,7 +7,7 @@ namespace Zalmevik.DirectAudit.Common
     using Zalmevik.DirectAudit.Common.Logic;
     using Zalmevik.DirectAudit.Common.Logic.Api;
     using Zalmevik.DirectAudit.Common.Logic.Api.AD;
-    using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
     using System;
     using System.Collections.Generic;
     using System.Data.SqlClient;
@@ -29,13 +30,13 @@ namespace Zalmevik.DirectAudit.Common
         }
 
         /// <summary>
-        /// Rebuilds a Connection from the server and catalog of the connection string and keeps any
-        /// additional parameters the string carries.
+        /// Rebuilds a Connection from the server and catalog of the connection string (a Connection
+        /// takes no additional parameters: its third argument is the domain controller).
         /// </summary>
         public LicenseChecker(string connectionString, Installation adInstallation)
         {
             var connectionStringBuilder = new SqlConnectionStringBuilder(connectionString);
-            m_connection = new Connection(connectionStringBuilder.DataSource, connectionStringBuilder.InitialCatalog, Database.ExtractAdditionalConnectionParameters(connectionString));
+            m_connection = new Connection(connectionStringBuilder.DataSource, connectionStringBuilder.InitialCatalog);
             m_ADInstallation = adInstallation;
         }
 
@@ -48,7 +49,7 @@ namespace Zalmevik.DirectAudit.Common
             foreach (LicenseKey licenseKey in dbInstall.LicenseKeys)
             {
                 summary.AddLicenseKey(new LicenseKeyData(licenseKey));
-                if (licenseKey.Type == LicenseKeyType.Version1)
+                if (licenseKey.IsVersion1)
                 {
                     nonFipsLicenseKeyList.Add(licenseKey.Key);
                 }

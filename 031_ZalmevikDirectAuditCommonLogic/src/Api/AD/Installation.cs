@@ -106,6 +106,18 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         /// </summary>
         public string[] CrammedDatabases => m_crammedDatabases;
 
+        /// <summary>
+        /// The licence usage the licensing server publishes for this installation (its global and
+        /// installation licence marker objects). Stand-in for that licence source: no licensing
+        /// server is reached, so it reports no licence marker and callers fall back to counting the
+        /// licence keys of the management database.
+        /// </summary>
+        public LicenseUsageSummary GetLicenseUsageSummary()
+        {
+            Log.Verbose("No licence marker for installation {0}: the licensing server is not reached", Name);
+            return new LicenseUsageSummary(null, null, null);
+        }
+
         // Convenience functions
 
         ///<summary>
