@@ -1,8 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Security.Tests.Windows;
 using Xunit;
+using Zalmevik.DirectAudit.Common;
 using Zalmevik.DirectAudit.Common.Dialogs;
+using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api.AD;
 using Zalmevik.DirectAudit.Common.Wizards.NewInstallation;
 using Zalmevik.Garratia.Windows.Wizard;
@@ -114,6 +117,44 @@ namespace Security.Tests.DirectAudit
             Assert.IsType<GeneralPage>(before);
             Assert.Same(before, after);
             Assert.Equal(DialogResult.Cancel, result);
+        }
+
+        /// <summary>
+        /// License usage check: the warnings the console shows for a usage level. With no licence
+        /// marker from the licensing server (its stand-in reports none) the "licensing server must
+        /// be set up" warning always comes first; 90-100% adds the warning the user can turn off,
+        /// and with it off nothing more is shown; no licence at all adds the no-licence warning.
+        /// </summary>
+        [Theory]
+        [InlineData(LicenseUsageLevel.Level1, true, "MessageBoxForm")]
+        [InlineData(LicenseUsageLevel.Level2, true, "MessageBoxForm,LicenseWarningDialog")]
+        [InlineData(LicenseUsageLevel.Level2, false, "MessageBoxForm")]
+        [InlineData(LicenseUsageLevel.Level6, true, "MessageBoxForm,MessageBoxForm")]
+        public void LicenseChecker_ShowsTheWarningsOfTheUsageLevel(LicenseUsageLevel level, bool usageWarningOn, string expected)
+        {
+            CommonSettings.ShowLicenseUsageWarning = usageWarningOn;
+            List<string> shown = new List<string>();
+            int ticks = 0;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                if (form != null)
+                {
+                    shown.Add(form.GetType().Name);
+                    form.Close();
+                }
+                else if (++ticks > 300)
+                {
+                    timer.Stop();
+                }
+            };
+            timer.Start();
+
+            LicenseChecker.ShowLicenseUsageWarning(level, false, null, 0);
+            timer.Stop();
+
+            Assert.Equal(expected, string.Join(",", shown));
         }
 
         /// <summary>
