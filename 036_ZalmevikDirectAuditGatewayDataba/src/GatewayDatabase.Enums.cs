@@ -98,6 +98,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
         KeepForever,
         ToBeDeleted,
         Unavailable,
+        /// <summary>
+        /// EnumCriteria leaves this value out: the user cannot search by it.
+        /// </summary>
+        Searching,
     }
 
     /// <summary>

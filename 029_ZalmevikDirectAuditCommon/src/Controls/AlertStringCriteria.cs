@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Zalmevik.Garratia.Windows;
-using Zalmevik.DirectAudit.Common.Controls.StringCriteria;
+using static Zalmevik.DirectAudit.Common.Controls.StringCriteria;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Properties;
 

@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -11,9 +12,10 @@ using Zalmevik.DirectAudit.Common.Dialogs;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.Properties;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 using Zalmevik.Garratia;
+using Zalmevik.Garratia.Windows.Threading;
 using Zalmevik.Garratia.Windows;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 namespace Zalmevik.DirectAudit.Common.Controls
@@ -702,7 +704,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
 				// This reads the first checked type directly, so at least one type must be checked
 				// whenever the restriction applies.
 				TargetType targetType = this.GetSelectedTargetTypes()[0];
-				Filter filter = StringPredicate.Create((StringPredicateFactory)this.m_plugins.CreatePredicateFactory(targetType.Keyword, "auditstore"), StringPredicate.FilterType.IN, this.m_allowedAuditStores);
+				Filter filter = StringPredicate.Create((StringPredicateFactory)this.m_plugins.CreatePredicateFactory(targetType.Keyword, "auditstore"), StringPredicate.FilterType.ExactMatch, this.m_allowedAuditStores);
 				ListViewItem listViewItem = new ListViewItem();
 				listViewItem.Tag = filter;
 				this.m_criteriaList.Items.Add(listViewItem);

@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -7,10 +8,10 @@ using System.Windows.Forms;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.Common.Logic;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 namespace Zalmevik.DirectAudit.Common.Controls
 {

@@ -1,17 +1,19 @@
+extern alias gateway;
 using System;
 using System.Data.SqlClient;
 
 using Zalmevik.Garratia;
+using Zalmevik.Garratia.Windows.Threading;
 
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 namespace Zalmevik.DirectAudit.Common.Controls
 {
     public partial class AutoCompletionCommandStringCriteria : AutoCompletionStringCriteriaBase
     {
-        public AutoCompletionCommandStringCriteria( GatewayDatabase.Query.Predicates.StringPredicateFactory factory, Common.Logic.Api.Connection connection )
+        public AutoCompletionCommandStringCriteria( gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates.StringPredicateFactory factory, Common.Logic.Api.Connection connection )
             : base( factory, connection )
         {
 
@@ -71,6 +73,9 @@ namespace Zalmevik.DirectAudit.Common.Controls
 
         private partial class LoadCompletionDataThread : WorkerThread<LoadCompletionDataThread.ProgressData, LoadCompletionDataThread.ResultData>
         {
+            /// <summary> The rows come as progress; the thread has no result of its own. </summary>
+            internal struct ResultData { }
+
             private string m_ConnectionString;
 
             private Database[] m_Databases;

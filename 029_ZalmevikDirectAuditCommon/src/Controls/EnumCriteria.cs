@@ -1,11 +1,12 @@
+extern alias gateway;
 using System.ComponentModel;
 using System;
 using System.Windows.Forms;
 
 using Zalmevik.DirectAudit.Common.Logic;
-using Zalmevik.DirectAudit.GatewayDatabase;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 
 namespace Zalmevik.DirectAudit.Common.Controls
 {

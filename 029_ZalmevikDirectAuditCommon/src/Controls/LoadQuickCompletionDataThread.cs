@@ -1,11 +1,13 @@
+extern alias gateway;
 using System;
 
 using Zalmevik.Garratia;
+using Zalmevik.Garratia.Windows.Threading;
 using Zalmevik.DirectAudit.Common.Logic.Api;
-using Zalmevik.DirectAudit.GatewayDatabase;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 using Database = Zalmevik.DirectAudit.Common.Logic.Api.DB.Database;
 
 namespace Zalmevik.DirectAudit.Common.Controls
@@ -15,6 +17,8 @@ namespace Zalmevik.DirectAudit.Common.Controls
     /// </summary>
     public partial class LoadQuickCompletionDataThread : WorkerThread<LoadQuickCompletionDataThread.ProgressData, LoadQuickCompletionDataThread.ResultData>
     {
+        /// <summary> The rows come as progress; the thread has no result of its own. </summary>
+        public struct ResultData { }
 
         #region members
 

@@ -1,8 +1,9 @@
+extern alias gateway;
 using System;
 using System.Windows.Forms;
 using Zalmevik.Garratia.Windows;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 using Zalmevik.DirectAudit.Common.Properties;
 
 namespace Zalmevik.DirectAudit.Common.Controls

@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -7,9 +8,9 @@ using System.ComponentModel;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.Common.Properties;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
 using Zalmevik.DirectAudit.Common.Logic;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectAudit.Common.Controls
@@ -200,43 +201,43 @@ namespace Zalmevik.DirectAudit.Common.Controls
             {
                 m_opBox.Items.Add(
                      new OperatorItem(
-                          StringPredicate.FilterType.FULLTEXTSEARCH_ALLOW_KEYWORD_CONTAINS,
+                          StringPredicate.FilterType.KeywordContains,
                           "Contains",
-                          StringPredicate.SearchType.CONTAINS));
+                          StringPredicate.SearchType.ContainsAnyOf));
                 m_opBox.Items.Add(
                      new OperatorItem(
-                          StringPredicate.FilterType.FULLTEXTSEARCH_ALLOW_KEYWORD_CONTAINS,
+                          StringPredicate.FilterType.KeywordContains,
                           "Not contains",
-                          StringPredicate.SearchType.CONTAINS_NEGATED));
+                          StringPredicate.SearchType.DoesNotContains));
             }
             else if (m_factory.IsFullTextSearch)
             {
                 m_opBox.Items.Add(
                     new OperatorItem(
-                        StringPredicate.FilterType.FULLTEXTSEARCH_ALLOW_FREETEXT,
+                        StringPredicate.FilterType.FullTextContains,
                         "Contains any of",
-                        StringPredicate.SearchType.CONTAINS));
+                        StringPredicate.SearchType.ContainsAnyOf));
                 m_opBox.Items.Add(
                     new OperatorItem(
-                        StringPredicate.FilterType.FULLTEXTSEARCH_ALLOW_FREETEXT,
+                        StringPredicate.FilterType.FullTextContains,
                         "Does not contain",
-                        StringPredicate.SearchType.CONTAINS_NEGATED));
+                        StringPredicate.SearchType.DoesNotContains));
                 m_opBox.Items.Add(
                     new OperatorItem(
-                        StringPredicate.FilterType.FULLTEXTSEARCH_ALLOW_FREETEXT,
+                        StringPredicate.FilterType.FullTextContains,
                         "Contains all of",
-                        StringPredicate.SearchType.CONTAINS_ALL));
+                        StringPredicate.SearchType.ContainsAllOf));
             }
             else if (m_factory.IsExactMatchOnly)
             {
-                m_opBox.Items.Add(new OperatorItem(StringPredicate.FilterType.STANDARD, "Is (exactly)", StringPredicate.SearchType.CONTAINS));
+                m_opBox.Items.Add(new OperatorItem(StringPredicate.FilterType.ExactMatch, "Is (exactly)", StringPredicate.SearchType.ContainsAnyOf));
             }
             else
             {
-                m_opBox.Items.Add(new OperatorItem(StringPredicate.FilterType.STANDARD, "Is (exactly)", StringPredicate.SearchType.CONTAINS));
-                if (!hideNegation) m_opBox.Items.Add(new OperatorItem(StringPredicate.FilterType.STANDARD, "Is not (exactly)", StringPredicate.SearchType.CONTAINS_NEGATED));
-                m_opBox.Items.Add(new OperatorItem(StringPredicate.FilterType.STARTS_WITH, "Starts with", StringPredicate.SearchType.CONTAINS));
-                if (!hideNegation) m_opBox.Items.Add(new OperatorItem(StringPredicate.FilterType.STARTS_WITH, "Not starts with", StringPredicate.SearchType.CONTAINS_NEGATED));
+                m_opBox.Items.Add(new OperatorItem(StringPredicate.FilterType.ExactMatch, "Is (exactly)", StringPredicate.SearchType.ContainsAnyOf));
+                if (!hideNegation) m_opBox.Items.Add(new OperatorItem(StringPredicate.FilterType.ExactMatch, "Is not (exactly)", StringPredicate.SearchType.DoesNotContains));
+                m_opBox.Items.Add(new OperatorItem(StringPredicate.FilterType.StartsWith, "Starts with", StringPredicate.SearchType.ContainsAnyOf));
+                if (!hideNegation) m_opBox.Items.Add(new OperatorItem(StringPredicate.FilterType.StartsWith, "Not starts with", StringPredicate.SearchType.DoesNotContains));
             }
             // Every branch adds at least one operator, so index 0 always exists.
             m_opBox.SelectedIndex = 0;
@@ -313,7 +314,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
                 {
                     if (string.IsNullOrEmpty(criteria) == false)
                     {
-                        if (item.FilterType == StringPredicate.FilterType.STARTS_WITH)
+                        if (item.FilterType == StringPredicate.FilterType.StartsWith)
                         {
                             targetStrings.Add(criteria + "*");
                         }
@@ -362,7 +363,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
                 predicate.TargetStrings.CopyTo(criteria, 0);
 
                 // Strips the one trailing "*" that GetFilter adds, so "adm*" shows as "adm" again.
-                if (predicate.Type == StringPredicate.FilterType.STARTS_WITH)
+                if (predicate.Type == StringPredicate.FilterType.StartsWith)
                 {
                     for (int i = 0; i < criteria.Length; ++i)
                     {

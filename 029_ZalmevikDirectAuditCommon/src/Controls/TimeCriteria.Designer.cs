@@ -1,10 +1,11 @@
+extern alias gateway;
 using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.Common.Properties;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 
 namespace Zalmevik.DirectAudit.Common.Controls
 {

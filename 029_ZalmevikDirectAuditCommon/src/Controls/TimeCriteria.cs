@@ -1,11 +1,12 @@
+extern alias gateway;
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.Windows;
 using Zalmevik.DirectAudit.Common.Properties;
-using Zalmevik.DirectAudit.GatewayDatabase.Query;
-using Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectAudit.Common.Controls
@@ -63,19 +64,19 @@ namespace Zalmevik.DirectAudit.Common.Controls
 
             // Each operator is added plain then negated; SetFilter matches on type plus negation,
             // so every pair must stay unique.
-            this.m_timeNormalOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.OperationIsBeforeThisTime, "Is before", false) );
-            this.m_timeNormalOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.OperationIsBeforeThisTime, "Is not before", true) );
-            this.m_timeNormalOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.OperationIsAfterThisTime, "Is after", false) );
-            this.m_timeNormalOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.OperationIsAfterThisTime, "Is not after", true) );
-            this.m_timeNormalOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.OperationIsBetweenTime, "Is between", false) );
-            this.m_timeNormalOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.OperationIsBetweenTime, "Is not between", true) );
+            this.m_timeNormalOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.Before, "Is before", false) );
+            this.m_timeNormalOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.Before, "Is not before", true) );
+            this.m_timeNormalOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.After, "Is after", false) );
+            this.m_timeNormalOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.After, "Is not after", true) );
+            this.m_timeNormalOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.Between, "Is between", false) );
+            this.m_timeNormalOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.Between, "Is not between", true) );
             // Setting an index raises SelectedIndexChanged, which here disables the second date
             // and time because "Is before" needs one moment.
             m_timeNormalOpList.SelectedIndex = 0;
 
             // Both items share one operation type and differ only by negation.
-            this.m_timeInPastOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.OperationIsInThePastRange, "Is in past", false) );
-            this.m_timeInPastOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.OperationIsInThePastRange, "Is not in past", true) );
+            this.m_timeInPastOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.InPastPeriod, "Is in past", false) );
+            this.m_timeInPastOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.InPastPeriod, "Is not in past", true) );
             m_timeInPastOpList.SelectedIndex = 0;
 
             // Zero or negative counts are not allowed; GetFilter also rejects values below 1.
@@ -86,25 +87,25 @@ namespace Zalmevik.DirectAudit.Common.Controls
 
             // The unit order here is the order shown to the user; SetFilter finds units by value,
             // not position.
-            this.m_timeInPastUnitList.Items.Add( new InPasUnitItem(DateTimePredicate.TimeUnit.TimeUnitDay, "day(s)") );
-            this.m_timeInPastUnitList.Items.Add( new InPasUnitItem(DateTimePredicate.TimeUnit.TimeUnitHour, "hour(s)") );
-            this.m_timeInPastUnitList.Items.Add( new InPasUnitItem(DateTimePredicate.TimeUnit.TimeUnitMinute, "minute(s)") );
+            this.m_timeInPastUnitList.Items.Add( new InPasUnitItem(DateTimePredicate.TimeUnit.Day, "day(s)") );
+            this.m_timeInPastUnitList.Items.Add( new InPasUnitItem(DateTimePredicate.TimeUnit.Hour, "hour(s)") );
+            this.m_timeInPastUnitList.Items.Add( new InPasUnitItem(DateTimePredicate.TimeUnit.Minute, "minute(s)") );
             m_timeInPastUnitList.SelectedIndex = 0;
 
             // Plain and negated forms of the predefined-range operator.
-            this.m_timeInOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.OperationIsInThisRange, "Is in", false) );
-            this.m_timeInOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.OperationIsInThisRange, "Is not in", true) );
+            this.m_timeInOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.Predefined, "Is in", false) );
+            this.m_timeInOpList.Items.Add( new OperatorItem(DateTimePredicate.OperationType.Predefined, "Is not in", true) );
             m_timeInOpList.SelectedIndex = 0;
 
             // SetFilter finds these by PredefinedTime value, so each value may appear only once.
-            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.PredefinedTimeToday, "today") );
-            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.PredefinedTimeYesterday, "yesterday") );
-            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.PredefinedTimeThisWeek, "this week") );
-            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.PredefinedTimeLastWeek, "last week") );
-            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.PredefinedTimeThisMonth, "this month") );
-            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.PredefinedTimeLastMonth, "last month") );
-            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.PredefinedTimeThisYear, "this year") );
-            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.PredefinedTimeLastYear, "last year") );
+            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.Today, "today") );
+            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.Yesterday, "yesterday") );
+            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.ThisWeek, "this week") );
+            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.LastWeek, "last week") );
+            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.ThisMonth, "this month") );
+            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.LastMonth, "last month") );
+            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.ThisYear, "this year") );
+            this.m_timeInPredefinedList.Items.Add( new PredefinedTimeItem(DateTimePredicate.PredefinedTime.LastYear, "last year") );
             // Every list gets a selection, so GetFilter's index checks pass for a freshly built
             // control.
             m_timeInPredefinedList.SelectedIndex = 0;
@@ -177,7 +178,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
 
                     // Between needs its bounds ordered, so they are swapped when the user enters
                     // them backwards.
-                    if (item.FilterType == DateTimePredicate.OperationType.OperationIsBetweenTime)
+                    if (item.FilterType == DateTimePredicate.OperationType.Between)
                     {
                         // Equal bounds reach the else branch; ValidateCriteria rejects that case
                         // beforehand.
@@ -342,13 +343,13 @@ namespace Zalmevik.DirectAudit.Common.Controls
             DateTimePredicate.TimeUnit unit = ((InPasUnitItem)this.m_timeInPastUnitList.SelectedItem).Unit;
             try
             {
-                if (unit == DateTimePredicate.TimeUnit.TimeUnitDay)
+                if (unit == DateTimePredicate.TimeUnit.Day)
                 {
                     // Days count back from midnight today, including today; 30 days goes back 29
                     // days, to midnight.
                     DateTime now = DateTime.Today.AddDays((double)(-(double)(num - 1)));
                 }
-                else if (unit == DateTimePredicate.TimeUnit.TimeUnitHour)
+                else if (unit == DateTimePredicate.TimeUnit.Hour)
                 {
                     // The result is discarded; the call only tests whether subtracting the hours
                     // stays within DateTime's range.
@@ -373,7 +374,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
                 if (m_timeNormalOpList.SelectedIndex >= 0)
                 {
                     OperatorItem item = (OperatorItem)m_timeNormalOpList.SelectedItem;
-                    if (item.FilterType == DateTimePredicate.OperationType.OperationIsBetweenTime)
+                    if (item.FilterType == DateTimePredicate.OperationType.Between)
                     {
                         DateTime first = m_firstDate.Value.Date.Add(m_firstTime.Value.TimeOfDay);
                         DateTime second = m_secondDate.Value.Date.Add(m_secondTime.Value.TimeOfDay);
@@ -429,7 +430,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
             OperatorItem item = m_timeNormalOpList.SelectedItem as OperatorItem;
             // The second moment is used only by between; a null item, as when nothing is selected,
             // disables it.
-            m_secondDate.Enabled = m_secondTime.Enabled = item != null && item.FilterType == DateTimePredicate.OperationType.OperationIsBetweenTime;
+            m_secondDate.Enabled = m_secondTime.Enabled = item != null && item.FilterType == DateTimePredicate.OperationType.Between;
         }
         #endregion
 

@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
 using Zalmevik.DirectAudit.Common.Controls;
-using Zalmevik.DirectAudit.UILib;
-using Zalmevik.DirectControl.LoginUI.Common;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.Garratia.Windows;

@@ -1,4 +1,4 @@
-namespace Zalmevik.AltaVia.Common.Controls
+namespace Zalmevik.DirectAudit.Common.Controls
 {
     partial class AuditEventCriteria
     {

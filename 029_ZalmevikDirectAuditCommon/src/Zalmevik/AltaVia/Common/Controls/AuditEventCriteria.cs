@@ -1,18 +1,20 @@
+extern alias gateway;
 using Zalmevik.Garratia.Windows;
-using Zalmevik.AltaVia.Common.Logic.Api;
-using Zalmevik.AltaVia.Common.Logic.Api.DB;
-using Zalmevik.AltaVia.GatewayDatabase.Query;
-using Zalmevik.AltaVia.GatewayDatabase.Query.Predicates;
+using Zalmevik.DirectAudit.Common.Logic.Api;
+using Zalmevik.DirectAudit.Common.Logic.Api.DB;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Text;
 using System.Windows.Forms;
-using Zalmevik.AltaVia.Common.Dialogs;
+using Zalmevik.DirectAudit.Common.Dialogs;
 using Zalmevik.Garratia;
+using Zalmevik.Garratia.Windows.Threading;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
-namespace Zalmevik.AltaVia.Common.Controls
+namespace Zalmevik.DirectAudit.Common.Controls
 {
     public partial class AuditEventCriteria : UserControl
     {
@@ -127,10 +129,13 @@ namespace Zalmevik.AltaVia.Common.Controls
 
         private partial class RoleDataLoader : WorkerThread<RoleDataLoader.Progress, RoleDataLoader.Result>
         {
+            /// <summary> The roles come as progress; the loader has no result of its own. </summary>
+            internal struct Result { }
+
             /// <summary>
             /// Progress report type
             /// </summary>
-            internal struct Progress 
+            internal struct Progress
             {
                 public string role;
 
