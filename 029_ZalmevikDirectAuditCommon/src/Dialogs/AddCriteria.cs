@@ -81,6 +81,12 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
                 {
                     continue;
                 }
+                // "event" + keyword is the event-column variant of a session keyword (the parser
+                // switches to it for audit-event queries), so only the session keyword is offered.
+                if (key.StartsWith("event", StringComparison.OrdinalIgnoreCase) && counts.ContainsKey(key.Substring(5)))
+                {
+                    continue;
+                }
                 PredicateFactory factory = plugins.CreatePredicateFactory(m_targetTypes[0].Keyword, key);
                 if (factory == null || !factory.IsVisible || m_factories.ContainsKey(factory.KeywordDisplay))
                 {
