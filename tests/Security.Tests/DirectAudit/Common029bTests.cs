@@ -124,6 +124,30 @@ namespace Security.Tests.DirectAudit
             Assert.Equal("aql1.0 type= wingui; user = \"bob\"", builder.Aql);
         }
 
+        [Theory]
+        [InlineData("aql1.0 type=win", "aql1.0 type=wingui")]
+        [InlineData("aql1.0 type=wingui; us", "aql1.0 type=wingui; user")]
+        public void AqlTextBox_CtrlSpaceCompletesTheWordAtTheCaret(string typed, string completed)
+        {
+            AqlTextBox box = new AqlTextBox();
+            string text = null;
+
+            RunInForm(box, form =>
+            {
+                TextBox inner = ModalDriver.All(box).OfType<TextBox>().First();
+                box.Text = typed;
+                inner.SelectionStart = typed.Length;
+                // The person presses Ctrl+Space in the query box.
+                KeyEventArgs key = new KeyEventArgs(Keys.Space | Keys.Control);
+                typeof(AqlTextBox).GetMethod("aqlTextbox_KeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(box, new object[] { inner, key });
+                Assert.True(key.SuppressKeyPress);
+                text = box.Text;
+            });
+
+            Assert.Equal(completed, text);
+        }
+
         [Fact]
         public void TimeCriteria_BetweenTakesTheBoundsInTimeOrderWhateverOrderTheyAreEntered()
         {
@@ -163,8 +187,9 @@ namespace Security.Tests.DirectAudit
                 {
                     ModalDriver.Find<DateTimePicker>(form, name).Value = moment;
                 }
-                ModalDriver.Drive(f => f.GetType().Name == "MessageBoxForm", f => { shown = true; f.Close(); });
+                Timer driver = ModalDriver.Drive(f => f.GetType().Name == "MessageBoxForm", f => { shown = true; f.Close(); });
                 valid = criteria.ValidateCriteria();
+                driver.Stop();
             });
 
             Assert.False(valid);
@@ -185,8 +210,9 @@ namespace Security.Tests.DirectAudit
             RunInForm(criteria, form =>
             {
                 ModalDriver.Find<TextBox>(form, "m_valTxt").Text = value;
-                ModalDriver.Drive(f => f.GetType().Name == "MessageBoxForm", f => { warned = true; f.Close(); });
+                Timer driver = ModalDriver.Drive(f => f.GetType().Name == "MessageBoxForm", f => { warned = true; f.Close(); });
                 result = criteria.ValidateCriteria();
+                driver.Stop();
             });
 
             Assert.Equal(valid, result);
