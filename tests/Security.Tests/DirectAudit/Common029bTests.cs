@@ -105,6 +105,31 @@ namespace Security.Tests.DirectAudit
             Assert.Equal("aql1.0 type= wingui; user != \"root*\"", builder.Aql);
         }
 
+        [Theory]
+        [InlineData("admins", false)]
+        [InlineData("admins@corp.example", true)]
+        public void AqlBuilder_GroupCriteriaMustNameTheGroupInUpnForm(string group, bool added)
+        {
+            AqlBuilder builder = new AqlBuilder(AqlCommand.Parse("aql1.0 type=wingui"), null, true);
+            bool refused = false;
+
+            RunInForm(builder, form =>
+            {
+                ModalDriver.Drive(f => f is AddCriteria, f =>
+                {
+                    Pick(ModalDriver.Find<ComboBox>(f, "m_attrBox"), "Group");
+                    ModalDriver.Find<TextBox>(f, "m_valTxt").Text = group;
+                    ModalDriver.Find<Button>(f, "m_btnOK").PerformClick();
+                });
+                Timer box = ModalDriver.Drive(m => m.GetType().Name == "MessageBoxForm", m => { refused = true; m.Close(); });
+                ModalDriver.Find<Button>(form, "m_btnAddCriteria").PerformClick();
+                box.Stop();
+            });
+
+            Assert.Equal(!added, refused);
+            Assert.Equal(added ? "aql1.0 type= wingui; group = \"" + group + "\"" : "aql1.0 type= wingui", builder.Aql);
+        }
+
         [Fact]
         public void AqlBuilder_AVetoedRemoveLeavesTheCriteriaAndTheQuery()
         {
