@@ -559,7 +559,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                             object role = null;
                             foreach (GatewayDatabase.StoredProcedures.QueryRun.Output rawOutput in spOutput)
                             {
-                                rawOutput.TryGetValue(GatewayDatabase.Tables.AuditTrailEventParameterValues.ParameterValue, out role);
+                                rawOutput.TryGetValue(GatewayDatabase.Tables.AuditTrailEventParameterValues.TextValue, out role);
                             
                                 if (role != null && !string.Equals(role.ToString(), EMPTY_ROLE, StringComparison.OrdinalIgnoreCase)
                                     && !allEventRoles.Contains(role.ToString()))

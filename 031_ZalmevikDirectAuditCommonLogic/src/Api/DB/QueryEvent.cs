@@ -200,13 +200,13 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         private void ReconstructOutput(QueryRun.Output queryOutput)
         {
             object obj;
-            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.AuditTrailEvent.Text, out obj);
+            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.AuditTrailEvent.Parameters, out obj);
             var text = obj as String;
 
-            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.AuditEventStrings.EventLog, out obj);
+            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.AuditEventStrings.FormatString, out obj);
             var eventLog = obj as String;
 
-            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.BaseAuditEventGroup.StatusCode, out obj);
+            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.BaseAuditEventGroup.Level, out obj);
             var statusCode = obj;
 
             // Null or empty formatting results are stored as an empty string so the column is
