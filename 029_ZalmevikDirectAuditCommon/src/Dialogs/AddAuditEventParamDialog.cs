@@ -5,6 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 using Zalmevik.DirectAudit.Common.Controls;
 using Zalmevik.DirectAudit.Common.Logic;
+using Cfw = Zalmevik.Garratia;
 
 namespace Zalmevik.DirectAudit.Common.Dialogs
 {

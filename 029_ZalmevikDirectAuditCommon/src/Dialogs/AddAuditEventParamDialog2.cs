@@ -7,6 +7,7 @@ using Zalmevik.DirectAudit.Common.Controls;
 using Zalmevik.DirectAudit.Common.Logic.Api;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.Garratia.Windows;
+using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.DirectAudit.Common.Dialogs
 {

@@ -36,7 +36,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
 
             m_connection    = connection;
             
-            IPredicateFactory predicateFactory = new PrivilegeTimePredicateFactory();
+            DateTimePredicateFactory predicateFactory = new PrivilegeTimePredicateFactory();
             m_timeCriteria = new TimeCriteria(predicateFactory);
             m_timeCriteria.Dock = DockStyle.Right;
             panel1.Controls.Add(m_timeCriteria);
