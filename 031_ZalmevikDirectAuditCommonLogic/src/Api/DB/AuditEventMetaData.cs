@@ -303,9 +303,6 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                                 connection.ConnectionString,
                                 new GatewayDatabase.StoredProcedures.AuditEventLookupEventCategoryAndId.Input(
                                     aqlEventTypes.ToString(), role, ConvertLevel(level), database.Id));
-                        // Unlike the loaders, this method is not wrapped in an outer catch, so the
-                        // rethrow below does reach the caller.
-                        allDatabasesFailed = false;
                     
                         // If get data, data will be returned as the sequence like: Zone Admin, Zone Admin, Unix, Unix, Unix...
                         // For event types, sorted by category and eventid
@@ -325,6 +322,10 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                                 retEventIds[cur.Category].Add(cur.EventId);
                             }
                         }
+                        // Set once the rows are read: Execute runs the query only as they are read.
+                        // Unlike the loaders, this method is not wrapped in an outer catch, so the
+                        // rethrow below does reach the caller.
+                        allDatabasesFailed = false;
                     }
                     // handle sql exception
                     catch(System.Data.SqlClient.SqlException se)

@@ -766,7 +766,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
 
                                                 // ValidateParamValues shows its own message, so the
                                                 // generic one below is suppressed.
-                                                if (!ValidateParamValues(m_connection, m_databases, values[0], vi))
+                                                if (!ValidateParamValues(m_connection, m_databases, values[0].Trim(), vi))
                                                 {
                                                     skipFollowedValidations = true;
                                                     result = false;
