@@ -36,7 +36,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
 
             m_connection    = connection;
             
-            IPredicateFactory predicateFactory = new PrivilegeTimePredicateFactory();
+            DateTimePredicateFactory predicateFactory = new PrivilegeTimePredicateFactory();
             m_timeCriteria = new TimeCriteria(predicateFactory);
             m_timeCriteria.Dock = DockStyle.Right;
             panel1.Controls.Add(m_timeCriteria);
@@ -766,7 +766,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
 
                                                 // ValidateParamValues shows its own message, so the
                                                 // generic one below is suppressed.
-                                                if (!ValidateParamValues(m_connection, m_databases, values[0], vi))
+                                                if (!ValidateParamValues(m_connection, m_databases, values[0].Trim(), vi))
                                                 {
                                                     skipFollowedValidations = true;
                                                     result = false;
