@@ -91,19 +91,26 @@ namespace Security.Tests.DirectAudit
         /// </summary>
         private static void WithCriteria(Action<AuditEventCriteria, Form> steps)
         {
+            // The failed load surfaces as a thread exception. A snap-in created by an earlier test
+            // (089's) leaves its handler on Application.ThreadException; it is set aside here so the
+            // failure is only reported, as in a console with no handler.
+            FieldInfo handlers = typeof(Application).GetField("ThreadException", BindingFlags.NonPublic | BindingFlags.Static);
+            object earlier = handlers.GetValue(null);
+            handlers.SetValue(null, null);
             AuditEventCriteria criteria = new AuditEventCriteria(UnreachableManagementDatabase());
             using (Form form = new Form { Width = 600, Height = 600 })
             {
                 form.Controls.Add(criteria);
-                form.Show();
-                Application.DoEvents();
                 try
                 {
+                    form.Show();
+                    Application.DoEvents();
                     steps(criteria, form);
                 }
                 finally
                 {
                     form.Close();
+                    handlers.SetValue(null, earlier);
                 }
             }
         }
