@@ -160,6 +160,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
         protected static bool CanManageAuditStore(int auditStoreId) { return AccessRight.CanManageAuditStore(auditStoreId); }
         protected static bool CanModifyAuditStoreDatabaseName(int auditStoreDatabaseId) { return AccessRight.CanModifyAuditStoreDatabaseName(auditStoreDatabaseId); }
         protected static bool CanModifyAuditStoreDatabaseProperties(int auditStoreDatabaseId) { return AccessRight.CanManageAuditStoreDatabase(auditStoreDatabaseId); }
+        // A management database's properties are guarded like its name, as an audit store database's are.
+        protected static bool CanChangeManagementDatabaseProperties() { return AccessRight.CanModifyDatabaseName(); }
         protected static bool CanManageAuditStoreDatabase(int auditStoreDatabaseId) { return AccessRight.CanManageAuditStoreDatabase(auditStoreDatabaseId); }
         protected static bool CanRemoveAuditStoreDatabase(int auditStoreDatabaseId) { return AccessRight.CanRemoveAuditStoreDatabase(auditStoreDatabaseId); }
         protected static bool CanManageAuditStoreDatabaseCollector(int auditStoreDatabaseId) { return AccessRight.CanManageAuditStoreDatabaseCollector(auditStoreDatabaseId); }

@@ -29,6 +29,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
         UnsupportedProductCategory = 115,
         ProductSpecificationRequired = 114,
         NoAuditStoreFound = 113,
+        // A DirectAudit version 1 database cannot be attached as an audit store database.
+        AuditstoreAPIVersion1 = 112,
         EmbeddedError = 2,
         InternalError = 1,
     }

@@ -37,7 +37,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // refused.
             if (string.IsNullOrEmpty(product) && !string.IsNullOrEmpty(category))
             {
-                RaiseError(ErrorState.Error, "Requires product specification when category is specified.");
+                RaiseError(ErrorState.ProductSpecificationRequired, "Requires product specification when category is specified.");
             }
 
             int storeDatabaseId = AuditTrailEventUtil.GetAssociatedAuditStoreDatabase();
@@ -45,7 +45,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             {
                 // A result of 0 means no store could be associated with this server; see
                 // GetAssociatedAuditStoreDatabase.
-                RaiseError(ErrorState.NoEvents, "Cannot find any configured Audit Store database for this installation.");
+                RaiseError(ErrorState.NoAuditStoreFound, "Cannot find any configured Audit Store database for this installation.");
             }
 
             try
