@@ -423,10 +423,17 @@ namespace Zalmevik.DirectAuthorize.Common
 
         internal static void SetComputerLicenseType(DirectoryObject computerObject)
         {
+            computerObject.SetCrammedData("LicenseType", GetComputerLicenseType(), AttributeType.PostalAddress);
+        }
+
+        /// <summary>
+        /// The licence this computer takes: "Workstation" or "Server"
+        /// </summary>
+        internal static string GetComputerLicenseType()
+        {
             var isWorkstation = OSProductInfo.IsWorkstation();
             // An unknown product type (null) is recorded as "Server".
-            string licenseType = (isWorkstation != null && isWorkstation.Value) ? "Workstation" : "Server";
-            computerObject.SetCrammedData("LicenseType", licenseType, AttributeType.PostalAddress);
+            return (isWorkstation != null && isWorkstation.Value) ? "Workstation" : "Server";
         }
 
         internal static void SetPrivilegeElevationEnabled(DirectoryObject computerObject, bool isEnabled)

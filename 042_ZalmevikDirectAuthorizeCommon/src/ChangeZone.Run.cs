@@ -3,6 +3,7 @@ using System.Security.Principal;
 using Zalmevik.Garratia;
 using Zalmevik.Garratia.DirectoryServices;
 using Zalmevik.Garratia.DirectoryServices.ActiveDirectory;
+using Zalmevik.Licensing;
 
 namespace Zalmevik.DirectAuthorize.Common
 {
@@ -12,7 +13,8 @@ namespace Zalmevik.DirectAuthorize.Common
     /// canonical name and the profile's GUID in its settings. Joining creates the profile (and, if
     /// asked, the zone's default Windows Login role assignment), leaving deletes it - with
     /// RemoveComputerOverrideAndRoleAssignment together with the computer's own overrides and role
-    /// assignments below it. A local leave touches only this computer's settings.
+    /// assignments below it. A local leave touches only this computer's settings. A join first asks
+    /// the licensing service for this computer's licence; leaving needs none.
     /// </summary>
     public partial class ChangeZone
     {
@@ -30,6 +32,8 @@ namespace Zalmevik.DirectAuthorize.Common
         public ChangeZoneResult JoinZone(string zone, string domainController)
         {
             CanonicalName zoneName = GetZoneCanonicalName(zone, domainController);
+            // Without a licence no zone is looked up.
+            RequestLicense(zoneName.Domain);
             using (var forest = Connect(domainController, zoneName.Domain))
             using (var zoneObject = forest.GetDirectoryObject(zoneName))
             {
@@ -38,7 +42,15 @@ namespace Zalmevik.DirectAuthorize.Common
                 NewZoneGuid = new AdGuid(zoneObject.ObjectGuid, zoneName.Domain);
             }
             bool leave = OldZoneGuid != null;
-            Validate(true, leave, null, domainController);
+            try
+            {
+                Validate(true, leave, null, domainController);
+            }
+            catch (LicenseWarningException e)
+            {
+                // The join goes on; Run reports it unlicensed.
+                Log.Warning(e.Message);
+            }
             return Run(true, leave, null, domainController);
         }
 
@@ -54,11 +66,14 @@ namespace Zalmevik.DirectAuthorize.Common
 
         /// <summary>
         /// Checks, before anything changes, that the join (of NewZoneGuid) and the leave (of
-        /// OldZoneGuid) can be done; each problem is thrown.
+        /// OldZoneGuid) can be done; each problem is thrown. A join without a licence is refused
+        /// before any directory is contacted; one over the licensed number is warned of last
+        /// (LicenseWarningException), once everything else is checked.
         /// </summary>
         public void Validate(bool join, bool leave, ICancellationToken cancellationToken, string domainController)
         {
             CheckArguments(join, leave);
+            bool overLicensed = join && RequestLicense(NewZoneGuid.DomainName);
             if (leave && !IsLocalLeave && !IsSameZone(join))
             {
                 Cancel(cancellationToken);
@@ -95,16 +110,20 @@ namespace Zalmevik.DirectAuthorize.Common
                     }
                 }
             }
+            if (overLicensed)
+                throw new LicenseWarningException(string.Format("The number of joined computers exceeds the licensed number; computer {0} joins zone {1} unlicensed.", Environment.MachineName, NewZoneGuid));
         }
 
         /// <summary>
         /// Leaves OldZoneGuid (when leave) and joins NewZoneGuid (when join), records each in the
-        /// audit trail and in the agent's settings.
+        /// audit trail and in the agent's settings. A join is licensed before anything changes;
+        /// one over the licensed number ends in HaveLicenseAgreementViolatedSuccess.
         /// </summary>
         public ChangeZoneResult Run(bool join, bool leave, ICancellationToken cancellationToken, string domainController)
         {
             CheckArguments(join, leave);
             HooksUpdated = false;
+            bool overLicensed = join && RequestLicense(NewZoneGuid.DomainName);
             if (leave && !IsSameZone(join))
             {
                 Cancel(cancellationToken);
@@ -115,7 +134,7 @@ namespace Zalmevik.DirectAuthorize.Common
                 Cancel(cancellationToken);
                 Join(domainController);
             }
-            return ChangeZoneResult.Success;
+            return overLicensed ? ChangeZoneResult.HaveLicenseAgreementViolatedSuccess : ChangeZoneResult.Success;
         }
 
         /// <summary>
@@ -130,6 +149,30 @@ namespace Zalmevik.DirectAuthorize.Common
             using (var forest = Connect(domainController, zoneGuid.DomainName))
             {
                 return AuthorizationStore.CheckRoleAssignmentStatus(forest, zoneGuid) != AuthorizationStore.RoleAssignmentStatus.Normal;
+            }
+        }
+
+        /// <summary>
+        /// Asks the licensing service for this computer's licence (its type as
+        /// AuthorizationStore.SetComputerLicenseType records it) to join a zone of the domain.
+        /// True when the licensed number is exceeded but the join may go on; a join that may not is
+        /// refused with LicenseErrorException or NoLicenseException.
+        /// </summary>
+        private static bool RequestLicense(string domain)
+        {
+            string licenseType = AuthorizationStore.GetComputerLicenseType();
+            LicenseStatus status = LicensingService.RequestComputerLicense(domain, Environment.MachineName, licenseType);
+            Log.Verbose("{0} licence of computer {1} in {2}: {3}", licenseType, Environment.MachineName, domain, status);
+            switch (status)
+            {
+                case LicenseStatus.Licensed:
+                    return false;
+                case LicenseStatus.OverLicensed:
+                    return true;
+                case LicenseStatus.CapacityExceeded:
+                    throw new LicenseErrorException(string.Format("The {0} licences in use exceed the allowed capacity; computer {1} cannot join a zone of {2}.", licenseType, Environment.MachineName, domain));
+                default:
+                    throw new NoLicenseException(string.Format("No valid {0} licence was found for computer {1} to join a zone of {2}.", licenseType, Environment.MachineName, domain));
             }
         }
 
