@@ -1,7 +1,6 @@
 // Stand-in for the client of the Zalmevik Licensing Service, the service that keeps the installed
 // licences and counts the computers that use them; a computer asks it for a licence before it
 // joins a zone. Neither the service nor any licence is on these machines: every request is refused.
-using System;
 
 namespace Zalmevik.Licensing
 {
@@ -28,10 +27,6 @@ namespace Zalmevik.Licensing
         /// </summary>
         public static LicenseStatus RequestComputerLicense(string domain, string computerName, string licenseType)
         {
-            if (string.IsNullOrEmpty(computerName))
-                throw new ArgumentNullException("computerName");
-            if (string.IsNullOrEmpty(licenseType))
-                throw new ArgumentNullException("licenseType");
             // No licensing service answers here, so no licence is found.
             return LicenseStatus.NoLicense;
         }
