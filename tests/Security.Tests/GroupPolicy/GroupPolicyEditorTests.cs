@@ -24,12 +24,10 @@ namespace Security.Tests.GroupPolicy
     /// nodes expand (Loader over the built-in policies, an external plug-in folder and a template
     /// folder), when a policy's property pages are applied, and when templates are added.
     /// </summary>
-    public class GroupPolicyEditorTests
+    public class GroupPolicyEditorTests : IClassFixture<GroupPolicyEditorTests.GpInstall>
     {
         private const int GP_WRITE_ZALMEVIK_GP_ONLY = 2;
         private const string NS = "http://www.zalmevik.com/schemas/grouppolicy/template";
-
-        private static readonly string GpInstallPath = Path.Combine(Path.GetTempPath(), "gpinstall-" + Guid.NewGuid().ToString("N"));
 
         internal static readonly string Template =
 @"<?xml version=""1.0"" encoding=""utf-8""?>
@@ -87,22 +85,47 @@ public class ExternalPolicy : IPolicy
         static GroupPolicyEditorTests()
         {
             GpIsolation.Enabled = true;
+        }
 
-            // The product key names the group policy install folder, whose "group policy\policy"
-            // folder holds the external plug-in DLLs.
-            string pluginFolder = Path.Combine(GpInstallPath, "group policy", "policy");
-            Directory.CreateDirectory(pluginFolder);
-            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Zalmevik\Cloud"))
+        /// <summary>
+        /// The product key names the group policy install folder, whose "group policy\policy"
+        /// folder holds the external plug-in DLLs; the value and the folder are put back after
+        /// the class's tests.
+        /// </summary>
+        public sealed class GpInstall : IDisposable
+        {
+            private readonly string m_path = Path.Combine(Path.GetTempPath(), "gpinstall-" + Guid.NewGuid().ToString("N"));
+            private readonly object m_saved;
+
+            public GpInstall()
             {
-                key.SetValue("GPInstallPath", GpInstallPath);
+                string pluginFolder = Path.Combine(m_path, "group policy", "policy");
+                Directory.CreateDirectory(pluginFolder);
+                using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Zalmevik\Cloud"))
+                {
+                    m_saved = key.GetValue("GPInstallPath");
+                    key.SetValue("GPInstallPath", m_path);
+                }
+                var parameters = new CompilerParameters { OutputAssembly = Path.Combine(pluginFolder, "ExternalPolicy.dll") };
+                parameters.ReferencedAssemblies.Add("System.dll");
+                parameters.ReferencedAssemblies.Add(typeof(IPolicy).Assembly.Location);
+                CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, ExternalPlugin);
+                if (results.Errors.HasErrors)
+                {
+                    throw new InvalidOperationException(string.Join("; ", results.Errors.Cast<CompilerError>().Select(e => e.ErrorText)));
+                }
             }
-            var parameters = new CompilerParameters { OutputAssembly = Path.Combine(pluginFolder, "ExternalPolicy.dll") };
-            parameters.ReferencedAssemblies.Add("System.dll");
-            parameters.ReferencedAssemblies.Add(typeof(IPolicy).Assembly.Location);
-            CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, ExternalPlugin);
-            if (results.Errors.HasErrors)
+
+            public void Dispose()
             {
-                throw new InvalidOperationException(string.Join("; ", results.Errors.Cast<CompilerError>().Select(e => e.ErrorText)));
+                using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Zalmevik\Cloud"))
+                {
+                    if (m_saved == null)
+                        key.DeleteValue("GPInstallPath", false);
+                    else
+                        key.SetValue("GPInstallPath", m_saved);
+                }
+                try { Directory.Delete(m_path, true); } catch (IOException) { }
             }
         }
 
