@@ -355,36 +355,77 @@ public class ExternalPolicy : IPolicy
         }
 
         /// <summary>
-        /// J46 as the GP editor drives the snap-in: the Computer and User configuration nodes
-        /// get their settings nodes (what Notify does on MMCN_EXPANDSYNC once it has read the node
-        /// type, which needs user32), the category nodes expand, Properties opens the policy's
-        /// pages, a value is changed and applied.
+        /// What the GP editor does when it opens the snap-in: the Computer and User configuration
+        /// nodes get their settings nodes (what Notify does on MMCN_EXPANDSYNC once it has read the
+        /// node type, which needs user32), which expand into their category nodes.
+        /// </summary>
+        private static BaseNode[] OpenSettingsNodes(GpoFolder gpo, Form consoleWindow)
+        {
+            Directory.CreateDirectory(Path.Combine(gpo.Root, "Ccadm"));
+            File.WriteAllText(Path.Combine(gpo.Root, "Ccadm", "test.xml"), Template);
+            var snapin = new GroupPolicyMmcSnapin();
+            // The console window the snap-in's dialogs are owned by.
+            consoleWindow.Controls.Add(snapin);
+            consoleWindow.Show();
+            var gpe = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY);
+            MethodInfo createSettingsNode = typeof(GroupPolicyMmcSnapin).GetMethod("CreateSettingsNode", BindingFlags.Instance | BindingFlags.NonPublic);
+            var computer = new BaseNode(snapin, string.Empty) { Guid = GroupPolicyMmcSnapin.COMPUTER_CONFIGURATION };
+            var user = new BaseNode(snapin, string.Empty) { Guid = GroupPolicyMmcSnapin.USER_CONFIGURATION };
+            createSettingsNode.Invoke(snapin, new object[] { computer, gpe });
+            createSettingsNode.Invoke(snapin, new object[] { user, gpe });
+
+            BaseNode machineRoot = computer.Children.Single();
+            BaseNode userRoot = user.Children.Single();
+            machineRoot.OnExpand();
+            userRoot.OnExpand();
+            return new[] { machineRoot, userRoot };
+        }
+
+        /// <summary>
+        /// Selects a result item, runs Properties on it, lets edit change the open property sheet
+        /// and applies it; returns whether the apply succeeded.
+        /// </summary>
+        private static bool ApplyFromResultPane(BaseNode root, CustomReportNode node, CustomReportNode.ResultItem item, Action<Form> edit)
+        {
+            var pages = (PropertyPages)root.GetType().GetProperty("PropertyPages").GetValue(root, null);
+            bool applied = false;
+            Exception error = null;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                if (!pages.Showing)
+                    return;
+                timer.Stop();
+                Form sheet = Application.OpenForms.Cast<Form>().Last();
+                try
+                {
+                    edit(sheet);
+                    applied = pages.PerformApply();
+                }
+                catch (Exception e) { error = e; }
+                finally { pages.Close(); }
+            };
+            timer.Start();
+            node.ResultSelect(item);
+            node.Command(0);
+            Assert.Null(error);
+            return applied;
+        }
+
+        /// <summary>
+        /// J46 as the GP editor drives the snap-in: the configuration nodes expand, the category
+        /// nodes expand, Properties opens the policy's pages, a value is changed and applied.
         /// </summary>
         [Fact]
         public void SnapinExpandsTheConfigurationNodesAndSavesAPolicyFromItsPropertyPages()
         {
             using (var gpo = NewGpo())
+            using (var consoleWindow = new Form())
             {
-                Directory.CreateDirectory(Path.Combine(gpo.Root, "Ccadm"));
-                File.WriteAllText(Path.Combine(gpo.Root, "Ccadm", "test.xml"), Template);
-                var snapin = new GroupPolicyMmcSnapin();
-                // The console window the snap-in's dialogs are owned by.
-                var consoleWindow = new Form();
-                consoleWindow.Controls.Add(snapin);
-                consoleWindow.Show();
-                var gpe = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY);
-                MethodInfo createSettingsNode = typeof(GroupPolicyMmcSnapin).GetMethod("CreateSettingsNode", BindingFlags.Instance | BindingFlags.NonPublic);
-                var computer = new BaseNode(snapin, string.Empty) { Guid = GroupPolicyMmcSnapin.COMPUTER_CONFIGURATION };
-                var user = new BaseNode(snapin, string.Empty) { Guid = GroupPolicyMmcSnapin.USER_CONFIGURATION };
-                createSettingsNode.Invoke(snapin, new object[] { computer, gpe });
-                createSettingsNode.Invoke(snapin, new object[] { user, gpe });
-
-                BaseNode machineRoot = computer.Children.Single();
-                BaseNode userRoot = user.Children.Single();
+                BaseNode[] roots = OpenSettingsNodes(gpo, consoleWindow);
+                BaseNode machineRoot = roots[0];
                 Assert.Equal("Zalmevik Cloud Management Group Policy Settings", machineRoot.DisplayName);
-                machineRoot.OnExpand();
-                userRoot.OnExpand();
-                Assert.Contains(userRoot.Children, n => n.DisplayName == "External Policies");
+                Assert.Contains(roots[1].Children, n => n.DisplayName == "External Policies");
 
                 var testNode = (CustomReportNode)machineRoot.Children.Single(n => n.DisplayName == "Test Settings");
                 var pane = new ResultPane();
@@ -393,30 +434,11 @@ public class ExternalPolicy : IPolicy
                 CustomReportNode.ResultItem item = testNode.GetResultItem(pane.Rows.Single().lParam);
                 Assert.Equal("Test agent server", item.GetColumn(new CustomReportNode.Column(0, "Policy", 0, 350, 0)));
 
-                var pages = (PropertyPages)machineRoot.GetType().GetProperty("PropertyPages").GetValue(machineRoot, null);
-                bool applied = false;
-                Exception error = null;
-                var timer = new Timer { Interval = 200 };
-                timer.Tick += delegate
+                Assert.True(ApplyFromResultPane(machineRoot, testNode, item, sheet =>
                 {
-                    if (!pages.Showing)
-                        return;
-                    timer.Stop();
-                    Form sheet = Application.OpenForms.Cast<Form>().Last();
-                    try
-                    {
-                        FindControl<RadioButton>(sheet, r => r.Name == "radEnabled").Checked = true;
-                        FindControl<TextBox>(sheet, t => t.Visible).Text = "mdm.example.test";
-                        applied = pages.PerformApply();
-                    }
-                    catch (Exception e) { error = e; }
-                    finally { pages.Close(); }
-                };
-                timer.Start();
-                testNode.ResultSelect(item);
-                testNode.Command(0);
-                Assert.Null(error);
-                Assert.True(applied);
+                    FindControl<RadioButton>(sheet, r => r.Name == "radEnabled").Checked = true;
+                    FindControl<TextBox>(sheet, t => t.Visible).Text = "mdm.example.test";
+                }));
 
                 var saved = new ZalmevikPolicy(gpo.SectionPath(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE), GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE);
                 saved.Load();
@@ -426,7 +448,55 @@ public class ExternalPolicy : IPolicy
                     .OpenSubKey(@"Software\Policies\Zalmevik\Test");
                 Assert.Equal("mdm.example.test", key.GetValue("Server"));
                 Assert.Equal(1, key.GetValue("Enabled"));
-                consoleWindow.Close();
+            }
+        }
+
+        /// <summary>
+        /// Every category node of both configurations expands and lists its policies (those whose
+        /// policies name an icon load it into the result pane's image list), and a policy of an
+        /// iconed category, Quavilor Safe's VPN "allow only secure connections", opens and applies.
+        /// </summary>
+        [Fact]
+        public void EveryCategoryListsItsPoliciesAndAnIconedPolicyApplies()
+        {
+            using (var gpo = NewGpo())
+            using (var consoleWindow = new Form())
+            {
+                BaseNode[] roots = OpenSettingsNodes(gpo, consoleWindow);
+                var panes = new Dictionary<BaseNode, ResultPane>();
+                Action<BaseNode> expandAll = null;
+                expandAll = parent =>
+                {
+                    foreach (CustomReportNode node in parent.Children.ToList())
+                    {
+                        panes[node] = new ResultPane();
+                        node.ResultData = panes[node];
+                        node.OnExpand();
+                        expandAll(node);
+                    }
+                };
+                expandAll(roots[0]);
+                int machineRows = panes.Values.Sum(p => p.Rows.Count);
+                expandAll(roots[1]);
+
+                Loader loader = LoadPolicies(gpo);
+                Assert.Equal(AllPolicies(loader.Machine).Count(), machineRows);
+                Assert.Equal(AllPolicies(loader.Machine).Concat(AllPolicies(loader.User)).Count(), panes.Values.Sum(p => p.Rows.Count));
+
+                var vpnNode = (CustomReportNode)roots[0].Children.Single(n => n.DisplayName == "POLICY_CATEGORY_QUAVILOR_SAFE")
+                    .Children.Single(n => n.DisplayName == "POLICY_CATEGORY_VPN");
+                CustomReportNode.ResultItem item = panes[vpnNode].Rows.Select(r => vpnNode.GetResultItem(r.lParam))
+                    .Single(i => i.GetColumn(new CustomReportNode.Column(0, "Policy", 0, 350, 0)) == "POLICY_VPN_SAFE_AllowOnlySecureConnections_TITLE");
+                Assert.True(ApplyFromResultPane(roots[0], vpnNode, item, sheet =>
+                {
+                    FindControl<RadioButton>(sheet, r => r.Name == "m_enabled").Checked = true;
+                    FindControl<System.Windows.Forms.CheckBox>(sheet, c => c.Name == "m_value").Checked = false;
+                }));
+
+                RegistryKey key = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY)
+                    .GetRegistryKey(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE)
+                    .OpenSubKey(@"Software\Policies\Zalmevik\QuavilorSafeSettings\VPNPolicy");
+                Assert.Equal(0, key.GetValue("AllowOnlySecureConnections"));
             }
         }
     }

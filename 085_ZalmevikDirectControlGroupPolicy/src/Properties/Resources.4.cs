@@ -1,6 +1,6 @@
 namespace Zalmevik.DirectControl.GroupPolicy.UI.Properties {
     // The strings the policies and pages read that no other part of this class declares. Their
-    // .resx values are the ones QuavilorResources holds for the same key, else the key in words.
+    // .resx values are the ones QuavilorResources holds for the same key, else the key itself.
     internal partial class Resources {
 
         internal static string POLICY_ALLOW_SDCARD {
