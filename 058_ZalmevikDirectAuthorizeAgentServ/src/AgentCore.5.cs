@@ -137,6 +137,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                     IntPtr processHandle;
 
                     ElevatePrivilege(clientContext, session, out threadId, out processId, out processHandle);
+                    if (session.WaitForExit)
+                        AddWaitedRun(clientContext, threadId, processId);
 
                     reply = new ElevatePrivilegeReply
                     {

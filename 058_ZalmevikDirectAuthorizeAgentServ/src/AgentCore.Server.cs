@@ -332,6 +332,10 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             if (request is LoadProxyCredentialsRequest) return LoadProxyCredentials(clientContext, (LoadProxyCredentialsRequest)request);
             if (request is RemoveProxyCredentialsRequest) return RemoveProxyCredentials(clientContext, (RemoveProxyCredentialsRequest)request);
             if (request is SyncZoneManagedLocalAccountsRequest) return SyncZoneManagedLocalAccounts(clientContext, (SyncZoneManagedLocalAccountsRequest)request);
+            if (request is Zalmevik.DirectAuthorize.Agent.Common.SaveRadiusSharedSecretRequest)
+                return m_dispatcher.HandleMessage(clientContext.AccessToken, request, (auditEventId, parameters) =>
+                    ServerAudit.SendAlternativeMfaEvent(m_roleProvider, auditEventId, clientContext.SessionId,
+                        GetActualSamName(clientContext.AccessToken), GetActualUser(clientContext.AccessToken), parameters));
             return ProcessUserMessage(clientContext, request);
         }
 
@@ -360,6 +364,21 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             if (request is ClearRunWithVaultedAccGracePeriodCacheRequest) return ClearRunWithVaultedAccountGracePeriodCache(clientContext, (ClearRunWithVaultedAccGracePeriodCacheRequest)request);
             if (request is StartAuthenticationRequest) return StartAuthentication(clientContext, (StartAuthenticationRequest)request);
             if (request is ScreenSaverActivationRequest) return UpdateScreensaverStatus(clientContext, (ScreenSaverActivationRequest)request);
+            if (request is StartPrivilegeElevationRequest) return StartPrivilegeElevation(clientContext, (StartPrivilegeElevationRequest)request);
+            if (request is GetRolesForApplicationExRequest) return GetRolesForApplicationEx(clientContext, (GetRolesForApplicationExRequest)request);
+            if (request is ElevatePrivilegeRequest) return ElevatePrivilege(clientContext, (ElevatePrivilegeRequest)request);
+            if (request is ResumeApplicationRequest) return ResumeApplication(clientContext, (ResumeApplicationRequest)request);
+            if (request is EndRunApplicationRequest) return EndRunApplication(clientContext, (EndRunApplicationRequest)request);
+            if (request is RunAsRoleGracePeriodStatusRequest) return RunAsRoleGracePeriodStatus(clientContext, (RunAsRoleGracePeriodStatusRequest)request);
+            if (request is RunAsRoleSuspendGracePeriodRequest) return RunAsRoleSuspendGracePeriod(clientContext, (RunAsRoleSuspendGracePeriodRequest)request);
+            if (request is AdvanceAuthenticationRequest) return AdvanceAuthentication(clientContext, (AdvanceAuthenticationRequest)request);
+            if (request is GetMfaOfflineInfoRequest) return GetMfaOfflineInfo(clientContext, (GetMfaOfflineInfoRequest)request);
+            if (request is RunAuthorizationCenterRequest) return RunAuthorizationCenter(clientContext, (RunAuthorizationCenterRequest)request);
+            if (request is NotifyZoneChangeRequest) return NotifyZoneChange(clientContext, (NotifyZoneChangeRequest)request);
+            if (request is NotifyTenantChangeRequest) return NotifyTenantChange(clientContext, (NotifyTenantChangeRequest)request);
+            if (request is NotifyPersonalizeChangeRequest) return NotifyPersonalizeChange(clientContext, (NotifyPersonalizeChangeRequest)request);
+            if (request is NotifyUnpersonalizeChangeRequest) return NotifyUnpersonalizeChange(clientContext, (NotifyUnpersonalizeChangeRequest)request);
+            if (request is NotifyUnpersonalizeDeviceRequest) return NotifyUnpersonalizeDevice(clientContext, (NotifyUnpersonalizeDeviceRequest)request);
             return new AgentErrorReply
             {
                 ShortMessage = SafeFormat.Format("Unexpected request {0}", request.GetType().Name),
