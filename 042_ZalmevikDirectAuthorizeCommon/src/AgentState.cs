@@ -2,7 +2,9 @@ namespace Zalmevik.DirectAuthorize.Common
 {
     /// <summary>
     /// State of the DirectAuthorize agent as the service reports it to its tools. Some states carry
-    /// two names (the name the service uses and the one the tools use).
+    /// two names (the name the service uses and the one the tools use). A computer not joined to a
+    /// zone carries four: the agent's checks test Zoneless, NotJoinedToZone and
+    /// NotJoinedToDomainOrZone for the same state (logon permitted, no local account sync).
     /// </summary>
     public enum AgentState
     {
@@ -23,10 +25,10 @@ namespace Zalmevik.DirectAuthorize.Common
         Zoneless,
         FederatedZoneless,
         ZonelessMfa,
-        NotJoinedToZone,
-        NotJoinZone = NotJoinedToZone,
-        NotJoinedToDomainOrZone,
-        Stopping,
+        NotJoinedToZone = Zoneless,
+        NotJoinZone = Zoneless,
+        NotJoinedToDomainOrZone = Zoneless,
+        Stopping = ZonelessMfa + 1,
         Stopped
     }
 }
