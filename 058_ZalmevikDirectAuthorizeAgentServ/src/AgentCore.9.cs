@@ -679,6 +679,11 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                         m_zonelessClockTimer.Dispose();
                     }
 
+                    if (m_cleanRunAsSessionTimer != null)
+                    {
+                        m_cleanRunAsSessionTimer.Dispose();
+                    }
+
                     if (m_dnsRefreshTimer != null)
                     {
                         m_dnsRefreshTimer.Dispose();

@@ -128,17 +128,26 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             m_userSidCache = new MFAUserSidCache(AgentSettings.CacheDirectory, FileNames.UserSidCache);
 
             m_roleProvider = new MemoryRoleProvider(roleSource);
+            // The event definitions lie beside the exe, where the audit trail's event log target reads them
+            m_auditEventsDef = ServerAudit.GetAuditEventDefinition(
+                Path.Combine(Path.GetDirectoryName(typeof(AgentCore).Assembly.Location), "AuditTrailEvents.xml"));
 
             m_cacheRefreshTimer = new Timer(RefreshCacheCallback, null, Timeout.Infinite, Timeout.Infinite);
             m_refreshCloudInfoTimer = new Timer(RefreshCloudInfo, null, Timeout.Infinite, Timeout.Infinite);
             m_agentHealthSyncTimer = new Timer(SyncAgentHealth, null, Timeout.Infinite, Timeout.Infinite);
-            m_zonelessClockTimer = new Timer(ClockHeartbeat, null, Timeout.Infinite, Timeout.Infinite);
+            m_zonelessClockTimer = new Timer(ClockHeartbeat, null, TimeSpan.Zero, Utilities.TimeSpanInfinite);
+            m_bindingCheckTimer = new Timer(CheckBindings, null, TimeSpan.Zero, AgentSettings.BindingCheckInterval);
+            m_cleanRunAsSessionTimer = new Timer(CleanRunAsSession, null, AgentSettings.CleanRunAsSessionInterval, Utilities.TimeSpanInfinite);
             NetworkChange.NetworkAddressChanged += NetworkChange_NetworkAddressChanged;
 
+            // Until CheckZone has set the state from the join settings, requests that need the
+            // zone are answered "not initialized" (logon checks wait for it).
             lock (m_stateMutex)
             {
-                CurrentState = AgentState.Connected;
+                CurrentState = AgentState.Initializing;
             }
+            m_reconnectUpdater = new RegularUpdateHandle(CheckZone);
+            m_reconnectUpdater.RequestRun();
 
             m_systemPipeServer = StartListener("DirectAuthorizeSystem", AgentSettings.SystemNamedPipeListenerCount, ProcessSystemMessage,
                 PipeAccess(SystemSid, null));
@@ -159,14 +168,18 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
         }
 
         /// <summary>
-        /// The role provider, once the agent is past initialization.
+        /// The role provider, once the agent is past initialization and has a zone to answer from.
         /// </summary>
         private IRoleProvider GetRoleProvider()
         {
             lock (m_stateMutex)
             {
-                if (m_roleProvider == null)
+                if (m_roleProvider == null || m_currentState == AgentState.Initializing)
                     throw new NotInitializedException();
+                if (m_currentState == AgentState.NotJoinedToZone)
+                    throw new NotJoinedException();
+                if (m_currentState == AgentState.Rescue)
+                    throw new RescueException();
                 return m_roleProvider;
             }
         }

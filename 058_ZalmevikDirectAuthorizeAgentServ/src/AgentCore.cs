@@ -945,5 +945,57 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             Log.Verbose("Forcing check of zone configuration");
             m_reconnectUpdater.RequestRun();
         }
+
+        /// <summary>
+        /// Sets the state from the join settings: without a zone the computer is not joined;
+        /// otherwise the zone hierarchy and its assignments are loaded through the role source
+        /// (connected). When the source cannot be read, the zone data an earlier run cached is
+        /// served (not connected), or with none the agent is in rescue mode, and the check is tried
+        /// again after the zone check interval. It runs on m_reconnectUpdater: at start, on each
+        /// registry change and after a disconnect.
+        /// </summary>
+        private TimeSpan CheckZone()
+        {
+            IRoleProvider roleProvider;
+            lock (m_stateMutex)
+            {
+                roleProvider = m_roleProvider;
+            }
+
+            string zone = Zone;
+            TimeSpan next = Utilities.TimeSpanInfinite;
+            if (string.IsNullOrEmpty(zone))
+            {
+                Log.Information("The computer is not joined to a zone");
+                CurrentZoneCanonicalName = string.Empty;
+                CurrentState = AgentState.NotJoinedToZone;
+                CurrentStateDescription = string.Empty;
+            }
+            else
+            {
+                try
+                {
+                    Log.Verbose("Loading zone {0}", zone);
+                    roleProvider.RefreshLocalInfo(TimeSpan.Zero);
+                    AgentSettings.RescueUserSids = roleProvider.GetRescueUserSids();
+                    CurrentZoneCanonicalName = roleProvider.GetZoneHierarchy()[0].Name;
+                    CurrentState = AgentState.Connected;
+                    CurrentStateDescription = string.Empty;
+                }
+                catch (Exception ex)
+                {
+                    Log.Warning("Unable to load zone {0}: {1}", zone, ex);
+                    CurrentState = roleProvider.HasZoneData ? AgentState.NotConnected : AgentState.Rescue;
+                    CurrentStateDescription = ex.Message;
+                    next = AgentSettings.ZoneCheckInterval;
+                }
+            }
+
+            // Cloud information is read in either state; the timer arms itself again.
+            SetTimer(m_refreshCloudInfoTimer, TimeSpan.Zero, Utilities.TimeSpanInfinite, "Unable to set refresh cloud info timer: {0}");
+            if (CurrentState == AgentState.Connected)
+                SetTimer(m_agentHealthSyncTimer, AgentSettings.BindingCheckInterval, Utilities.TimeSpanInfinite, "Unable to set Agent Health Sync timer: {0}");
+            return next;
+        }
     }
 }
