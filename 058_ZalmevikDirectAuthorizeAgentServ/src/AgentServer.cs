@@ -3,9 +3,11 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
     using System;
     using System.Collections.Generic;
     using System.DirectoryServices;
+    using System.IO;
     using System.Linq;
     using System.ServiceProcess;
     using System.Threading;
+    using System.Xml;
     using Zalmevik.Garratia;
     using Zalmevik.Garratia.Core;
     using Zalmevik.Garratia.NativeCode;
@@ -146,6 +148,10 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             {
                 Event.Information("{0} starting", m_serviceName);
 
+                // A service starts in System32; the agent finds dzsession, dztray and its other
+                // files in the current directory, so that is the folder of the exe.
+                Environment.CurrentDirectory = Path.GetDirectoryName(typeof(AgentServer).Assembly.Location);
+
                 using (WindowsIdentity wi = WindowsIdentity.GetCurrent())
                 {
                     // Only the LocalSystem SID passes. Any other account makes Start throw, and
@@ -159,7 +165,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                     }
                 }
 
-                IRoleSource roleSource =  null;
+                IRoleSource roleSource =  CreateRoleSource();
 
                 if (roleSource == null)
                 {
@@ -183,6 +189,22 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 // core.
                 throw;
             }
+        }
+
+        /// <summary>
+        /// The role file the XmlRoleStubFilePath setting names, in place of the directory; null
+        /// without the setting.
+        /// </summary>
+        private static IRoleSource CreateRoleSource()
+        {
+            string xmlRoleStubFilePath = AgentSettings.XmlRoleStubFilePath;
+            if (string.IsNullOrEmpty(xmlRoleStubFilePath))
+                return null;
+
+            Log.Information("Reading roles from the role file {0}", xmlRoleStubFilePath);
+            XmlDocument roleDocument = new XmlDocument();
+            roleDocument.Load(xmlRoleStubFilePath);
+            return new XmlRoleSource(roleDocument);
         }
 
         public void Stop()
