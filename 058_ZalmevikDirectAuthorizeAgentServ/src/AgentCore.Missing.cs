@@ -379,7 +379,39 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             if (loopBack)
                 return CurrentState == AgentState.Running || CurrentState == AgentState.Connected;
             bool enabled;
-            return m_dzEnabledTargets.TryGetValue(host, out enabled) && enabled;
+            if (!m_dzEnabledTargets.TryGetValue(host, out enabled))
+            {
+                enabled = IsProfileEnabled(shortHost);
+                m_dzEnabledTargets[host] = enabled;
+            }
+            return enabled;
+        }
+
+        /// <summary>
+        /// A computer runs a joined agent when the zone profile a join gives it (the service
+        /// connection point named after it) has privilege elevation enabled.
+        /// </summary>
+        private static bool IsProfileEnabled(string computerName)
+        {
+            // The name goes into an LDAP filter, so its filter characters are escaped.
+            string name = string.Concat(computerName.Select(c => "\\*()\0".IndexOf(c) >= 0 ? "\\" + ((int)c).ToString("x2") : c.ToString()));
+            bool enabled = false;
+            BindingCache.UsingForest(null, (forestName, forest) =>
+            {
+                SearchFilter filter = SearchFilter.And(
+                    SearchFilter.IsClass(ClassType.Scp),
+                    SearchFilter.EqualityMatch(AttributeType.CommonName, name),
+                    SearchFilter.EqualityMatch(AttributeType.PostalAddress, "PrivilegeElevationEnabled:True"));
+                using (IDirectoryObjectCollection profiles = forest.AdForest.Find(filter, true, new[] { AttributeType.PostalAddress }))
+                {
+                    foreach (DirectoryObject profile in profiles)
+                    {
+                        enabled = true;
+                        profile.Dispose();
+                    }
+                }
+            });
+            return enabled;
         }
 
         private void CollectAuthorizationInfo(IRoleProvider roleProvider, SecurityIdentifier userSid, out AuthorizationRoleInfo roleInfo, out List<AuthorizationSession> sessions, out bool isAuditingAvailable)
