@@ -205,6 +205,7 @@ namespace Zalmevik.DirectAuthorize.Common
                             // unlocks first, and Unlock throws on an entry that is already
                             // unlocked.
                             entry.SetValue(result.Value);
+                            SetKey(result.Key, result.Value, null);
                         }
                     }
                     else
@@ -228,13 +229,16 @@ namespace Zalmevik.DirectAuthorize.Common
                                 else
                                 {
                                     Log.Verbose("Set negative cache for cache entry: {0} : {1}", result.Key, result.Exception);
-                                    m_dictionary[result.Key] = new CacheEntry(new Error(result.Exception));
+                                    Error error = new Error(result.Exception);
+                                    m_dictionary[result.Key] = new CacheEntry(error);
+                                    SetKey(result.Key, default(TValue), error);
                                 }
                             }
                         }
                         else
                         {
                             m_dictionary[result.Key] = new CacheEntry(result.Value);
+                            SetKey(result.Key, result.Value, null);
                         }
                     }
                 }
@@ -278,6 +282,7 @@ namespace Zalmevik.DirectAuthorize.Common
                 // This replaces any existing entry, including a locked placeholder, and sets no
                 // pulse. Waiters wake only when the caller pulses.
                 m_dictionary[key] = new CacheEntry(error);
+                SetKey(key, default(TValue), error);
             }
         }
 
@@ -297,12 +302,16 @@ namespace Zalmevik.DirectAuthorize.Common
                     // A new key gets an unlocked entry, so later readers use it until it goes
                     // stale.
                     m_dictionary[key] = new CacheEntry(value);
+                    SetKey(key, value, null);
                     return true;
                 }
 
                 // An entry locked by a pending fetch is left alone, so the fetched result wins
                 // over this write.
-                return entry.SetValueIfUnlocked(value);
+                if (!entry.SetValueIfUnlocked(value))
+                    return false;
+                SetKey(key, value, null);
+                return true;
             }
         }
 
@@ -323,7 +332,16 @@ namespace Zalmevik.DirectAuthorize.Common
         /// </summary>
         public void Dispose()
         {
-            Clear();
+            Dispose(true);
+        }
+
+        /// <summary>
+        /// Subclasses release what they keep the entries in before the entries are dropped.
+        /// </summary>
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+                Clear();
         }
 
         /// <summary>
@@ -366,6 +384,7 @@ namespace Zalmevik.DirectAuthorize.Common
                     {
                         // Key not found
                         m_dictionary[key] = new CacheEntry(value);
+                        SetKey(key, value, null);
                         return;
                     }
                     else
@@ -373,6 +392,7 @@ namespace Zalmevik.DirectAuthorize.Common
                         // The same rule as in SetValues applies: an existing entry must be
                         // write-locked, or SetValue throws when it unlocks.
                         entry.SetValue(value);
+                        SetKey(key, value, null);
                     }
 
                     Monitor.PulseAll(m_dictionary);
@@ -420,6 +440,7 @@ namespace Zalmevik.DirectAuthorize.Common
                     throw new ArgumentException("Dictionary already contains value", "key");
                 }
                 m_dictionary[key] = new CacheEntry(value);
+                SetKey(key, value, null);
             }
         }
 
@@ -449,8 +470,8 @@ namespace Zalmevik.DirectAuthorize.Common
                 }
                 foreach (TKey key in list)
                 {
-                    // This removes directly, so RemoveKey overrides are not invoked by Clear.
-                    m_dictionary.Remove(key);
+                    // Removal goes through RemoveKey so subclasses can clean up, as in CleanCache.
+                    RemoveKey(key);
                 }
             }
         }
@@ -527,7 +548,8 @@ namespace Zalmevik.DirectAuthorize.Common
                 // absent.
                 if (m_dictionary.TryGetValue(key, out entry) && !entry.IsWriteLocked)
                 {
-                    return m_dictionary.Remove(key);
+                    RemoveKey(key);
+                    return true;
                 }
                 return false;
             }
@@ -568,6 +590,14 @@ namespace Zalmevik.DirectAuthorize.Common
         protected virtual void RemoveKey(TKey key)
         {
             m_dictionary.Remove(key);
+        }
+
+        /// <summary>
+        /// Called (with the lock held) when a key gets a value, or an error (then the value is the
+        /// default).  Used by subclasses that keep the entries elsewhere too.
+        /// </summary>
+        protected virtual void SetKey(TKey key, TValue value, Error error)
+        {
         }
 
         /// <summary>
@@ -623,6 +653,7 @@ namespace Zalmevik.DirectAuthorize.Common
                 Log.Verbose("Set normal exception for cache entry: {0} : {1}", key, ex);
                 // This unlocks the entry as well, so the entry must still be write-locked here.
                 cacheEntry.SetException(new Error(ex));
+                SetKey(key, default(TValue), cacheEntry.Error);
             }
         }
         #endregion

@@ -36,13 +36,14 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
         private List<ZoneLocalUser> m_managedLocalUsers;
         private List<ZoneLocalGroup> m_managedLocalGroups;
 
-        private CacheDictionary<string, SamName> m_sids = new CacheDictionary<string, SamName>();
-        private CacheDictionary<string, SerializableSid> m_names = new CacheDictionary<string, SerializableSid>();
-        private CacheDictionary<string, Assignee> m_assignees = new CacheDictionary<string, Assignee>();
-        private CacheDictionary<string, RoleAssignmentList> m_roleAssignments = new CacheDictionary<string, RoleAssignmentList>();
-        private CacheDictionary<string, RoleDefinition> m_roleDefinitions = new CacheDictionary<string, RoleDefinition>();
-        private CacheDictionary<string, Right> m_rights = new CacheDictionary<string, Right>();
-        private CacheDictionary<string, AccessTokenInfo> m_accessTokenInfo = new CacheDictionary<string, AccessTokenInfo>();
+        // Kept in the cache directory as well (the files dzdump /d reads); see the constructor
+        private CacheDictionary<string, SamName> m_sids;
+        private CacheDictionary<string, SerializableSid> m_names;
+        private CacheDictionary<string, Assignee> m_assignees;
+        private CacheDictionary<string, RoleAssignmentList> m_roleAssignments;
+        private CacheDictionary<string, RoleDefinition> m_roleDefinitions;
+        private CacheDictionary<string, Right> m_rights;
+        private CacheDictionary<string, AccessTokenInfo> m_accessTokenInfo;
         private CacheDictionary<string, SamName> m_sidsNonExpiring = new CacheDictionary<string, SamName>();
         private CacheDictionary<string, SerializableSid> m_namesNonExpiring = new CacheDictionary<string, SerializableSid>();
         private CacheDictionary<string, AccessTokenInfo> m_accessTokenInfoNonExpiring = new CacheDictionary<string, AccessTokenInfo>();
@@ -62,6 +63,13 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
 
             string cacheDirectory = AgentSettings.CacheDirectory;
             Directory.CreateDirectory(cacheDirectory);
+            m_sids = new SerializedCacheDictionary<SamName>(Path.Combine(cacheDirectory, FileNames.Sids));
+            m_names = new SerializedCacheDictionary<SerializableSid>(Path.Combine(cacheDirectory, FileNames.Names));
+            m_assignees = new SerializedCacheDictionary<Assignee>(Path.Combine(cacheDirectory, FileNames.Assignees));
+            m_roleAssignments = new SerializedCacheDictionary<RoleAssignmentList>(Path.Combine(cacheDirectory, FileNames.RoleAssignments));
+            m_roleDefinitions = new SerializedCacheDictionary<RoleDefinition>(Path.Combine(cacheDirectory, FileNames.RoleDefinitions));
+            m_rights = new SerializedCacheDictionary<Right>(Path.Combine(cacheDirectory, FileNames.Rights));
+            m_accessTokenInfo = new SerializedCacheDictionary<AccessTokenInfo>(Path.Combine(cacheDirectory, FileNames.Tokens));
             string path = Path.Combine(cacheDirectory, FileNames.ZoneHierarchy);
             if (File.Exists(path))
                 m_zoneHierarchy = CacheUtilities.LoadZoneHierarchy(path);
