@@ -12,6 +12,8 @@ namespace Zalmevik.DirectAuthorize.Common
     /// </summary>
     public class SerializedCacheDictionary<TValue> : CacheDictionary<string, TValue> where TValue : Serializable, new()
     {
+        // Guards the files against a change arriving while they are closed
+        private readonly object m_treeMutex = new object();
         private SerializedBTree<TValue> m_tree;
 
         public SerializedCacheDictionary(string baseFilePath)
@@ -47,20 +49,26 @@ namespace Zalmevik.DirectAuthorize.Common
 
         protected override void SetKey(string key, TValue value, Error error)
         {
-            if (m_tree == null)
-                return;
-            if (error != null)
-                m_tree.AddException(key, error);
-            else
-                m_tree[key] = value;
-            m_tree.Commit();
+            lock (m_treeMutex)
+            {
+                if (m_tree == null)
+                    return;
+                if (error != null)
+                    m_tree.AddException(key, error);
+                else
+                    m_tree[key] = value;
+                m_tree.Commit();
+            }
         }
 
         protected override void RemoveKey(string key)
         {
             base.RemoveKey(key);
-            if (m_tree != null && m_tree.Remove(key))
-                m_tree.Commit();
+            lock (m_treeMutex)
+            {
+                if (m_tree != null && m_tree.Remove(key))
+                    m_tree.Commit();
+            }
         }
 
         /// <summary>
@@ -68,10 +76,13 @@ namespace Zalmevik.DirectAuthorize.Common
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            if (disposing && m_tree != null)
+            lock (m_treeMutex)
             {
-                m_tree.Dispose();
-                m_tree = null;
+                if (disposing && m_tree != null)
+                {
+                    m_tree.Dispose();
+                    m_tree = null;
+                }
             }
             base.Dispose(disposing);
         }
