@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
+using System.Xml;
+using Microsoft.Win32;
+using Xunit;
+using Zalmevik.DirectAuthorize.Agent.Common;
+using Zalmevik.DirectAuthorize.Agent.Service;
+using Zalmevik.DirectAuthorize.Common;
+using Zalmevik.Garratia;
+
+namespace Security.Tests.DirectAuthorizeAgent
+{
+    /// <summary>
+    /// The agent (058) as AgentServer.Start builds it once past its LocalSystem check: the role
+    /// source from the settings, then AgentCore, whose start sets the state from the join settings.
+    /// Each test has its own Mono registry key and cache folder.
+    /// </summary>
+    [Collection("Registry")]
+    public class AgentStartTests : IDisposable
+    {
+        private const string AgentKey = @"Software\Zalmevik\DirectAuthorize\Agent";
+        private const string RoleFile = @"<root><zones><zone>
+  <name>Lab</name>
+  <description>Test zone</description>
+  <roleDefinitions><roleDefinition>
+    <name>Console Admins</name>
+    <logonType>Console</logonType>
+    <rights><rightReference>Run Notepad/Lab</rightReference></rights>
+  </roleDefinition></roleDefinitions>
+  <rightDefinitions><rightDefinition type='application'>
+    <name>Run Notepad</name>
+    <runAs type='self' />
+    <application>notepad.exe</application>
+  </rightDefinition></rightDefinitions>
+  <roleAssignments><roleAssignment>
+    <upn type='group'>AllWindows</upn>
+    <roleReference>Console Admins/Lab</roleReference>
+  </roleAssignment></roleAssignments>
+</zone></zones></root>";
+
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "dzagent-start-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_cacheDirectory;
+
+        public AgentStartTests()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(AgentKey, false);
+            m_cacheDirectory = Path.Combine(m_dir, "cache");
+            Directory.CreateDirectory(m_dir);
+            AgentSettings.CacheDirectory = m_cacheDirectory;
+        }
+
+        public void Dispose()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(AgentKey, false);
+            Directory.Delete(m_dir, true);
+        }
+
+        [Fact]
+        public void AnUnjoinedAgentIsNotJoinedToAZone()
+        {
+            using (AgentCore core = StartAgent())
+            {
+                Assert.Equal(AgentState.NotJoinedToZone, core.GetAgentState());
+                var ex = Assert.Throws<TargetInvocationException>(() => Dispatch(core, "ProcessAdminMessage", new DumpCacheRequest()));
+                Assert.IsType<NotJoinedException>(ex.InnerException);
+            }
+        }
+
+        [Fact]
+        public void TheRoleFileSettingRunsTheAgentOnItsZone()
+        {
+            JoinTheRoleFileZone();
+            using (AgentCore core = StartAgent())
+            {
+                Assert.Equal(AgentState.Connected, core.GetAgentState());
+                var dump = (DumpCacheReply)Dispatch(core, "ProcessAdminMessage", new DumpCacheRequest());
+                Assert.Equal("Lab", dump.ZoneHierarchy[0].Name);
+                Assert.Equal("Console Admins/Lab", dump.LocalRoleAssignmentsList[0][0].RoleHandle);
+                Assert.True(((IsLogonPermittedReply)Dispatch(core, "ProcessSystemMessage", SystemLogon())).IsPermitted);
+            }
+        }
+
+        [Fact]
+        public void DzdumpReadsTheCachesTheAgentWrote()
+        {
+            JoinTheRoleFileZone();
+            using (AgentCore core = StartAgent())
+            {
+                Dispatch(core, "ProcessSystemMessage", SystemLogon());
+                core.Stop();
+            }
+
+            string output;
+            Assert.Equal(0, RunDzdump("/d=" + m_cacheDirectory + " /r /i", out output));
+            Assert.DoesNotContain("File not found", output);
+            Assert.Contains("Logon Permitted:    Console", output);
+        }
+
+        private void JoinTheRoleFileZone()
+        {
+            string path = Path.Combine(m_dir, "roles.xml");
+            File.WriteAllText(path, RoleFile);
+            AgentSettings.XmlRoleStubFilePath = path;
+            AgentSettings.Zone = "Lab";
+        }
+
+        /// <summary>
+        /// The role source and agent as AgentServer.Start makes them, waited on until the start has
+        /// set the state. XmlRoleSource's constructor asks the Windows ADSystemInfo COM object for
+        /// the domain; where there is none (Mono: no ole32), the source is made over the same
+        /// document as the constructor would, with no domain.
+        /// </summary>
+        private static AgentCore StartAgent()
+        {
+            IRoleSource roleSource;
+            try
+            {
+                roleSource = (IRoleSource)typeof(AgentServer).GetMethod("CreateRoleSource", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            }
+            catch (TargetInvocationException e) when (e.InnerException.StackTrace.Contains("XmlRoleSource..ctor"))
+            {
+                var document = new XmlDocument();
+                document.Load(AgentSettings.XmlRoleStubFilePath);
+                roleSource = (IRoleSource)FormatterServices.GetUninitializedObject(typeof(XmlRoleSource));
+                SetField(roleSource, "m_roleDocument", document);
+                SetField(roleSource, "m_domain", string.Empty);
+                SetField(roleSource, "m_machine", Environment.MachineName);
+                SetField(roleSource, "m_localhost", Dns.GetHostName().ToLower());
+                SetField(roleSource, "m_currentUser", string.Empty);
+            }
+            var core = new AgentCore(roleSource ?? new AdRoleSource());
+            for (int i = 0; i < 300 && core.GetAgentState() == AgentState.Initializing; i++)
+                Thread.Sleep(100);
+            return core;
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            typeof(XmlRoleSource).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        /// <summary>
+        /// A request handed to the dispatch of one of the agent's pipes, as the pipe does.
+        /// </summary>
+        private static AgentMessage Dispatch(AgentCore core, string dispatcher, AgentMessage request)
+        {
+            return (AgentMessage)typeof(AgentCore).GetMethod(dispatcher, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(core, new object[] { new ClientContext(), request });
+        }
+
+        /// <summary>
+        /// A console logon of the local system account, whose all-users group is AllWindows.
+        /// </summary>
+        private static IsLogonPermittedRequest SystemLogon()
+        {
+            return new IsLogonPermittedRequest
+            {
+                UserName = "SYSTEM",
+                UserSid = new SerializableSid("S-1-5-18"),
+                GroupSids = new List<SidAndAttributes>(),
+                LogonType = LogonType.Console
+            };
+        }
+
+        private static int RunDzdump(string arguments, out string output)
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dzdump.exe");
+            bool mono = Type.GetType("Mono.Runtime") != null;
+            var startInfo = new ProcessStartInfo(mono ? "mono" : path, mono ? "\"" + path + "\" " + arguments : arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process process = Process.Start(startInfo))
+            {
+                output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+        }
+    }
+}
