@@ -43,31 +43,16 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 return reply;
             try
             {
-                IRoleProvider roleProvider = GetRoleProvider();
-                string zone = AgentSettings.Zone;
+                IRoleProvider roleProvider;
+                lock (m_stateMutex)
+                {
+                    roleProvider = m_roleProvider;
+                }
+                Log.Verbose("Zone change ({0}): checking the zone of the join settings", request.ChangeType);
                 m_dzEnabledTargets.Clear();
-                if (string.IsNullOrEmpty(zone))
-                {
-                    Log.Verbose("Zone change ({0}): the computer is not joined to a zone", request.ChangeType);
-                    CurrentState = AgentState.NotJoinedToZone;
-                    roleProvider.CleanCache(TimeSpan.Zero);
-                    return reply;
-                }
-
-                Log.Verbose("Zone change ({0}): reloading zone '{1}'", request.ChangeType, zone);
-                roleProvider.RefreshLocalInfo(TimeSpan.Zero);
                 roleProvider.CleanCache(TimeSpan.Zero);
-                AgentSettings.RescueUserSids = roleProvider.GetRescueUserSids();
-                CurrentState = AgentState.Connected;
-                try
-                {
-                    // The connectors belong to the new zone's tenant.
-                    roleProvider.RefreshCloudInfo();
-                }
-                catch (Exception ex)
-                {
-                    Log.Warning("Unable to refresh the connectors of zone '{0}': {1}", zone, ex.Message);
-                }
+                if (CheckZone() != Utilities.TimeSpanInfinite)
+                    reply.ErrorMessage = CurrentStateDescription;
             }
             catch (Exception ex)
             {
