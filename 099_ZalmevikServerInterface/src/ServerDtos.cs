@@ -161,7 +161,51 @@ namespace Zalmevik.Server.Interface
         public int Width { get; set; }
         public int Height { get; set; }
         public byte[] Data { get; set; }
-        public object Snapshot { get; set; }
+        public Snapshot Snapshot { get; set; }
+    }
+
+    /// <summary>
+    /// A terminal screen restored from a recorded snapshot: the cursor, the modes, the tab stops
+    /// and the lines of the screen (and of the saved screen).
+    /// </summary>
+    public class Snapshot
+    {
+        public int CurrentRow { get; set; }
+        public int CurrentColumn { get; set; }
+        public CharAttributes CurrentCharAttributes { get; set; }
+        public bool WrapAroundMode { get; set; }
+        public bool ReverseVideo { get; set; }
+        public int SavedRow { get; set; }
+        public int SavedColumn { get; set; }
+        public int ScrollingTop { get; set; }
+        public int ScrollingBottom { get; set; }
+        public bool InsertMode { get; set; }
+        public bool ScrollRegionRelative { get; set; }
+        public bool TerminalMode { get; set; }
+        public bool CursorTerminalMode { get; set; }
+        public string EscapeSequence { get; set; }
+        public List<int> TabStops { get; set; }
+        public List<SshLine> Lines { get; set; }
+        public List<SshLine> SavedLines { get; set; }
+    }
+
+    public class SshLine
+    {
+        public List<SshChar> Chars { get; set; }
+    }
+
+    public class SshChar
+    {
+        public char Char { get; set; }
+        public CharAttributes Attributes { get; set; }
+    }
+
+    public class CharAttributes
+    {
+        public SshColor Background { get; set; }
+        public SshColor Foreground { get; set; }
+        public bool IsUnderline { get; set; }
+        public bool IsBold { get; set; }
     }
 
     public class SshFrameSet
@@ -180,6 +224,22 @@ namespace Zalmevik.Server.Interface
 
     public class RdpFrame
     {
+        public RdpFrameType RdpFrameType { get; set; }
+        public DateTime TimeStamp { get; set; }
+        public DateTime CapturedTime { get; set; }
+        public List<RdpRectangle> Rectangles { get; set; }
+    }
+
+    /// <summary>
+    /// A changed area of the screen and its pixels, row by row, in the session's pixel format.
+    /// </summary>
+    public class RdpRectangle
+    {
+        public int X { get; set; }
+        public int Y { get; set; }
+        public int Width { get; set; }
+        public int Height { get; set; }
+        public byte[] Pixels { get; set; }
     }
 
     public class RdpFrameSet

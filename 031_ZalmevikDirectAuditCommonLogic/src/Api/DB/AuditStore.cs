@@ -205,6 +205,22 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             m_loaded = true;
         }
 
+        /// <summary>
+        /// A store read from a management database's audit store list, with no installation: its
+        /// values are the row's, and nothing more is loaded for it.
+        /// </summary>
+        public AuditStore(GatewayDatabase.StoredProcedures.AuditStoreListV3.Output row)
+        {
+            m_id = row.Id;
+            m_guid = row.Guid;
+            m_name = row.Name;
+            m_trustedAgentEnabled = row.TrustedAgentEnabled;
+            m_trustedCollectorEnabled = row.TrustedCollectorEnabled;
+            m_activeAuditStoreDatabase = AuditStoreDatabase.Initiate(null, this, row.ActiveDatabaseId);
+            m_isReportingEnabled = row.IsReportingEnabled;
+            m_loaded = true;
+        }
+
         #region Soem DB Level Permission names
         /// <summary>
         /// The union of every defined AuditStoreRight value, so new flags added to the enum are

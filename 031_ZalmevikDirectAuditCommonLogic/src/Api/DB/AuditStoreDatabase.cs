@@ -41,6 +41,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         private DateTime? m_activeStartTime;
         private DateTime? m_activeEndTime;
         private Boolean m_nameDirty;
+        private Int32 m_auditStoreId;
+        private Int32 m_type;
 
         #endregion Private fields of AuditStoreDatabase
 
@@ -434,7 +436,30 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             m_database = database;
             m_name = name;
             m_auditStore = auditStore;
+            m_auditStoreId = auditStore == null ? 0 : auditStore.Id;
             m_loaded = loaded;
+        }
+
+        /// <summary>
+        /// A database read from a management database's list of audit store databases, with no
+        /// installation: its values are the row's.
+        /// </summary>
+        public AuditStoreDatabase(GatewayDatabase.StoredProcedures.AuditStoreDatabaseList.Output row)
+            : this(null, null, row.Id, row.Guid, row.Name, row.Server, row.Database, true)
+        {
+            m_auditStoreId = row.AuditStoreId;
+            m_type = row.Type;
+        }
+
+        /// <summary>
+        /// A database read from a management database's list of all audit store databases, with no
+        /// installation: its values are the row's.
+        /// </summary>
+        public AuditStoreDatabase(GatewayDatabase.StoredProcedures.AuditStoreDatabaseListAll.Output row)
+            : this(null, null, row.Id, row.Guid, row.Name, row.Server, row.Database, true)
+        {
+            m_auditStoreId = row.AuditStoreId;
+            m_type = row.Type;
         }
 
         /// <summary>
@@ -488,6 +513,31 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             get
             {
                 return m_auditStore;
+            }
+        }
+
+        /// <summary>
+        /// The id of the audit store the database belongs to.
+        /// </summary>
+        public int AuditStoreId
+        {
+            get
+            {
+                LoadData();
+                return m_auditStoreId;
+            }
+        }
+
+        /// <summary>
+        /// The database's type as the management database keeps it (0 where the database was made
+        /// from values given, with no row of its own).
+        /// </summary>
+        public int Type
+        {
+            get
+            {
+                LoadData();
+                return m_type;
             }
         }
         /// <summary>
@@ -843,6 +893,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                         m_name = sqlData.Name;
                         m_server = sqlData.Server;
                         m_database = sqlData.Database;
+                        m_auditStoreId = sqlData.AuditStoreId;
+                        m_type = sqlData.Type;
                     }
                     else
                     {

@@ -1,5 +1,6 @@
 namespace Zalmevik.Server.Audit
 {
+    extern alias gateway;
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -15,16 +16,18 @@ namespace Zalmevik.Server.Audit
     using Zalmevik.DirectAudit.Common.Logic.Api.DB;
     using Zalmevik.DirectAudit.Common.SqlClr;
     using Zalmevik.DirectAudit.Common.Terminal;
-    using Zalmevik.DirectAudit.GatewayDatabase;
-    using Zalmevik.DirectAudit.GatewayDatabase.Query;
-    using Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes;
-    using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes;
+    using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
     using Zalmevik.Server.Interface;
     using log4net;
     using Poderosa.Document;
     using Poderosa.Terminal;
     using Poderosa.Util.Drawing;
     using StreamReader = Zalmevik.Garratia.StreamReader;
+    using Connection = Zalmevik.DirectAudit.Common.Logic.Api.Connection;
+    using SessionState = Zalmevik.Server.Interface.SessionState;
 
     /// <summary>
     /// Serves recorded SSH and RDP session data for replay from the audit store databases found
@@ -121,19 +124,20 @@ namespace Zalmevik.Server.Audit
                     // toward the limit.
                     switch (frame.Type)
                     {
-                        case PacketType.VariStream:
-                        case PacketType.Limited:
-                            frameType = SshFrameType.Delta;
+                        case PacketType.StandardOut:
+                        case PacketType.StandardError:
+                            frameType = SshFrameType.Output;
                             width = frame.ScreenWidth;
                             height = frame.ScreenHeight;
                             data = frame.Data;
                             break;
-                        case PacketType.ScreenSizeChange:
+                        case PacketType.ResizeWindow:
                             frameType = SshFrameType.Resize;
                             width = frame.ScreenWidth;
                             height = frame.ScreenHeight;
                             break;
-                        case PacketType.TerminalSnapshot:
+                        // The frame query gives snapshot rows the type 0.
+                        case PacketType.Unknown:
                             frameType = SshFrameType.Snapshot;
                             snapshot = GetSnapshot(frame.Data, out width, out height);
                             // A snapshot with no data is dropped rather than sent as an empty
@@ -239,10 +243,10 @@ namespace Zalmevik.Server.Audit
 
             var input = new WindowsSessionGetHeader.Input(sessionGuid, auditStoreIds.Last());
             var pixelFormatEnum = (RdpPixelFormat)StoredProcedure<WindowsSessionGetHeader, WindowsSessionGetHeader.Input, WindowsSessionGetHeader.Output, WindowsSessionGetHeader.Variables>.Execute(connectionString, input, CommandBehavior.SequentialAccess).FirstOrDefault().PixelFormat;
-            // Bgra_8888 uses 4 bytes per pixel, Rgb_565 uses 2, and every other format uses 1, but
-            // only Rgb_565 gets past the check below.
-            var bytesPerPixel = (pixelFormatEnum == RdpPixelFormat.Bgra_8888) ? 4 : ((pixelFormatEnum == RdpPixelFormat.Rgb_565) ? 2 : 1);
-            if (pixelFormatEnum != RdpPixelFormat.Rgb_565)
+            // Raw4Byte888 uses 4 bytes per pixel, Raw2Byte565 uses 2, and every other format uses 1, but
+            // only Raw2Byte565 gets past the check below.
+            var bytesPerPixel = (pixelFormatEnum == RdpPixelFormat.Raw4Byte888) ? 4 : ((pixelFormatEnum == RdpPixelFormat.Raw2Byte565) ? 2 : 1);
+            if (pixelFormatEnum != RdpPixelFormat.Raw2Byte565)
             {
                 throw new NotImplementedException("Replay is only support for 16 bit color depth with 5-6-5 encoding");
             }
@@ -401,8 +405,8 @@ namespace Zalmevik.Server.Audit
         {
             return new CharAttributes
             {
-                Background = GetSshColor(textDecoration.BackColor, textDecoration.BackColorType, SshColor.Background, true),
-                Foreground = GetSshColor(textDecoration.TextColor, textDecoration.TextColorType, SshColor.Forecolor, false),
+                Background = GetSshColor(textDecoration.BackColor, textDecoration.BackColorType, SshColor.DefaultBackground, true),
+                Foreground = GetSshColor(textDecoration.TextColor, textDecoration.TextColorType, SshColor.DefaultForeground, false),
                 IsUnderline = textDecoration.Underline,
                 IsBold = textDecoration.Bold
             };
@@ -421,11 +425,11 @@ namespace Zalmevik.Server.Audit
             {
                 if (colorType == ColorType.Back)
                 {
-                    return SshColor.Background;
+                    return SshColor.DefaultBackground;
                 }
                 else if (colorType == ColorType.Text)
                 {
-                    return SshColor.Forecolor;
+                    return SshColor.DefaultForeground;
                 }
                 else
                 {
@@ -449,37 +453,37 @@ namespace Zalmevik.Server.Audit
 
             if (argb == darkerColors[1].ToArgb())
             {
-                return SshColor.DarkRed;
+                return SshColor.Red;
             }
 
             if (argb == darkerColors[2].ToArgb())
             {
-                return SshColor.DarkGreen;
+                return SshColor.Green;
             }
 
             if (argb == darkerColors[3].ToArgb())
             {
-                return SshColor.DarkYellow;
+                return SshColor.Yellow;
             }
 
             if (argb == darkerColors[4].ToArgb())
             {
-                return SshColor.NavyBlue;
+                return SshColor.Blue;
             }
 
             if (argb == darkerColors[5].ToArgb())
             {
-                return SshColor.Purple;
+                return SshColor.Magenta;
             }
 
             if (argb == darkerColors[6].ToArgb())
             {
-                return SshColor.Teal;
+                return SshColor.Cyan;
             }
 
             if (argb == darkerColors[7].ToArgb())
             {
-                return SshColor.Gray;
+                return SshColor.White;
             }
 
             // A color outside the eight entries, such as a bright or custom one, falls back to the
@@ -502,7 +506,7 @@ namespace Zalmevik.Server.Audit
                 // The frame times are stored in UTC format and must be converted back.
                 var capturedTime = new DateTime(reader.GetInt64(), DateTimeKind.Utc);
                 var timeStamp = new DateTime(reader.GetInt64(), DateTimeKind.Utc);
-                var frameType = (reader.GetByte() == 0) ? RdpFrameType.KeyFrame : RdpFrameType.DeltaFrame;
+                var frameType = (reader.GetByte() == 0) ? RdpFrameType.IFrame : RdpFrameType.PFrame;
                 var compressedRectangles = reader.GetBytes();
                 var rectangles = GetRectangles(compressedRectangles, bytesPerPixel);
                 result.Add(new RdpFrame { RdpFrameType = frameType, TimeStamp = timeStamp, CapturedTime = capturedTime, Rectangles = rectangles });

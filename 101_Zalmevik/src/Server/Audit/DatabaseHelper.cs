@@ -1,5 +1,6 @@
 namespace Zalmevik.Server.Audit {
 
+extern alias gateway;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -7,9 +8,10 @@ using System.IO;
 using System.Linq;
 using Zalmevik.Garratia;
 using Zalmevik.DirectAudit.Common.Logic;
+using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 using Zalmevik.DirectAudit.Common.SqlClr;
-using Zalmevik.DirectAudit.GatewayDatabase;
-using Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 /// <summary>
 ///     This is a helper class to operate database, so encapsulate the operations here
@@ -334,7 +336,7 @@ public class DatabaseHelper {
                 var summary = StoredProcedure<SessionGetSummaryV2, SessionGetSummaryV2.Input, SessionGetSummaryV2.Output, SessionGetSummaryV2.Variables>.ExecuteNonQuery(
                     connectionString, new SessionGetSummaryV2.Input(sessionId, database.Id));
 
-                if (summary.SessionType == DirectAudit.GatewayDatabase.SessionType.Unix) {
+                if (summary.SessionType == SessionType.Unix) {
                     this.PlayerType = PlayerType.UnixPlayer;
                 } else {
                     this.PlayerType = PlayerType.WindowsPlayer;
@@ -447,7 +449,7 @@ public class DatabaseHelper {
                 this.SessionDataStatus = SessionDataStatus.NoDataIsCapturedForThisSessionYet;
                 return;
             } else {
-                this.SessionDataStatus = SessionDataStatus.SpecifiedSessionTypeIsNotAvailable;
+                this.SessionDataStatus = SessionDataStatus.DoNotAudit;
                 return;
             }
         }
@@ -477,7 +479,7 @@ public class DatabaseHelper {
 
         // The final status depends only on DataCheck, which overrides the provisional status set
         // earlier.
-        this.SessionDataStatus = this.DataCheck() ? SessionDataStatus.DataIsCompleted : SessionDataStatus.DataIsNotCompleted;
+        this.SessionDataStatus = this.DataCheck() ? SessionDataStatus.DataIsCompleted : SessionDataStatus.SomeDataIsMissing;
     }
 
     /// <summary>
@@ -1061,7 +1063,7 @@ public class DatabaseHelper {
 
                 // This check stops at the first database that returns a summary. If none does, the
                 // type stays Unknown and no metadata is read, so the result is false.
-                if (summary.SessionType == DirectAudit.GatewayDatabase.SessionType.Unix) {
+                if (summary.SessionType == SessionType.Unix) {
                     playerType = PlayerType.UnixPlayer;
                 } else {
                     playerType = PlayerType.WindowsPlayer;
