@@ -9,9 +9,9 @@ namespace Security.Tests.Cloud
     /// <summary>
     /// J33: the cloud configures the connector's LDAP directories (ProxyLDAPRpcService through the
     /// RPC registrar) and asks about a directory it has removed. A configured directory's operations
-    /// open an LdapConnection, which Mono's System.DirectoryServices.Protocols does not implement
-    /// (NonPooledDNContext: new LdapDirectoryIdentifier throws NotImplementedException), so they are
-    /// not run here.
+    /// open an LdapConnection in NonPooledDNContext, whose constructor Mono cannot compile ("Invalid
+    /// IL code": its System.DirectoryServices.Protocols lacks the LdapSessionOptions.LocatorFlag
+    /// setter), so they are not run here.
     /// </summary>
     public class LdapProxyTests
     {
