@@ -29,11 +29,6 @@ namespace Zalmevik.DirectAudit.Common.Terminal
         /// </summary>
         public void RestoreSnapshot(byte[] snapshotData)
         {
-            if (snapshotData == null)
-            {
-                throw new ArgumentNullException("snapshotData");
-            }
-
             throw new NotSupportedException("The terminal snapshot layout is the collector's, which is not available here; the snapshot cannot be restored.");
         }
     }
