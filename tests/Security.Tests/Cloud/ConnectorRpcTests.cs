@@ -43,7 +43,9 @@ namespace Security.Tests.Cloud
 
         internal static JObject Call(string interfaceType, string method, Action<RpcContext> context, params object[] args)
         {
-            var callInfo = JsonConvert.SerializeObject(new { TypeFullName = interfaceType, MethodShortName = method, RpcClientVersion = 2 });
+            // The interface is named as the cloud's RpcClient names it, so the host looks among its implementations.
+            var type = Type.GetType(interfaceType) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(interfaceType)).First(t => t != null);
+            var callInfo = JsonConvert.SerializeObject(new { TypeFullName = TypeSystem.GetTypeName(type), MethodShortName = method, RpcClientVersion = 2 });
             var arguments = JsonConvert.SerializeObject(args.Select((a, i) => new JsonArgument { Name = "arg" + i, Type = a.GetType().AssemblyQualifiedName, Json = JsonConvert.SerializeObject(a) }).ToList());
             return JObject.Parse(((RpcHostEndpointRegistrar)RpcHostEndpointRegistrar.Endpoint).ExecuteJsonMethod(method, callInfo, arguments, context));
         }
