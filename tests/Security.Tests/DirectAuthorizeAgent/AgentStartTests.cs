@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -97,7 +96,7 @@ namespace Security.Tests.DirectAuthorizeAgent
             }
 
             string output;
-            Assert.Equal(0, RunDzdump("/d=" + m_cacheDirectory + " /r /i", out output));
+            Assert.Equal(0, ConsoleToolsTests.Run("dzdump.exe", "/d=" + m_cacheDirectory + " /r /i", out output));
             Assert.DoesNotContain("File not found", output);
             Assert.Contains("Logon Permitted:    Console", output);
         }
@@ -166,25 +165,6 @@ namespace Security.Tests.DirectAuthorizeAgent
                 GroupSids = new List<SidAndAttributes>(),
                 LogonType = LogonType.Console
             };
-        }
-
-        private static int RunDzdump(string arguments, out string output)
-        {
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dzdump.exe");
-            bool mono = Type.GetType("Mono.Runtime") != null;
-            var startInfo = new ProcessStartInfo(mono ? "mono" : path, mono ? "\"" + path + "\" " + arguments : arguments)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process process = Process.Start(startInfo))
-            {
-                output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                return process.ExitCode;
-            }
         }
     }
 }

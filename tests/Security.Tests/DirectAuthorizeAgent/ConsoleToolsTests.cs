@@ -30,7 +30,7 @@ namespace Security.Tests.DirectAuthorizeAgent
             Directory.Delete(m_dir, true);
         }
 
-        private static int Run(string exe, string arguments, out string output)
+        internal static int Run(string exe, string arguments, out string output)
         {
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe);
             bool mono = Type.GetType("Mono.Runtime") != null;
