@@ -109,6 +109,7 @@ namespace Zalmevik.DirectAudit {
 
                 using( IDirectoryObjectCollection objects = DirectoryServiceHelper.Find(forest, filter,
                     AttributeType.Keywords,
+                    AttributeType.Url,
                     AttributeType.ServiceBindingInformation,
                     AttributeType.DistinguishedName)
                 ) {
@@ -154,6 +155,7 @@ namespace Zalmevik.DirectAudit {
 
                 using (IDirectoryObjectCollection objects = DirectoryServiceHelper.Find(forest, filter,
                     AttributeType.Keywords,
+                    AttributeType.Url,
                     AttributeType.ServiceBindingInformation)
                 ) {
                     if (objects == null || objects.Count == 0)
