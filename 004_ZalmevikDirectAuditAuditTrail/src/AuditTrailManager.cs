@@ -217,14 +217,23 @@ namespace Zalmevik.DirectAudit.AuditTrail
         {
             KeyValuePair<string, DateTime> upnAndTs;
 
+            bool cached;
+            lock (m_UserUPNCache)
+            {
+                cached = m_UserUPNCache.TryGetValue(samName, out upnAndTs);
+            }
+
             // Cache timestamps are UTC, so local clock changes don't affect expiry.
-            if (!m_UserUPNCache.TryGetValue(samName, out upnAndTs) || upnAndTs.Value.AddMinutes(m_adCacheTTL) < DateTime.UtcNow)
+            if (!cached || upnAndTs.Value.AddMinutes(m_adCacheTTL) < DateTime.UtcNow)
             {
                 Log.Verbose("UPN unavailable in cache for SAM name {0} or cache has expired.", samName);
                 try
                 {
-                    upnAndTs = new KeyValuePair<string, DateTime>(GetUserName(sid), DateTime.UtcNow);
-                    m_UserUPNCache[samName] = upnAndTs;
+                    upnAndTs = new KeyValuePair<string, DateTime>(GetUserName(sid ?? (SecurityIdentifier)new NTAccount(samName).Translate(typeof(SecurityIdentifier))), DateTime.UtcNow);
+                    lock (m_UserUPNCache)
+                    {
+                        m_UserUPNCache[samName] = upnAndTs;
+                    }
                 }
                 catch (Exception e)
                 {
