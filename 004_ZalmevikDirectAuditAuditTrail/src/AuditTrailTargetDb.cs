@@ -108,6 +108,7 @@ namespace Zalmevik.DirectAudit.AuditTrail
                 Log.Verbose("Could not connect to  Agent,Probabaly Agent is not started. {0}", e);
                 if (tcpConnection != null)
                     tcpConnection.Dispose();
+                Initialized = false;
             }
         }
 
@@ -128,8 +129,8 @@ namespace Zalmevik.DirectAudit.AuditTrail
 
                 try
                 {
-                    // Field order and types must match what the agent reads. Send errors are only
-                    // logged, and the method returns true either way.
+                    // Field order and types must match what the agent reads. On a send error the
+                    // connection is dropped and the method returns false.
                     tcpConnection.Write((Byte)AuditTrailMessage.AddAuditTrail);
 
                     tcpConnection.WriteFlush();
@@ -151,6 +152,9 @@ namespace Zalmevik.DirectAudit.AuditTrail
                 catch (Exception e)
                 {
                     Log.Verbose("Failed to send event error  {0}", e.Message);
+                    tcpConnection.Dispose();
+                    Initialized = false;
+                    return false;
                 }
             }
             return true;
