@@ -42,8 +42,8 @@ namespace Zalmevik.DirectAudit.AuditTrail
                 }
                 else
                 {
-                    // A null argument throws here.
-                    parameters.Add(ProcessString(temp.ToString()));
+                    // A null argument joins as an empty entry.
+                    parameters.Add(ProcessString(temp == null ? null : temp.ToString()));
                 }
             }
             param = parameters.Count > 0 ? String.Join(",", parameters.ToArray()) : "";
