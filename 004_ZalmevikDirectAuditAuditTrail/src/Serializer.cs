@@ -23,7 +23,7 @@ namespace Zalmevik.DirectAudit.AuditTrail
                 for (int i = 0; i < splits.Length - 1; i++)
                 {
                     string dir = String.Join("\\", splits, 0, i + 1);
-                    if (!Directory.Exists(dir))
+                    if (dir.Length > 0 && !(outFilename.StartsWith("\\\\") && i < 3) && !Directory.Exists(dir))
                     {
                         Directory.CreateDirectory(dir);
                     }
