@@ -48,6 +48,7 @@ namespace Zalmevik.Garratia.Vegas.Client
         readonly IBinder m_binder;
         private Boolean m_bindInProgress;
         private readonly object m_bindInProgressMutex = new object();
+        private bool m_stopped;
         readonly Dictionary<Guid, DespoolNotificationDelegate> m_callbacks = new Dictionary<Guid, DespoolNotificationDelegate>();
         readonly Random m_random = new Random();
         DeSpooler m_despooler;
@@ -210,6 +211,10 @@ namespace Zalmevik.Garratia.Vegas.Client
         /// </summary>
         public void Start()
         {
+            lock (m_bindInProgressMutex)
+            {
+                m_stopped = false;
+            }
             m_bindingTimer = new Timer(Bind, null, 0, Timeout.Infinite);
             m_rebindTimer = new Timer(Rebind);
             ScheduleRebind();
@@ -238,7 +243,11 @@ namespace Zalmevik.Garratia.Vegas.Client
         public void Stop()
         {
             Log.Verbose("Stopping");
-            m_bindingTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            lock (m_bindInProgressMutex)
+            {
+                m_stopped = true;
+                m_bindingTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            }
             m_despooler.Stop();
 
             m_rebindLock.AcquireReaderLock(Timeout.Infinite);
@@ -469,13 +478,18 @@ namespace Zalmevik.Garratia.Vegas.Client
                 m_rebindLock.AcquireReaderLock(Timeout.Infinite);
                 try
                 {
-                    if (IsBound)
+                    ServiceEndpoint currentBinding;
+                    lock (m_vegasSessionMutex)
+                    {
+                        currentBinding = m_vegasSession != null ? m_currentBinding : null;
+                    }
+                    if (currentBinding != null)
                     {
                         var currentIsValid = false;
                         possibleServers = new List<ServiceEndpoint>();
                         foreach (var server in servers)
                         {
-                            if (m_currentBinding.HostAndSpnMatches(server))
+                            if (currentBinding.HostAndSpnMatches(server))
                             {
                                 currentIsValid = true;
                             }
@@ -500,7 +514,7 @@ namespace Zalmevik.Garratia.Vegas.Client
                         }
                         else
                         {
-                            Log.Verbose("{0} is no longer configured as a service endpoint", m_currentBinding);
+                            Log.Verbose("{0} is no longer configured as a service endpoint", currentBinding);
                             var cookie = m_rebindLock.UpgradeToWriterLock(Timeout.Infinite);
                             VegasSession vegasSession;
                             try
@@ -550,7 +564,8 @@ namespace Zalmevik.Garratia.Vegas.Client
             {
                 lock (m_bindInProgressMutex)
                 {
-                    m_bindingTimer.Change(GetBindingInterval(), Timeout.Infinite);
+                    if (!m_stopped)
+                        m_bindingTimer.Change(GetBindingInterval(), Timeout.Infinite);
                     m_bindInProgress = false;
                 }
             }
