@@ -79,6 +79,11 @@ namespace Zalmevik.Garratia.Vegas.Client
         private bool m_deleted = false;
 
         /// <summary>
+        /// Set when HandleCorruptData has already removed the head record.
+        /// </summary>
+        private bool m_corruptDropped = false;
+
+        /// <summary>
         /// The timeout to use when reading reply messages from the server.
         /// </summary>
         private readonly TimeSpan m_replyTimeout;
@@ -350,10 +355,12 @@ namespace Zalmevik.Garratia.Vegas.Client
             // leaves the same message to be resent.
             byte[] message = m_dbqm.GetHead();
 
+            m_corruptDropped = false;
             TransmitMessage(message);
 
-            // The transmit was successful so remove the message from the spool.
-            m_dbqm.Dequeue();
+            // The transmit was successful so remove the message from the spool,
+            // unless it was already removed as corrupt.
+            if (!m_corruptDropped) m_dbqm.Dequeue();
 
             // Orphan queues, including closed ones, delete themselves when drained. Live queues
             // stay for further writes.
@@ -375,6 +382,7 @@ namespace Zalmevik.Garratia.Vegas.Client
             Log.Warning("Handling corrupted data");
 
             m_dbqm.DequeueCorruptOne();
+            m_corruptDropped = true;
 
             Log.Warning("Handling corrupted data completed");
         }
