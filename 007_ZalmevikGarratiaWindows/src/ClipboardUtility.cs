@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace Zalmevik.Garratia.Windows
 {
 	/// <summary>
-	/// Builds clipboard data in the CF_HTML layout, whose header gives character offsets to the
+	/// Builds clipboard data in the CF_HTML layout, whose header gives UTF-8 byte offsets to the
 	/// HTML body and to the fragment inside it.
 	/// </summary>
 	public static class ClipboardUtility
@@ -41,13 +41,13 @@ namespace Zalmevik.Garratia.Windows
 			sb.Append(htmlFragment);
 
 			// end HTML Fragment
-			int endFragment = sb.Length;
+			int endFragment = Encoding.UTF8.GetByteCount(sb.ToString());
 
 			// closing tags
 			sb.Append("<!--EndFragment--></body></html>");
 
 			// End HTML
-			int endHtml = sb.Length;
+			int endHtml = Encoding.UTF8.GetByteCount(sb.ToString());
 			
 			// put in the measurements into the header
 			sb.Replace("XXXXXXX1", string.Format("{0:00000000}", headerLength), 0, headerLength);
