@@ -42,8 +42,8 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 	public class IMAGE 
 	{
 		public const int BITMAP = 0;  // Image type bitmap
-		public const int CURSOR = 1;  // Image type cursor
-		public const int ICON   = 2;  // Image type icon
+		public const int CURSOR = 2;  // Image type cursor
+		public const int ICON   = 1;  // Image type icon
 	}
 	public class MMC_VERB 
 	{
