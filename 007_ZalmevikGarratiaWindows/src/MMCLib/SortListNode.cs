@@ -82,7 +82,7 @@ namespace Zalmevik.Garratia.Windows.MMCLib
 			{
 				for (int i=0; i< m_List.Count; i++)
 				{
-					InsertItem(m_List.IndexOfValue(i), i+1);
+					InsertItem(m_List.GetByIndex(i), i+1);
 				}
 			}
 		}
