@@ -331,9 +331,10 @@ namespace Zalmevik.Garratia.Windows.PropertyPage
                     this.Close();
                 }
             }
-            // no apply needed, so just close the dialog
+            // no apply needed, so dispose the pages and close the dialog
             else
             {
+                this.SendDisposeToAll();
                 this.DialogResult = DialogResult.OK;
                 this.Close();
             }
