@@ -381,11 +381,16 @@ namespace Zalmevik.Garratia.Windows.Wizard
                 if (!args.Cancel)
                 {
                     // The step skips every hidden page in the chain; if none is visible
-                    // CurrentWizardPage becomes null and UpdateCurrentPage then dereferences it.
+                    // the current page stays as it is.
+                    WizardPage nextPage = CurrentWizardPage;
                     do
                     {
-                        CurrentWizardPage = CurrentWizardPage.NextPage;
-                    } while (CurrentWizardPage != null && !CurrentWizardPage.Visible);
+                        nextPage = nextPage.NextPage;
+                    } while (nextPage != null && !nextPage.Visible);
+                    if (nextPage != null)
+                    {
+                        CurrentWizardPage = nextPage;
+                    }
                     UpdateCurrentPage();
                 }
             }
@@ -407,10 +412,15 @@ namespace Zalmevik.Garratia.Windows.Wizard
                 if (!args.Cancel)
                 {
                     // Back skips hidden pages the same way Next does.
+                    WizardPage previousPage = CurrentWizardPage;
                     do
                     {
-                        CurrentWizardPage = CurrentWizardPage.PreviousPage;
-                    } while (CurrentWizardPage != null && !CurrentWizardPage.Visible);
+                        previousPage = previousPage.PreviousPage;
+                    } while (previousPage != null && !previousPage.Visible);
+                    if (previousPage != null)
+                    {
+                        CurrentWizardPage = previousPage;
+                    }
                     UpdateCurrentPage();
                 }
             }
