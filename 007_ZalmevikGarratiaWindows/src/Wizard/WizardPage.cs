@@ -175,7 +175,7 @@ namespace Zalmevik.Garratia.Windows.Wizard
 				// from calling each other again. Setting null leaves the old next page's back link
 				// in place.
 				m_nextPage = value;
-				if (m_nextPage != null && m_nextPage.PreviousPage != this)
+				if (m_nextPage != null && m_nextPage.m_previousPage != this)
 					m_nextPage.PreviousPage = this;
 			}
 		}
@@ -199,7 +199,7 @@ namespace Zalmevik.Garratia.Windows.Wizard
 				// Mirror of the NextPage setter. A null value does not clear the old page's
 				// forward link.
 				m_previousPage = value;
-				if (m_previousPage != null && m_previousPage.NextPage != this)
+				if (m_previousPage != null && m_previousPage.m_nextPage != this)
 					m_previousPage.NextPage = this;
 			}
 		}
