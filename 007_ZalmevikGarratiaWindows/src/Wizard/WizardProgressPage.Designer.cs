@@ -186,8 +186,10 @@ namespace Zalmevik.Garratia.Windows.Wizard
             {
                 ProgressMaximum = args.Maximum;
                 ProgressMinimum = args.Minimum;
-                m_progressBar.Value = 0;
+                m_progressBar.Value = m_progressBar.Minimum;
             }
+            if (args.Value >= 0)
+                ProgressValue = args.Value;
             if (args.Status != null)
                 Status = args.Status;
         }
