@@ -200,6 +200,7 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
                 s_logger = CoreLogger.GetLogger(string.Format(@"Cfw2.Core.Diagnostics.Navel[{0}]", s_name));
                 s_contemplationThread = new Thread(Contemplate);
                 s_contemplationThread.Name = @"Zalmevik.Cfw2.Core.Diagnostics.NavelGazerThread";
+                s_contemplationThread.IsBackground = true;
                 s_contemplationThread.Start();
                 s_logger.DebugFormat("Gazing started");
             }
@@ -720,7 +721,7 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
                 {
                     // Lints with a consider action hold no counters of their own, so they never
                     // create tx instances.
-                    return (m_considerAction == null) && Navel.TxTrackingEnabled;
+                    return (m_considerAction == null) && Navel.TxTrackingEnabled && (s_txIdFunc() != null);
                 }
             }
 
@@ -958,7 +959,7 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
                 {
                     // The tx id and bucket names share one dictionary. IsTxInstances keeps tx
                     // entries out of Consider, but a bucket named like a tx id would share its
-                    // counters. A null tx id throws here.
+                    // counters. A null tx id skips tx tracking.
                     m_bucketedInstances.GetOrAdd(s_txIdFunc(), (key) => new CountersInstanceObject() { IsTxInstances = true })
                                        .Increment(inc, m_flags);
                 }
@@ -1118,13 +1119,13 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
                     // merging into it.
                     ConcurrentDictionary<string, long> timersDict = new ConcurrentDictionary<string, long>(timers);
 
-                    Deposit(1, false);
+                    long start = Deposit(1, false);
                     m_globalCounters.DropTimerDict(timersDict);
                     if (ShouldTrackAtTransactionLevel)
                         m_bucketedInstances.GetOrAdd(s_txIdFunc(), (key) => new CountersInstanceObject() { IsTxInstances = true })
                                            .DropTimerDict(timersDict);
 
-                    Pick();
+                    Pick(start);
                 }
             }
 
@@ -1185,31 +1186,36 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
                 long itemMoveTicksStart;
                 long enumeratorGetStart = Timing.Now();
 
-                // measure time only for collecting the enumerator
-                using (var enumerator = evalMe.GetEnumerator())
+                try
                 {
-                    long enumeratorGetEnd = Timing.Now();
-                    totalTicksSoFar += enumeratorGetEnd - enumeratorGetStart;
-
-                    bool itemFound = false;
-                    // measure time to get to the next item only. Don't measure the while clause or the yield time, to be Pick()ed next
-                    do
+                    // measure time only for collecting the enumerator
+                    using (var enumerator = evalMe.GetEnumerator())
                     {
-                        itemMoveTicksStart = Timing.Now();
-                        itemFound = enumerator.MoveNext();
-                        long itemMoveTicksEnd = Timing.Now();
+                        long enumeratorGetEnd = Timing.Now();
+                        totalTicksSoFar += enumeratorGetEnd - enumeratorGetStart;
 
-                        if (itemFound)
-                            yield return enumerator.Current;
+                        bool itemFound = false;
+                        // measure time to get to the next item only. Don't measure the while clause or the yield time, to be Pick()ed next
+                        do
+                        {
+                            itemMoveTicksStart = Timing.Now();
+                            itemFound = enumerator.MoveNext();
+                            long itemMoveTicksEnd = Timing.Now();
 
-                        // increment the time for measuring the MoveNext() call
-                        totalTicksSoFar += itemMoveTicksEnd - itemMoveTicksStart;
+                            if (itemFound)
+                                yield return enumerator.Current;
 
-                    } while (itemFound);
+                            // increment the time for measuring the MoveNext() call
+                            totalTicksSoFar += itemMoveTicksEnd - itemMoveTicksStart;
+
+                        } while (itemFound);
+                    }
                 }
-
-                // finally, pick the total time
-                DeltaTicksPick(totalTicksSoFar);
+                finally
+                {
+                    // finally, pick the total time
+                    DeltaTicksPick(totalTicksSoFar);
+                }
             }
 
             public IEnumerable<LintCounterItem> Consider()
