@@ -147,18 +147,17 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
                     {
                         case EventLogEntryType.Error:
                         case EventLogEntryType.FailureAudit:
-                            // The message is passed as a format string with no arguments, so
-                            // literal braces in it make the logger's formatting throw; the outer
-                            // catch then drops the message.
-                            logger.ErrorFormat(msg);
+                            // The message is passed as an argument, not as the format string, so
+                            // literal braces in it are logged as they are.
+                            logger.ErrorFormat("{0}", msg);
                             break;
                         case EventLogEntryType.Warning:
-                            logger.WarnFormat(msg);
+                            logger.WarnFormat("{0}", msg);
                             break;
                         // Information and SuccessAudit entries go to the agent log at debug level,
                         // not as errors.
                         default:
-                            logger.DebugFormat(msg);
+                            logger.DebugFormat("{0}", msg);
                             break;
                     }
                 }
