@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace Zalmevik.Dravonex.Core.Encryption
@@ -43,6 +44,11 @@ namespace Zalmevik.Dravonex.Core.Encryption
             Value = arg != null ? arg.Value : new byte[0];
         }
 
+        private SafeByteArray(SerializationInfo info, StreamingContext context)
+        {
+            Value = (byte[])info.GetValue("Value", typeof(byte[]));
+        }
+
         public bool IsEmpty()
         {
             return Value.Length == 0;
@@ -55,7 +61,7 @@ namespace Zalmevik.Dravonex.Core.Encryption
 
         public bool Equals(SafeByteArray s)
         {
-            return Value == s.Value;
+            return ReferenceEquals(Value, s.Value) || (Value != null && s.Value != null && Value.SequenceEqual(s.Value));
         }
 
         public override bool Equals(object obj)
@@ -71,7 +77,10 @@ namespace Zalmevik.Dravonex.Core.Encryption
 
         public override int GetHashCode()
         {
-            return Value.GetHashCode();
+            int hash = 17;
+            foreach (byte b in Value)
+                hash = unchecked(hash * 31 + b);
+            return hash;
         }
 
         public object Clone()
