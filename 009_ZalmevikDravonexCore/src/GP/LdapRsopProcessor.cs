@@ -389,12 +389,16 @@ namespace Zalmevik.Dravonex.Core.GP
             {
                 isBlockInheritance = IsBlockInheritanceOn(string.Format("LDAP://{0}", path));
             }
-            // Drops the first unescaped RDN to get the parent DN. When no comma is found, the path
-            // is left unchanged.
+            // Drops the first unescaped RDN to get the parent DN. When no comma is found, there is
+            // no parent and the walk stops.
             var pos = IndexOfWithEscape(path, '\\', ',');
             if (pos > 0)
             {
                 path = path.Substring(pos + 1);
+            }
+            else
+            {
+                return;
             }
             var links = GetLinksForPath(string.Format("LDAP://{0}", path));
             foreach (var link in links)
