@@ -39,9 +39,14 @@ namespace Zalmevik.Dravonex.Core.GP
             }
             else
             {
-                // A report without the requested results section leaves results as null, and the
-                // loop below then throws.
+                // A report without the requested results section leaves results as null, and no
+                // settings are read.
                 results = root.Element(rsopns + "UserResults");
+            }
+
+            if (results == null)
+            {
+                return;
             }
 
             foreach (var eData in results.Descendants(rsopns + "ExtensionData"))
