@@ -206,7 +206,7 @@ namespace Zalmevik.Dravonex.Core
       {
         if (!string.IsNullOrEmpty(content))
         {
-          byte[] bytes = System.Text.Encoding.ASCII.GetBytes(content);
+          byte[] bytes = System.Text.Encoding.UTF8.GetBytes(content);
           return PATCH(url, bytes);
         }
         return PATCH(url, (byte[])null);
@@ -404,7 +404,12 @@ namespace Zalmevik.Dravonex.Core
             long num = 0L;
             while (num < response.ContentLength)
             {
-              num += br.Read(buffer, (int)num, (int)(response.ContentLength - num));
+              int read = br.Read(buffer, (int)num, (int)(response.ContentLength - num));
+              if (read == 0)
+              {
+                throw new EndOfStreamException("The response ended before the declared content length was read.");
+              }
+              num += read;
             }
           }
         }
