@@ -15,8 +15,11 @@ namespace Zalmevik.Dravonex.Core.Net
         /// <returns>An IP endpoint that can be used by a TCP Socket to connect a socket</returns>
         public static IPEndPoint EndpointFromHostPort(string host, int port)
         {
-            IPAddress[] ips = Dns.GetHostEntry(host).AddressList;
-            return new IPEndPoint(ips[ips.Length - 1], port);
+            IPAddress addr;
+            if (IPAddress.TryParse(host, out addr))
+                return new IPEndPoint(addr, port);
+            IPAddress[] ips = Dns.GetHostAddresses(host);
+            return new IPEndPoint(ips[0], port);
         }
     }
 }
