@@ -103,8 +103,8 @@ namespace Zalmevik.Dravonex.Core.Net
                 : base(QueryTypes.DNS_TYPE_TXT)
             {
                 // The pointer passed in is the address of an array slot holding a string pointer.
-                // This reads the characters starting at that address.
-                this.text = Marshal.PtrToStringAuto(ptr);
+                // This reads the string that the slot points to.
+                this.text = Marshal.PtrToStringAuto(Marshal.ReadIntPtr(ptr));
             }
 
             public string Text
@@ -160,11 +160,12 @@ namespace Zalmevik.Dravonex.Core.Net
 
         private struct DNS_SRV_DATA_RECORD
         {
-            public DnsPtrData nameTarget;
-            public int priority;
-            public int weight;
-            public int port;
-            public int pad;
+            [MarshalAs(UnmanagedType.LPWStr)]
+            public string nameTarget;
+            public ushort priority;
+            public ushort weight;
+            public ushort port;
+            public ushort pad;
             public string ToString()
             {
                 return String.Format("NameTraget:{0}, Priority:{1}, Weight{2}, Port{3}, Pad:{4}",
@@ -302,7 +303,7 @@ namespace Zalmevik.Dravonex.Core.Net
                             {
                                 // Each array slot is one pointer wide, so slot i sits at i *
                                 // IntPtr.Size from the start of the array.
-                                returnValues.Add(new DnsApi.DnsHinfoData(IntPtr.Add(hInfoData.hInfo.pTxtDataArray, i * IntPtr.Size)));
+                                returnValues.Add(new DnsApi.DnsHinfoData(IntPtr.Add(responsePointer, DNS_QUERY_RESPONSE_HEADER_SIZE + Marshal.OffsetOf(typeof(DNS_TXT_DATA_RECORD), "pTxtDataArray").ToInt32() + i * IntPtr.Size)));
                             }
                             break;
 
@@ -311,7 +312,7 @@ namespace Zalmevik.Dravonex.Core.Net
                                 typeof(DNS_TXT_DATA_RECORD));
                             for (int i = 0; i < txtData.dwStringCount; ++i)
                             {
-                                returnValues.Add(new DnsApi.DnsTxtData(IntPtr.Add(txtData.pTxtDataArray, i * IntPtr.Size)));
+                                returnValues.Add(new DnsApi.DnsTxtData(IntPtr.Add(responsePointer, DNS_QUERY_RESPONSE_HEADER_SIZE + Marshal.OffsetOf(typeof(DNS_TXT_DATA_RECORD), "pTxtDataArray").ToInt32() + i * IntPtr.Size)));
                             }
 
                             break;
