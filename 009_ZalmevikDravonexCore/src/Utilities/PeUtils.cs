@@ -46,7 +46,7 @@ namespace Zalmevik.Dravonex.Core.Utilities
                 int secsSince1970 = BitConverter.ToInt32(b, BitConverter.ToInt32(b, PE_HEADER_OFFSET) + PE_LINKER_TIMESTAMP_OFFSET);
 
                 // convert epoch time to datetime
-                DateTime date = new DateTime(1970, 1, 1, 0, 0, 0);
+                DateTime date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                 date = date.AddSeconds(secsSince1970);
 
                 return date.ToUniversalTime();
