@@ -330,7 +330,14 @@ namespace Zalmevik.Dravonex.Core.Utilities
 
             // Taking the write lock waits for in-flight adds and reads, so the bucket swap and the
             // cache reset are seen together.
-            m_completedCountQueueRWLock.EnterWriteLock();
+            try
+            {
+                m_completedCountQueueRWLock.EnterWriteLock();
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
             try
             {
                 // The queue is filled before it is trimmed, so it briefly holds one bucket over
