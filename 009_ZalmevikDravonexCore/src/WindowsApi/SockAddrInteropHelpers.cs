@@ -48,8 +48,8 @@ namespace Zalmevik.Dravonex.Core.WindowsApi
             if (addressFamily == AddressFamily.InterNetwork || addressFamily == AddressFamily.InterNetworkV6)
             {
                 // 16 is the IPv4 socket address size and 28 the IPv6 one; SocketAddress stores the
-                // family in its first bytes, so copying all bytes keeps family, port and address
-                // together.
+                // family in its first two bytes, so those keep the family set above and the
+                // remaining bytes carry port and address.
                 var size = addressFamily == AddressFamily.InterNetwork ? 16 : 28;
                 var ipEndpoint = addressFamily == AddressFamily.InterNetwork ? new IPEndPoint(IPAddress.Any, 0) : new IPEndPoint(IPAddress.IPv6Any, 0);
                 Byte[] remoteAddressBytes = new byte[size];
@@ -57,7 +57,7 @@ namespace Zalmevik.Dravonex.Core.WindowsApi
                 // must hold at least that many bytes for the family read from its first two bytes.
                 Marshal.Copy(sockAddrStoragePtr, remoteAddressBytes, 0, size);
                 var sockAddr = new SocketAddress(addressFamily, size);
-                for (int i = 0; i < sockAddr.Size; i++)
+                for (int i = 2; i < sockAddr.Size; i++)
                 {
                     sockAddr[i] = remoteAddressBytes[i];
                 }
