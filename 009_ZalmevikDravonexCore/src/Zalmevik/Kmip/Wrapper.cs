@@ -115,7 +115,7 @@ namespace Zalmevik.Kmip
         public static extern I_KS_Result I_KC_GetAttributes(IntPtr handle, IntPtr attributeList, string[] attributes, uint attributeCount);
 
         [DllImport("ingicapi.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
-        public static extern I_KS_Result I_KC_GetAttributesList(IntPtr handle, IntPtr attributeList, I_KS_AttributeNameList attrNameList_pp);
+        public static extern I_KS_Result I_KC_GetAttributesList(IntPtr handle, IntPtr attributeList, out IntPtr attrNameList_pp);
 
         /// <summary>
         /// maxItems caps how many identifiers the server returns. The output is allocated by the
@@ -128,13 +128,13 @@ namespace Zalmevik.Kmip
         public static extern I_KS_Result I_KC_FreeUniqueIdentifiers(IntPtr uniqueIdentifiers_p);
 
         [DllImport("ingicapi.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
-        public static extern I_KS_Result I_KC_FreeAttributeNameList(I_KS_AttributeNameList attrNameList_p);
+        public static extern I_KS_Result I_KC_FreeAttributeNameList(IntPtr attrNameList_p);
 
         [DllImport("ingicapi.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
-        public static extern I_KS_Result I_KC_Query(IntPtr handle, I_KT_QueryFunction[] queryFunctions, uint functionsCount, I_KS_QueryResponse queryResponse_pp);
+        public static extern I_KS_Result I_KC_Query(IntPtr handle, I_KT_QueryFunction[] queryFunctions, uint functionsCount, out IntPtr queryResponse_pp);
 
         [DllImport("ingicapi.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
-        public static extern I_KS_Result I_KC_FreeQueryResponse(I_KS_QueryResponse queryResponse_p);
+        public static extern I_KS_Result I_KC_FreeQueryResponse(IntPtr queryResponse_p);
 
         [DllImport("ingicapi.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern I_KS_Result I_KC_FreeElement(I_KS_Element element);
@@ -448,12 +448,12 @@ namespace Zalmevik.Kmip
         [StructLayout(LayoutKind.Sequential, Pack = 8)]
         public struct I_KS_QueryResponse
         {
-            public I_KT_Operation operation_p;
+            public IntPtr operation_p;
             public uint operationsCount;
-            public I_KT_ObjectType objectType_p;
+            public IntPtr objectType_p;
             public uint objectTypeCount;
             public IntPtr vendorIdentification_p;
-            public uint serverInformationElements_p;
+            public IntPtr serverInformationElements_p;
             public IntPtr applicationNamespace_pp;
             public uint applicationNamespaceCount;
         };
@@ -484,15 +484,15 @@ namespace Zalmevik.Kmip
         private struct I_KS_ValueStruct
         {
             [FieldOffset(0)] private I_KT_ValueType type;
-            [FieldOffset(4)] private int integerVal;
-            [FieldOffset(4)] private Int64 longIntegerVal;
-            [FieldOffset(4)] private int enumVal;
-            [FieldOffset(4)] private Boolean boolVal;
-            [FieldOffset(4)] private IntPtr textStringVal_p;
-            [FieldOffset(4)] private I_KS_ByteString byteString_s;
-            [FieldOffset(4)] private int dateTimeVal;
-            [FieldOffset(4)] private int intervalVal;
-            [FieldOffset(4)] private I_KS_ByteString bigIntegerVal_s;
+            [FieldOffset(8)] private int integerVal;
+            [FieldOffset(8)] private Int64 longIntegerVal;
+            [FieldOffset(8)] private int enumVal;
+            [FieldOffset(8)] private Boolean boolVal;
+            [FieldOffset(8)] private IntPtr textStringVal_p;
+            [FieldOffset(8)] private I_KS_ByteString byteString_s;
+            [FieldOffset(8)] private int dateTimeVal;
+            [FieldOffset(8)] private int intervalVal;
+            [FieldOffset(8)] private I_KS_ByteString bigIntegerVal_s;
         }
 
         /// <summary>
