@@ -118,9 +118,10 @@ namespace Zalmevik.Dravonex.Core.Utilities
             // header row throws.
             var sheet = workBook.GetSheetAt(0);
             var headerRow = sheet.GetRow(0);
-            // Headers are listed in cell order but looked up by ColumnIndex, so a gap in the
-            // header row or a non-text header cell shifts or breaks the lookup.
-            var headers = headerRow.Cells.Select(c => c.StringCellValue).ToList();
+            // Headers are indexed by ColumnIndex, so a gap in the header row leaves a null entry;
+            // a non-text header cell breaks the lookup.
+            var headers = Enumerable.Range(0, Math.Max(0, (int)headerRow.LastCellNum))
+                .Select(i => headerRow.GetCell(i)?.StringCellValue).ToList();
             var resultRows = new List<DataEntity>();
             int lastRowIndex = sheet.LastRowNum;
             // LastRowNum is zero-based and inclusive, so the loop uses <= and starts at 1 to skip
@@ -138,6 +139,10 @@ namespace Zalmevik.Dravonex.Core.Utilities
                         .Select(
                             cell =>
                             {
+                                if (cell.ColumnIndex >= headers.Count || headers[cell.ColumnIndex] == null)
+                                {
+                                    return new KeyValuePair<string, object>(null, null);
+                                }
                                 object value = null;
                                 switch (cell.CellType)
                                 {
