@@ -191,6 +191,10 @@ namespace Zalmevik.Dravonex.Data
                 {
                     return ConvertToArray(jint, ((List<long>)obj).Cast<object>());
                 }
+                else if (typeof(IList).IsAssignableFrom(objType))
+                {
+                    return ConvertToArray(jint, ((IList)obj).Cast<object>());
+                }
                 else
                 {
                     // Any other object becomes a script object built from its public readable
