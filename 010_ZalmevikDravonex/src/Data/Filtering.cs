@@ -338,7 +338,9 @@ namespace Zalmevik.Dravonex.Data
 						// Still a token, try for Tuple.
 						try
 						{
-							RHS = serializer.Deserialize<Tuple<object, object>>(new JTokenReader((JToken)RHS));
+							var tupleObject = RHS as JObject;
+							if (tupleObject != null && (tupleObject["Item1"] != null || tupleObject["Item2"] != null))
+								RHS = serializer.Deserialize<Tuple<object, object>>(new JTokenReader((JToken)RHS));
 						}
 						catch (Exception) 
 						{ }
