@@ -47,7 +47,12 @@ namespace Zalmevik.Dravonex.Data {
 			// strings are read with the invariant culture as UTC.
 			DateTime result = DateTime.UtcNow;
 			String datestring = args[0].ToString().ToLower();
-			if (datestring == "now") {
+			if (args[0] is DateTimeOffset) {
+				result = ((DateTimeOffset) args[0]).UtcDateTime;
+			} else if (args[0] is DateTime) {
+				DateTime parsed = (DateTime) args[0];
+				result = parsed.Kind == DateTimeKind.Unspecified ? DateTime.SpecifyKind(parsed, DateTimeKind.Utc) : parsed.ToUniversalTime();
+			} else if (datestring == "now") {
 				result = DateTime.UtcNow;
 			} else if (datestring == "today") {
 				result = DateTime.UtcNow.Date;
