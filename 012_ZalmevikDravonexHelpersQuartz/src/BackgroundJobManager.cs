@@ -303,7 +303,7 @@ namespace Zalmevik.Dravonex.Helpers.Quartz
                     {
                         jobInfoMap.Add("RecurringJobMetadata", jobDetail.JobDataMap["_RecurringJobMetadata"]);
                     }
-                    if (this.m_scheduler.GetJobDetail(job).JobDataMap.ContainsKey(TimedJobCancellationTokenPropName))
+                    if (jobDetail != null && jobDetail.JobDataMap.ContainsKey(TimedJobCancellationTokenPropName))
                     {
                         // Only the delegate overloads store the token key, so this marks jobs
                         // added through them.
