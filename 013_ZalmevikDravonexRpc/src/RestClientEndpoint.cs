@@ -148,6 +148,13 @@ namespace Zalmevik.Dravonex.Rpc
         private string GetJsonResponse(HttpWebResponse response)
         {
             byte[] bytes = GetPostResponse(response);
+            if (bytes == null)
+            {
+                using (StreamReader reader = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
             return System.Text.Encoding.UTF8.GetString(bytes);
         }
 
@@ -156,7 +163,7 @@ namespace Zalmevik.Dravonex.Rpc
             byte[] respBytes = null;
             
             // A missing or unknown length (-1) or an empty body yields null, so GetJsonResponse
-            // passes null to GetString.
+            // reads the stream to its end instead.
             if (response != null && response.ContentLength > 0)
             {                
                 using (Stream istream = response.GetResponseStream())
@@ -169,7 +176,12 @@ namespace Zalmevik.Dravonex.Rpc
                         // declared length is filled.
                         while (offset < response.ContentLength)
                         {
-                            offset += binaryReader.Read(respBytes, offset, (int)(response.ContentLength - offset));
+                            int read = binaryReader.Read(respBytes, offset, (int)(response.ContentLength - offset));
+                            if (read == 0)
+                            {
+                                throw new EndOfStreamException();
+                            }
+                            offset += read;
                         }
                     }
                 }
