@@ -110,7 +110,7 @@ namespace Zalmevik.Dravonex.Rpc
             {
                 foreach (var method in ctrlType.GetMethods())
                 {
-                    if (TypeSystem.Equals(method.ReflectedType.AssemblyQualifiedName, rpcInfo.TypeFullName))
+                    if (TypeSystem.Equals(method.ReflectedType.AssemblyQualifiedName, rpcInfo.TypeFullName) && this.DoesMethodMatch(method, rpcInfo.MethodShortName, args))
                     {
                         return new Tuple<IRpcController, MethodInfo>(Activator.CreateInstance(ctrlType) as IRpcController, method);
                     }
