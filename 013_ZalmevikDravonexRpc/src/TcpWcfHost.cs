@@ -28,7 +28,9 @@ namespace Zalmevik.Dravonex.Rpc {
 
             var uri = new Uri(listenUri);
 
-            return new ServiceHost(typeof(TcpWcfHost), new[] { uri });
+            var host = new ServiceHost(typeof(TcpWcfHost), new[] { uri });
+            host.AddServiceEndpoint(typeof(IWcfRpc), binding, "");
+            return host;
         }
         public static ServiceHost GetCertificateSecureServiceHost(SecurityMode tcpSecurityMode, string listenUri,
             X509Certificate2 serverCert, X509CertificateValidator validator) {
