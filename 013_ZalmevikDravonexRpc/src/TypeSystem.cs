@@ -38,9 +38,7 @@ namespace Zalmevik.Dravonex.Rpc
         /// <returns>True if types are the same, false otherwise</returns>
         public static bool Equals(String type1, String type2)
         {
-            Neutralize(type1);
-            Neutralize(type2);
-            return StringComparer.Ordinal.Equals(type1, type2);
+            return StringComparer.Ordinal.Equals(Neutralize(type1), Neutralize(type2));
         }
 
         private static string Neutralize(string typeName)
