@@ -40,6 +40,8 @@ namespace Zalmevik.Dravonex.Rpc
         /// </summary>
         private static ConcurrentDictionary<ChannelFactory<IWcfRpcChannel>, PoolHall> s_clientPoolHalls = new ConcurrentDictionary<ChannelFactory<IWcfRpcChannel>, PoolHall>();
         private static readonly ConcurrentDictionary<string, ChannelFactory<IWcfRpcChannel>> s_httpsFactories = new ConcurrentDictionary<string, ChannelFactory<IWcfRpcChannel>>(StringComparer.OrdinalIgnoreCase);
+        private static readonly ConcurrentDictionary<string, ChannelFactory<IWcfRpcChannel>> s_insecureTcpFactories = new ConcurrentDictionary<string, ChannelFactory<IWcfRpcChannel>>();
+        private static readonly ConcurrentDictionary<string, ChannelFactory<IWcfRpcChannel>> s_httpFactories = new ConcurrentDictionary<string, ChannelFactory<IWcfRpcChannel>>();
         private readonly IWcfRpcChannel m_channel;
 
         /// <summary>
@@ -164,8 +166,8 @@ namespace Zalmevik.Dravonex.Rpc
         }
 		
 		/// <summary>
-		/// Builds a new uncached factory on every call, so each insecure call gets its own pool
-		/// entry in s_clientPoolHalls.
+		/// Builds a new factory on every call; InsecureTcpRpc caches the result per uri so its
+		/// pool entry in s_clientPoolHalls is reused.
 		/// </summary>
 		private static ChannelFactory<IWcfRpcChannel> GetInsecureTcpClientChannelFactory(string uri)
         {
@@ -252,9 +254,9 @@ namespace Zalmevik.Dravonex.Rpc
             var address = new EndpointAddress(uri);
             if (serverCert != null)
             {
-                // Derives the expected DNS identity from the subject by removing "CN=", so a
+                // Derives the expected DNS identity from the subject's common name, so a
                 // subject "CN=host1" becomes "host1".
-                var identity = new DnsEndpointIdentity(serverCert.Subject.Replace("CN=", ""));
+                var identity = new DnsEndpointIdentity(serverCert.GetNameInfo(X509NameType.SimpleName, false));
                 address = new EndpointAddress(new Uri(uri), identity);
             }
             var channelFactory = new ChannelFactory<IWcfRpcChannel>(binding, address);
@@ -513,14 +515,14 @@ namespace Zalmevik.Dravonex.Rpc
 
         public static void InsecureTcpRpc<InterfaceType>(string uri, Action<InterfaceType> action) where InterfaceType : class
         {
-            // Each call builds a new factory, so pooled connections from earlier calls are not
+            // Factories are cached per uri, so pooled connections from earlier calls are
             // reused here.
-            ExecuteRpcAction(GetInsecureTcpClientChannelFactory(uri), action);
+            ExecuteRpcAction(s_insecureTcpFactories.GetOrAdd(uri, s => GetInsecureTcpClientChannelFactory(uri)), action);
         }
 
         /// <summary>
-        /// Uncached factory; "https" at the start of the url (case-sensitive) selects transport
-        /// security, anything else is plain HTTP.
+        /// Builds a new factory, which HttpRpc caches per url; "https" at the start of the url
+        /// (case-sensitive) selects transport security, anything else is plain HTTP.
         /// </summary>
         private static ChannelFactory<IWcfRpcChannel> GetHttpClientChannelFactory(string url)
         {
@@ -576,9 +578,9 @@ namespace Zalmevik.Dravonex.Rpc
         /// </summary>
         public static void HttpRpc<InterfaceType>(string url, Action<InterfaceType> action) where InterfaceType : class
         {
-            // Uses a fresh, uncached factory per call, so no channel is ever reused across HttpRpc
+            // Factories are cached per url, so pooled channels are reused across HttpRpc
             // calls.
-            ExecuteRpcAction(GetHttpClientChannelFactory(url), action, true);
+            ExecuteRpcAction(s_httpFactories.GetOrAdd(url, s => GetHttpClientChannelFactory(url)), action, true);
         }
 
         public static void MutualHttpsRpc<InterfaceType>(string url, X509Certificate2 clientCert, Action<InterfaceType> action, X509Certificate2 serverCert = null, string dnsName = null) where InterfaceType : class
