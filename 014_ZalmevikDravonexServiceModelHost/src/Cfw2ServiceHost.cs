@@ -574,7 +574,7 @@ namespace Zalmevik.Dravonex.ServiceModel.Hosting
                     path = Assembly.GetExecutingAssembly().CodeBase ?? Assembly.GetExecutingAssembly().Location;
                     if (path != null)
                     {
-                        path = Path.Combine(Path.GetDirectoryName(path), name);
+                        path = Path.Combine(Path.GetDirectoryName(new Uri(path).LocalPath), name);
                         s_logger.DebugFormat(@"File {0} combined with codebase to find: {1}", name, path);
                         assembly = TryLoadDependency(path);
                     }
