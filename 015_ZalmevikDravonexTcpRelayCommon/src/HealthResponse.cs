@@ -39,6 +39,7 @@ namespace Zalmevik.Dravonex.TcpRelay.Common
         {
             Success = true;
             Error = "";
+            LastNavelSample = "";
 
             AdditionalStats = new DataEntity();
         }
