@@ -90,15 +90,13 @@ namespace Zalmevik.Dravonex.TcpRelay.Host
         }
 
         /// <summary>
-        /// Runs one incoming data operation: seeds the operation's receive queue with the first
-        /// message, then lets the subclass handle it, and always closes the queue afterwards, even
+        /// Runs one incoming data operation whose receive queue already holds the first message:
+        /// lets the subclass handle it, and always closes the queue afterwards, even
         /// if the handler throws.
         /// </summary>
         private void InnerProcessIncomingMessage(DataMessage message)
         {
             // note: we assume the handler will always finish up sending the reply message
-            var q =  GetOrCreateReceiveQueue(message.OperationId);
-            q.Add(message);
             try
             {
                 OperationHandler(message.OperationId);
@@ -143,6 +141,7 @@ namespace Zalmevik.Dravonex.TcpRelay.Host
                             switch (m_dequeueMode)
                             {
                                 case DequeueThreadMode.QueueUserWorkItem:
+                                    GetOrCreateReceiveQueue(message.OperationId).Add(message);
                                     Threading.QueueUserWorkItem(() => InnerProcessIncomingMessage(message as DataMessage), "ProcessIncomingControlMessage");
                                     break;
                                 case DequeueThreadMode.DedicatedThreads:
@@ -151,6 +150,7 @@ namespace Zalmevik.Dravonex.TcpRelay.Host
                                     // new data operations here without a log entry.
                                     if (m_worker != null)
                                     {
+                                        GetOrCreateReceiveQueue(message.OperationId).Add(message);
                                         m_worker.Produce(message as DataMessage);
                                     }
                                     break;
@@ -158,6 +158,7 @@ namespace Zalmevik.Dravonex.TcpRelay.Host
                                     // Synchronous mode runs the whole handler on the thread that
                                     // delivered the message, so a slow handler holds up every
                                     // message behind it.
+                                    GetOrCreateReceiveQueue(message.OperationId).Add(message);
                                     InnerProcessIncomingMessage(message as DataMessage);
                                     break;
                                 default:
