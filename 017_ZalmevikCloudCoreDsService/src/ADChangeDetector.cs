@@ -444,13 +444,13 @@ namespace Zalmevik.Cloud.Core.DsService
                     moreData = true;
                 }
 
-                // The filter turns an upper bound N into usnChanged<=N-1, so passing highest-1
-                // yields usnChanged<=highest-2. With a highest new USN of 1500, tombstones up to
-                // 1498 are returned. With no new objects (-1) this search is unbounded. The out
+                // The filter turns an upper bound N into usnChanged<=N-1, so passing highest
+                // yields usnChanged<=highest-1. With a highest new USN of 1500, tombstones up to
+                // 1499 are returned. With no new objects (-1) this search is unbounded. The out
                 // flag is shared by all three searches, so any search that hits the size limit
                 // sets moreData.
                 highestUsnAmongDeletedObjects = FindObjects(ccc, domainMarker, true, domainMarker.UsnChanged,
-                    (highestUsnAmongNewObjects == -1L) ? long.MaxValue : highestUsnAmongNewObjects - 1,
+                    (highestUsnAmongNewObjects == -1L) ? long.MaxValue : highestUsnAmongNewObjects,
                     out moreDataDuringNewObjectsSearch);
                 if (moreDataDuringNewObjectsSearch)
                 {
