@@ -117,7 +117,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                 }
 
                     // Need to skip first.
-                int toSkip = ContinueAt - LastIndex;
+                int toSkip = ContinueAt + 1 - LastIndex;
                 // If the results run out during skipping, Continues is false and no Results are
                 // sent.
                 for (int i = 0; i < toSkip; i++)
@@ -183,6 +183,7 @@ namespace Zalmevik.Cloud.Core.DsService.DirectoryServices
                     // If the use of time in preceding query has exceeded the threshold, 
                     // accumulating more results may add them marginal benefit.
                     s_logger.DebugFormat("Breaking NextPage(), return data to cloud.");
+                    LastIndex++;
                     break;
                 }
 
