@@ -231,7 +231,7 @@ namespace Zalmevik.Cloud.Core.Interfaces
                         // LowPart is cast to uint so its sign bit is not carried into the result;
                         // for example HighPart 1 and LowPart -1 give 4294967296 + 4294967295 =
                         // 8589934591.
-                        long res = (uint)lint.LowPart + (lint.HighPart << 32);
+                        long res = (uint)lint.LowPart + ((long)lint.HighPart << 32);
                         Properties[property].Add(res.ToString());
                     }
                 }
@@ -263,8 +263,9 @@ namespace Zalmevik.Cloud.Core.Interfaces
                 {
                     // A value that is not a byte array is stored as the text "<null>" instead of
                     // throwing.
-                    var securityIdentifier = (directoryAttribute[i] as byte[]) != null
-                        ? new SecurityIdentifier((byte[])directoryAttribute[i], 0)
+                    var sidBytes = directoryAttribute.GetValues(typeof(byte[]))[i] as byte[];
+                    var securityIdentifier = sidBytes != null
+                        ? new SecurityIdentifier(sidBytes, 0)
                         : null;
                     Properties[directoryAttribute.Name].Add(securityIdentifier == null ? "<null>" : securityIdentifier.ToString());
                 }
@@ -278,7 +279,7 @@ namespace Zalmevik.Cloud.Core.Interfaces
                     var lint = directoryAttribute[i] as IAdsLargeInteger;
                     if (lint != null)
                     {
-                        long res = (uint)lint.LowPart + (lint.HighPart << 32);
+                        long res = (uint)lint.LowPart + ((long)lint.HighPart << 32);
                         Properties[directoryAttribute.Name].Add(res.ToString());
                     }
                 }
@@ -303,8 +304,8 @@ namespace Zalmevik.Cloud.Core.Interfaces
         [Guid("9068270b-0939-11d1-8be1-00c04fd8d503")]
         private interface IAdsLargeInteger
         {
-            long HighPart { get; set; }
-            long LowPart { get; set; }
+            int HighPart { get; set; }
+            int LowPart { get; set; }
         }
 
         private void Wrap(DirectoryEntry entry, IEnumerable<string> attributes)
@@ -489,8 +490,8 @@ namespace Zalmevik.Cloud.Core.Interfaces
             this.Guid = entry.Guid;
             this.Path = entry.Path;
             this.NetBiosDomainName = entry.NetBiosDomainName;
-            // Starts from an empty set; SchemaClasses is not copied or rebuilt from objectClass
-            // here.
+            // Starts from an empty set; SchemaClasses is rebuilt from the copied objectClass
+            // below.
             this.SchemaClasses = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
             attributes = attributes ?? entry.Properties.Keys;
@@ -504,6 +505,8 @@ namespace Zalmevik.Cloud.Core.Interfaces
                     this.Properties[attrName] = entry.Properties[attrName];
                 }
             }
+
+            UpdateSchemaClasses();
         }
 
         private string GetDnsDomainName(string dn)
