@@ -158,7 +158,13 @@ namespace Zalmevik.Cloud.Core.Interfaces
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = (int)ServerType;
+                hash = hash * 31 + UsePagedSearch.GetHashCode();
+                hash = hash * 31 + (UniqueIdentifier == null ? 0 : UniqueIdentifier.GetHashCode());
+                return hash;
+            }
         }
     }
 }
