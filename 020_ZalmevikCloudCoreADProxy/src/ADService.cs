@@ -83,7 +83,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
 
             // Protocol names listed here are excluded from being force-enabled; a name matching
             // none of the aliases below passes through unchanged and matches nothing.
-            string[] protocolBypassListInConfig = ProxyLib.Settings.ConnectorProtocolBypassList.Split(',');
+            string[] protocolBypassListInConfig = ProxyLib.Settings.ConnectorProtocolBypassList.Split(',').Select(p => p.Trim()).ToArray();
             string[] tempold = {"TLS", "TLS10", "TLS 1.0"};
             string[] tempTLS11 = { "TLS11", "TLS 1.1"};
             string[] tempTLS12 = { "TLS12", "TLS 1.2" };
