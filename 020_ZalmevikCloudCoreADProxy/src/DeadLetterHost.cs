@@ -209,16 +209,22 @@ namespace Zalmevik.Cloud.Core.ADProxy
                 DataEntity payload = JsonConvert.DeserializeObject<DataEntity>(json);
 
                 // The server certificate is attached to this thread's security context only for
-                // the local call and cleared afterwards. If the call throws, the clear is skipped.
+                // the local call and cleared afterwards, even if the call throws.
                 CustomSecurityContext.Current.Certificates.Add(m_serverCert);
 
-                string result = RpcHostEndpointRegistrar.Endpoint.ExecuteJsonMethod(
-                    payload.Get("Method"),
-                    payload.Get("CallInfo"),
-                    payload.Get("Args")
-                );
-
-                CustomSecurityContext.Current.Certificates.Clear();
+                string result;
+                try
+                {
+                    result = RpcHostEndpointRegistrar.Endpoint.ExecuteJsonMethod(
+                        payload.Get("Method"),
+                        payload.Get("CallInfo"),
+                        payload.Get("Args")
+                    );
+                }
+                finally
+                {
+                    CustomSecurityContext.Current.Certificates.Clear();
+                }
 
                 // The reply carries the result string, which can be null, back to the server under
                 // the original MessageId.
