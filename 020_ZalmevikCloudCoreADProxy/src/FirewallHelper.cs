@@ -34,7 +34,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
             {
                 // CurrentProfileTypes is a bit mask of the active profiles. A profile counts only
                 // when its bit is active and the firewall is enabled for it.
-                if ((currentProfiles & (int)profile) > 0 && policy[profile])
+                if ((currentProfiles & (int)profile) > 0 && policy.get_FirewallEnabled(profile))
                 {
                     return true;
                 }

@@ -3,7 +3,6 @@
 // types they are (same GUIDs, dual interfaces in vtable order), so on Windows the objects made
 // from "HNetCfg.FwPolicy2" / "HNetCfg.FWRule" cast to them.
 using System.Collections;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace NetFwTypeLib
@@ -68,11 +67,8 @@ namespace NetFwTypeLib
     {
         int CurrentProfileTypes { get; }
 
-        /// <summary>
-        /// FirewallEnabled, per profile.
-        /// </summary>
-        [IndexerName("FirewallEnabled")]
-        bool this[NET_FW_PROFILE_TYPE2_ profileType] { get; set; }
+        bool get_FirewallEnabled(NET_FW_PROFILE_TYPE2_ profileType);
+        void set_FirewallEnabled(NET_FW_PROFILE_TYPE2_ profileType, bool value);
 
         object ExcludedInterfaces { [return: MarshalAs(UnmanagedType.Struct)] get; [param: MarshalAs(UnmanagedType.Struct)] set; }
 
