@@ -151,7 +151,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
                     string oneTimeToken = UserPortalUtility.GetOneTimePasscode();
                     var coreUrl = Settings.CoreUrl.Remove(Settings.CoreUrl.LastIndexOf('/'));
                     var url = string.Format("{0}/Core/ProcessProxyIwaCloudRedirect?oneTimePass={1}&targetUrl={2}", coreUrl, oneTimeToken,
-                        callbackpara);
+                        HttpUtility.UrlEncode(callbackpara));
                     WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.Found;
                     WebOperationContext.Current.OutgoingResponse.Headers.Add("Location", url);
                     var message = WebOperationContext.Current.CreateTextResponse(string.Empty);
@@ -191,6 +191,10 @@ namespace Zalmevik.Cloud.Core.ADProxy
 
                         try
                         {
+                            if (!IsTrustedReferrer())
+                            {
+                                throw new InvalidOperationException("Referrer is not permitted for site check");
+                            }
                             retString["result"] = "success";
                             retString["otc"] = UserPortalUtility.GetOneTimePasscode();
                             m_logger.DebugFormat("Successfully retrieved OTC");
@@ -401,6 +405,25 @@ namespace Zalmevik.Cloud.Core.ADProxy
                     Zalmevik.Dravonex.Core.ThreadContext.Clear();
                 }
             });
+        }
+
+        private static bool IsTrustedReferrer()
+        {
+            if (WindowsAuthController.AllowAllOrigins)
+            {
+                return true;
+            }
+            Uri referrer;
+            var header = WebOperationContext.Current.IncomingRequest.Headers["Referer"];
+            if (string.IsNullOrEmpty(header) || !Uri.TryCreate(header, UriKind.Absolute, out referrer))
+            {
+                return false;
+            }
+            var host = referrer.Host;
+            return (!string.IsNullOrEmpty(WindowsAuthController.PodDomain) &&
+                    host.EndsWith(WindowsAuthController.PodDomain, StringComparison.OrdinalIgnoreCase)) ||
+                   (!string.IsNullOrEmpty(WindowsAuthController.TenantUrlDomain) &&
+                    host.EndsWith(WindowsAuthController.TenantUrlDomain, StringComparison.OrdinalIgnoreCase));
         }
 
         private static NameValueCollection GetQueryParams()
