@@ -84,7 +84,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
                 {
                     PullLogsTask(id, logsToPull, startDate, endDate, maxBlockInMegs, perLineDateCheck);
                 },
-                TaskCreationOptions.PreferFairness, s_cancelToken.Token);
+                TaskCreationOptions.PreferFairness, CancellationToken.None);
             }
         }
 
