@@ -315,6 +315,11 @@ namespace Zalmevik.Cloud.Core.ADProxy
 
                 string[] hostAndPort = RequestLine.URI.Split(HOST_PORT_SEPARATOR, 2);
                 string hostName = hostAndPort.Length > 0 ? hostAndPort[0] : null;
+                Uri requestUri;
+                if (RequestLine.URI.Contains("://") && Uri.TryCreate(RequestLine.URI, UriKind.Absolute, out requestUri))
+                {
+                    hostName = requestUri.Host;
+                }
 
                 if (Settings.GetBool("ForwardingAllowAll", false))
                 {
