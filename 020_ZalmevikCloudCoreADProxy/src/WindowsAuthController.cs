@@ -68,6 +68,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
 
         private void ConfigConnectorHelper(DataEntity configData)
         {
+            var listenerStopped = false;
             try
             {
                 s_logger.DebugFormat("Settings received from cloud");
@@ -136,6 +137,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
                     s_logger.DebugFormat("Settings have changed from previous, stopping current listener (if any)");
                     // The current listener is stopped before the enabled check, so settings that
                     // disable IWA leave it stopped.
+                    listenerStopped = true;
                     WindowsAuthServiceHost.Stop();
 
                     bool isIwaEnabled;
@@ -166,6 +168,7 @@ namespace Zalmevik.Cloud.Core.ADProxy
                     }
 
                     WindowsAuthServiceHost.Start(port, httpPort, "");
+                    listenerStopped = false;
                     s_logger.DebugFormat("Finished");
                 }
                 else
@@ -182,6 +185,13 @@ namespace Zalmevik.Cloud.Core.ADProxy
             catch (Exception e)
             {
                 s_logger.ErrorFormat("Unknown error while trying to configure IWA listener: {0}", e);
+                if (listenerStopped)
+                {
+                    lock (s_lock)
+                    {
+                        s_settings = null;
+                    }
+                }
             }
         }
 
@@ -206,14 +216,14 @@ namespace Zalmevik.Cloud.Core.ADProxy
 
                 var currentUri = new Uri(Settings.CoreUrl);
                 // The URL is rewritten only when the host differs or the scheme is not https. The
-                // path and port from the current URL are kept by UriBuilder.
+                // path is kept, and so is the port unless it is the old scheme's default.
                 if (currentUri.Host.EqualsIgnoreCase(hostFqdn) && currentUri.Scheme.EqualsIgnoreCase("https"))
                 {
                     s_logger.DebugFormat("Skipping setting core Url as host name returned from cloud is same as the connector's cloud host. Host: {0}", currentUri.Host);
                     return;
                 }
 
-                var builder = new UriBuilder(currentUri) { Host = hostFqdn, Scheme = "https" };
+                var builder = new UriBuilder(currentUri) { Host = hostFqdn, Scheme = "https", Port = currentUri.IsDefaultPort ? -1 : currentUri.Port };
                 var newUrl = builder.ToString();
                 s_logger.InfoFormat("Setting core Url to {0}. Current: {1}", newUrl, currentUri);
                 Settings.CoreUrl = builder.ToString();
