@@ -219,8 +219,11 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
             try
             {
                 NetworkCredential cr = new NetworkCredential(DN, password);
-                m_connection.Bind(cr);
-                b = true;
+                if (!string.IsNullOrEmpty(password))
+                {
+                    m_connection.Bind(cr);
+                    b = true;
+                }
             }
             catch (Exception)
             {
