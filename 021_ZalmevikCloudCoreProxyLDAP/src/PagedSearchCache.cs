@@ -41,6 +41,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                 }
             });
             Instance = new PagedSearchCache();
+            s_cleanupTask.IsBackground = true;
             s_cleanupTask.Start();
         }
 
