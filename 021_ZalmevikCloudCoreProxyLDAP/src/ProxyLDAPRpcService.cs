@@ -713,10 +713,10 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
 
                     if (!String.IsNullOrWhiteSpace(uid))
                     {
-                        search.AppendFormat("(&(objectclass=posixgroup)(memberUid={0}))", uid);
+                        search.AppendFormat("(&(objectclass=posixgroup)(memberUid={0}))", EscapeFilterValue(uid));
                     }
 
-                    search.AppendFormat("(&(objectclass=groupofnames)(member={0}))(&(objectclass=groupofuniquenames)(uniquemember={0})))", result.DistinguishedName);
+                    search.AppendFormat("(&(objectclass=groupofnames)(member={0}))(&(objectclass=groupofuniquenames)(uniquemember={0})))", EscapeFilterValue(result.DistinguishedName));
 
                     HashSet<String> standardAttributes = new HashSet<String>(s_configCache[ctx.DirectoryServiceUuid].AdvancedConfigurations
                         .Get("Core.LDAP.Search.RequiredAttributes.ShallowGroup." + s_configCache[ctx.DirectoryServiceUuid].ServiceInstanceName)
@@ -782,7 +782,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                     {
                         foreach (var memberUid in result.Attributes["memberUid"].GetValues(typeof(string)))
                         {
-                            search.Append($"(uid={(memberUid as byte[] != null ? Encoding.UTF8.GetString((byte[]) memberUid) : memberUid.ToString())})");
+                            search.Append($"(uid={EscapeFilterValue(memberUid as byte[] != null ? Encoding.UTF8.GetString((byte[]) memberUid) : memberUid.ToString())})");
                         }
                     }
 
@@ -792,7 +792,10 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                         {
                             foreach (var member in result.Attributes[name].GetValues(typeof(string)))
                             {
-                                search.Append($"({member})");
+                                foreach (var rdn in GetRdn(member.ToString()))
+                                {
+                                    search.Append($"({rdn.Key}={EscapeFilterValue(rdn.Value.First())})");
+                                }
                             }
                         }
                     }
@@ -815,7 +818,10 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                     }
                 }
 
-                CacheEntity(ctx.DirectoryServiceUuid, poco);
+                if (!shallow)
+                {
+                    CacheEntity(ctx.DirectoryServiceUuid, poco);
+                }
                 return poco;
             });
         }
@@ -1209,7 +1215,6 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                             {
                                 var modifyLastChangeRequest = ProxyLDAPRpcService.BuildModifyRequest(DN, LDAP_SHADOWLASTCHANGE_ATTR, nowDaysValue);
                                 var result2 = ctx.Connection.SendRequest(modifyLastChangeRequest);
-                                passwordChangeResult = result2.ResultCode;
 
                                 if (result2.ResultCode == ResultCode.Success)
                                 {
@@ -1227,7 +1232,11 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
             catch (DirectoryOperationException ex)
             {
                 s_Logger.DebugFormat("DirectoryOperationException modifying password.  Error Message:{0}, ResultCode:{1}\r\n{2}", ex.Response.ErrorMessage, ex.Response.ResultCode, ex.ToString());
-                passwordChangeResult = ex.Response.ResultCode;
+                // A failed shadowLastChange update after the change does not undo its success.
+                if (!passwordWasChanged)
+                {
+                    passwordChangeResult = ex.Response.ResultCode;
+                }
             }
             catch (Exception ex)
             {
