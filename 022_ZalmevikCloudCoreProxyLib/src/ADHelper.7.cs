@@ -399,9 +399,13 @@ namespace Zalmevik.Cloud.Core.ProxyLib {
 
       private void Search(IEnumerable<AbstractDirectoryEntry> members) {
         // The predicate accepts every forest the environment knows. Each forest is searched in
-        // parallel for groups that hold any of the given members.
+        // parallel for groups that hold any of the given members; other forests are searched
+        // through the foreign security principals of the members.
         ADUtility.Environment.GetForests(f => true).ParallelForEach(Settings.MaxDegreeOfParallelism,
-                m_token, forest => VisitGroups(GetGroupsFromCurrentForest(forest, members.ToArray(), m_attributes)));
+                m_token, forest => VisitGroups(
+                  forest.Get(ForestFields.IsCurrentForest, false)
+                    ? GetGroupsFromCurrentForest(forest, members.ToArray(), m_attributes)
+                    : GetGroupsFromRemoteForest(forest, members.ToArray(), m_attributes)));
       }
 
       private void SearchInSameDomain(IEnumerable<AbstractDirectoryEntry> members) {
