@@ -157,9 +157,20 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                 {
                     serializd = File.ReadAllText(filename);
                 }
-                // A file holding the JSON literal null deserializes to null and the next line then
-                // throws; malformed JSON throws from here.
-                environmentInfo = JsonConvert.DeserializeObject<EnvironmentInfo>(serializd);
+                // A file holding the JSON literal null or malformed JSON is treated as no file, so
+                // live discovery runs and rewrites it.
+                try
+                {
+                    environmentInfo = JsonConvert.DeserializeObject<EnvironmentInfo>(serializd);
+                }
+                catch (JsonException e)
+                {
+                    s_logger.WarnFormat("Unreadable environmentInfo in file {0}: {1}", filename, e);
+                }
+                if (environmentInfo == null)
+                {
+                    return null;
+                }
                 // The default is 1440 minutes (one day); a file written 25 hours ago is discarded
                 // as stale.
                 int staleEnvironmentInfoThreadholdInMinutes = Settings.GetInt("AD.StaleEnvironmentInfoThreadholdInMinutes", (int)TimeSpan.FromDays(1).TotalMinutes);
