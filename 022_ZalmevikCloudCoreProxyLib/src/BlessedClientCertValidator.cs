@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ServiceModel.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -41,6 +42,18 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                 // Chain trust must pass before the usage check; failures are logged and rethrown
                 // unchanged to the caller.
                 X509CertificateValidator.CreateChainTrustValidator(true, policy).Validate(certificate);
+
+                // Revocation is checked apart from trust: a revoked certificate fails, while one
+                // whose revocation status cannot be learned (no or unreachable CRL) still passes.
+                using (X509Chain chain = new X509Chain(true))
+                {
+                    chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
+                    chain.Build(certificate);
+                    if (chain.ChainStatus.Any(status => status.Status == X509ChainStatusFlags.Revoked))
+                    {
+                        throw new SecurityTokenValidationException("The certificate is revoked");
+                    }
+                }
             }
             catch (Exception e)
             {
