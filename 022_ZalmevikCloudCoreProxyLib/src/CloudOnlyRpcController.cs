@@ -70,8 +70,13 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                 return false;
             }
 
-            // Only a's keys are checked, so a key present in b alone is not seen; e.g. a={x:1} and
-            // b={x:1,y:2} return false.
+            // Counts are compared first, so with equal counts checking a's keys covers b as well;
+            // e.g. a={x:1} and b={x:1,y:2} return true.
+            if (a.Count != b.Count)
+            {
+                return true;
+            }
+
             foreach (KeyValuePair<string, string> entry in a)
             {
                 if (!b.ContainsKey(entry.Key))
