@@ -192,10 +192,9 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                     .SelectMany(value =>
                     {
                         IEnumerable<TOutput> outputs = null;
-                        // The selector runs under the caller's context; only its lazy result is
-                        // returned, so enumerating that result happens outside the installed
-                        // context.
-                        currentContext.Run(() => { outputs = selector(value); }, cts.Token);
+                        // The selector runs under the caller's context, and its result is
+                        // enumerated there too before being returned.
+                        currentContext.Run(() => { outputs = selector(value).ToList(); }, cts.Token);
                         return outputs;
                     });
             }
@@ -231,6 +230,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             ProxyOperationContext tempContext = new ProxyOperationContext();
             tempContext.CancellationToken = cancelToken;
             tempContext.ExpiryTime = ExpiryTime;
+            tempContext.AllowedTimeToRun = AllowedTimeToRun;
             ThreadContext.Set(CURRENT_KEY, tempContext);
 
             try
