@@ -51,9 +51,10 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             catch
             {
                 s_logger.ErrorFormat("Could not get AD Forest.  Check user + password, whether user in the \"Domain Admins\" group, ability to reach {0}, server time sync.", url);
+                forest = null;
             }
 
-            if(registrationRequest.ForestUuid == null)
+            if(registrationRequest.ForestUuid == null && forest != null)
             {
                 registrationRequest.ForestUuid = ADHelper.GetDomainNativeGuid(forest.RootDomain.Name);
             }
