@@ -392,8 +392,9 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         /// <returns>A SerializedDirectoryEntry instance. Return null if object not found.</returns>
         public static SerializedDirectoryEntry SearchObjectBySid(SPHelperContext context, string objectSid, string searchRootDn)
         {
-            // The <SID=...> form is placed unescaped into the filter argument.
-            string ldapFilter = string.Format("<SID={0}>", objectSid);
+            // The SID string is converted to its binary form and written as an escaped octet
+            // string in the filter.
+            string ldapFilter = string.Format("(objectSid={0})", ADUtils.ConvertSidToOctextString(objectSid));
             return GetSerializeDirectoryEntry(Search(context, ldapFilter, searchRootDn, SearchScope.Subtree));
         }
 
