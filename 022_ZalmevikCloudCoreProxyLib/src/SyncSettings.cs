@@ -174,7 +174,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         {
             var setD = GetSyncSettings(SyncSettingAttribute.SyncDirection.Both);
             var setF = GetSyncSettings(SyncSettingAttribute.SyncDirection.FromCloud);
-            // Union yields distinct keys; the underlying sets are live, not snapshots.
+            // Union yields distinct keys; the underlying sets are snapshots.
             return setD.Union(setF);
         }
 
@@ -201,14 +201,14 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                 if (!m_directionLists.TryGetValue(direction, out fromSet))
                 {
                     fromSet = new HashSet<string>();
-                    // Creates an empty set on first request so later additions show up in the
-                    // returned instance.
+                    // Creates an empty set on first request so later additions go into this
+                    // instance.
                     m_directionLists.Add(direction, fromSet);
                 }
+                // A copy is taken under the lock, so callers can enumerate it while AddSetting or
+                // Remove change the set.
+                return fromSet.ToList();
             }
-            // The set is returned outside the lock, so callers enumerate it while AddSetting or
-            // Remove may change it; SyncSettingsHelper callers copy it with ToList.
-            return fromSet;
         }
 
         /// <summary>
