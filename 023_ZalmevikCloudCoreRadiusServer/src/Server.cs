@@ -194,6 +194,9 @@ namespace Zalmevik.Cloud.Core.RadiusServer
                 }
                 m_logger.DebugFormat("Stop: Stopping server; configChange: {0}", configChange);
                 m_cancelToken.Cancel();
+                // Closing the socket makes a blocked Receive return at once, so the join below
+                // does not wait out a long receive timeout.
+                CloseSocket(m_socket);
 
                 // Get, but don't reset, the timeout as we don't want to hold the lock
                 // during the thread join.
