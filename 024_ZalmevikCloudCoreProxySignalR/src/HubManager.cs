@@ -96,7 +96,7 @@ namespace Zalmevik.Cloud.Core.ProxySignalR
                         X509Certificate2 cert = null;
                         // A configured certificate is loaded with an empty password into the
                         // machine key store; otherwise the shared client certificate is used.
-                        if (Config.SignalRSettings.SignalRClientCertificate != null)
+                        if (Config.SignalRSettings != null && Config.SignalRSettings.SignalRClientCertificate != null)
                         {
                             cert = new X509Certificate2(Config.SignalRSettings.SignalRClientCertificate, string.Empty, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
                         }
@@ -153,6 +153,7 @@ namespace Zalmevik.Cloud.Core.ProxySignalR
                                 s_logger.DebugFormat("State Change => {0} to {1} - ID: {2}", change.OldState, change.NewState, hub.ConnectionId);
                             };
 
+                        if (Config.SignalRSettings?.SignalRClientHubList != null)
                         foreach (var hubName in Config.SignalRSettings.SignalRClientHubList)
                         {
                             s_logger.DebugFormat("Creating hub proxy for {0}", hubName);
@@ -290,12 +291,21 @@ namespace Zalmevik.Cloud.Core.ProxySignalR
                 {
                     // We don't need a dual hub, so just use the 'wild-card' hub connection
                     var hub = CreateHubConnection(s_hubsIncoming, "Incoming");
-                    // The handler captures this connection; after a restart it is stored again and
-                    // its new id is published.
+                    // The handler captures this connection; after a restart its new id is published
+                    // if it is still the current connection.
                     hub.Closed += OnHubConnectionClosed(() =>
                     {
                         RestartHubConnection(hub);
-                        s_hubIncoming = hub;
+                        lock (s_lockObject)
+                        {
+                            if (s_hubIncoming != hub)
+                            {
+                                s_hubState[hub] = HubConnectionState.Starting;
+                                hub.Dispose();
+                                return;
+                            }
+                            s_hubIncoming = hub;
+                        }
                         PublishInfoToCloud();
                     });
                     s_hubIncoming = hub;
@@ -311,7 +321,16 @@ namespace Zalmevik.Cloud.Core.ProxySignalR
                     hub.Closed += OnHubConnectionClosed(() =>
                     {
                         RestartHubConnection(hub);
-                        s_hubOutgoing = hub;
+                        lock (s_lockObject)
+                        {
+                            if (s_hubOutgoing != hub)
+                            {
+                                s_hubState[hub] = HubConnectionState.Starting;
+                                hub.Dispose();
+                                return;
+                            }
+                            s_hubOutgoing = hub;
+                        }
                     });
                     s_hubOutgoing = hub;
                 }
