@@ -125,6 +125,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.AducPropertyPages
             {
                 // Get unmanaged data at offset
                 Native.DSOBJECT d = (Native.DSOBJECT)Marshal.PtrToStructure(offset, typeof(Native.DSOBJECT));
+                offset = Zalmevik.DirectControl.Util.Interop.OffsetIntPtr(offset, Marshal.SizeOf(typeof(Native.DSOBJECT)));
 
                 // Get object pointers
                 string name = Marshal.PtrToStringUni(Zalmevik.DirectControl.Util.Interop.OffsetIntPtr(medium.hGlobal, d.offsetName));
