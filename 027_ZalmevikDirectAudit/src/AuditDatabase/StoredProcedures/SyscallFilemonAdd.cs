@@ -45,10 +45,11 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             CheckVersion(clientVersion);
 
             // prepare the source parameter variables values for insert in the local system database
-            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, 150);
-            // Machine name and user name pass null as fallback, so a missing value may remain null
-            // and the size sum below would then fail on Length.
-            userName = AuditTrailUtils.TruncateParameterValue(userName, null, 150);
+            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, 150) ?? string.Empty;
+            // TruncateParameterValue leaves a null value null when the fallback is null or empty,
+            // so a missing machine name or user name becomes an empty string here: the columns
+            // take no NULL and the size sum below reads Length.
+            userName = AuditTrailUtils.TruncateParameterValue(userName, null, 150) ?? string.Empty;
             // Must follow the trim of userName: a missing run-as user falls back to the trimmed
             // login user.
             runAsUserName = AuditTrailUtils.TruncateParameterValue(runAsUserName, userName, 150);
@@ -57,10 +58,9 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             groupId = AuditTrailUtils.TruncateParameterValue(groupId, "N/A", 511);
             effectiveUserId = AuditTrailUtils.TruncateParameterValue(effectiveUserId, "N/A", 511);
             // A missing system call name becomes an empty string, adding zero to the size.
-            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, string.Empty, 256);
-            // Command has no fallback, yet the size sum reads command.Length without a null check,
-            // so a null command here would throw before the insert.
-            command = AuditTrailUtils.TruncateParameterValue(command, null, 449);
+            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, string.Empty, 256) ?? string.Empty;
+            // A missing command becomes an empty string too.
+            command = AuditTrailUtils.TruncateParameterValue(command, null, 449) ?? string.Empty;
             // File name falls back to "N/A" and shares the 449 character cap used for command.
             filename = AuditTrailUtils.TruncateParameterValue(filename, "N/A", 449);
             // Working directory falls back to "N/A" and is capped at 2048 characters.
