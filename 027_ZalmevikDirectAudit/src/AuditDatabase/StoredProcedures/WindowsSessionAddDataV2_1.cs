@@ -35,7 +35,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             }
 
             // The hash takes the parsed Guid, while the insert further down sends the original
-            // string.
+            // string, or null when it is empty.
             string thumbprint = SqlInstance.Current.ComputeHash(
                 sessionId,
                 sequenceNumber,
@@ -99,7 +99,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                             InputParameter("@SystemTime", typeof(Int64), systemTime),
                             InputParameter("@TimeStamp", typeof(Int64), timeStamp),
                             InputParameter("@Data", typeof(byte[]), data),
-                            InputParameter("@DesktopGuid", typeof(string), desktopGuid),
+                            InputParameter("@DesktopGuid", typeof(string), String.IsNullOrEmpty(desktopGuid) ? null : desktopGuid),
                             InputParameter("@Thumbprint", typeof(string), thumbprint)
                         });
 
