@@ -183,7 +183,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                     AuditParametersXMLInsert.Output out_insertParms = AuditParametersXMLInsert.ExecuteNonQuery(conn, insertParms);
 
                     //check status
-                    status = out_deleteParms.Status;
+                    status = out_insertParms.Status;
                     if (status != status_Success) return;
                     
                     //Insert or Update format strings for this event
