@@ -270,7 +270,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             }
 
             // No Escape Char found
-            if (parameter.IndexOf(ESCAPE_CHAR) <= 0)
+            if (parameter.IndexOf(ESCAPE_CHAR) < 0)
             {
                 result = parameter.Split(delimiter);
                 return result;
