@@ -139,6 +139,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             + " SET "
             + "   [Session].[UserName] = @UserName"
             + ",  [Session].[Thumbprint] = @Thumbprint"
+            + ",  [Session].[Signature] = NULL "
             + " WHERE "
             + "   [Session].[SessionId] = @SessionId"
             + @" ";
