@@ -164,19 +164,19 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             SP.SyscallCommandAdd.CheckVersion(clientVersion);
 
             // The second argument is the replacement used in place of a missing value, and the
-            // third is the maximum length kept. Here, machine name and user name fall back to
-            // null.
-            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, 150);
-            userName = AuditTrailUtils.TruncateParameterValue(userName, null, 150);
+            // third is the maximum length kept. A null or empty replacement leaves a null value
+            // null, so a missing machine name or user name becomes an empty string here.
+            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, 150) ?? string.Empty;
+            userName = AuditTrailUtils.TruncateParameterValue(userName, null, 150) ?? string.Empty;
             // Relies on userName having already been truncated above, so that a missing run-as
             // name takes the stored user name value.
             runAsUserName = AuditTrailUtils.TruncateParameterValue(runAsUserName, userName, 150);
             groupId = AuditTrailUtils.TruncateParameterValue(groupId, "N/A", 511);
             effectiveUserId = AuditTrailUtils.TruncateParameterValue(effectiveUserId, "N/A", 511);
-            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, string.Empty, 256);
-            // Command, machine name and user name pass null as the fallback, yet their Length is
-            // read unguarded in the size sum. This means the fallback must not leave them null.
-            command = AuditTrailUtils.TruncateParameterValue(command, null, 449);
+            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, string.Empty, 256) ?? string.Empty;
+            // System call name, command, machine name and user name are never left null: their
+            // columns take no NULL and their Length is read unguarded in the size sum.
+            command = AuditTrailUtils.TruncateParameterValue(command, null, 449) ?? string.Empty;
             arguments = AuditTrailUtils.TruncateParameterValue(arguments, string.Empty, 2048);
             workingDirectory = AuditTrailUtils.TruncateParameterValue(workingDirectory, "N/A", 2048);
 
