@@ -183,9 +183,10 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             // The row elements are expected as top-level elements named after the table itself, so
             // the XML for AuditTrailProduct must hold AuditTrailProduct elements.
             sb.AppendFormat(" FROM @xml.nodes('{0}') t(r)", tableName);
-            // The empty CATCH swallows any insert error inside the batch, so a failed insert
-            // leaves no rows for that table and does not stop or roll back the other tables.
-            sb.Append(" END TRY BEGIN CATCH END CATCH ");
+            // The CATCH skips a duplicate key (2601, 2627: the definitions are already in the
+            // store, as in AuditTrailEventDefCopyToAuditStore) and raises any other insert error
+            // again, so a failed insert throws here and the caller rolls back all tables.
+            sb.Append(" END TRY BEGIN CATCH IF ERROR_NUMBER() NOT IN (2601, 2627) BEGIN DECLARE @errMsg NVARCHAR(4000); SELECT @errMsg = ERROR_MESSAGE(); RAISERROR('%s', 16, 1, @errMsg); END END CATCH ");
 
             using (SqlCommand cmd = new SqlCommand(sb.ToString(), connection, tran))
             {
