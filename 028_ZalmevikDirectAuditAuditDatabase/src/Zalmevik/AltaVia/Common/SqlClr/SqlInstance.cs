@@ -152,10 +152,11 @@ namespace Zalmevik.AltaVia.Common.SqlClr
         /// <summary>
         /// Get a list of required SPNs.
         /// </summary>
-        [Microsoft.SqlServer.Server.SqlFunction(DataAccess = DataAccessKind.Read, IsDeterministic = false)]
+        [Microsoft.SqlServer.Server.SqlProcedure]
         [return: SqlFacet(MaxSize = 512)]
-        public void GetRequiredSPNs()
+        public static void GetRequiredSPNs()
         {
+            SqlInstance current = m_current;
             SqlMetaData spn = new SqlMetaData("RequiredSPN", System.Data.SqlDbType.NVarChar, 512);
             SqlMetaData account = new SqlMetaData("AccountName", System.Data.SqlDbType.NVarChar, 512);
             SqlMetaData sid = new SqlMetaData("AccountSid", System.Data.SqlDbType.VarBinary, SecurityIdentifier.MaxBinaryLength);
@@ -166,15 +167,15 @@ namespace Zalmevik.AltaVia.Common.SqlClr
             SqlContext.Pipe.SendResultsStart(record);
 
             // A partly failed initialization still returns the column header, but with zero rows.
-            if (m_requiredSPNs != null && m_serviceAccountName != null && m_serviceAccountSid != null)
+            if (current.m_requiredSPNs != null && current.m_serviceAccountName != null && current.m_serviceAccountSid != null)
             {
-                foreach (string spnvalue in m_requiredSPNs)
+                foreach (string spnvalue in current.m_requiredSPNs)
                 {
                     record.SetString(0, spnvalue);
-                    record.SetString(1, m_serviceAccountName);
+                    record.SetString(1, current.m_serviceAccountName);
                     // The SID fits the column because it was sized with
                     // SecurityIdentifier.MaxBinaryLength.
-                    record.SetBytes(2, 0, m_serviceAccountSid, 0, m_serviceAccountSid.Length);
+                    record.SetBytes(2, 0, current.m_serviceAccountSid, 0, current.m_serviceAccountSid.Length);
                     SqlContext.Pipe.SendResultsRow(record);
                 }
             }
