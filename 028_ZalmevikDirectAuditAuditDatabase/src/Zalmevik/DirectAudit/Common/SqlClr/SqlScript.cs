@@ -577,8 +577,9 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
                                 if (!string.IsNullOrEmpty(scriptSupportingRds))
                                 {
                                     // @IsAwsRds is declared inside this BEGIN. The ELSE branch
-                                    // further down reads it in the same batch, because T-SQL
-                                    // variables are scoped to the batch, not the block.
+                                    // further down uses it in the same batch, because T-SQL
+                                    // variables are scoped to the batch, not the block, and
+                                    // sets its value there since this initialiser only runs here.
                                     sql.AppendFormat("DECLARE @IsAwsRds BIT = {0}", isAwsRds ? 1 : 0);
                                     sql.AppendLine();
                                     sql.AppendLine("IF @IsAwsRds = 1");
@@ -624,6 +625,8 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
                                 // Special handling for Amazon RDS SQL server (it requires classes need to have SAFE PermissionSet)
                                 if (!string.IsNullOrEmpty(scriptSupportingRds))
                                 {
+                                    sql.AppendFormat("SET @IsAwsRds = {0}", isAwsRds ? 1 : 0);
+                                    sql.AppendLine();
                                     sql.AppendLine("IF @IsAwsRds = 1");
                                     sql.AppendLine("BEGIN");
 
@@ -1306,7 +1309,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             sql.Append("BEGIN TRY ALTER ASSEMBLY ").AppendLine("[" + assemblyName + "]");
             sql.Append("DROP FILE '");
             sql.Append(assemblyName);
-            sql.AppendLine("' END TRY BEGIN CATCH END CATCH");
+            sql.AppendLine(".pdb' END TRY BEGIN CATCH END CATCH");
             // drop file
 
             // add file
