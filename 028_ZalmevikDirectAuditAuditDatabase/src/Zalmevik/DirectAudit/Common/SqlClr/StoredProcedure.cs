@@ -241,8 +241,8 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
 
         #region Execution Methods
         /// <summary>
-        /// Only byte[] and string nulls get an explicit type with MAX size and DBNull. Null values
-        /// of other types are left as they are.
+        /// Only byte[] and string nulls get an explicit type with MAX size. Null values of every
+        /// type are sent as DBNull.
         /// </summary>
         private static void SetSqlDbTypeForNullValue(SqlParameter parameter, Type valueType)
         {
@@ -261,6 +261,10 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
                 {
                     sqlDbType = SqlDbType.VarChar;
                     size = int.MaxValue;
+                    value = DBNull.Value;
+                }
+                else
+                {
                     value = DBNull.Value;
                 }
 
