@@ -138,7 +138,9 @@ namespace Zalmevik.DirectAudit.Common.Controls
                 }
                 else
                 {
-                    m_firstDate.Text = value.Substring(valIndex, valLength);
+                    DateTime restored = DateTime.Parse(value.Substring(valIndex, valLength));
+                    m_firstDate.Value = restored;
+                    m_firstTime.Value = restored;
                 }
 
                 // This is called explicitly because SelectedIndexChanged does not fire when the
