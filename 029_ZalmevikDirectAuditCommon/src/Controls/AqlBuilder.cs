@@ -1151,6 +1151,10 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		}
 		private void CriteriaList_ItemActivate(object sender, EventArgs e)
 		{
+			if (!this.m_allowModify)
+			{
+				return;
+			}
 			this.EditCriteriaHandler(sender, e);
 		}
 		private void RemoveCriteriaHandler(object sender, EventArgs e)
