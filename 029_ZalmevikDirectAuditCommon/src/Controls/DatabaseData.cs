@@ -168,13 +168,14 @@ namespace Zalmevik.DirectAudit.Common.Controls
         }
 
         /// <summary>
-        /// Hash code method. return datase display name hash code.
+        /// Hash code method. return hash code of server and database names.
         /// </summary>
-        /// <returns>Hash code of database display name</returns>
+        /// <returns>Hash code of server and database names</returns>
         public override int GetHashCode()
         {
-            // The hash is taken from the display name alone.
-            return this.Name.GetHashCode();
+            // The hash is taken from server and database names ignoring case, matching Equals.
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(this.Server) ^
+                   StringComparer.OrdinalIgnoreCase.GetHashCode(this.Database);
         }
     }
 }
