@@ -152,10 +152,10 @@ namespace Zalmevik.DirectAudit.Common.Controls
                     m_installList.Items.Insert(index, data);
 
                     // Only the first item matching the requested id is selected, and only while
-                    // nothing is selected yet. With Guid.Empty nothing is selected here.
+                    // nothing is selected yet. With Guid.Empty the first item is selected.
                     if (m_installList.SelectedItems.Count == 0 &&
-                        m_preSelectInstall != Guid.Empty &&
-                        data.InstallId == m_preSelectInstall)
+                        (m_preSelectInstall == Guid.Empty ||
+                        data.InstallId == m_preSelectInstall))
                     {
                         m_installList.SelectedItem = data;
                     }
