@@ -57,9 +57,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
                 return false;
             }
 
-            // Only the "size" keyword gets a numeric check; other keywords pass with any non-empty
-            // text.
-            if (m_factory.Keyword == "size")
+            // Every keyword gets a numeric check, since GetFilter parses the text as a number.
             {
                 bool valid = true;
                 try
@@ -81,7 +79,9 @@ namespace Zalmevik.DirectAudit.Common.Controls
                 if (!valid)
                 {
                     Zalmevik.Garratia.Windows.MessageBox.ShowWarning(
-                        "Invalid value specified for the Session Size criteria.");
+                        m_factory.Keyword == "size"
+                            ? "Invalid value specified for the Session Size criteria."
+                            : "Invalid value specified for the number criteria.");
                     this.m_valTxt.Focus();
                     return false;
                 }
