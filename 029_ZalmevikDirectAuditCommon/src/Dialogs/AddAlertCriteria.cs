@@ -102,9 +102,15 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
             if (!string.IsNullOrEmpty(this.m_initCriteria))
             {
                 // The first space-delimited token must match an attribute name exactly, e.g. "User
-                // = x" selects "User". The whole string then goes to that attribute's editor.
+                // = x" selects "User". The whole string then goes to that attribute's editor; with
+                // no match the dialog stays on the first attribute with no preset values.
                 string[] splits = this.m_initCriteria.Split(' ');
-                this.m_attrBox.SelectedIndex = this.m_attrBox.FindStringExact(splits[0]);
+                int index = this.m_attrBox.FindStringExact(splits[0]);
+                if (index < 0)
+                {
+                    return;
+                }
+                this.m_attrBox.SelectedIndex = index;
                 CriteriaBase ctrl = (CriteriaBase)(m_criteriaTableLayoutPanel.Controls[0]);
                 if (ctrl is AlertStringCriteria)
                 {
