@@ -83,9 +83,9 @@ namespace Zalmevik.DirectAudit.Common
         /// </summary>
 		public static Menu Separator
 		{
-			// Each read returns a new instance. Its name is empty, so two separators in the same
-			// collection clash on the empty key.
-			get { return new Menu(string.Empty, string.Empty, null) { m_isSeparator = true}; }
+			// Each read returns a new instance with its own unique name, so several separators
+			// can share the same collection.
+			get { return new Menu(Guid.NewGuid().ToString(), string.Empty, null) { m_isSeparator = true}; }
 		}
 
 		public bool IsSeparator
