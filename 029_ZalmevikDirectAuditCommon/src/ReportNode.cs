@@ -27,6 +27,7 @@ namespace Zalmevik.DirectAudit.Common
 		MenuCollection m_menus;
 		List<Menu> m_currentMenus;
 		int m_resultPaneOptions = 0;
+		IntPtr m_displayText = IntPtr.Zero;
 
         /// <summary>
         /// Construct function.
@@ -307,8 +308,13 @@ namespace Zalmevik.DirectAudit.Common
 					}
 				}
 				// The string is allocated with CoTaskMem, as the console expects for display text;
-				// no copy is freed here.
-				rdi.str = Marshal.StringToCoTaskMemUni(displayName);
+				// the console does not free it, so the previous copy is freed before a new one is made.
+				if (m_displayText != IntPtr.Zero)
+				{
+					Marshal.FreeCoTaskMem(m_displayText);
+				}
+				m_displayText = Marshal.StringToCoTaskMemUni(displayName);
+				rdi.str = m_displayText;
 			}
 		}
 
