@@ -193,9 +193,16 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase
                 {
                     // This runs before the fields are assigned, so if validation throws, the
                     // previous parameters and integrity flag are kept.
-                    Validation.ValidateAdditionalConnectionParameters(dlg.AdditionalConnectionParameters);
-                    m_additionalConnParameters = dlg.AdditionalConnectionParameters;
-                    m_integrityCheckEnabled = dlg.IntegrityCheckEnabled;
+                    try
+                    {
+                        Validation.ValidateAdditionalConnectionParameters(dlg.AdditionalConnectionParameters);
+                        m_additionalConnParameters = dlg.AdditionalConnectionParameters;
+                        m_integrityCheckEnabled = dlg.IntegrityCheckEnabled;
+                    }
+                    catch (Zalmevik.DirectAudit.Common.Logic.DirectAuditException exception)
+                    {
+                        MessageBox.ShowError(exception.Message);
+                    }
                 }
             }
         }
