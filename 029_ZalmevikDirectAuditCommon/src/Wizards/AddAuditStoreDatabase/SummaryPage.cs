@@ -27,6 +27,9 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase
         private string m_databaseScriptFile;
         private Connection m_connection;
         private string m_previousDatabaseName;
+        private bool m_previousIsAwsRdsSqlServer;
+        private bool m_previousIntegrityCheckEnabled;
+        private object m_previousCustomExecuteAs;
         public bool IntegrityCheckEnabled;
         private System.ComponentModel.IContainer components;
 
@@ -45,27 +48,37 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase
             // Despite the variable name, this is the user's Documents folder, not the Desktop.
             string desktopFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
-            // A script is written again only when none exists yet or the database name changed,
-            // ignoring case, since the last click; otherwise the earlier file is reopened.
+            // A script is written again only when none exists yet, the database name changed
+            // (ignoring case) or a script option changed since the last click; otherwise the
+            // earlier file is reopened.
+            bool rdsChanged = m_previousIsAwsRdsSqlServer != IsAwsRdsSqlServer;
+            bool optionsChanged = rdsChanged
+                || m_previousIntegrityCheckEnabled != IntegrityCheckEnabled
+                || !object.Equals(m_previousCustomExecuteAs, CustomExecuteAs);
             if (string.IsNullOrEmpty(m_serverScriptFile)
-                || !string.Equals(m_previousDatabaseName, DatabaseName, StringComparison.OrdinalIgnoreCase))
+                || !string.Equals(m_previousDatabaseName, DatabaseName, StringComparison.OrdinalIgnoreCase)
+                || rdsChanged)
             {
                 m_serverScriptFile = AddDatabaseTask.CreateServerScriptFile(DatabaseName, desktopFolder, IsAwsRdsSqlServer);
             }
             OpenScript(m_serverScriptFile);
 
             if (string.IsNullOrEmpty(m_databaseScriptFile)
-                || !string.Equals(m_previousDatabaseName, DatabaseName, StringComparison.OrdinalIgnoreCase))
+                || !string.Equals(m_previousDatabaseName, DatabaseName, StringComparison.OrdinalIgnoreCase)
+                || optionsChanged)
             {
-                // CustomExecuteAs and IntegrityCheckEnabled are not part of the reuse test, so
-                // changing them alone does not rewrite an existing script.
+                // CustomExecuteAs, IntegrityCheckEnabled and IsAwsRdsSqlServer are part of the
+                // reuse test, so changing any of them rewrites an existing script.
                 m_databaseScriptFile = AddDatabaseTask.CreateDatabaseScriptFile(m_connection,
                                                            DatabaseName, desktopFolder, CustomExecuteAs, IsAwsRdsSqlServer, IntegrityCheckEnabled);
             }
             AddDatabaseWizardHelper.OpenScriptAndMove(m_databaseScriptFile);
-            // This is recorded only after both scripts are handled, so a failure earlier in the
+            // These are recorded only after both scripts are handled, so a failure earlier in the
             // handler forces both to be written again on the next click.
             m_previousDatabaseName = DatabaseName;
+            m_previousIsAwsRdsSqlServer = IsAwsRdsSqlServer;
+            m_previousIntegrityCheckEnabled = IntegrityCheckEnabled;
+            m_previousCustomExecuteAs = CustomExecuteAs;
         }
 
         #region Component Designer generated code
