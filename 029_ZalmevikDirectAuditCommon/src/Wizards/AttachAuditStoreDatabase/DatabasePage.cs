@@ -346,6 +346,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
                     // kept unchanged.
                     Validation.ValidateAdditionalConnectionParameters(dialog.AdditionalConnectionParameters);
                     m_additionalConnectionParameters = dialog.AdditionalConnectionParameters;
+                    m_existingDatabase.AdditionalConnectionParameters = m_additionalConnectionParameters;
                 }
             }
         }
