@@ -408,11 +408,11 @@ namespace Zalmevik.DirectAudit.Common.Wizards
                     // Only need to do this when creating a new database.
                     bool serverAuthentication = false;
                     Account dgAccount = null; // Account that DCS uses to access the mngt/audit store database.
-                    // m_taskType was just set to CreateDatabase, so only the database type decides
-                    // this test. The login mode probe runs only for a management database, because
-                    // only then is m_connection used to read the gateway's outgoing account;
-                    // m_connection must be non-null here or the catch below swallows the failure.
-                    if (m_taskType == DatabaseTaskType.CreateDatabase && m_databaseType == DatabaseType.ManagementDatabase)
+                    // m_taskType was just set to CreateDatabase, so the database type and the
+                    // connection decide this test. The login mode probe runs only for a management
+                    // database added to an installation, because only then is there a connection to
+                    // read the gateway's outgoing account from; a new installation has none yet.
+                    if (m_taskType == DatabaseTaskType.CreateDatabase && m_databaseType == DatabaseType.ManagementDatabase && m_connection != null)
                     {
                         try
                         {
