@@ -230,11 +230,12 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
         {
             List<ReportingDataSource> list = new List<ReportingDataSource>();
 
-            // This reads every row's Tag as a ReportingDataSource. If it is called while the
-            // loading row is still present, that row's Tag is null and the cast fails. Unchecked
+            // This reads every row's Tag as a ReportingDataSource. Rows without a Tag, such as
+            // the loading row, are skipped. Unchecked
             // stores are returned too, with EnableReporting set to false.
             foreach (ListViewItem i in m_auditStoresList.Items)
             {
+                if (i.Tag == null) continue;
                 ReportingDataSource dataSource = (ReportingDataSource)i.Tag;
                 // This writes the checkbox state into the data source object held in the Tag, so
                 // the change is visible to anyone else holding that same object.
