@@ -33,6 +33,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
         private string m_serverScriptFile;  // The fully qualified server script filename
         private string m_databaseScriptFile;  // The fully qualified database script filename
         private string m_previousDatabaseName;  // To track whether the db name was changed on varwize page
+        private string m_previousReportingEngine;  // To track whether the reporting engine was changed
 
         // Generate a script based on inputs from wizard
         /// <summary>
@@ -55,10 +56,11 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
             OpenScript(m_serverScriptFile);
 
             if (string.IsNullOrEmpty(m_databaseScriptFile) ||
-                !string.Equals(m_previousDatabaseName, DatabaseName, StringComparison.OrdinalIgnoreCase))
+                !string.Equals(m_previousDatabaseName, DatabaseName, StringComparison.OrdinalIgnoreCase) ||
+                !string.Equals(m_previousReportingEngine, ReportingEngine))
             {
-                // Same rule as the server script; the selected reporting engine is passed only to
-                // the database script.
+                // Same rule as the server script, and also regenerated when the selected reporting
+                // engine changes; the engine is passed only to the database script.
                 m_databaseScriptFile = CreateScriptTask.CreateReportingDatabaseScriptFile(DatabaseName, sPath, 
                                                                                           SETUP_DATABASE, ReportingEngine);
             }
@@ -68,6 +70,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
             // against the name these scripts were built from; saving it earlier would make the
             // second check see no change and reuse a stale database script.
             m_previousDatabaseName = DatabaseName;
+            m_previousReportingEngine = ReportingEngine;
         }
 
         /// <summary>
