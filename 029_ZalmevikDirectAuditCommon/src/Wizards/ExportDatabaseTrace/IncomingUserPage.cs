@@ -168,8 +168,8 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
             /// <returns>The account name as an NT account name.</returns>
             private static string GetAccountName(ObjectPickerSelectedItem item)
             {
-                // Only IdentityNotMappedException is caught; any other failure from SID parsing or
-                // translation propagates to the caller.
+                // IdentityNotMappedException and an unreadable SID attribute are handled; any other
+                // failure from translation propagates to the caller.
                 string name = null;
                 SecurityIdentifier sid = null;
                 try
@@ -186,6 +186,16 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
                     // account still appears in the list.
                     name = (sid == null ? null : sid.Value);
                     Log.Error("Failed to lookup account name of sid {0}. Reason: {1}", sid.Value, ex.Message);
+                }
+                catch (ArgumentException ex)
+                {
+                    // The SID attribute is missing or malformed, so no name can be produced.
+                    Log.Error("Failed to read sid of selected item. Reason: {0}", ex.Message);
+                }
+                catch (InvalidCastException ex)
+                {
+                    // The SID attribute is not a byte array, so no name can be produced.
+                    Log.Error("Failed to read sid of selected item. Reason: {0}", ex.Message);
                 }
 
                 return name;
