@@ -222,7 +222,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
         /// </summary>
         private static string FormatParameters(string parameterString)
         {
-            var parameters = AuditTrailUtils.splitString(parameterString);
+            var parameters = parameterString == null ? null : AuditTrailUtils.splitString(parameterString);
             if (parameters != null)
             {
                 for (var i = 0; i < parameters.Length; i++)
@@ -235,7 +235,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                 }
             }
 
-            return string.Join(PARAMETER_SEPARATOR, parameters);
+            return parameters == null ? NO_VALUE : string.Join(PARAMETER_SEPARATOR, parameters);
         }
 
         private void CheckEventLostThreshold()
