@@ -124,7 +124,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 
         public override int GetHashCode()
         {
-            return m_username.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(m_username);
         }
 
         #endregion
