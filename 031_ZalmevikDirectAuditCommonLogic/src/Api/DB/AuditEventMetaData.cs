@@ -100,10 +100,13 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         /// <returns></returns>
         public static List<string> GetAllEventRoles(Connection connection, Database[] databases)
         {
-            // Clearing then reloading without the lock means two concurrent calls can mix or
-            // duplicate their results in the shared list.
-            allEventRoles.Clear();  // load the newest data everytime, instead of cache the old data
-            LoadAllEventRoles(connection, databases);
+            // Clearing and reloading take the same lock as LoadAllData, so concurrent calls
+            // cannot mix or duplicate their results in the shared list.
+            lock (allEventGroups)
+            {
+                allEventRoles.Clear();  // load the newest data everytime, instead of cache the old data
+                LoadAllEventRoles(connection, databases);
+            }
             return allEventRoles;
         }
 
