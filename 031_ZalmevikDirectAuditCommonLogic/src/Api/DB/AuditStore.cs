@@ -118,10 +118,9 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             set
             {
                 LoadData();
-                // The dirty flag tracks only whether the latest value differs from the loaded or
-                // previous one, so setting a value and then setting it back clears the flag and
-                // Commit skips the write.
-                m_trustedAgentEnabledDirty = m_trustedAgentEnabled != value;
+                // The dirty flag is set once any assignment changes the value and stays set, so
+                // Commit writes the latest value.
+                m_trustedAgentEnabledDirty |= m_trustedAgentEnabled != value;
                 m_trustedAgentEnabled = value;
             }
         }
@@ -136,9 +135,9 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             set
             {
                 LoadData();
-                // As with TrustedAgentEnabled, the flag reflects only the last assignment, so
-                // toggling twice leaves nothing to commit.
-                m_trustedCollectorEnabledDirty = m_trustedCollectorEnabled != value;
+                // As with TrustedAgentEnabled, the flag stays set once any assignment changes the
+                // value.
+                m_trustedCollectorEnabledDirty |= m_trustedCollectorEnabled != value;
                 m_trustedCollectorEnabled = value;
             }
         }
@@ -493,16 +492,18 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
 
             try
             {
-                // Administrator can return null when no administrator is recorded, which would
-                // fail on the next line with a NullReferenceException caught by the general
-                // handler.
+                // Administrator can return null when no administrator is recorded, in which case
+                // there is no old permission entry to remove.
                 Trustee oldAdministrator = this.Administrator;
 
-                Log.Verbose("Remove Audit Store Permission: {0} {1}", oldAdministrator.Name, oldAdministrator.Sid.ToString());
-                Log.Verbose("GatewayDatabase.AuditStorePermissionRemove: {0} {1}", m_connectionString, Convert.ToBase64String(oldAdministrator.SidBytes));
-                GatewayDatabase.StoredProcedures.AuditStorePermissionRemove.Output ouput = StoredProcedure<GatewayDatabase.StoredProcedures.AuditStorePermissionRemove>.
-                   ExecuteNonQuery(m_connectionString, new GatewayDatabase.StoredProcedures.AuditStorePermissionRemove.Input(this.Id, oldAdministrator.SidBytes));
-                Log.Verbose("GatewayDatabase.AuditStorePermissionRemove result: {0}", ouput.Count);
+                if (oldAdministrator != null)
+                {
+                    Log.Verbose("Remove Audit Store Permission: {0} {1}", oldAdministrator.Name, oldAdministrator.Sid.ToString());
+                    Log.Verbose("GatewayDatabase.AuditStorePermissionRemove: {0} {1}", m_connectionString, Convert.ToBase64String(oldAdministrator.SidBytes));
+                    GatewayDatabase.StoredProcedures.AuditStorePermissionRemove.Output ouput = StoredProcedure<GatewayDatabase.StoredProcedures.AuditStorePermissionRemove>.
+                       ExecuteNonQuery(m_connectionString, new GatewayDatabase.StoredProcedures.AuditStorePermissionRemove.Input(this.Id, oldAdministrator.SidBytes));
+                    Log.Verbose("GatewayDatabase.AuditStorePermissionRemove result: {0}", ouput.Count);
+                }
 
                 Log.Verbose("Change Audit Store administrator: {0} {1}", administrator.Name, administrator.Sid.ToString());
                 Log.Verbose("GatewayDatabase.AuditStoreAdministratorSet: {0} {1}", m_connectionString, Convert.ToBase64String(administrator.SidBytes));
