@@ -360,9 +360,17 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 // value shifts every later argument.
                 string[] qParams = params1.Split(',');
 
-                // This Format runs outside the try below, so a FormatException here goes to the
-                // caller of Run and ends the enumeration.
-                washDataText = string.Format(textFormat, qParams);
+                // A FormatException here is logged and the text is left empty, so the row is
+                // still returned.
+                try
+                {
+                    washDataText = string.Format(textFormat, qParams);
+                }
+                catch (FormatException ex)
+                {
+                    Log.Error(ex.Message);
+                    washDataText = string.Empty;
+                }
             }
             else
             {
