@@ -241,6 +241,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         /// </summary>
         public override void Commit()
         {
+            LoadData();
+
             try
             {
                 Log.Verbose("GatewayDatabase.QueryUpdate: {0} {1} {2} {3} {4}", Connection.ConnectionString, m_id, m_name, m_description, m_aql);
