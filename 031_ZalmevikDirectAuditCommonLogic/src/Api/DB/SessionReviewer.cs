@@ -14,10 +14,10 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         private Connection m_connection;
         private int m_auditStoreDatabaseId;
         /// <summary>
-        /// Static, so the first instance to read InstallationName loads it through its own
-        /// connection and every later instance in the process reuses that value.
+        /// Per instance, so each reviewer loads the installation through its own connection
+        /// the first time InstallationName is read and reuses that value afterwards.
         /// </summary>
-        private static Installation m_installation;
+        private Installation m_installation;
 
         public SessionReviewer(Connection connection, int auditStoreDatabaseId)
         {
