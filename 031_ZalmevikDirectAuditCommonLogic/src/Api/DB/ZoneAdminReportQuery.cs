@@ -259,9 +259,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             string desktopNameStr = desktopName as string;
             string eventTextFormat = eventText as string;
 
-            // A null parameter value throws NullReferenceException here, outside the try, and the
-            // exception reaches the enumerating caller.
-            string[] dnSplit = desktopNameStr.Split(',');
+            // A null parameter value is split as an empty string, so the row is still rendered.
+            string[] dnSplit = (desktopNameStr ?? string.Empty).Split(',');
 
             try
             {
