@@ -189,7 +189,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
             {
               // Tried after the bare-field test; this matches a field already followed by an
               // operator, so operands are offered.
-              pattern = String.Format(CultureInfo.InvariantCulture, @"(?<{0}>{1})\s*(?<{2}>{3})$",
+              pattern = String.Format(CultureInfo.InvariantCulture, @"(?<{0}>{1})\s*(?<{2}>{3})\s*$",
                 GROUP_LAST_FIELD, AqlRules.FIELD_PATTERN, GROUP_LAST_FIELD_OP, FILTER_OP_PATTERN);
               regexp = new Regex(pattern);
               match = regexp.Match(prefix);
