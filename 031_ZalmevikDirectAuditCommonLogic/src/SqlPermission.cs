@@ -315,7 +315,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                             string subEntityName = reader[SUBENTITY_NAME] as string;
                             // In SQLServer2000, the result of this function is lower-case.
                             // In SQLServerI2005, the result of this function is in upper-case.
-                            string permission = ((string)reader[PERMISSION_NAME]).ToLower(CultureInfo.CurrentCulture);
+                            string permission = ((string)reader[PERMISSION_NAME]).ToLower(CultureInfo.InvariantCulture);
                             Log.Verbose("GrantedPermissions: Entity name - {0} Sub entity name - {1} Permission - {2}", entityName, subEntityName, permission);
 
                             // Plain Equals compares case-sensitively, so the securable must be
