@@ -2095,7 +2095,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
                 {
                     // The audit server behind the current connection is meant to be excluded from
                     // the site scan, based on its server and database names.
-                    if (!output.Server.Equals(connection.ServerName) && !output.Database.Equals(connection.DatabaseName))
+                    if (!(output.Server.Equals(connection.ServerName) && output.Database.Equals(connection.DatabaseName)))
                     {
                         string connectionString = Database.GetConnectionString(output.Server, output.Database, true);
                         try
@@ -3250,7 +3250,8 @@ namespace Zalmevik.DirectAudit.Common.Logic
             ImpersonateConnectionInfo info = new ImpersonateConnectionInfo(install.ReportingDatabaseServer, install.ReportingDatabaseName);
             availablePlaceHolderFields = new List<string>();
             availablePlaceHolders = new List<string>();
-            using (SqlConnection con = ImpersonateConnection.Impersonate(info).GetConnection())
+            using (ImpersonateConnection impersonateConnection = ImpersonateConnection.Impersonate(info))
+            using (SqlConnection con = impersonateConnection.GetConnection())
             {
                 try
                 {
