@@ -46,10 +46,10 @@ namespace Zalmevik.DirectAudit.Common.Logic
                 { 
                     var enrollmentId = RegistryReader.GetMachineString(RegistrySchema.ZalmevikClient.AGENT_KEY, RegistrySchema.ZalmevikClient.OauthClientID, false, null);
                     Log.Verbose("OauthClientID (Registry value): {0}", enrollmentId != null ? enrollmentId : "<null>");
-                    // Surrounding double quotes are stripped. The check below still rejects a
-                    // value that remains a literal pair of quotes.
+                    // Surrounding double quotes are stripped. The check below rejects a
+                    // value that is empty after stripping or remains a literal pair of quotes.
                     enrollmentId =  enrollmentId != null ? enrollmentId.Trim(new[] { '\"' }) : null;
-                    return enrollmentId != null && !(enrollmentId).Equals(@"""""");
+                    return !string.IsNullOrEmpty(enrollmentId) && !(enrollmentId).Equals(@"""""");
                }
                 catch (Exception e)
                 {
