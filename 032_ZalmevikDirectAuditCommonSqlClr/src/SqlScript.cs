@@ -1117,7 +1117,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             else if (pi.ParameterType == Type.GetType("System.Byte")
                 || pi.ParameterType == Type.GetType("System.Byte&"))
             {
-                dbType = SqlDbType.VarBinary;
+                dbType = SqlDbType.TinyInt;
             }
             else if (pi.ParameterType == typeof(byte[])
                 || pi.ParameterType == typeof(SqlBinary)
