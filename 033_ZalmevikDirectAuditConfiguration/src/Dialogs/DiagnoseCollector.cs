@@ -32,7 +32,7 @@ namespace Zalmevik.DirectAudit.Configuration.Dialogs
         }
 
         /// <summary>
-        /// Blocks the UI thread until the worker has created the pipe, so the sender of the
+        /// Blocks the UI thread until the worker has created the pipe or failed to, so the sender of the
         /// diagnostic text finds the pipe already listening once the form is shown.
         /// </summary>
         private void ViewCollectorDiagnostics_Load(object sender, EventArgs e)
@@ -128,6 +128,8 @@ namespace Zalmevik.DirectAudit.Configuration.Dialogs
                     if (pipeCreated == false)
                     {
                         Log.Error(Resources.STRING_CREATE_NAME_PIPE_ERROR, exception);
+                        // Releases the form's Load handler so the error can be shown.
+                        pipeReady.Set();
                         throw new ApplicationException(Resources.DIAGNOSE_COLLECTOR_PROGRAM_IS_RUNNING, exception);
                     }
                     else
