@@ -103,10 +103,9 @@ namespace Zalmevik.DirectAudit.Configuration.Dialogs
                 this.m_authenticationType.Text = securitySqlAuthType;
 
                 this.m_status.Text = currentReportingEngineState.EnumToString();
-                this.m_statusDescription.Text = currentReportingEngineStateDescription;
 
                 // While running, the description is blanked so an old failure text does not linger
-                // next to a RUNNING status; this assignment overrides the one made just above.
+                // next to a RUNNING status.
                 string statusDescription = isRunning
                     ? String.Empty
                     : currentReportingEngineStateDescription;
