@@ -111,11 +111,12 @@ namespace Zalmevik.DirectAudit.Configuration.Wizards
             }
             else
             {
-                // Checking the cloud button clears the directory button, which raises its
-                // CheckedChanged and refreshes the wizard state.
+                // Both buttons may start unchecked, so the wizard state is refreshed once the
+                // cloud data is set.
                 m_selectCloudInstallation.Checked = true;
                 m_cloudDAInstallationName.Text = daConfig.InstallationName;
                 m_cloudInstallation = new InstallData(daConfig.InstallationId, daConfig.InstallationName);
+                StateChangedHandler(this, EventArgs.Empty);
             }
         }
 
