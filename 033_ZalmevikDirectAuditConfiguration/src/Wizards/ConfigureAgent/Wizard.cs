@@ -595,7 +595,22 @@ namespace Zalmevik.DirectAudit.Configuration.Wizards.ConfigureAgent
                             // Settings are written before the files move. A failed move leaves the
                             // new folder in force with some files still in the old one; each
                             // failure only becomes a warning.
-                            foreach (string oldFile in Directory.GetFiles(saveSpoolDir, "*", SearchOption.AllDirectories))
+                            string[] oldFiles = new string[0];
+                            try
+                            {
+                                oldFiles = Directory.GetFiles(saveSpoolDir, "*", SearchOption.AllDirectories);
+                            }
+                            catch (UnauthorizedAccessException e)
+                            {
+                                Log.Error("Error occurs when listing files in {0}, error={1}", saveSpoolDir, e);
+                                failedMessages.Add(string.Format(CultureInfo.CurrentCulture, Properties.Resources.ERROR_MOVE_FILE, saveSpoolDir, source.SpoolDir, e.Message));
+                            }
+                            catch (IOException e)
+                            {
+                                Log.Error("Error occurs when listing files in {0}, error={1}", saveSpoolDir, e);
+                                failedMessages.Add(string.Format(CultureInfo.CurrentCulture, Properties.Resources.ERROR_MOVE_FILE, saveSpoolDir, source.SpoolDir, e.Message));
+                            }
+                            foreach (string oldFile in oldFiles)
                             {
                                 // Replace swaps every occurrence of the old path, not just the
                                 // prefix. For example, a move from C:\Spool to D:\Spool turns
