@@ -575,7 +575,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
                 "INNER JOIN", typeof(AuditStoreAdministrator),
                 "ON ", AuditStoreAdministrator.AuditStoreId, "=", AuditStoreDatabase.AuditStoreId,
                 "WHERE", AuditStoreDatabase.Id, "=", auditStoreDatabaseId,
-                "AND", AuditStoreAdministrator.TrusteeSid, "=", UserSid
+                "AND", AuditStoreAdministrator.TrusteeSid, "IN (", LoginToken, ")"
             );
 
             using (SqlConnection connection = new SqlConnection("context connection=true"))
