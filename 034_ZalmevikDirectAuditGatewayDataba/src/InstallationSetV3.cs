@@ -232,10 +232,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
                     count = 0;
                     SqlHelper.GetValue<int>(command, Variables.Count, ref count);
 
-                    // Success requires exactly 11, one affected row for each of the eleven
+                    // Success requires exactly 12, one affected row for each of the twelve
                     // property writes. A missing property row makes the whole call report 0, even
                     // though the other writes still ran.
-                    if (count == 11)
+                    if (count == 12)
                     {
                         count = 1;
                     }
