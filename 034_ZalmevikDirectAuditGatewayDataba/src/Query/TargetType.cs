@@ -553,7 +553,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
                 fromClause = JoinAgentConnectedStatus(fromClause, null);
                 resultWhereClause = ReplaceWhereClause(resultWhereClause);
             }
-            else if (GroupByColumn.Equals(Session.UserName))
+            else if (GroupByColumn != null && GroupByColumn.Equals(Session.UserName))
             {
                 withClause = GetAgentConnectedStatusWithClause();
             }
