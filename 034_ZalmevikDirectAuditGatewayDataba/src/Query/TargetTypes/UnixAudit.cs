@@ -760,7 +760,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             }
             if (property.Equals(Account))
             {
-                var accountName = (string) propertyValue;
+                var accountName = propertyValue as string;
                 // An empty or null account name is replaced by the last user name read.
                 if (string.IsNullOrEmpty(accountName))
                 {
