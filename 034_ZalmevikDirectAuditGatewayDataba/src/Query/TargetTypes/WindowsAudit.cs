@@ -337,8 +337,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
 
             if (property.Equals(Account))
             {
-                // Also throws if Account comes back as DBNull.
-                var tmpAccount = (string)result;
+                // A DBNull account is read as null.
+                var tmpAccount = result as string;
                 if (string.IsNullOrEmpty(tmpAccount))
                 {
                     // An empty account falls back to the user name from the last User read.
