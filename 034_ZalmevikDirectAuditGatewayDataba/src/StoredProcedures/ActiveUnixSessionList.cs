@@ -87,9 +87,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 Session.SessionType, @"=", SessionType.Unix,
                 @"AND",
                 Session.State, @"=", State.InProgress,
-                @"AND", AgentConnectedStatus.AgentConnected, @"=1 OR (",
+                @"AND (", AgentConnectedStatus.AgentConnected, @"=1 OR (",
                 Session.Tty, @"= 'pass-through' AND", Session.SessionType, @"=",
-                SessionType.Unix, @")");
+                SessionType.Unix, @"))");
             // Sessions live in the audit store database picked by auditDatabaseId, not in the
             // gateway database, so this opens a separate connection instead of the context
             // connection.
