@@ -48,7 +48,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 intervalUnit = 0;
                 SqlHelper.GetValue<int>(cmd, Variables.Count, ref count);
                 // Interval and unit are read back only when both are present; otherwise both stay
-                // 0 and Count keeps the partial total.
+                // 0 and Count is set to 0.
                 if (count == 2)
                 {
                     SqlHelper.GetValue<int>(cmd, Variables.Interval, ref interval);
@@ -56,6 +56,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     // Count is reduced to 1, so callers see a single complete setting rather than
                     // the two rows read.
                     count = 1;
+                }
+                else
+                {
+                    count = 0;
                 }
             }
         }
