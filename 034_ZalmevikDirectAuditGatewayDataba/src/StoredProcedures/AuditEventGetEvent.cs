@@ -25,9 +25,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             string[] eventGroupNames = null;
             if (!string.IsNullOrEmpty(eventGroups))
             {
-                eventGroupNames = eventGroups.Split(';');
+                eventGroupNames = eventGroups.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             }
-            if (eventGroupNames != null)
+            if (eventGroupNames != null && eventGroupNames.Length > 0)
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append(SqlHelper.Build("AND "));
@@ -36,9 +36,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     if (!string.IsNullOrEmpty(eventGroupNames[i]))
                     {
                         // The opening parenthesis is written only when the first entry is
-                        // non-empty, and the closing one only at the last index. An empty first or
-                        // last entry, as in ";admin" or "admin;", leaves the group unbalanced, and
-                        // a trailing empty entry leaves a dangling OR. For "a;b" the result is
+                        // non-empty, and the closing one only at the last index. Empty entries, as
+                        // in ";admin" or "admin;", are dropped by the split. For "a;b" the result is
                         // "AND ((TextValue=N'a')OR(TextValue=N'b'))".
                         if (i == 0)
                         {
@@ -84,9 +83,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             string[] eventGroupNames = null;
             if (!string.IsNullOrEmpty(eventGroups))
             {
-                eventGroupNames = eventGroups.Split(';');
+                eventGroupNames = eventGroups.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             }
-            if (eventGroupNames != null)
+            if (eventGroupNames != null && eventGroupNames.Length > 0)
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append(SqlHelper.Build("AND "));
@@ -95,8 +94,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     if (!string.IsNullOrEmpty(eventGroupNames[i]))
                     {
                         // Same bracketing rule as the parameter values: the group opens only if
-                        // entry 0 is non-empty and closes only at the last index, so a leading or
-                        // trailing ';' changes the shape of the clause.
+                        // entry 0 is non-empty and closes only at the last index; empty entries
+                        // are dropped by the split.
                         if (i == 0)
                         {
                             sb.Append("(");
@@ -358,7 +357,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                  ")",
                 "WHERE",
                 extraCond,
-                (string.IsNullOrEmpty(eventRoles) || string.IsNullOrEmpty(eventParams)) ? string.Empty : SqlHelper.Build(" AND ", "(", AuditTrailEventParameterValues.ParameterPosition, "=", AuditParameter.Parameter, ")"),
+                (string.IsNullOrEmpty(eventRoles) && string.IsNullOrEmpty(eventParams)) ? string.Empty : SqlHelper.Build(" AND ", "(", AuditTrailEventParameterValues.ParameterPosition, "=", AuditParameter.Parameter, ")"),
                 categoryEventIdSql,
                 machineSql,
                 userSql,
@@ -632,12 +631,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     command.Parameters.AddWithValue("@username", input.UserName ?? string.Empty);
                     command.Parameters.AddWithValue("@machine", input.MachineName ?? string.Empty);
                     command.Parameters.AddWithValue("@datetime", input.Datetime ?? string.Empty);
-                    // EventType and EventRoles are passed without a null fallback, unlike the
-                    // other strings; a null value here makes AddWithValue fail when the command
-                    // runs.
-                    command.Parameters.AddWithValue("@eventType", input.EventType);
+                    // EventType and EventRoles are passed as DBNull when null, unlike the
+                    // other strings, which fall back to an empty string.
+                    command.Parameters.AddWithValue("@eventType", (object)input.EventType ?? DBNull.Value);
                     command.Parameters.AddWithValue("@eventLevel", input.EventLevel);
-                    command.Parameters.AddWithValue("@eventRoles", input.EventRoles);
+                    command.Parameters.AddWithValue("@eventRoles", (object)input.EventRoles ?? DBNull.Value);
                     command.Parameters.AddWithValue("@eventParams", input.EventParams ?? string.Empty);
                     command.Parameters.AddWithValue("@AuditStoreId", auditStoreId);
                     command.Parameters.AddWithValue("@auditDatabaseId", input.AuditDatabaseId);
