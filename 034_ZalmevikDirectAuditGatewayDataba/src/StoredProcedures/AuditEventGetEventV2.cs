@@ -30,10 +30,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             string[] groups = null;
             if (!String.IsNullOrEmpty(eventGroups))
             {
-                 groups = eventGroups.Split(';');
+                 groups = eventGroups.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             }
 
-            if (groups != null)
+            if (groups != null && groups.Length > 0)
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append(SqlHelper.Build("AND "));
@@ -41,9 +41,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     if(!String.IsNullOrEmpty(groups[i]))
                     {
-                        // The opening parenthesis is written only when the first entry is
-                        // non-empty, and the closing one only after the last entry, so a list such
-                        // as "a;" or ";a" leaves the parentheses unbalanced.
+                        // Empty entries are dropped on split, so the opening parenthesis is
+                        // written before the first entry and the closing one after the last entry.
                         if (i == 0)
                         {
                             sb.Append("(");
@@ -101,10 +100,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             string[] groups = null;
             if (!String.IsNullOrEmpty(eventGroups))
             {
-                 groups = eventGroups.Split(';');
+                 groups = eventGroups.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             }
 
-            if (groups != null)
+            if (groups != null && groups.Length > 0)
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append(SqlHelper.Build("AND "));
@@ -465,7 +464,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                                 ")",
                                 "WHERE",
                                 autWhereClause,
-                                string.IsNullOrEmpty(eventRoles) || string.IsNullOrEmpty(eventParams) ? string.Empty : SqlHelper.Build(" AND ", "(",
+                                string.IsNullOrEmpty(eventRoles) && string.IsNullOrEmpty(eventParams) ? string.Empty : SqlHelper.Build(" AND ", "(",
                                 AuditTrailEventParameterValues.ParameterPosition,
                                 "=",
                                 AuditParameter.Parameter,
