@@ -48,6 +48,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     string sql = Build("UPDATE", typeof(AuditStore),
                         "SET", AuditStore.ActiveDatabaseId, "=", Variables.ActiveDatabaseId,
                         "WHERE", AuditStore.Id, "=", Variables.AuditStoreId,
+                        "AND EXISTS (SELECT 1 FROM", typeof(AuditStoreDatabase), "WHERE", AuditStoreDatabase.Id, "=", Variables.ActiveDatabaseId,
+                        "AND", AuditStoreDatabase.AuditStoreId, "=", Variables.AuditStoreId, ")",
                         "SET", Variables.Count, "=@@ROWCOUNT");
                     
                     using (var cmd = CreateCommand(connection, sql))
