@@ -61,7 +61,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     while (reader.Read())
                     {
                         // NULL commands are grouped too and reach here as one row.
-                        record.SetValue(0, reader.GetString(0) ?? String.Empty);
+                        record.SetValue(0, reader.IsDBNull(0) ? String.Empty : reader.GetString(0));
                         record.SetValue(1, reader.GetInt32(1));
                         SqlContext.Pipe.SendResultsRow(record);
                     }
