@@ -72,8 +72,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             string sql = Build(
                 "SELECT", AuditStoreDatabase.AuditStoreId,
                 "FROM", typeof(AuditStoreDatabase),
-                "WHERE", AuditStoreDatabase.Server, "=", server,
-                "AND", AuditStoreDatabase.Database, "=", database);
+                "WHERE", AuditStoreDatabase.Server, "=", "@Server",
+                "AND", AuditStoreDatabase.Database, "=", "@Database");
 
             int auditStoreId;
             using (SqlConnection connection = new SqlConnection("context connection=true"))
@@ -81,6 +81,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 connection.Open();
                 using (SqlCommand command = SqlHelper.CreateCommand(connection, sql))
                 {
+                    command.Parameters.Add(new SqlParameter("@Server", SqlDbType.NVarChar)).Value = server;
+                    command.Parameters.Add(new SqlParameter("@Database", SqlDbType.NVarChar)).Value = database;
                     using (SqlDataReader reader = command.ExecuteReader(CommandBehavior.SingleRow))
                     {
                         reader.Read();
