@@ -85,7 +85,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
                 // Count stays 0 if no row had this id.
                 count = 0;
-                SqlHelper.GetValue<int>(command, Variables.Count, out count);
+                SqlHelper.GetValue<int>(command, Variables.Count, ref count);
 			}
 
             // Clears the pool for the removed database's connection string; this runs even when
