@@ -65,9 +65,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
                     while (reader.Read())
                     {
-                        // The merged text column is read without a NULL substitute here, unlike
-                        // the command list.
-                        record.SetValue(0, reader.GetString(0));
+                        // A NULL merged text is passed on as NULL; the client wrapper maps it
+                        // to an empty string.
+                        record.SetValue(0, reader.IsDBNull(0) ? (object)DBNull.Value : reader.GetString(0));
                         record.SetValue(1, reader.GetInt32(1));
                         SqlContext.Pipe.SendResultsRow(record);
                     }
