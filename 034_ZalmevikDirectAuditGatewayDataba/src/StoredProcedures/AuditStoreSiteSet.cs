@@ -60,7 +60,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             {
                 sql.AppendLine(ToSql("INSERT INTO", typeof(AuditStoreSite),
                                         "(", List(AuditStoreSite.AuditStoreId, AuditStoreSite.Name, AuditStoreSite.Type), ") VALUES (",
-                                        List(Variables.AuditStoreId, string.Format("'{0}'", (site.Name ?? string.Empty).Replace("'", "''")), site.Type.ToString()), ")",
+                                        List(Variables.AuditStoreId, string.Format("N'{0}'", (site.Name ?? string.Empty).Replace("'", "''")), site.Type.ToString()), ")",
                                         "SET", Variables.Count, "=", Variables.Count, "+@@ROWCOUNT"));
             }
             sql.AppendLine("COMMIT TRANSACTION");
@@ -79,7 +79,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 SqlHelper.GetValue<int>(command, Variables.Count, ref count);
             }
 
-            if (count > 0 && HasActiveAuditStoreDatabase(auditStoreId))
+            if ((count > 0 || sites.Length == 0) && HasActiveAuditStoreDatabase(auditStoreId))
             {
                 SetInstallationLastUpdate();
             }
