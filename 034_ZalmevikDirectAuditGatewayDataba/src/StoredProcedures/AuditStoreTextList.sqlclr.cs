@@ -104,7 +104,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
                     while (reader.Read())
                     {
-                        record.SetValue(0, reader.GetString(0) ?? "");
+                        record.SetValue(0, reader.IsDBNull(0) ? "" : reader.GetString(0));
                         record.SetValue(1, reader.GetInt32(1));
 
                         SqlContext.Pipe.SendResultsRow(record);
@@ -148,7 +148,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             }
             finally
             {
-                connection.Dispose();
+                if (connection != null) connection.Dispose();
 
                 if (hasError == false)
                 {
