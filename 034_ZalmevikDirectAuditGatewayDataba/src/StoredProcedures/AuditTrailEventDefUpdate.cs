@@ -35,7 +35,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [InputMapping(4)]
             public int EventID;
 
-            [InputMapping(4)]
+            [InputMapping(5)]
             public String EventName;
 
             [InputMapping(6)]
