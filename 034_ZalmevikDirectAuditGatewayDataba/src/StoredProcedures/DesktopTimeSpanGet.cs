@@ -11,10 +11,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             ExecuteBy = "user")]
         public static void StoredProcedure(string clientVersion, Guid sessionId, int auditDatabaseId)
         {
-            // The left join keeps desktop events with no DesktopInfo row; for those DesktopGuid
-            // and DesktopName come back as database NULL.
+            // The left join keeps desktop events with no DesktopInfo row; for those DesktopName
+            // comes back as database NULL.
             string sql = SqlHelper.Build(
-                "SELECT", List(WashEvent.TimeStamp, WashEvent.IsAudit, DesktopInfo.DesktopGuid,
+                "SELECT", List(WashEvent.TimeStamp, WashEvent.IsAudit, WashEvent.DesktopGuid,
                     DesktopInfo.DesktopName),
                 "FROM", typeof(WashEvent),
                 "LEFT JOIN", typeof(DesktopInfo),
