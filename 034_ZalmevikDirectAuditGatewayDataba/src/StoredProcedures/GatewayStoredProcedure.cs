@@ -35,6 +35,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 // This starting value is never used as is. Each branch assigns the column or
                 // throws, so the query is only built for a known store type.
                 object sessionIdColumn = Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.SessionId;
+                object timestampColumn = Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.TimeStamp;
                 string otherColumn;
                 if (dbType == AuditStoreDatabaseType.WindowsAndUnix)
                 {
@@ -50,6 +51,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     // result column has the name the TimeStamp output mapping reads. Both branches
                     // must keep this column in the same position.
                     otherColumn = Build(DateTimeToBigInt(Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Time), "AS [TimeStamp]");
+                    timestampColumn = DateTimeToBigInt(Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Time);
                 }
                 else
                 {
@@ -59,7 +61,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
                 // The comparison is strictly greater, so a caller passing the last timestamp it
                 // received gets only newer commands. Rows come back in Sequence order for replay.
-                var command = Build("SELECT", List(Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Command, Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Sequence, Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Time, Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Id), ",", otherColumn, "FROM", typeof(Zalmevik.DirectAudit.GatewayDatabase.Tables.Command), "WITH (NOLOCK)", "WHERE", sessionIdColumn, "=", Variables.SessionId, "AND", Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.TimeStamp, ">", Variables.TimeStamp, "ORDER BY", Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Sequence);
+                var command = Build("SELECT", List(Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Command, Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Sequence, Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Time, Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Id), ",", otherColumn, "FROM", typeof(Zalmevik.DirectAudit.GatewayDatabase.Tables.Command), "WITH (NOLOCK)", "WHERE", sessionIdColumn, "=", Variables.SessionId, "AND", timestampColumn, ">", Variables.TimeStamp, "ORDER BY", Zalmevik.DirectAudit.GatewayDatabase.Tables.Command.Sequence);
                 using (var connection = new SqlConnection(connectionString))
                 {
                     connection.Open();
