@@ -25,7 +25,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             string[] items = null;
             if (!string.IsNullOrEmpty(elements))
             {
-                items = elements.Split(elementDelimiter);
+                items = elements.Split(elementDelimiter, StringSplitOptions.RemoveEmptyEntries);
             }
             if (items != null)
             {
