@@ -6,6 +6,7 @@ using Microsoft.SqlServer.Server;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Security.Principal;
@@ -74,7 +75,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures {
       Zalmevik.DirectAudit.GatewayDatabase.Tables.BaseAuditTrailEvent.EventID,
       "IN",
       "(",
-      eventIds_DZWin,
+      ToIdList(eventIds_DZWin),
       ")",
       ")",
       category_DAWin ?
@@ -87,7 +88,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures {
       Zalmevik.DirectAudit.GatewayDatabase.Tables.BaseAuditTrailEvent.EventID,
       "IN",
       "(",
-      eventIds_DAWin,
+      ToIdList(eventIds_DAWin),
       ")",
       ")")
       : SqlHelper.Build(string.Empty)      ,
@@ -150,6 +151,15 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures {
     #endregion
 
     #region helpers
+
+    private static string ToIdList(string ids) {
+      if (string.IsNullOrEmpty(ids)) {
+        return ids;
+      }
+      return string.Join(",", ids.Split(',')
+        .Select(id => long.Parse(id.Trim(), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture))
+        .ToArray());
+    }
 
     private static void RaiseError(ErrorState error, string msg) {
       var strErrorNo = ((byte)error).ToString();
