@@ -490,12 +490,12 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     SqlHelper.CreateCommand(connection, "PrivilegedActivityReportEventGetV2", true))
                 {
                     command.CommandType = CommandType.StoredProcedure;
-                    command.Parameters.AddWithValue("@user", input.User);
-                    command.Parameters.AddWithValue("@machine", input.Machine);
-                    command.Parameters.AddWithValue("@timeSqlWashEvent", input.TimeSqlWashEvent);
-                    command.Parameters.AddWithValue("@timeSqlCommand", input.TimeSqlCommand);
-                    command.Parameters.AddWithValue("@timeSqlAuditEvent", input.TimeSqlAuditEvent);
-                    command.Parameters.AddWithValue("@eventType", input.EventType);                  
+                    command.Parameters.AddWithValue("@user", (object)input.User ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@machine", (object)input.Machine ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@timeSqlWashEvent", (object)input.TimeSqlWashEvent ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@timeSqlCommand", (object)input.TimeSqlCommand ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@timeSqlAuditEvent", (object)input.TimeSqlAuditEvent ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@eventType", (object)input.EventType ?? DBNull.Value);                  
                     command.Parameters.AddWithValue("@AuditStoreId", auditStoreId);
                     command.Parameters.AddWithValue("@auditDatabaseId", input.AuditDatabaseId);
 
