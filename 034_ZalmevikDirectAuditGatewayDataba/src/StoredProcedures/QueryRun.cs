@@ -116,6 +116,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			int i = 0;
 			foreach (Enum me in aqlQuery.GetOutputColumns())
 			{
+				FieldInfo info = me.GetType().GetField(me.ToString());
+				if (Attribute.GetCustomAttribute(info, typeof(ColumnAttribute)) == null) continue;
 				ordinal2Column[i] = me;
 				++i;
 			}
@@ -214,7 +216,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				permissionError = "You cannot execute QueryRun stored procedure because you have no permission to run query.";
 			}
 
-			// The error is raised but execution continues into the query below; RAISERROR at
+			// The error is raised and the method returns before the query below; RAISERROR at
 			// severity 16 does not stop this method by itself. The message is inserted without
 			// doubling quotes, unlike RaiseError. State 127 is the value the client looks for.
 			if (!String.IsNullOrEmpty(permissionError))
@@ -226,6 +228,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 					// Send the error to the caller through the pipe
 					SqlContext.Pipe.ExecuteAndSend(command);
 				}
+				return;
 			}
 
 			int type = -1;
