@@ -220,7 +220,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         valueParameters.Add(parameterName);
                     }
                 }
-                searchConditionSql = string.Format(" AND {0} IN ({1}) ", columnName, string.Join(" , ", valueParameters.ToArray()));
+                searchConditionSql = valueParameters.Count > 0
+                    ? string.Format(" AND {0} IN ({1}) ", columnName, string.Join(" , ", valueParameters.ToArray()))
+                    : " AND 1 = 0 ";
             }
             return searchConditionSql;
         }
