@@ -15,8 +15,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     {
         public enum Variables
         {
-            [Variable(Direction.In)] Session_Id,
-            [Variable(Direction.In)] AuditDatabaseId
+            [Variable(Direction.Input)] Session_Id,
+            [Variable(Direction.Input)] AuditDatabaseId
         }
         public struct Input
         {
