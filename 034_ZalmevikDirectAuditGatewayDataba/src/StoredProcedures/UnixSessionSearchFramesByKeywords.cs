@@ -56,16 +56,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                          char.IsPunctuation(c) ||
                          char.IsSymbol(c));
                     // A keyword with whitespace, punctuation or a symbol also gets a LIKE
-                    // substring test. The LIKE group is ANDed with the whole CONTAINS group. In
-                    // the example above this adds AND ([col] LIKE '%rm -rf%'), so a row must match
-                    // that LIKE even if it only matched "ls" through CONTAINS.
+                    // substring test. The LIKE is ANDed with that keyword's own CONTAINS, and
+                    // AND binds tighter than OR. In the example above this gives
+                    // CONTAINS(...,'"rm -rf"') AND [col] LIKE '%rm -rf%', so a row that only
+                    // matched "ls" through CONTAINS still qualifies.
                     if (allowedChar)
                     {
-                        if (strLike.Length > 0)
-                        {
-                            strLike += " OR ";
-                        }
-                        strLike += string.Format("{0} LIKE '%{1}%'", ToSql(URawData.Tag), Query.Predicates.StringPredicate.EscapeLikeString(keyword));
+                        strContains += string.Format(" AND {0} LIKE '%{1}%'", ToSql(URawData.Tag), Query.Predicates.StringPredicate.EscapeLikeString(keyword));
                     }
                 }
             }
