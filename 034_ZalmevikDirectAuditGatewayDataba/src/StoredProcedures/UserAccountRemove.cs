@@ -60,9 +60,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				param.Direction = ParameterDirection.Output;
 				command.Parameters.Add(param);
 				SqlContext.Pipe.ExecuteAndSend(command);
-				// Value is DBNull when the SID has no login, so the cast relies on the parameter
-				// yielding null or a string; an unresolved SID leads to the else branch below.
-				username = (string)command.Parameters["@username"].Value;
+				// Value is DBNull when the SID has no login, which becomes null here, so an
+				// unresolved SID leads to the else branch below.
+				username = command.Parameters["@username"].Value as string;
 
 				SqlTrace.Trace(command.Connection, @"User name of {0}: {1}", hexSid, username);
 			}
