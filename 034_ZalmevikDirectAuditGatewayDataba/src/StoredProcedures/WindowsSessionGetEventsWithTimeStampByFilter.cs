@@ -48,7 +48,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				string.IsNullOrEmpty(audited)
 					? string.Empty
 					: Build("AND", "(", Variables.Audited, "=", WashEvent.IsAudit, "OR", "(", Variables.Audited, "= 1", "AND", WashEvent.IsAudit, "is null))"),
-				string.IsNullOrEmpty(type) ? string.Empty : Build("AND", WashEvent.Event, "in (", EventTypeList(type), ")", "AND", WashEvent.TimeStamp, ">", Variables.Timestamp),
+				string.IsNullOrEmpty(type) ? string.Empty : Build("AND", WashEvent.Event, "in (", EventTypeList(type), ")"),
+				"AND", WashEvent.TimeStamp, ">", Variables.Timestamp,
 				"ORDER BY", WashEvent.SequenceNumber
 			);
 
@@ -105,8 +106,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			[InputMapping(5)] public string Audited;
 			[InputMapping(6)] public int AuditDatabaseId;
 			/// <summary>
-			/// Compared with '&gt;' only inside the event-type clause, so the timestamp filter
-			/// applies only when type is non-empty.
+			/// Compared with '&gt;', so only events later than the timestamp are returned,
+			/// whether or not type is empty.
 			/// </summary>
 			[InputMapping(7)] public long Timestamp;
 
