@@ -102,7 +102,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
                         commandFilter,
                         ",'%')",
                         "AND",
-                        Tables.Command.TimeStamp,
+                        type == AuditStoreDatabaseType.Unix ? Build(DateTimeToBigInt(Tables.Command.Time)) : Build(Tables.Command.TimeStamp),
                         ">",
                         Variables.Timestamp,
                         "ORDER BY",
