@@ -76,10 +76,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates.Secondary
         /// </summary>
         public override object Clone()
         {
-            // Only the base members are copied, so a column chosen with SetDbColumn falls back to
-            // Command.Command in the clone.
+            // The base members and the column chosen with SetDbColumn are copied to the clone.
             var cloneFactory = new UnixCommandFullTextPredicateFactory();
             CloneBaseMembersTo(cloneFactory);
+            cloneFactory.m_dbColumn = m_dbColumn;
 
             return cloneFactory;
         }
