@@ -494,7 +494,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
 
             if (property.Equals(TargetType.Account))
             {
-                string accountVal = (string)val;
+                string accountVal = val as string;
                 // An empty or null Unix account name is replaced by the cached user name or,
                 // failing that, by the user display value, so that deleting the session has a name
                 // to work with.
