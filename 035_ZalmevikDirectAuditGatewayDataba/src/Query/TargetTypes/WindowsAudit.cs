@@ -479,7 +479,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
 
             if (property.Equals(Account))
             {
-                string accountValue = (string)value;
+                string accountValue = value as string;
                 if (string.IsNullOrEmpty(accountValue) && winguiOutput != null)
                 {
                     value = !string.IsNullOrEmpty(winguiOutput.UserNameCache) ? winguiOutput.UserNameCache : winguiOutput.GetDisplayValue(User);
