@@ -233,7 +233,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         for (int i = 0; i < eventParamsString.Length - 1; i++)
                         {
                             string keyValuePair = eventParamsString[i];
-                            string[] keyValueStringArr = keyValuePair.Substring(1).Split(new char[] { '=' });
+                            string[] keyValueStringArr = keyValuePair.TrimStart(' ', '(').Split(new char[] { '=' });
+                            if (keyValueStringArr.Length < 2)
+                            {
+                                continue;
+                            }
                             string parameterPrefix = string.Format("eventparam{0}", i + 1);
                             string eventParamSql = BuildAuditTrailEventParameterValueSql(keyValueStringArr[0], keyValueStringArr[1], parameterPrefix, ref listSqlParameters);
                             if (!string.IsNullOrEmpty(eventParamSql))
@@ -290,7 +294,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         "ON (", BaseAuditEventGroup.Category, "=", AuditTrailCategory.Category, "AND", BaseAuditEventGroup.EventID, "=", BaseAuditTrailEvent.EventID, ")",
                         "WHERE",
                         whereCause,
-                        string.IsNullOrEmpty(eventRoles) || string.IsNullOrEmpty(eventParams) ? 
+                        string.IsNullOrEmpty(eventRoles) && string.IsNullOrEmpty(eventParams) ? 
                         string.Empty : SqlHelper.Build(" AND ", "(", AuditTrailEventParameterValues.ParameterPosition, "=", AuditParameter.Parameter, ")"),
                         categoryIdSql,
                         userNameSql,
@@ -640,7 +644,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     cmd.Parameters.AddWithValue(
                         "@eventLevel", input.EventLevel);
                     cmd.Parameters.AddWithValue(
-                        "@eventRoles", input.EventRoles);
+                        "@eventRoles", input.EventRoles == null ? string.Empty : input.EventRoles);
                     cmd.Parameters.AddWithValue(
                         "@eventParams", input.EventParams == null ? string.Empty : input.EventParams);
                     cmd.Parameters.AddWithValue(
