@@ -146,7 +146,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             AccessRight accessRight = new AccessRight("context connection=true");
 
             // Either right is enough to read events; a caller holding neither gets severity-16
-            // error 127 sent through the pipe before the search continues.
+            // error 127 sent through the pipe and the search does not run.
             if (
                     !(accessRight.CanPerformAudit || accessRight.CanManageAuditRole)
             )
@@ -158,6 +158,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     SqlContext.Pipe.ExecuteAndSend(cmd);
                 }
+                return;
             }
 
 
@@ -278,7 +279,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 BaseAuditEventGroup.Category, "=", AuditTrailCategory.Category,
                 "AND", BaseAuditEventGroup.EventID, "=", BaseAuditTrailEvent.EventID, ")",
                 "WHERE", auditTrailWhere,
-                (string.IsNullOrEmpty(eventRoles) || string.IsNullOrEmpty(eventParams))
+                (string.IsNullOrEmpty(eventRoles) && string.IsNullOrEmpty(eventParams))
                     ? string.Empty
                     : SqlHelper.Build(" AND ", "(", AuditTrailEventParameterValues.ParameterPosition, "=", AuditParameter.Parameter, ")"), // for event filters
                                 eventIdSql,
@@ -579,11 +580,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         cmd.Parameters.AddWithValue("@username", (input.UserName ?? string.Empty));
                         cmd.Parameters.AddWithValue("@machine", (input.MachineName ?? string.Empty));
                         cmd.Parameters.AddWithValue("@datetime", (input.Datetime ?? string.Empty));
-                        // eventType and eventRoles are passed without a null fallback, unlike the
+                        // eventType is passed without a null fallback, unlike the
                         // other strings, so a null here has no empty-string default.
                         cmd.Parameters.AddWithValue("@eventType", input.EventType);
                         cmd.Parameters.AddWithValue("@eventLevel", input.EventLevel);
-                        cmd.Parameters.AddWithValue("@eventRoles", input.EventRoles);
+                        cmd.Parameters.AddWithValue("@eventRoles", (input.EventRoles ?? string.Empty));
                         cmd.Parameters.AddWithValue("@eventParams", (input.EventParams ?? string.Empty));
                         // clientVersion is not added here, though the procedure signature takes it
                         // and checks it first.
