@@ -28,6 +28,38 @@ namespace Security.Tests.Garratia
             }
         }
 
+        private class WaitingBinder : IBinder
+        {
+            public readonly ManualResetEvent Entered = new ManualResetEvent(false);
+            public readonly ManualResetEvent Release = new ManualResetEvent(false);
+            public int Calls;
+
+            public IList<ServiceEndpoint> GetServers()
+            {
+                Interlocked.Increment(ref Calls);
+                Entered.Set();
+                Release.WaitOne();
+                return new List<ServiceEndpoint>();
+            }
+        }
+
+        // A bind still under way when the broker stops must not arm the binding timer again.
+        [Fact]
+        public void Stop_DuringABind_KeepsTheBrokerFromBindingAgain()
+        {
+            var binder = new WaitingBinder();
+            string spool = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var broker = new Broker(binder, spool, TimeSpan.Zero, TimeSpan.FromSeconds(5), TimeSpan.Zero,
+                                    TimeSpan.FromSeconds(1), 10, null);
+            broker.Start();
+            Assert.True(binder.Entered.WaitOne(5000));
+            broker.Stop();
+            binder.Release.Set();
+            Thread.Sleep(2500);
+
+            Assert.Equal(1, binder.Calls);
+        }
+
         // The collector on this machine accepts the connection; without Kerberos here the
         // broker cannot authenticate it, so what the agent sends must wait in the spool file.
         [Fact]

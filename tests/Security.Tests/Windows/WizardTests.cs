@@ -107,5 +107,49 @@ namespace Security.Tests.Windows
             Assert.Same(pages[0], afterRefusal);
             Assert.Same(pages[3], afterSkip);
         }
+
+        [Fact]
+        public void ProgressCompletingOnTheLastPage_StaysOnThatPage()
+        {
+            WizardWelcomePage welcome = new WizardWelcomePage("Welcome", "This wizard configures the agent.");
+            WizardProgressPage progress = new WizardProgressPage();
+            Wizard wizard = new ConfigureWizard(progress);
+            welcome.NextPage = progress;
+            wizard.FirstWizardPage = welcome;
+            System.Exception error = null;
+            WizardPage afterCompletion = null;
+
+            ModalDriver.Drive(f => f == wizard, f =>
+            {
+                ModalDriver.Find<Button>(f, "m_nextButton").PerformClick();
+                try
+                {
+                    progress.ProgressHandler(this, new ProgressEventArgs(0, 1));
+                    progress.ProgressHandler(this, ProgressEventArgs.Increment);
+                }
+                catch (System.Exception e)
+                {
+                    error = e;
+                }
+                afterCompletion = wizard.CurrentWizardPage;
+                ModalDriver.Find<Button>(f, "m_cancelButton").PerformClick();
+            });
+
+            Assert.Equal(DialogResult.Cancel, wizard.ShowWizardDialog());
+            Assert.Null(error);
+            Assert.Same(progress, afterCompletion);
+        }
+
+        [Fact]
+        public void ProgressHandler_MovesTheBarToTheReportedValue()
+        {
+            WizardProgressPage progress = new WizardProgressPage();
+
+            progress.ProgressHandler(this, new ProgressEventArgs(1, 4));
+            progress.ProgressHandler(this, new ProgressEventArgs("Copying", 3));
+
+            Assert.Equal(3, progress.ProgressValue);
+            Assert.Equal("Copying", progress.Status);
+        }
     }
 }
