@@ -313,12 +313,18 @@ namespace Zalmevik.DirectControl.Util.UI
 
 				if(!wizardEventArgs.Cancel)
 				{
-					// Hidden pages are skipped in the step direction.
+					// Hidden pages are skipped in the step direction; with no visible page left
+					// the current page stays.
+					WizardPage nextPage = CurrentWizardPage;
 					do
 					{
-						CurrentWizardPage = CurrentWizardPage.NextPage;
+						nextPage = nextPage.NextPage;
 					}
-					while(CurrentWizardPage != null && !CurrentWizardPage.Visible);
+					while(nextPage != null && !nextPage.Visible);
+					if(nextPage != null)
+					{
+						CurrentWizardPage = nextPage;
+					}
 						
 					UpdateCurrentPage();
 				}
@@ -338,11 +344,16 @@ namespace Zalmevik.DirectControl.Util.UI
 
 				if(!wizardEventArgs.Cancel)
 				{
+					WizardPage previousPage = CurrentWizardPage;
 					do
 					{
-						CurrentWizardPage = CurrentWizardPage.PreviousPage;
+						previousPage = previousPage.PreviousPage;
 					}
-					while(CurrentWizardPage != null && !CurrentWizardPage.Visible);
+					while(previousPage != null && !previousPage.Visible);
+					if(previousPage != null)
+					{
+						CurrentWizardPage = previousPage;
+					}
                     UpdateCurrentPage();
 				}
 			}
