@@ -383,13 +383,19 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App.WizardBase
 				if (!args.Cancel)
 				{
                     // Advance at least once, then keep skipping pages whose Visible is false. The
-                    // loop stops on the first visible page or on null when the chain runs out.
+                    // loop stops on the first visible page; when the chain runs out the current
+                    // page stays.
+                    WizardPage nextPage = CurrentWizardPage;
                     do
                     {
                         // Show the next visible wizard page
-                        CurrentWizardPage = CurrentWizardPage.NextPage;
+                        nextPage = nextPage.NextPage;
 
-                    } while (CurrentWizardPage != null && !(CurrentWizardPage.Visible));
+                    } while (nextPage != null && !(nextPage.Visible));
+                    if (nextPage != null)
+                    {
+                        CurrentWizardPage = nextPage;
+                    }
 
 				    UpdateCurrentPage();
 				}
@@ -412,13 +418,18 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App.WizardBase
 				if (!args.Cancel)
 				{
                     // Same walk as StepNext but backward along PreviousPage. Hidden pages are
-                    // skipped, and the loop stops at null.
+                    // skipped, and the current page stays when none is left.
+                    WizardPage previousPage = CurrentWizardPage;
                     do
                     {
                         // Show the previous visible wizard page
-                        CurrentWizardPage = CurrentWizardPage.PreviousPage;
+                        previousPage = previousPage.PreviousPage;
 
-                    } while (CurrentWizardPage != null && !(CurrentWizardPage.Visible));
+                    } while (previousPage != null && !(previousPage.Visible));
+                    if (previousPage != null)
+                    {
+                        CurrentWizardPage = previousPage;
+                    }
 
                     UpdateCurrentPage();
                 }
