@@ -129,7 +129,7 @@ namespace Zalmevik.DirectControl.Util.UI
                 // Keeps the back link in step. The comparison stops the two setters from calling
                 // each other again once the links match.
                 m_nextPage = value;
-                if ((m_nextPage != null) && (m_nextPage.PreviousPage != this))
+                if ((m_nextPage != null) && (m_nextPage.m_previousPage != this))
                 {
                     m_nextPage.PreviousPage = this;
                 }
@@ -149,7 +149,7 @@ namespace Zalmevik.DirectControl.Util.UI
             set
             {
                 m_previousPage = value;
-                if ((m_previousPage != null) && (m_previousPage.NextPage != this))
+                if ((m_previousPage != null) && (m_previousPage.m_nextPage != this))
                 {
                     m_previousPage.NextPage = this;
                 }
