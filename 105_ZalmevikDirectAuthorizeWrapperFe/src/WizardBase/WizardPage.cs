@@ -133,7 +133,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App.WizardBase
 				m_nextPage = value;
 				// This keeps the back link in step with the forward link. The check against this
 				// ends the mutual call with PreviousPage's setter.
-				if (m_nextPage != null && m_nextPage.PreviousPage != this)
+				if (m_nextPage != null && m_nextPage.m_previousPage != this)
 				{
 					m_nextPage.PreviousPage = this;
 				}
@@ -156,7 +156,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App.WizardBase
 			{
 				m_previousPage = value;
 				// This keeps the forward link in step, like NextPage's setter.
-				if (m_previousPage != null && m_previousPage.NextPage != this)
+				if (m_previousPage != null && m_previousPage.m_nextPage != this)
 				{
 					m_previousPage.NextPage = this;
 				}
