@@ -211,7 +211,12 @@ namespace Zalmevik.DirectControl.Util.UI
             {
                 ProgressMaximum = args.Maximum;
                 ProgressMinimum = args.Minimum;
-                m_progressBar.Value = 0;
+                m_progressBar.Value = m_progressBar.Minimum;
+            }
+
+            if (args.Value >= 0)
+            {
+                ProgressValue = args.Value;
             }
 
             // Null leaves the current text; an empty string clears it.
