@@ -539,11 +539,15 @@ namespace Zalmevik.Server.Audit
 
                 var totalRead = 0;
                 // Read may return fewer bytes than asked for, so it is repeated until the
-                // rectangle is full; a stream that ends early returns 0 here and the loop never
-                // exits.
+                // rectangle is full; a stream that ends early throws.
                 while (totalRead < currentRectangleSize)
                 {
-                    totalRead += binaryReader.Read(pixels, totalRead, currentRectangleSize - totalRead);
+                    var read = binaryReader.Read(pixels, totalRead, currentRectangleSize - totalRead);
+                    if (read == 0)
+                    {
+                        throw new EndOfStreamException();
+                    }
+                    totalRead += read;
                 }
 
                 result.Add(new RdpRectangle { X = x, Y = y, Width = width, Height = height, Pixels = pixels });
