@@ -66,6 +66,16 @@ namespace Security.Tests.Dravonex
         }
 
         [Fact]
+        public void HealthResponse_WithoutANavelSample_IsSent()
+        {
+            long written;
+            var read = Assert.IsType<HealthResponse>(RoundTrip(new HealthResponse { OperationId = "op-4", TotalUptimeSeconds = 60 }, out written));
+
+            Assert.Equal(60UL, read.TotalUptimeSeconds);
+            Assert.Equal("", read.LastNavelSample);
+        }
+
+        [Fact]
         public void HostHello_CarriesCredentials()
         {
             long written;

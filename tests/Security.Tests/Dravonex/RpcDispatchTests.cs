@@ -1,5 +1,12 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Rpc;
@@ -128,6 +135,58 @@ namespace Security.Tests.Dravonex
             var client = InterfaceRpcClient<ITestUnservedRpc>.GetClient(RpcHostEndpointRegistrar.Endpoint);
 
             Assert.Throws<RemoteProcedureNotFoundException>(() => client.NobodyServesThis());
+        }
+
+        /// <summary>
+        /// A call that names the controller's own type runs the method it names.
+        /// </summary>
+        [Fact]
+        public void CallNamingTheControllerType_RunsTheNamedMethod()
+        {
+            var callInfo = JsonConvert.SerializeObject(new { TypeFullName = TypeSystem.GetTypeName(typeof(TestCalculatorController)), MethodShortName = "Add", RpcClientVersion = 2 });
+            var args = JsonConvert.SerializeObject(new[]
+            {
+                new JsonArgument { Name = "a", Type = TypeSystem.GetTypeName(typeof(long)), Json = "2" },
+                new JsonArgument { Name = "b", Type = TypeSystem.GetTypeName(typeof(long)), Json = "3" }
+            });
+
+            var reply = JObject.Parse(RpcHostEndpointRegistrar.Endpoint.ExecuteJsonMethod("Add", callInfo, args));
+
+            Assert.True(reply["Exception"].Type == JTokenType.Null, reply.ToString());
+            Assert.Equal(5L, (long)reply["Result"]);
+        }
+
+        /// <summary>
+        /// The REST transport reads a reply that comes without a Content-Length (chunked).
+        /// </summary>
+        [Fact]
+        public void RestCall_ReadsAReplyWithoutContentLength()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string url = $"http://127.0.0.1:{port}/rpc/";
+            using (var server = new HttpListener())
+            {
+                server.Prefixes.Add(url);
+                server.Start();
+                Task.Run(() =>
+                {
+                    var ctx = server.GetContext();
+                    using (var reader = new StreamReader(ctx.Request.InputStream))
+                        reader.ReadToEnd();
+                    var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new RpcResult { Result = 5L, RpcServerVersion = 2 }, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All }));
+                    ctx.Response.ContentType = "application/json";
+                    ctx.Response.SendChunked = true;
+                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    ctx.Response.Close();
+                });
+
+                long sum = 0;
+                RestClientEndpoint.ExecuteRestRpc<ITestCalculatorRpc>(url, null, client => sum = client.Add(2, 3));
+                Assert.Equal(5L, sum);
+            }
         }
     }
 }
