@@ -100,8 +100,8 @@ namespace Zalmevik.Proxy.NetIO.Telnet
             try
             {
                 clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp); //create the socket object
-                // IPv4 only; the first address DNS returns is used.
-                endPoint = new IPEndPoint(Dns.GetHostEntry(m_server).AddressList[0], m_port);
+                // IPv4 only; the first IPv4 address DNS returns is used, and an IP address is used as it is.
+                endPoint = new IPEndPoint(Array.Find(Dns.GetHostAddresses(m_server), a => a.AddressFamily == AddressFamily.InterNetwork), m_port);
                 clientSocket.Connect(endPoint);
                 readResponse();
                 // The server greeting must be 220 before USER can be sent.
@@ -540,7 +540,7 @@ namespace Zalmevik.Proxy.NetIO.Telnet
             try
             {
                 s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp); //create the socket object
-                endPoint = new IPEndPoint(Dns.GetHostEntry(ipAddress).AddressList[0], port);
+                endPoint = new IPEndPoint(IPAddress.Parse(ipAddress), port);
                 s.Connect(endPoint);
             }
             catch (Exception ex)
