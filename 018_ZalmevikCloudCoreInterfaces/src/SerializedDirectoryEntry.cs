@@ -255,7 +255,7 @@ namespace Zalmevik.Cloud.Core.Interfaces
                 // parses it from the stored text afterwards.
                 if (IsGuidAttribute(directoryAttribute.Name))
                 {
-                    byte[] byteGuid = directoryAttribute[i] as byte[];
+                    byte[] byteGuid = directoryAttribute.GetValues(typeof(byte[]))[i] as byte[];
                     Guid guid = new Guid(byteGuid);
                     Properties[directoryAttribute.Name].Add(guid.ToString());
                 }
