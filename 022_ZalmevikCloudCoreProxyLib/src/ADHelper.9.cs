@@ -36,8 +36,8 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         [Guid("9068270b-0939-11d1-8be1-00c04fd8d503")]
         private interface IAdsLargeInteger
         {
-            long HighPart { get; set; }
-            long LowPart { get; set; }
+            int HighPart { get; set; }
+            int LowPart { get; set; }
         }
 
         private partial class UserGroupHelper
