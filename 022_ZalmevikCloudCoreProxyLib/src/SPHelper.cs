@@ -762,15 +762,15 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                         {
                             if (IsGuidAttribute(da.Name))
                             {
-                                // Assumes objectGuid values arrive as byte arrays. A null value
-                                // would make the Guid constructor throw.
-                                byte[] byteguid = da[i] as byte[];
+                                // The values are read as byte arrays, also those whose bytes
+                                // would decode as text.
+                                byte[] byteguid = da.GetValues(typeof(byte[]))[i] as byte[];
                                 Guid guid = new Guid(byteguid);
                                 sb.Append(string.Format("{0} (GUID)", guid.ToString()));
                             }
                             else if (IsSidAttribute(da.Name))
                             {
-                                byte[] byteSid = da[i] as byte[];
+                                byte[] byteSid = da.GetValues(typeof(byte[]))[i] as byte[];
                                 SecurityIdentifier objectSid = byteSid == null ? null : new SecurityIdentifier(byteSid,
                                     0);
                                 sb.Append(string.Format("{0} (SID)", objectSid == null ? "<null>" : objectSid.ToString()));
@@ -819,7 +819,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         {
             // Throws if the entry has no objectGuid attribute. Entries fetched with a narrow
             // attribute list may lack it.
-            byte[] byteguid = entry.Attributes["objectGuid"][0] as byte[];
+            byte[] byteguid = entry.Attributes["objectGuid"].GetValues(typeof(byte[]))[0] as byte[];
             return new Guid(byteguid);
         }
 
@@ -827,7 +827,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         {
             // The indexer throws if objectSid is absent. The null check covers only a value that
             // is not a byte array.
-            byte[] byteSid = entry.Attributes["objectSid"][0] as byte[];
+            byte[] byteSid = entry.Attributes["objectSid"].GetValues(typeof(byte[]))[0] as byte[];
             if (byteSid == null)
             {
                 return null;
