@@ -88,14 +88,21 @@ namespace Zalmevik.Cloud.Core.ADProxy
                     }
 
                     // Always deserializing strings as they come from CfwPublicApi/Client service to the client
-                    string json_result = ((RpcHostEndpointRegistrar)RpcHostEndpointRegistrar.Endpoint).ExecuteJsonMethod(
-                        apiCallData.Get("Method"),
-                        apiCallData.Get("CallInfo"),
-                        apiCallData.Get("Args"),
-                        msgSentTime);
-                    // This Clear is skipped if ExecuteJsonMethod throws, so the certificate can
-                    // stay on the current context.
-                    CustomSecurityContext.Current.Certificates.Clear();
+                    string json_result;
+                    try
+                    {
+                        json_result = ((RpcHostEndpointRegistrar)RpcHostEndpointRegistrar.Endpoint).ExecuteJsonMethod(
+                            apiCallData.Get("Method"),
+                            apiCallData.Get("CallInfo"),
+                            apiCallData.Get("Args"),
+                            msgSentTime);
+                    }
+                    finally
+                    {
+                        // Cleared even if ExecuteJsonMethod throws, so the certificate does not
+                        // stay on the pooled thread's context.
+                        CustomSecurityContext.Current.Certificates.Clear();
+                    }
 
                     using (var outBuffer = new MemoryStream())
                     using (var writer = new BinaryWriter(outBuffer, Encoding.UTF8, true))
