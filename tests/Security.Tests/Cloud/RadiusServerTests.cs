@@ -174,5 +174,33 @@ namespace Security.Tests.Cloud
             lock (m_cloudCalls)
                 Assert.Equal(new[] { "AuthenticateV2", "AuthenticateV2" }, m_cloudCalls.Select(c => c["method"]).ToArray());
         }
+
+        [Fact]
+        public void StillAnswersOnItsPortAfterTheReceiveTimeoutIsLowered()
+        {
+            int port;
+            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            foreach (int receiveTimeout in new[] { 180000, 1000 })
+            {
+                var config = new DataEntity()
+                    .Set(RadiusConfig.Fields.Port, port)
+                    .Set(RadiusConfig.Fields.ReceiveTimeout, receiveTimeout)
+                    .Set(RadiusConfig.Fields.NumWorkers, 1)
+                    .Set(RadiusConfig.Fields.Clients, new List<DataEntity>
+                    {
+                        new DataEntity().Set(RadiusConfig.Fields.ClientAddress, "127.0.0.1").Set(RadiusConfig.Fields.ClientSecret, Secret)
+                    });
+                var set = ConnectorRpcTests.Call(typeof(IRadiusToProxy).FullName, "SetConfig", ConnectorRpcTests.FromCloud(), config);
+                Assert.True(set["Exception"].Type == JTokenType.Null, set.ToString());
+            }
+
+            // The restart stopped the receiver that was waiting out its three minutes instead of
+            // giving up on it after two, and the server answers on the same port again.
+            Assert.InRange(watch.Elapsed.TotalSeconds, 0, 60);
+            byte[] auth;
+            Assert.Equal(2, Ask(port, "alice", "pa55word", out auth)[0]);     // Access-Accept
+        }
     }
 }
