@@ -30,5 +30,22 @@ namespace Security.Tests.Cloud
             Assert.Equal(JTokenType.Object, badPort["Exception"].Type);
             Assert.Contains("FormatException", badPort["Exception"].ToString());
         }
+
+        [Fact]
+        public void APushThatDropsASettingIsAppliedAsAChange()
+        {
+            var settings = new Dictionary<string, string>
+            {
+                { "HttpsPort", "port" + Guid.NewGuid().ToString("N") }, { "Version", "7" }, { "ThumbPrints", "AB12" }
+            };
+            var first = ConnectorRpcTests.Call(TypeSystem.GetTypeName(typeof(ICloudToProxy)), "SetConfig", ConnectorRpcTests.FromCloud(), settings);
+            Assert.Contains("FormatException", first["Exception"].ToString());
+
+            // Without ThumbPrints the settings differ, so the server is restarted and the bad port
+            // is reported again.
+            settings.Remove("ThumbPrints");
+            var second = ConnectorRpcTests.Call(TypeSystem.GetTypeName(typeof(ICloudToProxy)), "SetConfig", ConnectorRpcTests.FromCloud(), settings);
+            Assert.Contains("FormatException", second["Exception"].ToString());
+        }
     }
 }
