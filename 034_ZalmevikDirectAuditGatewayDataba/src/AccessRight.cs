@@ -609,7 +609,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
             string commandText = SqlHelper.Build
             (
                 "SELECT 1 FROM", typeof(AuditStoreAdministrator),
-                "WHERE", AuditStoreAdministrator.TrusteeSid, "=", UserSid
+                "WHERE", AuditStoreAdministrator.TrusteeSid, "IN (", LoginToken, ")"
             );
 
             using (SqlConnection connection = new SqlConnection("context connection=true"))
