@@ -209,9 +209,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 SqlContext.Pipe.ExecuteAndSend(command);
                 count = 0;
                 SqlHelper.GetValue(command, Variables.Count, ref count);
-                // Success needs exactly 11 affected rows, one for each property; any other total,
-                // including more than 11, is reported as 0.
-                if (11 == count)
+                // Success needs exactly 12 affected rows, one for each property; any other total,
+                // including more than 12, is reported as 0.
+                if (12 == count)
                 {
                     count = 1;
                 }
