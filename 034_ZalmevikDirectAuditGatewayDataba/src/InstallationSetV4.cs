@@ -252,7 +252,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
                     SqlHelper.GetValue<int>(command, Variables.Count, ref count);
 
                     // Any property write that touched a row counts as success. A partial update
-                    // therefore still reports 1, unlike the older procedure, which needs all 11
+                    // therefore still reports 1, unlike the older procedure, which needs all 12
                     // writes.
                     if (count > 0)
                     {
