@@ -611,7 +611,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             // convert Account to user name if Account from db is empty(old version audit trail)
             if (property.Equals(TargetType.Account))
             {
-                string unixNameFromDb = (string)propertyValue;
+                string unixNameFromDb = propertyValue as string;
                 if (string.IsNullOrEmpty(unixNameFromDb) && unixSession != null)
                 {
                     // An empty Account falls back to the cached user name, or else to the
