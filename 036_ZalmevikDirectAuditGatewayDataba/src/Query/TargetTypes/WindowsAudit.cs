@@ -333,7 +333,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             }
             if (property.Equals(Account))
             {
-                string accountValue = (string) propertyValue;
+                string accountValue = propertyValue as string;
                 if(string.IsNullOrEmpty(accountValue) && windowsSession!=null)
                 {
                     propertyValue = !string.IsNullOrEmpty(windowsSession.UserNameCache)
