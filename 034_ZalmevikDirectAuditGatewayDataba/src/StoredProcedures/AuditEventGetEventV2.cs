@@ -754,11 +754,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     command.Parameters.AddWithValue("@username", input.UserName ?? string.Empty);
                     command.Parameters.AddWithValue("@machine", input.MachineName ?? string.Empty);
                     command.Parameters.AddWithValue("@datetime", input.Datetime ?? string.Empty);
-                    // Unlike the other string arguments, EventType and EventRoles are not replaced
-                    // with an empty string when null.
-                    command.Parameters.AddWithValue("@eventType", input.EventType);
+                    // Unlike the other string arguments, EventType and EventRoles are passed as
+                    // DBNull, not an empty string, when null.
+                    command.Parameters.AddWithValue("@eventType", (object)input.EventType ?? DBNull.Value);
                     command.Parameters.AddWithValue("@eventLevel", input.EventLevel);
-                    command.Parameters.AddWithValue("@eventRoles", input.EventRoles);
+                    command.Parameters.AddWithValue("@eventRoles", (object)input.EventRoles ?? DBNull.Value);
                     command.Parameters.AddWithValue("@eventParams", input.EventParams ?? string.Empty);
                     command.Parameters.AddWithValue("@AuditStoreId", auditStoreId);
                     command.Parameters.AddWithValue("@auditDatabaseId", input.AuditDatabaseId);
