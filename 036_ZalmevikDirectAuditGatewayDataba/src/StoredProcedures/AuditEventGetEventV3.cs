@@ -263,7 +263,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             }
 
             string auditTrailEventParameterValueClause = String.Empty;
-            if (!String.IsNullOrEmpty(eventRoles) && !String.IsNullOrEmpty(eventParams))
+            if (!String.IsNullOrEmpty(eventRoles) || !String.IsNullOrEmpty(eventParams))
             {
                 auditTrailEventParameterValueClause =
                 SqlHelper.Build(new object[] { " AND ", "(", AuditTrailEventParameterValues.ParameterPosition, "=", AuditParameter.Parameter, ")" });
@@ -548,9 +548,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                             command.Parameters.AddWithValue("@username", input.UserName == null ? "" : input.UserName);
                             command.Parameters.AddWithValue("@machine", input.MachineName == null ? "" : input.MachineName);
                             command.Parameters.AddWithValue("@datetime", input.Datetime == null ? "" : input.Datetime);
-                            command.Parameters.AddWithValue("@eventType", input.EventType);
+                            command.Parameters.AddWithValue("@eventType", (object)input.EventType ?? DBNull.Value);
                             command.Parameters.AddWithValue("@eventLevel", input.EventLevel);
-                            command.Parameters.AddWithValue("@eventRoles", input.EventRoles);
+                            command.Parameters.AddWithValue("@eventRoles", (object)input.EventRoles ?? DBNull.Value);
                             command.Parameters.AddWithValue("@eventParams", input.EventParams == null ? "" : input.EventParams);
                             command.Parameters.AddWithValue("@AuditStoreId", auditStoreId);
                             command.Parameters.AddWithValue("@auditDatabaseId", input.AuditDatabaseId);
