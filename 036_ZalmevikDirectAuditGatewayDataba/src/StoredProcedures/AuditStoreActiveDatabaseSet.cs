@@ -52,6 +52,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     var commandText = Build(
                         "UPDATE", typeof(AuditStore), "SET", AuditStore.ActiveDatabaseId, "=", Variables.ActiveDatabaseId,
                         "WHERE", AuditStore.Id, "=", Variables.AuditStoreId,
+                        "AND EXISTS (SELECT 1 FROM", typeof(AuditStoreDatabase), "WHERE", AuditStoreDatabase.Id, "=", Variables.ActiveDatabaseId,
+                        "AND", AuditStoreDatabase.AuditStoreId, "=", Variables.AuditStoreId, ")",
                         "SET", Variables.Count, "=@@ROWCOUNT");
 
                     // Execute
@@ -70,8 +72,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     if (count > 0)
                     {
                         // The history row copies the store id and guid from the database row,
-                        // stamped with UTC time. If the database id matches no row, nothing is
-                        // inserted, yet the update still commits.
+                        // stamped with UTC time.
                         commandText = Build(
                             "INSERT INTO ", typeof(AuditStoreActiveDatabaseHistory), "(",
                             List(new object[] { AuditStoreActiveDatabaseHistory.AuditStoreId, AuditStoreActiveDatabaseHistory.Guid, AuditStoreActiveDatabaseHistory.ActiveTime}),
