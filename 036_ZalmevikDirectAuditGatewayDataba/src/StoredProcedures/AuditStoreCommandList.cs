@@ -90,10 +90,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 						while (reader.Read())
 						{
-							// The "?? string.Empty" only helps if GetString returns null, and a
-							// NULL value never reaches it because GetString throws on a NULL
-							// column.
-							record.SetValue(0, reader.GetString(0) ?? string.Empty);
+							// A NULL command (NULLs are grouped too) is sent as an empty string.
+							record.SetValue(0, reader.IsDBNull(0) ? string.Empty : reader.GetString(0));
 							record.SetValue(1, reader.GetInt32(1));
 							SqlContext.Pipe.SendResultsRow(record);
 						}
