@@ -91,7 +91,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 						while (reader.Read())
 						{
-							record.SetValue(0, reader.GetString(0));
+							record.SetValue(0, reader.IsDBNull(0) ? string.Empty : reader.GetString(0));
 							record.SetValue(1, reader.GetInt32(1));
 							SqlContext.Pipe.SendResultsRow(record);
 						}
