@@ -116,7 +116,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     SqlContext.Pipe.SendResultsStart(record);
                     while (dataReader.Read())
                     {
-                        record.SetValue(0, dataReader.GetString(0));
+                        record.SetValue(0, dataReader.IsDBNull(0) ? (object)DBNull.Value : dataReader.GetString(0));
                         record.SetValue(1, dataReader.GetInt32(1));
                         SqlContext.Pipe.SendResultsRow(record);
                     }
@@ -194,7 +194,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             finally
             {
                 // This must run before SendResultsEnd is reached.
-                connection.Dispose();
+                if (connection != null)
+                {
+                    connection.Dispose();
+                }
 
                 // SendResultsEnd is only valid after SendResultsStart succeeded and no error
                 // occurred.
