@@ -97,7 +97,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     ") VALUES (",
                     List(
                         Variables.AuditStoreId,
-                        String.Format("'{0}'", (site.Name ?? String.Empty).Replace("'", "''")),
+                        String.Format("N'{0}'", (site.Name ?? String.Empty).Replace("'", "''")),
                         site.Type.ToString()),
                     ")",
                     "SET",
@@ -127,9 +127,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 SqlHelper.GetValue(command, Variables.Count, ref count);
             }
 
-            // The installation timestamp changes only when at least one site was inserted;
-            // replacing the list with an empty one does not change it.
-            if (count > 0 && HasActiveAuditStoreDatabase(auditStoreId))
+            // The installation timestamp changes when at least one site was inserted or when the
+            // list was replaced with an empty one.
+            if ((count > 0 || sites.Length == 0) && HasActiveAuditStoreDatabase(auditStoreId))
             {
                 SetInstallationLastUpdate();
             }
