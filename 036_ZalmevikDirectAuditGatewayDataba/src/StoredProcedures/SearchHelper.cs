@@ -40,9 +40,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
 
-                // Runs even when no entry parsed, so a non-empty input with no integers still
-                // emits a clause with an empty IN list.
-                sql = string.Format(" AND {0} IN ({1}) ", fullColumName, string.Join(" , ", queryParameters.ToArray()));
+                // A non-empty input with no integers matches nothing, rather than giving an empty
+                // IN list.
+                sql = queryParameters.Count > 0
+                    ? string.Format(" AND {0} IN ({1}) ", fullColumName, string.Join(" , ", queryParameters.ToArray()))
+                    : " AND 1 = 0 ";
             }
 
             return sql;
