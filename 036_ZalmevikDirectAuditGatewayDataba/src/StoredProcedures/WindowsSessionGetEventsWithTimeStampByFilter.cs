@@ -109,7 +109,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 "AND", WashEvent.Module, "like", "isnull(", Variables.Application, ",'%')",
                 string.IsNullOrEmpty(desktopName) ? string.Empty : Build("AND", DesktopInfo.DesktopName, "like", "isnull(", Variables.DesktopName, ",'%')"),
                 string.IsNullOrEmpty(audited) ? string.Empty : Build("AND", "(", Variables.Audited, "=", WashEvent.IsAudit, "OR", "(", Variables.Audited, "= 1", "AND", WashEvent.IsAudit, "is null))"),
-                string.IsNullOrEmpty(type) ? string.Empty : Build("AND", WashEvent.Event, "in (", ValidateTypeList(type), ")", "AND", WashEvent.TimeStamp, ">", Variables.Timestamp),
+                string.IsNullOrEmpty(type) ? string.Empty : Build("AND", WashEvent.Event, "in (", ValidateTypeList(type), ")"),
+                "AND", WashEvent.TimeStamp, ">", Variables.Timestamp,
                 "ORDER BY", WashEvent.SequenceNumber
             );
 
