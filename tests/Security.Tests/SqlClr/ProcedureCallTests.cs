@@ -1,4 +1,5 @@
 extern alias audit;
+extern alias gateway;
 
 using System;
 using System.Collections.Generic;
@@ -9,6 +10,7 @@ using Xunit;
 
 using Fw = audit::Zalmevik.DirectAudit.Common.SqlClr;
 using AuditSP = audit::Zalmevik.DirectAudit.AuditDatabase.StoredProcedures;
+using GatewaySP = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures;
 
 namespace Security.Tests.SqlClr
 {
@@ -35,6 +37,17 @@ namespace Security.Tests.SqlClr
         public static string Columns
         {
             get { return AllColumns; }
+        }
+    }
+
+    public class GatewayCall<P, I, O, V> : gateway::Zalmevik.DirectAudit.Common.SqlClr.StoredProcedure<P, I, O, V>
+        where I : struct
+        where O : struct
+        where V : struct
+    {
+        public static SqlCommand Command(I input)
+        {
+            return CreateCommand(new SqlConnection(), input);
         }
     }
 
@@ -71,6 +84,33 @@ namespace Security.Tests.SqlClr
             AuditSP.DatabaseAccountAdd.Output output = ClientCall<AuditSP.DatabaseAccountAdd, AuditSP.DatabaseAccountAdd.Input, AuditSP.DatabaseAccountAdd.Output, AuditSP.DatabaseAccountAdd.Variables>
                 .Outputs(1);
             Assert.Equal(1, output.Count);
+        }
+
+        /// <summary>
+        /// The management database's AuditTrailEventDefUpdate: each Input field goes to its own
+        /// argument, the event name to @eventName.
+        /// </summary>
+        [Fact]
+        public void GatewayEventDefinitionUpdateMapsEachInputToItsOwnArgument()
+        {
+            SqlCommand command = GatewayCall<GatewaySP.AuditTrailEventDefUpdate, GatewaySP.AuditTrailEventDefUpdate.Input, GatewaySP.AuditTrailEventDefUpdate.Output, GatewaySP.AuditTrailEventDefUpdate.Variables>
+                .Command(new GatewaySP.AuditTrailEventDefUpdate.Input("Zalmevik Suite", "Zalmevik", "5.0", "dzdo", 2, "Ticket read", 1, 1, "<formats/>", "<parameters/>"));
+
+            Assert.Equal(new[]
+            {
+                "@clientVersion Input NVarChar 19.216.0.0",
+                "@productName Input NVarChar Zalmevik Suite",
+                "@productVendor Input NVarChar Zalmevik",
+                "@productVersion Input NVarChar 5.0",
+                "@category Input NVarChar dzdo",
+                "@eventID Input Int 2",
+                "@eventName Input NVarChar Ticket read",
+                "@level Input SmallInt 1",
+                "@parameterCount Input SmallInt 1",
+                "@eventFormatStrings Input NVarChar <formats/>",
+                "@eventParameters Input NVarChar <parameters/>",
+                "@status Output SmallInt ",
+            }, Describe(command));
         }
 
         [Fact]
