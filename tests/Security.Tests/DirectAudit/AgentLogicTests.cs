@@ -97,6 +97,27 @@ namespace Security.Tests.DirectAudit
             Assert.Equal(expected, new AuditedUserHelper().UserIsAudited(null));
         }
 
+        /// <summary>
+        /// The agent counts the machine as cloud-joined only when an enrollment id is stored; an
+        /// empty one, quoted or not, is no enrollment.
+        /// </summary>
+        [Theory]
+        [InlineData("", false)]
+        [InlineData("\"\"", false)]
+        [InlineData("\"client-1\"", true)]
+        public void IsCJoined_NeedsANonEmptyEnrollmentId(string enrollmentId, bool joined)
+        {
+            RegistryWriter.WriteMachineString(RegistrySchema.ZalmevikClient.AGENT_KEY, RegistrySchema.ZalmevikClient.OauthClientID, enrollmentId);
+            try
+            {
+                Assert.Equal(joined, ZalmevikClientHelper.IsCJoined);
+            }
+            finally
+            {
+                RegistryWriter.WriteMachineString(RegistrySchema.ZalmevikClient.AGENT_KEY, RegistrySchema.ZalmevikClient.OauthClientID, null);
+            }
+        }
+
         [Fact]
         public void SessionPing_RoundTrips_WholeSecondsOnly()
         {

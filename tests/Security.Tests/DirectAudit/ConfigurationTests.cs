@@ -1,11 +1,19 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Pipes;
+using System.Linq;
 using System.Net;
+using System.Resources;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 using Zalmevik.DirectAudit.Common.Logic;
 using Zalmevik.DirectAudit.Common.Logic.Api.DB;
+using Zalmevik.DirectAudit.Configuration.Dialogs;
 using Zalmevik.DirectAudit.Configuration.Logic;
 using Zalmevik.Garratia;
+using Account = Zalmevik.DirectAudit.Common.Logic.Api.DB.Account;
 
 namespace Security.Tests.DirectAudit
 {
@@ -66,6 +74,54 @@ namespace Security.Tests.DirectAudit
             {
                 Assert.IsType<DirectAuditException>(error);
             }
+        }
+
+        /// <summary>
+        /// A diagnostics window opened while another one holds its pipe opens and shows that the
+        /// diagnostics already run.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(DiagnoseCollector), "DIAGNOSE_PIPE_NAME_COLLECTOR", "DIAGNOSE_COLLECTOR_PROGRAM_IS_RUNNING")]
+        [InlineData(typeof(DiagnoseAuditManagementServer), "DIAGNOSE_PIPE_NAME_AMS", "DIAGNOSE_AMS_PROGRAM_IS_RUNNING")]
+        public void DiagnoseDialog_PipeAlreadyHeld_OpensAndShowsTheError(Type dialogType, string pipeName, string message)
+        {
+            var resources = new ResourceManager("Zalmevik.DirectAudit.Configuration.Properties.Resources", dialogType.Assembly);
+            string shown = null;
+            using (new NamedPipeServerStream(resources.GetString(pipeName), PipeDirection.InOut, 1))
+            {
+                var ui = new Thread(() =>
+                {
+                    using (var dialog = (Form)Activator.CreateInstance(dialogType))
+                    {
+                        dialog.Show();
+                        TextBox result = dialog.Controls.OfType<TextBox>().Single();
+                        for (int i = 0; i < 200 && result.Text.Length == 0; i++)
+                        {
+                            Application.DoEvents();
+                            Thread.Sleep(50);
+                        }
+                        shown = result.Text;
+                    }
+                });
+                ui.IsBackground = true;
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.Start();
+
+                Assert.True(ui.Join(TimeSpan.FromSeconds(30)), "the dialog hangs while it loads");
+            }
+            Assert.Contains(resources.GetString(message), shown);
+        }
+
+        /// <summary>
+        /// Accounts are grouped by name (the create-script task keys its blocks by account), and
+        /// a name differing only in case is the same account.
+        /// </summary>
+        [Fact]
+        public void Account_NameDifferingOnlyInCaseIsOneKey()
+        {
+            var accounts = new HashSet<Account> { new Account(@"DOMAIN\auditor", true, false), new Account(@"domain\AUDITOR", true, false) };
+
+            Assert.Single(accounts);
         }
 
         [Fact]
