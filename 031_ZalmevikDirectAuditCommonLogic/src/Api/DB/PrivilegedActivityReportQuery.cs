@@ -358,7 +358,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 // Example: parameters "a,b" give {0}=a and {1}=b. The format cannot reference an
                 // index beyond the number of pieces without a FormatException. A comma inside a
                 // value shifts every later argument.
-                string[] qParams = params1.Split(',');
+                string[] qParams = (params1 ?? string.Empty).Split(',');
 
                 // A FormatException here is logged and the text is left empty, so the row is
                 // still returned.
