@@ -242,9 +242,8 @@ namespace Security.Tests.DirectAudit
         {
             RESULTDATAITEM rdi = new RESULTDATAITEM { mask = (uint)RDI.STR, lParam = lParam, nCol = column };
             node.GetDisplayInfo(ref rdi);
-            string text = Marshal.PtrToStringUni(rdi.str);
-            Marshal.FreeCoTaskMem(rdi.str);
-            return text;
+            // Like MMC, the test reads the text and leaves it to the node, which owns it.
+            return Marshal.PtrToStringUni(rdi.str);
         }
 
         [Fact]
