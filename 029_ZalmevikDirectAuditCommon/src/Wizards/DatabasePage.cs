@@ -626,10 +626,17 @@ namespace Zalmevik.DirectAudit.Common.Wizards
                 {
                     // If validation throws, the stored parameters and integrity flag keep their
                     // previous values, because both are assigned only after the check passes.
-                    Validation.ValidateAdditionalConnectionParameters(dlg.AdditionalConnectionParameters);
-                    m_additionalConnParametersNew = dlg.AdditionalConnectionParameters;
+                    try
+                    {
+                        Validation.ValidateAdditionalConnectionParameters(dlg.AdditionalConnectionParameters);
+                        m_additionalConnParametersNew = dlg.AdditionalConnectionParameters;
 
-                    m_integrityCheckEnabledNew = dlg.IntegrityCheckEnabled;
+                        m_integrityCheckEnabledNew = dlg.IntegrityCheckEnabled;
+                    }
+                    catch (DirectAuditException exception)
+                    {
+                        MessageBox.ShowError(exception.Message);
+                    }
                 }
             }
         }
@@ -642,10 +649,17 @@ namespace Zalmevik.DirectAudit.Common.Wizards
                 {
                     // Same rule as the new-database button: a rejected string leaves both stored
                     // values untouched.
-                    Validation.ValidateAdditionalConnectionParameters(dlg.AdditionalConnectionParameters);
-                    m_additionalConnParametersExisting = dlg.AdditionalConnectionParameters;
+                    try
+                    {
+                        Validation.ValidateAdditionalConnectionParameters(dlg.AdditionalConnectionParameters);
+                        m_additionalConnParametersExisting = dlg.AdditionalConnectionParameters;
 
-                    m_integrityCheckEnabledExisting = dlg.IntegrityCheckEnabled;
+                        m_integrityCheckEnabledExisting = dlg.IntegrityCheckEnabled;
+                    }
+                    catch (DirectAuditException exception)
+                    {
+                        MessageBox.ShowError(exception.Message);
+                    }
                 }
             }
         }
