@@ -536,11 +536,9 @@ namespace Zalmevik.DirectAudit.Common.Wizards
         {
             // Show the databases on the server.
             m_existingDatabase.ServerName = m_existingServer.SelectedItem;
-            // The list reads AdditionalConnectionParameters, which follows the selected radio
-            // button. This handler runs while the existing option may be unchecked, so the list
-            // can receive the new-database parameters; advanced settings made on the existing side
-            // only reach the list on the next server change.
-            m_existingDatabase.AdditionalConnectionParameters = this.AdditionalConnectionParameters;
+            // The list is given the existing side's parameters, which validation uses for an
+            // existing database, even while the create option is checked.
+            m_existingDatabase.AdditionalConnectionParameters = m_additionalConnParametersExisting;
             StateChangedHandler(sender, e);
         }
 
@@ -653,6 +651,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards
                     {
                         Validation.ValidateAdditionalConnectionParameters(dlg.AdditionalConnectionParameters);
                         m_additionalConnParametersExisting = dlg.AdditionalConnectionParameters;
+                        m_existingDatabase.AdditionalConnectionParameters = m_additionalConnParametersExisting;
 
                         m_integrityCheckEnabledExisting = dlg.IntegrityCheckEnabled;
                     }
