@@ -344,9 +344,16 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachAuditStoreDatabase
                 {
                     // This validation throws on bad input, and then the previous parameters are
                     // kept unchanged.
-                    Validation.ValidateAdditionalConnectionParameters(dialog.AdditionalConnectionParameters);
-                    m_additionalConnectionParameters = dialog.AdditionalConnectionParameters;
-                    m_existingDatabase.AdditionalConnectionParameters = m_additionalConnectionParameters;
+                    try
+                    {
+                        Validation.ValidateAdditionalConnectionParameters(dialog.AdditionalConnectionParameters);
+                        m_additionalConnectionParameters = dialog.AdditionalConnectionParameters;
+                        m_existingDatabase.AdditionalConnectionParameters = m_additionalConnectionParameters;
+                    }
+                    catch (DirectAuditException ex)
+                    {
+                        Zalmevik.Garratia.Windows.MessageBox.ShowError(ex.Message);
+                    }
                 }
             }
         }
