@@ -296,11 +296,18 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AttachV1DirectAuditDatabase
                     "Additional Connection Parameters",
                     m_additionalConnectionParameters, -1, -1);
 
-            // Validate
-            Validation.ValidateAdditionalConnectionParameters(input);
+            try
+            {
+                // Validate
+                Validation.ValidateAdditionalConnectionParameters(input);
 
-            // OK
-            m_additionalConnectionParameters = input;
+                // OK
+                m_additionalConnectionParameters = input;
+            }
+            catch (DirectAuditException de)
+            {
+                global::Zalmevik.Garratia.Windows.MessageBox.ShowError(de.Message);
+            }
         }
         #endregion
 
