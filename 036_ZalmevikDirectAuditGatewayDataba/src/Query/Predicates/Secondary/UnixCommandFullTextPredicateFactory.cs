@@ -73,6 +73,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates.Secondary
         {
             UnixCommandFullTextPredicateFactory clone = new UnixCommandFullTextPredicateFactory();
             CloneBaseMembersTo(clone);
+            clone.m_dbColumn = m_dbColumn;
 
             return clone;
         }
