@@ -180,7 +180,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     string s = eventParameterPair[i];
 
                     tokSepara = new char[] { '=' };
-                    string[] tokens = s.Substring(1).Split(tokSepara);
+                    string[] tokens = s.TrimStart(' ', '(').Split(tokSepara);
+                    if (tokens.Length < 2)
+                    {
+                        continue;
+                    }
 
                     string eventParameterPrefix = String.Format("eventparam{0}", i + 1);
                     auditTrailEventParameterValuesSql = BuildAuditTrailEventParameterValueSql(tokens[0], tokens[1], eventParameterPrefix, ref parameters);
@@ -550,7 +554,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                             command.Parameters.AddWithValue("@datetime", input.Datetime == null ? "" : input.Datetime);
                             command.Parameters.AddWithValue("@eventType", (object)input.EventType ?? DBNull.Value);
                             command.Parameters.AddWithValue("@eventLevel", input.EventLevel);
-                            command.Parameters.AddWithValue("@eventRoles", (object)input.EventRoles ?? DBNull.Value);
+                            command.Parameters.AddWithValue("@eventRoles", input.EventRoles == null ? "" : input.EventRoles);
                             command.Parameters.AddWithValue("@eventParams", input.EventParams == null ? "" : input.EventParams);
                             command.Parameters.AddWithValue("@AuditStoreId", auditStoreId);
                             command.Parameters.AddWithValue("@auditDatabaseId", input.AuditDatabaseId);
