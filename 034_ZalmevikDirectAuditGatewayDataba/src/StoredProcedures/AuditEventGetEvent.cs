@@ -230,14 +230,17 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             if (!string.IsNullOrEmpty(eventParams))
             {
                 // The list is cut at ')' and the piece after the last ')' is skipped, so the
-                // expected form is "(name=v1;v2)(name2=v3)". Each piece drops its first character,
-                // assumed to be '(', then splits on '='; a piece with no '=' makes paramInfo[1]
-                // throw.
+                // expected form is "(name=v1;v2)(name2=v3)". Each piece drops its leading spaces
+                // and '(', then splits on '='; a piece with no '=' is skipped.
                 string[] eventParamKeyValuePairList = eventParams.Split(')');
                 for (int i = 0; i < eventParamKeyValuePairList.Length - 1; ++i)
                 {
                     string paramPair = eventParamKeyValuePairList[i];
-                    string[] paramInfo = paramPair.Substring(1).Split('=');
+                    string[] paramInfo = paramPair.TrimStart(' ', '(').Split('=');
+                    if (paramInfo.Length < 2)
+                    {
+                        continue;
+                    }
                     string eventParamNameValuePairSql = BuildAuditTrailEventParameterValueSql(paramInfo[0], paramInfo[1]);
                     if (!string.IsNullOrEmpty(eventParamNameValuePairSql))
                     {
