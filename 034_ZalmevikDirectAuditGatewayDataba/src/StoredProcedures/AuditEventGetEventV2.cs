@@ -308,9 +308,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 for (int j = 0; j < tokens.Length - 1; j++)
                 {
                     string t = tokens[j];
-                    // The leading '(' is dropped, and the text before and after the first '='
-                    // becomes the name and the value. A token without '=' throws an index error.
-                    string[] values = t.Substring(1).Split('=');
+                    // The leading spaces and '(' are dropped, and the text before and after the
+                    // first '=' becomes the name and the value. A token without '=' is skipped.
+                    string[] values = t.TrimStart(' ', '(').Split('=');
+                    if (values.Length < 2)
+                    {
+                        continue;
+                    }
                     string subSql = BuildAuditTrailEventParameterValueSql(values[0], values[1]);
                     if (!String.IsNullOrEmpty(subSql))
                     {
