@@ -1,9 +1,12 @@
 extern alias gateway;
 
+using System;
 using System.Linq;
 using Xunit;
 
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using QueryRun = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.QueryRun;
+using Session = gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.Session;
 
 namespace Security.Tests.GatewayDatabase
 {
@@ -45,6 +48,22 @@ namespace Security.Tests.GatewayDatabase
         public void CriterionOnAnUnknownFieldIsRejected()
         {
             Assert.Throws<AqlBadFormatException>(() => AqlCommand.Parse("type= wingui; nosuchfield = \"x\""));
+        }
+
+        [Theory]
+        [InlineData("wingui")]
+        [InlineData("shellui")]
+        public void ASessionWithoutAnAccountShowsItsUserAsTheAccount(string keyword)
+        {
+            TargetType type = AqlCommand.Parse("type= " + keyword).TargetTypes.Single();
+            // A session row as QueryRun reads it: the NULL account column is left out.
+            QueryRun.Output row = (QueryRun.Output)Activator.CreateInstance(typeof(QueryRun.Output), true);
+            row.SetValue(Session.UserName, "alice");
+
+            Output session = type.Parse(row);
+
+            Assert.Equal("alice", session[TargetType.User]);
+            Assert.Equal("alice", session[TargetType.Account]);
         }
     }
 }
