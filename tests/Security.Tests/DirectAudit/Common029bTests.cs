@@ -309,5 +309,21 @@ namespace Security.Tests.DirectAudit
             Assert.Equal(value, shown);
             Assert.Equal(text, rebuilt);
         }
+
+        [Fact]
+        public void AlertTimeCriteria_KeepsTheTimeOfDayOfTheCriteriaText()
+        {
+            string text = "Time isgreaterthan \"" + new DateTime(2024, 3, 5, 14, 30, 15) + "\"";
+            AlertTimeCriteria criteria = new AlertTimeCriteria("Time", new[] { "isgreaterthan" });
+            string rebuilt = null;
+
+            RunInForm(criteria, form =>
+            {
+                criteria.Criteria = text;
+                rebuilt = criteria.Criteria;
+            });
+
+            Assert.Equal(text, rebuilt);
+        }
     }
 }
