@@ -217,9 +217,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 for (int i = 0; i < paramNameValuePairs.Length - 1; i++)
                 {
                     string nameValuePair = paramNameValuePairs[i];
-                    // Substring(1) drops the leading '(' and the rest is split on '='.
-                    // nameValue[1] is indexed directly, so a group without '=' throws here.
-                    string[] nameValue = nameValuePair.Substring(1).Split(new[] { '=' });
+                    // The leading spaces and '(' are dropped and the rest is split on '='; a group
+                    // without '=' is skipped.
+                    string[] nameValue = nameValuePair.TrimStart(' ', '(').Split(new[] { '=' });
+                    if (nameValue.Length < 2)
+                    {
+                        continue;
+                    }
 
                     // Each pair gets its own prefix (eventparam1, eventparam2, ...) so the SQL
                     // parameter names built for different pairs never collide in the shared list.
