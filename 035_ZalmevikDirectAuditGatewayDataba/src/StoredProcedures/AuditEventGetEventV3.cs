@@ -230,7 +230,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 for (int i = 0; i < eventParamArray.Length - 1; i++)
                 {
                     var itemVal = eventParamArray[i];
-                    var data = itemVal.Substring(1).Split('=');
+                    var data = itemVal.TrimStart(' ', '(').Split('=');
+                    if (data.Length < 2)
+                        continue;
                     // Each parameter gets its own prefix (eventparam1, eventparam2, ...) so the
                     // SqlParameter names built for different items never collide in the shared
                     // list.
@@ -300,7 +302,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 BaseAuditTrailEvent.CategoryID, //join4
                 innerJoinClause, //join3
                 "WHERE", auditTrailWhereClause,
-                string.IsNullOrEmpty(eventRoles) || (string.IsNullOrEmpty(eventParams))
+                string.IsNullOrEmpty(eventRoles) && (string.IsNullOrEmpty(eventParams))
                     ? string.Empty
                     : SqlHelper.Build(" AND ", "(", AuditTrailEventParameterValues.ParameterPosition, "=",
                         AuditParameter.Parameter, ")"),
@@ -569,13 +571,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     command.CommandType = CommandType.StoredProcedure;
                     // Null strings are sent as empty strings, which the procedure treats as "no
-                    // filter". EventType and EventRoles are passed as given.
+                    // filter". EventType is passed as given.
                     command.Parameters.AddWithValue("@username", input.UserName ?? string.Empty);
                     command.Parameters.AddWithValue("@machine", input.MachineName ?? string.Empty);
                     command.Parameters.AddWithValue("@datetime", input.Datetime ?? string.Empty);
                     command.Parameters.AddWithValue("@eventType", input.EventType);
                     command.Parameters.AddWithValue("@eventLevel", input.EventLevel);
-                    command.Parameters.AddWithValue("@eventRoles", input.EventRoles);
+                    command.Parameters.AddWithValue("@eventRoles", input.EventRoles ?? string.Empty);
                     command.Parameters.AddWithValue("@eventParams", input.EventParams ?? string.Empty);
                     command.Parameters.AddWithValue("@AuditStoreId", AuditStoreId);
                     command.Parameters.AddWithValue("@auditDatabaseId", input.AuditDatabaseId);
