@@ -185,12 +185,16 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 string[] allParams = eventParams.Split(new char[] { ')' });
                 // eventParams has the form "(name=value)(name=value)". Splitting on ')' gives
                 // "(a=1)", "(b=2)" and a trailing "", so the loop skips the last element.
-                // Substring(1) drops the leading '('.
+                // The leading spaces and '(' are dropped; a piece without '=' is skipped.
                 for (int i = 0; i < allParams.Length -1; i++) // last string is empty
                 {
                     string param = allParams[i];
                     // remove leading "("
-                    string[] nameAndValue = param.Substring(1).Split(new char[] { '=' });
+                    string[] nameAndValue = param.TrimStart(' ', '(').Split(new char[] { '=' });
+                    if (nameAndValue.Length < 2)
+                    {
+                        continue;
+                    }
 
                     // The prefixes are numbered from 1 (eventparam1, eventparam2) so the
                     // SqlParameter names never collide across conditions or with "eventrole".
@@ -245,7 +249,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 "INNER JOIN", typeof(BaseAuditEventGroup), "ON (", BaseAuditEventGroup.Category, "=", AuditTrailCategory.Category, "AND", BaseAuditEventGroup.EventID, "=", BaseAuditTrailEvent.EventID, ")",
                 "WHERE", whereClause,
                 // need this condition to match which role exists in the whole parameter string
-                string.IsNullOrEmpty(eventRoles) || string.IsNullOrEmpty(eventParams) ? string.Empty : SqlHelper.Build(" AND ", "(", AuditTrailEventParameterValues.ParameterPosition, "=", AuditParameter.Parameter, ")"),
+                string.IsNullOrEmpty(eventRoles) && string.IsNullOrEmpty(eventParams) ? string.Empty : SqlHelper.Build(" AND ", "(", AuditTrailEventParameterValues.ParameterPosition, "=", AuditParameter.Parameter, ")"),
                 eventIdCategoryId,
                 userNameSqlString,
                 machineSqlString,
@@ -552,15 +556,15 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     using (SqlCommand command = SqlHelper.CreateCommand(connection, "AuditEventGetEvent", true))
                     {
                         command.CommandType = CommandType.StoredProcedure;
-                        // Null username, machine, datetime and params are sent as empty strings,
-                        // which the procedure treats as "no filter". eventType and eventRoles are
-                        // passed unchanged.
+                        // Null username, machine, datetime, roles and params are sent as empty
+                        // strings, which the procedure treats as "no filter". eventType is passed
+                        // unchanged.
                         command.Parameters.AddWithValue("@username", input.UserName == null ? (object)string.Empty : input.UserName);
                         command.Parameters.AddWithValue("@machine", input.MachineName == null ? (object)string.Empty : input.MachineName);
                         command.Parameters.AddWithValue("@datetime", input.Datetime == null ? (object)string.Empty : input.Datetime);
                         command.Parameters.AddWithValue("@eventType", input.EventType);
                         command.Parameters.AddWithValue("@eventLevel", input.EventLevel);
-                        command.Parameters.AddWithValue("@eventRoles", input.EventRoles);
+                        command.Parameters.AddWithValue("@eventRoles", input.EventRoles == null ? (object)string.Empty : input.EventRoles);
                         command.Parameters.AddWithValue("@eventParams", input.EventParams == null ? (object)string.Empty : input.EventParams);
                         command.Parameters.AddWithValue("@AuditStoreId", auditDatabaseId);
                         // @auditDatabaseId carries the original database id, which the procedure
