@@ -223,9 +223,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     for (int i = 0; i < (paramNameValueGroup.Length - 1); i++)
                     {
                         var paramNameValueStr = paramNameValueGroup[i];
-                        // Substring(1) drops the leading '(' of each group. Each group must
-                        // contain '=', because element [1] is read unconditionally.
-                        var paramNameValue = paramNameValueStr.Substring(1).Split(new char[] { '=' });
+                        // The leading spaces and '(' of each group are dropped; a group without
+                        // '=' is skipped.
+                        var paramNameValue = paramNameValueStr.TrimStart(' ', '(').Split(new char[] { '=' });
+                        if (paramNameValue.Length < 2)
+                        {
+                            continue;
+                        }
                         // Each group gets its own prefix (eventparam1, eventparam2, ...), so the
                         // SqlParameter names it adds cannot collide with those of another group or
                         // with the "eventrole" ones.
@@ -299,7 +303,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     "ON (", BaseAuditEventGroup.Category, "=", AuditTrailCategory.Category,
                     "AND", BaseAuditEventGroup.EventID, "=", BaseAuditTrailEvent.EventID, ")",
                     "WHERE", whereCondition,
-                    string.IsNullOrEmpty(eventRoles) || string.IsNullOrEmpty(eventParams) ? string.Empty :
+                    string.IsNullOrEmpty(eventRoles) && string.IsNullOrEmpty(eventParams) ? string.Empty :
                         SqlHelper.Build(" AND ", "(", AuditTrailEventParameterValues.ParameterPosition,
                         "=", AuditParameter.Parameter, ")"),
                     categoryFilter,
@@ -685,7 +689,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     cmd.Parameters.AddWithValue("@datetime", input.Datetime ?? String.Empty);
                     cmd.Parameters.AddWithValue("@eventType", input.EventType);
                     cmd.Parameters.AddWithValue("@eventLevel", input.EventLevel);
-                    cmd.Parameters.AddWithValue("@eventRoles", input.EventRoles);
+                    cmd.Parameters.AddWithValue("@eventRoles", input.EventRoles ?? String.Empty);
                     cmd.Parameters.AddWithValue("@eventParams", input.EventParams ?? String.Empty);
                     cmd.Parameters.AddWithValue("@AuditStoreId", auditStoreId);
                     cmd.Parameters.AddWithValue("@auditDatabaseId", input.AuditDatabaseId);
