@@ -385,10 +385,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
         public override Object Clone()
         {
             UnixCommentPredicateFactory clone = new UnixCommentPredicateFactory();
-            // The column set by SetDbColumn and the disable flag are not copied here, so a clone
-            // keeps them only if CloneBaseMembersTo copies them; otherwise it falls back to the
-            // defaults.
+            // The column set by SetDbColumn is copied; the disable flag is not, so a clone keeps
+            // it only if CloneBaseMembersTo copies it; otherwise it falls back to the default.
             CloneBaseMembersTo(clone);
+            clone.m_dbColumn = m_dbColumn;
 
             return clone;
         }
@@ -750,8 +750,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
         public override Object Clone()
         {
             UnixSessionIdPredicateFactory clone = new UnixSessionIdPredicateFactory();
-            // Any column set through SetDbColumn is not copied here; see CloneBaseMembersTo.
             CloneBaseMembersTo(clone);
+            clone.m_dbColumn = m_dbColumn;
 
             return clone;
         }
