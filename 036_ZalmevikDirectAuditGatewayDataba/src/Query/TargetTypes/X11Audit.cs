@@ -369,7 +369,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
 
             if (property.Equals(Account))
             {
-                string value = (string)result;
+                string value = result as string;
                 if (string.IsNullOrEmpty(value) && session != null)
                 {
                     result = string.IsNullOrEmpty(session.UserNameCache) ? session.GetDisplayValue(User) : session.UserNameCache;
