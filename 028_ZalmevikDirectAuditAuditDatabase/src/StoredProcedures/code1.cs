@@ -69,13 +69,13 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             )
         {
             CheckVersion(clientVersion);
-            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, 150);
-            userName = AuditTrailUtils.TruncateParameterValue(userName, null, 150);
+            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, 150) ?? String.Empty;
+            userName = AuditTrailUtils.TruncateParameterValue(userName, null, 150) ?? String.Empty;
             runAsUserName = AuditTrailUtils.TruncateParameterValue(runAsUserName, userName, 150);
             groupId = AuditTrailUtils.TruncateParameterValue(groupId, "N/A", 511);
             effectiveUserId = AuditTrailUtils.TruncateParameterValue(effectiveUserId, "N/A", 511);
-            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, String.Empty, 256);
-            command = AuditTrailUtils.TruncateParameterValue(command, null, 449);
+            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, String.Empty, 256) ?? String.Empty;
+            command = AuditTrailUtils.TruncateParameterValue(command, null, 449) ?? String.Empty;
             filename = AuditTrailUtils.TruncateParameterValue(filename, "N/A", 449);
             workingDirectory = AuditTrailUtils.TruncateParameterValue(workingDirectory, "N/A", 2048);
 
