@@ -46,11 +46,11 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             CheckVersion(clientVersion);
 
             // prepare the source parameter variables values for insert in the local system database
-            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, 150);
-            // The second argument is the fallback used when the value is missing; machine name and
-            // user name pass null, so a missing value may stay null and the size sum below would
-            // then fail on Length.
-            userName = AuditTrailUtils.TruncateParameterValue(userName, null, 150);
+            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, 150) ?? string.Empty;
+            // The second argument is the fallback used when the value is missing; a null or empty
+            // fallback leaves a null value null, so a missing machine name or user name becomes an
+            // empty string here: the columns take no NULL and the size sum below reads Length.
+            userName = AuditTrailUtils.TruncateParameterValue(userName, null, 150) ?? string.Empty;
             // Must run after userName is trimmed: a missing run-as user falls back to the already
             // trimmed login user, so both columns hold the same text.
             runAsUserName = AuditTrailUtils.TruncateParameterValue(runAsUserName, userName, 150);
@@ -60,10 +60,9 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             effectiveUserId = AuditTrailUtils.TruncateParameterValue(effectiveUserId, "N/A", 511);
             // A missing system call name becomes an empty string, so it adds nothing to the size
             // but never makes Length fail.
-            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, string.Empty, 256);
-            // Command has no fallback; the size sum reads command.Length without a null check, so
-            // a null command here would throw before the insert.
-            command = AuditTrailUtils.TruncateParameterValue(command, null, 449);
+            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, string.Empty, 256) ?? string.Empty;
+            // A missing command becomes an empty string too.
+            command = AuditTrailUtils.TruncateParameterValue(command, null, 449) ?? string.Empty;
             // Arguments fall back to an empty string and are capped at 2048 characters, so an
             // empty argument list adds zero to the size.
             arguments = AuditTrailUtils.TruncateParameterValue(arguments, string.Empty, 2048);
