@@ -144,11 +144,11 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         {
             CheckVersion(clientVersion);
 
-            // TruncateParameterValue takes a fallback value and a maximum length. Machine and user
-            // names fall back to null, yet their lengths are read unguarded when the size is
-            // computed below.
-            machineName = machineName.TruncateParameterValue(null, 150);
-            userName = userName.TruncateParameterValue(null, 150);
+            // TruncateParameterValue takes a fallback value and a maximum length; a null or empty
+            // fallback leaves a null value null. Machine and user names become empty strings
+            // instead, since their lengths are read unguarded when the size is computed below.
+            machineName = machineName.TruncateParameterValue(null, 150) ?? string.Empty;
+            userName = userName.TruncateParameterValue(null, 150) ?? string.Empty;
             // A missing run-as user name defaults to the user name, which has already been
             // shortened on the line above.
             runAsUserName = runAsUserName.TruncateParameterValue(userName, 150);
@@ -156,11 +156,11 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             groupId = groupId.TruncateParameterValue("N/A", 511);
             effectiveUserId = effectiveUserId.TruncateParameterValue("N/A", 511);
 
-            syscallName = syscallName.TruncateParameterValue(string.Empty, 256);
+            syscallName = syscallName.TruncateParameterValue(string.Empty, 256) ?? string.Empty;
 
-            // Command is capped at 449 characters and falls back to null, and its length is also
-            // read unguarded when the size is computed.
-            command = command.TruncateParameterValue(null, 449);
+            // Command is capped at 449 characters and becomes an empty string when missing, since
+            // its length is also read unguarded when the size is computed.
+            command = command.TruncateParameterValue(null, 449) ?? string.Empty;
             arguments = arguments.TruncateParameterValue(string.Empty, 2048);
             workingDirectory = workingDirectory.TruncateParameterValue("N/A", 2048);
 
