@@ -23,16 +23,16 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 
             // Values are truncated before hashing and sizing, so the thumbprint and Size describe
             // exactly what is stored.
-            machineName = AuditTrailUtils.TruncateParameterValue(machineName, (String)null, 150);
-            userName = AuditTrailUtils.TruncateParameterValue(userName, (String)null, 150);
+            machineName = AuditTrailUtils.TruncateParameterValue(machineName, (String)null, 150) ?? string.Empty;
+            userName = AuditTrailUtils.TruncateParameterValue(userName, (String)null, 150) ?? string.Empty;
             // A missing run-as user falls back to the already-truncated userName.
             runAsUserName = AuditTrailUtils.TruncateParameterValue(runAsUserName, userName, 150);
             groupId = AuditTrailUtils.TruncateParameterValue(groupId, "N/A", 511);
             effectiveUserId = AuditTrailUtils.TruncateParameterValue(effectiveUserId, "N/A", 511);
-            // syscallName falls back to an empty string rather than null, so its length is always
-            // readable in the size sum.
-            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, string.Empty, 256);
-            command = AuditTrailUtils.TruncateParameterValue(command, (String)null, 449);
+            // A missing machine name, user name, syscallName or command becomes an empty string
+            // rather than null, so its length is always readable in the size sum.
+            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, string.Empty, 256) ?? string.Empty;
+            command = AuditTrailUtils.TruncateParameterValue(command, (String)null, 449) ?? string.Empty;
             filename = AuditTrailUtils.TruncateParameterValue(filename,  "N/A", 449);
             workingDirectory = AuditTrailUtils.TruncateParameterValue(workingDirectory,  "N/A", 2048);
 
@@ -43,7 +43,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             // Size adds 6 ints, 32 or 112 bytes depending on whether a thumbprint exists, 2 bytes
             // per string character, and 1 byte for the flag. For example, 24 + 112 + 2 × 40
             // characters + 1 = 217. machineName, userName, command and workingDirectory are read
-            // without a null check.
+            // without a null check; none of them is null here.
             int size = sizeof(int) * 6 + (thumbprint == null ? sizeof(byte) * 32 : sizeof(byte) * 112)
 			            + machineName.Length * 2 + userName.Length * 2 + (runAsUserName != null ? runAsUserName.Length * 2 : 0) + (groupId != null ? groupId.Length * 2 : 0) + (effectiveUserId != null ? effectiveUserId.Length * 2 : 0) + command.Length * 2 + (filename != null ? filename.Length * 2 : 0) + workingDirectory.Length * 2 + syscallName.Length * 2 /* string fileds */
                         + sizeof(sbyte); 
