@@ -75,7 +75,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             }
 
             // The hash sees the parsed Guid, but the column below still receives the original
-            // string.
+            // string, or null when it is empty.
             var thumbprint = SqlInstance.Current.ComputeHash(sessionId, sequenceNumber, systemTime, timeStamp, data, desktopId);
 
             // Stored size is a fixed row overhead plus the payload bytes: 68 without a thumbprint,
@@ -106,7 +106,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                             InputParameter("@SystemTime", typeof(long), systemTime),
                             InputParameter("@TimeStamp", typeof(long), timeStamp),
                             InputParameter("@Data", typeof(byte[]), data),
-                            InputParameter("@DesktopGuid", typeof(string), desktopGuid),
+                            InputParameter("@DesktopGuid", typeof(string), String.IsNullOrEmpty(desktopGuid) ? null : desktopGuid),
                             InputParameter("@Thumbprint", typeof(string), thumbprint)
                         });
 
