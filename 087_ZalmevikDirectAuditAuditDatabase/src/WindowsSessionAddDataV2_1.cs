@@ -120,7 +120,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                             InputParameter("@" + Variables.SystemTime, typeof(long), systemTime),
                             InputParameter("@" + Variables.TimeStamp, typeof(long), timeStamp),
                             InputParameter("@" + Variables.Data, typeof(byte[]), data),
-                            InputParameter("@" + Variables.DesktopGuid, typeof(string), desktopGuid)
+                            InputParameter("@" + Variables.DesktopGuid, typeof(string), String.IsNullOrEmpty(desktopGuid) ? null : desktopGuid)
                         });
                         command.ExecuteNonQuery();
                     }
