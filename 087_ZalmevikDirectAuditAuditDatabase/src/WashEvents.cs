@@ -101,7 +101,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                                 InputParameter("@Y", typeof(int), y),
                                 InputParameter("@Width", typeof(int), width),
                                 InputParameter("@Height", typeof(int), height),
-                                InputParameter("@DesktopGuid", typeof(string), desktopGuid),
+                                InputParameter("@DesktopGuid", typeof(string), String.IsNullOrEmpty(desktopGuid) ? null : desktopGuid),
                                 InputParameter("@IsAudit", typeof(string), isAudit),
                             }
                             .DefineReferenceTableColumn(Variables.Module, 512)
