@@ -277,7 +277,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             {	
                 // if this isn't a multiple value column with escaped delimter, use the
                 // built in split function.
-                if( parameter.IndexOf( ESCAPE_CHAR ) <= 0 )
+                if( parameter.IndexOf( ESCAPE_CHAR ) < 0 )
                 {
                     result = parameter.Split( delimiter );
                 }
