@@ -35,6 +35,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 @" SET  [Session].[ClientName] " +
 @" =  @ClientName" + @", " +
 @"[Session].[Thumbprint]" + @" = @" + @"Thumbprint " +
+@",  [Session].[Signature]" + @" = NULL " +
 @" WHERE  [Session].[SessionId] " +
 @" =  @SessionId ";
 
