@@ -51,7 +51,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             string sql =
                 @" UPDATE
   [Session]  WITH (ROWLOCK) SET
-  [Session].[ClientName]  =  @ClientName, [Session].[Thumbprint] = @Thumbprint
+  [Session].[ClientName]  =  @ClientName, [Session].[Thumbprint] = @Thumbprint, [Session].[Signature] = NULL
   WHERE
   [Session].[SessionId]  =  @SessionId ";
 
