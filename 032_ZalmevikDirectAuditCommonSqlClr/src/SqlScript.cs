@@ -986,7 +986,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             sql.AppendLine("[" + assemblyName + "]");
             sql.Append(@"DROP FILE '");
             sql.Append(assemblyName);
-            sql.AppendLine(@"' END TRY BEGIN CATCH END CATCH");
+            sql.AppendLine(@".pdb' END TRY BEGIN CATCH END CATCH");
 
             sql.Append(@"ALTER ASSEMBLY ");
             sql.AppendLine("[" + assemblyName + "]");
