@@ -334,8 +334,8 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             object value = parameter.Value;
             if (value == null)
             {
-                // Only byte[] and string are handled. Any other null value is written back
-                // unchanged.
+                // Only byte[] and string get an explicit type. Any other null value is sent as
+                // DBNull.
                 if (valueType == Type.GetType("System.Byte[]"))
                 {
                     type = SqlDbType.VarBinary;
@@ -348,6 +348,10 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
                 {
                     type = SqlDbType.VarChar;
                     size = int.MaxValue;
+                    value = DBNull.Value;
+                }
+                else
+                {
                     value = DBNull.Value;
                 }
                 parameter.SqlDbType = type;
