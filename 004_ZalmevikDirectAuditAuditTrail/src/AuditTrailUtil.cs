@@ -17,7 +17,7 @@ namespace Zalmevik.DirectAudit.AuditTrail
 
         foreach (object o in parameters)
         {
-            parameter += o.ToString() + "$ctrl$field$ctrl$";
+            parameter += (o == null ? string.Empty : o.ToString()) + "$ctrl$field$ctrl$";
         }
         return parameter;
 
