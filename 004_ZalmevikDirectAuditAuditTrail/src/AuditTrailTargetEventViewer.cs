@@ -167,7 +167,7 @@ namespace Zalmevik.DirectAudit.AuditTrail
 
         /// <summary>
         /// Joins array parameters with commas so each one fills a single format placeholder, for
-        /// example {1,2} becomes "1,2"; a null parameter throws.
+        /// example {1,2} becomes "1,2"; a null parameter stays null and formats as empty.
         /// </summary>
         public static object[] GetOneDimensionalArray(object[] parameters)
         {
@@ -175,7 +175,7 @@ namespace Zalmevik.DirectAudit.AuditTrail
 
             foreach (object obj in parameters)
             {
-                if (obj.GetType().IsArray)
+                if (obj != null && obj.GetType().IsArray)
                 {
                     string r = "";
                     foreach (object o in ((System.Collections.IEnumerable)obj))
@@ -244,7 +244,7 @@ namespace Zalmevik.DirectAudit.AuditTrail
                 for (int i = 0; (i < parameters.Count) && (i < eventObject.Parameters.Length); i++)
                 {
                     {
-                        cefLinesb.Append((parameters[i].Name.Replace(" ", "").ToLower(CultureInfo.CurrentCulture)) + cefEqual + processAValue(processParameters[i].ToString()) + space);
+                        cefLinesb.Append((parameters[i].Name.Replace(" ", "").ToLower(CultureInfo.CurrentCulture)) + cefEqual + processAValue(Convert.ToString(processParameters[i], CultureInfo.CurrentCulture)) + space);
                     }
                 }
             }
