@@ -147,6 +147,14 @@ namespace Security.Tests.DirectAudit
             Assert.Equal(42, evt.GetInt32());
         }
 
+        // An event argument the caller leaves null joins the parameter string as an empty value
+        // instead of losing the event.
+        [Fact]
+        public void AuditTrailParameters_NullArgumentJoinsAsAnEmptyValue()
+        {
+            Assert.Equal(@"alice,,a\,b", AuditTrailUtil.ConvertToString("alice", null, "a,b"));
+        }
+
         // Low disk space: the port is withdrawn from the registry and new connections are refused
         // until the space comes back.
         [Fact]

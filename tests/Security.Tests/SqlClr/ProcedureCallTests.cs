@@ -134,6 +134,30 @@ namespace Security.Tests.SqlClr
             Assert.Contains("DatabaseGuidGet", Fw.ClientVersionParameter.ExcludedStoredProcedures);
         }
 
+        /// <summary>
+        /// An agent that reports no uptime (AgentUpdate with a null UpTimeTicks) sends the value as
+        /// a database null, so the call does not fail for a missing parameter.
+        /// </summary>
+        [Fact]
+        public void NullNumberInputIsSentAsDatabaseNull()
+        {
+            SqlCommand command = ClientCall<AuditSP.AgentUpdate, AuditSP.AgentUpdate.Input, AuditSP.AgentUpdate.Output, AuditSP.AgentUpdate.Variables>
+                .Command(new AuditSP.AgentUpdate.Input(new byte[] { 1 }, new byte[] { 2 }, "host1", "10.0.0.1", 60, DateTime.UtcNow, null,
+                    audit::Zalmevik.DirectAudit.AuditDatabase.AgentState.Running, "ok", audit::Zalmevik.DirectAudit.AuditDatabase.AgentType.Windows));
+
+            Assert.Equal(DBNull.Value, command.Parameters["@upTimeTicks"].Value);
+        }
+
+        /// <summary>
+        /// AuditTrailEventAdd splits a parameter's value list on ';'; an escaped delimiter at the
+        /// very start stays part of the first value.
+        /// </summary>
+        [Fact]
+        public void EscapedDelimiterAtTheStartOfAValueListIsKept()
+        {
+            Assert.Equal(new[] { ";x", "y" }, AuditSP.AuditTrailUtils.splitStringValues(@"\;x;y", ';'));
+        }
+
         [Fact]
         public void MaskedInputNeverReachesTheTrace()
         {
