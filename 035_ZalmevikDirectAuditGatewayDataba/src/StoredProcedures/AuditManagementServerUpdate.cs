@@ -6,6 +6,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     using System.Data;
     using System.Data.SqlClient;
     using System.Data.SqlTypes;
+    using System.Globalization;
     using System.Security.Principal;
 
     /// <summary>
@@ -76,8 +77,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 "[AuditManagementServer].[Sid] = @Sid " +
 "END " +
 "SET @Count =@@ROWCOUNT ",
-                    startupTime.ToString("yyyy-MM-ddTHH:mm:ss"),
-                    now.ToString("yyyy-MM-ddTHH:mm:ss"));
+                    startupTime.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture),
+                    now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
 
             // Both branches end by copying @@ROWCOUNT into @Count, so the caller gets the rows
             // inserted or updated, normally 1.
