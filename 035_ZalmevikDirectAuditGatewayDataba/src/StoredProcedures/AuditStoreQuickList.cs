@@ -76,9 +76,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
                         while (reader.Read())
                         {
-                            // GetString throws on a NULL Text value; the union can yield a NULL
+                            // A NULL Text value is passed on as DBNull; the union can yield a NULL
                             // group when any of the grouped columns holds NULL.
-                            record.SetValue(0, reader.GetString(0));
+                            record.SetValue(0, reader.GetValue(0));
                             record.SetValue(1, reader.GetInt32(1));
 
                             SqlContext.Pipe.SendResultsRow(record);
@@ -136,7 +136,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             {
                 // connection is still null if the connection string lookup threw before the
                 // constructor ran.
-                connection.Dispose();
+                if (connection != null)
+                {
+                    connection.Dispose();
+                }
 
                 // SendResultsEnd is only valid when SendResultsStart succeeded; every error path
                 // sets hasError to skip it.
