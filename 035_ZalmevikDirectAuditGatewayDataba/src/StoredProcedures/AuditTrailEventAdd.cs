@@ -209,9 +209,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         // At this point, the site name either matched or was empty
                         if (string.IsNullOrEmpty(forest)) // no forest? - the closest match is the first store found without a forest
                         {
-                            // A filter with no '@' splits into one part, so reading parts[1] here
-                            // throws, and the outer catch wraps the error.
-                            if (string.IsNullOrEmpty(parts[1]))
+                            // A filter with no '@' splits into one part and is treated as having
+                            // no forest.
+                            if (parts.Length < 2 || string.IsNullOrEmpty(parts[1]))
                             {
                                 bestMatchStoreId = si.AuditStoreId;
                                 match = true;
@@ -232,7 +232,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         }
 
                         // forest was not empty
-                        if (string.IsNullOrEmpty(parts[1])) // store filter forest can be empty - match anything
+                        if (parts.Length < 2 || string.IsNullOrEmpty(parts[1])) // store filter forest can be empty - match anything
                         {
                             // Filters with an empty forest are a fallback only, and the first one
                             // found is kept, so the listing order decides between them.
