@@ -361,15 +361,46 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     dstConnection.Open();
 
-                    // Order matters for related tables: products, then categories, then events,
-                    // then parameters and strings, then groups. Each call overwrites status, and a
-                    // failure surfaces as an exception, not a status.
-                    status = updateTableData(dstConnection, "AuditTrailProduct", dstCopy, true, productData);
-                    status = updateTableData(dstConnection, "AuditTrailCategory", dstCopy, true, categoryData);
-                    status = updateTableData(dstConnection, "BaseAuditTrailEvent", dstCopy, true, eventData);
-                    status = updateTableData(dstConnection, "AuditParameter", dstCopy, false, parameterData);
-                    status = updateTableData(dstConnection, "AuditEventStrings", dstCopy, false, stringData);
-                    status = updateTableData(dstConnection, "BaseAuditEventGroup", dstCopy, true, eventgroupData);
+                    using (SqlCommand command = new SqlCommand("BEGIN TRANSACTION", dstConnection))
+                    {
+                        command.ExecuteNonQuery();
+                    }
+                    try
+                    {
+                        // Order matters for related tables: products, then categories, then events,
+                        // then parameters and strings, then groups. Each call overwrites status, and a
+                        // failure surfaces as an exception, not a status.
+                        status = updateTableData(dstConnection, "AuditTrailProduct", dstCopy, true, productData);
+                        status = updateTableData(dstConnection, "AuditTrailCategory", dstCopy, true, categoryData);
+                        status = updateTableData(dstConnection, "BaseAuditTrailEvent", dstCopy, true, eventData);
+                        status = updateTableData(dstConnection, "AuditParameter", dstCopy, false, parameterData);
+                        status = updateTableData(dstConnection, "AuditEventStrings", dstCopy, false, stringData);
+                        status = updateTableData(dstConnection, "BaseAuditEventGroup", dstCopy, true, eventgroupData);
+
+                        using (SqlCommand command = new SqlCommand("COMMIT TRANSACTION", dstConnection))
+                        {
+                            command.ExecuteNonQuery();
+                        }
+                    }
+                    catch
+                    {
+                        try
+                        {
+                            string resetCommand = "IF @@TRANCOUNT > 0 ROLLBACK TRANSACTION; "
+                                + "SET IDENTITY_INSERT AuditTrailProduct" + dstCopy + " OFF; "
+                                + "SET IDENTITY_INSERT AuditTrailCategory" + dstCopy + " OFF; "
+                                + "SET IDENTITY_INSERT BaseAuditTrailEvent" + dstCopy + " OFF; "
+                                + "SET IDENTITY_INSERT BaseAuditEventGroup" + dstCopy + " OFF;";
+                            using (SqlCommand command = new SqlCommand(resetCommand, dstConnection))
+                            {
+                                command.ExecuteNonQuery();
+                            }
+                        }
+                        catch (SqlException)
+                        {
+                        }
+                        throw;
+                    }
                 }
             }
             else
