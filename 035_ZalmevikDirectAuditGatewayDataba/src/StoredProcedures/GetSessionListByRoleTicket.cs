@@ -221,8 +221,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 parameters.Add(new SqlParameter(parameterName, sessionGuids[i]));
                 sessionIdParameterNames.Add(parameterName);
             }
-            // With no session ids this list is empty, and the query ends in "IN ()".
-            string sessionIdList = string.Join(",", sessionIdParameterNames);
+            // With no session ids the list is "NULL", so the query stays valid and matches no rows.
+            string sessionIdList = sessionIdParameterNames.Count > 0 ? string.Join(",", sessionIdParameterNames) : "NULL";
 
             // These calls add their own parameters to the same list. The role and ticket prefixes
             // keep their names apart from each other and from @sessionId.
