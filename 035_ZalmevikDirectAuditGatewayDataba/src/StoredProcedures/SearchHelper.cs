@@ -289,9 +289,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
 
-                // The clause is built even when no entry parses. That gives "IN ()", which SQL
-                // Server rejects.
-                whereClause = string.Format(" AND {0} IN ({1}) ", columnStr, string.Join(" , ", parameterNames.ToArray()));
+                // When no entry parses, the list is empty and the clause matches no rows.
+                whereClause = parameterNames.Count > 0
+                    ? string.Format(" AND {0} IN ({1}) ", columnStr, string.Join(" , ", parameterNames.ToArray()))
+                    : " AND 1 = 0 ";
 
             }
             return whereClause;
