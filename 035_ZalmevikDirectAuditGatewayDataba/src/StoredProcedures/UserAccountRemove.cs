@@ -60,9 +60,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
                 SqlContext.Pipe.ExecuteAndSend(command);
 
-                // The value can be DBNull, and this cast would throw on it before the empty check
+                // The value can be DBNull, which becomes null here and is handled by the empty check
                 // below.
-                username = (string)command.Parameters[UserNameParameterName].Value;
+                username = command.Parameters[UserNameParameterName].Value as string;
                 SqlTrace.Trace(command.Connection, "User name of {0}: {1}", sidString, username);
             }
 
