@@ -58,7 +58,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures {
              " FROM ", typeof(WashSession), " WITH (NOLOCK) ",
              " INNER JOIN ", typeof(Session), " WITH (NOLOCK) ",
                 " ON [", typeof(WashSession), "].[", Col<WashSession>.SessionId, "] = [", typeof(Session), "].[", Col<Session>.SessionId, "]", 
-             " WHERE ", Col<WashSession>.SessionId, "=", Variables.SessionId);
+             " WHERE [", typeof(WashSession), "].[", Col<WashSession>.SessionId, "] = @", Variables.SessionId);
 
             try
             {
