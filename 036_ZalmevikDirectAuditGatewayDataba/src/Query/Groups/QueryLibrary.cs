@@ -323,12 +323,12 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Groups
             Dictionary<string, List<Filter>> filters = Filter.GetNotFiltersAndPredicates(baseFilter);
 
             List<Filter> timeFilters;            
-            // The lookup uses the literal "time" but a missing list is stored under Keyword; the
-            // list fills later only if that entry is the one GetFilter reads.
+            // A missing list is stored under the same "time" key, so the predicates added later
+            // reach the entry that GetFilter reads.
             if (!filters.TryGetValue("time", out timeFilters))
             {
                 timeFilters = new List<Filter>();
-                filters[Keyword] = timeFilters;
+                filters["time"] = timeFilters;
             }
 
             DateTimePredicate.DateTimeRange range;
