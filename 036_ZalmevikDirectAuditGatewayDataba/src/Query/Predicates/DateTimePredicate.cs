@@ -867,8 +867,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
             {
                 LinkedList<RangeItem> newList = new LinkedList<RangeItem>();
                 RangeItem unionItem = new RangeItem(start, end);
-                // The union item is added to the list first, and the later case 4 replaces only
-                // the local variable, so that widened span is not the item already in the list.
+                // The union item is added to the list first, and the later case 4 widens that
+                // same item in place, so the widened span is the item already in the list.
                 newList.AddLast(unionItem);
                 bool finished = false;
                 for (LinkedListNode<RangeItem> node = m_list.First; node != null; node = node.Next)
@@ -898,7 +898,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
                         && unionItem.Start <= node.Value.End)
                     {
                         // case 4
-                        unionItem = new RangeItem(node.Value.Start, unionItem.End);
+                        unionItem.Start = node.Value.Start;
                     }
                     else
                     {
