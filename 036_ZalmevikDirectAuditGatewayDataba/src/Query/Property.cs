@@ -226,7 +226,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
                     // Compare the contents from every dictionary
                     // and return true only if found the same value 
                     // for each entry in each dictionary.
-                    if (this.m_enums.Count == other.m_enums.Count)
+                    if (this.m_enums == null || other.m_enums == null)
+                    {
+                        areEqual = this.m_enums == other.m_enums;
+                    }
+                    else if (this.m_enums.Count == other.m_enums.Count)
                     {
                         bool dictionary_found_error = false;
                         foreach (KeyValuePair<int, string> value in this.m_enums)
