@@ -93,7 +93,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             /// in the SELECT, so they stay last. They may be NULL when no format row exists.
             /// </summary>
             [ColumnMapping(typeof(X11CaptureFormat), (int)X11CaptureFormat.PixelFormat)]
-            public System.Int16 PixelFormat;
+            public System.Int16? PixelFormat;
 
             [ColumnMapping(typeof(X11CaptureFormat), (int)X11CaptureFormat.ColorMap)]
             public byte[] ColorMap;
