@@ -49,8 +49,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             StoredProcedureHelper.CheckVersion(clientVersion);
 
             AccessRight accessRight = new AccessRight("context connection=true");
-            // The access-denied error does not stop execution, so the query below still runs after
-            // the error is sent.
+            // After the access-denied error is sent, the procedure returns without running the
+            // query below.
             if (!accessRight.CanPerformAudit && !accessRight.CanManageAuditRole)
             {
                 const byte c_accessDeniedErrorCode = 127;
@@ -62,6 +62,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     SqlContext.Pipe.ExecuteAndSend(command);
                 }
+                return;
             }
 
             // groupBy is never placed into the SQL text; it only picks one of two known column
