@@ -46,8 +46,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             StoredProcedureHelper.CheckVersion(clientVersion);
 
             AccessRight accessRight = new AccessRight("context connection=true");
-            // Raising the error through the pipe does not return, so execution carries on to the
-            // query below; the client sees this severity 16 error alongside any rows that follow.
+            // Raising the error through the pipe does not return, so the procedure returns right
+            // after it; the client sees this severity 16 error and no rows.
             if (!accessRight.CanPerformAudit && !accessRight.CanManageAuditRole)
             {
                 const byte c_accessDeniedErrorCode = 127;
@@ -59,6 +59,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     SqlContext.Pipe.ExecuteAndSend(command);
                 }
+                return;
             }
 
             string whereClauseWindows = accessRight.GetAuditTrailsWhereClause(
