@@ -33,8 +33,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [OutputMapping((int)Variables.CollectorName, SqlDbType.NVarChar, 255)]
             public string CollectorName;
             /// <summary>
-            /// The output allows 30 characters, while the parameter sent to CollectorGet is
-            /// declared with 15, so the value that comes back is already cut to 15.
+            /// The output allows 30 characters, and the parameter sent to CollectorGet is
+            /// declared with the same size, so the value that comes back is not cut shorter.
             /// </summary>
             [OutputMapping((int)Variables.IPAddress, SqlDbType.NVarChar, 30)]
             public string IPAddress;
@@ -149,9 +149,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				        collectorNameOutParameter.Direction = ParameterDirection.Output;
                         cmd.Parameters.Add( collectorNameOutParameter );
 
-                        // This size limits the returned address to 15 characters, enough for a
-                        // dotted IPv4 address.
-                        SqlParameter ipAddressOutParameter = (new SqlParameter("@IPAddress", SqlDbType.NVarChar, 15));
+                        // This size limits the returned address to 30 characters, matching the
+                        // IPAddress output mapping.
+                        SqlParameter ipAddressOutParameter = (new SqlParameter("@IPAddress", SqlDbType.NVarChar, 30));
                         ipAddressOutParameter.Direction = ParameterDirection.Output;
                         cmd.Parameters.Add(ipAddressOutParameter);
 
