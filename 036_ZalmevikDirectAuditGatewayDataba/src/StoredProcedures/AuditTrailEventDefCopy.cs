@@ -209,6 +209,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
 
                     string existingAuditTrEventDefConnString = GetAuditStoreDatabaseConnectionString(auditDatabaseID);
+                    if (existingAuditTrEventDefConnString == null)
+                    {
+                        throw new Exception("The existing audit store has no connection string.");
+                    }
                     status = copyEventDefinitions(existingAuditTrEventDefConnString, "", connString, "");
                 }
                 catch (Exception )
@@ -451,12 +455,31 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     // Products, categories and base events are written before the tables that
                     // refer to them. Each call overwrites response, and updateTableData either
                     // returns success or throws.
-                    response = updateTableData(dstConnection, "AuditTrailProduct" + dstCopy, true, productData);
-                    response = updateTableData(dstConnection, "AuditTrailCategory" + dstCopy, true, categoryData);
-                    response = updateTableData(dstConnection, "BaseAuditTrailEvent" + dstCopy, true, baseEventData);
-                    response = updateTableData(dstConnection, "AuditParameter" + dstCopy, false, parameterData);
-                    response = updateTableData(dstConnection, "AuditEventStrings" + dstCopy, false, stringsData);
-                    response = updateTableData(dstConnection, "BaseAuditEventGroup" + dstCopy, true, eventGroupData);
+                    using (SqlCommand beginCmd = new SqlCommand("BEGIN TRANSACTION", dstConnection))
+                    {
+                        beginCmd.ExecuteNonQuery();
+                    }
+                    try
+                    {
+                        response = updateTableData(dstConnection, "AuditTrailProduct" + dstCopy, true, productData);
+                        response = updateTableData(dstConnection, "AuditTrailCategory" + dstCopy, true, categoryData);
+                        response = updateTableData(dstConnection, "BaseAuditTrailEvent" + dstCopy, true, baseEventData);
+                        response = updateTableData(dstConnection, "AuditParameter" + dstCopy, false, parameterData);
+                        response = updateTableData(dstConnection, "AuditEventStrings" + dstCopy, false, stringsData);
+                        response = updateTableData(dstConnection, "BaseAuditEventGroup" + dstCopy, true, eventGroupData);
+                        using (SqlCommand commitCmd = new SqlCommand("COMMIT TRANSACTION", dstConnection))
+                        {
+                            commitCmd.ExecuteNonQuery();
+                        }
+                    }
+                    catch
+                    {
+                        using (SqlCommand rollbackCmd = new SqlCommand("IF @@TRANCOUNT > 0 ROLLBACK TRANSACTION", dstConnection))
+                        {
+                            rollbackCmd.ExecuteNonQuery();
+                        }
+                        throw;
+                    }
                 }
             }
             else
