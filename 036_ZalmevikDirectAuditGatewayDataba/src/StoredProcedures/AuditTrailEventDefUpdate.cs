@@ -160,7 +160,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [InputMapping(4)]
             public int EventID;
 
-            [InputMapping(4)]
+            [InputMapping(5)]
             public string EventName;
 
             [InputMapping(6)]
