@@ -190,6 +190,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                             }
                             //site/forest match
                             string[] fields = item.Name.Split(SEPARATOR);
+                            if (fields.Length == 1)
+                            {
+                                fields = new string[] { fields[0], string.Empty };
+                            }
                             // Entries with an empty site part act as wildcards for any site.
                             if (fields.Length <= 2)
                             {
@@ -199,9 +203,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                                     //specific match if we have any
                                     if (forest == string.Empty)
                                     {
-                                        // When the name has no separator, fields has one element
-                                        // and fields[1] throws; the outer catch turns that into a
-                                        // failure of the whole lookup.
+                                        // When the name has no separator, fields[1] is empty, so
+                                        // the entry is treated as a site-only match.
                                         if (string.IsNullOrEmpty(fields[1]))
                                         {
                                             bestStoreId = item.AuditStoreId;
