@@ -43,15 +43,15 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
             if (!rights.CanPerformAudit)
             {
-                // State 127 marks this error as the access-denied case. The line that raises it
-                // does not stop the method, so the report still runs after the error is sent.
+                // State 127 marks this error as the access-denied case. The method returns once
+                // the error is sent, so no report is produced.
                 byte errorState = 127;
                 var error = string.Format("RAISERROR('{0}',16,{1})", "Access Denied", errorState);
                 using (var cmd = SqlHelper.CreateCommand(error))
                 {
                     SqlContext.Pipe.ExecuteAndSend(cmd);
-                    //no return
                 }
+                return;
             }
 
             // Restricts rows to audit trails this caller may read for Unix audit targets in the
