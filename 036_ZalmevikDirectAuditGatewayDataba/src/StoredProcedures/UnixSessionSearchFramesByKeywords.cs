@@ -77,12 +77,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     if (splittable)
                     {
                         // Strings with whitespace, punctuation or symbol, could NOT be search by CONTAINS
-                        if (likePred.Length > 0)
-                        {
-                            likePred += " OR ";
-                        }
-
-                        likePred += string.Format("{0} LIKE '%{1}%'",
+                        containsPred += string.Format(" AND {0} LIKE '%{1}%'",
                             ToSql(Tables.URawData.Tag),
                             StringPredicate.EscapeLikeString(keyword));
                     }
