@@ -81,6 +81,14 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         }
                         likeClause += string.Format("{0} LIKE '%{1}%'", ToSql(Tables.URawData.Tag), Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates.StringPredicate.EscapeLikeString(keyword));
                     }
+                    else
+                    {
+                        if(likeClause.Length > 0)
+                        {
+                            likeClause += " OR ";
+                        }
+                        likeClause += string.Format("CONTAINS({0}, '\"{1}\"')", ToSql(Tables.URawData.Tag), Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates.StringPredicate.EscapeContainsString(keyword));
+                    }
                 }
             }
 
