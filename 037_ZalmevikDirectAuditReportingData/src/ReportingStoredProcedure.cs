@@ -39,7 +39,44 @@ namespace Zalmevik.DirectAudit.ReportingDatabase
         {
             public override Type BindToType(string assemblyName, string typeName)
             {
-                return Type.GetType(typeName);
+                var type = Type.GetType(typeName) ?? Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsAllowedType(type))
+                {
+                    throw new SerializationException(string.Format("Type '{0}' is not allowed.", typeName));
+                }
+                return type;
+            }
+
+            private static bool IsAllowedType(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowedType(type.GetElementType());
+                }
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                {
+                    foreach (var argument in type.GetGenericArguments())
+                    {
+                        if (!IsAllowedType(argument))
+                        {
+                            return false;
+                        }
+                    }
+                    type = type.GetGenericTypeDefinition();
+                }
+                if (type.Assembly == typeof(IgnoreVersionBinder).Assembly ||
+                    type.Assembly == typeof(Common.SqlClr.AccessRight).Assembly)
+                {
+                    return true;
+                }
+                if (type.Assembly != typeof(object).Assembly)
+                {
+                    return false;
+                }
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
+                    type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan) ||
+                    type == typeof(Guid) || type == typeof(Nullable<>) ||
+                    type.Namespace == "System.Collections.Generic";
             }
         }
 
