@@ -91,7 +91,13 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
                 "=@@ROWCOUNT",
                 "SET",
                 Variables.Id,
-                "=SCOPE_IDENTITY()"
+                "=ISNULL(SCOPE_IDENTITY(),(SELECT $IDENTITY FROM",
+                typeof(AuditStore),
+                "WHERE",
+                AuditStore.Guid,
+                "=",
+                Variables.Guid,
+                "))"
             );
 
             // Each DefineReferenceTableColumn call ties one variable to its AuditStore column. Any
