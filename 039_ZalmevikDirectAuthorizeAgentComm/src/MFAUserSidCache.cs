@@ -188,6 +188,10 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
                 {
                     m_mfaUserSids.Dispose();
                 }
+                if (disposing && m_mfaSidLRUCacheFile != null)
+                {
+                    m_mfaSidLRUCacheFile.Dispose();
+                }
                 m_disposed = true;
             }
         }
