@@ -1048,6 +1048,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                 // again if the role is still missing.
                 m_argsCache.IsCreateRoleAssignment = null;
                 m_argsCache.IsLocalLeave = IsLocalLeave;
+                m_argsCache.IsForceJoin = IsForceJoin;
                 m_argsCache.SkipValidation = false;
                 m_argsCache.NewZoneGuid = IsLeaveZone ? null : NewZoneGuid;
 
