@@ -89,6 +89,11 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
             bool unTrusteCert;
             ConnectorType connType = MfaHelper.GetConnectorType(false);
             var validConn = ConfigClient.GetValidConnector(tenant.OriginalString, null, connType, out unTrusteCert);
+            if (worker.CancellationPending)
+            {
+                e.Cancel = true;
+                return;
+            }
             // Checked before the null connector, so the user is offered the certificate prompt
             // even when no connector came back. The host name becomes the exception message, which
             // is formatted into the warning.
@@ -173,6 +178,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
             if (worker != m_enrolleWorker) return;
 
             var token = new CancellationToken(worker);
+            token.ThrowIfCancellationRequested();
             // Enroll's result is a bool, which EnrollWorkerCompleted casts.
             e.Result = ConfigClient.Enroll(e.Argument as Uri, IgnoreHttpsError);
         }
