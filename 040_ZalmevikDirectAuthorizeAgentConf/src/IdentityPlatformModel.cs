@@ -381,6 +381,12 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
             // than a generic failure.
             var connector = ConfigClient.GetValidConnector(m_newTenant.OriginalString, null, connectorType, out isRegistrationBlocked);
 
+            if (worker.CancellationPending)
+            {
+                e.Cancel = true;
+                return;
+            }
+
             if (isRegistrationBlocked)
             {
                 // ValidateWorkerCompleted looks for this exception type to offer enrolment that
