@@ -241,13 +241,17 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
             public bool LoadData()
             {
                 // While set, ModelPropertyChanged does not report changes to the page. Fields are
-                // assigned directly below, bypassing the setters, so loading raises no change
-                // events.
+                // assigned directly below, bypassing the setters, and change events are then raised
+                // so the bindings show the loaded values.
                 IsLoading = true;
                 try
                 {
                     m_logFolderPath = LogSettings.LogDirectory;
                     m_logLevel = AgentSettings.LoggingLevel;
+                    foreach (var propertyName in new[] { "LogFolderPath", "NoLogMessageChecked", "ErrorMessagesChecked", "WarningMessagesChecked", "InformationalMessagesChecked", "VerboseMessagesChecked", "TraceMessagesChecked", "Description" })
+                    {
+                        PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+                    }
                 }
                 catch (ZalmevikException e)
                 {
