@@ -96,7 +96,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Config.UserControls
                                                 );
                     // Selecting index 0 first writes that entry to settings; the loop then
                     // reselects, and writes again, the entry matching the saved source.
-                    m_MfaSources.SelectedIndex = 0;
+                    if (m_MfaSources.Items.Count > 0)
+                        m_MfaSources.SelectedIndex = 0;
                     for (int i = 0; i < m_MfaSources.Items.Count; i++)
                     {
                         if (m_MfaSources.Items[i].ToString() == MfaSourceMap[curSource])
