@@ -42,13 +42,16 @@ namespace Zalmevik.DirectAuthorize.Agent.Config.UserControls
                 m_bindingSource.DataSource = value;
                 // Browsing is offered only when GpTenantConfigured is false and the agent is
                 // Ready. Otherwise the button stays disabled.
-                m_browseInstanceButton.Enabled = !value.GpTenantConfigured && (value.CurrentState == AgentState.Ready);
-                m_model.PropertyChanged += ModelPropertyChanged;
+                m_browseInstanceButton.Enabled = value != null && !value.GpTenantConfigured && (value.CurrentState == AgentState.Ready);
+                if (m_model != null)
+                {
+                    m_model.PropertyChanged += ModelPropertyChanged;
+                }
                 // Bindings are rebuilt after DataSource is set, so they read from the new model.
                 UpdateBindingSource();
                 // A null GPProxyServer is not equal to string.Empty, so only an empty string
                 // disables Change while the agent is running.
-                m_changeLoginButton.Enabled = PlatformModel.IsAgentRunning && PlatformModel.GPProxyServer != string.Empty;
+                m_changeLoginButton.Enabled = PlatformModel != null && PlatformModel.IsAgentRunning && PlatformModel.GPProxyServer != string.Empty;
             }
         }
 
@@ -101,7 +104,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config.UserControls
             {
                 // Only IsBusy changes are handled here. Other property changes leave both buttons
                 // as they are.
-                m_browseInstanceButton.Enabled = !(m_model.IsBusy);
+                m_browseInstanceButton.Enabled = !(m_model.IsBusy) && !m_model.GpTenantConfigured && (m_model.CurrentState == AgentState.Ready);
                 m_changeLoginButton.Enabled = !(m_model.IsBusy);
             }
         }
