@@ -704,6 +704,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                 var worker = (BackgroundWorker)sender;
                 if (worker != m_loadWorker) return;
 
+                IsLoading = false;
                 if (e.Cancelled) return;
 
                 if (e.Error != null)
