@@ -2560,7 +2560,7 @@ namespace Zalmevik.DirectAuthorize.Common
             get
             {
                 bool retVal = RegistryReader.GetMachineBool(RegistrySchema.Agent.AGENT_KEY,
-                    RegistrySchema.Agent.ANALYITICS_AVAILABILITY, RegistrySchema.Agent.ANALYITICS_AVAILABILITY_DEFAULT, RegistrySchema.Agent.ANALYITICS_AVAILABILITY_GP);
+                    RegistrySchema.Agent.ANALYITICS_AVAILABILITY, RegistrySchema.Agent.ANALYITICS_AVAILABILITY_GP, RegistrySchema.Agent.ANALYITICS_AVAILABILITY_DEFAULT);
                 Log.Verbose("Get AnalyticsAvailability: {0}", retVal);
                 return retVal;
             }
@@ -2579,7 +2579,7 @@ namespace Zalmevik.DirectAuthorize.Common
             get
             {
                 bool retVal = RegistryReader.GetMachineBool(RegistrySchema.Agent.AGENT_KEY,
-                    RegistrySchema.Agent.HIDE_ANALYTICS_CMD_ARGUMENTS, RegistrySchema.Agent.HIDE_ANALYTICS_CMD_ARGUMENTS_DEFAULT, RegistrySchema.Agent.HIDE_ANALYTICS_CMD_ARGUMENTS_GP);
+                    RegistrySchema.Agent.HIDE_ANALYTICS_CMD_ARGUMENTS, RegistrySchema.Agent.HIDE_ANALYTICS_CMD_ARGUMENTS_GP, RegistrySchema.Agent.HIDE_ANALYTICS_CMD_ARGUMENTS_DEFAULT);
                 Log.Verbose("Get HideAnalyticsCmdArguments: {0}", retVal);
                 return retVal;
             }
