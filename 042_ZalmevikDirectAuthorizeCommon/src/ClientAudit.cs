@@ -24,8 +24,8 @@ namespace Zalmevik.DirectAuthorize.Common
 		private static string ComputerDomainName;
 
 		/// <summary>
-		/// Counts Load calls. Unload decrements it but never consults it, so a single Unload
-		/// unloads the library even if other callers have also called Load.
+		/// Counts Load calls. Unload decrements it and unloads the library only when no other
+		/// Load calls remain.
 		/// </summary>
 		private static int countLoaded;
 		private static bool IsLoaded;
@@ -66,8 +66,8 @@ namespace Zalmevik.DirectAuthorize.Common
         }
 
         /// <summary>
-        /// The counter is decremented but never goes below zero. The library is unloaded on every
-        /// call while IsLoaded is true, whatever the count is.
+        /// The counter is decremented but never goes below zero. The library is unloaded only
+        /// when the count reaches zero and IsLoaded is true.
         /// </summary>
         public static void Unload()
         {
@@ -76,7 +76,7 @@ namespace Zalmevik.DirectAuthorize.Common
                 countLoaded--;
             }
 
-            if (!IsLoaded)
+            if (!IsLoaded || countLoaded > 0)
             {
                 return;
             }
