@@ -151,16 +151,19 @@ namespace Zalmevik.DirectAuthorize.Common
                                 gmembers.Add(sid, lgroup.SidUsage);
                             }
 
+                        }
+                        catch (Exception e)
+                        {
+                            Log.Verbose("Error in retrieving group member sid: {0}", e);
+                        }
+                        finally
+                        {
                             // Entries sit back to back in one buffer, so the pointer moves by the
                             // managed size of the struct. On a 64-bit process that is 24 bytes
                             // (SID pointer 8, enum 4 plus 4 padding, name pointer 8); on a 32-bit
                             // process it is 12. The struct layout must match the native level-1
                             // record.
                             iter = new IntPtr(iter.ToInt64() + Marshal.SizeOf(typeof(LOCALGROUP_MEMBERS_INFO_1)));
-                        }
-                        catch (Exception e)
-                        {
-                            Log.Verbose("Error in retrieving group member sid: {0}", e);
                         }
                     }
                 }
@@ -419,7 +422,7 @@ namespace Zalmevik.DirectAuthorize.Common
                 private bool MoveNextADGroup()
                 {
                     bool moveNext = false;
-                    if (m_nestedADGroups.Count > 0)
+                    while (!moveNext && m_nestedADGroups.Count > 0)
                     {
                         if (m_forest == null)
                         {
@@ -449,7 +452,7 @@ namespace Zalmevik.DirectAuthorize.Common
                         catch (ZalmevikException e)
                         {
                             // Only ZalmevikException is caught. The group is dropped from the
-                            // queue and false is returned for this call.
+                            // queue and the next queued group is tried.
                             Log.Verbose("Failed to get DirectoryObject from sid {0} : {1}", group, e);
                         }
                     }
