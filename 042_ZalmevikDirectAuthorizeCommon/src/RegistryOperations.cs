@@ -51,10 +51,11 @@ namespace Zalmevik.DirectAuthorize.Common
                 // the requested rights makes RegOpenKeyEx read that registry view.
                 int regsam = rv == RegistryView.Registry64 ? 0x0100 : 0x0200;
                 IntPtr keyHandle = IntPtr.Zero;
-                // The predefined handles for HKEY_CLASSES_ROOT and HKEY_LOCAL_MACHINE; any other
-                // root key maps to 0.
+                // The predefined handles for HKEY_CLASSES_ROOT, HKEY_CURRENT_USER and
+                // HKEY_LOCAL_MACHINE; any other root key maps to 0.
                 int rootHandle = rootKey == Registry.ClassesRoot
                     ? unchecked((int)0x80000000)
+                    : rootKey == Registry.CurrentUser ? unchecked((int)0x80000001)
                     : rootKey == Registry.LocalMachine ? unchecked((int)0x80000002) : 0;
                 // A non-zero return is a Win32 error code, so the key was missing or access was
                 // denied.
@@ -77,7 +78,7 @@ namespace Zalmevik.DirectAuthorize.Common
                 // The non-public RegistryKey constructor is reached through reflection so the
                 // native handle can be used as an ordinary writable RegistryKey.
                 key64 = Type.GetType("Microsoft.Win32.RegistryKey").GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null,
-                    new Type[] { handleType, typeof(bool), typeof(RegistryView) }, null).Invoke(new object[] { safeHandle, true, RegistryView.Registry64 }) as RegistryKey;
+                    new Type[] { handleType, typeof(bool), typeof(RegistryView) }, null).Invoke(new object[] { safeHandle, true, rv }) as RegistryKey;
             }
 
             return key64;
