@@ -90,7 +90,7 @@ namespace Zalmevik.DirectAuthorize.Common
                                     }
                                     // If objectSid was null and the path was never cached,
                                     // newuserSid is still null at this point.
-                                    if (!m_cachedLogonUsers.ContainsKey(newuserSid))
+                                    if (newuserSid != null && !m_cachedLogonUsers.ContainsKey(newuserSid))
                                     {
                                         m_cachedLogonUsers.Add(newuserSid, path);
                                     }
