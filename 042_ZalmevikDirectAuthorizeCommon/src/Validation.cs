@@ -20,6 +20,9 @@ namespace Zalmevik.DirectAuthorize.Common
             DS_NAME_FORMAT formatOffered, DS_NAME_FORMAT formatDesired, UInt32 cNames,
             String[] rpNames, out IntPtr ppResult);
 
+        [DllImport("ntdsapi.dll", EntryPoint = "DsFreeNameResult", CharSet = CharSet.Auto)]
+        internal static extern void DsFreeNameResult(IntPtr pResult);
+
         internal enum DS_NAME_ERROR
         {
             DS_NAME_NO_ERROR = 0,
@@ -133,8 +136,7 @@ namespace Zalmevik.DirectAuthorize.Common
             UInt32 res = DsCrackNames(IntPtr.Zero, DS_NAME_FLAGS.DS_NAME_FLAG_SYNTACTICAL_ONLY, DS_NAME_FORMAT.DS_FQDN_1779_NAME, DS_NAME_FORMAT.DS_CANONICAL_NAME, 1, new string[] { dn }, out result);
             if (res == 0)
             {
-                // The result buffer is only read here and never passed back to the API to be
-                // freed.
+                // The result buffer is read here and then passed back to the API to be freed.
                 var dsResult = (DS_NAME_RESULT)Marshal.PtrToStructure(result, typeof(DS_NAME_RESULT));
                 if (dsResult.cItems > 0)
                 {
@@ -144,6 +146,7 @@ namespace Zalmevik.DirectAuthorize.Common
                         isValidDn = true;
                     }
                 }
+                DsFreeNameResult(result);
             }
             else // we shouldn't go here if the function calling is safe
             {
