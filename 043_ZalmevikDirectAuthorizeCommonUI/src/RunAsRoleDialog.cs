@@ -222,7 +222,7 @@ namespace Zalmevik.DirectAuthorize.Common.UI
                 m_roleList.SelectedIndex = 0;
                 selectedRole = m_roleList.Items[0] as RoleItem;
             }
-            else
+            else if (m_roleList.Items.Count == 0)
             {
                 m_roleList.SelectedIndex = -1;
             }
