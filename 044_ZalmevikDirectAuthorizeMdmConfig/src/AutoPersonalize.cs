@@ -57,13 +57,17 @@ namespace Zalmevik.DirectAuthorize.Mdm.Config
                     {
                         return false;
                     }
+
+                    // A personal SID that belongs to another user means the device has already been
+                    // personalized, so it is skipped.
+                    if (!string.IsNullOrWhiteSpace(endpointPersonalSid) && user.User != new SecurityIdentifier(endpointPersonalSid))
+                    {
+                        return false;
+                    }
                 }
                 
-                //at this point we know that we are not personalized for the following reasons
-                //1) EndpointPersonalSid is null or empty OR
-                //2) EndpointPersonalSid is not null or empty but with a different value from the current user
-                //If "1)" is true, we should just personalize because a user can only do device personalization when AssociatedNetworkUsers is configured
-                //On the other hand something is wrong since "2)" means that somebody associated with the user has done personalization, so we should not do personalization either.
+                //at this point we know that we are not personalized because EndpointPersonalSid is null or empty,
+                //so we should just personalize because a user can only do device personalization when AssociatedNetworkUsers is configured
                 var deviceId = AgentSettings.EndpointRegedDeviceId;
                 
                 // Without a registered device id there is nothing to personalize against, so this
