@@ -110,9 +110,9 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
 
         public void RefreshGPEnabled()
         {
-            // The notice shows when any of the five inputs is disabled, so call this after
-            // UpdateValue has applied the locks.
-            groupPolicyNoticeLabel.Visible = !(m_radiusEnabled.Enabled && m_presharedSecret.Enabled && m_radiusServerPort.Enabled && m_recvTimeout.Enabled && m_radiusServer.Enabled);
+            // The notice shows when Enabled is locked, or when RADIUS is on and any other input is
+            // disabled, so call this after UpdateValue has applied the locks.
+            groupPolicyNoticeLabel.Visible = !m_radiusEnabled.Enabled || (m_radiusEnabled.Checked && !(m_presharedSecret.Enabled && m_radiusServerPort.Enabled && m_recvTimeout.Enabled && m_radiusServer.Enabled));
         }
     }
 }
