@@ -135,7 +135,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
             using (var dlg = new ConnectingDialog(
                 f: (s) =>
                 {
-                    resp = Service.StartChallenge(null, s);
+                    resp = Service.StartChallenge(user, s);
                     return true;
                 },
                 title: m_title,
