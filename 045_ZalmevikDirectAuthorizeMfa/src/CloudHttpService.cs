@@ -697,7 +697,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
             SiteCheckResponse lastResults = null;
 
             Log.Verbose("Start getting OTP...");
-            using (var client = new HttpClient(h, true) { Timeout = httpTimeout ?? AgentSettings.HttpTimeout })
+            using (var client = new HttpClient(h, h != this.CustomHandler) { Timeout = httpTimeout ?? AgentSettings.HttpTimeout })
             {
                 var connectorstatus = FindConnector(sortedConnectorStatus.Values);
                 while (connectorstatus != null)
@@ -868,7 +868,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
         private static HttpClient GetSessionClient(string tenant, string otp, Uri webproxy, ICisSettingSource settings, ICisUser user = null, HttpMessageHandler customHandler = null)
         {
             HttpMessageHandler storeHandler = customHandler;
-            CookieContainer cookieContainer = CreateCookieContainer(user);
+            CookieContainer cookieContainer = CreateCookieContainer(user) ?? new CookieContainer();
             if (storeHandler == null)
             {
                 cookieContainer = cookieContainer ?? new CookieContainer();
