@@ -59,10 +59,10 @@ namespace Zalmevik.DirectAuthorize.Mfa
             // reports a Warning if it is reachable or a Fail if not.
             if (WriteCloudPoliciesResult(writer, cloudReturn))
             {
-                // Uses m_tenant, not the resolved tenant URL, so with no explicit tenant the probe
-                // returns true and the result is a Warning.
-                bool connected = TestConnectWithSystemProxy(m_tenant);
-                writer.WriteLine(1, connected ? TextOffsiteCaseWarning : SafeFormat.Format(TextInternetConnectProblem, m_tenant));
+                // Uses the resolved tenant URL, so a tenant taken from agent settings is probed as
+                // well.
+                bool connected = TestConnectWithSystemProxy(tenantUrl);
+                writer.WriteLine(1, connected ? TextOffsiteCaseWarning : SafeFormat.Format(TextInternetConnectProblem, tenantUrl));
                 writer.WriteLine();
                 return connected ? DiagnosticsTestResult.Warning : DiagnosticsTestResult.Fail;
             }
