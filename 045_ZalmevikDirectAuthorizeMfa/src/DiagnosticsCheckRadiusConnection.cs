@@ -35,7 +35,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
 
             hasFailure = WriteReport(writer, data);
 
-            return hasFailure ? DiagnosticsTestResult.Fail : DiagnosticsTestResult.Success;
+            return hasFailure ? DiagnosticsTestResult.Failure : DiagnosticsTestResult.Success;
         }
 
         /// <summary>
