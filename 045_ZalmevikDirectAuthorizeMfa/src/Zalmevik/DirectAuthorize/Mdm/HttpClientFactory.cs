@@ -710,7 +710,7 @@ namespace Zalmevik.DirectAuthorize.Mdm
                     this.Result.TenantUri = this.Result.ConnectedTenantUri = context.TenantUri;
                     this.Result.ProxyName = context.ProxyUrl;
                     this.Result.Connector = context.Connector;
-                    if (this.Inputs.ConnectorCache != null)
+                    if (context.ConnectorCache != null)
                     {
                         this.Result.ConnectorCache = context.ConnectorCache;
                     }
@@ -1174,6 +1174,13 @@ namespace Zalmevik.DirectAuthorize.Mdm
                 uriBuilder.Host = connector.IwaHostName;
                 uriBuilder.Scheme = Uri.UriSchemeHttps;
                 uriBuilder.Port = (int)connector.SecurePort;
+                connectorUri = uriBuilder.Uri;
+            }
+            else
+            {
+                uriBuilder.Host = connector.IwaHostName;
+                uriBuilder.Scheme = Uri.UriSchemeHttp;
+                uriBuilder.Port = (int)connector.Port;
                 connectorUri = uriBuilder.Uri;
             }
 
