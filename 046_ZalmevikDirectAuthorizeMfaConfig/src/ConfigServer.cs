@@ -168,6 +168,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
             }
             catch (System.IO.IOException)
             {
+                context.AccessToken.Dispose();
                 return null;
             }
 
@@ -180,6 +181,10 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
             {
                 Log.Error("Process message error: {0}", ex);
                 return null;
+            }
+            finally
+            {
+                context.AccessToken.Dispose();
             }
 
             return response_message;
@@ -195,12 +200,11 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
             int process_id = namedPipeServerStream.GetClientProcessId();
 
             // Save client info
-            using (AccessToken accessToken = new AccessToken(PipeServer.GetClientIdentity(namedPipeServerStream)))
             using (Process process = Process.GetProcessById(process_id))
             {
                 context = new ClientContext
                 {
-                    AccessToken = accessToken,
+                    AccessToken = new AccessToken(PipeServer.GetClientIdentity(namedPipeServerStream)),
                     ProcessId = process_id,
                     SessionId = process.SessionId
                 };
@@ -415,6 +419,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
             }
             catch (Exception e)
             {
+                rep.Data = new DiagnosticsData.IdentityConnection();
                 rep.Data.ResultValue = DiagnosticsData.IdentityConnection.Result.Failure;
                 rep.Data.Message = new List<string>(new String[1] { e.Message });
                 Log.Error("Exception={0}", e);
@@ -447,6 +452,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
             }
             catch (Exception e)
             {
+                rep.Data = new DiagnosticsData.RolePermission();
                 rep.Data.ResultValue = DiagnosticsData.RolePermission.Result.Failure;
                 rep.Data.Message = new List<string>(new String[1] { e.Message });
                 Log.Error("Exception={0}", e);
@@ -471,6 +477,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
             }
             catch (Exception e)
             {
+                rep.Data = new DiagnosticsData.Connector();
                 rep.Data.ResultValue = DiagnosticsData.Connector.Result.Failure;
                 rep.Data.Message = new List<string>(new String[1] { e.Message });
                 Log.Error("Exception={0}", e);
