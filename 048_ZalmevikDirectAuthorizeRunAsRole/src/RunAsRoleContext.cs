@@ -163,6 +163,12 @@ namespace Zalmevik.DirectAuthorize.RunAsRole.Common
                     };
                 }, useCurrentToken);
 
+                if (processInfo == null)
+                {
+                    ErrCode = RunAsRoleHelper.EXIT_ERROR;
+                    return;
+                }
+
                 if (m_waitForExit)
                 {
                     // The handle is stored before waiting so a console Ctrl event can end the
