@@ -22,6 +22,8 @@ namespace Zalmevik.DirectAuthorize.RunAsRole.Common
         /// </summary>
         private const int TIME_INTERVAL = 100; // milliseconds
         public const string RedirectPipeName = "Redirect_{0}";
+        private readonly ManualResetEvent outputDone = new ManualResetEvent(false);
+        private readonly ManualResetEvent errDone = new ManualResetEvent(false);
 
         [DllImport("Kernel32.dll", SetLastError = true)]
         static extern int WaitForSingleObject(IntPtr handle, int timeout);
@@ -142,8 +144,12 @@ namespace Zalmevik.DirectAuthorize.RunAsRole.Common
             }
             finally
             {
-                // Workers are not waited on; closing the pipes below makes their blocked reads or
-                // writes throw, which ends their loops.
+                // The output and error workers are given the agent timeout to finish relaying; closing
+                // the pipes below then makes any blocked reads or writes throw, which ends their loops.
+                if (outputWorker != null)
+                    outputDone.WaitOne(AgentSettings.ConnectAgentTimeout);
+                if (errWorker != null)
+                    errDone.WaitOne(AgentSettings.ConnectAgentTimeout);
                 if (outputWorker != null)
                     outputWorker.Dispose();
                 if (inputWorker != null)
@@ -185,8 +191,10 @@ namespace Zalmevik.DirectAuthorize.RunAsRole.Common
                         if (Console.OpenStandardInput() == Stream.Null)
                             Thread.Sleep(TIME_INTERVAL);
                         string line = Console.ReadLine();
+                        if (line == null)
+                            break;
                         // ReadLine strips the line break, so one is added back; at end of input
-                        // line is null and only the newline is sent.
+                        // relaying stops.
                         byte[] bytes = Encoding.UTF8.GetBytes(line + Environment.NewLine);
                         pipeStream.Write(bytes, 0, bytes.Length);
                         pipeStream.Flush(); // Make the bytes are sent in time
@@ -223,6 +231,10 @@ namespace Zalmevik.DirectAuthorize.RunAsRole.Common
             {
                 Log.Verbose("End of redirecting output: {0}", ex);
             }
+            finally
+            {
+                outputDone.Set();
+            }
         }
 
         private void errWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -247,6 +259,10 @@ namespace Zalmevik.DirectAuthorize.RunAsRole.Common
             catch (Exception ex)
             {
                 Log.Verbose("End of redirecting error: {0}", ex);
+            }
+            finally
+            {
+                errDone.Set();
             }
         }
     }
