@@ -78,69 +78,76 @@ namespace Zalmevik.DirectAuthorize.Tools.TraceViewer
             sspiDataList.Clear();
             cifsList.Clear();
 
-            if (evtRecord.IpEndpoints != null)
+            try
             {
-                showingEndPoints = true;
-
-                // Copying each item enumerates the deferred query. Parse errors in the endpoint
-                // data surface here.
-                foreach (EndPoint ep in evtRecord.IpEndpoints)
+                if (evtRecord.IpEndpoints != null)
                 {
-                    epList.Add(new EndPoint
+                    showingEndPoints = true;
+
+                    // Copying each item enumerates the deferred query. Parse errors in the endpoint
+                    // data surface here.
+                    foreach (EndPoint ep in evtRecord.IpEndpoints)
                     {
-                        LocalAddress = ep.LocalAddress,
-                        LocalPort = ep.LocalPort,
-                        RemoteAddress = ep.RemoteAddress,
-                        RemotePort = ep.RemotePort,
-                        ConnectionState = ep.ConnectionState,
-                        Family = ep.Family
-                    });
+                        epList.Add(new EndPoint
+                        {
+                            LocalAddress = ep.LocalAddress,
+                            LocalPort = ep.LocalPort,
+                            RemoteAddress = ep.RemoteAddress,
+                            RemotePort = ep.RemotePort,
+                            ConnectionState = ep.ConnectionState,
+                            Family = ep.Family
+                        });
+                    }
+                }
+
+                if (evtRecord.RpcEndpoints != null)
+                {
+                    showingEndPoints = true;
+                    foreach (RPCEndpoint rpc in evtRecord.RpcEndpoints)
+                    {
+                        rpcList.Add(new RPCEndpoint
+                        {
+                            StringBinding = rpc.StringBinding,
+                            UUID = rpc.UUID,
+                            Endpoint = rpc.Endpoint,
+                            Annotation = rpc.Annotation,
+                        });
+                    }
+                }
+
+                if (evtRecord.CifsEndpoints != null)
+                {
+                    showingEndPoints = true;
+                    foreach (CIFSEndpoint rpc in evtRecord.CifsEndpoints)
+                    {
+                        cifsList.Add(new CIFSEndpoint
+                        {
+                            CifsPath = rpc.CifsPath,
+                            CifsType = rpc.CifsType,
+
+                        });
+                    }
+                }
+
+                if (evtRecord.SspiData != null)
+                {
+                    showingEndPoints = true;
+                    foreach (SSPIData data in evtRecord.SspiData)
+                    {
+                        sspiDataList.Add(new SSPIData
+                        {
+                            Package = data.Package,
+                            Status = data.Status,
+                            ContextHandle = data.ContextHandle,
+                            CredentialHandle = data.CredentialHandle,
+                            NetworkSessionId = data.NetworkSessionId                    
+                        });
+                    }
                 }
             }
-
-            if (evtRecord.RpcEndpoints != null)
+            catch (Exception ex)
             {
-                showingEndPoints = true;
-                foreach (RPCEndpoint rpc in evtRecord.RpcEndpoints)
-                {
-                    rpcList.Add(new RPCEndpoint
-                    {
-                        StringBinding = rpc.StringBinding,
-                        UUID = rpc.UUID,
-                        Endpoint = rpc.Endpoint,
-                        Annotation = rpc.Annotation,
-                    });
-                }
-            }
-
-            if (evtRecord.CifsEndpoints != null)
-            {
-                showingEndPoints = true;
-                foreach (CIFSEndpoint rpc in evtRecord.CifsEndpoints)
-                {
-                    cifsList.Add(new CIFSEndpoint
-                    {
-                        CifsPath = rpc.CifsPath,
-                        CifsType = rpc.CifsType,
-
-                    });
-                }
-            }
-
-            if (evtRecord.SspiData != null)
-            {
-                showingEndPoints = true;
-                foreach (SSPIData data in evtRecord.SspiData)
-                {
-                    sspiDataList.Add(new SSPIData
-                    {
-                        Package = data.Package,
-                        Status = data.Status,
-                        ContextHandle = data.ContextHandle,
-                        CredentialHandle = data.CredentialHandle,
-                        NetworkSessionId = data.NetworkSessionId                    
-                    });
-                }
+                MessageBox.Show("Invalid record -- " + ex.Message);
             }
 
             // With no details, the tab collapses to zero width and the grid takes the whole
@@ -185,20 +192,28 @@ namespace Zalmevik.DirectAuthorize.Tools.TraceViewer
                         {
                             if (xmlDoc != null)
                             {
-                                // Event records go in first and trace records after them. The sort
-                                // below sets the final order, so this append order does not matter
-                                // to the display.
-                                ParseEventRecords(xmlDoc);
-                                ParseTraceRecords(xmlDoc);
+                                try
+                                {
+                                    // Event records go in first and trace records after them. The sort
+                                    // below sets the final order, so this append order does not matter
+                                    // to the display.
+                                    ParseEventRecords(xmlDoc);
+                                    ParseTraceRecords(xmlDoc);
 
-                                ICollectionView view = CollectionViewSource.GetDefaultView(listViewMain.ItemsSource);
-                                // default our sort by timestamp
-                                view.SortDescriptions.Clear();
-                                // Newest first, across events and traces together.
-                                view.SortDescriptions.Add(new SortDescription("Timestamp", ListSortDirection.Descending));
-                                // refresh it to
-                                view.Refresh();
-                                mainGrid.Visibility = Visibility.Visible;
+                                    ICollectionView view = CollectionViewSource.GetDefaultView(listViewMain.ItemsSource);
+                                    // default our sort by timestamp
+                                    view.SortDescriptions.Clear();
+                                    // Newest first, across events and traces together.
+                                    view.SortDescriptions.Add(new SortDescription("Timestamp", ListSortDirection.Descending));
+                                    // refresh it to
+                                    view.Refresh();
+                                    mainGrid.Visibility = Visibility.Visible;
+                                }
+                                catch (Exception ex)
+                                {
+                                    viList.Clear();
+                                    MessageBox.Show("Invalid file -- " + ex.Message);
+                                }
                             }
                             else
                             {
