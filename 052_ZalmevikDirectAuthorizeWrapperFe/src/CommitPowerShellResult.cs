@@ -222,6 +222,8 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.Common
                 // Success starts as true and is combined with AND, so a single failed object makes
                 // the whole result fail.
                 feature.IsSuccess = true;
+                // Restart state starts at No, the lowest step, since the enum's default is Maybe.
+                feature.RestartNeeded = CommitResultRestartState.No;
 
                 foreach (var pso in psos)
                 {
@@ -235,7 +237,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.Common
                     {
                         CommitResultRestartState restartNeeded = (CommitResultRestartState)Helpers.GetPsProperty<int>(pso, "RestartNeeded");
                         feature.RestartNeeded = restartNeeded == CommitResultRestartState.Yes ? CommitResultRestartState.Yes :
-                            (restartNeeded == CommitResultRestartState.Maybe ? CommitResultRestartState.Maybe : CommitResultRestartState.No);
+                            (restartNeeded == CommitResultRestartState.Maybe || feature.RestartNeeded == CommitResultRestartState.Maybe ? CommitResultRestartState.Maybe : CommitResultRestartState.No);
                     }
                     Log.Verbose("  RestartNeeded: {0}", feature.RestartNeeded);
 
