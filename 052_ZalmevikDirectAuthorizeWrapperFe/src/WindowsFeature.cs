@@ -439,13 +439,13 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.Common
                 foreach (var feature in m_nodes.Values)
                 {
                     var rootNode = GetRootNode(feature);
-                    // The pattern is "[Root] Display" followed by a double quote. Example: root
+                    // The pattern is "[Root] Display" followed by a single or double quote. Example: root
                     // "Web Server (IIS)" and feature "Web Server" give [Web Server (IIS)] Web
                     // Server".
-                    var displayName = String.Format("[{0}] {1}\"", rootNode.DisplayName, feature.DisplayName);
+                    var displayName = String.Format("[{0}] {1}", rootNode.DisplayName, feature.DisplayName);
                     // Only the first matching node per message is taken, so which feature wins
                     // depends on the dictionary's enumeration order.
-                    if (msg.IndexOf(displayName, StringComparison.CurrentCultureIgnoreCase) >= 0 && !returnedFeatures.Contains(feature.Name))
+                    if ((msg.IndexOf(displayName + "'", StringComparison.CurrentCultureIgnoreCase) >= 0 || msg.IndexOf(displayName + "\"", StringComparison.CurrentCultureIgnoreCase) >= 0) && !returnedFeatures.Contains(feature.Name))
                     {
                         yield return feature;
                         returnedFeatures.Add(feature.Name);
