@@ -464,9 +464,12 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Install.Common
                         Native.INSTALLLEVEL_DEFAULT,
                         Native.INSTALLSTATE_DEFAULT);
 
-                    // Unlike uninstall and repair, reboot return codes are not accepted here and
-                    // are reported as failures.
-                    if (retCode != Native.ERROR_SUCCESS && retCode != Native.ERROR_INSTALL_USEREXIT)
+                    // As with uninstall and repair, reboot return codes are accepted here as
+                    // completion.
+                    if (retCode != Native.ERROR_SUCCESS
+                        && retCode != Native.ERROR_INSTALL_USEREXIT
+                        && retCode != Native.ERROR_SUCCESS_REBOOT_INITIATED
+                        && retCode != Native.ERROR_SUCCESS_REBOOT_REQUIRED)
                     {
                         Log.Warning("Failed to change program, error code: {0}", retCode);
                         throw new Win32Exception((int)retCode);
