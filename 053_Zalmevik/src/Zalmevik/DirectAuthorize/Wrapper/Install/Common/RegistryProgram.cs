@@ -270,6 +270,9 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Install.Common
              int samDesired,
              out UIntPtr phkResult);
 
+        [System.Runtime.InteropServices.DllImport("advapi32.dll", SetLastError = true)]
+        static extern int RegCloseKey(UIntPtr hKey);
+
         [System.Flags]
         public enum RegistryLoadMuiStringOptions : uint
         {
@@ -331,8 +334,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Install.Common
             else if (string.Equals(parts[0], "HKEY_CURRENT_CONFIG", StringComparison.OrdinalIgnoreCase) || string.Equals(parts[0], "HKCC", StringComparison.OrdinalIgnoreCase))
                 intPtr = (UIntPtr)0x8000_0005;
             int ret0 = 0;
-            // A key in the default view matches neither branch, so no open is made and ret0 stays
-            // 0.
+            // A key in the default view is opened without a WOW64 flag.
             if (key.View.Equals(RegistryView.Registry64))
             {
                 ret0 = RegOpenKeyEx_DllImport(intPtr, parts[1], 0, (int)RegSAM.QueryValue | (int)RegSAM.WOW64_64Key, out hKeyVal);
@@ -340,6 +342,10 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Install.Common
             else if (key.View.Equals(RegistryView.Registry32))
             {
                 ret0 = RegOpenKeyEx_DllImport(intPtr, parts[1], 0, (int)RegSAM.QueryValue | (int)RegSAM.WOW64_32Key, out hKeyVal);
+            }
+            else
+            {
+                ret0 = RegOpenKeyEx_DllImport(intPtr, parts[1], 0, (int)RegSAM.QueryValue, out hKeyVal);
             }
             int ret1 = RegQueryInfoKey(
                hKeyVal,        // key handle 
@@ -354,6 +360,11 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Install.Common
                out lpcbMaxValueLen,            // longest value data 
                out lpcbSecurityDescriptor,   // security descriptor 
                out lpftLastWriteTime);       // last write time 
+            if (ret0 == 0 && hKeyVal != UIntPtr.Zero)
+            {
+                RegCloseKey(hKeyVal);
+                hKeyVal = UIntPtr.Zero;
+            }
             // OR-ing the two codes gives zero only when both calls succeed.
             return ret0 | ret1;
         }
