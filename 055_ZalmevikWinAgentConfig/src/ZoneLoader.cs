@@ -83,11 +83,12 @@ namespace Zalmevik.WinAgent.Config
 
 			m_listView = listView;
 			m_listView.SelectedIndexChanged += ListViewSelectedIndexChanged;
-			// Owner draw lets the placeholder be drawn differently. Both draw events must be
-			// handled, or headers and items are not painted.
+			// Owner draw lets the placeholder be drawn differently. All three draw events must be
+			// handled, or headers, items and sub-items are not painted.
 			m_listView.OwnerDraw = true;
 			m_listView.DrawColumnHeader += ListViewDrawColumnHeader;
 			m_listView.DrawItem += ListViewDrawItem;
+			m_listView.DrawSubItem += ListViewDrawSubItem;
 		}
 
 		private static SearchFilter GetHierarchicalZoneFilter()
@@ -435,6 +436,16 @@ namespace Zalmevik.WinAgent.Config
 				e.DrawText();
 			}
 			else
+			{
+				e.DrawDefault = true;
+			}
+		}
+
+		private void ListViewDrawSubItem(object sender, DrawListViewSubItemEventArgs e)
+		{
+			// The placeholder is already drawn by ListViewDrawItem.
+			var tag = e.Item.Tag as string;
+			if (!String.Equals(tag, LOADING_ZONE_ITEM_TAG, StringComparison.Ordinal))
 			{
 				e.DrawDefault = true;
 			}
