@@ -51,6 +51,7 @@ namespace Zalmevik.WinAgent.ServiceConfig {
                 Log.Error("It is not logging in as an administrator, do not show agent control panel.");
                 MessageBox.ShowError(Zalmevik.WinAgent.ServiceConfig.Properties.Resources.ERROR_NOT_ADMINISTRATOR);
                 System.Windows.Application.Current.Shutdown();
+                return;
             }
 
             // Register the Dispatcher-level exception handler
