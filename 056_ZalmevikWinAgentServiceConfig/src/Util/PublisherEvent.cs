@@ -55,7 +55,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.Util
                 {
                     var target = this.Target;
                     var dispatcher = this.Dispatcher;
-                    return target == null || dispatcher == null;
+                    return (target == null && !this.m_handlerInfo.IsStatic) || dispatcher == null;
                 }
             }
 
@@ -73,7 +73,14 @@ namespace Zalmevik.WinAgent.ServiceConfig.Util
                     {
                         if (dispatcher == Dispatcher.CurrentDispatcher)
                         {
-                            m_handlerInfo.Invoke(target, new[] { sender, args });
+                            try
+                            {
+                                m_handlerInfo.Invoke(target, new[] { sender, args });
+                            }
+                            catch (Exception e)
+                            {
+                                Log.Critical("Unexpected exception from PublisherEvent: {0}", e);
+                            }
                         }
                         else
                         {
@@ -104,12 +111,12 @@ namespace Zalmevik.WinAgent.ServiceConfig.Util
 
             /// <summary>
             /// Matches on the same target and the same method name, so overloads with one name are
-            /// treated as equal; a collected target never matches.
+            /// treated as equal; a collected target never matches, a static handler matches by name.
             /// </summary>
             public bool Equals(Delegate other)
             {
                 var target = this.Target;
-                return target != null && target == other.Target && m_handlerInfo.Name == other.Method.Name;
+                return (target != null || m_handlerInfo.IsStatic) && target == other.Target && m_handlerInfo.Name == other.Method.Name;
             }
         }
         private List<SubscriberCallback> m_callbacks = new List<SubscriberCallback>();
