@@ -69,7 +69,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.View
             base.OnClosing(e);
             if (((Progress)DataContext).AllowCancel == false && DialogResult.HasValue == false)
             {
-                e.Cancel = false;
+                e.Cancel = true;
             }
         }
 
