@@ -593,15 +593,16 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
 
         void m_disconnectWorker2_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // FinishDisconnect runs before the error is rethrown, so IsBusy and the end event are
+            // FinishDisconnect runs before the error is reported, so IsBusy and the end event are
             // still reset when unenrollment fails.
             FinishDisconnect();
 
             if (e.Error != null)
             {
-                throw e.Error;
+                Log.Error("Failed to unenroll: {0}", e.Error);
+                MessageBox.ShowError(e.Error.Message);
             }
-            else if (!e.Cancelled)
+            if (!e.Cancelled)
             {
                 Zalmevik.WinAgent.ServiceConfig.Util.Util.RestartWithPrompt(Zalmevik.WinAgent.ServiceConfig.Properties.Resources.QUESTION_RESTART_REMOVE_PRIVILEGESERVICE);
             }
