@@ -1722,6 +1722,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             catch (Exception e)
             {
                 Log.Verbose("Problem performing batch search of assignments: {0}", e);
+                throw;
             }
         }
 
