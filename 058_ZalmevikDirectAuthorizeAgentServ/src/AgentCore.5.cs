@@ -565,9 +565,10 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 // A password that was checked out must always be checked in. The finally block
                 // below does that even when logon or process start fails.
                 var password = cloudManagedAccount.CheckoutPassword(selectedAccount.ID, out checkoutId);
+                var token = IntPtr.Zero;
                 try
                 {
-                    var token = GetSessionToken(clientContext,
+                    token = GetSessionToken(clientContext,
                                                 selectedAccount.UserName,
                                                 selectedAccount.DomainName,
                                                 password);
@@ -581,7 +582,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                     int processId;
                     IntPtr hProcess;
                     // The process is started with the token of the vaulted account and placed on
-                    // the caller's desktop. The token is not freed in this method.
+                    // the caller's desktop. The token is freed in the finally block below.
                     var result = ProcessCreator2.StartWithToken(token,
                                                         commandLine,
                                                         arguments,
@@ -617,6 +618,11 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 {
                     // always check-in the checkout id
                     cloudManagedAccount.CheckinPassword(checkoutId);
+
+                    if (token != IntPtr.Zero)
+                    {
+                        FreeAccessToken(token);
+                    }
                 }
             }
             catch (Exception e)
