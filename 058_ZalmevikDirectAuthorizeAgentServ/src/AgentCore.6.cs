@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Security.Cryptography;
@@ -28,6 +29,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
 {
     public partial class AgentCore
     {
+        // Run-as sessions whose password and MFA checks have passed and which wait for justification.
+        private readonly ConditionalWeakTable<RunAsSession, object> m_authenticatedRunAsSessions = new ConditionalWeakTable<RunAsSession, object>();
         /// <summary>
         /// Handles the client's answer to an elevation prompt: it checks the password, then MFA,
         /// then justification, and only then elevates. Any exception becomes a reply rather than
@@ -177,7 +180,10 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                     case RunAsSession.Type.Application:
                     case RunAsSession.Type.Desktop:
                         if (IsRequiredToJustify(runAsSession.CurrentUserSid))
+                        {
+                            m_authenticatedRunAsSessions.GetValue(runAsSession, s => new object());
                             return new AuthenticatePrivilegeReply() { RequireJustify = true };
+                        }
                         break;
                     default:
                         break;
@@ -225,6 +231,11 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                     if (!m_runAsSession.TryGetValue(clientContext.ProcessId, out runAsSession))
                         throw new PrivilegedSessionExpiredException("Privileged session has expired.");
                 }
+
+                // A session that asked for password or MFA must have passed AuthenticatePrivilege.
+                if (runAsSession.AuthType != AuthenticationType.None
+                    && !m_authenticatedRunAsSessions.TryGetValue(runAsSession, out object authenticatedMarker))
+                    throw new DirectAuthorizeException(Properties.Resources.ErrorAuthenticationFailed);
 
                 runAsSession.Justification = request.Justification;
 
