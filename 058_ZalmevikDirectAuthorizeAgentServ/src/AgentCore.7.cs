@@ -404,8 +404,6 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 string elevatedActionParameters, elevatedActionOutput;
                 bool windowsAuthRequired;
                 roleProvider.GetRunAsAccessTokenInfo(request.UserSid.Value, filePath, null, null, roleReference, null, ServerAudit.IsAuditingAvailable(), out accessTokenInfo, out additionalGroups, out account, out shouldAudit, out elevatedActionParameters, out elevatedActionOutput, out windowsAuthRequired);
-                isPermitted = true;
-
                 // get samName
                 SamName proposedSamName = roleProvider.LookupAccountSid(request.UserSid.Value);
 
@@ -421,6 +419,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                     ShouldAudit = shouldAudit
                 };
                 StoreLogonInfo(logonInfo);
+                isPermitted = true;
 
                 ServerAudit.SendRunAsRoleSuccess(m_roleProvider, request.UserSid.Value, session.SessionId,
                     sanitizedCommandLine, account, roleReference, Enumerable.Empty<RoleReference>(), logonInfo.LogonGuid, desktopGuid, desktopName, false, false, null, m_auditEventsDef);
@@ -441,6 +440,10 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             }
             catch (Exception e)
             {
+                if (!isPermitted)
+                {
+                    accessTokenInfo = null;
+                }
                 Log.Verbose("User is not authorized to use role '{0}' in application '{1}': {2}", roleReference, filePath, e);
 
                 ServerAudit.SendRunAsRoleFailure(m_roleProvider, request.UserSid.Value, session.SessionId,
