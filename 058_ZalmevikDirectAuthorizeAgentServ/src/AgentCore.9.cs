@@ -204,9 +204,9 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                         }
                     }
 
-                    // The lock-screen grace period always starts for RDP sessions, and for other
+                    // The lock-screen grace period always starts for non-RDP sessions, and for RDP
                     // sessions only when ApplyLockScreenGracePeriodToRDPSessions is set.
-                    if (isRDPsession || AgentSettings.ApplyLockScreenGracePeriodToRDPSessions)
+                    if (!isRDPsession || AgentSettings.ApplyLockScreenGracePeriodToRDPSessions)
                     {
                         m_gracePeriodHandlerForLockScreen.Action(accessTokenInfo.PrimarySid, LockScreenStatefulStopwatch.Actions.MachineLocked);
                     }
