@@ -541,7 +541,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 }
                 catch (Exception ex)
                 {
-                    Log.Warning("Unable to check if MFA is required for user {0}, {1}", accessTokenInfo.SamName, ex);
+                    Log.Warning("Unable to check if MFA is required for user {0}, {1}", accessTokenInfo?.SamName, ex);
                 }
 
                 string rdpSource = null;
