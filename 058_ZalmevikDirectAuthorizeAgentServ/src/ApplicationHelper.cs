@@ -1057,7 +1057,14 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
 
                     // Set is reached only if the action returns normally. The action used in
                     // GetPublisher catches its own exceptions.
-                    m_waitHandle.Set();
+                    try
+                    {
+                        m_waitHandle.Set();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The caller stopped waiting and already closed the handle.
+                    }
                 }
             }
 
@@ -2288,7 +2295,10 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                             // The raw argument string is the key for the script's properties. An
                             // earlier entry is passed in to be refreshed; a null one asks the
                             // parser to create it.
-                            possibleProperties.TryGetValue(arguments, out tmpProps);
+                            if (arguments != null)
+                            {
+                                possibleProperties.TryGetValue(arguments, out tmpProps);
+                            }
                             ai.GetPropertiesFunc(fileTypeResolved, application, arguments, requestedCriterion, ref tmpProps, out filepath);
 
                             // If translated, update the argument for the application.
