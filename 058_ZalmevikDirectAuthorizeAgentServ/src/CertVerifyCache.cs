@@ -46,7 +46,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 item = CreateCacheItem(application);
                 lock (m_lock)
                 {
-                    // The indexer overwrites any existing item without unlinking or disposing it.
+                    // Any existing item for the path is unlinked and disposed before the new one is stored.
+                    Remove(application);
                     m_items[application] = item;
                     // The newly added item is not yet linked, so the tail evicted is an older
                     // entry.
@@ -65,7 +66,11 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 {
                     // The item may have been invalidated by its watcher since the lookup; the
                     // cached result is still used for this call.
-                    MoveToHead(item);
+                    CacheItem current;
+                    if (m_items.TryGetValue(application, out current) && current == item)
+                    {
+                        MoveToHead(item);
+                    }
                 }
             }
             // A cached failure is thrown again on every hit until the file changes or the entry is
