@@ -616,10 +616,12 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                             var account = Account.LookupAccountName(m_machineName, name);
                             Log.Verbose("LookupAccount name done");
                             if (!string.IsNullOrEmpty(account))
+                            {
                                 sid = new SerializableSid(account);
-                            // The local answer is cached even when it is null, and an empty result
+                                m_names[canonName] = sid;
+                            }
+                            // Only a resolved local answer is cached, and an empty result
                             // leaves sid null so the throw below is reached.
-                            m_names[canonName] = sid;
                         }
                         catch (Exception ex)
                         {
