@@ -49,10 +49,13 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 return;
             if (disposing)
             {
-                if (m_timer != null)
+                lock (m_stateLock)
                 {
-                    m_timer.Dispose();
-                    m_timer = null;
+                    if (m_timer != null)
+                    {
+                        m_timer.Dispose();
+                        m_timer = null;
+                    }
                 }
             }
 
@@ -157,6 +160,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
 
                 isRetry = CheckRetry(nextTime);
             }
+
+            m_timerThread = int.MaxValue;
         }
 
         /// <summary>
@@ -190,7 +195,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
 
         private void SetTimer(TimeSpan next)
         {
-            m_timer.Change(next, Zalmevik.Garratia.Utilities.TimeSpanInfinite);
+            if (m_timer != null)
+                m_timer.Change(next, Zalmevik.Garratia.Utilities.TimeSpanInfinite);
         }
     }
 }
