@@ -286,7 +286,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 string sessID = sessionID.ToString() + ":";
                 foreach (string s in activeSessionsInfo)
                 {
-                    if (s.Contains(sessID))
+                    if (s.StartsWith(sessID, StringComparison.Ordinal))
                         return s.Split(':').Last();
                 }
             }
