@@ -343,7 +343,11 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 // This retries once a second until an active desktop is found. Getting no desktop
                 // counts as not ready, and so does a failure caught above, such as
                 // NotFoundException for a name not yet cached.
-                m_activeDesktopTimer.Change(TimeSpan.FromSeconds(1), Utilities.TimeSpanInfinite);
+                lock (m_activeDesktopTimerLock)
+                {
+                    if (m_activeDesktopTimer != null)
+                        m_activeDesktopTimer.Change(TimeSpan.FromSeconds(1), Utilities.TimeSpanInfinite);
+                }
             }
         }
 
@@ -660,10 +664,13 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                     // client skip or throw after disposal.
                     m_dzSessionClient = null;
 
-                    if (m_activeDesktopTimer != null)
+                    lock (m_activeDesktopTimerLock)
                     {
-                        m_activeDesktopTimer.Dispose();
-                        m_activeDesktopTimer = null;
+                        if (m_activeDesktopTimer != null)
+                        {
+                            m_activeDesktopTimer.Dispose();
+                            m_activeDesktopTimer = null;
+                        }
                     }
                 }
 
