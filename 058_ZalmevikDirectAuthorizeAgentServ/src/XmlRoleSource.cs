@@ -267,30 +267,30 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             var availableTimesString = roleNode.SelectString("availableTimes");
             if (!string.IsNullOrEmpty(availableTimesString))
             {
-                // A malformed availableTimes leaves AvailableTimes null, the same as when the
-                // element is absent, rather than failing the role.
+                // A malformed availableTimes fails the role rather than leaving AvailableTimes
+                // null, which would mean no time restriction.
                 try
                 {
                     availableTimes = new TimeMap(availableTimesString);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    Log.Verbose("Ignoring badly formatted 'availableTimes' in role definition '{0}'", roleReference);
+                    throw new Exception(SafeFormat.Format("Badly formatted 'availableTimes' in role definition '{0}'", roleReference), ex);
                 }
             }
 
-            // LogonType.Any is kept when logonType is missing or is not a name of the enum.
-            // Enum.Parse here is case-sensitive, so "any" would be rejected and logged.
+            // LogonType.Any is kept when logonType is missing. Names match in any letter case, so
+            // "console" is Console; a value that is not a name of the enum fails the role.
             var logonType = LogonType.Any;
             var logonTypeStr = roleNode.SelectString("logonType");
             try
             {
                 if (!string.IsNullOrEmpty(logonTypeStr))
-                    logonType = (LogonType)Enum.Parse(typeof(LogonType), logonTypeStr);
+                    logonType = (LogonType)Enum.Parse(typeof(LogonType), logonTypeStr, true);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                Log.Warning("Ignoring unknown logonType '{0}'", logonTypeStr);
+                throw new Exception(SafeFormat.Format("Unknown logonType '{0}' in role definition '{1}'", logonTypeStr, roleReference), ex);
             }
             var auditRequested = roleNode.SelectBool("auditRequested");
             var auditRequired = roleNode.SelectBool("auditRequired");
