@@ -1017,7 +1017,7 @@ namespace Zalmevik.DirectAuthorize.Session.Process
         GetDesktopNameReply GetDesktopName(GetDesktopNameRequest request)
         {
             string desktopName = null;
-            List<string> desktops = new List<string>(m_desktops.Keys);
+            List<string> desktops = GetDesktops();
             foreach (string desktopKey in desktops)
             {
                 // Only one request runs at a time across all desktops. A worker's data object
