@@ -66,14 +66,15 @@ namespace Zalmevik.DirectAuthorize.SysTray
 
             set
             {
-                // release icon handle before setting new icon
-                if (m_icon.Icon != null)
-                {
-                    m_icon.Icon.Dispose();
-                }
+                // release previous icon handle after setting new icon
+                Icon previous = m_icon.Icon;
                 // SmallIconSize is read on each assignment, so reassigning the icon follows a DPI
                 // change; the passed icon is copied, not kept.
                 m_icon.Icon = new Icon(value, SystemInformation.SmallIconSize);
+                if (previous != null)
+                {
+                    previous.Dispose();
+                }
             }
         }
 
