@@ -41,8 +41,8 @@ namespace Zalmevik.Cloud.ReverseProxy.ProxyService
             }
             else
             {
-                // The cloud is only asked when the name-mismatch bit is absent from the errors.
-                if (!info.PolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateNameMismatch))
+                // The cloud is only asked when the name-mismatch bit is present in the errors.
+                if (info.PolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateNameMismatch))
                 {
                     // A null proxyUuid is logged as "<any>".
                     s_logger.DebugFormat("Cloud says this cert is invalid with errors: {0} => Asking proxy {1} the same question.", policyErrors.ToString(), proxyUuid?? "<any>");
