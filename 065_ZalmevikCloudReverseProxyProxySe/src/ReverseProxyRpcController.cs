@@ -342,6 +342,11 @@ namespace Zalmevik.Cloud.ReverseProxy.ProxyService
                                                     outerStream = sslStream;
                                                     innerStream = tcpNetworkStream;
                                                 }
+                                                else
+                                                {
+                                                    sslStream.Close();
+                                                    tcpClient.Close();
+                                                }
                                             }
                                         );
                                 }
