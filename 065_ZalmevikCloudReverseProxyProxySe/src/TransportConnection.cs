@@ -174,11 +174,13 @@ namespace Zalmevik.Cloud.ReverseProxy.ProxyService
                             throw new IOException(String.Format("No data was available to be read on the socket within specified timeout period ({0} ms)", this.ReadTimeoutMs));
                         }
 
-                        // Reading only when the socket reports pending bytes keeps SslStream.Read
-                        // from blocking, so Close from another thread is not stuck behind it.
-                        if (m_innerStream.CanRead && m_innerStream.DataAvailable && m_outerStream.CanRead)
+                        // Reading only when the socket reports pending bytes, or when the last read
+                        // filled the whole request so decrypted bytes may still be buffered, keeps
+                        // SslStream.Read from blocking, so Close from another thread is not stuck behind it.
+                        if (m_innerStream.CanRead && (m_outerMayHoldData || m_innerStream.DataAvailable) && m_outerStream.CanRead)
                         {
                             bytesRead = m_outerStream.Read(buffer, offset, count);
+                            m_outerMayHoldData = bytesRead == count;
                         }
                         else
                         {
@@ -236,5 +238,6 @@ namespace Zalmevik.Cloud.ReverseProxy.ProxyService
         private int successfulReadCount;
         private int successfulWriteCount;
         private int m_readTimeoutMs;
+        private bool m_outerMayHoldData;
     }
 }
