@@ -624,11 +624,18 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
             }
 
             /// <summary>
-            /// The size field is written only for the supported types whose data matches them. Any
-            /// other entry has no size or data between the type and ']'.
+            /// Only entries of the supported types whose data matches them are written. Any other
+            /// entry is skipped, since every written entry carries a size field.
             /// </summary>
             private void WriteRegistryEntry(RegistryEntry registryEntry)
             {
+                if (!HasSupportedData(registryEntry))
+                {
+                    Zalmevik.DirectControl.Util.Trace.Error(
+                        "Unsupported registry type {0}", (int)registryEntry.Type);
+                    return;
+                }
+
                 // Write Begin token
                 m_writer.Write(BEGIN_ENTRY_CHAR);
 
@@ -708,6 +715,25 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
             private void WriteSeparator()
             {
                 m_writer.Write(SEPARATOR_CHAR); // Write separator token
+            }
+
+            static private bool HasSupportedData(RegistryEntry registryEntry)
+            {
+                switch (registryEntry.Type)
+                {
+                    case RegistryValueKind.DWord:
+                        return registryEntry.Data is int;
+                    case RegistryValueKind.String:
+                        return registryEntry.Data is string;
+                    case RegistryValueKind.Binary:
+                        return registryEntry.Data is byte[];
+                    case RegistryValueKind.MultiString:
+                        return registryEntry.Data is string[];
+                    case RegistryValueKind.QWord:
+                        return registryEntry.Data is Int64;
+                    default:
+                        return false;
+                }
             }
 
             /// <summary>
