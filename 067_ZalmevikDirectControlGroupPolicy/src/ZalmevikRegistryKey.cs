@@ -363,8 +363,15 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
                     "Failed to convert the registry data {0} to the specified RegistryValueKind {1}, error={2}",
                     val, valueKind, e.Message);
             }
+            catch (FormatException e)
+            {
+                // Drop the error and throw type mismatch exception
+                Zalmevik.DirectControl.Util.Trace.Error(
+                    "Failed to convert the registry data {0} to the specified RegistryValueKind {1}, error={2}",
+                    val, valueKind, e.Message);
+            }
 
-            // A cast or overflow failure is logged above and surfaced here as ArgumentException,
+            // A cast, format or overflow failure is logged above and surfaced here as ArgumentException,
             // so callers only handle that one type.
             if (!typeMatched)
             {
