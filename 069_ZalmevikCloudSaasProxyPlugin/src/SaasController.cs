@@ -27,12 +27,15 @@ namespace Zalmevik.Cloud.Saas.ProxyPlugin
                 }
             }
 
-            // The restart runs outside the lock, so two changed pushes can restart the host
-            // concurrently.
+            // The restart runs under the lock with the latest settings, so two changed pushes
+            // cannot restart the host concurrently.
             if (restart)
             {
-                // restart the plugin with the new settings.
-                FedServerHost.HeresYourSettings(dict);
+                lock (s_lock)
+                {
+                    // restart the plugin with the new settings.
+                    FedServerHost.HeresYourSettings(s_settings);
+                }
             }
         }
     }
