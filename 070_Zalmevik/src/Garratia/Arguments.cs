@@ -47,6 +47,9 @@ namespace Zalmevik.Garratia
 			{
 				// Try to split the name and value
 				Parts = Spliter.Split(Txt, 3);
+				// Text that does not begin with a switch prefix is a value as a whole
+				if (Parts.Length > 1 && Parts[0].Length > 0)
+					Parts = new string[] { Txt };
 
 				switch (Parts.Length)
 				{
