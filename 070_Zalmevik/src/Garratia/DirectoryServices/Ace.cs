@@ -947,10 +947,10 @@ namespace Zalmevik.Garratia.DirectoryServices
 			{
 				// Sane query is performed by top query but sub queries also required to retrieve object's secudity information.
 				base.OnObject ( entry );
-				// Sub-queries receive only the ACE array. Owner, self SID and class type are
-				// loaded on this container alone.
+				// Each sub-query, including nested compound queries, loads the owner, self SID,
+				// class type and ACEs from the object.
 				foreach ( AccessQuery q in m_subQueries )
-					q.SetAce ( Aces );
+					q.OnObject ( entry );
 
 				return this;
 			}
