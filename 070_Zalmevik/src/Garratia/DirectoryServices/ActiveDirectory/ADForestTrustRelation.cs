@@ -14,8 +14,8 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
     {
         ADForest m_target;
         private System.DirectoryServices.ActiveDirectory.ForestTrustRelationshipInformation m_trust;
-        private Dictionary<string, ADDomain> m_mapName;
-        private Dictionary<System.Security.Principal.SecurityIdentifier, ADDomain> m_mapSid;
+        private volatile Dictionary<string, ADDomain> m_mapName;
+        private volatile Dictionary<System.Security.Principal.SecurityIdentifier, ADDomain> m_mapSid;
 
         /// <summary>
         /// Keeps its own copy of the forest trust info and records the forest as the source,
@@ -73,10 +73,12 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
                 // map is not built yet.
                 if (m_mapName == null)
                 {
-                    // The null check runs outside the lock, so two threads that both see null will
-                    // each rebuild the maps, one after the other.
+                    // The null check is repeated inside the lock, so only one thread builds the maps.
                     lock (this)
-                        InitMap();
+                    {
+                        if (m_mapName == null)
+                            InitMap();
+                    }
                 }
                 return m_mapName;
             }
@@ -89,7 +91,10 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
                 if (m_mapSid == null)
                 {
                     lock (this)
-                        InitMap();
+                    {
+                        if (m_mapSid == null)
+                            InitMap();
+                    }
                 }
                 return m_mapSid;
             }
@@ -103,9 +108,9 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
         {
             // Names are matched case-insensitively, so "Corp.Example" and "corp.example" count as
             // the same key.
-            m_mapName = new Dictionary<string, ADDomain>(
+            Dictionary<string, ADDomain> nameMap = new Dictionary<string, ADDomain>(
                 StringComparer.OrdinalIgnoreCase);
-            m_mapSid = new Dictionary<SecurityIdentifier, ADDomain>();
+            Dictionary<SecurityIdentifier, ADDomain> sidMap = new Dictionary<SecurityIdentifier, ADDomain>();
             // A Kerberos trust has no trusted domain list, so both maps stay empty.
             if (m_trust.TrustType != System.DirectoryServices.ActiveDirectory.TrustType.Kerberos)
             {
@@ -120,8 +125,8 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
                         Log.Verbose("Trusted domain name: {0} status: {1}", String.IsNullOrEmpty(d.DnsName) ? null : d.DnsName, d.Status);
                         // Add throws on a duplicate name or SID. The catch then stops the loop,
                         // and later domains are left out.
-                        m_mapName.Add(d.DnsName, domain);
-                        m_mapSid.Add(new SecurityIdentifier(d.DomainSid), domain);
+                        nameMap.Add(d.DnsName, domain);
+                        sidMap.Add(new SecurityIdentifier(d.DomainSid), domain);
 
                     }
                 }
@@ -132,6 +137,8 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
                 }
             }
 
+            m_mapSid = sidMap;
+            m_mapName = nameMap;
         }
 
         /// <summary>
