@@ -200,7 +200,7 @@ namespace Zalmevik.Garratia.DirectoryServices
 				AttributeType attrType = this.m_schemaObject.DirectoryService.GetAttributeType(this.Name);
 				if (null != attrType)
 				{
-					attrType.IsValid(value);
+					isValid = attrType.IsValid(value);
 					return(isValid);
 				}
 
