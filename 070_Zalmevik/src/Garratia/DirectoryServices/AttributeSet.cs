@@ -32,8 +32,8 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// Guards table creation only; the null checks before Bind run outside the lock.
         /// </summary>
         private static object g_lock = new object();
-        private static Dictionary<AttributeSetType, AttributeSet> m_attributeSetTable;
-        private static Dictionary<Guid, AttributeSet> m_objectTypeTable;
+        private static volatile Dictionary<AttributeSetType, AttributeSet> m_attributeSetTable;
+        private static volatile Dictionary<Guid, AttributeSet> m_objectTypeTable;
 
         private static Dictionary<AttributeSetType, AttributeSet> AttributeSetTable
         {
@@ -99,8 +99,13 @@ namespace Zalmevik.Garratia.DirectoryServices
             {
                 // Both tables are replaced together so the set-type lookup and the guid lookup
                 // always hold the same objects.
-                m_attributeSetTable = new Dictionary<AttributeSetType, AttributeSet>();
-                m_objectTypeTable = new Dictionary<Guid, AttributeSet>();
+                if (AttributeSet.m_attributeSetTable != null && AttributeSet.m_objectTypeTable != null)
+                {
+                    return;
+                }
+
+                Dictionary<AttributeSetType, AttributeSet> m_attributeSetTable = new Dictionary<AttributeSetType, AttributeSet>();
+                Dictionary<Guid, AttributeSet> m_objectTypeTable = new Dictionary<Guid, AttributeSet>();
 
                 AttributeSet attrSet = new AttributeSet();
                 attrSet.m_type = AttributeSetType.Unknwon;
@@ -211,6 +216,9 @@ namespace Zalmevik.Garratia.DirectoryServices
 
                 m_attributeSetTable.Add(attrSet.m_type, attrSet);
                 m_objectTypeTable.Add(attrSet.m_typeGuid, attrSet);
+
+                AttributeSet.m_objectTypeTable = m_objectTypeTable;
+                AttributeSet.m_attributeSetTable = m_attributeSetTable;
             }
         }
 
