@@ -1107,8 +1107,8 @@ namespace Zalmevik.Garratia.DirectoryServices
             attr = new AttributeType();
             attr.m_name = ATTR_PWD_LAST_SET;
             attr.m_guid = new Guid("bf967a0a-0de6-11d0-a285-00aa003049e2");
-            attr.m_type = typeof(int);
-            attr.m_nativeType = typeof(int);
+            attr.m_type = typeof(long);
+            attr.m_nativeType = typeof(long);
             attr.m_isComputed = false;
 
             g_attributesByName.Add(attr.AttributeName, attr);
@@ -3055,6 +3055,13 @@ namespace Zalmevik.Garratia.DirectoryServices
             m_isComputed = info.GetBoolean("AttributeType::m_isComputed");
             // A null checker round-trips as null, and IsValid then accepts every value.
             m_isValidChecker = (IsValidChecker)info.GetValue("AttributeType::m_isValidChecker", typeof(IsValidChecker));
+            // The native type and large-data flag are taken from the catalogue entry of the same name.
+            AttributeType known;
+            if (m_name != null && g_attributesByName.TryGetValue(m_name, out known))
+            {
+                m_nativeType = known.m_nativeType;
+                m_isLargeData = known.m_isLargeData;
+            }
         }
 
         /// <summary>
