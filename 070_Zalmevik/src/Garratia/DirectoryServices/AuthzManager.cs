@@ -230,12 +230,13 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// <returns>the primary group SID of the user. Return null if no primary group is specified</returns>
         static byte[] GetPrimaryGroupSid(DirectoryObject userEntry)
         {
-            // Stays null when the user entry has no objectSid, so the caller skips the primary
-            // group.
+            // Stays null when the user entry has no objectSid or no primaryGroupID, so the caller
+            // skips the primary group.
             byte[] primarygroupSid = null;
             var userSid = (byte[])userEntry.Properties[AttributeType.ObjectSid];
-            var primaryGroupId = (Int32)userEntry.Properties[AttributeType.PrimaryGroupId];
-            if (userSid != null )
+            ValueCollection primaryGroupId;
+            if (userSid != null &&
+                userEntry.Properties.TryGetValue(AttributeType.PrimaryGroupId, out primaryGroupId) && primaryGroupId.Count > 0)
             {
                 primarygroupSid = ConstructPrimaryGroupSid(userSid, primaryGroupId);
             }
