@@ -173,7 +173,9 @@ namespace Zalmevik.Garratia.DirectoryServices
 
                     // One-level search in obj's container, where the classSchema definitions sit
                     // side by side.
-                    using (IDirectoryObjectCollection parents = obj.Parent.Find(SearchScope.OneLevel, parentFilter, AttributeType.SubClassOf, AttributeType.SystemMustContain, AttributeType.MustContain))
+                    List<AttributeType> loadAttrs = new List<AttributeType>(attrs);
+                    loadAttrs.Add(AttributeType.SubClassOf);
+                    using (IDirectoryObjectCollection parents = obj.Parent.Find(SearchScope.OneLevel, parentFilter, loadAttrs.ToArray()))
                     {
                         foreach (DirectoryObject parent in parents)
                         {
