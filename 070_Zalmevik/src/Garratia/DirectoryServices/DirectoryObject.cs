@@ -1108,7 +1108,7 @@ namespace Zalmevik.Garratia.DirectoryServices
 						newRDN = (string)vc;
 						if (string.IsNullOrEmpty(newRDN))
 							throw new InvalidDataException();
-						newRDN = string.Format(CultureInfo.InvariantCulture, "{0}={1}", this.ClassType.RdnAttribute.AttributeName, newRDN);
+						newRDN = string.Format(CultureInfo.InvariantCulture, "{0}={1}", this.ClassType.RdnAttribute.AttributeName, EncodeDN(newRDN));
 					}
 					else if (vc.Count == 0)
 					{
@@ -1139,7 +1139,13 @@ namespace Zalmevik.Garratia.DirectoryServices
 					if (newRDN != null)
 					{
 						this.InternalDirectoryEntry.Rename(newRDN);
+
+						// reset DN, Path and properties after the rename
+						m_dn = null;
+						m_path = this.InternalDirectoryEntry.Path;
+						m_properties.Reset();
 					}
+					m_properties.ClearDirtyAttributes();
 
 					// The move runs after the rename and is committed on its own. After the move
 					// the path and DN are rebuilt from the moved entry, and the property cache is
@@ -1311,7 +1317,7 @@ namespace Zalmevik.Garratia.DirectoryServices
 		[SecurityPermission(SecurityAction.Demand, UnmanagedCode = true)]
 		public override int GetHashCode()
 		{
-			return InternalDirectoryEntry.GetHashCode();
+			return m_path == null ? 0 : m_path.GetHashCode();
 		}
 
 		#region PropertiesList interface
@@ -1402,6 +1408,11 @@ namespace Zalmevik.Garratia.DirectoryServices
 				{
 					return m_dirtyAttributes.AsReadOnly();
 				}
+			}
+
+			public void ClearDirtyAttributes()
+			{
+				m_dirtyAttributes.Clear();
 			}
 
 			public ValueCollection GetValueWithoutCheck(AttributeType key)
@@ -2114,7 +2125,7 @@ namespace Zalmevik.Garratia.DirectoryServices
 					// Only 0 or 16 bytes are accepted here.
 					if (bytes.Length != 0 && bytes.Length != 16)
 						throw new InvalidCastException();
-					retVal = new Guid(bytes);
+					retVal = bytes.Length == 0 ? Guid.Empty : new Guid(bytes);
 					return retVal;
 				}
 
