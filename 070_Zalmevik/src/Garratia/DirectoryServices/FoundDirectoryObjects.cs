@@ -9,7 +9,7 @@ namespace Zalmevik.Garratia.DirectoryServices
     /// Represents an collection of FOUND directory objects (DirectoryObject).
     /// </summary>
     [Serializable]
-    public class FoundDirectoryObjects : IDirectoryObjectCollection
+    public class FoundDirectoryObjects : IDirectoryObjectCollection, ISerializable
     {
         #region IEnumerable<DirectoryObject> implementation
 
@@ -205,9 +205,9 @@ namespace Zalmevik.Garratia.DirectoryServices
             if (m_results != null)
             {
                 List<DirectoryObject> results = new List<DirectoryObject>();
-                foreach (DirectoryObject directoryObject in this)
+                foreach (SearchResult result in m_results)
                 {
-                    results.Add(directoryObject);
+                    results.Add(DirectoryObject.CreateInstance(m_ds, result, m_loadedProperties, m_useOnlyCachedValues));
                 }
                 m_dsObjects = results;
                 // The live results are released and dropped here. From then on the collection is
@@ -265,6 +265,8 @@ namespace Zalmevik.Garratia.DirectoryServices
         public DirectoryObject GetOne()
         {
             DirectoryObject obj = null;
+            if (m_dsObjects == null)
+                return FirstOne(m_useOnlyCachedValues);
             foreach (DirectoryObject directoryObject in this)
             {
                 obj = directoryObject;
