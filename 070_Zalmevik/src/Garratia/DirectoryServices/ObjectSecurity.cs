@@ -366,8 +366,6 @@ namespace Zalmevik.Garratia.DirectoryServices
         {
             // Try to group rules by Guid to avoid Access mean
             // dropping by Windows autonomously
-            Access extendedAccess = Access.ResetPassword | Access.ChangePassword
-                                    | Access.SendAs | Access.ReceiveAs;
             // ModifyPermission and FullControl are added as untyped, class-independent rules, each
             // separately.
             if ((access & Access.ModifyPermission) != 0)
@@ -380,12 +378,12 @@ namespace Zalmevik.Garratia.DirectoryServices
                 InternalAddAccessRule(Access.FullControl, Guid.Empty,
                      Guid.Empty, scope, sid);
             }
-            if ((access & extendedAccess) != 0)
+            if ((access & ~(Access.ModifyPermission | Access.FullControl)) != 0)
             {
                 // Extended rights recurse into the class overload with a null class, so each gets
-                // its own right-GUID rule with an empty inherited type. Generic bits other than
-                // ModifyPermission and FullControl are not added here.
-                AddAccessRule(access & extendedAccess, (ClassType)null, scope, sid);
+                // its own right-GUID rule with an empty inherited type. The remaining generic bits
+                // go into one untyped rule there.
+                AddAccessRule(access & ~(Access.ModifyPermission | Access.FullControl), (ClassType)null, scope, sid);
             }
         }
 
@@ -477,8 +475,6 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// <param name="sid">Trustee</param>
         public void RemoveAccessRule(Access access, AccessScope scope, SecurityIdentifier sid)
         {
-            Access extendedAccess = Access.ResetPassword | Access.ChangePassword
-                                    | Access.SendAs | Access.ReceiveAs;
             if ((access & Access.ModifyPermission) != 0)
             {
                 InternalRemoveAccessRule(Access.ModifyPermission, AccessType.Allow,
@@ -489,11 +485,11 @@ namespace Zalmevik.Garratia.DirectoryServices
                 InternalRemoveAccessRule(Access.FullControl, AccessType.Allow,
                      Guid.Empty, Guid.Empty, scope, sid);
             }
-            if ((access & extendedAccess) != 0)
+            if ((access & ~(Access.ModifyPermission | Access.FullControl)) != 0)
             {
                 // Mirrors the add path, so a rule added through the untyped overload is removed
                 // with the same split into separate rules.
-                RemoveAccessRule(access & extendedAccess, (ClassType)null, scope, sid);
+                RemoveAccessRule(access & ~(Access.ModifyPermission | Access.FullControl), (ClassType)null, scope, sid);
             }
         }
 
@@ -617,8 +613,6 @@ namespace Zalmevik.Garratia.DirectoryServices
             bool result = true;
             // Try to group rules by Guid to avoid Access mean
             // dropping by Windows autonomously
-            Access extendedAccess = Access.ResetPassword | Access.ChangePassword
-                                    | Access.SendAs | Access.ReceiveAs;
             if ((access & Access.ModifyPermission) != 0)
             {
                 result = InternalAccessCheck(Access.ModifyPermission, Guid.Empty,
@@ -629,11 +623,11 @@ namespace Zalmevik.Garratia.DirectoryServices
                 result &= InternalAccessCheck(Access.FullControl, Guid.Empty,
                      Guid.Empty, scope, sid);
             }
-            if (result && (access & extendedAccess) != 0)
+            if (result && (access & ~(Access.ModifyPermission | Access.FullControl)) != 0)
             {
                 // Extended rights are checked through the class overload with no class, each
-                // against its own right GUID.
-                result &= AccessCheck(access & extendedAccess, (ClassType)null, scope, sid);
+                // against its own right GUID; the remaining generic bits are checked there too.
+                result &= AccessCheck(access & ~(Access.ModifyPermission | Access.FullControl), (ClassType)null, scope, sid);
             }
             return result;
         }
