@@ -67,10 +67,10 @@ namespace Zalmevik.Garratia.DirectoryServices
 
         public override int GetHashCode()
         {
-            // Lower-casing keeps the hash consistent with the case-insensitive Equals below; a
+            // Ordinal case-insensitive hashing keeps the hash consistent with the case-insensitive Equals below; a
             // null part hashes as zero.
-            int domainHashCode = Domain == null ? 0 : Domain.ToLower().GetHashCode();
-            int userHashCode = User == null ? 0 : User.ToLower().GetHashCode();
+            int domainHashCode = Domain == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(Domain);
+            int userHashCode = User == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(User);
             // XOR makes swapped values collide, so "a\b" and "b\a" share a hash, which is allowed
             // since Equals still tells them apart.
             int hashCode = domainHashCode ^ userHashCode;
