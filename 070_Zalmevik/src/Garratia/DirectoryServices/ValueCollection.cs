@@ -279,7 +279,7 @@ namespace Zalmevik.Garratia.DirectoryServices
                 // matches without calling Equals. Otherwise the stored value's Equals decides, so
                 // the comparison follows the stored value's type and not the type of item. The
                 // scan stops at the first match; duplicates do not change the result.
-                found = (rawItem == item) || rawItem.Equals(item);
+                found = (rawItem == item) || (rawItem != null && rawItem.Equals(item));
                 if (found) break;
             }
 
@@ -306,9 +306,9 @@ namespace Zalmevik.Garratia.DirectoryServices
             // before arrayIndex and after the last written slot are left untouched.
             foreach (object value in this)
             {
-                // The post-increment writes each value at the current index and then advances.
+                // The post-increment writes each non-null value at the current index and then advances.
                 // Values therefore land contiguously from arrayIndex, in enumeration order.
-                array[arrayIndex++] = value;
+                if (value != null) array[arrayIndex++] = value;
             }
         }
 
