@@ -301,6 +301,10 @@ namespace Zalmevik.Garratia
                 {
                     if (ThrowIfFileError) throw;
                 }
+                catch (UnauthorizedAccessException ex)
+                {
+                    if (ThrowIfFileError) throw new IOException(ex.Message, ex);
+                }
             }
         }
 
