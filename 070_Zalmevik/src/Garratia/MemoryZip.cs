@@ -77,9 +77,10 @@ namespace Zalmevik.Garratia
                 // Size comes from the entry header; an entry of unknown size reports -1, and new
                 // byte[-1] throws OverflowException.
                 decompressed = new byte[entry.Size];
-                // A single Read call may return fewer bytes than asked, and the count is not
-                // checked, so the tail of the buffer can stay zero.
-                zis.Read(decompressed, 0, (int)entry.Size);
+                // A single Read call may return fewer bytes than asked, so Read is repeated
+                // until the buffer is full or the entry ends.
+                int read = 0, n;
+                while (read < decompressed.Length && (n = zis.Read(decompressed, read, decompressed.Length - read)) > 0) read += n;
             }
 
             return decompressed;
@@ -129,7 +130,8 @@ namespace Zalmevik.Garratia
                 {
                     throw new ArgumentException("Provided buffer is not large enough to decompress into", "buffer");
                 }
-                zis.Read(buffer, 0, (int)entry.Size);
+                int read = 0, n;
+                while (read < (int)entry.Size && (n = zis.Read(buffer, read, (int)entry.Size - read)) > 0) read += n;
             }
         }
 
