@@ -23,7 +23,7 @@ namespace Zalmevik.Garratia.RPC
 		private const int RECEIVE_WAIT_TIME_INITIAL = 10; // 10ms in milli-seconds
 		private const int RECEIVE_WAIT_TIME_INCREMENT = 10; // 10ms in milli-seconds
 		/// <summary>
-		/// A UDP datagram that fills this buffer exactly is taken to be followed by more data.
+		/// A UDP datagram of exactly this size is taken to be followed by more data.
 		/// </summary>
 		private const int RECEIVE_BUFFER_SIZE = 512;
 
@@ -90,7 +90,7 @@ namespace Zalmevik.Garratia.RPC
 					m_tcpSocket = new Socket(AddressFamily.InterNetwork,
 						SocketType.Stream, ProtocolType.Tcp);
 					m_tcpSocket.SetSocketOption(SocketOptionLevel.Socket,
-						SocketOptionName.ReceiveTimeout, RECEIVE_TIMEOUT);
+						SocketOptionName.ReceiveTimeout, RECEIVE_TIMEOUT * 1000);
 					// Picks a random local port from 1 to 1022 before connecting.
 					int localPort = rand.Next(1022) + 1;
 					Log.Trace("Binding to local port {0}...", localPort);
@@ -343,10 +343,10 @@ namespace Zalmevik.Garratia.RPC
 			IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
 			if (IsDataReceived(timeout))
 			{
-				byte[] buffer = new byte[RECEIVE_BUFFER_SIZE];
+				byte[] buffer = new byte[ushort.MaxValue];
 				EndPoint remoteHost = (EndPoint) remoteEndPoint;
 				int byteCount = RECEIVE_BUFFER_SIZE;
-				// A datagram shorter than the buffer ends the reply. A reply that is an exact
+				// A datagram of other than 512 bytes ends the reply. A reply that is an exact
 				// multiple of 512 bytes waits on one more read, bounded by the socket receive
 				// timeout.
 				while (byteCount == RECEIVE_BUFFER_SIZE)
