@@ -54,7 +54,11 @@ namespace Zalmevik.Garratia.RPC
 				}
 				byte[] data = new byte[length];
 				length = stream.Read(data, 0, length);
-				m_bufferStream.Write(data, 0, data.Length);
+				if (length == 0)
+				{
+					break;
+				}
+				m_bufferStream.Write(data, 0, length);
 				byteCount -= length;
 			}
 			m_bufferStream.Seek(0, SeekOrigin.Begin);
