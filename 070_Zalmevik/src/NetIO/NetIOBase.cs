@@ -636,7 +636,7 @@ namespace Zalmevik.NetIO
                 else
                 {
                     Garratia.Log.Verbose("Send response for matched pattern.");
-                    SendLine(expects[match], false);
+                    SendLine(expects[match], false, false);
                     // Each pattern is answered once, then removed so that repeated prompts are not
                     // answered in a loop.
                     expects.Remove(match);
