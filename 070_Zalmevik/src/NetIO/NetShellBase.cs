@@ -359,7 +359,8 @@ namespace Zalmevik.NetIO
 				shell.Echo = false;
 				if (txMethod == FileTransferMethod.Perl)
 				{        
-				    ;
+					CatData2TextFile(shell, "", tmppath, false,
+						filterCommandFunc, afterCommandAction);
 				}
 				else if (txMethod == FileTransferMethod.UUencode)
 				{
