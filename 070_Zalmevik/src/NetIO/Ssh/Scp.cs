@@ -209,9 +209,8 @@ namespace Zalmevik.NetIO.Ssh
 
         public static bool GetFile(string input, string output, SSH2Connection conn, bool text, FileProgressDelegate fpd) {
 
-            // OpenOrCreate does not truncate, so a shorter download over a longer existing file
-            // leaves the old tail in place.
-            using (FileStream stream = new FileStream(output, FileMode.OpenOrCreate, FileAccess.Write)) {
+            // Create truncates any existing file, so no old tail is left after a shorter download.
+            using (FileStream stream = new FileStream(output, FileMode.Create, FileAccess.Write)) {
                 return GetFile(input, stream, output, conn, text, fpd);
             }
         }
@@ -270,9 +269,9 @@ namespace Zalmevik.NetIO.Ssh
                     return false;
                 }
 
-                // The header must be exactly "Cmode size name"; a file name containing spaces
-                // splits into more parts and is treated as a protocol error.
-                string[] sp = expect.Before.Split(new char[] { ' ' });
+                // The header must be "Cmode size name"; the name is the rest of the line and may
+                // contain spaces.
+                string[] sp = expect.Before.Split(new char[] { ' ' }, 3);
                 if (sp.Length != 3) {
                     channel.Transmit(new byte[] { 1 });
                     throw new ApplicationException("protocol error");
@@ -294,7 +293,8 @@ namespace Zalmevik.NetIO.Ssh
                         // newline (CRLF on Windows). No progress is reported in this mode, and
                         // disposing the writer closes the caller's stream.
                         while (total > 0) {
-                            hdlr.Stream.Read(buffer, 0, 1);
+                            if (hdlr.Stream.Read(buffer, 0, 1) <= 0)
+                                throw new ApplicationException("end of file during transmission");
 
                             total--;
                             if (buffer[0] == '\n') {
@@ -309,10 +309,11 @@ namespace Zalmevik.NetIO.Ssh
                 else {
                     byte[] buffer = new byte[1000];
                     while (total > 0) {
-                        // Up to 1000 bytes are requested, which can include the remote side's
-                        // trailing status byte when the last chunk is short; the total then goes
-                        // negative and the loop ends.
-                        int nbytes = hdlr.Stream.Read(buffer, 0, 1000);
+                        // At most the remaining byte count, up to 1000, is requested, so the
+                        // remote side's trailing status byte is never read as file data.
+                        int nbytes = hdlr.Stream.Read(buffer, 0, (int)Math.Min(1000, total));
+                        if (nbytes <= 0)
+                            throw new ApplicationException("end of file during transmission");
                         stream.Write(buffer, 0, nbytes);
                         total -= nbytes;
                         done += nbytes;
