@@ -180,7 +180,12 @@ namespace Zalmevik.NetIO.Telnet
 				{
 					strTemp += strOrig.Substring(0, indx);
 					// Reads the char after IAC; an IAC that ends the chunk has no following char,
-					// so this index runs past the string.
+					// so it is dropped and scanning stops.
+					if (indx + 1 >= strOrig.Length)
+					{
+						b = true;
+						continue;
+					}
 					switch(Convert.ToByte(strOrig[indx + 1]))
 					{
 					  case BWILL:
@@ -188,6 +193,11 @@ namespace Zalmevik.NetIO.Telnet
 					  case BDO:
 					  case BDONT:
 					     // Verb commands are always three chars long: IAC, verb, option.
+					     if (indx + 3 > strOrig.Length)
+					     {
+					         b = true;
+					         break;
+					     }
 					     strOption = strOrig.Substring(indx, 3);
 					     strOrig = strOrig.Substring(indx + 3);
 					     list.Add(strOption);
@@ -542,6 +552,15 @@ namespace Zalmevik.NetIO.Telnet
 			catch(Exception ex)
 			{
 				Zalmevik.Garratia.Log.Critical("Unexpected error occurred in telnet connection.\n{0}", ex);
+				if (workSocket.Connected)
+				{
+					workSocket.Shutdown(SocketShutdown.Both);
+					workSocket.Close();
+				}
+				bConnect = false;
+				loginDone.Set();
+				connectDone.Set();
+				commandDone.Set();
 			}
 		}
 
