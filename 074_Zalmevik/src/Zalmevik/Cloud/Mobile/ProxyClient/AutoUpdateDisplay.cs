@@ -84,9 +84,15 @@ namespace Zalmevik.Cloud.Mobile.ProxyClient
 
         private void DownloadProgressChanged(object sender, AutoUpdater.DownloadProgressEventArgs e)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => { DownloadProgressChanged(sender, e); }));
+                return;
+            }
+
             // Progress is shown only while Downloading, and events in other states are dropped.
             // ProgressPercentage fills the resource's format placeholder, so 42 replaces {0}.
-            if (m_model.UpdateStatus == AutoUpdateModel.Status.Downloading)
+            if (m_model != null && m_model.UpdateStatus == AutoUpdateModel.Status.Downloading)
             {
                 var progress = string.Format(Properties.Resources.UPDATE_DISPLAY_DOWNING, e.ProgressPercentage);
                 UpdateText = progress;
