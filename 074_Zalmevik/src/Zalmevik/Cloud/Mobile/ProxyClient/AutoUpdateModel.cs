@@ -29,6 +29,7 @@ namespace Zalmevik.Cloud.Mobile.ProxyClient
         private Exception m_exception;
         private ErrorType m_exceptionType;
         private readonly AutoUpdater m_updater;
+        private String m_updateVersion; // All fields of the offered version, for CheckUpdateFinished.
 
         public enum ErrorType
         {
@@ -182,7 +183,7 @@ namespace Zalmevik.Cloud.Mobile.ProxyClient
                     var assemblyName = AssemblyName.GetAssemblyName(assemblyPath);
                     newerVersion = assemblyName.Version.ToString();
 
-                    var compareResult = IsSameVersion(newerVersion, Version);
+                    var compareResult = IsSameVersion(newerVersion, m_updateVersion);
                     if (compareResult != null)
                     {
                         if (compareResult.Value >= 0)
@@ -422,8 +423,9 @@ namespace Zalmevik.Cloud.Mobile.ProxyClient
             if (e.FileSize > 0)
             {
                 UpdateStatus = Status.UpdateFound;
-                // Three fields, matching what CheckUpdateFinished compares against.
+                // Three fields for display, like CurrentVersion; CheckUpdateFinished compares all fields.
                 Version = e.Version.ToString(3);
+                m_updateVersion = e.Version.ToString();
                 Published = e.PostedDate.ToString(CultureInfo.CurrentCulture);
                 // Bytes to MiB: 5242880 bytes gives 5.0, which is then formatted with the
                 // culture's fixed-point default.
