@@ -138,6 +138,11 @@ namespace Zalmevik.Cloud.Mobile.ProxyClient
         /// </summary>
         private void UpdateDetailsDialog_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (e.CloseReason != CloseReason.UserClosing)
+            {
+                return;
+            }
+
             Hide();
             e.Cancel = true;
         }
