@@ -104,6 +104,8 @@ namespace Zalmevik.DirectControl.Util.AD
                     AccessRight expanded = AccessRight.ExpandPropertySet(rt, objectType, inheritedObjectType, scope);
                     AccessQuery aq = new AccessQuery();
                     aq.m_right = expanded;
+                    aq.m_selfSid = this.m_selfSid;
+                    aq.SetAce(this.m_aces);
                     queries.Add(aq);
                 }
             }
@@ -134,8 +136,7 @@ namespace Zalmevik.DirectControl.Util.AD
         }
         public virtual AccessQuery ForPrincipals(string[] strSids)
         {
-            this.m_sids = Array.ConvertAll<string, SecurityIdentifier>(strSids, strSid => new SecurityIdentifier(strSid));
-            return this;
+            return this.ForPrincipals(Array.ConvertAll<string, SecurityIdentifier>(strSids, strSid => new SecurityIdentifier(strSid)));
         }
         /// <summary>
         /// The object's own SID is kept so ACEs for the Self SID can be resolved. Objects without
@@ -882,6 +883,16 @@ namespace Zalmevik.DirectControl.Util.AD
             foreach (AccessQuery query in this.m_subQueries)
             {
                 query.ForPrincipals(sids);
+            }
+
+            return this;
+        }
+        public override AccessQuery OnObject(DirectoryEntry entry)
+        {
+            base.OnObject(entry);
+            foreach (AccessQuery query in this.m_subQueries)
+            {
+                query.OnObject(entry);
             }
 
             return this;
