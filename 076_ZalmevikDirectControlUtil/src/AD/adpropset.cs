@@ -136,11 +136,14 @@ namespace Zalmevik.DirectControl.Util.AD
         {
             get
             {
-                // Lazy first use; when both tables are null, two threads may each call Bind, and
-                // the later call replaces the earlier tables.
-                if (m_attributeSetTable == null)
+                // Lazy first use; the null check runs under the same lock as Bind, so only one
+                // thread builds the tables and readers wait until they are complete.
+                lock (g_lock)
                 {
-                    Bind();
+                    if (m_attributeSetTable == null)
+                    {
+                        Bind();
+                    }
                 }
                 return m_attributeSetTable;
             }
@@ -149,9 +152,12 @@ namespace Zalmevik.DirectControl.Util.AD
         {
             get
             {
-                if (m_objectTypeTable == null)
+                lock (g_lock)
                 {
-                    Bind();
+                    if (m_objectTypeTable == null)
+                    {
+                        Bind();
+                    }
                 }
                 return m_objectTypeTable;
             }
@@ -164,8 +170,8 @@ namespace Zalmevik.DirectControl.Util.AD
         /// </summary>
         private static void Bind()
         {
-            // The lock serialises table building but not the null checks in the getters, so a
-            // reader can see the first table before the second is assigned.
+            // The lock serialises table building and the null checks in the getters, so a
+            // reader never sees a table before both are filled.
             lock (g_lock)
             {
                 // Both tables are rebuilt from scratch, so a second Bind leaves no duplicates.
