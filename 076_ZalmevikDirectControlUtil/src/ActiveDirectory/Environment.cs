@@ -106,10 +106,14 @@ namespace Zalmevik.DirectControl.Util.ActiveDirectory
 
             Domain connectDomain;
             DomainController connectDc;
-            MatchDomainDc(domainDcIpNetbios, out connectDomain, out connectDc);
-            username = NormalizeUserName(connectDomain, username);
-            TestCredential(connectDomain, username, password, true);
-            Credential cred = CacheCredential(connectDomain, username, password);
+            Credential cred;
+            lock (m_lock)
+            {
+                MatchDomainDc(domainDcIpNetbios, out connectDomain, out connectDc);
+                username = NormalizeUserName(connectDomain, username);
+                TestCredential(connectDomain, username, password, true);
+                cred = CacheCredential(connectDomain, username, password);
+            }
 
             // connectDc is null when the target matched only a cached domain; the session then
             // gets no fixed DC.
