@@ -67,7 +67,7 @@ namespace Zalmevik.DirectControl.Util
                     }
                 }
                 else
-                    Marshal.ThrowExceptionForHR(nResult);
+                    Marshal.ThrowExceptionForHR(nResult > 0 ? unchecked((int)(0x80070000u | ((uint)nResult & 0xFFFFu))) : nResult);
             }
             finally
             {
