@@ -365,8 +365,8 @@ namespace Zalmevik.DirectControl.Util.DirectoryServices.ActiveDirectory
             }
             set
             {
-                // The guard tests the stored field, not the incoming value.
-                if (m_globalCatalog == null)
+                // The guard tests the incoming value.
+                if (value == null)
                     throw new ArgumentNullException("DefaultGlobalCatalog");
                 m_globalCatalog = value;
             }
@@ -491,7 +491,7 @@ namespace Zalmevik.DirectControl.Util.DirectoryServices.ActiveDirectory
 
             using (DirectoryEntry entry = new DirectoryEntry(
                 string.Format("GC://{0}/", DefaultGlobalCatalog), null, null,
-                AuthenticationTypes.ReadonlyServer | AuthenticationTypes.Sealing))
+                AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer | AuthenticationTypes.Sealing))
             using (DirectorySearcher searcher = new DirectorySearcher(entry))
             {
                 searcher.Filter = filter.ToString();
