@@ -277,7 +277,8 @@ namespace Zalmevik.DirectControl.Util.DirectoryServices
                         m_path,
                         null,
                         null,
-                        DSAuthenticationTypes.Sealing |
+                        DSAuthenticationTypes.Secure |
+                            DSAuthenticationTypes.Sealing |
                             DSAuthenticationTypes.ServerBind);
                     }
                 }
@@ -538,7 +539,7 @@ namespace Zalmevik.DirectControl.Util.DirectoryServices
                     attribute == Zalmevik.DirectControl.Util.DirectoryServices.SchemaAttribute.AttributeType.AllowedAttributes ||
                     attribute == Zalmevik.DirectControl.Util.DirectoryServices.SchemaAttribute.AttributeType.AllowedAttributesEffective)
                 {
-                    break;
+                    continue;
                 }
 
                 // The objectClass check runs at most once per call.
@@ -630,7 +631,12 @@ namespace Zalmevik.DirectControl.Util.DirectoryServices
             object[] objectClasses = (object[])
                 Properties[SchemaAttribute.AttributeType.ObjectClass];
             if (objectClasses != null
-                && Array.BinarySearch<object>(objectClasses, topClass.Name) >= 0)
+                && Array.Find<object>(objectClasses, delegate(object target)
+                                                {
+                                                    return topClass.Name.Equals(
+                                                        target as string,
+                                                        StringComparison.InvariantCultureIgnoreCase);
+                                                }) != null)
             {
                 // Every listed attribute must appear in allowedAttributesEffective; the first one
                 // missing ends the loop with false.
@@ -641,7 +647,12 @@ namespace Zalmevik.DirectControl.Util.DirectoryServices
                     object[] allowedAttributes = (object[])
                         Properties[SchemaAttribute.AttributeType.AllowedAttributesEffective];
                     canWrite = (allowedAttributes != null)
-                               && !(Array.BinarySearch<object>(allowedAttributes, attr.Name) < 0);
+                               && Array.Find<object>(allowedAttributes, delegate(object target)
+                                                {
+                                                    return attr.Name.Equals(
+                                                        target as string,
+                                                        StringComparison.InvariantCultureIgnoreCase);
+                                                }) != null;
                     if (!canWrite)
                         break;
                 }
@@ -746,6 +757,7 @@ namespace Zalmevik.DirectControl.Util.DirectoryServices
                     {
                         InternalDirectoryEntry.Rename(rename);
                     }
+                    m_properties.DirtyValues.Clear();
                 }
                 catch (COMException e)
                 {
