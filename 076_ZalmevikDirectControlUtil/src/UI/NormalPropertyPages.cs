@@ -120,7 +120,12 @@ namespace Zalmevik.DirectControl.Util.UI
 					pageToWrite = (IntPtr)((pageToWrite.ToInt64() + Marshal.SizeOf(typeof(IntPtr))));
 				}
 				header.pspUnion.phpage = pages;
-				PropertySheet(ref header);
+				long ret = (long)PropertySheet(ref header);
+				if (m_modal)
+				{
+					// A modal sheet returns a positive value when the user accepted the pages.
+					m_dlgres = (ret > 0) ? DialogResult.OK : DialogResult.Cancel;
+				}
 			}
 			finally
 			{
