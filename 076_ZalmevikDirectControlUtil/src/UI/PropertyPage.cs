@@ -317,7 +317,10 @@ namespace Zalmevik.DirectControl.Util.UI
                 {
                     // Cleared in finally so UI events resume even when loading throws.
                     this.m_stopUIEvents = true;
-                    InternalLoadData();
+                    if (m_dataLoaded)
+                    {
+                        InternalLoadData();
+                    }
                 }
                 finally
                 {
@@ -353,7 +356,10 @@ namespace Zalmevik.DirectControl.Util.UI
                         try
                         {
                             this.m_stopUIEvents = true;
-                            InternalLoadData();
+                            if (m_dataLoaded)
+                            {
+                                InternalLoadData();
+                            }
                         }
                         finally
                         {
