@@ -508,6 +508,7 @@ namespace Zalmevik.DirectControl.Util.UI
 			{
 				// Setting DialogResult closes a modal form; None keeps it open.
 				DialogResult = DialogResult.Cancel;
+				if(!Modal) Close();
 			}
 			else
 			{
@@ -530,6 +531,7 @@ namespace Zalmevik.DirectControl.Util.UI
 				if(!wizardEventArgs.Cancel)
 				{
 					DialogResult = DialogResult.OK;
+					if(!Modal) Close();
 				}
 				else
 				{
