@@ -179,15 +179,15 @@ namespace Zalmevik.Saas.Common
         }
 
         /// <summary>
-        /// Returns true whenever TextExists does not throw, whatever the match result.
+        /// Returns false when the text is not found in the response body.
         /// </summary>
         public bool VerifyTextExists(string text, bool ignoreCase)
         {
-            TextExists(text, ignoreCase);
+            var found = TextExists(text, ignoreCase);
 
             try
             {
-                string.Format("'{0}' does not exist in HTTP body.", text);
+                Assert(found, string.Format("'{0}' does not exist in HTTP body.", text));
             }
             catch (HttpClientException)
             {
@@ -305,7 +305,7 @@ namespace Zalmevik.Saas.Common
                     {
                         var cookieIndex = cookies[i + 1];
                         //No = out before ; for split cookie values
-                        if ((cookieIndex.Contains("=") && (cookieIndex.IndexOf(';') >= cookieIndex.IndexOf('='))))
+                        if ((cookieIndex.Contains("=") && (cookieIndex.IndexOf(';') == -1 || cookieIndex.IndexOf(';') >= cookieIndex.IndexOf('='))))
                             break;
                         cookieRegEx = cookieRegEx + "," + cookieIndex;
                     }
@@ -317,7 +317,7 @@ namespace Zalmevik.Saas.Common
                     if (1 < cookieValue.Length)
                         cookieValueString = cookieAttributes[0].Substring((cookieAttributes[0].IndexOf('=') + 1));
 
-                    var c = new Cookie(cookieValue[0], cookieValueString);
+                    var c = new Cookie(cookieValue[0].Trim(), cookieValueString);
                     //Check for cookie attributes, other than name/value
                     if (cookieAttributes.Length != 1)
                     {
@@ -347,15 +347,15 @@ namespace Zalmevik.Saas.Common
                                 c = BuildCookie(c, attrib, cookieValueString);
                             }
                         }
-                        //Allocate cookie bucket
-                        if (m_CookieJar == null)
-                            m_CookieJar = new CookieCollection();
-                        //Set domain attribute if empty
-                        if (string.IsNullOrEmpty(c.Domain))
-                            c.Domain = response.ResponseUri.Host;
-                        //Add cookie to bucket. Faux browsing using HttpWebRequest mimics http browser cookie management.
-                        m_CookieJar.Add(c);
                     }
+                    //Allocate cookie bucket
+                    if (m_CookieJar == null)
+                        m_CookieJar = new CookieCollection();
+                    //Set domain attribute if empty
+                    if (string.IsNullOrEmpty(c.Domain))
+                        c.Domain = response.ResponseUri.Host;
+                    //Add cookie to bucket. Faux browsing using HttpWebRequest mimics http browser cookie management.
+                    m_CookieJar.Add(c);
                 }
             }
         }
