@@ -58,17 +58,14 @@ namespace Zalmevik.Saas.Common
                 if (false == string.IsNullOrEmpty(cookieName) && false == string.IsNullOrEmpty(m_RawHttpCookiesFromLastRequest))
                 {
                     Match match = null;
-                    // The cookie name is used as a regex without escaping, and the match is case
-                    // insensitive. The value is read up to the next ';'.
-                    var regEx = new Regex(cookieName + "=([^;]*)", RegexOptions.IgnoreCase);
+                    // The cookie name is escaped and must start the text or follow a ';' or ',',
+                    // and the match is case insensitive. The value is read up to the next ';'.
+                    var regEx = new Regex("(?:^|[;,])\\s*" + Regex.Escape(cookieName) + "=([^;]*)", RegexOptions.IgnoreCase);
                     match = regEx.Match(m_RawHttpCookiesFromLastRequest);
                     if (match.Success)
                     {
-                        // Locating the name again with a culture-sensitive, case-sensitive search
-                        // can miss a match that differed only in case. IndexOf then returns -1.
-                        int nameValPos = (match.Value.IndexOf(cookieName, StringComparison.CurrentCulture) +
-                                          cookieName.Length + 1);
-                        rc = match.Value.Substring(nameValPos);
+                        // The value is taken from the captured group after the '='.
+                        rc = match.Groups[1].Value;
                     }
                 }
                 return rc;
@@ -110,7 +107,7 @@ namespace Zalmevik.Saas.Common
             var nv = cookie.Value.Split('&');
             foreach (var s in nv)
             {
-                var value = s.Split('=');
+                var value = s.Split(new[] { '=' }, 2);
                 if (value.Length > 1)
                     rc.Values.Add(value[0], value[1]);
                 else
@@ -200,12 +197,12 @@ namespace Zalmevik.Saas.Common
             // CookieCreate.
             string result = string.Empty;
 
-            // The domain is ignored. The name is found with an ordinal, case-sensitive IndexOf,
-            // while Exists matched case insensitively.
+            // The domain is ignored. The name is found with an ordinal, case-insensitive IndexOf,
+            // as Exists matched case insensitively.
             if (false == string.IsNullOrEmpty(cookieName) && Exists(cookieName, string.Empty))
             {
 
-                var index = m_RawHttpCookiesFromLastRequest.IndexOf(cookieName + "=", StringComparison.Ordinal);
+                var index = m_RawHttpCookiesFromLastRequest.IndexOf(cookieName + "=", StringComparison.OrdinalIgnoreCase);
                 var headerStr = m_RawHttpCookiesFromLastRequest.Substring(index);
 
                 // Note, expires date has , separator. Hence cookieRequest header has to handle, etc.
