@@ -17,10 +17,10 @@ namespace Zalmevik.Saas.Common
             if (false == string.IsNullOrEmpty(m_fullyQualifiedErrorId))
             {
                 var parts = m_fullyQualifiedErrorId.Split(',');
-                // Splits the id on commas. An id with no comma throws IndexOutOfRangeException
-                // when ErrorSource is read from parts[1].
+                // Splits the id on commas. An id with no comma leaves ErrorSource unset.
                 ErrorId = parts[0];
-                ErrorSource = parts[1];
+                if (parts.Length > 1)
+                    ErrorSource = parts[1];
             }
         }
 
