@@ -117,6 +117,10 @@ namespace Zalmevik.Cloud.iOS.Proxy
                 finally
                 {
                     IsSyncing = false;
+                    if (!m_workitemQueue.IsEmpty)
+                    {
+                        Task.Factory.StartNew(DoSyncWork);
+                    }
                 }
             }
             catch (Exception ex)
