@@ -100,8 +100,17 @@ namespace Zalmevik.Cloud.iOS.Proxy
         {
             if (m_runspace == null)
             {
-                m_runspace = RunspaceFactory.CreateRunspace(m_connectionInfo);
-                m_runspace.Open();
+                var runspace = RunspaceFactory.CreateRunspace(m_connectionInfo);
+                try
+                {
+                    runspace.Open();
+                }
+                catch
+                {
+                    runspace.Dispose();
+                    throw;
+                }
+                m_runspace = runspace;
             }
 
             var pipeline = PowerShell.Create();
