@@ -106,6 +106,10 @@ namespace Zalmevik.Cloud.iOS.Proxy
                 // Cleared so a later Start can create a new start thread.
                 this.m_startThread = null;
             }
+            if (m_singletonProxyObject == null)
+            {
+                return;
+            }
             m_singletonProxyObject.Stop();
             // The policy cache is released only after the proxy has stopped.
             GroupPolicy.DisposePolicyCache();
