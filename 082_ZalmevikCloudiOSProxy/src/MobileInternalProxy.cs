@@ -638,9 +638,11 @@ namespace Zalmevik.Cloud.iOS.Proxy
             {
                 var message = "Unable to connect to server - Exception: " + e;
                 m_logger.Error(message);
+                var ex = CloudExceptionHandler.GetException(e);
+                return new AuthorizedActionResult { Code = CloudRpc.GetResultCodeFromException(ex), Message = message };
             }
 
-            // Logged on every path, including after a caught failure.
+            // Logged only when no exception was caught.
             m_logger.Info("Batch un-enroll devices successfully.");
             return new AuthorizedActionResult { Code = AuthorizedActionResult.ResultCode.Success };
         }
