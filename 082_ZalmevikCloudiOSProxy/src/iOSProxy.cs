@@ -709,7 +709,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
             // Only the first certificate in the PFX collection is used.
             var rawCert = Convert.FromBase64String(storedCert.Item1);
             var certs = new X509Certificate2Collection();
-            certs.Import(rawCert, decrypted.Value, X509KeyStorageFlags.PersistKeySet);
+            certs.Import(rawCert, decrypted.Value, X509KeyStorageFlags.DefaultKeySet);
             return certs.OfType<X509Certificate2>().FirstOrDefault();
         }
 
@@ -1097,7 +1097,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                             {
                                 if (key == "DeviceType")
                                 {
-                                    requireCommit = CrammedMobileAttributes.SetDeviceType(deviceObj, values[key]);
+                                    requireCommit = CrammedMobileAttributes.SetDeviceType(deviceObj, values[key]) || requireCommit;
                                 }
                                 else if (key == "DeviceName")
                                 {
@@ -1114,7 +1114,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                                 }
                                 else if (key == "QuavilorSafeSdkVersion")
                                 {
-                                    requireCommit = CrammedMobileAttributes.SetQuavilorSafeSdkVersion(deviceObj, values[key]);
+                                    requireCommit = CrammedMobileAttributes.SetQuavilorSafeSdkVersion(deviceObj, values[key]) || requireCommit;
                                 }
                                 else if (key == "QuavilorKnoxSdkVersion")
                                 {
