@@ -424,9 +424,10 @@ namespace Zalmevik.Cloud.iOS.Proxy
         /// Try to parse the sid if the group name is not defined in current domain
         /// </summary>
         /// <param name="value"></param>
+        /// <param name="domain">Domain to look the name up in; null for the current domain</param>
         /// <param name="sid"></param>
         /// <returns></returns>
-        private static bool TryGetSid(string value, out string sid)
+        private static bool TryGetSid(string value, string domain, out string sid)
         {
             bool success = false;
             sid = null;
@@ -444,7 +445,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
                 // fall back to use as name
                 try
                 {
-                    using (var context = ADHelper.GetPrincipalContext(null))
+                    using (var context = ADHelper.GetPrincipalContext(domain))
                     {
                         using (GroupPrincipal gp = GroupPrincipal.FindByIdentity(context, value))
                         {
@@ -493,10 +494,9 @@ namespace Zalmevik.Cloud.iOS.Proxy
                     string domainName = separatorIndexInGroupName < 0 ? domainPrefix : groupName.Substring(0, separatorIndexInGroupName + 1);
                     string sid;
                     // If the SID cannot be resolved, the original group text is yielded unchanged,
-                    // so callers may receive a name instead of a SID. Note that the lookup by name
-                    // always uses the principal context for a null domain, not the prefix parsed
-                    // above.
-                    if (TryGetSid(sidOrGroupName, out sid))
+                    // so callers may receive a name instead of a SID. The lookup by name uses the
+                    // principal context for the group's own domain prefix when it has one.
+                    if (TryGetSid(sidOrGroupName, separatorIndexInGroupName < 0 ? null : groupName.Substring(0, separatorIndexInGroupName), out sid))
                     {
                         groupName = string.Format("{0}{1}", domainName, sid);
                     }                                        
@@ -636,8 +636,9 @@ namespace Zalmevik.Cloud.iOS.Proxy
                         currentForestDomains = ADHelper.GetCurrentForestDomains();
                         m_currentForestDomainsCache.Add("CurrentForestDomains", new GenericKeyedObjectCacheEntry<IEnumerable<string>>(currentForestDomains, new TimeSpan(24, 0, 0)));
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        s_logger.ErrorFormat("Failed to get current forest domains, Exception: {0}", ex);
                         currentForestDomains = Enumerable.Empty<string>();
                     }
                 }
