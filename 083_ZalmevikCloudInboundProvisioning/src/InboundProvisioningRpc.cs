@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Security.Principal;
+using System.Text;
 
 namespace Zalmevik.Cloud.InboundProvisioning.Plugin
 {
@@ -1217,7 +1218,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
 
         private static bool RenameOrMoveUser(SPHelperContext context, ProvisionUserParam provisionUserParam, bool isPreview, SerializedDirectoryEntry user, ref ProvisionUserResult provisionUserResult)
         {
-            string newCn = "CN=" + provisionUserParam.Cn;
+            string newCn = "CN=" + EscapeDnValue(provisionUserParam.Cn);
             string newParentDn = provisionUserParam.ContainerDn;
             string newUserDn = newCn + "," + newParentDn;
 
@@ -1228,7 +1229,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
 
             string newParentDnDomain = ADUtility.DomainFromDN(newParentDn);
 
-            // The DN is rebuilt as "CN=" plus Cn plus "," plus ContainerDn. It is compared without
+            // The DN is rebuilt as "CN=" plus the escaped Cn plus "," plus ContainerDn. It is compared without
             // regard to case, so a change only in letter case is treated as a no-op and is not
             // renamed.
             if (String.Compare(newUserDn, userDn, StringComparison.OrdinalIgnoreCase) == 0)
@@ -1306,6 +1307,26 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
             provisionUserResult.RecordProperyChange("distinguishedName", userDn, newUserDn);
 
             return true;
+        }
+
+        private static string EscapeDnValue(string value)
+        {
+            if (String.IsNullOrEmpty(value))
+            {
+                return value;
+            }
+
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < value.Length; i++)
+            {
+                char ch = value[i];
+                if ("\\,+\"<>;=".IndexOf(ch) >= 0 || (ch == '#' && i == 0) || (ch == ' ' && (i == 0 || i == value.Length - 1)))
+                {
+                    sb.Append('\\');
+                }
+                sb.Append(ch);
+            }
+            return sb.ToString();
         }
 
         // Determine an existing user by trying the requested determination methods in order:
