@@ -134,7 +134,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
 
         /// <summary>
         /// Returns false once the callback reports a schema problem, and reading stops there. A
-        /// file that is not well-formed XML throws XmlException from Read instead.
+        /// file that is not well-formed XML also returns false.
         /// </summary>
         private bool ValidateTemplate(string filePath, XmlSchema schema)
         {
@@ -145,7 +145,14 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
 
             XmlReader reader = XmlReader.Create(filePath, settings);
             m_valid = true;
-            while (reader.Read() && m_valid);
+            try
+            {
+                while (reader.Read() && m_valid);
+            }
+            catch (XmlException)
+            {
+                m_valid = false;
+            }
             reader.Close();
             return m_valid;
         }
@@ -276,6 +283,10 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
                 else
                     Util.MessageBox.ShowWarning(Strings.Get("ErrDeleteFile", file), ex);
 
+            }
+            catch (IOException ex)
+            {
+                Util.MessageBox.ShowWarning(Strings.Get("ErrDeleteFile", file), ex);
             }
         }
     }
