@@ -275,7 +275,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
 			// style.
 			if (comboBox.DropDownStyle == ComboBoxStyle.DropDown && !string.IsNullOrEmpty(curValue))
 			{
-				comboBox.SelectedText = curValue;
+				comboBox.Text = curValue;
 				return;
 			}
 
