@@ -415,9 +415,8 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
 
             int index = valueString.IndexOf(string.Format("{0}{1}", EVALUE_NAME, valSubSeparator));
             string leftStr;
-            // Index 0 fails this test, so a value that starts with EncryptedData is parsed as
-            // ordinary pairs.
-            if (index > 0)
+            // Index 0 means the value starts with EncryptedData and holds no ordinary pairs.
+            if (index >= 0)
             {
                 string rightStr = valueString.Substring(index);
                 int sidx = rightStr.IndexOf(valSubSeparator);
