@@ -94,7 +94,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins
         {
             // The template uses Default, Maximum and Minimum but never the backward-compatible
             // bounds, and the label loses its access-key ampersands.
-            writer.AddPolicy(Category, Title, KeyName, ExplainText)
+            writer.AddPolicy(Category, Title, string.IsNullOrEmpty(SubKeyName) ? KeyName : KeyName + "\\" + SubKeyName, ExplainText)
                 .AddNumericPart(EscapeAccessKey(ValueLabel), ValueName, Default, Maximum, Minimum);
         }
     }
