@@ -115,7 +115,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             }
             finally
             {
-                auditStore.Dispose();
+                if (auditStore != null)
+                {
+                    auditStore.Dispose();
+                }
                 // The results are ended only on success, never after an error path has rethrown or
                 // raised.
                 if (!ready)
