@@ -419,14 +419,45 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     dstConnection.Open();
 
-                    // Each call overwrites status. A table that fails throws, so reaching the end
-                    // means all six succeeded.
-                    status = updateTableData(dstConnection, "AuditTrailProduct", dstCopy, true, tblAuditTrailProductdata);
-                    status = updateTableData(dstConnection, "AuditTrailCategory", dstCopy, true, tblAuditTrailCategorydata);
-                    status = updateTableData(dstConnection, "BaseAuditTrailEvent", dstCopy, true, tblAuditTrailBaseEventdata);
-                    status = updateTableData(dstConnection, "AuditParameter", dstCopy, false, tblAuditTrailParameterdata);
-                    status = updateTableData(dstConnection, "AuditEventStrings", dstCopy, false, tblAuditTrailEventStringsdata);
-                    status = updateTableData(dstConnection, "BaseAuditEventGroup", dstCopy, true, tblAuditTrailLookupEventGroupdata);
+                    using (SqlCommand Cmd = new SqlCommand("BEGIN TRANSACTION", dstConnection))
+                    {
+                        Cmd.ExecuteNonQuery();
+                    }
+                    try
+                    {
+                        // Each call overwrites status. A table that fails throws, so reaching the end
+                        // means all six succeeded.
+                        status = updateTableData(dstConnection, "AuditTrailProduct", dstCopy, true, tblAuditTrailProductdata);
+                        status = updateTableData(dstConnection, "AuditTrailCategory", dstCopy, true, tblAuditTrailCategorydata);
+                        status = updateTableData(dstConnection, "BaseAuditTrailEvent", dstCopy, true, tblAuditTrailBaseEventdata);
+                        status = updateTableData(dstConnection, "AuditParameter", dstCopy, false, tblAuditTrailParameterdata);
+                        status = updateTableData(dstConnection, "AuditEventStrings", dstCopy, false, tblAuditTrailEventStringsdata);
+                        status = updateTableData(dstConnection, "BaseAuditEventGroup", dstCopy, true, tblAuditTrailLookupEventGroupdata);
+
+                        using (SqlCommand Cmd = new SqlCommand("COMMIT TRANSACTION", dstConnection))
+                        {
+                            Cmd.ExecuteNonQuery();
+                        }
+                    }
+                    catch
+                    {
+                        try
+                        {
+                            string resetQuery = "IF @@TRANCOUNT > 0 ROLLBACK TRANSACTION; "
+                                + "SET IDENTITY_INSERT AuditTrailProduct" + dstCopy + " OFF; "
+                                + "SET IDENTITY_INSERT AuditTrailCategory" + dstCopy + " OFF; "
+                                + "SET IDENTITY_INSERT BaseAuditTrailEvent" + dstCopy + " OFF; "
+                                + "SET IDENTITY_INSERT BaseAuditEventGroup" + dstCopy + " OFF;";
+                            using (SqlCommand Cmd = new SqlCommand(resetQuery, dstConnection))
+                            {
+                                Cmd.ExecuteNonQuery();
+                            }
+                        }
+                        catch (SqlException)
+                        {
+                        }
+                        throw;
+                    }
                 }
             }
             else
