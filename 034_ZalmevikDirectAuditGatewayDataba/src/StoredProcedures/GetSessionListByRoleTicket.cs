@@ -103,6 +103,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
                 sessionIds = string.Join(",", validatedIds);
             }
+            // With no session ids the list is "NULL", so the query stays valid and matches no rows.
+            if (string.IsNullOrEmpty(sessionIds))
+            {
+                sessionIds = "NULL";
+            }
             string roleCondition = BuildAuditTrailEventParameterValueSql(roles);
             string ticketCondition = BuildAuditTrailEventParameterValueSql(tickets);
 
