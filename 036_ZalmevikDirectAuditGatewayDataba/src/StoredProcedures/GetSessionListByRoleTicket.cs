@@ -125,7 +125,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 sessionIdParameterNames.Add(parameterName);
                 parameters.Add(new SqlParameter(parameterName, sessionIdList[i]));
             }
-            string sessionIdParameters = string.Join(",", sessionIdParameterNames.ToArray());
+            // With no session IDs the list is "NULL", so the query stays valid and matches no rows.
+            string sessionIdParameters = sessionIdParameterNames.Count > 0 ? string.Join(",", sessionIdParameterNames.ToArray()) : "NULL";
 
             // search roles for AuditEventId = dzdo.logger.introNetDzdoRole_v2
             string roleSearch = SearchHelper.BuildMultiSearchConditionalSql(
