@@ -52,6 +52,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     SqlContext.Pipe.ExecuteAndSend(cmd);
                 }
+
+                return;
             }
 
             string auditTrailWhereClause = accessRight.GetAuditTrailsWhereClause(auditDatabaseId,
