@@ -63,6 +63,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     SqlContext.Pipe.ExecuteAndSend( commandErrorRaise );
                 }
+
+                return;
             }
 
             string whereClauseWindowsAudit = accessRight.GetAuditTrailsWhereClause( auditDatabaseId,
