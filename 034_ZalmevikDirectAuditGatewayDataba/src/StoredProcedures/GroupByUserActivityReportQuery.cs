@@ -61,6 +61,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     SqlContext.Pipe.ExecuteAndSend(cmd);
                 }
+
+                return;
             }
 
             // Create WHERE clause based on right for the user, specifying "audit trail type", "audit trail", and "command type".
