@@ -49,6 +49,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 string msg = string.Format("RAISERROR('{0}',16,{1})", "Access denied.", errorCode);
                 using (SqlCommand cmd = SqlHelper.CreateCommand(msg))
                     SqlContext.Pipe.ExecuteAndSend(cmd);
+
+                return;
             }
 
             string whereByTargetTypWindows = accessRight.GetAuditTrailsWhereClause(auditDatabaseId, AuditTrailRight.Read, typeof(WindowsAudit), true);
