@@ -91,7 +91,13 @@ namespace Zalmevik.DirectAudit.ReportingDatabase.StoredProcedures
                 "=@@ROWCOUNT",
                 "SET",
                 Variables.Id,
-                "=SCOPE_IDENTITY()"
+                "=ISNULL(SCOPE_IDENTITY(),(SELECT $IDENTITY FROM",
+                typeof(AuditStoreDatabase),
+                "WHERE",
+                AuditStoreDatabase.Guid,
+                "=",
+                Variables.Guid,
+                "))"
             );
 
             // The six wrappers pair each input variable with its AuditStoreDatabase column. Their
