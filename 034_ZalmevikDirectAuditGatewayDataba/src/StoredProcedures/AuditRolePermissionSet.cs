@@ -36,7 +36,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 RaiseUnauthorizedException("You have no permission to execute AuditRolePermissionSet stored procedure.");
             }
 
-            AceEntry[] aces = (AceEntry[])DeserializeBuffer(aceBuffer);
+            AceEntry[] aces = (AceEntry[])DeserializeBuffer(aceBuffer, typeof(AceEntry).FullName);
 
             List<byte[]> existingTrusteeSids = new List<byte[]>();
             Permission.GetExistingTrusteeSids(AuditRolePermissionList.Execute("context connection=true",
