@@ -37,7 +37,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             count = 0;
             // The buffer has to deserialize to a SiteEntry array; any other type makes the cast
             // throw before SQL runs.
-            SiteEntry[] sites = (SiteEntry[])DeserializeBuffer(siteBuffer);
+            SiteEntry[] sites = (SiteEntry[])DeserializeBuffer(siteBuffer, typeof(SiteEntry).FullName);
             StringBuilder builder = new StringBuilder();
             builder.AppendLine(ToSql("SET", Variables.Count, "= 0"));
             builder.AppendLine("BEGIN TRANSACTION");
