@@ -66,7 +66,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             count = 0;
             // The buffer must deserialize to an AceEntry array; any other type makes this cast
             // throw before anything is changed.
-            var entries = (AceEntry[])DeserializeBuffer(aceBuffer);
+            var entries = (AceEntry[])DeserializeBuffer(aceBuffer, typeof(AceEntry).FullName);
 
             // enumerate existing trustees
             var existingTrusteeSids = new List<byte[]>();
