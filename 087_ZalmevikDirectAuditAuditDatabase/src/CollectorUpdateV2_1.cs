@@ -191,7 +191,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
  END 
  SET  @Count  =@@ROWCOUNT 
 ",
- startupTime.ToString("yyyy-MM-ddTHH:mm:ss"), now.ToString("yyyy-MM-ddTHH:mm:ss")); 
+ startupTime.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), now.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)); 
 
             using (SqlCommand command = CreateCommand(sb.ToString()))
             {
