@@ -87,7 +87,7 @@ using Microsoft.SqlServer.Server;
                                               "  [Agent].[IsGatewayBased]  =  @IsGatewayBased " +
                                           "   WHERE  [Agent].[AgentSid]  =  @AgentSid " +
                                           " END " +
-                                          " SET  @Count  =@@ROWCOUNT ", startupTime.ToString("yyyy-MM-ddTHH:mm:ss"), lastUpdateTime.ToString("yyyy-MM-ddTHH:mm:ss"));
+                                          " SET  @Count  =@@ROWCOUNT ", startupTime.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), lastUpdateTime.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
 
             using (SqlCommand command = CreateCommand(query)) {
                 SqlParameterCollection parameters = command.Parameters;
