@@ -179,10 +179,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 BuildSetSystemProperty(db.Tables.SystemPropertyItem.PopupMessageFile, Variables.PopupMessageFile),
                 "SET", Variables.Count, "=", Variables.Count, "+ @@ROWCOUNT",
 
-                BuildSetSystemProperty(db.Tables.SystemPropertyItem.PopupImageFile, db.Tables.SystemProperty.Hugevalue, Variables.PopupImageFile, null, false),
+                BuildSetSystemProperty(db.Tables.SystemPropertyItem.PopupImageFile, Variables.PopupImageFile),
                 "SET", Variables.Count, "=", Variables.Count, "+ @@ROWCOUNT",
 
-                BuildSetSystemProperty(db.Tables.SystemPropertyItem.PopupImage, Variables.PopupImage),
+                BuildSetSystemProperty(db.Tables.SystemPropertyItem.PopupImage, db.Tables.SystemProperty.Hugevalue, Variables.PopupImage, null, false),
                 "SET", Variables.Count, "=", Variables.Count, "+ @@ROWCOUNT",
 
                 BuildSetSystemProperty(db.Tables.SystemPropertyItem.PopupEnabled, Variables.PopupEnabled),
