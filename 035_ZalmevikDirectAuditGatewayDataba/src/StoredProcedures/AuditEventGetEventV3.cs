@@ -571,11 +571,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     command.CommandType = CommandType.StoredProcedure;
                     // Null strings are sent as empty strings, which the procedure treats as "no
-                    // filter". EventType is passed as given.
+                    // filter".
                     command.Parameters.AddWithValue("@username", input.UserName ?? string.Empty);
                     command.Parameters.AddWithValue("@machine", input.MachineName ?? string.Empty);
                     command.Parameters.AddWithValue("@datetime", input.Datetime ?? string.Empty);
-                    command.Parameters.AddWithValue("@eventType", input.EventType);
+                    command.Parameters.AddWithValue("@eventType", input.EventType ?? string.Empty);
                     command.Parameters.AddWithValue("@eventLevel", input.EventLevel);
                     command.Parameters.AddWithValue("@eventRoles", input.EventRoles ?? string.Empty);
                     command.Parameters.AddWithValue("@eventParams", input.EventParams ?? string.Empty);
