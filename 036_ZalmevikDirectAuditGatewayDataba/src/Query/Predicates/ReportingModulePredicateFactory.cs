@@ -385,10 +385,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates
         public override Object Clone()
         {
             UnixCommentPredicateFactory clone = new UnixCommentPredicateFactory();
-            // The column set by SetDbColumn is copied; the disable flag is not, so a clone keeps
-            // it only if CloneBaseMembersTo copies it; otherwise it falls back to the default.
+            // The column set by SetDbColumn and the disable flag are copied here.
             CloneBaseMembersTo(clone);
             clone.m_dbColumn = m_dbColumn;
+            clone.m_disableSubQuery = m_disableSubQuery;
 
             return clone;
         }
