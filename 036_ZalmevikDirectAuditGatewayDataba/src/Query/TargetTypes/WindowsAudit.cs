@@ -329,7 +329,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             // Account is read before User, the fallback goes through GetDisplayValue instead.
             if(property.Equals(User) && windowsSession!=null)
             {
-                windowsSession.UserNameCache = (string)propertyValue;
+                windowsSession.UserNameCache = propertyValue as string;
             }
             if (property.Equals(Account))
             {
