@@ -605,7 +605,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             // it.
             if (property.Equals(TargetType.User) && unixSession != null)
             {
-                unixSession.UserNameCache = (string)propertyValue;
+                unixSession.UserNameCache = propertyValue as string;
             }
 
             // convert Account to user name if Account from db is empty(old version audit trail)
