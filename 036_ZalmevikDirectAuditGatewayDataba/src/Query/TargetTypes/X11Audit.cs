@@ -364,7 +364,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             {
                 // The user name is cached so a later empty Account value can fall back to it; this
                 // relies on User being read before Account for the same record.
-                session.UserNameCache = (string)result;
+                session.UserNameCache = result as string;
             }
 
             if (property.Equals(Account))
