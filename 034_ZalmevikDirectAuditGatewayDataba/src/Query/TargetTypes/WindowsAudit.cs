@@ -331,8 +331,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             var result = base.GetPropertyValue(output, property);
             if (property.Equals(User))
             {
-                // Throws InvalidCastException if the base value is DBNull rather than a string.
-                m_userNameSave = (string)result;
+                // A DBNull user is read as null.
+                m_userNameSave = result as string;
             }
 
             if (property.Equals(Account))
