@@ -756,7 +756,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             // relies on User being read before Account on the same instance.
             if (property.Equals(User))
             {
-                m_userNameSave = (string) propertyValue;
+                m_userNameSave = propertyValue as string;
             }
             if (property.Equals(Account))
             {
