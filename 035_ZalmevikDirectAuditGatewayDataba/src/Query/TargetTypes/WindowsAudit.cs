@@ -473,7 +473,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
                 {
                     // User is cached so a later empty Account can fall back to it; this relies on
                     // User being read before Account for the same row.
-                    winguiOutput.UserNameCache = (string)value;
+                    winguiOutput.UserNameCache = value as string;
                 }
             }
 
