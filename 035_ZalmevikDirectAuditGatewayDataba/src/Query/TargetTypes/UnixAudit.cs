@@ -489,7 +489,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             //See the getter OperateTarget
             if (property.Equals(TargetType.User) && session != null)
             {
-                session.UserNameCache = (string)val;
+                session.UserNameCache = val as string;
             }
 
             if (property.Equals(TargetType.Account))
