@@ -175,9 +175,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
             {
                 if (m_type == PropertyType.Enumeration)
                 {
-                    // Both enum maps must be non-null here. An Enumeration property built with no
-                    // keys has a null map and throws on this comparison.
-                    if (m_enums.Count == other.m_enums.Count)
+                    // An Enumeration property built with no keys has a null map, equal only to
+                    // another null map.
+                    if (m_enums == null || other.m_enums == null)
+                    {
+                        result = m_enums == other.m_enums;
+                    }
+                    else if (m_enums.Count == other.m_enums.Count)
                     {
                         bool equal = true;
                         foreach (KeyValuePair<int, string> kvp in m_enums)
