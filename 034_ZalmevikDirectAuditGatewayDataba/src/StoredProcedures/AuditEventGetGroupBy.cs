@@ -36,6 +36,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     SqlContext.Pipe.ExecuteAndSend(command);
                 }
+                return;
             }
 
             // Any groupBy value other than "Machine" falls back to the user name column, so an
