@@ -38,6 +38,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     SqlContext.Pipe.ExecuteAndSend(checkCommandforAccessDenied);
                 }
+                return;
             }
             //get groupby clause
             Enum[] enumColumns = GetColumns(groupBy);
