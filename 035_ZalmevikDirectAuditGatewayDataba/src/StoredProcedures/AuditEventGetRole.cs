@@ -42,6 +42,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     SqlContext.Pipe.ExecuteAndSend(checkCommandforAccessDenied);
                 }
+                return;
             }
             // Builds filters limiting rows to audit trails the caller may read. The Windows and
             // Unix trail types get separate clauses, combined below.
