@@ -57,6 +57,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     SqlContext.Pipe.ExecuteAndSend(cmd);
                 }
+                return;
             }
             // One read filter is built for Windows audit trails and one for Unix audit trails.
             string whereClause =  accRight.GetAuditTrailsWhereClause(auditDatabaseId, Common.WindowsIdentity.AuditTrailRight.Read,typeof(WindowsAudit),true);
