@@ -152,10 +152,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         collectorNameParameter.Direction = System.Data.ParameterDirection.Output;
                         lccmd.Parameters.Add(collectorNameParameter);
 
-                        // This output parameter is 15 characters wide, but the Output mapping
-                        // declares 30, so an address longer than 15 characters would not come back
-                        // intact.
-                        SqlParameter ipAddressParameter = new SqlParameter("@IPAddress", System.Data.SqlDbType.NVarChar, 15);
+                        // This output parameter is 30 characters wide, matching the Output mapping.
+                        SqlParameter ipAddressParameter = new SqlParameter("@IPAddress", System.Data.SqlDbType.NVarChar, 30);
                         ipAddressParameter.Direction = System.Data.ParameterDirection.Output;
                         lccmd.Parameters.Add(ipAddressParameter);
 
