@@ -220,6 +220,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
 
                     connectionString = AuditTrailEventDefCopy.GetAuditStoreDatabaseConnectionString(oldStoreDatabase);
+                    if (connectionString == null)
+                    {
+                        throw new Exception("The existing audit store has no connection string.");
+                    }
 
                     // from current audit store to the new audit store
                     status = copyEventDefinitions(connectionString, "",      // copy from audit store
