@@ -499,12 +499,31 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     dstConnection.Open();
 
-                    status = updateTableData(dstConnection, "AuditTrailProduct" + dstCopy, true, prodRetData);
-                    status = updateTableData(dstConnection, "AuditTrailCategory" + dstCopy, true, catRetData);
-                    status = updateTableData(dstConnection, "BaseAuditTrailEvent" + dstCopy, true, evtRetData);
-                    status = updateTableData(dstConnection, "AuditParameter" + dstCopy, false, parRetData);
-                    status = updateTableData(dstConnection, "AuditEventStrings" + dstCopy, false, strRetData);
-                    status = updateTableData(dstConnection, "BaseAuditEventGroup" + dstCopy, true, grpRetData);
+                    using (SqlCommand beginCommand = new SqlCommand("BEGIN TRANSACTION", dstConnection))
+                    {
+                        beginCommand.ExecuteNonQuery();
+                    }
+                    try
+                    {
+                        status = updateTableData(dstConnection, "AuditTrailProduct" + dstCopy, true, prodRetData);
+                        status = updateTableData(dstConnection, "AuditTrailCategory" + dstCopy, true, catRetData);
+                        status = updateTableData(dstConnection, "BaseAuditTrailEvent" + dstCopy, true, evtRetData);
+                        status = updateTableData(dstConnection, "AuditParameter" + dstCopy, false, parRetData);
+                        status = updateTableData(dstConnection, "AuditEventStrings" + dstCopy, false, strRetData);
+                        status = updateTableData(dstConnection, "BaseAuditEventGroup" + dstCopy, true, grpRetData);
+                        using (SqlCommand commitCommand = new SqlCommand("COMMIT TRANSACTION", dstConnection))
+                        {
+                            commitCommand.ExecuteNonQuery();
+                        }
+                    }
+                    catch
+                    {
+                        using (SqlCommand rollbackCommand = new SqlCommand("IF @@TRANCOUNT > 0 ROLLBACK TRANSACTION", dstConnection))
+                        {
+                            rollbackCommand.ExecuteNonQuery();
+                        }
+                        throw;
+                    }
                 }
             }
             else
