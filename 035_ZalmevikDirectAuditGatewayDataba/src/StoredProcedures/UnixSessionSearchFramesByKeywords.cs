@@ -132,10 +132,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 					{
 						if (char.IsWhiteSpace(ch) || char.IsPunctuation(ch) || char.IsSymbol(ch))
 						{
-							if (LikePredicates.Length > 0)
-								LikePredicates += " OR ";
-							
-							LikePredicates += string.Format("{0} LIKE '%{1}%'", ToSql(URawData.Tag), StringPredicate.EscapeLikeString(keyword));
+							PredicatesString += string.Format(" AND {0} LIKE '%{1}%'", ToSql(URawData.Tag), StringPredicate.EscapeLikeString(keyword));
 							
 							break;
 						}
