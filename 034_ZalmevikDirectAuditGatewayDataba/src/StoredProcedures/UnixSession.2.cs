@@ -262,15 +262,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         continue;
                     }
 
-                    if (predLibe.Length > 0)
-                    {
-                        predLibe += " OR ";
-                    }
-                    // The LIKE group is ANDed with the CONTAINS group in the query. A row with any
-                    // LIKE clause present must therefore also match one of those literal
-                    // substrings. For example, with keywords "ls" and "a.b", a row matching only
-                    // "ls" is not returned.
-                    predLibe += $"{ToSql(URawData.Tag)} LIKE '%{StringPredicate.EscapeLikeString(strKeyword)}%'";
+                    // The LIKE is ANDed with this keyword's own CONTAINS only. For example, with
+                    // keywords "ls" and "a.b", a row matching only "ls" is still returned.
+                    predFullText += $" AND {ToSql(URawData.Tag)} LIKE '%{StringPredicate.EscapeLikeString(strKeyword)}%'";
                     break;
                 }
             }
