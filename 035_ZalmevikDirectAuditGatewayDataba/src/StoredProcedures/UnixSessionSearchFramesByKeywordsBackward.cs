@@ -107,11 +107,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         char c = enumerator.Current;
                         if (char.IsWhiteSpace(c) || char.IsPunctuation(c) || char.IsSymbol(c))
                         {
-                            if (arguments2.Length > 0)
-                            {
-                                arguments2 += " OR ";
-                            }
-                            arguments2 += string.Format("{0} LIKE '%{1}%'",
+                            arguments += string.Format(" AND {0} LIKE '%{1}%'",
                                                         ToSql(URawData.Tag), StringPredicate.EscapeLikeString(keyword));
                             break;
                         }
