@@ -372,12 +372,12 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 using (var command = SqlHelper.CreateCommand(connection, "CommandDetailReportEventGet", true))
                 {
                     command.CommandType = CommandType.StoredProcedure;
-                    command.Parameters.AddWithValue("@sessionId", input.SessionId);
-                    command.Parameters.AddWithValue("@user", input.User);
-                    command.Parameters.AddWithValue("@machine", input.Machine);
-                    command.Parameters.AddWithValue("@runAsUser", input.RunAsUser);
-                    command.Parameters.AddWithValue("@timeSql", input.TimeSql);
-                    command.Parameters.AddWithValue("@commandAql", input.CommandAql);
+                    command.Parameters.AddWithValue("@sessionId", (object)input.SessionId ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@user", (object)input.User ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@machine", (object)input.Machine ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@runAsUser", (object)input.RunAsUser ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@timeSql", (object)input.TimeSql ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@commandAql", (object)input.CommandAql ?? DBNull.Value);
                     command.Parameters.AddWithValue("@result", input.Result);
                     command.Parameters.AddWithValue("@auditStoreId", auditStoreId);
                     command.Parameters.AddWithValue("@auditDatabaseId", input.AuditDatabaseId);
