@@ -299,12 +299,12 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 using (var cmd = SqlHelper.CreateCommand(conn, "CommandDetailReportEventGet", true))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
-                    cmd.Parameters.AddWithValue("@sessionId", input.SessionId);
-                    cmd.Parameters.AddWithValue("@user", input.User);
-                    cmd.Parameters.AddWithValue("@machine", input.Machine);
-                    cmd.Parameters.AddWithValue("@runAsUser", input.RunAsUser);
-                    cmd.Parameters.AddWithValue("@timeSql", input.TimeSql);
-                    cmd.Parameters.AddWithValue("@commandAql", input.CommandAql);
+                    cmd.Parameters.AddWithValue("@sessionId", (object)input.SessionId ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("@user", (object)input.User ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("@machine", (object)input.Machine ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("@runAsUser", (object)input.RunAsUser ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("@timeSql", (object)input.TimeSql ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("@commandAql", (object)input.CommandAql ?? DBNull.Value);
                     cmd.Parameters.AddWithValue("@result", input.Result);
                     cmd.Parameters.AddWithValue("@auditStoreId", auditStoreId);
                     cmd.Parameters.AddWithValue("@auditDatabaseId", input.AuditDatabaseId);
