@@ -298,12 +298,12 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     command.CommandType = CommandType.StoredProcedure;
 
-                    command.Parameters.AddWithValue("@user", input.User);
-                    command.Parameters.AddWithValue("@machine", input.Machine);
-                    command.Parameters.AddWithValue("@runAsUser", input.RunAsUser);
-                    command.Parameters.AddWithValue("@timeSql", input.TimeSql);
-                    command.Parameters.AddWithValue("@fileAql", input.FileAql);
-                    command.Parameters.AddWithValue("@accessTypeAql", input.AccessTypeAql);
+                    command.Parameters.AddWithValue("@user", (object)input.User ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@machine", (object)input.Machine ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@runAsUser", (object)input.RunAsUser ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@timeSql", (object)input.TimeSql ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@fileAql", (object)input.FileAql ?? DBNull.Value);
+                    command.Parameters.AddWithValue("@accessTypeAql", (object)input.AccessTypeAql ?? DBNull.Value);
                     command.Parameters.AddWithValue("@result", input.Result);
                     command.Parameters.AddWithValue("@auditStoreId", samAccountType);
                     command.Parameters.AddWithValue("@auditDatabaseId", input.AuditDatabaseId);
