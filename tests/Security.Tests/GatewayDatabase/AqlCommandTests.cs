@@ -5,6 +5,7 @@ using System.Linq;
 using Xunit;
 
 using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query;
+using gateway::Zalmevik.DirectAudit.GatewayDatabase.Query.Predicates;
 using QueryRun = gateway::Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.QueryRun;
 using Session = gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.Session;
 
@@ -64,6 +65,24 @@ namespace Security.Tests.GatewayDatabase
 
             Assert.Equal("alice", session[TargetType.User]);
             Assert.Equal("alice", session[TargetType.Account]);
+        }
+
+        [Fact]
+        public void ATimeSpanOverlappingTheEndOfAnotherWidensIt()
+        {
+            DateTime day = new DateTime(2024, 3, 5);
+            DateTimePredicate.DateTimeRange range = DateTimePredicate.DateTimeRange.Empty
+                .Or(day.AddHours(10), day.AddHours(12)).Or(day.AddHours(11), day.AddHours(13));
+
+            DateTimePredicate span = range.ToPredicate(null).Single();
+            Assert.Equal(day.AddHours(10), span.FirstTime);
+            Assert.Equal(day.AddHours(13), span.SecondTime);
+        }
+
+        [Fact]
+        public void EnumerationPropertiesWithoutKeysCompareEqual()
+        {
+            Assert.True(new Property("state", PropertyType.Enumeration).Equals(new Property("state", PropertyType.Enumeration)));
         }
     }
 }
