@@ -1571,6 +1571,11 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                 var cType = Zalmevik.DirectAuthorize.Mfa.MfaHelper.GetConnectorType(false);
                 var connector = Zalmevik.DirectAuthorize.Mfa.ConfigClient.GetValidConnector(
                     tenant.OriginalString, null, cType, out ignoreCertError);
+                if (worker.CancellationPending)
+                {
+                    e.Cancel = true;
+                    return;
+                }
                 if (ignoreCertError)
                 {
                     throw new UntrustedTlsException(tenant.DnsSafeHost);
