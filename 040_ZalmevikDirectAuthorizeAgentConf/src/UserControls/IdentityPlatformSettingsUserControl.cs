@@ -105,7 +105,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config.UserControls
                 // Only IsBusy changes are handled here. Other property changes leave both buttons
                 // as they are.
                 m_browseInstanceButton.Enabled = !(m_model.IsBusy) && !m_model.GpTenantConfigured && (m_model.CurrentState == AgentState.Ready);
-                m_changeLoginButton.Enabled = !(m_model.IsBusy);
+                m_changeLoginButton.Enabled = !(m_model.IsBusy) && m_model.IsAgentRunning && m_model.GPProxyServer != string.Empty;
             }
         }
 
