@@ -651,6 +651,7 @@ namespace Zalmevik.Cloud.Mobile
                 var worker = (BackgroundWorker)sender;
                 if (worker != m_loadWorker) { return; }
 
+                IsLoading = false;
                 // A worker stopped by CancelWorker, or by the window closing, ends silently
                 // without a message.
                 if (e.Cancelled) { return; }
