@@ -84,6 +84,13 @@ namespace Security.Tests.DirectAuthorize
         }
 
         [Fact]
+        public void AnalyticsSettingsFallBackToTheirDefaults()
+        {
+            Assert.Equal(RegistrySchema.Agent.ANALYITICS_AVAILABILITY_DEFAULT, AgentSettings.AnalyticsAvailability);
+            Assert.Equal(RegistrySchema.Agent.HIDE_ANALYTICS_CMD_ARGUMENTS_DEFAULT, AgentSettings.HideAnalyticsCmdArguments);
+        }
+
+        [Fact]
         public void WrittenSettingIsReadBack()
         {
             AgentSettings.Zone = "contoso.test/3f2504e0-4f89-11d3-9a0c-0305e82c3301";
