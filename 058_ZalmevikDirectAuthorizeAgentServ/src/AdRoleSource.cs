@@ -1908,8 +1908,8 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             // Timeboxing...
             string availableTimesString = AuthorizationStore.GetKeywordValue2(
                 role, AttributeType.MSDSApplicationData, TimeboxKeyword);
-            // A timebox that fails to parse is logged and left null rather than failing the role.
-            // A null value here means no time restriction was read.
+            // A timebox that fails to parse fails the role rather than being left null, which
+            // would mean no time restriction.
             TimeMap availableTimes = null;
             if (!String.IsNullOrEmpty(availableTimesString))
             {
@@ -1917,9 +1917,9 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 {
                     availableTimes = new TimeMap(availableTimesString);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    Log.Verbose("Ignoring badly formatted 'availableTimes' in role definition '{0}'", role.DN);
+                    throw new Exception(SafeFormat.Format("Badly formatted 'availableTimes' in role definition '{0}'", role.DN), ex);
                 }
             }
 
