@@ -140,6 +140,22 @@ namespace Security.Tests.DirectAuthorizeAgent
             Assert.Equal("s3cret", CloudConfig.ReadRadiusSharedSecret());
         }
 
+        [Fact]
+        public void TheDirectAuditSessionIdIsTheOneOfTheSessionAsked()
+        {
+            const string auditKey = @"Software\Zalmevik\DirectAudit\Agent";
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(auditKey))
+                key.SetValue("CurrentActiveSesssions", new[] { "11:audit-11", "1:audit-1" }, RegistryValueKind.MultiString);
+            try
+            {
+                Assert.Equal("audit-1", ServerAudit.GetDASessionID(1));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(auditKey, false);
+            }
+        }
+
         /// <summary>
         /// Zones with no parent and no role assignments.
         /// </summary>

@@ -101,6 +101,15 @@ namespace Security.Tests.DirectAuthorizeAgent
             Assert.Contains("Logon Permitted:    Console", output);
         }
 
+        [Fact]
+        public void ARoleFileKeepsTheLogonTypeAndTimesOfARole()
+        {
+            Assert.Equal(LogonType.Console, RoleFileSource(RoleFile.Replace(">Console<", ">console<"))
+                .GetRoleDefinition("Console Admins/Lab").PermittedLogonTypes);
+            var timed = RoleFileSource(RoleFile.Replace("<logonType>", "<availableTimes>FFFFFF</availableTimes><logonType>"));
+            Assert.ThrowsAny<Exception>(() => timed.GetRoleDefinition("Console Admins/Lab"));
+        }
+
         private void JoinTheRoleFileZone()
         {
             string path = Path.Combine(m_dir, "roles.xml");
@@ -124,19 +133,25 @@ namespace Security.Tests.DirectAuthorizeAgent
             }
             catch (TargetInvocationException e) when (e.InnerException.StackTrace.Contains("XmlRoleSource..ctor"))
             {
-                var document = new XmlDocument();
-                document.Load(AgentSettings.XmlRoleStubFilePath);
-                roleSource = (IRoleSource)FormatterServices.GetUninitializedObject(typeof(XmlRoleSource));
-                SetField(roleSource, "m_roleDocument", document);
-                SetField(roleSource, "m_domain", string.Empty);
-                SetField(roleSource, "m_machine", Environment.MachineName);
-                SetField(roleSource, "m_localhost", Dns.GetHostName().ToLower());
-                SetField(roleSource, "m_currentUser", string.Empty);
+                roleSource = RoleFileSource(File.ReadAllText(AgentSettings.XmlRoleStubFilePath));
             }
             var core = new AgentCore(roleSource ?? new AdRoleSource());
             for (int i = 0; i < 300 && core.GetAgentState() == AgentState.Initializing; i++)
                 Thread.Sleep(100);
             return core;
+        }
+
+        private static XmlRoleSource RoleFileSource(string xml)
+        {
+            var document = new XmlDocument();
+            document.LoadXml(xml);
+            var roleSource = (XmlRoleSource)FormatterServices.GetUninitializedObject(typeof(XmlRoleSource));
+            SetField(roleSource, "m_roleDocument", document);
+            SetField(roleSource, "m_domain", string.Empty);
+            SetField(roleSource, "m_machine", Environment.MachineName);
+            SetField(roleSource, "m_localhost", Dns.GetHostName().ToLower());
+            SetField(roleSource, "m_currentUser", string.Empty);
+            return roleSource;
         }
 
         private static void SetField(object target, string name, object value)
