@@ -668,7 +668,7 @@ namespace Zalmevik.Proxy.NetIO
 					break;
 				}
 				Cfw.Log.Verbose("Send response for matched pattern.");
-				SendLine(expects[matched], false);
+				SendLine(expects[matched], false, false);
 				expects.Remove(matched);
 			}
 			return result;
