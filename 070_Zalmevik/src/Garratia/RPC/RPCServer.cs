@@ -142,7 +142,7 @@ namespace Zalmevik.Garratia.RPC
 				m_udpSocket.SetSocketOption(SocketOptionLevel.Socket,
                     SocketOptionName.Broadcast, 1);
                 m_udpSocket.SetSocketOption(SocketOptionLevel.Socket,
-                    SocketOptionName.ReceiveTimeout, RECEIVE_TIMEOUT);
+                    SocketOptionName.ReceiveTimeout, RECEIVE_TIMEOUT * 1000);
 			}
 		}
 
