@@ -30,6 +30,33 @@ namespace Security.Tests.Garratia
             Assert.Null(args["configure"]);
         }
 
+        [Fact]
+        public void Arguments_SeparateValueWithColonStaysOneValue()
+        {
+            var args = new Arguments(new[] { "/path", "C:\\x", "-url", "http://host/a" });
+
+            Assert.Equal("C:\\x", args["path"]);
+            Assert.Equal("http://host/a", args["url"]);
+        }
+
+        [Fact]
+        public void SamName_EqualNamesHashAlikeUnderTurkishCulture()
+        {
+            var old = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("tr-TR");
+            try
+            {
+                var upper = new Zalmevik.Garratia.DirectoryServices.SamName(@"CORP\ADMIN");
+                var lower = new Zalmevik.Garratia.DirectoryServices.SamName(@"corp\admin");
+                Assert.Equal(upper, lower);
+                Assert.Equal(upper.GetHashCode(), lower.GetHashCode());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = old;
+            }
+        }
+
         [Theory]
         [InlineData(false, 7)]
         [InlineData(true, 42)]
