@@ -234,6 +234,8 @@ namespace Zalmevik.Cloud.Core.ProxyExternalRadius
             else
             {
                 s_logger.WarnFormat("Supplied RADIUS server name \"{0}\" is not a configured server.", radiusName);
+                m_host = null;
+                m_sharedSecret = null;
             }
 
             if (string.IsNullOrEmpty(m_host) || string.IsNullOrEmpty(m_sharedSecret))
