@@ -93,7 +93,7 @@ namespace Zalmevik.Saas.Common
         {
             if (false == string.IsNullOrEmpty(cookieName) && false == string.IsNullOrEmpty(m_RawHttpCookiesFromLastRequest))
             {
-                var regEx = new Regex(cookieName + "=([^;]*)", RegexOptions.IgnoreCase);
+                var regEx = new Regex("(?:^|[;,])\\s*" + Regex.Escape(cookieName) + "=([^;]*)", RegexOptions.IgnoreCase);
                 return regEx.Match(m_RawHttpCookiesFromLastRequest).Success;
             }
             return false;
