@@ -47,5 +47,15 @@ namespace Security.Tests.Cloud
             var second = ConnectorRpcTests.Call(TypeSystem.GetTypeName(typeof(ICloudToProxy)), "SetConfig", ConnectorRpcTests.FromCloud(), settings);
             Assert.Contains("FormatException", second["Exception"].ToString());
         }
+
+        // Saas.Common's cookie text: a name that ends another cookie's name, and a base64 value.
+        [Fact]
+        public void CookieValuesAreReadWhole()
+        {
+            var cookies = new Zalmevik.Saas.Common.HttpClientCookies { RawHttpCookiesFromLastRequest = "sessionid=abc; id=42" };
+            Assert.Equal("42", cookies["id", null]);
+            var converted = Zalmevik.Saas.Common.HttpClientCookies.ConvertToHttpCookies(new System.Net.Cookie("t", "v=YQ=="));
+            Assert.Equal("YQ==", converted.Values["v"]);
+        }
     }
 }

@@ -140,6 +140,29 @@ namespace Security.Tests.GroupPolicy
             }
         }
 
+        // A file from another editor holds an expandable string, a kind this editor does not read.
+        [Fact]
+        public void SavingKeepsTheFileReadableAfterAValueOfAnotherKind()
+        {
+            using (var gpo = new GpoFolder())
+            {
+                CreatePolicyFiles(gpo);
+                var w = new BinaryWriter(File.Create(Path.Combine(gpo.SectionPath(Machine), "Zalmevik.gp")), Encoding.UTF8);
+                w.Write(0x50474344u); w.Write(1u);
+                w.Write(("[" + KEY + "\0;Path\0;").ToCharArray()); w.Write(2); w.Write(';'); w.Write(7); w.Write((";%TEMP%\0]").ToCharArray());
+                w.Write(("[" + KEY + "\0;Enabled\0;").ToCharArray()); w.Write(4); w.Write(';'); w.Write(4); w.Write(';'); w.Write(1); w.Write(']');
+                w.Close();
+
+                var gpe = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY);
+                gpe.GetRegistryKey(Machine).CreateSubKey(KEY).SetValue("Server", "mdm.example.test");
+                gpe.PolicyChanged(true, Guid.Empty, Guid.Empty);
+
+                var reread = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY).GetRegistryKey(Machine).OpenSubKey(KEY);
+                Assert.Equal(1, reread.GetValue("Enabled"));
+                Assert.Equal("mdm.example.test", reread.GetValue("Server"));
+            }
+        }
+
         [Theory]
         [InlineData(new byte[] { (byte)'X', (byte)'X', (byte)'X', (byte)'X', 1, 0, 0, 0 }, "InvalidPolicyFileFormat")]
         [InlineData(new byte[] { (byte)'D', (byte)'C', (byte)'G', (byte)'P', 2, 0, 0, 0 }, "InvalidPolicyFileVersion")]
