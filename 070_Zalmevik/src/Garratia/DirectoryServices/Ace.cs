@@ -434,6 +434,10 @@ namespace Zalmevik.Garratia.DirectoryServices
 					AccessQuery psQuery = new AccessQuery ();
 
 					psQuery.m_right = expandedRights;
+					psQuery.m_selfSid = m_selfSid;
+					psQuery.m_ownerSid = m_ownerSid;
+					psQuery.m_objectClassType = m_objectClassType;
+					psQuery.SetAce ( m_aces );
 					rightQuery.Add ( psQuery );
 				}
 			}
