@@ -76,7 +76,10 @@ namespace Zalmevik.Garratia.Windows.PropertyPage {
                 }
                 propsheetHeader.pspUnion.phpage = page_list;
 
-                PropertySheet(ref propsheetHeader);
+                int ret = PropertySheet(ref propsheetHeader);
+                if (m_modal) {
+                    m_dlgres = ret > 0 ? DialogResult.OK : DialogResult.Cancel;
+                }
             } finally {
                 Marshal.FreeHGlobal(page_list);
             }
