@@ -618,6 +618,10 @@ namespace Zalmevik.Garratia.Windows.Wizard
                 // The Cancel button also has DialogResult.Cancel from the designer; resetting to
                 // None on a veto is what keeps the modal dialog open.
                 this.DialogResult = DialogResult.Cancel;
+                if (!this.Modal)
+                {
+                    this.Close();
+                }
             }
             else
             {
@@ -644,6 +648,10 @@ namespace Zalmevik.Garratia.Windows.Wizard
                     // Setting DialogResult to OK closes a modal dialog, which then raises
                     // FormClosing, where WizardClosing listeners can still veto.
                     this.DialogResult = DialogResult.OK;
+                    if (!this.Modal)
+                    {
+                        this.Close();
+                    }
                 }
                 else
                 {
