@@ -303,7 +303,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
 
 			if (comboBox.DropDownStyle == ComboBoxStyle.DropDown)
 			{
-				comboBox.SelectedText = curValue != null ? curValue.ToString() : string.Empty;
+				comboBox.Text = curValue != null ? curValue.ToString() : string.Empty;
 			}
 			else if (comboBox.DropDownStyle == ComboBoxStyle.DropDownList)
 			{
