@@ -104,9 +104,8 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins
 
         public override void WritePolicyTemplate(IPolicyTemplateCreator writer)
         {
-            // The template uses KeyName alone, so it leaves out SubKeyName even when GetContext
-            // writes under it.
-            writer.AddPolicy(Category, Title, KeyName, ExplainText, (string)null)
+            // The template names the same key GetContext uses, SubKeyName included.
+            writer.AddPolicy(Category, Title, string.IsNullOrEmpty(SubKeyName) ? KeyName : KeyName + "\\" + SubKeyName, ExplainText, (string)null)
                 .AddBooleanPart(EscapeAccessKey(ValueLabel), ValueName, (string)null);
         }
     }
