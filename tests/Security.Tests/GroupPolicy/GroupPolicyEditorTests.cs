@@ -318,6 +318,32 @@ public class ExternalPolicy : IPolicy
             }
         }
 
+        [Fact]
+        public void AddRemoveTemplatesRefusesAFileThatIsNotWellFormedXml()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "policies");
+            using (var dialog = new AddRemoveTemplateDialog(Path.GetTempPath(), Path.GetTempPath()))
+            {
+                Assert.False((bool)typeof(AddRemoveTemplateDialog).GetMethod("ValidateTemplate", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(dialog, new object[] { file, new System.Xml.Schema.XmlSchema() }));
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void PrefixListKeepsEncryptedDataHoldingTheKeyValueSeparator()
+        {
+            var node = new System.Xml.XmlDocument();
+            node.LoadXml("<listbox separator=\";\" keyvalueseparator=\"=\"/>");
+            Type type = typeof(AddRemoveTemplateDialog).Assembly.GetType("Zalmevik.DirectControl.GroupPolicy.UI.PageListBox");
+            object box = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+            type.BaseType.GetField("m_node", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(box, node.DocumentElement);
+            var values = (Dictionary<string, string>)type.GetMethod("ExtractValueWithEncryptedData", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(box, new object[] { "EncryptedData=QUJD==" });
+            Assert.Equal("QUJD==", values["EncryptedData"]);
+        }
+
         /// <summary>
         /// The console's result pane: keeps the rows a node inserts, in order.
         /// </summary>
