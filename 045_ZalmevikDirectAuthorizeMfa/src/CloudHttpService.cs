@@ -1719,7 +1719,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
                 Tenant = connectorStatus.Connector.Tenant.DnsSafeHost;
                 HttpMessageHandler h = GetIwaHttpMessageHandler(Settings.IgnoreIwaCertError);
                 AgentCommon.RestResponses.SiteCheckResponse sitecheckResponse = null;
-                using (var client = new HttpClient(h, true) { Timeout = AgentSettings.HttpTimeout })
+                using (var client = new HttpClient(h, h != this.CustomHandler) { Timeout = AgentSettings.HttpTimeout })
                 {
                     sitecheckResponse = GetOtpFromConnector(client, connectorStatus.Connector, false);
                 }
