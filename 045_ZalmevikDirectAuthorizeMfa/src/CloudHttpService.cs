@@ -649,6 +649,12 @@ namespace Zalmevik.DirectAuthorize.Mfa
                 ub.Port = (int)connector.SecurePort; 
                 uris.Add(ub.Uri);
             }
+            else
+            {
+                ub.Scheme = Uri.UriSchemeHttp;
+                ub.Port = (int)connector.Port;
+                uris.Add(ub.Uri);
+            }
 
             return uris;
         }
