@@ -129,8 +129,7 @@ namespace Zalmevik.DirectAuthorize.Mdm.Config
             public SubscriberCallback(Delegate callback, Dispatcher dispatcher)
             {
                 // Only the method and a weak target are kept, so a subscription never keeps its
-                // subscriber alive; for a static handler the target is null and the entry counts
-                // as disposable right away.
+                // subscriber alive; for a static handler the target is null.
                 m_handlerInfo = callback.Method;
                 m_targetRef = new WeakReference(callback.Target);
                 m_dispatcherRef = new WeakReference(dispatcher);
@@ -156,7 +155,7 @@ namespace Zalmevik.DirectAuthorize.Mdm.Config
                 {
                     var target = Target;
                     var dispatcher = Dispatcher;
-                    return target == null || dispatcher == null;
+                    return (target == null && !m_handlerInfo.IsStatic) || dispatcher == null;
                 }
             }
 
@@ -192,7 +191,14 @@ namespace Zalmevik.DirectAuthorize.Mdm.Config
                         if (dispatcher == Dispatcher.CurrentDispatcher)
                         {
                             // resurrect within dispatcher thread
-                            m_handlerInfo.Invoke(target, new[] { sender, args });
+                            try
+                            {
+                                m_handlerInfo.Invoke(target, new[] { sender, args });
+                            }
+                            catch (Exception e)
+                            {
+                                Cfw.Log.Critical("Unexpected exception from PublisherEvent: {0}", e);
+                            }
                         }
                         else
                         {
@@ -232,7 +238,7 @@ namespace Zalmevik.DirectAuthorize.Mdm.Config
             {
                 var target = Target;
                 // ReSharper disable once AssignNullToNotNullAttribute
-                return target != null && ReferenceEquals(target, other.Target) &&
+                return (target != null || m_handlerInfo.IsStatic) && ReferenceEquals(target, other.Target) &&
                        m_handlerInfo.Name == other.Method.Name;
             }
         }
