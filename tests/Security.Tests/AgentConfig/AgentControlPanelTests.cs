@@ -7,6 +7,7 @@ using Security.Tests.Windows;
 using Zalmevik.DirectAuthorize.Agent.Common.Logic.Proxy;
 using Zalmevik.DirectAuthorize.Agent.Config;
 using Zalmevik.DirectAuthorize.Agent.Config.UserControls;
+using Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource;
 
 namespace Security.Tests.AgentConfig
 {
@@ -82,6 +83,34 @@ namespace Security.Tests.AgentConfig
             using (var control = new ProxyServerUserControl(new ProxyServerModel()))
             {
                 Assert.Equal(string.Empty, control.Confirm());
+            }
+        }
+
+        /// <summary>
+        /// RADIUS off and nothing set by policy, the settings loaded again as Cancel does: checking
+        /// Enabled opens the RADIUS fields for editing.
+        /// </summary>
+        [Fact]
+        public void Radius_CheckingEnabledAfterAReload_OpensTheFieldsWhenNoPolicyLocksThem()
+        {
+            using (var form = new Form())
+            {
+                var control = new RadiusSettingUserControl();
+                form.Controls.Add(control);
+                form.Show();
+                for (int load = 0; load < 2; load++)
+                {
+                    control.UpdateValue("IP", "10.0.0.1");
+                    control.UpdateValue("Port", 1812);
+                    control.UpdateValue("Enabled", false);
+                    control.UpdateValue("ReceiveTimeout", 30);
+                    control.RefreshGPEnabled();
+                }
+
+                ModalDriver.All(control).OfType<CheckBox>().Single().Checked = true;
+
+                Assert.True(ModalDriver.All(control).OfType<MaskedTextBox>().Single().Enabled);
+                form.Close();
             }
         }
     }
