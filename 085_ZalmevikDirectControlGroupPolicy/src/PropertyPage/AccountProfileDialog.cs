@@ -299,7 +299,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             if (m_advancedMode.Checked)
             {
                 var protocal = m_ssl.Checked ? "https" : "http";
-                var calulatedUrl = String.Format(PRINCIPAL_URL_FORMAT, protocal, m_host.Text, m_port.Value, HttpUtility.UrlEncode(this.m_username.Text));
+                var calulatedUrl = String.Format(PRINCIPAL_URL_FORMAT, protocal, m_host.Text, m_port.Value, HttpUtility.UrlPathEncode(this.m_username.Text));
                 // If a custom principal URL does not follow the format, warn that it might be lost.
                 if (m_principalURL.Text.Trim().Length > 0 &&
                     !calulatedUrl.Equals(this.m_principalURL.Text, StringComparison.OrdinalIgnoreCase) &&
@@ -315,7 +315,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
                 if(!this.m_host.Text.Trim().Equals(""))
                 {
                     var protocal = m_ssl.Checked ? "https" : "http";
-                    m_principalURL.Text = String.Format(PRINCIPAL_URL_FORMAT, protocal, m_host.Text, m_port.Value, HttpUtility.UrlEncode(this.m_username.Text));
+                    m_principalURL.Text = String.Format(PRINCIPAL_URL_FORMAT, protocal, m_host.Text, m_port.Value, HttpUtility.UrlPathEncode(this.m_username.Text));
                 }
                 else
                 {
