@@ -134,8 +134,9 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             if (values.Any())
             {
                 using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(values.First())))
+                using (Image streamImage = Image.FromStream(ms))
                 {
-                    Image imgback = Image.FromStream(ms);
+                    Image imgback = new Bitmap(streamImage);
                     m_pictureBox.Image = imgback;
                 }
             }
