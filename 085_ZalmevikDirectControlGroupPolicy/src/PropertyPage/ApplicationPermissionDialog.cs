@@ -14,11 +14,6 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
     /// </summary>
     public class ApplicationPermissionDialog : PluginListItemDialog
     {
-        /// <summary>
-        /// The key under which an existing item's encoded Tag holds its package list.
-        /// </summary>
-        const string DATA_KEY_PACKAGES = "PkgNameList";
-
         public const string DATA_VALUE_ALLOW_TRUE = "1";
         public const string DATA_VALUE_ALLOW_FALSE = "0";
 
@@ -131,7 +126,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             if (contraditedListItem != null) //判断是否有已经存在的policy和当前选择的有冲突(冲突主要是第一选择的值作为key不能重复，其次相同名称的package |permission)
             {
                 var pair = DecodeValues(contraditedListItem.Tag as string)
-                    .Where(i => i.Key.Equals(DATA_KEY_PACKAGES))
+                    .Where(i => i.Key.Equals(AppsKey))
                     .FirstOrDefault();
 
                 // Blank lines are dropped, and names must match exactly and case-sensitively.
