@@ -29,7 +29,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 
             // The comparison is culture-sensitive and case-sensitive, against each other row's
             // first column text, excluding the row being edited.
-            if (this.GetListItems().Where(i => i != this.ListItem).Any(item => string.Equals(item.Text, this.m_urlTextBox.Text, StringComparison.CurrentCulture)))
+            if (this.GetListItems().Where(i => i != this.ListItem).Any(item => string.Equals(item.Text, GetUrl(), StringComparison.CurrentCulture)))
             {
                 Focus(this.m_urlTextBox);
                 MessageBox.ShowError(Resources.POLICY_LOGIN_ITEMS_VALIDATE_URL_DUPLICATE);
