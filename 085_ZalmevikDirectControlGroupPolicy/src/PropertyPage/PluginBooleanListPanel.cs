@@ -88,7 +88,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             {
                 this.m_genericItems.SetItemChecked(i, true);
             }
-            // Raised once after the loop, not once per item.
+            // Also raised after the loop, for when no item changed.
             this.OnChanged(sender, e);
         }
 
@@ -113,7 +113,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
         /// <param name="e">Arguments.</param>
         private void SelectedItemChanged(object sender, EventArgs e)
         {
-            // Wired to SelectedIndexChanged, not to ItemCheck.
+            // Wired to ItemCheck, not to SelectedIndexChanged.
             this.OnChanged(sender, e);
         }
 
@@ -144,7 +144,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             this.m_genericItems.FormattingEnabled = true;
             resources.ApplyResources(this.m_genericItems, "m_genericItems");
             this.m_genericItems.Name = "m_genericItems";
-            this.m_genericItems.SelectedIndexChanged += new EventHandler(this.SelectedItemChanged);
+            this.m_genericItems.ItemCheck += new ItemCheckEventHandler(this.SelectedItemChanged);
             // 
             // m_enableAll
             // 
