@@ -307,10 +307,9 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             // it becomes null and the pair is left out.
             if(m_dirtyEncryptedControls.Count > 0)
             {
-                var values = decryptedValues.Value.Select(c => c.Key + VALUE_NAME_SEPARATOR + c.Value);
-                // Secret pairs are joined as "key:value,key:value" without EncodeValue escaping. A
-                // ',' or ':' typed into a secret field is therefore split wrongly on the next
-                // DecodeValues.
+                var values = decryptedValues.Value.Select(c => c.Key + VALUE_NAME_SEPARATOR + EncodeValue(c.Value));
+                // Secret pairs are joined as "key:value,key:value" with EncodeValue escaping, so a
+                // ',' or ':' typed into a secret field survives the next DecodeValues.
                 m_encryptedData = values.Any() ? ValueHelper.EncryptString(values.Aggregate((a, b) => a + VALUES_SEPARATOR + b), this) : null;
             }
 
