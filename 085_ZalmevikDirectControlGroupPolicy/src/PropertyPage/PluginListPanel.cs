@@ -301,11 +301,13 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
         void MoveUp_Click(object sender, System.EventArgs e)
         {
             MoveListViewItem(m_list, i => i - 1);
+            this.OnChanged(sender, e);
         }
 
         void MoveDown_Click(object sender, System.EventArgs e)
         {
             MoveListViewItem(m_list, i => i + 1);
+            this.OnChanged(sender, e);
         }
 
         /// <summary>
