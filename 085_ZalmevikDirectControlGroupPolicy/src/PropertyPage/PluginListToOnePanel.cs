@@ -259,7 +259,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage {
 
         /// <summary>
         /// Writes either one merged entry built from the form, or every list entry unchanged. If a
-        /// selection is shown, its key is appended after the entries.
+        /// selection is shown, its key is written before the entries.
         /// </summary>
         internal override void ApplyData(PolicyContext context) {
             var values = new List<object>();
@@ -299,7 +299,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage {
             }
             var selectedItem = m_selectionPanel.Visible ? (Tuple<string, string>) m_selection.SelectedItem : null;
             if (selectedItem != null) {
-                values.Add(selectedItem.Item1);
+                values.Insert(0, selectedItem.Item1);
             }
 
             context.SetEnabled(values.ToArray());
