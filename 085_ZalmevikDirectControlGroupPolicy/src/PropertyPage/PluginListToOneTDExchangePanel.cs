@@ -107,8 +107,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             if (m_selectionPanel.Visible)
             {
                 // When the selection panel is visible, its value takes slot 0, so profiles start
-                // at slot 1. ApplyData writes the selection last, so the two orders are not the
-                // same.
+                // at slot 1, as ApplyData writes them.
                 var value = context.GetValue(index++) as string;
                 var item = m_selection.Items.Cast<Tuple<string, string>>().
                         Where(i => i.Item1 == value).FirstOrDefault();
@@ -326,10 +325,10 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
                 list.AddRange(values);
             }
             {
-                // The selection key is appended after the profile value or values.
+                // The selection key is written before the profile value or values.
                 var selection = m_selectionPanel.Visible ? (Tuple<string, string>)m_selection.SelectedItem : null;
                 if (selection != null)
-                    list.Add(selection.Item1);
+                    list.Insert(0, selection.Item1);
             }
 
             // Update settings
