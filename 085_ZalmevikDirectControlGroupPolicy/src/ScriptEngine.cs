@@ -157,7 +157,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
 			// Each CDATA section is compiled as its own source file, and its index in the list is
 			// what GetCodeId recovers from the error's file name.
 			CompilerResults results = compiler.CompileAssemblyFromSource(parameters, sources);
-			if (results.Errors.Count > 0)
+			if (results.Errors.HasErrors)
 			{
 				// show errors
 				ScriptErrorDialog dialog = new ScriptErrorDialog(Strings.Get("ErrScriptCompileErrors"));
