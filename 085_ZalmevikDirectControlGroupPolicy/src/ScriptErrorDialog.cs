@@ -44,10 +44,16 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
             {
                 m_showCode = true;
                 CodeInfo ci = (CodeInfo)lstViewError.SelectedItems[0].Tag;
+                if (!m_codeTable.ContainsKey(ci.CodeId))
+                {
+                    // An error whose code id was never passed to AddCode has no code to show.
+                    txtCodes.Text = string.Empty;
+                    m_curCodeId = -1;
+                    m_showCode = false;
+                    return;
+                }
                 if (m_curCodeId != ci.CodeId)
                 {
-                    // Throws KeyNotFoundException if an error names a code id that was never
-                    // passed to AddCode.
                     txtCodes.Text = m_codeTable[ci.CodeId];
                     m_curCodeId = ci.CodeId;
                 }
