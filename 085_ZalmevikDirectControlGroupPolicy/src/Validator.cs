@@ -116,7 +116,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
         public static bool IsValidMacAddress(string value, string errorMsg)
         {
             bool result = IsValidMacAddress(value);
-            if (!result)
+            if (!result && !String.IsNullOrEmpty(errorMsg))
             {
                 Zalmevik.Garratia.Windows.MessageBox.ShowError(errorMsg);
             }
