@@ -360,7 +360,7 @@ namespace Zalmevik.DirectControl.GroupPolicy
 			foreach (XmlElement radio in node.SelectNodes(Loader.AddPrefix("radiobutton"), nsmgr))
 			{
 				var itemValue = radio.GetAttribute("value");
-				var valueOnNode = node.SelectSingleNode(Loader.AddPrefix("valueon"), nsmgr) as XmlElement;
+				var valueOnNode = radio.SelectSingleNode(Loader.AddPrefix("valueon"), nsmgr) as XmlElement;
 				if (IsMatchValue(currentValue, delVal, itemValue, valueType, valueOnNode))
 				{
 					val = Loader.GetTextAttribute(radio, nsmgr);
