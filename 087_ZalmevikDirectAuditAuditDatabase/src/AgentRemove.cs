@@ -54,6 +54,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                         typeof( Agent ),
                     "WHERE",
                         Agent.AgentSid, "=", Variables.AgentSid,
+                    "AND",
+                        Agent.CollectorSid, "=", Variables.CollectorSid,
                     ";SET",
                         Variables.Count, "=@@ROWCOUNT" );
 
