@@ -108,6 +108,10 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                     {
                         // Non-element child nodes give null here.
                         XmlElement node = childNode as XmlElement;
+                        if (node == null)
+                        {
+                            continue;
+                        }
 
                         if (string.Equals(node.Name, EventStringTagLocale, StringComparison.OrdinalIgnoreCase))
                         {
