@@ -109,6 +109,10 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                         // Child nodes that are not elements, such as text or comments, come back
                         // as null here.
                         XmlElement node = childNode as XmlElement;
+                        if (node == null)
+                        {
+                            continue;
+                        }
                         if (string.Equals(node.Name, EventParameterTagParameter, StringComparison.OrdinalIgnoreCase))
                         {
                             eventParameterStr = node.InnerText;
