@@ -75,10 +75,9 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                         dbVersion = reader.GetString(0);
                     }
 
-                    // This is an ordinal string comparison, not a numeric one: '9.00.5000.00'
-                    // sorts after '10.50.2500.0' and passes, while '10.0.1600.22' sorts before it
-                    // and returns -1.
-                    if (@"10.50.2500.0".CompareTo(dbVersion) > 0)
+                    // This is a numeric version comparison: '9.00.5000.00' and '10.0.1600.22'
+                    // both sort before '10.50.2500.0' and return -1.
+                    if (new Version(@"10.50.2500.0").CompareTo(new Version(dbVersion)) > 0)
                     {
                         // sql version not supported
                         size = -1;
