@@ -160,12 +160,16 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 }
 
                 // Saves the signatures to the sessions that are missing a signature
-                if (sessions.Count > 0)
+                if (sessionIds1.Count > 0)
                 {
                     sessionSql = string.Join(",", sessionIds1.ToArray());
                     // The Session row's own thumbprint is folded in last, after the detail tables,
                     // so the order of these calls shapes the final hash.
                     ComputeTableThumbprint(connection, sessions, string.Format("SELECT SessionId, Thumbprint FROM Session WHERE SessionId IN ({0}) ORDER BY SessionId", sessionSql));
+                }
+
+                if (sessions.Count > 0)
+                {
                     StringBuilder caseStr = new StringBuilder();
                     foreach (var item in sessions)
                     {
