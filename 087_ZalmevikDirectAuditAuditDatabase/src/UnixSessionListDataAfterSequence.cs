@@ -20,10 +20,10 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         {
             CheckVersion(clientVersion);
 
-            // Rows with a missing screen size come back as 25 wide and 80 high. The strict
+            // Rows with a missing screen size come back as 80 wide and 25 high. The strict
             // greater-than lets a caller pass the last sequence it has read and get only newer
             // rows; passing 0 returns every row with a positive sequence.
-            string commandText = @" SELECT   [RawData].[Type] ,   ISNULL(  [RawData].[ScreenWidth]  ,  25  )  ,   ISNULL(  [RawData].[ScreenHeight]  ,  80  )  ,  [RawData].[TerminalData]   FROM  [RawData]  WITH(NOLOCK)  WHERE  [RawData].[SessionId]  =  @SessionId  AND  [RawData].[Sequence]  >  @Sequence  ORDER BY  [RawData].[Sequence]  ASC ";
+            string commandText = @" SELECT   [RawData].[Type] ,   ISNULL(  [RawData].[ScreenWidth]  ,  80  )  ,   ISNULL(  [RawData].[ScreenHeight]  ,  25  )  ,  [RawData].[TerminalData]   FROM  [RawData]  WITH(NOLOCK)  WHERE  [RawData].[SessionId]  =  @SessionId  AND  [RawData].[Sequence]  >  @Sequence  ORDER BY  [RawData].[Sequence]  ASC ";
 
             using (var command = CreateCommand(commandText))
             {
