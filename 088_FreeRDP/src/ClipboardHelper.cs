@@ -450,7 +450,7 @@ namespace FreeRDP
 				fileContentsRequestEvent->streamId,
 				fileContentsRequestEvent->lindex,
 				fileContentsRequestEvent->dwFlags,
-				fileContentsRequestEvent->nPositionLow + fileContentsRequestEvent->nPositionHigh,
+				((UInt64)fileContentsRequestEvent->nPositionHigh << 32) + fileContentsRequestEvent->nPositionLow,
 				fileContentsRequestEvent->cbRequested,
 				fileContentsRequestEvent->clipDataId);
 
@@ -469,7 +469,7 @@ namespace FreeRDP
 					fileContentsRequestEvent->streamId,
 					fileContentsRequestEvent->lindex,
 					fileContentsRequestEvent->dwFlags,
-					fileContentsRequestEvent->nPositionLow + fileContentsRequestEvent->nPositionHigh,
+					((UInt64)fileContentsRequestEvent->nPositionHigh << 32) + fileContentsRequestEvent->nPositionLow,
 					fileContentsRequestEvent->cbRequested,
 					fileContentsRequestEvent->clipDataId);
 			}
