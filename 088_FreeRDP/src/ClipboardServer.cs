@@ -392,14 +392,17 @@ namespace FreeRDP
         }
 
         /// <summary>
-        /// Unlike the file-contents handler, this copies even when dataLength is zero.
+        /// Like the file-contents handler, this copies only when dataLength is nonzero.
         /// </summary>
         private unsafe void ReceiveDataResponse(CliprdrServerContext* clipboardContext, byte* data, uint dataLength)
         {
             Log(LogLevel.Debug, "ReceiveDataResponse: received {0} bytes", dataLength);
 
             byte[] byteData = new byte[dataLength];
-            Marshal.Copy((IntPtr)data, byteData, 0, (int)dataLength);
+            if (dataLength > 0)
+            {
+                Marshal.Copy((IntPtr)data, byteData, 0, (int)dataLength);
+            }
 
             // Replies that arrive with no transaction open, such as after a timeout, are discarded
             // so they cannot satisfy a later request.
