@@ -283,6 +283,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.App
                         if (m_dnsModels.SortableBindingList.Count > selectedIndex)
                         {
                             m_dnsModels.PerformSelect(m_dnsModels.SortableBindingList[selectedIndex]);
+                            SyncModelSelectedItem();
                         }
                     }
                 }
