@@ -430,7 +430,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.App
                 for (int i = 0; i < this.AdaptersModel.SortableBindingList.Count; ++i)
                 {
                     var adapter = AdaptersModel.SortableBindingList[i];
-                    if (adapter.Adapter.Id.HasValue && selectedAdapter.Id.Value == adapter.Adapter.Id.Value)
+                    if (adapter.Adapter.Id.HasValue && selectedAdapter.Id == adapter.Adapter.Id)
                     {
                         AdapterModel newModel = CreateModelFromAdapter(selectedAdapter);
                         this.AdaptersModel.SortableBindingList[i] = newModel;
@@ -470,7 +470,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.App
             foreach (var adapter in enumAdapter.GetAdapters())
             {
                 var eachIAdapter = adapter as Adapter;
-                if (eachIAdapter != null && currentAdapId.Value != eachIAdapter.Id.Value)
+                if (eachIAdapter != null && currentAdapId != eachIAdapter.Id)
                 {
                     if (newName.Equals(eachIAdapter.Name, StringComparison.OrdinalIgnoreCase))
                     {
