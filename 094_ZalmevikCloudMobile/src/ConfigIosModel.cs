@@ -224,6 +224,8 @@ namespace Zalmevik.Cloud.Mobile
                 Log.Error("Error occurred when checking enrollment containers permissions: {0}", e.Error);
                 return;
             }
+            if (e.Cancelled)
+                return;
             var groupsNeedDelegate = e.Result as List<EnrollmentGroup>;
             if (e.Cancelled == false && groupsNeedDelegate != null && groupsNeedDelegate.Any())
             {
