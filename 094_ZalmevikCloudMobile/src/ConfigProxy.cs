@@ -53,7 +53,7 @@ namespace Zalmevik.Cloud.Mobile
             m_checkUserIntervalLabel.Visible = isADIntegrated;
 
             // Read the "Enable strong encryption" state from the system registry
-            m_cbEnableStrongEncryption.Checked = ((int) Registry.GetValue("HKEY_LOCAL_MACHINE\\" + MainForm.REGKEY_STRONG_ENCRYPTION_64, MainForm.REGVAL_STRONG_ENCRYPTION, 0) == 1);
+            m_cbEnableStrongEncryption.Checked = ((Registry.GetValue("HKEY_LOCAL_MACHINE\\" + MainForm.REGKEY_STRONG_ENCRYPTION_64, MainForm.REGVAL_STRONG_ENCRYPTION, 0) as int?) == 1);
 
             Disposed += ConfigProxyDisposed;
         }
