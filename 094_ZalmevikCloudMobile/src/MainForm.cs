@@ -194,8 +194,8 @@ namespace Zalmevik.Cloud.Mobile
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            // Close form by program
-            if (this.m_isClosingReady)
+            // Close form by user
+            if (!this.m_isClosingReady)
             {
                 foreach (ConfigPageBase page in this.m_pages)
                 {
