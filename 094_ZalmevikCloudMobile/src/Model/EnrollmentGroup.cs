@@ -67,10 +67,10 @@ namespace Zalmevik.Cloud.Mobile.Model
 
         public override int GetHashCode()
         {
-            // Without a SID the hash is per instance; with one it is the ordinal, case-sensitive
-            // string hash, so two SIDs that differ only in case compare equal but can hash
-            // differently.
-            return String.IsNullOrEmpty(GroupSid) ? base.GetHashCode() : GroupSid.GetHashCode();
+            // Without a SID the hash is a constant; with one it is the ordinal, case-insensitive
+            // string hash, so two SIDs that differ only in case compare equal and hash
+            // the same.
+            return GroupSid == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(GroupSid);
         }
 
         public override string ToString()
