@@ -439,6 +439,10 @@ namespace Zalmevik.Cloud.Mobile.Model
             catch (Exception ex)
             {
                 Log.Error("Unexpected error controlling the connector service: {0}",ex);
+                Interlocked.Exchange(ref m_serviceAction, SERVICE_ACTION_NONE);
+                var errorContext = arg as SynchronizationContext;
+                if (errorContext != null)
+                    errorContext.Post(o => ServiceControlReportResult(false, ex.Message), null);
             }
             
         }
