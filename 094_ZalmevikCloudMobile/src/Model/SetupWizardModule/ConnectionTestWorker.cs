@@ -54,7 +54,7 @@ namespace Zalmevik.Cloud.Mobile.Model.SetupWizardModule
 
                     ProcessStartInfo startInfo = new ProcessStartInfo(
                         typeof(Tools.ConnectionTest.Gui.MainForm).Assembly.Location,
-                        string.Format("/regUrl /xml /output {0}", tempFileName));
+                        string.Format("/regUrl /xml /output \"{0}\"", tempFileName));
                     startInfo.UseShellExecute = false;
                     startInfo.CreateNoWindow = true;
                     startInfo.RedirectStandardOutput = true;
