@@ -587,6 +587,8 @@ namespace Zalmevik.Cloud.Mobile.Model.SetupWizardModule
 
                         context.ThrowIfCancel();
                     }
+
+                    page.OnSucceed(this);
                 }
                 catch (OperationCanceledException)
                 {
