@@ -63,11 +63,11 @@ namespace Zalmevik.Cloud.Mobile.Model.SetupWizardModule
         {
             try
             {
-                // The forest lookup runs off the calling thread. Only GetCurrentForestDomains runs
-                // inside this task; OrderBy and Select are deferred until Domains is enumerated.
+                // The forest lookup runs off the calling thread. The domain list is built in full
+                // inside this task, so Domains keeps the same settings objects on every enumeration.
                 await Task.Run(() =>
                 {
-                    ((IUserMonitorModel)this).Domains = ADHelper.GetCurrentForestDomains().OrderBy(x => x).Select(d => new UserMonitorPerDomainSettings() { Domain = d });
+                    ((IUserMonitorModel)this).Domains = ADHelper.GetCurrentForestDomains().OrderBy(x => x).Select(d => new UserMonitorPerDomainSettings() { Domain = d }).ToList();
                 });
             }
             catch (Exception e)
