@@ -50,6 +50,7 @@ namespace Zalmevik.Cloud.Mobile.View
             m_groupName.Enabled = !running;
             m_groupName2K.Enabled = !running;
             m_scopeLayout.Enabled = !running;
+            UpdateOKButton();
         }
 
         private void CancelCreateGroup()
@@ -67,6 +68,7 @@ namespace Zalmevik.Cloud.Mobile.View
             if (m_cancelTokenSource != null)
             {
                 m_cancelTokenSource.Cancel();
+                m_cancelTokenSource.Dispose();
             }
 
             m_cancelTokenSource = new CancellationTokenSource();
@@ -100,8 +102,11 @@ namespace Zalmevik.Cloud.Mobile.View
                 if (task.IsFaulted)
                 {
                     MessageBox.ShowError(task.Exception.InnerException.Message);
-                    m_cancelTokenSource.Dispose();
-                    m_cancelTokenSource = null;
+                    if (m_cancelTokenSource != null)
+                    {
+                        m_cancelTokenSource.Dispose();
+                        m_cancelTokenSource = null;
+                    }
                 }
                 else
                 {
