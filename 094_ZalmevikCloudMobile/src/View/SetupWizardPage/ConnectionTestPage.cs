@@ -140,9 +140,9 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
                     .ToArray();
                 var updatedPanels = new HashSet<ConnectionTestResultPanel>(updatedRoutines.Select(i => i.Item1));
                 var updatedRoutines2 = new HashSet<ConnectionTestRoutine>(updatedRoutines.Select(i => i.Item2));
-                // Enumerating the live Controls collection while removing from it is meant to drop
-                // every panel no reported routine claims.
-                foreach (var panel in m_routinesPanel.Controls.OfType<ConnectionTestResultPanel>().Where(panel => ! updatedPanels.Contains(panel)))
+                // A copy of the Controls collection is enumerated while removing, so every panel
+                // no reported routine claims is dropped.
+                foreach (var panel in m_routinesPanel.Controls.OfType<ConnectionTestResultPanel>().Where(panel => ! updatedPanels.Contains(panel)).ToArray())
                     m_routinesPanel.Controls.Remove(panel);
 
                 var addRoutines = from routine in results.Keys where ! updatedRoutines2.Contains(routine) select routine;
