@@ -235,7 +235,7 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
 
             m_description.Text = success 
                 ? (integ ? Resx.GetString(() => Zalmevik.Cloud.Mobile.Properties.Resources.WIZARD_FINISH_SUCCESS_DESCRIPTION) : Resx.GetString(() => Zalmevik.Cloud.Mobile.Properties.Resources.WIZARD_FINISH_NO_AD_SUCCESS_DESCRIPTION))
-                : (integ ? Resx.GetString(() => Zalmevik.Cloud.Mobile.Properties.Resources.WIZARD_FINISH_FAILURE_DESCRIPTION) : Resx.GetString(() => Zalmevik.Cloud.Mobile.Properties.Resources.WIZARD_FINISH_NO_AD_SUCCESS_DESCRIPTION));
+                : Resx.GetString(() => Zalmevik.Cloud.Mobile.Properties.Resources.WIZARD_FINISH_FAILURE_DESCRIPTION);
 
             // The warning area is shown only on failure.
             m_warningPanel.Visible = !success;
