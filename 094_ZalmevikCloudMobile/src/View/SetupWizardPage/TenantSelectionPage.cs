@@ -50,7 +50,7 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
 
             Visible = MyModel.RequiredToShow;
             UpdateAvailableIds(MyModel.AvailableIds);
-            m_oldProxyIdOption.Checked = MyModel.SelectedId == null;
+            m_oldProxyIdOption.Checked = MyModel.SelectedId != null;
         }
 
         protected override void ModelPropertyChanged(string propertyName)
