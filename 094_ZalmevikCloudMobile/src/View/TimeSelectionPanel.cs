@@ -62,12 +62,12 @@ namespace Zalmevik.Cloud.Mobile.View
             get { return m_data; }
             set
             {
-                if (m_data == null)
+                if (value == null)
                 {
                     throw new ArgumentNullException();
                 }
 
-                if (m_data.Length != 21)
+                if (value.Length != 21)
                 {
                     throw new ArgumentException("Data length should be 21.");
                 }
