@@ -529,6 +529,7 @@ namespace Zalmevik.Cloud.Mobile
                 string filePath = (string)e.Argument;
                 long position = 0;
                 Exception error = null;
+                bool loaded = false;
 
                 do
                 {
@@ -569,6 +570,13 @@ namespace Zalmevik.Cloud.Mobile
                                 // earlier one.
                                 error = null;
                             }
+                            else if (!loaded)
+                            {
+                                // An empty file is still reported once, so the view leaves its
+                                // loading state.
+                                worker.ReportProgress(0, null);
+                            }
+                            loaded = true;
                         }
                     }
                     catch (IOException ex)
@@ -637,6 +645,8 @@ namespace Zalmevik.Cloud.Mobile
                         m_textBox.Clear();
                         m_textBox.Text = m_errorMessage;
                     }
+
+                    IsLoading = false;
                 }
                 finally
                 {
