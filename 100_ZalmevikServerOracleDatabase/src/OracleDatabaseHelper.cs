@@ -254,7 +254,7 @@ namespace Zalmevik.Server.OracleDatabase
                 var escapedPassword = password.Replace("'", "''");
                 // Both statements run in one anonymous block so CREATE USER and GRANT CONNECT go
                 // to the server in a single call.
-                cmd.CommandText = "begin " + string.Format($"execute immediate 'CREATE USER {username} IDENTIFIED BY \"{escapedPassword}\"';")
+                cmd.CommandText = "begin " + $"execute immediate 'CREATE USER {username} IDENTIFIED BY \"{escapedPassword}\"';"
                                   + string.Format($"execute immediate 'GRANT CONNECT TO {username}';")
                                   + "end;";
                 cmd.CommandType = CommandType.Text;
