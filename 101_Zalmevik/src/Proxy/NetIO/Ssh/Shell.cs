@@ -214,6 +214,7 @@ namespace Zalmevik.Proxy.NetIO.Ssh
 	{
 		private ShellChannelHandler m_handler;
 		private SSHChannel m_channel;
+		private Connection m_ownedConnection;
 
 
 		#region "static methods"
@@ -226,11 +227,12 @@ namespace Zalmevik.Proxy.NetIO.Ssh
 			var socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
 			socket.Connect(host, port);
 
-			// The connection always uses port 22 and makes its own connection; the socket opened
+			// The connection uses the given port and makes its own connection; the socket opened
 			// above on the given port is not passed to it.
-			var conn = new Connection(host, user, pass, 22);
+			var conn = new Connection(host, user, pass, port);
 			// Timeout is 10 seconds, with no terminal callback.
 			var shell = conn.OpenShell(10000 /* 10 secs */, null);
+			shell.m_ownedConnection = conn;
 
 			return shell;
 		}
@@ -298,6 +300,12 @@ namespace Zalmevik.Proxy.NetIO.Ssh
 			if (m_handler != null)
 			{
 				m_handler.Dispose();
+			}
+
+			if (m_ownedConnection != null)
+			{
+				m_ownedConnection.Close();
+				m_ownedConnection = null;
 			}
 		}
 	}
