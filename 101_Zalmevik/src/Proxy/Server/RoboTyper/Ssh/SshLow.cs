@@ -41,6 +41,7 @@ namespace Zalmevik.Proxy.Server.RoboTyper.Ssh
 		/// </summary>
 		public void Close()
 		{
+			m_closed = true;
 			m_channel.Close();
 			m_connection.Close();
 		}
@@ -122,8 +123,12 @@ namespace Zalmevik.Proxy.Server.RoboTyper.Ssh
 		/// </summary>
 		public void Dispose()
 		{
-			// Only the handler is disposed here; Close must be called to release the channel and
-			// connection.
+			// Closes the channel and connection unless Close was already called, then disposes
+			// the handler.
+			if (!m_closed)
+			{
+				Close();
+			}
 			m_handler?.Dispose();
 		}
 
@@ -162,6 +167,11 @@ namespace Zalmevik.Proxy.Server.RoboTyper.Ssh
 		///     The expector
 		/// </summary>
 		private readonly Expector2 m_expector;
+
+		/// <summary>
+		///     Whether Close has been called
+		/// </summary>
+		private bool m_closed;
 
 		#endregion
 	}
