@@ -157,10 +157,9 @@ namespace Zalmevik.Server.Audit
                     result.Frames.Add(new SshFrame { SequenceNumber = frame.Sequence, SshFrameType = frameType, TimeStamp = new DateTime(frame.TimeStamp, DateTimeKind.Utc), CapturedTime = frame.CapturedTime, Width = width, Height = height, Data = data, Snapshot = snapshot });
                     if (++frameCount >= maxFrameCount)
                     {
-                        // This break leaves only the inner loop, so the next database still adds
-                        // one frame before the limit stops it again; with a limit of 5 the result
-                        // can exceed 5 frames.
-                        break;
+                        // Returning here stops every loop, so with a limit of 5 the result holds
+                        // at most 5 frames.
+                        return result;
                     }
                 }
             }
@@ -263,8 +262,8 @@ namespace Zalmevik.Server.Audit
                     result.FrameSets.Add(new RdpFrameSet { Frames = frames });
                     if (++frameSetCount >= maxFrameSetCount)
                     {
-                        // This exits only the inner loop, the same as in GetSshFrames.
-                        break;
+                        // This stops every loop, the same as in GetSshFrames.
+                        return result;
                     }
                 }
             }
