@@ -160,6 +160,16 @@ namespace Zalmevik.Server.Audit
         protected byte[] ReadBlob()
         {
             int blobLength = ReadInteger();
+            if (blobLength < 0)
+            {
+                throw new CorruptedPacketException($"Expect non-negative number for the blob length at {m_ptr}");
+            }
+
+            if (blobLength == 0)
+            {
+                return new byte[0];
+            }
+
             if (blobLength > 0 && IsBufferOverflow(blobLength))
             {
                 throw new CorruptedPacketException($"Expect {blobLength} bytes of data at {m_ptr}");
