@@ -115,10 +115,10 @@ namespace Zalmevik.Server.HttpForward
             System.Text.Encoding encoding;
             try
             {
-                // ContentEncoding holds a transfer coding such as "gzip" or is empty, which
-                // GetEncoding rejects with ArgumentException, so in that case the body is decoded
-                // as UTF-8.
-                encoding = System.Text.Encoding.GetEncoding(webResponse.ContentEncoding);
+                // CharacterSet is taken only where the content type names a charset (for a bare
+                // "text/..." it gives ISO-8859-1); otherwise GetEncoding rejects the empty name
+                // with ArgumentException, so the body is decoded as UTF-8.
+                encoding = System.Text.Encoding.GetEncoding((webResponse.ContentType ?? string.Empty).IndexOf("charset", StringComparison.OrdinalIgnoreCase) >= 0 ? webResponse.CharacterSet : string.Empty);
             }
             catch (ArgumentException)
             {
