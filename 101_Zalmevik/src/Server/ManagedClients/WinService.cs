@@ -133,6 +133,7 @@ namespace Zalmevik.Server.ManagedClients
                         // restart dependent services
                         foreach (var dsvc in dsvcs)
                         {
+                            dsvc.Refresh();
                             switch (status[dsvc])
                             {
                                 case ServiceControllerStatus.Stopped:
