@@ -724,8 +724,9 @@ namespace Zalmevik.Server.RDP
             {
                 m_logger.WarnFormat("Unable to start RDP client: {0}", e);
                 // Any failure in StartJumpSession ends here, including the exception thrown for a
-                // failed connect.
+                // failed connect. Disconnect does not notify the listener, so it is done here.
                 Disconnect();
+                NotifyDisconnect();
             }
         }
 
