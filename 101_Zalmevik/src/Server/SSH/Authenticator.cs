@@ -463,9 +463,9 @@ namespace Zalmevik.Server.SSH
                     if( m_mechanism.Get( MechanismFields.Name ) == MechanismName.UP.ToString() && !string.IsNullOrEmpty( m_password ) )
                     {
                         m_logger.DebugFormat( "Using supplied password to advance authentication" );
-                        Advance( m_password );
+                        var advanceResult = Advance( m_password );
                         m_logger.DebugFormat("Recursive advance done");
-                        return retVal;
+                        return advanceResult;
                     }
 
                     AnswerType answerType = m_mechanism.Get<AnswerType>( MechanismFields.AnswerType );
