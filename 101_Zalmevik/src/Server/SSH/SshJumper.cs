@@ -335,7 +335,14 @@ namespace Zalmevik.Server.SSH
                     }
 
                     // Wait for all tasks to complete, up to a maximum limit, so that shutdown doesn't block on there forever
-                    Task.WaitAll(tasks.ToArray(), SshJumpServerShutdownDisconnectTimeoutDuration);
+                    try
+                    {
+                        Task.WaitAll(tasks.ToArray(), SshJumpServerShutdownDisconnectTimeoutDuration);
+                    }
+                    catch (AggregateException ex)
+                    {
+                        s_logger.DebugFormat("Error while disconnecting connections, exception {0}", ex);
+                    }
                 }
 
                 // Shutdown SSH jump server 
