@@ -348,6 +348,12 @@ namespace Zalmevik.Server.SSH
                     if (chan == null)
                     {
                         chan = GetChannel(e.ChannelId);
+                        if (chan == null)
+                        {
+                            m_logger.Debug("No pending channel found");
+                            e.Success = false;
+                            return;
+                        }
                         if (chan != null && chan.Slave == null)
                         {
                             throw new Exception("Channel for a request for shell service unexpectedly doesn't have a slave");
