@@ -102,12 +102,12 @@ namespace Zalmevik.Server.Windows
                 {
                     foreach (var kv in args)
                     {
-                        powerShell.AddCommand("Set-Variable").AddArgument(kv.Key).AddArgument(kv.Value);
+                        powerShell.AddStatement().AddCommand("Set-Variable").AddArgument(kv.Key).AddArgument(kv.Value);
                     }
                 }
 
                 // add script statements
-                powerShell.AddScript(script);
+                powerShell.AddStatement().AddScript(script);
 
                 if (runner.StartCriticalStep())
                 {
