@@ -34,7 +34,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App
         private Dictionary<string, TreeNode> m_nodes;
         /// <summary>
         /// Holds PreviousPage while a load runs, so Back is unavailable until the load reports
-        /// progress.
+        /// progress or ends.
         /// </summary>
         private WizardPage m_tmpPrevPage;
         /// <summary>
@@ -196,8 +196,8 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App
         }
 
         /// <summary>
-        /// Only reports the outcome. The tree rebuild and restoring Back happen in
-        /// FeatureLoadedProgressChanged.
+        /// Reports the outcome, and restores Back and the cursor if no progress was reported.
+        /// The tree rebuild happens in FeatureLoadedProgressChanged.
         /// </summary>
         private void ModelLoadTreeViewEnd(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -211,6 +211,13 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App
             {
                 Log.Information("Loading Windows features in wizard cancelled.");
             }
+            m_featureView.UseWaitCursor = false;
+            if (m_tmpPrevPage != null)
+            {
+                PreviousPage = m_tmpPrevPage;
+                m_tmpPrevPage = null;
+            }
+            StateChangedHandler(sender, e);
         }
 
         /// <summary>
