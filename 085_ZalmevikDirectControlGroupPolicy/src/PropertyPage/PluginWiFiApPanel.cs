@@ -92,7 +92,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             if (m_dirtyEncryptedControls.Count > 0)
             {
                 var kvps = from c in decryptedValues.Value
-                           select c.Key + VALUE_NAME_SEPARATOR + c.Value;
+                           select c.Key + VALUE_NAME_SEPARATOR + EncodeValue(c.Value);
 
                 //is this not a null policy, then encrypt
                 m_encryptedData = kvps.Any() ? ValueHelper.EncryptString(kvps.Aggregate((a, b) => a + VALUES_SEPARATOR + b), this) : null;
