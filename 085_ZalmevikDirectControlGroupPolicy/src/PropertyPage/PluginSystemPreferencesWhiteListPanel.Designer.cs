@@ -64,7 +64,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             resources.GetString("m_restrictedItems.Items35")});
             resources.ApplyResources(this.m_restrictedItems, "m_restrictedItems");
             this.m_restrictedItems.Name = "m_restrictedItems";
-            this.m_restrictedItems.SelectedIndexChanged += new System.EventHandler(this.SelectedItemChanged);
+            this.m_restrictedItems.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.SelectedItemChanged);
             // 
             // m_enableAll
             // 

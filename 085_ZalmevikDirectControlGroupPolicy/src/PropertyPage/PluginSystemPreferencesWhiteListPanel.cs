@@ -64,8 +64,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             {
                 m_restrictedItems.SetItemChecked(i, true);
             }
-            // Setting the check state in code raises no changed notification here, so it is sent
-            // explicitly.
+            // Also sent after the loop, for when no item changed.
             OnChanged(sender, e);
         }
 
