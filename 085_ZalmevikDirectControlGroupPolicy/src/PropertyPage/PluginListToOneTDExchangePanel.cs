@@ -465,11 +465,13 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
         private void MoveUp_Click(object sender, EventArgs e)
         {
             MoveListViewItem(m_list, (i) => i - 1);
+            OnChanged(sender, e);
         }
 
         private void MoveDown_Click(object sender, EventArgs e)
         {
             MoveListViewItem(m_list, (i) => i + 1);
+            OnChanged(sender, e);
         }
 
         private void List_SelectedIndexChanged(object sender, EventArgs e)
