@@ -12,6 +12,7 @@ using Zalmevik.DirectControl.GroupPolicy;
 using Zalmevik.DirectControl.GroupPolicy.API;
 using Zalmevik.DirectControl.GroupPolicy.MMC;
 using Zalmevik.DirectControl.GroupPolicy.UI;
+using Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage;
 using Zalmevik.DirectControl.MMC;
 using Zalmevik.Garratia.Windows.MMCLib;
 using Zalmevik.DirectControl.Interface;
@@ -342,6 +343,43 @@ public class ExternalPolicy : IPolicy
             var values = (Dictionary<string, string>)type.GetMethod("ExtractValueWithEncryptedData", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(box, new object[] { "EncryptedData=QUJD==" });
             Assert.Equal("QUJD==", values["EncryptedData"]);
+        }
+
+        /// <summary>
+        /// Toggling an item of a boolean list with the space key or a click on the item already
+        /// selected tells the policy page that it changed, so the edit is applied.
+        /// </summary>
+        [Fact]
+        public void BooleanListItemToggledInPlaceMarksThePageChanged()
+        {
+            using (var panel = new PluginBooleanListPanel(new[] { "Bluetooth", "Network" }))
+            {
+                var items = FindControl<CheckedListBox>(panel, c => true);
+                items.SelectedIndex = 0;
+                int changes = 0;
+                typeof(PluginEnablePanel).GetEvent("Changed", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .GetAddMethod(true).Invoke(panel, new object[] { new EventHandler((s, e) => changes++) });
+                items.SetItemChecked(0, false);
+                Assert.Equal(1, changes);
+            }
+        }
+
+        /// <summary>
+        /// Switching a calendar account to advanced mode builds its principal URL from the user
+        /// name with the {USERNAME} placeholder left as it is.
+        /// </summary>
+        [Fact]
+        public void AdvancedModeKeepsTheUserNamePlaceholderInThePrincipalUrl()
+        {
+            using (var dialog = new AccountProfileDialog("Calendar") { GetListItems = Enumerable.Empty<ListViewItem> })
+            {
+                dialog.LoadData(string.Empty);
+                FindControl<TextBox>(dialog, t => t.Name == "m_host").Text = "mail.example.test";
+                FindControl<TextBox>(dialog, t => t.Name == "m_username").Text = "{USERNAME}";
+                typeof(AccountProfileDialog).GetMethod("m_advanced_Click", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(dialog, new object[] { dialog, EventArgs.Empty });
+                Assert.Equal("https://mail.example.test:443/{USERNAME}", FindControl<TextBox>(dialog, t => t.Name == "m_principalURL").Text);
+            }
         }
 
         /// <summary>
