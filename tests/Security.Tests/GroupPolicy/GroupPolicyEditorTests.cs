@@ -130,10 +130,10 @@ public class ExternalPolicy : IPolicy
             }
         }
 
-        private static Loader LoadPolicies(GpoFolder gpo)
+        private static Loader LoadPolicies(GpoFolder gpo, string template = null)
         {
             Directory.CreateDirectory(Path.Combine(gpo.Root, "Ccadm"));
-            File.WriteAllText(Path.Combine(gpo.Root, "Ccadm", "test.xml"), Template);
+            File.WriteAllText(Path.Combine(gpo.Root, "Ccadm", "test.xml"), template ?? Template);
             var gpe = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY);
             var loader = new Loader(gpe.GetFileSysPath(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_ROOT));
             loader.Load();
@@ -283,6 +283,19 @@ public class ExternalPolicy : IPolicy
 
                 RegistryKey root = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY).GetRegistryKey(GROUP_POLICY_OBJECT_SECTION_FLAGS.GPO_SECTION_MACHINE);
                 Assert.Null(root.OpenSubKey(@"Software\Policies\Zalmevik\Test"));
+            }
+        }
+
+        [Fact]
+        public void TemplateScriptThatCompilesWithAWarningChecksTheValue()
+        {
+            using (var gpo = NewGpo())
+            {
+                // An unused local makes the compiler warn; the script still compiles.
+                string template = Template.Replace("return server != null", "int unused; return server != null");
+                var policy = (TemplatePolicy)Find(LoadPolicies(gpo, template).Machine, "Test Settings").Policies.Single();
+
+                Assert.True(Apply(gpo, policy, "mdm.example.test"));
             }
         }
 
