@@ -299,6 +299,29 @@ public class ExternalPolicy : IPolicy
             }
         }
 
+        [Fact]
+        public void ScriptErrorDialogShowsNoCodeForAnErrorOutsideTheScripts()
+        {
+            Type type = typeof(TemplatePolicy).Assembly.GetType("Zalmevik.DirectControl.GroupPolicy.UI.ScriptErrorDialog");
+            using (var dialog = (Form)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { "errors" }, null))
+            {
+                MethodInfo addError = type.GetMethod("AddError", BindingFlags.Instance | BindingFlags.NonPublic);
+                addError.Invoke(dialog, new object[] { "CS1002", "; expected", 0, 1, 1 });
+                type.GetMethod("AddCode", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, new object[] { 0, "public class A {}" });
+                // A compile error with no source file (a missing reference) has code id -1.
+                addError.Invoke(dialog, new object[] { "CS0006", "Metadata file 'x.dll' could not be found", -1, 0, 0 });
+                dialog.Show();
+
+                // The user clicks the first row, then the second.
+                ListView errors = FindControl<ListView>(dialog, l => true);
+                errors.Items[0].Selected = true;
+                errors.Items[0].Selected = false;
+                errors.Items[1].Selected = true;
+
+                Assert.Equal(string.Empty, FindControl<TextBox>(dialog, t => true).Text);
+            }
+        }
+
         [Theory]
         [InlineData("good.xml", true)]
         [InlineData("badclass.xml", false)]
