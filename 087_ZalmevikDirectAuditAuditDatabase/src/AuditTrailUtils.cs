@@ -197,7 +197,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 
                         // Process rest of string
                         // find the next delimiter after processing the string
-                        i = index + 1;
+                        i = ( index == -1 ) ? length : index + 1;
                         if( i < length )
                         {
                             // Find next delimiter, and skip past it
@@ -236,17 +236,28 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             {
                 char ch = ParameterString[ i ];
 
-                if( ( ch == separator ) && ( i > 0 ) )
+                if( ( ch == separator ) && !IsEscaped( ParameterString, i ) )
                 {
-                    char previousChar = ParameterString[ i - 1 ];
-                    if(previousChar != ESCAPE_CHAR)
-                        ++count;
+                    ++count;
                 }
             }
 
             // return 1 more to accommodate the fact that the last parameter value
             // isn't followed by the ',' delimiter.
             return ( count + 1 );
+        }
+
+        /// <summary>
+        /// True if the character at pos is preceded by an odd run of escape characters.
+        /// </summary>
+        private static bool IsEscaped( string s, int pos )
+        {
+            int n = 0;
+            while( ( pos - n > 0 ) && ( s[ pos - n - 1 ] == ESCAPE_CHAR ) )
+            {
+                n++;
+            }
+            return ( n % 2 ) == 1;
         }
 
 
@@ -293,9 +304,9 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                     {
                         delimiterIndex = parameter.IndexOf( delimiter, startIndex );
                         
-                        // A delimiter at index 0 fails both tests and falls to the last branch,
-                        // which takes the rest of the string as the final value.
-                        if( ( delimiterIndex > 0 ) && ( parameter[ delimiterIndex - 1 ] != ESCAPE_CHAR ) )
+                        // A delimiter at index 0 has nothing before it and always splits; when no
+                        // delimiter is left, the last branch takes the rest as the final value.
+                        if( ( delimiterIndex >= 0 ) && !IsEscaped( parameter, delimiterIndex ) )
                         {
                             tempStr = tempStr.Append( parameter.Substring( startIndex, delimiterIndex - startIndex ) );
                             tempStrVal = tempStr.ToString().Replace( "\\\\", ESCAPE_CHAR.ToString() );
@@ -311,7 +322,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                             }
                             startIndex = delimiterIndex + 1;
                         }
-                        else if( ( delimiterIndex > 0 ) && ( parameter[ delimiterIndex - 1 ] == ESCAPE_CHAR ) )
+                        else if( ( delimiterIndex > 0 ) && IsEscaped( parameter, delimiterIndex ) )
                         {
                             // Keeps the escaped delimiter in the buffer and goes on scanning; it
                             // is unescaped once the whole value is complete.
