@@ -194,10 +194,9 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                     else
                         result[count++] = strRes;
 
-                    // When no closing quote is found, ind2 is -1, so pos becomes 0 and parsing
-                    // starts again from the beginning; the catch stops it once count goes past the
-                    // array end.
-                    pos = ind2 + 1;
+                    // When no closing quote is found, the rest was taken as the value and parsing
+                    // ends.
+                    pos = (ind2 == -1) ? pMax : ind2 + 1;
 
                     // We can use next delimiter now!
                     if (pos < pMax)
@@ -238,11 +237,22 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 char c = ParameterString[i];
                 // Check for Parameter Value Delimiter.
                 // So separator characters can be stored in the parameter by using escape character.
-                if (c == separator && i > 0 && ParameterString[i - 1] != ESCAPE_CHAR)
+                if (c == separator && !IsEscaped(ParameterString, i))
                     num++;
             }
             num++;
             return num;
+        }
+
+        /// <summary>
+        /// True if the character at pos is preceded by an odd run of escape characters.
+        /// </summary>
+        private static bool IsEscaped(string s, int pos)
+        {
+            int n = 0;
+            while (pos - n > 0 && s[pos - n - 1] == ESCAPE_CHAR)
+                n++;
+            return n % 2 == 1;
         }
 
         /// <summary>
@@ -284,9 +294,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             while (pos < len && count <= num)
             {
                 int ind = parameter.IndexOf(delimiter, pos);
-                // A delimiter at index 0 goes to the last-element branch, so the whole rest of the
-                // string becomes one value.
-                if (ind > 0 && parameter[ind - 1] != ESCAPE_CHAR)
+                // A delimiter at index 0 has nothing before it and always splits.
+                if (ind >= 0 && !IsEscaped(parameter, ind))
                 {
                     // Cut string before the Delimiter.
                     string strRes = sb.Append(parameter.Substring(pos, ind - pos)).ToString().Replace("\\\\", "\\");
@@ -298,7 +307,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                     else
                         pos = ind + 1;
                 }
-                else if (ind > 0 && parameter[ind - 1] == ESCAPE_CHAR)
+                else if (ind > 0 && IsEscaped(parameter, ind))
                 {
                     sb.Append(parameter.Substring(pos, ind - pos + 1));
                     //check if the next character could have been escaped.
