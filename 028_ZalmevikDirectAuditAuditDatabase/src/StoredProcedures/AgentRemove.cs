@@ -79,6 +79,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 " DELETE " +
                 " FROM  " + SqlHelper.Build(typeof(Agent)) + " " +
                 " WHERE " + Agent.AgentSid + " = @" + Variables.AgentSid +
+                " AND " + Agent.CollectorSid + " = @" + Variables.CollectorSid +
 
                 // Get number of affected rows
                 ";SET  @" + Variables.Count +
@@ -90,6 +91,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 cmd.Parameters.AddRange(new SqlParameter[] 
 		        {
 		            SqlClr.StoredProcedure<AgentRemove, Input, Output, Variables>.InputParameter("@" + Variables.AgentSid, typeof(byte[]), agentSid),
+		            SqlClr.StoredProcedure<AgentRemove, Input, Output, Variables>.InputParameter("@" + Variables.CollectorSid, typeof(byte[]), collectorSid),
 		            SqlClr.StoredProcedure<AgentRemove, Input, Output, Variables>.OutputParameter("@" + Variables.Count, SqlDbType.Int, 0)
 		        }
                 );
