@@ -41,7 +41,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                         mssqlVersion = reader.GetString(0);
 
                         // dm_os_volume_stats added from Microsoft SQL Server 2008 R2 Service Pack 1
-                        if (string.Compare("10.50.2500.0", mssqlVersion) > 0)
+                        if (new System.Version("10.50.2500.0").CompareTo(new System.Version(mssqlVersion)) > 0)
                         {
                             // Minus one tells the caller the server cannot report volume stats, as
                             // distinct from zero free space.
