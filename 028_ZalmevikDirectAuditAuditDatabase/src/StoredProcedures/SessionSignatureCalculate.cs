@@ -141,7 +141,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 				}
 
 				var thumbprints = new Dictionary<Guid, string>();
-				string sessionList;
+				string sessionList = null;
 				if (unixSessions.Count > 0)
 				{
 					sessionList = String.Join(",", unixInClause.ToArray());
@@ -161,14 +161,15 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 					ComputeTableThumbprint(connection, thumbprints, String.Format("SELECT SessionId, Thumbprint FROM WashEvent WHERE SessionId IN ({0}) ORDER BY SessionId, Id", sessionList));
 				}
 
-				// Sessions with no thumbprinted child rows have no entry and get no signature
-				// here.
-				if (thumbprints.Count > 0)
+				if (allSessions.Count > 0)
 				{
 					sessionList = String.Join(",", allSessions.ToArray());
 					// The Session row's own thumbprint is folded in last, after the child tables.
 					ComputeTableThumbprint(connection, thumbprints, String.Format("SELECT SessionId, Thumbprint FROM Session WHERE SessionId IN ({0}) ORDER BY SessionId", sessionList));
+				}
 
+				if (thumbprints.Count > 0)
+				{
 					StringBuilder sb = new StringBuilder();
 					foreach (var thumbprint in thumbprints)
 					{
