@@ -158,6 +158,26 @@ namespace Security.Tests.SqlClr
             Assert.Equal(new[] { ";x", "y" }, AuditSP.AuditTrailUtils.splitStringValues(@"\;x;y", ';'));
         }
 
+        /// <summary>
+        /// A value ending in a backslash is sent with the backslash escaped ("C:\\"); the
+        /// delimiter after it still ends the value.
+        /// </summary>
+        [Fact]
+        public void ValueEndingInAnEscapedBackslashIsSplitAtTheNextDelimiter()
+        {
+            Assert.Equal(new[] { @"C:\", @"D:\" }, AuditSP.AuditTrailUtils.splitStringValues(@"C:\\;D:\\", ';'));
+        }
+
+        /// <summary>
+        /// A quoted parameter with no closing quote takes the rest of the string; the parameters
+        /// before it keep their values and no later slot is filled again.
+        /// </summary>
+        [Fact]
+        public void UnclosedQuoteTakesTheRestOfTheParameterString()
+        {
+            Assert.Equal(new[] { "x", "y,z", "" }, AuditSP.AuditTrailUtils.splitString("x,'y,z"));
+        }
+
         [Fact]
         public void MaskedInputNeverReachesTheTrace()
         {
