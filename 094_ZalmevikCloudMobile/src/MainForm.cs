@@ -150,12 +150,11 @@ namespace Zalmevik.Cloud.Mobile
         }
 
         /// <summary>
-        /// Reads only the 64-bit view and treats a missing value as 0, i.e. off. A missing key
-        /// makes GetValue return null, and the cast to int then throws.
+        /// Reads only the 64-bit view and treats a missing key or value as 0, i.e. off.
         /// </summary>
         public static bool GetStrongEncryptionFlagFromRegistry()
         {
-            return (int)Registry.GetValue("HKEY_LOCAL_MACHINE\\" + REGKEY_STRONG_ENCRYPTION_64, REGVAL_STRONG_ENCRYPTION, 0) == 1;
+            return (Registry.GetValue("HKEY_LOCAL_MACHINE\\" + REGKEY_STRONG_ENCRYPTION_64, REGVAL_STRONG_ENCRYPTION, 0) as int?) == 1;
         }
 
         #endregion
