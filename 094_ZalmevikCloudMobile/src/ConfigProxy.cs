@@ -305,7 +305,10 @@ namespace Zalmevik.Cloud.Mobile
         {
             // The schedule is only replaced on OK, so cancelling keeps the current one.
             using (var dialog = new AutoUpdateScheduleDialog()) {
-                dialog.Data = m_model.AutoUpdateSchedule;
+                // No stored schedule keeps the dialog's default selection.
+                if (m_model.AutoUpdateSchedule != null) {
+                    dialog.Data = m_model.AutoUpdateSchedule;
+                }
                 if (dialog.ShowDialog() == DialogResult.OK) {
                     m_model.AutoUpdateSchedule = dialog.Data;
                 }
