@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Reflection;
 using Xunit;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.Mobile;
@@ -61,6 +62,28 @@ namespace Security.Tests.Mobile
                 WebRequest.DefaultWebProxy = saved;
                 Settings.UseManualWebProxy = false;
             }
+        }
+
+        private class WorkerContext : ISetupWizardWorkerContext
+        {
+            public void ThrowIfCancel() { }
+
+            public void ReportProgress(ProgressObject progress) { }
+        }
+
+        // The mobile settings step with no container permission to grant ends the step with success.
+        [Fact]
+        public void MobileSettingStep_WithoutGrant_ReportsSuccess()
+        {
+            var module = NewSetupModule();
+            ((IMobileSettingModel)module).UserEnabled = false;
+            int succeeded = 0;
+            module.GetType().GetEvent("Succeed").AddEventHandler(module, (EventHandler)((s, e) => succeeded++));
+
+            var worker = Activator.CreateInstance(module.GetType().GetNestedType("SetupMobileWorker", BindingFlags.NonPublic));
+            worker.GetType().GetMethod("Run").Invoke(worker, new object[] { new WorkerContext(), module });
+
+            Assert.Equal(1, succeeded);
         }
     }
 }
