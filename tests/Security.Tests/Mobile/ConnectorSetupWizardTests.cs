@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Net;
 using System.Reflection;
+using System.Runtime.Serialization;
 using Xunit;
 using Zalmevik.Cloud.Core.ProxyLib;
 using Zalmevik.Cloud.Mobile;
@@ -84,6 +87,24 @@ namespace Security.Tests.Mobile
             worker.GetType().GetMethod("Run").Invoke(worker, new object[] { new WorkerContext(), module });
 
             Assert.Equal(1, succeeded);
+        }
+
+        // Closing the settings' mobile tab cancels its container permission check; the check's
+        // completion then ends quietly instead of throwing on the UI thread.
+        [Fact]
+        public void MobileTab_CancelledPermissionCheck_EndsQuietly()
+        {
+            var assembly = typeof(ISetupWizardView).Assembly;
+            var type = assembly.GetType("Zalmevik.Cloud.Mobile.ConfigIosModel", true);
+            var model = FormatterServices.GetUninitializedObject(type);
+            bool offered = false;
+            type.GetField("ShowNeedDelegationInfo").SetValue(model, (EventHandler)((s, e) => offered = true));
+            var groups = Activator.CreateInstance(typeof(List<>).MakeGenericType(assembly.GetType("Zalmevik.Cloud.Mobile.Model.EnrollmentGroup", true)));
+
+            type.GetMethod("CheckEnrollmentContainersPermissionsWorkerCompleted", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(model, new object[] { null, new RunWorkerCompletedEventArgs(groups, null, true) });
+
+            Assert.False(offered);
         }
     }
 }
