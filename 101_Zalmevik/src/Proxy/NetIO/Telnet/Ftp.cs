@@ -168,7 +168,7 @@ namespace Zalmevik.Proxy.NetIO.Telnet
             var theArray = message.Split('\n');
             // if ends with a \n then we have \n\r and the last message is en empty so we want the one before.
             // otherwise, its missing a \r and we should take the whole thing.
-            if (message.Length > 2)
+            if (message.Length > 2 && theArray.Length > 1)
             {
                 // For "220 Ready\r\n" the split gives ["220 Ready\r", ""], so this picks "220
                 // Ready\r" with its carriage return kept.
@@ -225,9 +225,17 @@ namespace Zalmevik.Proxy.NetIO.Telnet
             if (clientSocket != null)
             {
                 // QUIT is sent only while a control socket exists. cleanup then drops the socket
-                // and clears loggedin.
-                sendCommand("QUIT");
-
+                // and clears loggedin, even where the socket is dead or already closed.
+                try
+                {
+                    sendCommand("QUIT");
+                }
+                catch (SocketException)
+                {
+                }
+                catch (ObjectDisposedException)
+                {
+                }
             }
             cleanup();
         }
@@ -384,7 +392,7 @@ namespace Zalmevik.Proxy.NetIO.Telnet
                     offset = 0;
                 }
             }
-            FileStream input = new FileStream(fileName, FileMode.Open);
+            FileStream input = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             // A local file shorter than the remote copy restarts from 0. An equal length counts as
             // already complete, and nothing is sent.
             if (resume && input.Length < offset)
@@ -398,22 +406,34 @@ namespace Zalmevik.Proxy.NetIO.Telnet
                 Zalmevik.Garratia.Log.Verbose("FtpClient: Skipping completed " + RemoteFileName + " - turn resume off to not detect.");
                 return;
             }
-            socketData = createDataSocket();
-            if (offset > 0)
+            try
             {
-                sendCommand("REST " + offset);
-                if (resultCode != 350)
+                socketData = createDataSocket();
+                if (offset > 0)
                 {
-                    Zalmevik.Garratia.Log.Warning("FtpClient: FTP does not support Resuming");
-                    offset = 0;
-                }
+                    sendCommand("REST " + offset);
+                    if (resultCode != 350)
+                    {
+                        Zalmevik.Garratia.Log.Warning("FtpClient: FTP does not support Resuming");
+                        offset = 0;
+                    }
 
+                }
+                // STOR follows REST so the server writes from the accepted offset.
+                sendCommand("STOR " + RemoteFileName);
+                if (resultCode != 125 && resultCode != 150)
+                {
+                        throw new FtpException(result.Substring(4));
+                }
             }
-            // STOR follows REST so the server writes from the accepted offset.
-            sendCommand("STOR " + RemoteFileName);
-            if (resultCode != 125 && resultCode != 150)
+            catch (Exception)
             {
-                    throw new FtpException(result.Substring(4));
+                input.Close();
+                if (socketData != null)
+                {
+                    socketData.Close();
+                }
+                throw;
             }
             if (offset != 0)
             {
