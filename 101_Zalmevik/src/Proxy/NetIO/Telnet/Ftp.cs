@@ -291,37 +291,51 @@ namespace Zalmevik.Proxy.NetIO.Telnet
                 output = new FileStream(locFileName, resume ? FileMode.Open : FileMode.Truncate);
             // The size is used only for progress. SIZE must answer 213, otherwise Download throws
             // before any data socket is opened.
-            long size = GetFileSize(remFileName); //restart is not implemented in sesssion - this would become bigger
+            long size = 0;
             long recv = 0;
-            Zalmevik.Garratia.Log.Verbose(String.Format("FTPClient: download {0} {1}\n", size.ToString(), remFileName));
-
-            // Passive mode needs the data connection opened before REST and RETR are sent.
-            Socket socketData = createDataSocket();
-            long offset = 0;
-            if (resume)
+            Socket socketData = null;
+            try
             {
-                offset = output.Length;
-                if (offset > 0)
+                size = GetFileSize(remFileName); //restart is not implemented in sesssion - this would become bigger
+                Zalmevik.Garratia.Log.Verbose(String.Format("FTPClient: download {0} {1}\n", size.ToString(), remFileName));
+
+                // Passive mode needs the data connection opened before REST and RETR are sent.
+                socketData = createDataSocket();
+                long offset = 0;
+                if (resume)
                 {
-                    sendCommand("REST " + offset);
-                    // 350 means REST was accepted. Otherwise the whole file is fetched from the
-                    // start.
-                    if (resultCode != 350)
+                    offset = output.Length;
+                    if (offset > 0)
                     {
-                        offset = 0;
-                        Zalmevik.Garratia.Log.Warning("FtpClient: FTP Server does not support Resume:" + result.Substring(4));
-                    }
-                    else
-                    {
-                        Zalmevik.Garratia.Log.Verbose("FtpClient: Resuming at offset " + offset);
-                        output.Seek(offset, SeekOrigin.Begin);
+                        sendCommand("REST " + offset);
+                        // 350 means REST was accepted. Otherwise the whole file is fetched from the
+                        // start.
+                        if (resultCode != 350)
+                        {
+                            offset = 0;
+                            Zalmevik.Garratia.Log.Warning("FtpClient: FTP Server does not support Resume:" + result.Substring(4));
+                        }
+                        else
+                        {
+                            Zalmevik.Garratia.Log.Verbose("FtpClient: Resuming at offset " + offset);
+                            output.Seek(offset, SeekOrigin.Begin);
+                        }
                     }
                 }
+                sendCommand("RETR " + remFileName);
+                if (resultCode != 150 && resultCode != 125)
+                {
+                    throw new FtpException(result.Substring(4));
+                }
             }
-            sendCommand("RETR " + remFileName);
-            if (resultCode != 150 && resultCode != 125)
+            catch (Exception)
             {
-                throw new FtpException(result.Substring(4));
+                output.Close();
+                if (socketData != null)
+                {
+                    socketData.Close();
+                }
+                throw;
             }
             int thisprogress, lastprogress = -1;
             // The deadline covers the whole transfer from the RETR reply, not idle time. It is
