@@ -58,9 +58,9 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
 
         private void InitializeDefaultValue()
         {
-            // Moves the start time back one hour only; the date picker is unchanged. Just after
-            // midnight this makes the start later than the end until the user edits it.
+            // Moves the start back one hour; just after midnight the date goes back a day with it.
             m_traceFromTime.Value = m_traceFromTime.Value.Subtract(TimeSpan.FromHours(DefaultTraceTimeInterval));
+            m_traceFromDate.Value = m_traceFromTime.Value;
         }
 
         private void CriteriaPage_Next(object sender, Wizard.WizardEventArgs args)
