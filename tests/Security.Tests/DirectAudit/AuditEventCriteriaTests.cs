@@ -24,7 +24,7 @@ namespace Security.Tests.DirectAudit
     /// points at a closed port on this machine.
     /// </summary>
     [Collection("UI")]
-    public class Common029fTests
+    public class AuditEventCriteriaTests
     {
         // Parameter types as the audit store databases report them (029's AuditEventParamType).
         private const int UShort = 0, String = 7, Guid = 10;

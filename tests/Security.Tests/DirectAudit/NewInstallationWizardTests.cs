@@ -22,7 +22,7 @@ namespace Security.Tests.DirectAudit
     /// plays the user.
     /// </summary>
     [Collection("UI")]
-    public class Common029aTests
+    public class NewInstallationWizardTests
     {
         private static bool IsMessageBox(Form f)
         {

@@ -18,7 +18,7 @@ namespace Security.Tests.DirectAudit
     /// 029's create-script task: the add-audit-store-database summary page hands it the database
     /// name, a folder and its file name format, and it writes the setup script 031 generates.
     /// </summary>
-    public class Common029dTests
+    public class CreateScriptTaskTests
     {
         private const string SETUP_SERVER = "Script1_AuditStore_Setup_Server_{0}_{1}_{2}{3}.sql";
 

@@ -28,7 +28,7 @@ namespace Security.Tests.DirectAudit
     /// from its first pages, the node played as MMC plays a snap-in's node.
     /// </summary>
     [Collection("UI")]
-    public class Common029cTests
+    public class ConsolePagesAndReportNodeTests
     {
         /// <summary>
         /// The console's property sheet; Apply plays the OK button.

@@ -19,7 +19,7 @@ namespace Security.Tests.DirectAudit
     /// parses, and the alert query builder, whose query the alert logic turns into SQL.
     /// </summary>
     [Collection("UI")]
-    public class Common029bTests
+    public class QueryBuilderTests
     {
         private static void Pick(ComboBox box, string text)
         {

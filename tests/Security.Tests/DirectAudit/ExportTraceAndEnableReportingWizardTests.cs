@@ -26,7 +26,7 @@ namespace Security.Tests.DirectAudit
     /// runs here: the management database connection points at a closed port on this machine.
     /// </summary>
     [Collection("UI")]
-    public class Common029eTests
+    public class ExportTraceAndEnableReportingWizardTests
     {
         private static T Field<T>(object owner, string name)
         {
