@@ -30,7 +30,7 @@ namespace Security.Tests.DirectAudit
 
         private static string NewFolder()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "029d-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(Path.GetTempPath(), "create-script-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
         }

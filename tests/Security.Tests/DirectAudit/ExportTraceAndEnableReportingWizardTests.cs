@@ -64,7 +64,7 @@ namespace Security.Tests.DirectAudit
         [Fact]
         public void ExportTrace_ManagementDatabase_RunsTheExportAndEndsOnTheFinalPage()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "029e-export-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(Path.GetTempPath(), "export-trace-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Connection connection = new Connection("127.0.0.1,1", "DAManagement");
             List<string> walked = new List<string>();
@@ -212,7 +212,7 @@ namespace Security.Tests.DirectAudit
         [Fact]
         public void Summary_ShowScripts_WritesAndOpensBothReportingScripts()
         {
-            string bin = Path.Combine(Path.GetTempPath(), "029e-bin-" + Guid.NewGuid().ToString("N"));
+            string bin = Path.Combine(Path.GetTempPath(), "show-scripts-bin-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(bin);
             string opened = Path.Combine(bin, "opened.txt");
             string notepad = Path.Combine(bin, "notepad.exe");
