@@ -12,7 +12,7 @@ using Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource;
 namespace Security.Tests.AgentConfig
 {
     /// <summary>
-    /// J18: 040, the agent control panel.
+    /// 040, the agent control panel.
     /// </summary>
     [Collection("UI")]
     public class AgentControlPanelTests

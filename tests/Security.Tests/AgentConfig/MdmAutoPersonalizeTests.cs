@@ -5,8 +5,8 @@ using Xunit;
 namespace Security.Tests.AgentConfig
 {
     /// <summary>
-    /// J29: 044, the MDM auto-personalization (the program keeps the class internal, so it is
-    /// reached as the program reaches it). 055's wizard (J28) stops at the service manager query
+    /// 044, the MDM auto-personalization (the program keeps the class internal, so it is
+    /// reached as the program reaches it). 055's wizard stops at the service manager query
     /// under Mono, so it has no test here.
     /// </summary>
     [Collection("UI")]

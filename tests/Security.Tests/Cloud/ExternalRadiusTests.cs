@@ -14,7 +14,7 @@ using Zalmevik.Dravonex.Data;
 namespace Security.Tests.Cloud
 {
     /// <summary>
-    /// J36: the cloud checks an MFA passcode against a customer's RADIUS server through the
+    /// The cloud checks an MFA passcode against a customer's RADIUS server through the
     /// connector (IRadiusServerRpc). The customer's server is a small RADIUS responder on loopback
     /// that accepts one user/passcode pair.
     /// </summary>

@@ -5,7 +5,7 @@ using Zalmevik.Cloud.InboundProvisioning.Interfaces;
 namespace Security.Tests.Cloud
 {
     /// <summary>
-    /// J40: the cloud's inbound provisioning calls to the connector's InboundProvisioningRpc.
+    /// The cloud's inbound provisioning calls to the connector's InboundProvisioningRpc.
     /// Without Active Directory the domain controller named in the request is not among the
     /// controllers the connector knows, so the work stops before any LDAP bind.
     /// </summary>

@@ -7,7 +7,7 @@ using Zalmevik.Dravonex.Rpc;
 namespace Security.Tests.Cloud
 {
     /// <summary>
-    /// J33: the cloud configures the connector's LDAP directories (ProxyLDAPRpcService through the
+    /// The cloud configures the connector's LDAP directories (ProxyLDAPRpcService through the
     /// RPC registrar) and asks about a directory it has removed. A configured directory's operations
     /// open an LdapConnection in NonPooledDNContext, whose constructor Mono cannot compile ("Invalid
     /// IL code": its System.DirectoryServices.Protocols lacks the LdapSessionOptions.LocatorFlag

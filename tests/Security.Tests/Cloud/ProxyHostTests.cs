@@ -9,7 +9,7 @@ using Xunit;
 namespace Security.Tests.Cloud
 {
     /// <summary>
-    /// J30: ProxyHost, started as its README says, loads and starts the plug-ins laid out in its
+    /// ProxyHost, started as its README says, loads and starts the plug-ins laid out in its
     /// ServicePlugins folder (the plug-in projects copy themselves there as they build).
     /// </summary>
     public class ProxyHostTests
@@ -64,7 +64,7 @@ namespace Security.Tests.Cloud
                 Assert.Contains("Starting service " + service, log);
             }
             Assert.Contains("ADService Start", log);
-            // J44: the mobile plug-in (082) is started and stays off outside a domain.
+            // The mobile plug-in (082) is started and stays off outside a domain.
             Assert.Contains("Mobile service is disabled in non-AD environment", log);
             Assert.Contains(Path.Combine("ServicePlugins", "Zalmevik.Cloud.Core.ADProxy.dll"), log);
         }

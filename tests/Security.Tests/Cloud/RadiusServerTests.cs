@@ -22,7 +22,7 @@ using Zalmevik.Dravonex.Rpc;
 namespace Security.Tests.Cloud
 {
     /// <summary>
-    /// J34: the cloud configures the connector's RADIUS server (IRadiusToProxy.SetConfig through
+    /// The cloud configures the connector's RADIUS server (IRadiusToProxy.SetConfig through
     /// the RPC registrar); a RADIUS client on loopback sends an Access-Request, the server asks the
     /// cloud (a stand-in HttpListener answering the connector's REST RPC) and answers the client.
     /// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace Security.Tests.Cloud
 {
     /// <summary>
-    /// J42: the registration tool checks its arguments before it goes to the cloud.
+    /// The registration tool checks its arguments before it goes to the cloud.
     /// </summary>
     public class RegistrationCliTests
     {

@@ -10,7 +10,7 @@ using Zalmevik.Cloud.ReverseProxy.Interfaces;
 namespace Security.Tests.Cloud
 {
     /// <summary>
-    /// J35: the cloud tunnels to an internal TCP server through the connector: create, write
+    /// The cloud tunnels to an internal TCP server through the connector: create, write
     /// (reading the answer in the same call), close. The internal server echoes in upper case.
     /// </summary>
     public class ReverseProxyTests

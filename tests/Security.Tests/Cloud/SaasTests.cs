@@ -8,7 +8,7 @@ using Zalmevik.Dravonex.Rpc;
 namespace Security.Tests.Cloud
 {
     /// <summary>
-    /// J39: the cloud pushes the SaaS federation settings to the connector (ICloudToProxy.SetConfig
+    /// The cloud pushes the SaaS federation settings to the connector (ICloudToProxy.SetConfig
     /// through the RPC registrar), which restarts its federation server on the pushed HTTPS port.
     /// Under Mono the restart itself stops in FedServerHost.Start (MetadataExporter.PolicyVersion is
     /// missing from Mono's System.ServiceModel), so the push's own rules are tested here.

@@ -9,7 +9,7 @@ using Zalmevik.Cloud.Mobile.Interfaces;
 namespace Security.Tests.Cloud
 {
     /// <summary>
-    /// J38: the cloud asks the connector's ScepClient for a SCEP server's capabilities; the SCEP
+    /// The cloud asks the connector's ScepClient for a SCEP server's capabilities; the SCEP
     /// server is an HttpListener on loopback answering GetCACaps.
     /// </summary>
     public class ScepClientTests

@@ -7,7 +7,7 @@ using Zalmevik.Cloud.Core.ProxySignalR;
 namespace Security.Tests.Cloud
 {
     /// <summary>
-    /// J41: the cloud switches the connector's SignalR channel through ProxySignalRRpcEndpoint.
+    /// The cloud switches the connector's SignalR channel through ProxySignalRRpcEndpoint.
     /// Turning it on opens https://&lt;CoreUrl host&gt;/cert_signalr (the cloud's hubs, port 443), so
     /// only the switch-off is run here.
     /// </summary>

@@ -5,7 +5,7 @@ using Zalmevik.Cloud.Mobile.Interfaces;
 namespace Security.Tests.Cloud
 {
     /// <summary>
-    /// J38: the cloud asks the connector's Windows CA gateway (068 WindowsCaClient) to sign a
+    /// The cloud asks the connector's Windows CA gateway (068 WindowsCaClient) to sign a
     /// derived-credential CSR. The enterprise CA is reached through CertEnroll/CertCli COM, which
     /// exists on Windows alone: here the request stops at that COM activation and comes back as a
     /// failed submission; requests lacking a field are refused before any CA is touched.

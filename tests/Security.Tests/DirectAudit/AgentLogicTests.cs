@@ -12,7 +12,7 @@ using AgentState = audit::Zalmevik.DirectAudit.AuditDatabase.AgentState;
 namespace Security.Tests.DirectAudit
 {
     /// <summary>
-    /// J07: the agent settings and messages that the agent configuration (001), diagnostics (002)
+    /// The agent settings and messages that the agent configuration (001), diagnostics (002)
     /// and agent service (104) rest on. Settings live in Mono's machine registry.
     /// </summary>
     [Collection("AgentRegistry")]

@@ -18,7 +18,7 @@ using Account = Zalmevik.DirectAudit.Common.Logic.Api.DB.Account;
 namespace Security.Tests.DirectAudit
 {
     /// <summary>
-    /// J02 and J07: what the agent diagnostics (002) report of the agent's offline storage and
+    /// What the agent diagnostics (002) report of the agent's offline storage and
     /// spool drive, and the validation rules the configuration consoles apply before they write.
     /// The agent settings live in Mono's machine registry.
     /// </summary>

@@ -30,7 +30,7 @@ namespace Security.Tests.DirectAudit
         }
 
         /// <summary>
-        /// J07 create an installation: the licence page of the new-installation wizard takes no key
+        /// Create an installation: the licence page of the new-installation wizard takes no key
         /// that fails the licence check: a warning is shown, the key stays out of the list and,
         /// with no valid licence key, the page stays invalid and the wizard's Next stays off.
         /// </summary>
@@ -66,7 +66,7 @@ namespace Security.Tests.DirectAudit
         }
 
         /// <summary>
-        /// J07 create an installation: the new-installation wizard opens on its general page (the
+        /// Create an installation: the new-installation wizard opens on its general page (the
         /// name search in Active Directory fails here: no forest, and its error is shown and
         /// dismissed). Next stays off until a name is typed; a name over 64 characters is refused at
         /// Next with a warning and the wizard stays on the page; Cancel closes it.

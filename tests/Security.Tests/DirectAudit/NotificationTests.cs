@@ -8,7 +8,7 @@ using Zalmevik.DirectAudit.Common.Logic;
 namespace Security.Tests.DirectAudit
 {
     /// <summary>
-    /// J03: the audit notice (cdapopup). No installation is configured on this machine, so the
+    /// The audit notice (cdapopup). No installation is configured on this machine, so the
     /// directory gives nothing and the notice comes from the popupinfo.xml kept beside the program.
     /// (The program's own start first asks ADForest.IsJoined, which is false off a Windows domain.)
     /// </summary>

@@ -5,7 +5,7 @@ using Zalmevik.DirectAudit.Common.Logic.Api.DB;
 namespace Security.Tests.DirectAudit
 {
     /// <summary>
-    /// J07: the status the audit store's SessionDataIntegrityStatusGet returns for a session
+    /// The status the audit store's SessionDataIntegrityStatusGet returns for a session
     /// (5 = a missing thumbprint) becomes the message the consoles show.
     /// </summary>
     public class SessionIntegrityTests

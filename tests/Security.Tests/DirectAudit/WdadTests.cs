@@ -21,7 +21,7 @@ using Zalmevik.Garratia.Vegas.Common;
 namespace Security.Tests.DirectAudit
 {
     /// <summary>
-    /// J05: the agent service (wdad, 104). Under Mono, Wdad.Start stops at its LocalSystem check
+    /// The agent service (wdad, 104). Under Mono, Wdad.Start stops at its LocalSystem check
     /// (WindowsIdentity.User is not implemented), so these tests run what its initialization timer
     /// runs next: LoadModules (broker, wash and audit-trail modules) and ConnectDZAgent (the agent
     /// pipe), with the spool folder in a temporary place and no collector reachable; Stop ends it.

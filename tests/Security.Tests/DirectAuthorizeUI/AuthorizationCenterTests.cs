@@ -9,7 +9,7 @@ using Zalmevik.DirectAuthorize.Auth.Center;
 namespace Security.Tests.DirectAuthorizeUI
 {
     /// <summary>
-    /// J19: the Authorization Center's (041) right and criterion models, which its property pages
+    /// The Authorization Center's (041) right and criterion models, which its property pages
     /// show. The main dialog itself needs the agent pipe and the Windows token groups, so the
     /// display records the agent sends (038) are given here.
     /// </summary>

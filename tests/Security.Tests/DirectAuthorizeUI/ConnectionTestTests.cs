@@ -12,7 +12,7 @@ using Zalmevik.Cloud.Tools.ConnectionTest.Gui;
 namespace Security.Tests.DirectAuthorizeUI
 {
     /// <summary>
-    /// J25: 057's checks against an HTTP server on loopback, written to the XML log as /o does.
+    /// 057's checks against an HTTP server on loopback, written to the XML log as /o does.
     /// </summary>
     public class ConnectionTestTests
     {

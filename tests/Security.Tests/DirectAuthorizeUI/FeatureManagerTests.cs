@@ -11,7 +11,7 @@ using Zalmevik.DirectAuthorize.Wrapper.Feature.Common;
 namespace Security.Tests.DirectAuthorizeUI
 {
     /// <summary>
-    /// J24: the Windows feature manager's model (105) over 052's feature tree. The PowerShell
+    /// The Windows feature manager's model (105) over 052's feature tree. The PowerShell
     /// ServerManager module is Windows Server only, so the features and the commit come through
     /// 052's own IEnumRawFeatures / ICommitWindowsFeatures interfaces.
     /// </summary>

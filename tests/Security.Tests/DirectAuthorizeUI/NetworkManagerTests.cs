@@ -10,7 +10,7 @@ using Zalmevik.DirectAuthorize.Wrapper.Network.Common;
 namespace Security.Tests.DirectAuthorizeUI
 {
     /// <summary>
-    /// J23: the network manager's (091) IP settings over an adapter (054 IAdapter). Reading and
+    /// The network manager's (091) IP settings over an adapter (054 IAdapter). Reading and
     /// writing real adapters goes through WMI, so the adapters are given through 054's interface.
     /// </summary>
     public class NetworkManagerTests

@@ -7,7 +7,7 @@ using Zalmevik.DirectAuthorize.Common;
 namespace Security.Tests.DirectAuthorizeUI
 {
     /// <summary>
-    /// J20/J21: how runasrole (048) and run with alternate account (049) take the application and
+    /// How runasrole (048) and run with alternate account (049) take the application and
     /// its arguments from their command line (042 CommandLine). The launch itself goes through
     /// the agent on a domain-joined Windows computer.
     /// </summary>

@@ -13,7 +13,7 @@ using GatewayScripts = gateway::Zalmevik.DirectAudit.GatewayDatabase.SqlScripts;
 namespace Security.Tests.GatewayDatabase
 {
     /// <summary>
-    /// J06 for the management (Gateway) database: its setup script, generated from the built
+    /// The management (Gateway) database: its setup script, generated from the built
     /// database assembly the way the client does it (the assembly file as the stream).
     /// </summary>
     public class GatewayScriptTests

@@ -21,7 +21,7 @@ using RegistryKey = Zalmevik.DirectControl.GroupPolicy.API.RegistryKey;
 namespace Security.Tests.GroupPolicy
 {
     /// <summary>
-    /// J46 without the MMC host: what the snap-in does when the Computer and User configuration
+    /// Without the MMC host: what the snap-in does when the Computer and User configuration
     /// nodes expand (Loader over the built-in policies, an external plug-in folder and a template
     /// folder), when a policy's property pages are applied, and when templates are added.
     /// </summary>
@@ -513,7 +513,7 @@ public class ExternalPolicy : IPolicy
         }
 
         /// <summary>
-        /// J46 as the GP editor drives the snap-in: the configuration nodes expand, the category
+        /// As the GP editor drives the snap-in: the configuration nodes expand, the category
         /// nodes expand, Properties opens the policy's pages, a value is changed and applied.
         /// </summary>
         [Fact]

@@ -9,7 +9,7 @@ using Zalmevik.DirectControl.GroupPolicy.UI;
 namespace Security.Tests.GroupPolicy
 {
     /// <summary>
-    /// Issue 13: the policy pages, panels and dialogs lay themselves out from their own layout
+    /// The policy pages, panels and dialogs lay themselves out from their own layout
     /// resources (ComponentResourceManager of their class); each one that has such resources opens.
     /// </summary>
     public class PolicyFormLayoutTests

@@ -12,7 +12,7 @@ using Xunit;
 namespace Security.Tests.Installer
 {
     /// <summary>
-    /// J49: the Burn stand-in loads the bootstrapper application, which shows InstallerWizard; the tests
+    /// The Burn stand-in loads the bootstrapper application, which shows InstallerWizard; the tests
     /// walk the wizard's pages as a user would.
     /// </summary>
     public class InstallerWizardTests : IDisposable

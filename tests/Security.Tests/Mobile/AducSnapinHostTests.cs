@@ -13,7 +13,7 @@ using IDataObject = Zalmevik.Garratia.Windows.MMCLib.IDataObject;
 namespace Security.Tests.Mobile
 {
     /// <summary>
-    /// J44 (host: MMC, which these machines lack): the test plays the console's part for 025's
+    /// The host is MMC, which these machines lack: the test plays the console's part for 025's
     /// ADUC extension. It creates the snap-in on a UI thread, asks it for the property pages and
     /// the context menu of a selected computer, and runs a menu command. Under Mono the snap-in
     /// stops where it reads the selection: the "DsObjectNames" clipboard format is registered

@@ -27,7 +27,7 @@ namespace Security.Tests.Mobile
             }
         }
 
-        // J43 (074): the tray icon comes up and starts its silent check; with no connector on this
+        // 074: the tray icon comes up and starts its silent check; with no connector on this
         // machine the check ends in CheckError, and the self-update progress window opens.
         [Fact]
         public void TrayIconChecksAndProgressWindowOpens()

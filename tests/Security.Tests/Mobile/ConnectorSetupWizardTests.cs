@@ -12,7 +12,7 @@ using Zalmevik.Cloud.Mobile.View.SetupWizardPage;
 namespace Security.Tests.Mobile
 {
     /// <summary>
-    /// J43: 094's setup wizard drives the connector's settings. Its web proxy page model (the
+    /// 094's setup wizard drives the connector's settings. Its web proxy page model (the
     /// setup module behind the wizard pages) takes the values the page puts in, marks the
     /// connection test for a rerun, and on Next stores them in the connector's settings (the
     /// registry; Mono keeps its own under MONO_REGISTRY_PATH) and points this process's web

@@ -19,7 +19,7 @@ using Security.Tests.Cloud;
 namespace Security.Tests.Mobile
 {
     /// <summary>
-    /// J44: 082's MobileInternalProxy, the local RPC the snap-in (025) and the connector settings
+    /// 082's MobileInternalProxy, the local RPC the snap-in (025) and the connector settings
     /// (094) call, reached as the connector's registrar hands calls on; the cloud is a stand-in
     /// HttpListener answering the connector's REST RPC.
     /// </summary>

@@ -7,7 +7,7 @@ using static Security.Tests.Cloud.ConnectorRpcTests;
 namespace Security.Tests.ServerSuite
 {
     /// <summary>
-    /// J45: the cloud's audit replay and SSH execute calls, through RpcHostEndpointRegistrar as the
+    /// The cloud's audit replay and SSH execute calls, through RpcHostEndpointRegistrar as the
     /// cloud makes them.
     /// </summary>
     public class ServerAuditReplayAndExecTests

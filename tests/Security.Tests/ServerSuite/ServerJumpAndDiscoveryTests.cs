@@ -10,7 +10,7 @@ using static Security.Tests.Cloud.ConnectorRpcTests;
 namespace Security.Tests.ServerSuite
 {
     /// <summary>
-    /// J45 through the server suite's RPC controllers as the cloud calls them: a port-scan discovery
+    /// Through the server suite's RPC controllers as the cloud calls them: a port-scan discovery
     /// probes this machine with the cloud's script, and RoboTyper's connect signs in to the target's
     /// SSH server (refused where none answers).
     /// </summary>

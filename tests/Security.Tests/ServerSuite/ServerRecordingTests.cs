@@ -11,7 +11,7 @@ using Zalmevik.Server.Interface;
 namespace Security.Tests.ServerSuite
 {
     /// <summary>
-    /// J45 audit: an SSH jump session is recorded for DirectAudit's collector (spooled by the
+    /// Audit: an SSH jump session is recorded for DirectAudit's collector (spooled by the
     /// broker while no collector is bound).
     /// </summary>
     public class ServerRecordingTests

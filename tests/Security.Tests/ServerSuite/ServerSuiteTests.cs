@@ -14,7 +14,7 @@ using static Security.Tests.Cloud.ConnectorRpcTests;
 namespace Security.Tests.ServerSuite
 {
     /// <summary>
-    /// J30/J45: the server suite plug-ins as 077 ProxyHost loads them, and their RPC services as the
+    /// The server suite plug-ins as 077 ProxyHost loads them, and their RPC services as the
     /// cloud calls them (JSON-RPC through RpcHostEndpointRegistrar.ExecuteJsonMethod).
     /// </summary>
     public class ServerSuiteTests

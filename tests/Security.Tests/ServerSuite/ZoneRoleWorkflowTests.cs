@@ -14,7 +14,7 @@ using static Security.Tests.Cloud.ConnectorRpcTests;
 namespace Security.Tests.ServerSuite
 {
     /// <summary>
-    /// J45: 084's zone role workflow as the cloud calls it, against a directory server (slapd)
+    /// 084's zone role workflow as the cloud calls it, against a directory server (slapd)
     /// this test starts on loopback with a few zones in it.
     /// </summary>
     public sealed class ZoneRoleWorkflowTests : IDisposable

@@ -15,7 +15,7 @@ using ReportingScripts = reporting::Zalmevik.DirectAudit.ReportingDatabase.SqlSc
 namespace Security.Tests.SqlClr
 {
     /// <summary>
-    /// J06: the setup and upgrade scripts of the Audit and Reporting databases, generated from the
+    /// The setup and upgrade scripts of the Audit and Reporting databases, generated from the
     /// built database assemblies the way 031 does it (the assembly file as the stream).
     /// </summary>
     public class DatabaseScriptTests
