@@ -16,7 +16,7 @@ using Zalmevik.NetIO;
 
 namespace Security.Tests.Garratia
 {
-    public class CoreJobsTests
+    public class GarratiaUtilitiesTests
     {
         [Fact]
         public void Arguments_ReadsSwitchesAndValuesInEveryForm()
