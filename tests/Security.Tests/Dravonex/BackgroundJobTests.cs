@@ -51,11 +51,11 @@ namespace Security.Tests.Dravonex
             CancellationToken seen = default(CancellationToken);
             var ran = new ManualResetEventSlim();
             var manager = new BackgroundJobManager(StartedScheduler(), "cancel-test");
-            manager.AddInfiniteJob("work", TimeSpan.FromMinutes(5), DateTime.UtcNow, (BackgroundJobManager.TimedCancellableJobDelegate)(token =>
+            manager.AddInfiniteJob("work", TimeSpan.FromMinutes(5), DateTime.UtcNow, token =>
             {
                 seen = token;
                 ran.Set();
-            }));
+            });
 
             Assert.True(ran.Wait(TimeSpan.FromSeconds(10)));
             Assert.False(seen.IsCancellationRequested);

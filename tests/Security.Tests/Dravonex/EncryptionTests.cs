@@ -36,7 +36,7 @@ namespace Security.Tests.Dravonex
         {
             using (var helper = new OneKeyEncryption(NewKey("k1")))
             {
-                string cipher = helper.Encrypt("secret text", (byte)8);
+                string cipher = helper.Encrypt("secret text", 8);
 
                 Assert.NotEqual("secret text", cipher);
                 Assert.True(Formatting.IsEncrypted(cipher));
