@@ -149,8 +149,8 @@ namespace Security.Tests.GroupPolicy
                 CreatePolicyFiles(gpo);
                 var w = new BinaryWriter(File.Create(Path.Combine(gpo.SectionPath(Machine), "Zalmevik.gp")), Encoding.UTF8);
                 w.Write(0x50474344u); w.Write(1u);
-                w.Write(("[" + KEY + "\0;Path\0;").ToCharArray()); w.Write(2); w.Write(';'); w.Write(7); w.Write((";%TEMP%\0]").ToCharArray());
-                w.Write(("[" + KEY + "\0;Enabled\0;").ToCharArray()); w.Write(4); w.Write(';'); w.Write(4); w.Write(';'); w.Write(1); w.Write(']');
+                w.Write(("[" + KEY + "\0;Path\0;").ToCharArray()); w.Write((int)RegistryValueKind.ExpandString); w.Write(';'); w.Write(7); w.Write((";%TEMP%\0]").ToCharArray());
+                w.Write(("[" + KEY + "\0;Enabled\0;").ToCharArray()); w.Write((int)RegistryValueKind.DWord); w.Write(';'); w.Write(4); w.Write(';'); w.Write(1); w.Write(']');
                 w.Close();
 
                 var gpe = new GpeInformation(gpo, GP_WRITE_ZALMEVIK_GP_ONLY);
