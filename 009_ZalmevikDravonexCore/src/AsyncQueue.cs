@@ -121,8 +121,7 @@ namespace Zalmevik.Dravonex.Core
                         continue;
                     }
 
-                    T thing = m_queue.Dequeue();
-                    return thing;
+                    return m_queue.Dequeue();
                 }
             }
 

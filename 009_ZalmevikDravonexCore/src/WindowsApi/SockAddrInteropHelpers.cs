@@ -86,8 +86,7 @@ namespace Zalmevik.Dravonex.Core.WindowsApi
             {
                 sockAddrBytes[i] = sockAddr[i];
             }
-            GCHandle pinnedArray = GCHandle.Alloc(sockAddrBytes, GCHandleType.Pinned);
-            return pinnedArray;
+            return GCHandle.Alloc(sockAddrBytes, GCHandleType.Pinned);
         }
 
     }
