@@ -62,8 +62,7 @@ namespace Zalmevik.Dravonex.Data
         {
             // The base deep copy is made first and then wrapped, so the result is an
             // AttributeEntity with case-insensitive keys.
-            var c = new AttributeEntity(base.DeepCopy());
-            return c;
+            return new AttributeEntity(base.DeepCopy());
         }
 
         public override object Clone()

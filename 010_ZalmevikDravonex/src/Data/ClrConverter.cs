@@ -144,23 +144,19 @@ namespace Zalmevik.Dravonex.Data
                 }
                 else if (objType == typeof(string) || objType.IsEnum || objType == typeof(SafeString))
                 {
-                    var js = jint.Global.StringClass.New(obj.ToString());
-                    return js;
+                    return jint.Global.StringClass.New(obj.ToString());
                 }
                 else if (objType == typeof(DateTime))
                 {
-                    var js = jint.Global.DateClass.New((DateTime)obj);
-                    return js;
+                    return jint.Global.DateClass.New((DateTime)obj);
                 }
                 else if (objType == typeof(Int32) || objType == typeof(Int64) || objType == typeof(Int16) || objType == typeof(Single) || objType == typeof(double))
                 {
-                    var cs = jint.Global.NumberClass.New(Convert.ToDouble(obj));
-                    return cs;
+                    return jint.Global.NumberClass.New(Convert.ToDouble(obj));
                 }
                 else if (objType == typeof(Boolean))
                 {
-                    var cs = jint.Global.BooleanClass.New((Boolean)obj);
-                    return cs;
+                    return jint.Global.BooleanClass.New((Boolean)obj);
                 }
                 else if (typeof(DataEntity).IsAssignableFrom(objType))
                 {

@@ -14,8 +14,7 @@ namespace Zalmevik.Dravonex.Data {
 			var root = JsonConvert.DeserializeObject<JObject>(json, new JsonSerializerSettings {
 					DateFormatHandling = DateFormatHandling.MicrosoftDateFormat
 				});
-			var query = ParseClause(root);
-			return query;
+			return ParseClause(root);
 		}
 
 
