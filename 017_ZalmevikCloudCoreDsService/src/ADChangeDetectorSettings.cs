@@ -128,8 +128,7 @@ namespace Zalmevik.Cloud.Core.DsService
         {
             get
             {
-                bool shouldDumpStoreOperation = Settings.GetBool("Debug.StoreOperationDump", false);
-                return shouldDumpStoreOperation;
+                return Settings.GetBool("Debug.StoreOperationDump", false);
             }
         }
 

@@ -222,8 +222,7 @@ namespace Zalmevik.Cloud.Core.DsService
         public HashedDirectoryEntry GetHashedDirectoryEntryByGuid(Guid guid)
         {
             string key = KEY_PREFIX_OBJECT + guid.ToString();
-            var ret = GetHashedDirectoryEntryByKey(key);
-            return ret;
+            return GetHashedDirectoryEntryByKey(key);
         }
 
         public void AddOrUpdateHashedDirectoryEntry(HashedDirectoryEntry hde)
