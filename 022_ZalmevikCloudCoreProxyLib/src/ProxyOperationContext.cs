@@ -304,8 +304,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             // Example: 60 s allowed and 15 s left gives (60-15)/60*100 = 75. When no timeout is
             // set, both values come from DateTime.MaxValue, so the result is about 0 and no
             // threshold is passed.
-            int percentageTimeRan = (int)(((allowedTimeToRun - remainingTimeToRun) / allowedTimeToRun) * 100);
-            return percentageTimeRan;
+            return (int)(((allowedTimeToRun - remainingTimeToRun) / allowedTimeToRun) * 100);
         }
         /// <summary>
         /// True only when the elapsed share is strictly greater than the threshold; the warning is

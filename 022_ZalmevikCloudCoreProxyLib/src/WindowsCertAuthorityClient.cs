@@ -247,8 +247,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             int dispositionStatus = requestCertificate.RetrievePending(dwRequestId, caConfig);
 
             // Process the submit/lookup response
-            var csrSigned = ProcessSubmitOrQueryResponse(null, caConfig, requestCertificate, dispositionStatus);
-            return csrSigned;
+            return ProcessSubmitOrQueryResponse(null, caConfig, requestCertificate, dispositionStatus);
         }
 
         /// <summary>
