@@ -104,8 +104,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin
         {
             // If nothing has been stored, the empty string deserializes to null, so callers must
             // handle a null dictionary.
-            Dictionary<string, string> result = JsonConvert.DeserializeObject<Dictionary<string, string>>(GetValue(TENANT_GPMODE_KEY));
-            return result;
+            return JsonConvert.DeserializeObject<Dictionary<string, string>>(GetValue(TENANT_GPMODE_KEY));
         }
     }
 }
