@@ -17,8 +17,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             // The value is read as .NET DateTime ticks of 100 ns from 0001-01-01, for example
             // 10,000,000 ticks is one second past that point. Values below zero or past
             // DateTime.MaxValue throw ArgumentOutOfRangeException.
-            DateTime dateTime = new DateTime(timeTicks);
-            return dateTime;
+            return new DateTime(timeTicks);
         }
 
         public struct Input

@@ -156,8 +156,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
 
         protected static string Build(params object[] values)
         {
-            string result = SqlHelper.Build(values);
-            return result;
+            return SqlHelper.Build(values);
         }
 
         protected static string ToSql(params object[] values)
