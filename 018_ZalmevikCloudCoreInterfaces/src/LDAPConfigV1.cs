@@ -367,7 +367,7 @@ namespace Zalmevik.Cloud.Core.Interfaces
                     }
                     continue;
                 }
-                sb.AppendFormat("{0}: {1}\r\n", s_name, s_value == null ? "null" : s_value.ToString());
+                sb.AppendFormat("{0}: {1}\r\n", s_name, s_value == null ? "null" : s_value);
             }
             return sb.ToString();
         }
