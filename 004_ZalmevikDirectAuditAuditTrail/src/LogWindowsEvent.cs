@@ -97,7 +97,7 @@ namespace Zalmevik.DirectAudit.AuditTrail
                 string[] s = { messageStr };
 
                 // Write event
-                if (!ReportEvent(sourceHandle, (ushort)type, 0, eventID, sidHandle, 1, 0, s, 0))
+                if (!ReportEvent(sourceHandle, type, 0, eventID, sidHandle, 1, 0, s, 0))
                 {
                     throw new Exception("ReportEvent Failed ");
                 }

@@ -238,7 +238,7 @@ namespace Zalmevik.Dravonex.Rpc
                     }
                 }
 
-                var recvToDeserialization = (long)(Timing.Now() - startTimer);
+                var recvToDeserialization = Timing.Now() - startTimer;
 
                 var context = new RpcContext(rpInfo, args);
                 if (contextExtension != null)

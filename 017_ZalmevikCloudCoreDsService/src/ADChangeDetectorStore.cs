@@ -95,7 +95,7 @@ namespace Zalmevik.Cloud.Core.DsService
 
                     // The setting is in MB. CacheSizeMax counts database pages, and 128 pages per
                     // MB assumes 8 KB pages, so the default 512 MB becomes 65536 pages.
-                    int stratageCacheSizeMax = (int)Settings.GetInt("ADChangeDetector.StorePersistedDictionaryCacheSizeMaxInMB", 512);
+                    int stratageCacheSizeMax = Settings.GetInt("ADChangeDetector.StorePersistedDictionaryCacheSizeMaxInMB", 512);
                     if (stratageCacheSizeMax < 64)
                     {
                         s_logger.WarnFormat(

@@ -245,7 +245,7 @@ namespace Zalmevik.Cloud.Core.RadiusServer
            
             short length = (short)(REQUEST_MINLENGTH + replyOp.Args.Aggregate(0, (l, arg) => l += arg.GetLength()));
             length = IPAddress.HostToNetworkOrder(length);
-            bw.Write((short)length);
+            bw.Write(length);
             bw.Write(requestAuth);
 
             foreach(AVP arg in replyOp.Args)

@@ -169,10 +169,10 @@ namespace Zalmevik.DirectAudit.Common
 				{
 					SCOPEDATAITEM di = new SCOPEDATAITEM();
 					di.displayname = pName;
-					di.nImage = (int)m_nClosedImage;
-					di.nOpenImage = (int)m_nOpenImage;
+					di.nImage = m_nClosedImage;
+					di.nOpenImage = m_nOpenImage;
 					di.mask = (uint)(SDI.STR | SDI.IMAGE | SDI.OPENIMAGE);
-					di.ID = (IntPtr)HScopeItem;
+					di.ID = HScopeItem;
 					Snapin.ConsoleNameSpace.SetItem(ref di);
 				}
 				catch (ArgumentException)

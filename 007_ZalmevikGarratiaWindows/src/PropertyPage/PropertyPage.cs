@@ -877,7 +877,7 @@ namespace Zalmevik.Garratia.Windows.PropertyPage
             }
             else
             {
-                SendMessage(GetParent((IntPtr)m_parent),
+                SendMessage(GetParent(m_parent),
                             (uint)(active ? PSM.CHANGED : PSM.UNCHANGED),
                             (uint)m_parent.ToInt32(), 0);
             }

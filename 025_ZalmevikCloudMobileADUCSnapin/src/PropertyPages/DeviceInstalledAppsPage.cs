@@ -606,7 +606,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.PropertyPages
                 var lParam = new IntPtr(colNumber);
 
                 // Retrieve column header's current formatting.
-                SendMessage(headerHandle, (int)HDM_GETITEM, lParam, ref columnHeader);
+                SendMessage(headerHandle, HDM_GETITEM, lParam, ref columnHeader);
 
                 // Column header is not the one we want to change,
                 // so ensure arrows are cleared.

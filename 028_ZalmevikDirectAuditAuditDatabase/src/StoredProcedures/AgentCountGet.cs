@@ -32,7 +32,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             /// <param name="collectorSid"></param>
             public Input(byte[] collectorSid)
             {
-                this.CollectorSid = (byte[])collectorSid;
+                this.CollectorSid = collectorSid;
             }
         }
 

@@ -35,8 +35,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             /// <param name="collectorSid"></param>
             public Input(byte[] agentSid, byte[] collectorSid)
             {
-                this.AgentSid = (byte[])agentSid;
-                this.CollectorSid = (byte[])collectorSid;
+                this.AgentSid = agentSid;
+                this.CollectorSid = collectorSid;
             }
         }
 

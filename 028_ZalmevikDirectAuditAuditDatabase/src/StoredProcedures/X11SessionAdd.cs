@@ -43,11 +43,11 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
                 tty,
                 clientName,
                 clientAddress,
-                ((SessionType)SessionType.X11).ToString("D"));
+                SessionType.X11.ToString("D"));
             // The session type is written into the SQL text as its numeric value ("D" format), and
             // the same string is also hashed above, so the stored type and the hashed type always
             // agree. IsDuplicated is always 0 when the row is created.
-            string query = string.Format(" INSERT INTO  [Session]  (   [Session].[SessionId] ,  [Session].[Zone] ,  [Session].[MachineName] ,  [Session].[MachineAddress] ,  [Session].[MachinePrincipal] ,  [Session].[AgentSid] ,  [Session].[StartTime] ,  [Session].[TimeStampOffset] ,  [Session].[UserName] ,  [Session].[UnixName] ,  [Session].[DisplayName] ,  [Session].[IsAdUser] ,  [Session].[AdUserSid] ,  [Session].[Tty] ,  [Session].[ClientName] ,  [Session].[ClientAddress] ,  [Session].[State] ,  [Session].[EndTime] ,  [Session].[IsHeadRecord] ,  [Session].[SessionType] , [Session].[Thumbprint] , [Session].[IsDuplicated]  ) VALUES (   @SessionId ,  @Zone ,  @MachineName ,  @MachineAddress ,  @MachinePrincipal ,  @AgentSid ,  @StartTime ,  @TimeStampOffset ,  @UserName ,  @UnixName ,  @DisplayName ,  @IsAdUser ,  @AdUserSid ,  @Tty ,  @ClientName ,  @ClientAddress ,  @State ,  @EndTime ,  @IsHeadRecord , {0} , @Thumbprint , 0 ); ", ((SessionType)SessionType.X11).ToString("D"));
+            string query = string.Format(" INSERT INTO  [Session]  (   [Session].[SessionId] ,  [Session].[Zone] ,  [Session].[MachineName] ,  [Session].[MachineAddress] ,  [Session].[MachinePrincipal] ,  [Session].[AgentSid] ,  [Session].[StartTime] ,  [Session].[TimeStampOffset] ,  [Session].[UserName] ,  [Session].[UnixName] ,  [Session].[DisplayName] ,  [Session].[IsAdUser] ,  [Session].[AdUserSid] ,  [Session].[Tty] ,  [Session].[ClientName] ,  [Session].[ClientAddress] ,  [Session].[State] ,  [Session].[EndTime] ,  [Session].[IsHeadRecord] ,  [Session].[SessionType] , [Session].[Thumbprint] , [Session].[IsDuplicated]  ) VALUES (   @SessionId ,  @Zone ,  @MachineName ,  @MachineAddress ,  @MachinePrincipal ,  @AgentSid ,  @StartTime ,  @TimeStampOffset ,  @UserName ,  @UnixName ,  @DisplayName ,  @IsAdUser ,  @AdUserSid ,  @Tty ,  @ClientName ,  @ClientAddress ,  @State ,  @EndTime ,  @IsHeadRecord , {0} , @Thumbprint , 0 ); ", SessionType.X11.ToString("D"));
             // The command is sent through SqlContext.Pipe below, so any rows or messages it
             // produces go back to the calling client.
             using (SqlCommand c = StoredProcedure<X11SessionAdd, Input, Output, Variables>.CreateCommand(query))

@@ -24,7 +24,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
             // Setting the state to Completed also clears Signature, which forces any later signing
             // to cover the changed EndTime and State. @@ROWCOUNT is saved in the same batch,
             // before another statement can reset it.
-            string query = string.Format("UPDATE  [Session]  WITH (ROWLOCK) SET  [Session].[EndTime]  =  @EndTime  ,  [Session].[State]  = {0},  [Session].[Signature] = NULL WHERE  [Session].[SessionId]  =  @SessionId  SET  @Count  =@@ROWCOUNT ", ((SessionState)SessionState.Completed).ToString("D"));
+            string query = string.Format("UPDATE  [Session]  WITH (ROWLOCK) SET  [Session].[EndTime]  =  @EndTime  ,  [Session].[State]  = {0},  [Session].[Signature] = NULL WHERE  [Session].[SessionId]  =  @SessionId  SET  @Count  =@@ROWCOUNT ", SessionState.Completed.ToString("D"));
             using (SqlCommand c = StoredProcedure<X11SessionEnd, Input, Output, Variables>.CreateCommand(query))
             {
                 #region Initialize Input Parameters

@@ -345,7 +345,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
                 cb_eventLevel.Checked = true;
                 comboBox_eventLevel.Enabled = true;
                 // Setup combo box selected value from server record
-                comboBox_eventLevel.SelectedItem = (string)query.EventLevel;
+                comboBox_eventLevel.SelectedItem = query.EventLevel;
             }
             else
             {
