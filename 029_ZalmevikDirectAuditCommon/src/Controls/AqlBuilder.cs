@@ -85,17 +85,17 @@ namespace Zalmevik.DirectAudit.Common.Controls
 						// example, foo "a b" bar gives three terms and becomes foo OR "a b" OR
 						// bar.
 						IEnumerable<string> source = from Match m in Regex.Matches(m_queryText.Text.Trim(), "[\\\"].+?[\\\"]|[^ ]+") select m.Value;
-						string[] array = source.ToArray<string>();
-						if (array.Count<string>() == 1)
+						string[] terms = source.ToArray<string>();
+						if (terms.Count<string>() == 1)
 						{
 							// A single term still gets an OR so the text keeps the OR form; "foo"
 							// becomes foo OR "". Empty text gives no matches and falls through to
 							// the join, which yields "".
-							text = array[0] + " OR \"\"";
+							text = terms[0] + " OR \"\"";
 						}
 						else
 						{
-							text = string.Join(" OR ", array);
+							text = string.Join(" OR ", terms);
 						}
 					}
 					else
@@ -104,20 +104,20 @@ namespace Zalmevik.DirectAudit.Common.Controls
 					}
 					return string.Format("{0} {1}", AqlRules.AQL_VERSION, text);
 				}
-				StringBuilder stringBuilder = new StringBuilder();
-				StringBuilder stringBuilder2 = new StringBuilder();
-				StringBuilder stringBuilder3 = new StringBuilder();
-				StringBuilder stringBuilder4 = new StringBuilder();
-				stringBuilder.AppendFormat("{0} ", AqlRules.AQL_VERSION);
+				StringBuilder versionClause = new StringBuilder();
+				StringBuilder typeClause = new StringBuilder();
+				StringBuilder groupByClause = new StringBuilder();
+				StringBuilder orderByClause = new StringBuilder();
+				versionClause.AppendFormat("{0} ", AqlRules.AQL_VERSION);
 				IList<TargetType> selectedTargetTypes = GetSelectedTargetTypes();
 				if (selectedTargetTypes.Count > 0)
 				{
-					stringBuilder2.AppendFormat("{0} ", "type=");
-					bool flag = true;
-					foreach (TargetType current in selectedTargetTypes)
+					typeClause.AppendFormat("{0} ", "type=");
+					bool firstType = true;
+					foreach (TargetType targetType in selectedTargetTypes)
 					{
-						stringBuilder2.AppendFormat(flag ? "{0}" : ", {0}", current.Keyword);
-						flag = false;
+						typeClause.AppendFormat(firstType ? "{0}" : ", {0}", targetType.Keyword);
+						firstType = false;
 					}
 				}
 				IList<string> selectedGroups = GetSelectedGroups();
@@ -125,18 +125,18 @@ namespace Zalmevik.DirectAudit.Common.Controls
 				{
 					// The leading space is added only when an earlier clause exists, so the
 					// clauses never start with a double space.
-					stringBuilder3.AppendFormat(((stringBuilder2.Length > 0) ? " {0} " : "{0}"), "groupby=");
-					bool flag2 = true;
-					foreach (string current2 in selectedGroups)
+					groupByClause.AppendFormat(((typeClause.Length > 0) ? " {0} " : "{0}"), "groupby=");
+					bool firstGroup = true;
+					foreach (string groupName in selectedGroups)
 					{
-						stringBuilder3.AppendFormat(flag2 ? "{0}" : ", {0}", current2);
-						flag2 = false;
+						groupByClause.AppendFormat(firstGroup ? "{0}" : ", {0}", groupName);
+						firstGroup = false;
 					}
 				}
 				if (m_orderbyList.CheckedItems.Count > 0)
 				{
-					stringBuilder4.AppendFormat(((stringBuilder2.Length > 0 || stringBuilder3.Length > 0) ? " {0} " : "{0}"), "orderby=");
-					bool flag3 = true;
+					orderByClause.AppendFormat(((typeClause.Length > 0 || groupByClause.Length > 0) ? " {0} " : "{0}"), "orderby=");
+					bool firstOrder = true;
 					foreach (ListViewItem listViewItem in m_orderbyList.CheckedItems)
 					{
 						Order order = (Order)listViewItem.Tag;
@@ -145,25 +145,25 @@ namespace Zalmevik.DirectAudit.Common.Controls
 							order.Keyword,
 							order.IsAscending ? "ASC" : "DESC"
 						});
-						stringBuilder4.AppendFormat(flag3 ? "{0}" : ", {0}", arg);
-						flag3 = false;
+						orderByClause.AppendFormat(firstOrder ? "{0}" : ", {0}", arg);
+						firstOrder = false;
 					}
 				}
-				if (stringBuilder2.Length > 0)
+				if (typeClause.Length > 0)
 				{
-					stringBuilder2.Append(";");
+					typeClause.Append(";");
 				}
-				if (stringBuilder3.Length > 0)
+				if (groupByClause.Length > 0)
 				{
-					stringBuilder3.Append(";");
+					groupByClause.Append(";");
 				}
-				if (stringBuilder4.Length > 0)
+				if (orderByClause.Length > 0)
 				{
-					stringBuilder4.Append(";");
+					orderByClause.Append(";");
 				}
 				// TrimEnd drops the last clause's semicolon when there are no filters. An example
 				// result is "<version> type= a, b; groupby= g; orderby= k ASC; f1; f2".
-				return (stringBuilder.ToString() + stringBuilder2 + stringBuilder3 + stringBuilder4 + GetFilterAql()).TrimEnd(new char[]
+				return (versionClause.ToString() + typeClause + groupByClause + orderByClause + GetFilterAql()).TrimEnd(new char[]
 				{
 					';'
 				});
@@ -257,27 +257,27 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		}
 		private string GetFilterAql()
 		{
-			IList<string> list = new List<string>();
+			IList<string> filterTexts = new List<string>();
 			foreach (ListViewItem listViewItem in this.m_criteriaList.Items)
 			{
 				Filter filter = (Filter)listViewItem.Tag;
 				Predicate predicateFromFilter = AqlBuilder.GetPredicateFromFilter(filter);
 				// Negated filters are wrapped as not(...) around the inner predicate's text.
-				list.Add(string.Format(CultureInfo.InvariantCulture, (filter is NotFilter) ? "not({0})" : "{0}", new object[]
+				filterTexts.Add(string.Format(CultureInfo.InvariantCulture, (filter is NotFilter) ? "not({0})" : "{0}", new object[]
 				{
 					predicateFromFilter.ToAql(false)
 				}));
 			}
-			StringBuilder stringBuilder = new StringBuilder();
-			bool flag = true;
-			foreach (string current in list)
+			StringBuilder filterAql = new StringBuilder();
+			bool first = true;
+			foreach (string filterText in filterTexts)
 			{
 				// The filter part starts with a space and separates entries with "; ", so it joins
 				// straight after the last clause's semicolon.
-				stringBuilder.AppendFormat(flag ? " {0}" : "; {0}", current);
-				flag = false;
+				filterAql.AppendFormat(first ? " {0}" : "; {0}", filterText);
+				first = false;
 			}
-			return stringBuilder.ToString();
+			return filterAql.ToString();
 		}
 		private IList<TargetType> GetAllTypes()
 		{
@@ -473,18 +473,18 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		{
 			if (this.m_initAql != null)
 			{
-				IList<string> list = new List<string>();
-				foreach (TargetType current in this.m_initAql.TargetTypes)
+				IList<string> initialGroups = new List<string>();
+				foreach (TargetType targetType in this.m_initAql.TargetTypes)
 				{
-					foreach (GroupFactory current2 in current.GroupFactories)
+					foreach (GroupFactory groupFactory in targetType.GroupFactories)
 					{
-						list.Add(current2.Keyword);
+						initialGroups.Add(groupFactory.Keyword);
 					}
 					// Only the first target type's groups are read, because the loop breaks after
 					// one pass.
 					break;
 				}
-				foreach (string groupName in list)
+				foreach (string groupName in initialGroups)
 				{
 					foreach (ListViewItem listViewItem in this.m_groupbyList.Items)
 					{
@@ -498,26 +498,26 @@ namespace Zalmevik.DirectAudit.Common.Controls
 				// Checked items come first, in the order given by the initial command, and
 				// unchecked items follow in their current order. For example, with items [a, b, c]
 				// and initial groups [c, a], the list becomes [c, a, b].
-				ListViewItem[] array = new ListViewItem[this.m_groupbyList.Items.Count];
-				int num = 0;
-				for (int i = 0; i < list.Count; i++)
+				ListViewItem[] reorderedItems = new ListViewItem[this.m_groupbyList.Items.Count];
+				int nextIndex = 0;
+				for (int i = 0; i < initialGroups.Count; i++)
 				{
-					ListViewItem listViewItem2 = this.FindItemInListView(this.m_groupbyList.Items, list[i]);
-					if (listViewItem2 != null)
+					ListViewItem checkedItem = this.FindItemInListView(this.m_groupbyList.Items, initialGroups[i]);
+					if (checkedItem != null)
 					{
-						array[num++] = listViewItem2;
+						reorderedItems[nextIndex++] = checkedItem;
 					}
 				}
 				for (int j = 0; j < this.m_groupbyList.Items.Count; j++)
 				{
-					ListViewItem listViewItem3 = this.m_groupbyList.Items[j];
-					if (!listViewItem3.Checked)
+					ListViewItem otherItem = this.m_groupbyList.Items[j];
+					if (!otherItem.Checked)
 					{
-						array[num++] = listViewItem3;
+						reorderedItems[nextIndex++] = otherItem;
 					}
 				}
 				this.m_groupbyList.Items.Clear();
-				this.m_groupbyList.Items.AddRange(array);
+				this.m_groupbyList.Items.AddRange(reorderedItems);
 			}
 		}
 		private void InitOrderList()
@@ -542,53 +542,53 @@ namespace Zalmevik.DirectAudit.Common.Controls
 			}
 			if (this.m_initAql != null)
 			{
-				IList<Order> list = new List<Order>();
-				foreach (TargetType current in this.m_initAql.TargetTypes)
+				IList<Order> initialOrders = new List<Order>();
+				foreach (TargetType targetType in this.m_initAql.TargetTypes)
 				{
-					foreach (Order current2 in current.OrderByColumns)
+					foreach (Order column in targetType.OrderByColumns)
 					{
-						list.Add(current2);
+						initialOrders.Add(column);
 					}
 					// As with groups, only the first target type's sort columns are applied.
 					break;
 				}
-				foreach (Order current3 in list)
+				foreach (Order initialOrder in initialOrders)
 				{
 					for (int i = 0; i < this.m_orderbyList.Items.Count; i++)
 					{
-						ListViewItem listViewItem4 = this.m_orderbyList.Items[i];
-						Order order2 = (Order)listViewItem4.Tag;
-						if (string.Equals(current3.Keyword, order2.Keyword, StringComparison.OrdinalIgnoreCase))
+						ListViewItem orderItem = this.m_orderbyList.Items[i];
+						Order listedOrder = (Order)orderItem.Tag;
+						if (string.Equals(initialOrder.Keyword, listedOrder.Keyword, StringComparison.OrdinalIgnoreCase))
 						{
 							// The initial command's direction replaces the plugin default, both in
 							// the visible column and in Tag.
-							listViewItem4.SubItems[1].Text = (current3.IsAscending ? "Ascending" : "Descending");
-							listViewItem4.Tag = current3;
-							listViewItem4.Checked = true;
+							orderItem.SubItems[1].Text = (initialOrder.IsAscending ? "Ascending" : "Descending");
+							orderItem.Tag = initialOrder;
+							orderItem.Checked = true;
 							break;
 						}
 					}
 				}
-				ListViewItem[] array = new ListViewItem[this.m_orderbyList.Items.Count];
-				int num = 0;
-				for (int j = 0; j < list.Count; j++)
+				ListViewItem[] reorderedItems = new ListViewItem[this.m_orderbyList.Items.Count];
+				int nextIndex = 0;
+				for (int j = 0; j < initialOrders.Count; j++)
 				{
-					ListViewItem listViewItem2 = this.FindItemInListView(this.m_orderbyList.Items, list[j].Keyword);
-					if (listViewItem2 != null)
+					ListViewItem checkedItem = this.FindItemInListView(this.m_orderbyList.Items, initialOrders[j].Keyword);
+					if (checkedItem != null)
 					{
-						array[num++] = listViewItem2;
+						reorderedItems[nextIndex++] = checkedItem;
 					}
 				}
 				for (int k = 0; k < this.m_orderbyList.Items.Count; k++)
 				{
-					ListViewItem listViewItem3 = this.m_orderbyList.Items[k];
-					if (!listViewItem3.Checked)
+					ListViewItem otherItem = this.m_orderbyList.Items[k];
+					if (!otherItem.Checked)
 					{
-						array[num++] = listViewItem3;
+						reorderedItems[nextIndex++] = otherItem;
 					}
 				}
 				this.m_orderbyList.Items.Clear();
-				this.m_orderbyList.Items.AddRange(array);
+				this.m_orderbyList.Items.AddRange(reorderedItems);
 			}
 		}
 		/// <summary>
@@ -611,56 +611,56 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		{
 			if (this.m_initAql != null)
 			{
-				IList<Filter> list = new List<Filter>();
-				foreach (TargetType current in this.m_initAql.TargetTypes)
+				IList<Filter> keptFilters = new List<Filter>();
+				foreach (TargetType targetType in this.m_initAql.TargetTypes)
 				{
-					foreach (List<Filter> current2 in Filter.GetNotFiltersAndPredicates(current.Filter).Values)
+					foreach (List<Filter> filterGroup in Filter.GetNotFiltersAndPredicates(targetType.Filter).Values)
 					{
-						foreach (Filter current3 in current2)
+						foreach (Filter filter in filterGroup)
 						{
 							// A filter is skipped if one of the same kind is already kept (both
 							// negated or both plain), has the same keyword, and CanMerge accepts
 							// it.
-							bool flag = false;
-							foreach (Filter current4 in list)
+							bool alreadyKept = false;
+							foreach (Filter keptFilter in keptFilters)
 							{
-								if (current3 is NotFilter && current4 is NotFilter)
+								if (filter is NotFilter && keptFilter is NotFilter)
 								{
-									Predicate predicateFromFilter = AqlBuilder.GetPredicateFromFilter(current4);
-									Predicate predicateFromFilter2 = AqlBuilder.GetPredicateFromFilter(current3);
-									if (predicateFromFilter.Factory.Keyword == predicateFromFilter2.Factory.Keyword && predicateFromFilter.CanMerge(predicateFromFilter2))
+									Predicate keptPredicate = AqlBuilder.GetPredicateFromFilter(keptFilter);
+									Predicate predicate = AqlBuilder.GetPredicateFromFilter(filter);
+									if (keptPredicate.Factory.Keyword == predicate.Factory.Keyword && keptPredicate.CanMerge(predicate))
 									{
-										flag = true;
+										alreadyKept = true;
 										break;
 									}
 								}
 								else
 								{
-									if (current3 is Predicate && current4 is Predicate)
+									if (filter is Predicate && keptFilter is Predicate)
 									{
-										Predicate predicateFromFilter3 = AqlBuilder.GetPredicateFromFilter(current4);
-										Predicate predicateFromFilter4 = AqlBuilder.GetPredicateFromFilter(current3);
-										if (predicateFromFilter3.Factory.Keyword == predicateFromFilter4.Factory.Keyword && predicateFromFilter3.CanMerge(predicateFromFilter4))
+										Predicate keptPredicate = AqlBuilder.GetPredicateFromFilter(keptFilter);
+										Predicate predicate = AqlBuilder.GetPredicateFromFilter(filter);
+										if (keptPredicate.Factory.Keyword == predicate.Factory.Keyword && keptPredicate.CanMerge(predicate))
 										{
-											flag = true;
+											alreadyKept = true;
 											break;
 										}
 									}
 								}
 							}
-							if (!flag)
+							if (!alreadyKept)
 							{
-								list.Add(current3);
+								keptFilters.Add(filter);
 							}
 						}
 					}
 				}
-				foreach (Filter current6 in list)
+				foreach (Filter keptFilter in keptFilters)
 				{
 					// The item is added without text; UpdateCriteriaList fills in the text
 					// afterwards.
 					ListViewItem listViewItem = new ListViewItem();
-					listViewItem.Tag = current6;
+					listViewItem.Tag = keptFilter;
 					this.m_criteriaList.Items.Add(listViewItem);
 				}
 			}
@@ -676,23 +676,23 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		/// </summary>
 		private void InitQueryText()
 		{
-			foreach (TargetType current in this.m_initAql.TargetTypes)
+			foreach (TargetType targetType in this.m_initAql.TargetTypes)
 			{
-				foreach (List<Filter> current2 in Filter.GetNotFiltersAndPredicates(current.Filter).Values)
+				foreach (List<Filter> filterGroup in Filter.GetNotFiltersAndPredicates(targetType.Filter).Values)
 				{
-					IList<string> list = new List<string>();
-					foreach (Filter current3 in current2)
+					IList<string> terms = new List<string>();
+					foreach (Filter filter in filterGroup)
 					{
-						string text = (AqlBuilder.GetPredicateFromFilter(current3) as StringPredicate).TargetStrings[0];
+						string term = (AqlBuilder.GetPredicateFromFilter(filter) as StringPredicate).TargetStrings[0];
 						// A term containing a space is quoted only if neither end is already
 						// quoted. For example, a b becomes "a b".
-						if (text != null && text.Contains(" ") && !text.StartsWith("\"") && !text.EndsWith("\""))
+						if (term != null && term.Contains(" ") && !term.StartsWith("\"") && !term.EndsWith("\""))
 						{
-							text = string.Format("\"{0}\"", text);
+							term = string.Format("\"{0}\"", term);
 						}
-						list.Add(text);
+						terms.Add(term);
 					}
-					this.m_queryText.Text = string.Join(" ", list.ToArray());
+					this.m_queryText.Text = string.Join(" ", terms.ToArray());
 					return;
 				}
 			}
@@ -777,41 +777,41 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		private void UpdateGroupByType()
 		{
 			IList<TargetType> selectedTargetTypes = this.GetSelectedTargetTypes();
-			IDictionary<string, int> dictionary = new Dictionary<string, int>();
-			List<string> list = new List<string>();
+			IDictionary<string, int> groupCounts = new Dictionary<string, int>();
+			List<string> commonGroups = new List<string>();
 			foreach (TargetType targetType in selectedTargetTypes)
 			{
-				using (IEnumerator<string> enumerator2 = this.m_plugins.GetGroupFactoryKeys(targetType).GetEnumerator())
+				using (IEnumerator<string> groupKeys = this.m_plugins.GetGroupFactoryKeys(targetType).GetEnumerator())
 				{
-					while (enumerator2.MoveNext())
+					while (groupKeys.MoveNext())
 					{
-						string current2 = enumerator2.Current;
-						if (!dictionary.ContainsKey(current2))
+						string groupKey = groupKeys.Current;
+						if (!groupCounts.ContainsKey(groupKey))
 						{
-							dictionary.Add(current2, 1);
+							groupCounts.Add(groupKey, 1);
 						}
 						else
 						{
-							dictionary[current2] += 1;
+							groupCounts[groupKey] += 1;
 						}
 					}
 				}
 			}
-			foreach (KeyValuePair<string, int> current3 in dictionary)
+			foreach (KeyValuePair<string, int> groupCount in groupCounts)
 			{
-				if (current3.Value >= selectedTargetTypes.Count)
+				if (groupCount.Value >= selectedTargetTypes.Count)
 				{
-					list.Add(current3.Key);
+					commonGroups.Add(groupCount.Key);
 				}
 			}
 			// Check states are saved by text before the list is cleared, so groups that remain
 			// available keep their checks.
 			IList<string> selectedGroups = this.GetSelectedGroups();
 			this.m_groupbyList.Items.Clear();
-			foreach (string text in list)
+			foreach (string groupName in commonGroups)
 			{
-				ListViewItem listViewItem = new ListViewItem(text);
-				listViewItem.Checked = selectedGroups.Contains(text);
+				ListViewItem listViewItem = new ListViewItem(groupName);
+				listViewItem.Checked = selectedGroups.Contains(groupName);
 				this.m_groupbyList.Items.Add(listViewItem);
 			}
 		}
@@ -1059,8 +1059,8 @@ namespace Zalmevik.DirectAudit.Common.Controls
 			{
 				Predicate predicateFromFilter = AqlBuilder.GetPredicateFromFilter(filter);
 				string text = predicateFromFilter.ToAqlDisplayString(false);
-				string text2 = AqlBuilder.ConvertToDisplayString(predicateFromFilter.Factory.Keyword, predicateFromFilter.Factory.KeywordCriteriaDisplay, text);
-				if (text.StartsWith("group", StringComparison.OrdinalIgnoreCase) && !text2.Contains("@"))
+				string displayText = AqlBuilder.ConvertToDisplayString(predicateFromFilter.Factory.Keyword, predicateFromFilter.Factory.KeywordCriteriaDisplay, text);
+				if (text.StartsWith("group", StringComparison.OrdinalIgnoreCase) && !displayText.Contains("@"))
 				{
 					MessageBox.ShowError("Group name must be in UPN format\n\ne.g. group1@company.example");
 					result = false;
@@ -1113,8 +1113,8 @@ namespace Zalmevik.DirectAudit.Common.Controls
 				{
 					return;
 				}
-				int num = this.m_criteriaList.SelectedIndices[0];
-				Filter filter = (Filter)this.m_criteriaList.Items[num].Tag;
+				int selectedIndex = this.m_criteriaList.SelectedIndices[0];
+				Filter filter = (Filter)this.m_criteriaList.Items[selectedIndex].Tag;
 				if (filter != null)
 				{
 					Log.Verbose("Selected filter where clause: {0}", new object[]
@@ -1127,22 +1127,22 @@ namespace Zalmevik.DirectAudit.Common.Controls
 				addCriteria.Text = Resources.EDIT_CRITERIA_TITLE;
 				if (addCriteria.ShowDialog() == DialogResult.OK)
 				{
-					Filter filter2 = addCriteria.Filter;
-					if (filter2 != null)
+					Filter editedFilter = addCriteria.Filter;
+					if (editedFilter != null)
 					{
-						if (!this.IsValidGroupCriteria(filter2))
+						if (!this.IsValidGroupCriteria(editedFilter))
 						{
 							return;
 						}
 						Log.Verbose("Updated filter where clause: {0}", new object[]
 						{
-							filter2.GetWhereClause()
+							editedFilter.GetWhereClause()
 						});
 						ListViewItem listViewItem = new ListViewItem();
-						listViewItem.Tag = filter2;
+						listViewItem.Tag = editedFilter;
 						// The edited row is replaced in place, but UpdateCriteriaList then
 						// regroups rows, so its final position can change.
-						this.m_criteriaList.Items[num] = listViewItem;
+						this.m_criteriaList.Items[selectedIndex] = listViewItem;
 						this.UpdateCriteriaList();
 						this.OnAqlChanged();
 					}
@@ -1181,24 +1181,24 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		/// </summary>
 		private void UpdateCriteriaList()
 		{
-			IList<Filter> list = new List<Filter>();
+			IList<Filter> filters = new List<Filter>();
 			foreach (ListViewItem listViewItem in this.m_criteriaList.Items)
 			{
-				list.Add((Filter)listViewItem.Tag);
+				filters.Add((Filter)listViewItem.Tag);
 			}
-			IDictionary<string, IList<Filter>> dictionary = new Dictionary<string, IList<Filter>>();
-			foreach (Filter current in list)
+			IDictionary<string, IList<Filter>> filtersByKeyword = new Dictionary<string, IList<Filter>>();
+			foreach (Filter filter in filters)
 			{
-				string keyword = AqlBuilder.GetPredicateFromFilter(current).Factory.Keyword;
-				if (!dictionary.ContainsKey(keyword))
+				string keyword = AqlBuilder.GetPredicateFromFilter(filter).Factory.Keyword;
+				if (!filtersByKeyword.ContainsKey(keyword))
 				{
-					IList<Filter> list2 = new List<Filter>();
-					list2.Add(current);
-					dictionary.Add(keyword, list2);
+					IList<Filter> keywordFilters = new List<Filter>();
+					keywordFilters.Add(filter);
+					filtersByKeyword.Add(keyword, keywordFilters);
 				}
 				else
 				{
-					dictionary[keyword].Add(current);
+					filtersByKeyword[keyword].Add(filter);
 				}
 			}
 			try
@@ -1207,17 +1207,17 @@ namespace Zalmevik.DirectAudit.Common.Controls
 				// Layout is suspended while the list is emptied and refilled, and the finally
 				// block resumes it even if a display string throws.
 				this.m_criteriaList.Items.Clear();
-				foreach (KeyValuePair<string, IList<Filter>> current2 in dictionary)
+				foreach (KeyValuePair<string, IList<Filter>> keywordGroup in filtersByKeyword)
 				{
-					bool flag = true;
-					foreach (Filter current3 in current2.Value)
+					bool first = true;
+					foreach (Filter filter in keywordGroup.Value)
 					{
-						Predicate predicateFromFilter = AqlBuilder.GetPredicateFromFilter(current3);
-						string text = string.Format(CultureInfo.InvariantCulture, (current3 is NotFilter) ? "not({0})" : "{0}", new object[]
+						Predicate predicateFromFilter = AqlBuilder.GetPredicateFromFilter(filter);
+						string text = string.Format(CultureInfo.InvariantCulture, (filter is NotFilter) ? "not({0})" : "{0}", new object[]
 						{
 							predicateFromFilter.ToAqlDisplayString(false)
 						});
-						if (!flag)
+						if (!first)
 						{
 							text = string.Format(CultureInfo.InvariantCulture, "  or {0}", new object[]
 							{
@@ -1227,9 +1227,9 @@ namespace Zalmevik.DirectAudit.Common.Controls
 						ListViewItem listViewItem2 = new ListViewItem(AqlBuilder.ConvertToDisplayString(predicateFromFilter.Factory.Keyword, predicateFromFilter.Factory.KeywordCriteriaDisplay, text));
 						// Tag keeps the filter itself; GetFilterAql reads Tag, not the display
 						// text.
-						listViewItem2.Tag = current3;
+						listViewItem2.Tag = filter;
 						this.m_criteriaList.Items.Add(listViewItem2);
-						flag = false;
+						first = false;
 					}
 				}
 			}
