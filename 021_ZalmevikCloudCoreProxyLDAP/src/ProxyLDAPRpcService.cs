@@ -1214,9 +1214,9 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                             if (!retrievedLastChange.Equals(nowDaysValue))
                             {
                                 var modifyLastChangeRequest = ProxyLDAPRpcService.BuildModifyRequest(DN, LDAP_SHADOWLASTCHANGE_ATTR, nowDaysValue);
-                                var result2 = ctx.Connection.SendRequest(modifyLastChangeRequest);
+                                var modifyLastChangeResult = ctx.Connection.SendRequest(modifyLastChangeRequest);
 
-                                if (result2.ResultCode == ResultCode.Success)
+                                if (modifyLastChangeResult.ResultCode == ResultCode.Success)
                                 {
                                     s_Logger.DebugFormat("PasswordChangeOrReset: successfully set 'shadowLastChange' to {0} on user '{1}'", nowDate, DN);
                                 }
