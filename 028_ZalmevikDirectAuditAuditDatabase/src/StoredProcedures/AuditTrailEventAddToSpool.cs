@@ -112,12 +112,12 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 
             // Truncate string parameters here because the auto-generated stored proc wrapper for the managed stored procedure could get out of date
             // and we really only want to limit the size of the database column and not the size of the input parameter.
-            product = AuditTrailUtils.TruncateParameterValue(product, null, 511);
-            // The limits of 511 and 255 are the sizes of the spool table columns, so a longer
+            product = AuditTrailUtils.TruncateParameterValue(product, null, MaxLengthConstraints.AuditTrailEventSpool_Product);
+            // The limits are the sizes of the spool table columns, so a longer
             // value is cut instead of failing the insert.
-            category = AuditTrailUtils.TruncateParameterValue(category, null, 511);
-            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, 255);
-            userName = AuditTrailUtils.TruncateParameterValue(userName, null, 255);
+            category = AuditTrailUtils.TruncateParameterValue(category, null, MaxLengthConstraints.AuditTrailEventSpool_Category);
+            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, MaxLengthConstraints.AuditTrailEventSpool_MachineName);
+            userName = AuditTrailUtils.TruncateParameterValue(userName, null, MaxLengthConstraints.AuditTrailEventSpool_UserName);
             // Parameters is not truncated, so its full text reaches the column as passed.
             string sql =
                 "INSERT INTO [AuditTrailEventSpool] (" +

@@ -166,19 +166,19 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             // The second argument is the replacement used in place of a missing value, and the
             // third is the maximum length kept. A null or empty replacement leaves a null value
             // null, so a missing machine name or user name becomes an empty string here.
-            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, 150) ?? string.Empty;
-            userName = AuditTrailUtils.TruncateParameterValue(userName, null, 150) ?? string.Empty;
+            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, TBL.MaxLengthConstraints.SyscallCommand_MachineName) ?? string.Empty;
+            userName = AuditTrailUtils.TruncateParameterValue(userName, null, TBL.MaxLengthConstraints.SyscallCommand_UserName) ?? string.Empty;
             // Relies on userName having already been truncated above, so that a missing run-as
             // name takes the stored user name value.
             runAsUserName = AuditTrailUtils.TruncateParameterValue(runAsUserName, userName, 150);
-            groupId = AuditTrailUtils.TruncateParameterValue(groupId, "N/A", 511);
-            effectiveUserId = AuditTrailUtils.TruncateParameterValue(effectiveUserId, "N/A", 511);
-            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, string.Empty, 256) ?? string.Empty;
+            groupId = AuditTrailUtils.TruncateParameterValue(groupId, "N/A", TBL.MaxLengthConstraints.SyscallCommand_GroupId);
+            effectiveUserId = AuditTrailUtils.TruncateParameterValue(effectiveUserId, "N/A", TBL.MaxLengthConstraints.SyscallCommand_EffectiveUserId);
+            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, string.Empty, TBL.MaxLengthConstraints.SyscallCommand_SyscallName) ?? string.Empty;
             // System call name, command, machine name and user name are never left null: their
             // columns take no NULL and their Length is read unguarded in the size sum.
-            command = AuditTrailUtils.TruncateParameterValue(command, null, 449) ?? string.Empty;
-            arguments = AuditTrailUtils.TruncateParameterValue(arguments, string.Empty, 2048);
-            workingDirectory = AuditTrailUtils.TruncateParameterValue(workingDirectory, "N/A", 2048);
+            command = AuditTrailUtils.TruncateParameterValue(command, null, TBL.MaxLengthConstraints.SyscallCommand_Command) ?? string.Empty;
+            arguments = AuditTrailUtils.TruncateParameterValue(arguments, string.Empty, TBL.MaxLengthConstraints.SyscallCommand_Arguments);
+            workingDirectory = AuditTrailUtils.TruncateParameterValue(workingDirectory, "N/A", TBL.MaxLengthConstraints.SyscallCommand_WorkingDirectory);
 
             string sql = string.Format("INSERT INTO [dbo].[SyscallCommand] ([SessionId], [CapturedTime], [MachineName], [UserName], [RunAsUserName], [GroupId], [EffectiveUserId], [SyscallName], [Command], [IsMonitored], [NumberOfArguments], [Arguments], [WorkingDirectory], [ProcessId], [ParentProcessId], [ExitCode], [Succeeded], [Size], [Thumbprint]) VALUES (@SessionId, @CapturedTime, @MachineName, @UserName, @RunAsUserName, @GroupId, @EffectiveUserId, @SyscallName, @Command, @IsMonitored, @NumberOfArguments, @Arguments, @WorkingDirectory, @ProcessId, @ParentProcessId, @ExitCode, @Succeeded, @Size, @Thumbprint)");
 

@@ -69,15 +69,15 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
             )
         {
             CheckVersion(clientVersion);
-            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, 150) ?? String.Empty;
-            userName = AuditTrailUtils.TruncateParameterValue(userName, null, 150) ?? String.Empty;
+            machineName = AuditTrailUtils.TruncateParameterValue(machineName, null, Tables.MaxLengthConstraints.SyscallFilemon_MachineName) ?? String.Empty;
+            userName = AuditTrailUtils.TruncateParameterValue(userName, null, Tables.MaxLengthConstraints.SyscallFilemon_UserName) ?? String.Empty;
             runAsUserName = AuditTrailUtils.TruncateParameterValue(runAsUserName, userName, 150);
-            groupId = AuditTrailUtils.TruncateParameterValue(groupId, "N/A", 511);
-            effectiveUserId = AuditTrailUtils.TruncateParameterValue(effectiveUserId, "N/A", 511);
-            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, String.Empty, 256) ?? String.Empty;
-            command = AuditTrailUtils.TruncateParameterValue(command, null, 449) ?? String.Empty;
-            filename = AuditTrailUtils.TruncateParameterValue(filename, "N/A", 449);
-            workingDirectory = AuditTrailUtils.TruncateParameterValue(workingDirectory, "N/A", 2048);
+            groupId = AuditTrailUtils.TruncateParameterValue(groupId, "N/A", Tables.MaxLengthConstraints.SyscallFilemon_GroupId);
+            effectiveUserId = AuditTrailUtils.TruncateParameterValue(effectiveUserId, "N/A", Tables.MaxLengthConstraints.SyscallFilemon_EffectiveUserId);
+            syscallName = AuditTrailUtils.TruncateParameterValue(syscallName, String.Empty, Tables.MaxLengthConstraints.SyscallFilemon_SyscallName) ?? String.Empty;
+            command = AuditTrailUtils.TruncateParameterValue(command, null, Tables.MaxLengthConstraints.SyscallFilemon_Command) ?? String.Empty;
+            filename = AuditTrailUtils.TruncateParameterValue(filename, "N/A", Tables.MaxLengthConstraints.SyscallFilemon_Filename);
+            workingDirectory = AuditTrailUtils.TruncateParameterValue(workingDirectory, "N/A", Tables.MaxLengthConstraints.SyscallFilemon_WorkingDirectory);
 
             const string CommandText = "INSERT INTO [dbo].[SyscallFilemon] ([SessionId], [CapturedTime], [MachineName], [UserName], [RunAsUserName], [GroupId], [EffectiveUserId], [SyscallName], [AccessType], [Command], [Filename], [WorkingDirectory], [ProcessId], [ParentProcessId], [ExitCode], [Succeeded], [Size], [Thumbprint]) VALUES (@SessionId, @CapturedTime, @MachineName, @UserName, @RunAsUserName, @GroupId, @EffectiveUserId, @SyscallName, @AccessType, @Command, @Filename, @WorkingDirectory, @ProcessId, @ParentProcessId, @ExitCode, @Succeeded, @Size, @Thumbprint)";
 
