@@ -730,23 +730,23 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		/// </summary>
 		private void UpdateControl(Control control)
 		{
-			foreach (Control control2 in control.Controls)
+			foreach (Control child in control.Controls)
 			{
-				if (!(control2 is Label) && (!(control2 is ListView) || ((ListView)control2).CheckBoxes))
+				if (!(child is Label) && (!(child is ListView) || ((ListView)child).CheckBoxes))
 				{
-					if (control2.Controls.Count <= 0)
+					if (child.Controls.Count <= 0)
 					{
-						if (control2 is TextBox)
+						if (child is TextBox)
 						{
-							((TextBox)control2).ReadOnly = !this.m_allowModify;
+							((TextBox)child).ReadOnly = !this.m_allowModify;
 						}
 						else
 						{
-							control2.Enabled = this.m_allowModify;
+							child.Enabled = this.m_allowModify;
 						}
 					}
 				}
-				this.UpdateControl(control2);
+				this.UpdateControl(child);
 			}
 		}
 		private void TypeList_ItemCheck(object sender, ItemCheckedEventArgs e)
@@ -852,8 +852,8 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		{
 			if (this.m_groupbyList.SelectedIndices.Count == 1)
 			{
-				int num = this.m_groupbyList.SelectedIndices[0];
-				if (num > 0)
+				int selectedIndex = this.m_groupbyList.SelectedIndices[0];
+				if (selectedIndex > 0)
 				{
 					// Nothing has changed yet at this point, so a veto just returns and needs no
 					// revert.
@@ -863,13 +863,13 @@ namespace Zalmevik.DirectAudit.Common.Controls
 					}
 					string text = this.m_groupbyList.SelectedItems[0].Text;
 					bool @checked = this.m_groupbyList.SelectedItems[0].Checked;
-					this.m_groupbyList.Items.RemoveAt(num);
+					this.m_groupbyList.Items.RemoveAt(selectedIndex);
 					// The moved row is rebuilt with only its text and check state. Group rows
 					// carry no Tag.
 					ListViewItem listViewItem = new ListViewItem(text);
 					listViewItem.Checked = @checked;
 					listViewItem.Selected = true;
-					this.m_groupbyList.Items.Insert(num - 1, listViewItem);
+					this.m_groupbyList.Items.Insert(selectedIndex - 1, listViewItem);
 					this.m_groupbyList.Focus();
 					listViewItem.Focused = true;
 					this.OnAqlChanged();
@@ -880,8 +880,8 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		{
 			if (this.m_groupbyList.SelectedIndices.Count == 1)
 			{
-				int num = this.m_groupbyList.SelectedIndices[0];
-				if (num >= 0 && num < this.m_groupbyList.Items.Count - 1)
+				int selectedIndex = this.m_groupbyList.SelectedIndices[0];
+				if (selectedIndex >= 0 && selectedIndex < this.m_groupbyList.Items.Count - 1)
 				{
 					if (this.m_initialized && this.fnCanModify != null && !this.fnCanModify())
 					{
@@ -889,11 +889,11 @@ namespace Zalmevik.DirectAudit.Common.Controls
 					}
 					string text = this.m_groupbyList.SelectedItems[0].Text;
 					bool @checked = this.m_groupbyList.SelectedItems[0].Checked;
-					this.m_groupbyList.Items.RemoveAt(num);
+					this.m_groupbyList.Items.RemoveAt(selectedIndex);
 					ListViewItem listViewItem = new ListViewItem(text);
 					listViewItem.Checked = @checked;
 					listViewItem.Selected = true;
-					this.m_groupbyList.Items.Insert(num + 1, listViewItem);
+					this.m_groupbyList.Items.Insert(selectedIndex + 1, listViewItem);
 					this.m_groupbyList.Focus();
 					listViewItem.Focused = true;
 					this.OnAqlChanged();
@@ -924,8 +924,8 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		{
 			if (this.m_orderbyList.SelectedIndices.Count == 1)
 			{
-				int num = this.m_orderbyList.SelectedIndices[0];
-				if (num > 0)
+				int selectedIndex = this.m_orderbyList.SelectedIndices[0];
+				if (selectedIndex > 0)
 				{
 					if (this.m_initialized && this.fnCanModify != null && !this.fnCanModify())
 					{
@@ -933,7 +933,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
 					}
 					Order order = (Order)this.m_orderbyList.SelectedItems[0].Tag;
 					bool @checked = this.m_orderbyList.SelectedItems[0].Checked;
-					this.m_orderbyList.Items.RemoveAt(num);
+					this.m_orderbyList.Items.RemoveAt(selectedIndex);
 					ListViewItem listViewItem = new ListViewItem(new string[]
 					{
 						order.Keyword,
@@ -943,7 +943,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
 					listViewItem.Tag = order;
 					listViewItem.Checked = @checked;
 					listViewItem.Selected = true;
-					this.m_orderbyList.Items.Insert(num - 1, listViewItem);
+					this.m_orderbyList.Items.Insert(selectedIndex - 1, listViewItem);
 					this.m_orderbyList.Focus();
 					listViewItem.Focused = true;
 					this.OnAqlChanged();
@@ -954,8 +954,8 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		{
 			if (this.m_orderbyList.SelectedIndices.Count == 1)
 			{
-				int num = this.m_orderbyList.SelectedIndices[0];
-				if (num >= 0 && num < this.m_orderbyList.Items.Count - 1)
+				int selectedIndex = this.m_orderbyList.SelectedIndices[0];
+				if (selectedIndex >= 0 && selectedIndex < this.m_orderbyList.Items.Count - 1)
 				{
 					if (this.m_initialized && this.fnCanModify != null && !this.fnCanModify())
 					{
@@ -963,7 +963,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
 					}
 					Order order = (Order)this.m_orderbyList.SelectedItems[0].Tag;
 					bool @checked = this.m_orderbyList.SelectedItems[0].Checked;
-					this.m_orderbyList.Items.RemoveAt(num);
+					this.m_orderbyList.Items.RemoveAt(selectedIndex);
 					ListViewItem listViewItem = new ListViewItem(new string[]
 					{
 						order.Keyword,
@@ -972,7 +972,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
 					listViewItem.Tag = order;
 					listViewItem.Checked = @checked;
 					listViewItem.Selected = true;
-					this.m_orderbyList.Items.Insert(num + 1, listViewItem);
+					this.m_orderbyList.Items.Insert(selectedIndex + 1, listViewItem);
 					this.m_orderbyList.Focus();
 					listViewItem.Focused = true;
 					this.OnAqlChanged();
@@ -1224,11 +1224,11 @@ namespace Zalmevik.DirectAudit.Common.Controls
 								text
 							});
 						}
-						ListViewItem listViewItem2 = new ListViewItem(AqlBuilder.ConvertToDisplayString(predicateFromFilter.Factory.Keyword, predicateFromFilter.Factory.KeywordCriteriaDisplay, text));
+						ListViewItem criteriaItem = new ListViewItem(AqlBuilder.ConvertToDisplayString(predicateFromFilter.Factory.Keyword, predicateFromFilter.Factory.KeywordCriteriaDisplay, text));
 						// Tag keeps the filter itself; GetFilterAql reads Tag, not the display
 						// text.
-						listViewItem2.Tag = filter;
-						this.m_criteriaList.Items.Add(listViewItem2);
+						criteriaItem.Tag = filter;
+						this.m_criteriaList.Items.Add(criteriaItem);
 						first = false;
 					}
 				}
@@ -1256,8 +1256,8 @@ namespace Zalmevik.DirectAudit.Common.Controls
 		/// </summary>
 		public static string ConvertToDisplayString(string keyword, string keywordCriteriaDisplay, string text)
 		{
-			int num = text.IndexOf(keyword);
-			return text.Substring(0, num) + keywordCriteriaDisplay + text.Substring(num + keyword.Length);
+			int keywordIndex = text.IndexOf(keyword);
+			return text.Substring(0, keywordIndex) + keywordCriteriaDisplay + text.Substring(keywordIndex + keyword.Length);
 		}
 		protected override void Dispose(bool disposing)
 		{
