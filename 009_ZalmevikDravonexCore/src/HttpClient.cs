@@ -401,15 +401,15 @@ namespace Zalmevik.Dravonex.Core
             // Read may return fewer bytes than requested, so the offset advances by each partial
             // read.
             buffer = new byte[response.ContentLength];
-            long num = 0L;
-            while (num < response.ContentLength)
+            long totalRead = 0L;
+            while (totalRead < response.ContentLength)
             {
-              int read = br.Read(buffer, (int)num, (int)(response.ContentLength - num));
+              int read = br.Read(buffer, (int)totalRead, (int)(response.ContentLength - totalRead));
               if (read == 0)
               {
                 throw new EndOfStreamException("The response ended before the declared content length was read.");
               }
-              num += read;
+              totalRead += read;
             }
           }
         }

@@ -212,12 +212,12 @@ namespace Zalmevik.DirectAudit.Common.Controls
                     filter = new DateTimePredicate(m_factory);
                     OperatorItem item = (OperatorItem)m_timeInPastOpList.SelectedItem;
                     // Safe to cast because Maximum is Int32.MaxValue; decimals are truncated.
-                    int num = (int)m_timeInPastNum.Value;
+                    int count = (int)m_timeInPastNum.Value;
                     DateTimePredicate.TimeUnit unit = ((InPasUnitItem)m_timeInPastUnitList.SelectedItem).Unit;
 
                     // The in-past operation type is not passed; this overload is taken to select
                     // it.
-                    filter.Init( num, unit );
+                    filter.Init( count, unit );
                     filter.IsNegated = item.IsNegated;
                 }
             }
@@ -338,7 +338,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
         {
             // This range check runs whatever mode is selected, since the in-past fields always
             // hold values.
-            int num = (int)m_timeInPastNum.Value;
+            int count = (int)m_timeInPastNum.Value;
             // Safe cast only because InitCriteria always leaves a unit selected.
             DateTimePredicate.TimeUnit unit = ((InPasUnitItem)this.m_timeInPastUnitList.SelectedItem).Unit;
             try
@@ -347,18 +347,18 @@ namespace Zalmevik.DirectAudit.Common.Controls
                 {
                     // Days count back from midnight today, including today; 30 days goes back 29
                     // days, to midnight.
-                    DateTime now = DateTime.Today.AddDays((double)(-(double)(num - 1)));
+                    DateTime start = DateTime.Today.AddDays((double)(-(double)(count - 1)));
                 }
                 else if (unit == DateTimePredicate.TimeUnit.Hour)
                 {
                     // The result is discarded; the call only tests whether subtracting the hours
                     // stays within DateTime's range.
-                    DateTime now2 = DateTime.Now.AddHours((double)(-(double)num));
+                    DateTime start = DateTime.Now.AddHours((double)(-(double)count));
                 }
                 else
                 {
                     // Minutes is the fallback for every other unit.
-                    DateTime now3 = DateTime.Now.AddMinutes((double)(-(double)num));
+                    DateTime start = DateTime.Now.AddMinutes((double)(-(double)count));
                 }
             }
             catch (ArgumentOutOfRangeException exception)
