@@ -347,18 +347,18 @@ namespace Zalmevik.DirectAudit.Common.Controls
                 {
                     // Days count back from midnight today, including today; 30 days goes back 29
                     // days, to midnight.
-                    DateTime start = DateTime.Today.AddDays((double)(-(double)(count - 1)));
+                    DateTime start = DateTime.Today.AddDays(-(double)(count - 1));
                 }
                 else if (unit == DateTimePredicate.TimeUnit.Hour)
                 {
                     // The result is discarded; the call only tests whether subtracting the hours
                     // stays within DateTime's range.
-                    DateTime start = DateTime.Now.AddHours((double)(-(double)count));
+                    DateTime start = DateTime.Now.AddHours(-(double)count);
                 }
                 else
                 {
                     // Minutes is the fallback for every other unit.
-                    DateTime start = DateTime.Now.AddMinutes((double)(-(double)count));
+                    DateTime start = DateTime.Now.AddMinutes(-(double)count);
                 }
             }
             catch (ArgumentOutOfRangeException exception)
