@@ -86,34 +86,31 @@ namespace Zalmevik.Garratia.Windows
             ar = new AccessRight();
             ar.Name = Properties.Resources.ACCESS_CREATE_ALL_CHILD;
             ar.Flags = genericBit | specificBit;
-            // The literal masks 1, 2, 4, 8, 16, 32 and 64 in this list equal the ADS_RIGHT_DS_*
-            // values in AdsRights. For example, 2 is ADS_RIGHT_DS_DELETE_CHILD. Keep the two in
-            // step.
-            ar.Mask = (uint)1;
+            ar.Mask = (uint)AdsRights.ADS_RIGHT_DS_CREATE_CHILD;
             rights.Add(ar);
 
             ar = new AccessRight();
             ar.Name = Properties.Resources.ACCESS_DEL_ALL_CHILD;
             ar.Flags = genericBit | specificBit;
-            ar.Mask = (uint)2;
+            ar.Mask = (uint)AdsRights.ADS_RIGHT_DS_DELETE_CHILD;
             rights.Add(ar);
 
             ar = new AccessRight();
             ar.Name = Properties.Resources.ACESS_LIST_CONTENTS;
             ar.Flags = specificBit;
-            ar.Mask = (uint)4;
+            ar.Mask = (uint)AdsRights.ADS_RIGHT_ACTRL_DS_LIST;
             rights.Add(ar);
 
             ar = new AccessRight();
             ar.Name = Properties.Resources.ACCESS_READ_ALL_PROP;
             ar.Flags = specificBit;
-            ar.Mask = (uint)16;
+            ar.Mask = (uint)AdsRights.ADS_RIGHT_DS_READ_PROP;
             rights.Add(ar);
 
             ar = new AccessRight();
             ar.Name = Properties.Resources.ACCESS_WRITE_ALL_PROP;
             ar.Flags = specificBit;
-            ar.Mask = (uint)32;
+            ar.Mask = (uint)AdsRights.ADS_RIGHT_DS_WRITE_PROP;
             rights.Add(ar);
 
             ar = new AccessRight();
@@ -125,7 +122,7 @@ namespace Zalmevik.Garratia.Windows
             ar = new AccessRight();
             ar.Name = Properties.Resources.ACCESS_DEL_SUBTREE;
             ar.Flags = specificBit;
-            ar.Mask = (uint)64;
+            ar.Mask = (uint)AdsRights.ADS_RIGHT_DS_DELETE_TREE;
             rights.Add(ar);
 
             ar = new AccessRight();
@@ -149,7 +146,7 @@ namespace Zalmevik.Garratia.Windows
             ar = new AccessRight();
             ar.Name = Properties.Resources.ACCESS_ALL_VALID_WRITE;
             ar.Flags = specificBit;
-            ar.Mask = (uint)8;
+            ar.Mask = (uint)AdsRights.ADS_RIGHT_DS_SELF;
             rights.Add(ar);
 
             AccessRights = rights;
