@@ -146,11 +146,11 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
         /// </summary>
         private void ReconstructOutput(QueryRun.Output queryOutput)
         {
-            object obj;
-            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.SyscallCommand.Succeeded, out obj);
-            if (obj is bool)
+            object succeeded;
+            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.SyscallCommand.Succeeded, out succeeded);
+            if (succeeded is bool)
             {
-                bool evt = (bool)obj;
+                bool evt = (bool)succeeded;
                 queryOutput.SetValue(MonitoredCommandReportTargetType.TargetEnum.Event, evt ? Resources.ACCESS_STATUS_SUCCEEDED : Resources.ACCESS_STATUS_FAILED);
             }
             else
@@ -158,12 +158,12 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 queryOutput.SetValue(MonitoredCommandReportTargetType.TargetEnum.Event, string.Empty);
             }
 
-            object obj2;
-            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.SyscallCommand.Errno, out obj2);
+            object errno;
+            queryOutput.TryGetValue(gateway::Zalmevik.DirectAudit.GatewayDatabase.Tables.SyscallCommand.Errno, out errno);
             // Only a boxed int is translated; other numeric types give an empty message.
-            if (obj2 is int)
+            if (errno is int)
             {
-                int error = (int)obj2;
+                int error = (int)errno;
                 queryOutput.SetValue(MonitoredCommandReportTargetType.TargetEnum.Error, PosixError.GetMessage(error));
             }
             else
