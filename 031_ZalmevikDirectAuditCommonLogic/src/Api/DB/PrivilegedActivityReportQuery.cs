@@ -353,12 +353,12 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 queryOutput.TryGetValue(AuditTrailEvent.TaskParameterValue, out auditTrailParmaterValue);
                 queryOutput.TryGetValue(WashEvent.TaskExecID, out washEventText);
 
-                string params1 = auditTrailParmaterValue as string;
+                string parameterList = auditTrailParmaterValue as string;
                 string textFormat = washEventText as string;
                 // Example: parameters "a,b" give {0}=a and {1}=b. The format cannot reference an
                 // index beyond the number of pieces without a FormatException. A comma inside a
                 // value shifts every later argument.
-                string[] qParams = (params1 ?? string.Empty).Split(',');
+                string[] qParams = (parameterList ?? string.Empty).Split(',');
 
                 // A FormatException here is logged and the text is left empty, so the row is
                 // still returned.
