@@ -308,7 +308,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Install.Common
         private static int DoQuery(RegistryKey key)
         {
             // Defaults to HKEY_LOCAL_MACHINE when the root name matches none of the names below.
-            UIntPtr intPtr = (UIntPtr)0x8000_0002;
+            UIntPtr rootKey = (UIntPtr)0x8000_0002;
             System.Text.StringBuilder sb = new System.Text.StringBuilder(255);
             uint sbCapacity;
             // The class buffer length passed is one more than the StringBuilder capacity.
@@ -324,30 +324,30 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Install.Common
             // Splits only at the first backslash, giving the root name and the rest of the path.
             string[] parts = keyName.Split(new char[] { '\\' }, 2);
             if (string.Equals(parts[0], "HKEY_LOCAL_MACHINE", StringComparison.OrdinalIgnoreCase) || string.Equals(parts[0], "HKLM", StringComparison.OrdinalIgnoreCase))
-                intPtr = (UIntPtr)0x8000_0002;
+                rootKey = (UIntPtr)0x8000_0002;
             else if (string.Equals(parts[0], "HKEY_CURRENT_USER", StringComparison.OrdinalIgnoreCase) || string.Equals(parts[0], "HKCU", StringComparison.OrdinalIgnoreCase))
-                intPtr = (UIntPtr)0x8000_0001;
+                rootKey = (UIntPtr)0x8000_0001;
             else if (string.Equals(parts[0], "HKEY_CLASSES_ROOT", StringComparison.OrdinalIgnoreCase) || string.Equals(parts[0], "HKCR", StringComparison.OrdinalIgnoreCase))
-                intPtr = (UIntPtr)0x8000_0000;
+                rootKey = (UIntPtr)0x8000_0000;
             else if (string.Equals(parts[0], "HKEY_USERS", StringComparison.OrdinalIgnoreCase) || string.Equals(parts[0], "HKU", StringComparison.OrdinalIgnoreCase))
-                intPtr = (UIntPtr)0x8000_0003;
+                rootKey = (UIntPtr)0x8000_0003;
             else if (string.Equals(parts[0], "HKEY_CURRENT_CONFIG", StringComparison.OrdinalIgnoreCase) || string.Equals(parts[0], "HKCC", StringComparison.OrdinalIgnoreCase))
-                intPtr = (UIntPtr)0x8000_0005;
-            int ret0 = 0;
+                rootKey = (UIntPtr)0x8000_0005;
+            int openResult = 0;
             // A key in the default view is opened without a WOW64 flag.
             if (key.View.Equals(RegistryView.Registry64))
             {
-                ret0 = RegOpenKeyEx_DllImport(intPtr, parts[1], 0, (int)RegSAM.QueryValue | (int)RegSAM.WOW64_64Key, out hKeyVal);
+                openResult = RegOpenKeyEx_DllImport(rootKey, parts[1], 0, (int)RegSAM.QueryValue | (int)RegSAM.WOW64_64Key, out hKeyVal);
             }
             else if (key.View.Equals(RegistryView.Registry32))
             {
-                ret0 = RegOpenKeyEx_DllImport(intPtr, parts[1], 0, (int)RegSAM.QueryValue | (int)RegSAM.WOW64_32Key, out hKeyVal);
+                openResult = RegOpenKeyEx_DllImport(rootKey, parts[1], 0, (int)RegSAM.QueryValue | (int)RegSAM.WOW64_32Key, out hKeyVal);
             }
             else
             {
-                ret0 = RegOpenKeyEx_DllImport(intPtr, parts[1], 0, (int)RegSAM.QueryValue, out hKeyVal);
+                openResult = RegOpenKeyEx_DllImport(rootKey, parts[1], 0, (int)RegSAM.QueryValue, out hKeyVal);
             }
-            int ret1 = RegQueryInfoKey(
+            int queryResult = RegQueryInfoKey(
                hKeyVal,        // key handle 
                sb,                 // buffer for class name 
                ref sbCapacity,           // length of class string 
@@ -360,13 +360,13 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Install.Common
                out lpcbMaxValueLen,            // longest value data 
                out lpcbSecurityDescriptor,   // security descriptor 
                out lpftLastWriteTime);       // last write time 
-            if (ret0 == 0 && hKeyVal != UIntPtr.Zero)
+            if (openResult == 0 && hKeyVal != UIntPtr.Zero)
             {
                 RegCloseKey(hKeyVal);
                 hKeyVal = UIntPtr.Zero;
             }
             // OR-ing the two codes gives zero only when both calls succeed.
-            return ret0 | ret1;
+            return openResult | queryResult;
         }
 
         /// <summary>
