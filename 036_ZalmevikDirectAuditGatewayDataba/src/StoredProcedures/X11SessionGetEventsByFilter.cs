@@ -27,7 +27,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
 			// isnull turns a NULL text or application filter into '%', which matches any non-NULL
 			// value. A supplied value is a LIKE pattern, so the caller adds its own wildcards.
-			string text2 = Build(new object[]
+			string sql = Build(new object[]
 			{
 				"SELECT",
 				AllColumns,
@@ -67,7 +67,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				using (SqlConnection sqlConnection = new SqlConnection(connectionString))
 				{
 					sqlConnection.Open();
-					using (SqlCommand sqlCommand = CreateCommand(sqlConnection, text2))
+					using (SqlCommand sqlCommand = CreateCommand(sqlConnection, sql))
 					{
                         // The Input field order must follow the Variables order, so that each
                         // value lands in the parameter of the same name.
