@@ -69,10 +69,10 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.Common
         private static T? GetValue<T>(object val) where T : struct
         {
             T? ret = null;
-            var val1 = val as T?;
-            if (val1 != null)
+            var typedValue = val as T?;
+            if (typedValue != null)
             {
-                ret = val1.Value;
+                ret = typedValue.Value;
             }
 
             return ret;
