@@ -8,9 +8,9 @@ namespace Zalmevik.DirectAuthorize.Auth.Center
 		public CustomAttributeDisplayInfo (string name, string val)
 		{
 			// Null names stay null.
-			Name = (string.IsNullOrEmpty (name) || name.Length <= 255)
+			Name = (string.IsNullOrEmpty (name) || name.Length <= MAX_NAME_SIZE)
 					? name
-					: name.Substring (0, 255);
+					: name.Substring (0, MAX_NAME_SIZE);
 			Value = val;
 		}
 
@@ -25,7 +25,7 @@ namespace Zalmevik.DirectAuthorize.Auth.Center
 		public string DisplayValue {
 			get { return string.IsNullOrEmpty (Value)
 						 ? ""
-						 : Value.Length <= 255
+						 : Value.Length <= MAX_DISPLAY_VALUE_SIZE
 							? Value
 							: string.Format ("{0}...", Value.Substring (0, MAX_DISPLAY_VALUE_SIZE - 3))
 						 ;
