@@ -173,9 +173,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
                 catch (SqlException)
                 {
-                    // The same value as status_SqlExceptionStatus: the event was neither stored
-                    // nor spooled.
-                    status = -3;
+                    // The event was neither stored nor spooled.
+                    status = status_SqlExceptionStatus;
                 }
             }
         }
