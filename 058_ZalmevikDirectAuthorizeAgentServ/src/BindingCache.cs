@@ -414,7 +414,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                     {
                         // Return right after the first match, because FindDomain yields at most
                         // one domain.
-                        action((ADDomain)adDomain);
+                        action(adDomain);
                         return;
                     }
                 }
@@ -558,7 +558,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
 
                 try
                 {
-                    action((ADDomain)adDomain);
+                    action(adDomain);
                 }
                 catch (Exception ex)
                 {
@@ -593,7 +593,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
 
                 try
                 {
-                    action((ADDomain)adDomain);
+                    action(adDomain);
                 }
                 catch (Exception ex)
                 {
