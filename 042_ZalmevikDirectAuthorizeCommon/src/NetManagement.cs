@@ -392,7 +392,7 @@ namespace Zalmevik.DirectAuthorize.Common
                             }
                             else
                             {
-                                sid = (SecurityIdentifier)kv.Key;
+                                sid = kv.Key;
                             }
                             // m_sids is shared with the directory pass, so a user reached both
                             // directly and through a nested group is yielded only once.
