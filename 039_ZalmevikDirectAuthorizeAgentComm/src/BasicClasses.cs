@@ -691,7 +691,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common {
                             if (contentType == null || contentType.IsAbstract || !typeof(Serializable).IsAssignableFrom(contentType))
                                 continue;
                             Content = ass.CreateInstance(s) as Serializable;
-                            ((Serializable)Content).Deserialize(simpleBinaryReader);
+                            Content.Deserialize(simpleBinaryReader);
                         } catch { continue; }
                         return;
                     }
