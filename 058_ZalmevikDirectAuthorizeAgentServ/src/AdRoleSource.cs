@@ -1887,7 +1887,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             if (!String.IsNullOrEmpty(systemRights))
                 rightFlags = int.Parse(systemRights);
             else
-                rightFlags = (int)0;
+                rightFlags = 0;
 
             // The audit level is the two-bit field under mask 0x30. Only 0x00 counts as requested
             // and only 0x20 as required, so 0x10 or 0x30 sets neither flag. For example, sysrights
