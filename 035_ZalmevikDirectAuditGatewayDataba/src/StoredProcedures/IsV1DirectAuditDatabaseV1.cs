@@ -77,7 +77,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         var count = (Int32)cmd.ExecuteScalar();
                         // Only a count of exactly one counts as a match; zero, or two or more
                         // same-named properties, both give false.
-                        result = (count == (int)1 ? true : false); // service connection point being there or not is the end result.
+                        result = (count == 1 ? true : false); // service connection point being there or not is the end result.
                     }
                 }
             }
