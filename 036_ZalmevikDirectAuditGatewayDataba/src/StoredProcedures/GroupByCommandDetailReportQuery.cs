@@ -240,7 +240,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 where_runas,
                 where_time,
                 where_command,
-                (result == -1)? SqlHelper.Build(string.Empty) : SqlHelper.Build("AND", SyscallCommand.Succeeded, "=", (int)result),
+                (result == -1)? SqlHelper.Build(string.Empty) : SqlHelper.Build("AND", SyscallCommand.Succeeded, "=", result),
                 ")");
 
             bool dataPublished = false;
