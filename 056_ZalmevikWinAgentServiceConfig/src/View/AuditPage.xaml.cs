@@ -15,9 +15,8 @@ namespace Zalmevik.WinAgent.ServiceConfig.View
             vm.CloseAction = CloseAction;
             // Disposes the view model when the window closes.
             Closed += (sender, evt) => vm.Dispose();
-            Window window = this as Window;
             // handle unexpected disconnect
-            Util.SessionDisconnectExtension.HandleSessionDisconnect(window);
+            Util.SessionDisconnectExtension.HandleSessionDisconnect(this);
         }
 
         /// <summary>
