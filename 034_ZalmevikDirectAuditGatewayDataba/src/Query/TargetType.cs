@@ -682,8 +682,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
 
         protected string GetAuditorName(string sid)
         {
-            string name = string.Empty;
-            return name;
+            return string.Empty;
         }
 
         protected internal abstract string GetSqlStatement();

@@ -522,8 +522,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(recordInfo.ToArray());
-            return record;
+            return new SqlDataRecord(recordInfo.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record)

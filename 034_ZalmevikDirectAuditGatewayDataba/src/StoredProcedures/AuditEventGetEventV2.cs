@@ -662,8 +662,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(columns.ToArray());
-            return record;
+            return new SqlDataRecord(columns.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record)

@@ -258,8 +258,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
             // The column order here must match the order of the SELECT list, because
             // PublishDataRecord copies values by position.
-            SqlDataRecord record = new SqlDataRecord(meta.ToArray());
-            return record;
+            return new SqlDataRecord(meta.ToArray());
         }
 
         /// <summary>

@@ -218,8 +218,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
             }
-            var dataRecord = new SqlDataRecord(metaDatas.ToArray());
-            return dataRecord;
+            return new SqlDataRecord(metaDatas.ToArray());
         }
 
         /// <summary>

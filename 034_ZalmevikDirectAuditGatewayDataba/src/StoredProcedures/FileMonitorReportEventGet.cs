@@ -200,8 +200,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(list.ToArray());
-            return record;
+            return new SqlDataRecord(list.ToArray());
         }
 
         private static void PublishDataRecord(System.Data.SqlClient.SqlDataReader reader, SqlDataRecord record)

@@ -214,8 +214,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(sqlMetaDatas.ToArray());
-            return record;
+            return new SqlDataRecord(sqlMetaDatas.ToArray());
         }
 
         /// <summary>

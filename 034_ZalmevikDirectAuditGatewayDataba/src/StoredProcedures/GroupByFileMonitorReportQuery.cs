@@ -223,8 +223,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(md.ToArray());
-            return record;
+            return new SqlDataRecord(md.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record, SqlConnection conn)

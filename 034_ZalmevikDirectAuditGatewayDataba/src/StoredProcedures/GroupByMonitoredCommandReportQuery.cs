@@ -186,8 +186,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
             }
-            var sqlDataRecord = new SqlDataRecord(sqlRecords.ToArray());
-            return sqlDataRecord;
+            return new SqlDataRecord(sqlRecords.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record, SqlConnection conn)

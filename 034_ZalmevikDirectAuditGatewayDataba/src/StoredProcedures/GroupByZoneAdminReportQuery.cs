@@ -249,8 +249,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
             }
-            SqlDataRecord record = new SqlDataRecord(metaList.ToArray());
-            return record;
+            return new SqlDataRecord(metaList.ToArray());
         }
 
         /// <summary>

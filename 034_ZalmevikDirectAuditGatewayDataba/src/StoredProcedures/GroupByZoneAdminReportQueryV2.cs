@@ -276,8 +276,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
             }
-            SqlDataRecord record = new SqlDataRecord(metaList.ToArray());
-            return record;
+            return new SqlDataRecord(metaList.ToArray());
         }
 
         /// <summary>

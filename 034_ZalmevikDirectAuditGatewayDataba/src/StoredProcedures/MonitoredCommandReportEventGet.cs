@@ -155,8 +155,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
             }
-            var record = new SqlDataRecord(metas.ToArray());
-            return record;
+            return new SqlDataRecord(metas.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record)

@@ -23,8 +23,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 		/// </summary>
 		private static string GetWashEventSelectList()
 		{
-			string selectList = "Session.UserName,Session.MachineName, dbo.BigIntToDateTimeFunction(WashEvent.SystemTime) AS ActivityTime, WashEvent.Module, WashEvent.Text, WashEvent.Event";
-			return selectList;
+			return "Session.UserName,Session.MachineName, dbo.BigIntToDateTimeFunction(WashEvent.SystemTime) AS ActivityTime, WashEvent.Module, WashEvent.Text, WashEvent.Event";
 		}
 
 		/// <summary>
@@ -32,8 +31,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 		/// </summary>
 		private static string GetCommandSelectList()
 		{
-			string selectList = "Session.UserName,Session.MachineName, Command.Time AS ActivityTime, Command.Command, '$unix-command$', Convert(tinyint, 0)";
-			return selectList;
+			return "Session.UserName,Session.MachineName, Command.Time AS ActivityTime, Command.Command, '$unix-command$', Convert(tinyint, 0)";
 		}
 
 		/// <summary>
@@ -213,8 +211,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				}
 			}
 
-			SqlDataRecord record = new SqlDataRecord(metadata.ToArray());
-			return record;
+			return new SqlDataRecord(metadata.ToArray());
 		}
 
 		/// <summary>

@@ -50,8 +50,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             WindowsAudit wingui,
             StoredProcedures.QueryRun.Output queryOutput)
         {
-            WindowsSession value = new WindowsSession(wingui, queryOutput);
-            return value;
+            return new WindowsSession(wingui, queryOutput);
         }
 
         protected WindowsSession(WindowsAudit wingui, StoredProcedures.QueryRun.Output queryOutput)
