@@ -448,8 +448,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(lstColumns.ToArray());
-            return record;
+            return new SqlDataRecord(lstColumns.ToArray());
         }
 
         static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record)

@@ -459,8 +459,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
             }
-            var record = new SqlDataRecord(metaDataList.ToArray());
-            return record;
+            return new SqlDataRecord(metaDataList.ToArray());
         }
 
         /// <summary>

@@ -196,8 +196,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(list.ToArray());
-            return record;
+            return new SqlDataRecord(list.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record)

@@ -227,8 +227,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(list.ToArray());
-            return record;
+            return new SqlDataRecord(list.ToArray());
         }
 
         /// <summary>

@@ -385,8 +385,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
             }
-            var record = new SqlDataRecord(meta.ToArray());
-            return record;
+            return new SqlDataRecord(meta.ToArray());
         }
 
         /// <summary>

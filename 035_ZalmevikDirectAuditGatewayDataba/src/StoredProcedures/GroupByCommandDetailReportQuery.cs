@@ -235,8 +235,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(cols.ToArray());
-            return record;
+            return new SqlDataRecord(cols.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record, SqlConnection conn)

@@ -288,8 +288,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            var record = new SqlDataRecord(metadata.ToArray());
-            return record;
+            return new SqlDataRecord(metadata.ToArray());
         }
 
         static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record, SqlConnection conn)

@@ -274,8 +274,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            var record = new SqlDataRecord(metaList.ToArray());
-            return record;
+            return new SqlDataRecord(metaList.ToArray());
         }
 
         /// <summary>

@@ -28,13 +28,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         {
             if (groupBy == "User")
             {
-                Enum[] column = new Enum[] { SyscallCommand.UserName };
-                return column;
+                return new Enum[] { SyscallCommand.UserName };
             }
             else
             {
-                Enum[] column = new Enum[] { SyscallCommand.MachineName };
-                return column;
+                return new Enum[] { SyscallCommand.MachineName };
             }
         }
 

@@ -304,8 +304,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(metaData.ToArray());
-            return record;
+            return new SqlDataRecord(metaData.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record, SqlConnection conn)

@@ -232,8 +232,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            var record = new SqlDataRecord(list.ToArray());
-            return record;
+            return new SqlDataRecord(list.ToArray());
         }
 
         private static void PublishDataRecord(

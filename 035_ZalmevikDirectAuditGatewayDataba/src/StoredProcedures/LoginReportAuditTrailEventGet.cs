@@ -253,8 +253,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         listRecord.Add(attr.MaxLength == null ? new SqlMetaData(SqlHelper.Build(column).Trim(), attr.Type) : new SqlMetaData(SqlHelper.Build(column).Trim(), attr.Type, (long)attr.MaxLength.Value));
                 }
             }
-            var recPublisher = new SqlDataRecord(listRecord.ToArray());
-            return recPublisher;
+            return new SqlDataRecord(listRecord.ToArray());
         }
 
         /// <summary>

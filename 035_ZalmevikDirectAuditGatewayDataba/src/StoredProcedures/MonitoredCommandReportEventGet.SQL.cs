@@ -234,8 +234,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord dataRecord = new SqlDataRecord(columns.ToArray());
-            return dataRecord;
+            return new SqlDataRecord(columns.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record)

@@ -211,8 +211,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
                 if (IsNegated && !string.IsNullOrEmpty(whereClause))
                 {
-                    string result = string.Format(" {0}( {1} ) ", OPERATOR_NOT, whereClause);
-                    return result;
+                    return string.Format(" {0}( {1} ) ", OPERATOR_NOT, whereClause);
                 }
 
                 return whereClause;

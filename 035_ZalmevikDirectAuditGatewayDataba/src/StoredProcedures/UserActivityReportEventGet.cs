@@ -16,13 +16,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures {
     public class UserActivityReportEventGet {
 
         private static string GetWashEventSelectList() {
-            string wEventSelectList = "Session.UserName,Session.MachineName, dbo.BigIntToDateTimeFunction(WashEvent.SystemTime) AS ActivityTime, WashEvent.Module, WashEvent.Text, WashEvent.Event";
-            return wEventSelectList;
+            return "Session.UserName,Session.MachineName, dbo.BigIntToDateTimeFunction(WashEvent.SystemTime) AS ActivityTime, WashEvent.Module, WashEvent.Text, WashEvent.Event";
         }
 
         private static string GetCommandSelectList() {
-            string cmdSelectList = "Session.UserName,Session.MachineName, Command.Time AS ActivityTime, Command.Command, '$unix-command$' AS col1, Convert(tinyint, 0) AS col2";
-            return cmdSelectList;
+            return "Session.UserName,Session.MachineName, Command.Time AS ActivityTime, Command.Command, '$unix-command$' AS col1, Convert(tinyint, 0) AS col2";
         }
 
         [SqlProcedure(Name = "UserActivityReportEventGet")]

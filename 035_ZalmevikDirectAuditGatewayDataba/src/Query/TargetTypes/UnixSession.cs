@@ -64,8 +64,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
 
         internal static UnixSession CreateInstance(UnixAudit unix, QueryRun.Output queryOutput)
         {
-            UnixSession instance = new UnixSession(unix, queryOutput);
-            return instance;
+            return new UnixSession(unix, queryOutput);
         }
 
         #endregion

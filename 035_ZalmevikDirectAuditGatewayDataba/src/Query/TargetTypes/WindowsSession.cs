@@ -47,8 +47,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
 
         internal static WindowsSession CreateInstance(WindowsAudit wingui, QueryRun.Output queryOutput)
         {
-            WindowsSession instance = new WindowsSession(wingui, queryOutput);
-            return instance;
+            return new WindowsSession(wingui, queryOutput);
         }
         #endregion
 
