@@ -431,8 +431,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord dataRecord = new SqlDataRecord(parameters.ToArray());
-            return dataRecord;
+            return new SqlDataRecord(parameters.ToArray());
         }
 
         /// <summary>

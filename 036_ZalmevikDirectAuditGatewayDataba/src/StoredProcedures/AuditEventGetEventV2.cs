@@ -485,8 +485,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(metaData.ToArray());
-            return record;
+            return new SqlDataRecord(metaData.ToArray());
         }
 
         /// <summary>

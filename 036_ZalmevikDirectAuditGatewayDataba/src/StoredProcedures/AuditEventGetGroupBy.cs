@@ -235,8 +235,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(metaDataRecords.ToArray());
-            return record;
+            return new SqlDataRecord(metaDataRecords.ToArray());
         }
 
         /// <summary>

@@ -341,8 +341,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     : new SqlMetaData(SqlHelper.Build(column).Trim(), columnAttribute.Type));
             }
 
-            SqlDataRecord retVal = new SqlDataRecord(metadataList.ToArray());
-            return retVal;
+            return new SqlDataRecord(metadataList.ToArray());
         }
 
         static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record)

@@ -356,8 +356,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(records.ToArray());
-            return record;
+            return new SqlDataRecord(records.ToArray());
         }
 
         /// <summary>

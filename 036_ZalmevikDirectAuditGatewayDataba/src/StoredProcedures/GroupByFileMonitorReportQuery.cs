@@ -237,8 +237,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
             }
-            SqlDataRecord record = new SqlDataRecord(metaDataList.ToArray());
-            return record;
+            return new SqlDataRecord(metaDataList.ToArray());
         }
 
         /// <summary>

@@ -217,8 +217,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            SqlDataRecord record = new SqlDataRecord(metaDatas.ToArray());
-            return record;
+            return new SqlDataRecord(metaDatas.ToArray());
         }
 
         static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record)

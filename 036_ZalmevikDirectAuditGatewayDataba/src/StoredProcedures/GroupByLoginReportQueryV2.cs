@@ -188,8 +188,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				}
 			}
 
-			SqlDataRecord result = new SqlDataRecord(metaData.ToArray());
-			return result;
+			return new SqlDataRecord(metaData.ToArray());
 		}
 
 		private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record)

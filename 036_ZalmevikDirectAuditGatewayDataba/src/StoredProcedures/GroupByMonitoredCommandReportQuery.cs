@@ -202,8 +202,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
             }
-            var record = new SqlDataRecord(columns.ToArray());
-            return record;
+            return new SqlDataRecord(columns.ToArray());
         }
 
         /// <summary>

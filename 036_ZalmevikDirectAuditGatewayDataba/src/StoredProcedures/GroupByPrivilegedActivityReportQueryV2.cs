@@ -232,8 +232,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
             }
-            var sqlRec = new SqlDataRecord(metaData.ToArray());
-            return sqlRec;
+            return new SqlDataRecord(metaData.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record, SqlConnection conn)

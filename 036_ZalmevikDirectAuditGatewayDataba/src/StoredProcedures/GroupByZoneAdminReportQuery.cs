@@ -196,8 +196,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
             }
-            SqlDataRecord record = new SqlDataRecord(sqlColumn.ToArray());
-            return record;
+            return new SqlDataRecord(sqlColumn.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record, SqlConnection conn)

@@ -277,8 +277,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
             // create the sql record
-            SqlDataRecord record = new SqlDataRecord(lstSqlMetaData.ToArray());
-            return record;
+            return new SqlDataRecord(lstSqlMetaData.ToArray());
         }
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record, SqlConnection conn)
         {

@@ -205,8 +205,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
             }
-            SqlDataRecord record = new SqlDataRecord(metaDatas.ToArray());
-            return record;
+            return new SqlDataRecord(metaDatas.ToArray());
         }
 
         static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record)

@@ -224,8 +224,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            var output = new SqlDataRecord(metadataList.ToArray());
-            return output;
+            return new SqlDataRecord(metadataList.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record)

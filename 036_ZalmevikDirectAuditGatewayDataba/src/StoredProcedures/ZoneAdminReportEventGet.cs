@@ -224,8 +224,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 }
             }
 
-            var record = new SqlDataRecord(metalist.ToArray());
-            return record;
+            return new SqlDataRecord(metalist.ToArray());
         }
 
         private static void PublishDataRecord(SqlDataReader reader, SqlDataRecord record)

@@ -66,8 +66,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
         /// </summary>
         internal static UnixSession CreateInstance(UnixAudit unix, Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.QueryRun.Output queryOutput)
         {
-            UnixSession session = new UnixSession(unix, queryOutput);
-            return session;
+            return new UnixSession(unix, queryOutput);
         }
 
         /// <summary>

@@ -51,8 +51,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
 
         internal static WindowsSession CreateInstance(WindowsAudit wingui, Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures.QueryRun.Output queryOutput)
         {
-            WindowsSession session = new WindowsSession(wingui, queryOutput);
-            return session;
+            return new WindowsSession(wingui, queryOutput);
         }
 
         private string m_userNameCache = string.Empty;
