@@ -175,8 +175,7 @@ namespace Zalmevik.DirectAuthorize.Common
             {
                 // Reads a multi-string from the audit key, not the agent key, and has no policy
                 // override.
-                string[] currentActiveSessions = RegistryReader.GetMachineMultiString(RegistrySchema.Agent.DIRECT_AUDIT_AGENT_KEY, RegistrySchema.Agent.CURRENT_ACTIVE_SESSSIONS);
-                return currentActiveSessions;
+                return RegistryReader.GetMachineMultiString(RegistrySchema.Agent.DIRECT_AUDIT_AGENT_KEY, RegistrySchema.Agent.CURRENT_ACTIVE_SESSSIONS);
             }
         }
 
@@ -2114,15 +2113,13 @@ namespace Zalmevik.DirectAuthorize.Common
                 // that is not blank does.
                 if (ComputerScp == null )
                 {
-                    bool retVal = !String.IsNullOrEmpty(ZonelessTenantUrl) || !String.IsNullOrEmpty(ZonelessTenantId) || ZonelessMfaEnabled;
-                    return retVal;
+                    return !String.IsNullOrEmpty(ZonelessTenantUrl) || !String.IsNullOrEmpty(ZonelessTenantId) || ZonelessMfaEnabled;
                 }
                 else
                 {
                     // Whitespace-only URLs count as unset here, while ConfiguredTenantUrl only
                     // tests for null or empty.
-                    bool retVal = !String.IsNullOrWhiteSpace(CurrentTenantUrl);
-                    return retVal;
+                    return !String.IsNullOrWhiteSpace(CurrentTenantUrl);
                 }
             }
         }
