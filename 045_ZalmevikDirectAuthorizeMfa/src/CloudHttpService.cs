@@ -405,8 +405,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
                     startAuthenticationResult);
             }
             else {
-                var rr = this.AdvanceAuthentication(post);
-                return rr;
+                return this.AdvanceAuthentication(post);
             }
         }
 

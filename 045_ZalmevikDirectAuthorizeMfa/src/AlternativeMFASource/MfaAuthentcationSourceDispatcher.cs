@@ -183,8 +183,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.AlternativeMFASource
             if (message is StartAuthenticationRequest)
             {
                 var request = message as StartAuthenticationRequest;
-                StartAuthenticationReply response = HandleStartAuthenticationRequest(token, request);
-                return response;
+                return HandleStartAuthenticationRequest(token, request);
             }
             else if (message is AdvanceAuthenticationRequest)
             {
