@@ -500,8 +500,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
                 CloudConfig.RemoveProxyCredential(request.ProxyUrl);
             }
 
-            OfflineSaveProxyCredentialsReply rep = new OfflineSaveProxyCredentialsReply();
-            return rep;
+            return new OfflineSaveProxyCredentialsReply();
         }
 
         private ConfigMessage Handle(RemoveProxyCredentialsRequest request)
@@ -509,8 +508,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
             Log.Verbose("Remove proxy credentials of {0}", request.ProxyUrl);
             CloudConfig.RemoveProxyCredential(request.ProxyUrl);
 
-            RemoveProxyCredentialsReply rep = new RemoveProxyCredentialsReply();
-            return rep;
+            return new RemoveProxyCredentialsReply();
         }
 
         private ConfigMessage Handle(GetHierarchicalZoneInfoRequest request)
@@ -716,8 +714,7 @@ namespace Zalmevik.DirectAuthorize.Mfa.Config
             {
                 CloudConfig.RemoveRadiusSharedSecret();
             }
-            SaveRadiusSharedSecretReply rep = new SaveRadiusSharedSecretReply();
-            return rep;
+            return new SaveRadiusSharedSecretReply();
         }
 
         private ConfigMessage Handle(RemoveRadiusSettingsRequest request)
