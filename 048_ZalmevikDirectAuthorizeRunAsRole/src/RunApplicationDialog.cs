@@ -685,8 +685,7 @@ namespace Zalmevik.DirectAuthorize.RunAsRole.Common
             {
                 return package.Username;
             }
-            var name = new SamName(package.Domain, package.Username).ToString();
-            return name;
+            return new SamName(package.Domain, package.Username).ToString();
         }
 
     }
