@@ -151,8 +151,7 @@ namespace Zalmevik.DirectAuthorize.Session.Common
         public static SessionMessage FromByteArray(byte[] serializedMessage)
         {
             var stream = new MemoryStream(serializedMessage, false);
-            var result = DeserializeMessage(stream);
-            return result;
+            return DeserializeMessage(stream);
         }
 
         /// <summary>
