@@ -251,8 +251,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.Common
                 tmpResult.Clear();
             } while (fFoundNew);
 
-            var result = effective.Values.Where(feature => feature != null).ToList();
-            return result;
+            return effective.Values.Where(feature => feature != null).ToList();
         }
 
         /// <summary> Estimate the impact of installing a list of features without really installing it.
