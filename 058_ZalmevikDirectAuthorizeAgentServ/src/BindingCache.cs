@@ -948,8 +948,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             // Find the domain object
             foreach(BindingCache.Domain domain in FindDomain(domainName))
             {
-                bool ret = domain.Owner.IsConnected && domain.IsConnected;
-                return ret;
+                return domain.Owner.IsConnected && domain.IsConnected;
             }
 
             // Unable to find the domain

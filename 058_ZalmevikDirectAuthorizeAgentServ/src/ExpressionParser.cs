@@ -468,8 +468,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 {
                     try
                     {
-                        Version versionValue = new Version(value);
-                        return versionValue;
+                        return new Version(value);
                     }
                     catch
                     {

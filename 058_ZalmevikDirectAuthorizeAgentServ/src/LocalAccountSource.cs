@@ -62,8 +62,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                     var itemKeyword = item.Substring(0, index);
                     if (String.Compare(itemKeyword, keyword, System.StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        var keywordValue = item.Remove(0, index + 1);
-                        return keywordValue;
+                        return item.Remove(0, index + 1);
                     }
                 }
             }

@@ -239,8 +239,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             {
                 if (filename != null)
                 {
-                    var auditEvents = Serializer.DeserializeFromXML<AuditEventDefinition>(filename);
-                    return auditEvents;
+                    return Serializer.DeserializeFromXML<AuditEventDefinition>(filename);
                 }
             }
             catch (Exception) { } /* Ignore Error */
