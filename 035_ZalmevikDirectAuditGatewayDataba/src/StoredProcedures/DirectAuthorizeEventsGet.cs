@@ -75,7 +75,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // as well as on the Role parameter name.
             bool searchForSessionType = (eventid.Contains("2") || eventid.Contains("10"));
             // Ids 4 and 11 widen the same filter in the same way.
-            bool flag = eventid.Contains("4") || eventid.Contains("11");
+            bool getStatus = eventid.Contains("4") || eventid.Contains("11");
             string searchForSessionTypeStr = string.Empty;
             if (searchForSessionType == true)
             {
@@ -84,7 +84,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 searchForSessionTypeStr = SqlHelper.Build("OR",BaseAuditTrailEvent.EventID, "=", "2","OR",BaseAuditTrailEvent.EventID, "=", "10");
             }
             string getStatusStr = string.Empty;
-            if (flag == true)
+            if (getStatus == true)
             {
                 getStatusStr = SqlHelper.Build("OR",BaseAuditTrailEvent.EventID, "=", "4", "OR",BaseAuditTrailEvent.EventID, "=", "11");
             }
