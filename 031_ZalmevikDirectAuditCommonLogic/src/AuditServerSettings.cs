@@ -110,13 +110,13 @@ namespace Zalmevik.DirectAudit.Common.Logic
         {
             get
             {
-                bool flag = RegistryReader.GetMachineBool(
+                bool useSqlAuthentication = RegistryReader.GetMachineBool(
                     RegistrySchema.AuditServer.AUDITSERVER_KEY,
                     RegistrySchema.AuditServer.USE_SQL_AUTHEN,
                     RegistrySchema.AuditServer.USE_SQL_AUTHEN_GP,
                     RegistrySchema.AuditServer.USE_SQL_AUTHEN_DEFAULT);
-                Log.Verbose("Get audit management server use sql server authentication: {0}", flag);
-                return flag;
+                Log.Verbose("Get audit management server use sql server authentication: {0}", useSqlAuthentication);
+                return useSqlAuthentication;
             }
 
             set

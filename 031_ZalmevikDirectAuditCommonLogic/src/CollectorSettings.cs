@@ -327,14 +327,14 @@ namespace Zalmevik.DirectAudit.Common.Logic
         {
             get
             {
-                bool flag = RegistryReader.GetMachineBool(
+                bool useSqlAuthentication = RegistryReader.GetMachineBool(
                     RegistrySchema.Collector.COLLECTOR_KEY,
                     RegistrySchema.Collector.USE_SQL_AUTHEN,
                     RegistrySchema.Collector.USE_SQL_AUTHEN_GP,
                     RegistrySchema.Collector.USE_SQL_AUTHEN_DEFAULT);
 
-                Log.Verbose("Get use sql server authentication: {0}", flag);
-                return flag;
+                Log.Verbose("Get use sql server authentication: {0}", useSqlAuthentication);
+                return useSqlAuthentication;
             }
 
             // The flag is written first and the key is changed second. If the flag write fails for
