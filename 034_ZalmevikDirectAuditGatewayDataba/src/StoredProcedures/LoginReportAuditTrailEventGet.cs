@@ -240,9 +240,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         private static void RaiseError(ErrorState error, string msg)
         {
 
-            string num = ((byte)error).ToString();
+            string state = ((byte)error).ToString();
             string txt = string.Format("\'{0}\'", msg.Replace("\'", "\'\'"));
-            string command = SqlHelper.Build("RAISERROR (", txt, ",16,", num, ")");
+            string command = SqlHelper.Build("RAISERROR (", txt, ",16,", state, ")");
             using (SqlCommand com = SqlHelper.CreateCommand(command))
             {
                 SqlContext.Pipe.ExecuteAndSend(com);
