@@ -1291,7 +1291,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                         // Only when the native error code is 1326 is the prompt prefilled with
                         // what the user typed last time. Every other code starts with an empty
                         // user name.
-                        string userId = error == 1326 ?
+                        string userId = error == WindowsCredentials.ERROR_LOGON_FAILURE ?
                             (m_argsCache.Credentials != null ? m_argsCache.Credentials.OriginalInput : null): null;
 
                         // Accepted credentials replace the cached ones and the same arguments run

@@ -395,7 +395,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
                         // The user's previous input is passed back only when native error 1326
                         // follows an attempt that already used alternate credentials. In every
                         // other case the prompt starts empty.
-                        string originalInput = (errorCode == 1326) && m_disconnectArgs.Credentials != null ? m_disconnectArgs.Credentials.OriginalInput : null;
+                        string originalInput = (errorCode == WindowsCredentials.ERROR_LOGON_FAILURE) && m_disconnectArgs.Credentials != null ? m_disconnectArgs.Credentials.OriginalInput : null;
 
                         m_disconnectArgs.Credentials = WindowsCredentials.Ask(error, originalInput, IntPtr.Zero, errorCode);
                         // If the credential dialog returns null, the flow falls through to
