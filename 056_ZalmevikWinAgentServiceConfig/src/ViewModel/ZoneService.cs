@@ -19,7 +19,6 @@ using Zalmevik.DirectAuthorize.Common.UI;
 using Zalmevik.DirectAuthorize.Mfa;
 using Zalmevik.DirectControl.UI.MMC.NGZone;
 
-using two = Zalmevik.Garratia;
 using MessageBox = Zalmevik.Garratia.Windows.MessageBox;
 
 namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
@@ -28,7 +27,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
     {
         private class DisconnectArguments
         {
-            public two.DirectoryServices.AdGuid OldZoneGuid { get; set; }
+            public Cfw.DirectoryServices.AdGuid OldZoneGuid { get; set; }
             public bool Force { get; set; }
             public bool RemoveComputerOverrideAndRoleAssignment { get; set; }
 
@@ -85,7 +84,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
             // m_disconnectArgs is reused across runs, so credentials and Force are reset here.
             // Otherwise a previous attempt's retry state would carry over.
             m_disconnectArgs.Credentials = null;
-            m_disconnectArgs.OldZoneGuid = new two.DirectoryServices.AdGuid(this.Id);
+            m_disconnectArgs.OldZoneGuid = new Cfw.DirectoryServices.AdGuid(this.Id);
             m_disconnectArgs.Force = false;
             // The tenant URL is captured before the leave runs. The later validate and unenroll
             // steps use this snapshot, not the live setting.
@@ -195,7 +194,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
                 // The zone-change notification goes out only when the named pipe exists within
                 // ConnectAgentTimeout, so the leave does not fail when no user-side listener is
                 // running.
-                if (!two.WindowsApi.NamedPipeDoesNotExist("DirectAuthorizeUser", AgentSettings.ConnectAgentTimeout))
+                if (!Cfw.WindowsApi.NamedPipeDoesNotExist("DirectAuthorizeUser", AgentSettings.ConnectAgentTimeout))
                 {
                     Zalmevik.DirectAuthorize.Agent.Client.Client.NotifyChangeZone(Zalmevik.DirectAuthorize.Agent.Common.ZoneChangeType.ChangeZoneBegin);
                 }
@@ -282,7 +281,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
         /// Any resolve failure, including an empty user name, is swallowed, and the audit is still
         /// sent with a null SID.
         /// </summary>
-        static void PerformAuditTrail(string username, string domain, string message, bool joinZone, two.DirectoryServices.AdGuid zoneGuid, bool alternateUser)
+        static void PerformAuditTrail(string username, string domain, string message, bool joinZone, Cfw.DirectoryServices.AdGuid zoneGuid, bool alternateUser)
         {
             SecurityIdentifier userSid = null;
             try
@@ -294,17 +293,17 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
             PerformAuditTrail(userSid, message, joinZone, zoneGuid, alternateUser);
         }
 
-        static void PerformAuditTrail(SecurityIdentifier userSid, string message, bool joinZone, two.DirectoryServices.AdGuid zoneGuid, bool alternateUser)
+        static void PerformAuditTrail(SecurityIdentifier userSid, string message, bool joinZone, Cfw.DirectoryServices.AdGuid zoneGuid, bool alternateUser)
         {
-            two.DirectoryServices.ActiveDirectory.ADForest adForest = null;
-            two.DirectoryServices.DirectoryObject zoneObject = null;
+            Cfw.DirectoryServices.ActiveDirectory.ADForest adForest = null;
+            Cfw.DirectoryServices.DirectoryObject zoneObject = null;
             WindowsIdentity wid = null;
             try
             {
                 string zoneName = string.Empty;
                 try
                 {
-                    adForest = two.DirectoryServices.ActiveDirectory.ADForest.CreateInstance(SystemInfo.GetDomainName());
+                    adForest = Cfw.DirectoryServices.ActiveDirectory.ADForest.CreateInstance(SystemInfo.GetDomainName());
                     zoneObject = ChangeZone.GetZoneObject(adForest, zoneGuid);
                     // The zone name falls back to the GUID string, or empty with no GUID, when the
                     // forest or zone lookup fails. That failure is swallowed so the audit is still
