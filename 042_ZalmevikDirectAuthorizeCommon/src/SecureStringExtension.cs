@@ -15,20 +15,20 @@ namespace Zalmevik.DirectAuthorize.Common
         /// <returns></returns>
         public static string ConvertToString(this SecureString secureString)
         {
-            IntPtr intPtr = IntPtr.Zero;
+            IntPtr bstr = IntPtr.Zero;
             try
             {
                 // BSTR is a length prefixed UNICODE string
-                intPtr = Marshal.SecureStringToBSTR(secureString);
+                bstr = Marshal.SecureStringToBSTR(secureString);
                 // The BSTR is zeroed before it is freed, so the plaintext copy does not stay in
                 // unmanaged memory. The string that is returned is still a managed copy.
-                return Marshal.PtrToStringBSTR(intPtr);
+                return Marshal.PtrToStringBSTR(bstr);
             }
             finally
             {
-                if (intPtr != IntPtr.Zero)
+                if (bstr != IntPtr.Zero)
                 {
-                    Marshal.ZeroFreeBSTR(intPtr);
+                    Marshal.ZeroFreeBSTR(bstr);
                 }
             }
         }
