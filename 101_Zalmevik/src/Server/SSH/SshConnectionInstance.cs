@@ -70,7 +70,7 @@ namespace Zalmevik.Server.SSH
         /// <summary>
         ///     Default authentication timeout time.
         /// </summary>
-        internal static readonly TimeSpan DefaultAuthTimeout = TimeSpan.FromSeconds(300);
+        internal static readonly TimeSpan DefaultAuthTimeout = TimeSpan.FromSeconds(DefaultAuthTimeoutInSec);
 
         /// <summary>
         ///     SSH Proxy version, incremented when there is a backwards-incompatible update.
