@@ -106,46 +106,46 @@ namespace FreeRDP
         private const int Offset_SendChannelData = 512;
         private const int Offset_RecvChannelData = 520;
 
-        [FieldOffset(0)]
+        [FieldOffset(Offset_context)]
         public rdpContext* context;
-        [FieldOffset(8)]
+        [FieldOffset(Offset_pClientEntryPoints)]
         public IntPtr pClientEntryPoints;
-        [FieldOffset(128)]
+        [FieldOffset(Offset_input)]
         public IntPtr input;
-        [FieldOffset(136)]
+        [FieldOffset(Offset_update)]
         public rdpUpdate* update;
-        [FieldOffset(144)]
+        [FieldOffset(Offset_settings)]
         public rdpSettings* settings;
         /// <summary>
         /// UIntPtr keeps this pointer-sized so it lines up with the native size type at offset 256.
         /// </summary>
-        [FieldOffset(256)]
+        [FieldOffset(Offset_ContextSize)]
         public UIntPtr ContextSize;
-        [FieldOffset(264)]
+        [FieldOffset(Offset_ContextNew)]
         public IntPtr ContextNew;
-        [FieldOffset(272)]
+        [FieldOffset(Offset_ContextFree)]
         public IntPtr ContextFree;
-        [FieldOffset(384)]
+        [FieldOffset(Offset_PreConnect)]
         public IntPtr PreConnect;
-        [FieldOffset(392)]
+        [FieldOffset(Offset_PostConnect)]
         public IntPtr PostConnect;
-        [FieldOffset(400)]
+        [FieldOffset(Offset_Authenticate)]
         public IntPtr Authenticate;
-        [FieldOffset(408)]
+        [FieldOffset(Offset_VerifyCertificate)]
         public IntPtr VerifyCertificate;
-        [FieldOffset(416)]
+        [FieldOffset(Offset_VerfifyChangedCertificate)]
         public IntPtr VerfifyChangedCertificate;
-        [FieldOffset(424)]
+        [FieldOffset(Offset_VerfifyX509Certificate)]
         public IntPtr VerfifyX509Certificate;
-        [FieldOffset(432)]
+        [FieldOffset(Offset_LoginErrorInfo)]
         public IntPtr LoginErrorInfo;
-        [FieldOffset(440)]
+        [FieldOffset(Offset_PostDisconnect)]
         public IntPtr PostDisconnect;
-        [FieldOffset(448)]
+        [FieldOffset(Offset_GatewayAuthenticate)]
         public IntPtr GatewayAuthenticate;
-        [FieldOffset(512)]
+        [FieldOffset(Offset_SendChannelData)]
         public IntPtr SendChannelData;
-        [FieldOffset(520)]
+        [FieldOffset(Offset_RecvChannelData)]
         public IntPtr RecvChannelData; 
     }
 
