@@ -102,45 +102,45 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// </summary>
         public string ToUpn(SecurityIdentifier sid)
         {
-            string str = string.Empty;
-            string s3 = this.ToString();
+            string upn = string.Empty;
+            string samName = this.ToString();
             try
             {
                 // A translation failure is only logged so the next fallback can run.
-                str = NameFormats.TranslateName(s3, NameFormats.ExtendedNameFormat.NameSamCompatible, NameFormats.ExtendedNameFormat.NameUserPrincipalName);
+                upn = NameFormats.TranslateName(samName, NameFormats.ExtendedNameFormat.NameSamCompatible, NameFormats.ExtendedNameFormat.NameUserPrincipalName);
             }
             catch (COMException exception)
             {
                 Log.Verbose("Failed to translate from samName to upn: {0}", new object[] { exception });
             }
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(upn))
             {
                 try
                 {
-                    string str2 = NameFormats.TranslateName(s3, NameFormats.ExtendedNameFormat.NameSamCompatible, NameFormats.ExtendedNameFormat.NameFullyQualifiedDN);
-                    if (!(string.IsNullOrEmpty(str2) || string.IsNullOrEmpty(this.User)))
+                    string distinguishedName = NameFormats.TranslateName(samName, NameFormats.ExtendedNameFormat.NameSamCompatible, NameFormats.ExtendedNameFormat.NameFullyQualifiedDN);
+                    if (!(string.IsNullOrEmpty(distinguishedName) || string.IsNullOrEmpty(this.User)))
                     {
-                        str = SafeFormat.Format("{0}@{1}", this.User, DistinguishedName.Get(str2).Domain);
-                        Log.Verbose("upn {0} is composed by dn {1}", new object[] { str, str2 });
+                        upn = SafeFormat.Format("{0}@{1}", this.User, DistinguishedName.Get(distinguishedName).Domain);
+                        Log.Verbose("upn {0} is composed by dn {1}", new object[] { upn, distinguishedName });
                     }
                 }
                 catch (Exception exception2)
                 {
-                    Log.Warning("Failed to translate from samName {0} to DN: {1}", new object[] { s3, exception2 });
+                    Log.Warning("Failed to translate from samName {0} to DN: {1}", new object[] { samName, exception2 });
                 }
             }
             // The forest lookup runs only when a sid was supplied and both translations came back
             // empty.
-            if (string.IsNullOrEmpty(str) && (sid != null))
+            if (string.IsNullOrEmpty(upn) && (sid != null))
             {
                 try
                 {
                     using (Zalmevik.Garratia.DirectoryServices.ActiveDirectory.ADForest forest = Zalmevik.Garratia.DirectoryServices.ActiveDirectory.ADForest.CreateInstance())
                     {
                         forest.Connect();
-                        using (DirectoryObject obj2 = forest.GetDirectoryObject(sid))
+                        using (DirectoryObject account = forest.GetDirectoryObject(sid))
                         {
-                            if (obj2 == null)
+                            if (account == null)
                             {
                                 // Thrown inside the try so it is logged and the final fallback
                                 // still runs.
@@ -148,20 +148,20 @@ namespace Zalmevik.Garratia.DirectoryServices
                             }
                             Log.Verbose("Found account {0} in forest", new object[] { sid });
                             // The directory's own UPN attribute wins over any composed value.
-                            str = (string)obj2.Properties[AttributeType.UserPrincipalName];
-                            if (string.IsNullOrEmpty(str))
+                            upn = (string)account.Properties[AttributeType.UserPrincipalName];
+                            if (string.IsNullOrEmpty(upn))
                             {
                                 Log.Verbose("upn is not set for user {0}", new object[] { sid });
                                 if (!string.IsNullOrEmpty(this.User))
                                 {
-                                    DistinguishedName dn = obj2.DN;
-                                    str = SafeFormat.Format("{0}@{1}", this.User, dn.Domain);
-                                    Log.Verbose("upn {0} was composed by dn {1} from forest", new object[] { str, dn });
+                                    DistinguishedName dn = account.DN;
+                                    upn = SafeFormat.Format("{0}@{1}", this.User, dn.Domain);
+                                    Log.Verbose("upn {0} was composed by dn {1} from forest", new object[] { upn, dn });
                                 }
                             }
                             else
                             {
-                                Log.Verbose("upn {0} was retrieved from AD user {1}", new object[] { str, obj2.DN });
+                                Log.Verbose("upn {0} was retrieved from AD user {1}", new object[] { upn, account.DN });
                             }
                         }
                     }
@@ -173,27 +173,27 @@ namespace Zalmevik.Garratia.DirectoryServices
             }
             // Last resort built from the stored names; with no domain the bare user is returned,
             // so the result may hold no "@".
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(upn))
             {
                 if (string.IsNullOrEmpty(Domain))
                 {
                     if (string.IsNullOrEmpty(this.User))
                     {
-                        str = string.Empty;
+                        upn = string.Empty;
                     }
                     else
                     {
-                        str = this.User;
+                        upn = this.User;
                     }
                 }
                 else
                 {
                     // A null user still yields "@domain" rather than throwing.
-                    str = SafeFormat.Format("{0}@{1}", this.User ?? string.Empty, Domain);
+                    upn = SafeFormat.Format("{0}@{1}", this.User ?? string.Empty, Domain);
                 }
-                Log.Verbose("UserPrincipalName of {0} is empty, compose the upn by samName: {1}", new object[] { s3, str });
+                Log.Verbose("UserPrincipalName of {0} is empty, compose the upn by samName: {1}", new object[] { samName, upn });
             }
-            return str;
+            return upn;
         }
 
         /// <summary>
@@ -220,10 +220,10 @@ namespace Zalmevik.Garratia.DirectoryServices
         public string ToImplicitUpn(SecurityIdentifier sid = null)
         {
             string domainStr = null;
-            string s3 = this.ToString();
+            string samName = this.ToString();
             try
             {
-                string strDN = NameFormats.TranslateName(s3, NameFormats.ExtendedNameFormat.NameSamCompatible, NameFormats.ExtendedNameFormat.NameFullyQualifiedDN);
+                string strDN = NameFormats.TranslateName(samName, NameFormats.ExtendedNameFormat.NameSamCompatible, NameFormats.ExtendedNameFormat.NameFullyQualifiedDN);
                 if (!string.IsNullOrEmpty(strDN))
                 {
                     domainStr = DistinguishedName.Get(strDN).Domain;
@@ -231,7 +231,7 @@ namespace Zalmevik.Garratia.DirectoryServices
             }
             catch (Exception e)
             {
-                Log.Warning("Failed to translate from samName {0} to DN: {1}", s3, e);
+                Log.Warning("Failed to translate from samName {0} to DN: {1}", samName, e);
             }
             if (string.IsNullOrEmpty(domainStr) && sid != null)
             {
