@@ -612,7 +612,7 @@ namespace Zalmevik.DirectAuthorize.SysTray
 
             m_agentStateBackoff.Reset();
 
-            SendOrPostCallback updateJoin = obj2 => OnZoneJoinChanged(isJoined);
+            SendOrPostCallback updateJoin = state => OnZoneJoinChanged(isJoined);
             // This method runs on the constructor thread or on a thread-pool timer thread, so the
             // model update is posted to the Windows Forms context.
             m_context.Post(updateJoin, null);
