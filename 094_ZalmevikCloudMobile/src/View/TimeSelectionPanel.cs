@@ -44,7 +44,7 @@ namespace Zalmevik.Cloud.Mobile.View
 
             // Rows follow DayNames order, which starts with Sunday, so row i is labelled with
             // DayNames[i].
-            m_strings = System.Globalization.DateTimeFormatInfo.CurrentInfo.DayNames;
+            m_dayNames = System.Globalization.DateTimeFormatInfo.CurrentInfo.DayNames;
 
             // Rows 1-5 are Monday to Friday in DayNames order, and every hour of those rows starts
             // as available.
@@ -250,7 +250,7 @@ namespace Zalmevik.Cloud.Mobile.View
 
             for (int i = 0; i < Y_LIMIT; i++)
             {
-                this.DrawButton(graphic, 0, Y_OFFSET + (HEIGHT * i), X_OFFSET, HEIGHT, m_strings[i]);
+                this.DrawButton(graphic, 0, Y_OFFSET + (HEIGHT * i), X_OFFSET, HEIGHT, m_dayNames[i]);
             }
 
             for (int i = 0; i < X_LIMIT; i++)
@@ -350,7 +350,7 @@ namespace Zalmevik.Cloud.Mobile.View
         }
 
         private IContainer components = null;
-        private string[] m_strings = new string[7];
+        private string[] m_dayNames = new string[7];
 
         protected override void Dispose(bool disposing)
         {
