@@ -8,7 +8,7 @@ namespace FreeRDP
 {
     /// <summary>
     /// A client connection the native listener accepted (freerdp_peer). Its drawing and clipboard
-    /// calls come in with the RDP jump server's callers (101 RdpJumper), which are not built yet.
+    /// calls come in with the RDP jump server's callers (101 RdpJumper).
     /// </summary>
     public unsafe class RdpPeer
     {
