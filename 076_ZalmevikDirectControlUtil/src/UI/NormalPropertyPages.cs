@@ -120,7 +120,7 @@ namespace Zalmevik.DirectControl.Util.UI
 					pageToWrite = (IntPtr)((pageToWrite.ToInt64() + Marshal.SizeOf(typeof(IntPtr))));
 				}
 				header.pspUnion.phpage = pages;
-				long ret = (long)PropertySheet(ref header);
+				long ret = PropertySheet(ref header);
 				if (m_modal)
 				{
 					// A modal sheet returns a positive value when the user accepted the pages.
