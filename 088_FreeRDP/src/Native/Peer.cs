@@ -102,8 +102,8 @@ namespace FreeRDP
         private bool PostConnect(freerdp_peer* peer)
         {
             var identity = peer->identity;
-            return m_listener.PostConnect(Marshal.PtrToStringUni((IntPtr)identity.User), Marshal.PtrToStringUni((IntPtr)identity.Domain),
-                Marshal.PtrToStringUni((IntPtr)identity.Password));
+            return m_listener.PostConnect(Marshal.PtrToStringUni(identity.User), Marshal.PtrToStringUni(identity.Domain),
+                Marshal.PtrToStringUni(identity.Password));
         }
 
         private bool Activate(freerdp_peer* peer)
