@@ -911,11 +911,10 @@ namespace Zalmevik.DirectAuthorize.Session.Process
 
         GetDesktopsReply GetDesktops(GetDesktopsRequest request)
         {
-            GetDesktopsReply reply = new GetDesktopsReply()
+            return new GetDesktopsReply()
             {
                 Desktops = GetDesktops(),
             };
-            return reply;
         }
 
         /// <summary>
@@ -1002,11 +1001,10 @@ namespace Zalmevik.DirectAuthorize.Session.Process
         {
             string desktopName = Desktop.GetActiveDesktopName();
             Log.Verbose("Active desktopName: {0}", desktopName);
-            GetActiveDesktopNameReply reply = new GetActiveDesktopNameReply()
+            return new GetActiveDesktopNameReply()
             {
                 DesktopName = desktopName,
             };
-            return reply;
         }
 
         /// <summary>
