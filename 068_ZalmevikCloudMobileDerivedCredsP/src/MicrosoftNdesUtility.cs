@@ -21,8 +21,7 @@ namespace Zalmevik.Cloud.Mobile.DerivedCredsPlugin
         internal static string GetEnrollmentPassword(string passwordUrl, ScepPasswordUrlAuthMode authMode, DataEntity authData)
         {
             string passwordResponse = DownloadPasswordContent(passwordUrl, authMode, authData);
-            string passwdTextFromResponse = ParsePassword(passwordResponse);
-            return passwdTextFromResponse;
+            return ParsePassword(passwordResponse);
         }
 
         /// <summary>
