@@ -100,8 +100,7 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// <returns>The DistinguishedName object</returns>
         public DistinguishedName GetDistinguishedName(DirectoryService ds)
         {
-            DistinguishedName distinguishedName = m_name.GetDistinguishedNameObject(ds);
-            return distinguishedName;
+            return m_name.GetDistinguishedNameObject(ds);
         }
 
         /// <summary>
