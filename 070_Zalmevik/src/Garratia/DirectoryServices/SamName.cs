@@ -73,8 +73,7 @@ namespace Zalmevik.Garratia.DirectoryServices
             int userHashCode = User == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(User);
             // XOR makes swapped values collide, so "a\b" and "b\a" share a hash, which is allowed
             // since Equals still tells them apart.
-            int hashCode = domainHashCode ^ userHashCode;
-            return hashCode;
+            return domainHashCode ^ userHashCode;
         }
 
         public override bool Equals(object obj)
