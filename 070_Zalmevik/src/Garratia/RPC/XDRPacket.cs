@@ -187,8 +187,7 @@ namespace Zalmevik.Garratia.RPC
 		{
 			// The nested packet is its own copy starting at position 0. Reads from it do not
 			// advance this packet.
-			XDRPacket packet = new XDRPacket(new MemoryStream(GetOpaqueData()));
-			return packet;
+			return new XDRPacket(new MemoryStream(GetOpaqueData()));
 		}
 
 		internal byte[] GetOpaqueFixedLengthData(int dataLength)
