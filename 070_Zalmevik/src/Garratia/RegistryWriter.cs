@@ -304,8 +304,7 @@ namespace Zalmevik.Garratia
         {
             // Every public method goes through this prefix, so keyName is always relative to
             // Software\<COMPANY_NAME>.
-            string subKeyName = string.Format(@"Software\{0}\{1}", ZalmevikCommonSettings.COMPANY_NAME, keyName);
-            return subKeyName;
+            return string.Format(@"Software\{0}\{1}", ZalmevikCommonSettings.COMPANY_NAME, keyName);
         }
 
         static void WriteValue(RegistryKey baseKey, string keyName, string valueName, object value)
