@@ -390,8 +390,7 @@ namespace Microsoft.SSPI
 				{
 					throw new System.ObjectDisposedException(GetType().Name);
 				}
-				IntPtr securityToken = new IntPtr(GetClientToken());
-				return securityToken;
+				return new IntPtr(GetClientToken());
 			}
 		}
 
