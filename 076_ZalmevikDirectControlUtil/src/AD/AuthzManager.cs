@@ -261,11 +261,10 @@ namespace Zalmevik.DirectControl.Util.AD
             // The group list always starts with the trustee's own SID, so the query covers direct
             // grants as well as group grants.
             SecurityIdentifier[] groups = GetTokenGroups(conn, trusteeEntry, resourceEntry);
-            AccessQuery accessQuery = new AccessQuery()
+            return new AccessQuery()
                 .ForPrincipals(groups)
                 .OnObject(resourceEntry)
                 .SetAccessRight(rights);
-            return accessQuery;
         }
     }
 }
