@@ -58,8 +58,7 @@ namespace Zalmevik.DirectControl.Util.AD
         /// <returns></returns>
         public static ResultPropertyValueCollection GetProperties(SearchResult result, string propertyName)
         {
-            ResultPropertyValueCollection v = result.Properties[propertyName];
-            return v;
+            return result.Properties[propertyName];
         }
 
         /// <summary>
