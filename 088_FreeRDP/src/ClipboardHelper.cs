@@ -267,9 +267,7 @@ namespace FreeRDP
 						throw new Exception("Timed out waiting for response");
 					}
 
-					var rv = m_fileContentsResponse[streamId];
-
-					return rv;
+					return m_fileContentsResponse[streamId];
 				}
 				finally
 				{
