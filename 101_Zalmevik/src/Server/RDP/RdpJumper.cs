@@ -320,8 +320,7 @@ namespace Zalmevik.Server.RDP
                     writer.Write(innerStream.GetBuffer(), 0, length);
                 }
 
-                var streamArray = stream.ToArray();
-                return streamArray;
+                return stream.ToArray();
             }
         }
 
