@@ -37,7 +37,7 @@ namespace Zalmevik.NetIO.Ssh
             // runs the SSH handshake over it.
             var s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             s.Connect(host, sshPort);
-            m_connection = new Connection(host, user, password.ToString(), log, s, useGSS, sshPort);            
+            m_connection = new Connection(host, user, password, log, s, useGSS, sshPort);            
 			m_shell = m_connection.OpenShell(timeout, callback, commands, expectPatterns, targetPrompt);
 		}
 
