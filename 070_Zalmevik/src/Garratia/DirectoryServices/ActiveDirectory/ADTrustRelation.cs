@@ -130,7 +130,7 @@ namespace Zalmevik.Garratia.DirectoryServices.ActiveDirectory
         /// </summary>
         protected ADForest GetTargetForest(string domain)
         {
-            ADForest.ConfigurationImpl config = (ADForest.ConfigurationImpl)m_sourceForest.Configuration;
+            ADForest.ConfigurationImpl config = m_sourceForest.Configuration;
             string ncName = "DC=" + domain.Replace(".", ",DC=");
             ADForest.ADConfigurationData data = config[ncName];
             if (data == null)
