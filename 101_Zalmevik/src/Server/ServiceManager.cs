@@ -97,7 +97,7 @@ namespace Zalmevik.Server
 
     public class SSHServiceManager : ServiceManagerBase
     {
-        private static log4net.ILog m_logger = log4net.LogManager.GetLogger("Zalmevik.Server.SSH") as log4net.ILog;
+        private static log4net.ILog m_logger = log4net.LogManager.GetLogger("Zalmevik.Server.SSH");
 
         public const string SSHSERVICE_INTERFACE_NAME = "Zalmevik.Server.Interface.ISshCloudToProxy";
 
