@@ -53,13 +53,13 @@ namespace Zalmevik.DirectControl.GroupPolicy.API
             // Password
             // Refer to the target registry value in Source/GpApi/Src/Mapper/GptTmplIntegerMapper.cs            
             new GptTmplIntegerMapper(CategoryType.Password,
-            @"System Access", @"MinimumPasswordAge", @"SOFTWARE\Policies\Zalmevik\SecuritySettings\Account"),
+            @"System Access", @"MinimumPasswordAge", ZALMEVIK_ACCOUNT_KEY_NAME),
             new GptTmplIntegerMapper(CategoryType.Password, 
-            @"System Access", @"MaximumPasswordAge", @"SOFTWARE\Policies\Zalmevik\SecuritySettings\Account"),
+            @"System Access", @"MaximumPasswordAge", ZALMEVIK_ACCOUNT_KEY_NAME),
             new GptTmplIntegerMapper(CategoryType.Password,
-            @"System Access", @"LockoutBadCount", @"SOFTWARE\Policies\Zalmevik\SecuritySettings\Account"),
+            @"System Access", @"LockoutBadCount", ZALMEVIK_ACCOUNT_KEY_NAME),
             new GptTmplIntegerMapper(CategoryType.Password,
-            @"System Access", @"LockoutDuration", @"SOFTWARE\Policies\Zalmevik\SecuritySettings\Account"),
+            @"System Access", @"LockoutDuration", ZALMEVIK_ACCOUNT_KEY_NAME),
             
             // Interactive logon
             // Refer to the target registry value in Source/GpApi/Src/Mapper/GptTmplIntegerMapper.cs or GptTmplRegistryValueMapper.cs
