@@ -24,8 +24,8 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorSafe.Application
         /// </summary>
         private static readonly IList<PolicyHelper.ListDef> LISTS = new[]
         {
-            PolicyHelper.ListDef.Create("ForceStopBlackList", DATA_KEY_PKG, INTERNAL_DATA_KEYS, new[]{DATA_VALUE_ALLOW_FALSE}),
-            PolicyHelper.ListDef.Create("ForceStopWhiteList", DATA_KEY_PKG, INTERNAL_DATA_KEYS, new[]{DATA_VALUE_ALLOW_TRUE})
+            PolicyHelper.ListDef.Create(KEY_DISABLE, DATA_KEY_PKG, INTERNAL_DATA_KEYS, new[]{DATA_VALUE_ALLOW_FALSE}),
+            PolicyHelper.ListDef.Create(KEY_ENABLE, DATA_KEY_PKG, INTERNAL_DATA_KEYS, new[]{DATA_VALUE_ALLOW_TRUE})
         };
 
         private const string KEY_DISABLE = "ForceStopBlackList";
