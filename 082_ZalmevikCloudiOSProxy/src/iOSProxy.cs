@@ -2081,8 +2081,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
             m_logger.Debug("GetPolicyForBulkDevice");
             try
             {
-                RegistryPolicy reg = GroupPolicy.GetPolicyForOU(deviceOu, true);
-                return reg;
+                return GroupPolicy.GetPolicyForOU(deviceOu, true);
             }
             catch (Exception e)
             {
