@@ -382,9 +382,7 @@ namespace Zalmevik.Server.ADEdit
             s_logger.DebugFormat("conn = {0}, fqdn = '{1}'", conn, fqdn ?? "<none>");
 
             var cims = OpenConnection(conn);
-            var zoneStatus = (long) GetZoneStatus(cims, fqdn);
-
-            return zoneStatus;
+            return (long) GetZoneStatus(cims, fqdn);
         }
 
         public List<long> GetZoneStatusForComputers(Connection conn, List<string> fqdnList)
