@@ -91,12 +91,10 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorKnox.ContainerSe
         {
             // The prefix match ignores case and also matches any other value starting with
             // "IptablesRerouteRules", so every value with that prefix is read as a rule.
-            var tmp = regKey.GetValueNames().Where(n => n.StartsWith(ITEM_VALUE_NAME_PREFIX, StringComparison.OrdinalIgnoreCase)).
+            return regKey.GetValueNames().Where(n => n.StartsWith(ITEM_VALUE_NAME_PREFIX, StringComparison.OrdinalIgnoreCase)).
                     OrderBy(n => GetIndex(n)).
                     Select(n => regKey.GetValue(n) as string).
                     Where(v => v != null);
-
-            return tmp;
         }
 
         protected override void StoreValues(RegistryKey regKey, RegistryKey rootKey, IEnumerable<string> values)
