@@ -168,9 +168,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.QuavilorSafe.WiFi
             var valueNames = regKey.GetValueNames();
             // This StartsWith is case-sensitive, so only values named with exactly "Setting_" are
             // loaded. ClearValues matches without regard to case.
-            IEnumerable<string> valueItem = valueNames.Where(n => n.StartsWith("Setting_")).OrderBy(GetIndex).Select(n => regKey.GetValue(n) as string).Where(v => v != null);
-
-            return valueItem;
+            return valueNames.Where(n => n.StartsWith("Setting_")).OrderBy(GetIndex).Select(n => regKey.GetValue(n) as string).Where(v => v != null);
         }
 
         protected override void StoreValues(RegistryKey regKey, RegistryKey rootKey, IEnumerable<string> values)
