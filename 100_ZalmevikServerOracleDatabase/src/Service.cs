@@ -15,22 +15,19 @@ namespace Zalmevik.Server.OracleDatabase
  
         public SetPasswordResult OracleDatabaseChangePassword(string accountToChange, string currentPassword, string newPassword, string host, int port, string service)
         {
-            var result = OracleDatabaseHelper.ChangePassword(accountToChange, currentPassword, newPassword, host, port, service);
-            return result;
+            return OracleDatabaseHelper.ChangePassword(accountToChange, currentPassword, newPassword, host, port, service);
         }
 
         public SetPasswordResult OracleDatabaseSetPassword(string adminUserName, string adminUserPassword, string accountToChange, string newPassword, string host, int port, string service)
         {
-            var result = OracleDatabaseHelper.SetPassword(adminUserName, adminUserPassword, accountToChange, newPassword, host, port, service);
-            return result;
+            return OracleDatabaseHelper.SetPassword(adminUserName, adminUserPassword, accountToChange, newPassword, host, port, service);
         }
 
         public CheckExistsResult OracleDatabaseCheckUserAccount(string username, string password, string host, int port, string service)
         {
             // An invalid user name or password throws ArgumentException rather than returning a
             // result.
-            var result = OracleDatabaseHelper.CheckUserAccount(username, password, host, port, service);
-            return result;
+            return OracleDatabaseHelper.CheckUserAccount(username, password, host, port, service);
         }
     }
 }
