@@ -146,8 +146,8 @@ namespace Zalmevik.DirectControl.Util.AD
         {
             if (DirectoryEntryEx.GetProperties(entry, "objectSid") != null && DirectoryEntryEx.GetProperties(entry, "objectSid").Value != null)
             {
-                byte[] tmp = (byte[])DirectoryEntryEx.GetProperties(entry, "objectSid").Value;
-                this.m_selfSid = new SecurityIdentifier(tmp, 0);
+                byte[] sidBytes = (byte[])DirectoryEntryEx.GetProperties(entry, "objectSid").Value;
+                this.m_selfSid = new SecurityIdentifier(sidBytes, 0);
             }
             this.SetAce(LoadAcesFromDirectoryEntry(entry));
             return this;
