@@ -306,9 +306,9 @@ namespace Zalmevik.Garratia.DirectoryServices
 						}
 						else if (ds.UserName.IndexOf('\\') >= 0)
 						{
-							string[] tmp = ds.UserName.Split(new Char[] {'\\'}, 2);
-							username = tmp[1];
-							userdomain = tmp[0];
+							string[] domainAndUser = ds.UserName.Split(new Char[] {'\\'}, 2);
+							username = domainAndUser[1];
+							userdomain = domainAndUser[0];
 						}
 						else
 						{
