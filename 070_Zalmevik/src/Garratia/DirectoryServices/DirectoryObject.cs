@@ -2027,12 +2027,12 @@ namespace Zalmevik.Garratia.DirectoryServices
 							IEnumerable idx2 = o as IEnumerable;
 							if (idx2 == null)
 								throw new InvalidCastException();
-							List<byte> tmp = new List<byte>();
+							List<byte> bytes = new List<byte>();
 							foreach (byte b in idx2)
 							{
-								tmp.Add(b);
+								bytes.Add(b);
 							}
-							retVal.Add(tmp.ToArray());
+							retVal.Add(bytes.ToArray());
 						}
 					}
 					return retVal.ToArray();
