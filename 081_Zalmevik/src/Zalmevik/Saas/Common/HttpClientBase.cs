@@ -509,8 +509,8 @@ namespace Zalmevik.Saas.Common
                         sb.Append(HttpUtility.UrlEncode(postData.Substring(index, postData.Length - index)));
                         break;
                     }
-                    var tmp = postData.Substring(index, (specialIndex - index));
-                    sb.Append(HttpUtility.UrlEncode(tmp));
+                    var plainPart = postData.Substring(index, (specialIndex - index));
+                    sb.Append(HttpUtility.UrlEncode(plainPart));
                     var specialCharString = postData.Substring(specialIndex, 1);
                     sb.Append(specialCharString);
                     index = (specialIndex + 1);
