@@ -1426,15 +1426,15 @@ namespace Zalmevik.DirectAuthorize.Session.Process
         private T Read<T>(BinaryReader reader)
         {
             int size = Marshal.SizeOf(typeof(T));
-            byte[] temp = new byte[size];
+            byte[] bytes = new byte[size];
         
-            reader.Read(temp, 0, size);
+            reader.Read(bytes, 0, size);
             
             object structure = null;
             IntPtr buffer = Marshal.AllocHGlobal(size);
             try
             {
-                Marshal.Copy(temp, 0, buffer, size);
+                Marshal.Copy(bytes, 0, buffer, size);
                 structure = Marshal.PtrToStructure(buffer, typeof(T));
             }
             finally
