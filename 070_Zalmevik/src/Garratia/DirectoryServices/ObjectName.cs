@@ -68,8 +68,7 @@ namespace Zalmevik.Garratia.DirectoryServices
 					}
 					else if (m_dn[i] == SEPARATOR)
 					{
-						string temp = str.ToString();
-						list.Add(temp);
+						list.Add(str.ToString());
 						str = new StringBuilder();
 					}
 					else
