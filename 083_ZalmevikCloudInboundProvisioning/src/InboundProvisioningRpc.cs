@@ -740,7 +740,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                 if (forcePasswordChange)
                 {
                     // Force password change (set pwdLastSet to 0)
-                    properties.Add("pwdLastSet", new List<object>() { Convert.ToString((int)0) });
+                    properties.Add("pwdLastSet", new List<object>() { Convert.ToString(0) });
                     provisionUserResul.PasswordNeedToBeChanged = true;
                 }
                 
@@ -783,7 +783,7 @@ namespace Zalmevik.Cloud.InboundProvisioning.Plugin
                 // Only set the attribute if there is a change.
                 if (existingUserAccountControl != newUserAccountControl)
                 {
-                    properties.Add("userAccountControl", new List<object>() { Convert.ToString((int)newUserAccountControl) });
+                    properties.Add("userAccountControl", new List<object>() { Convert.ToString(newUserAccountControl) });
                     s_logger.DebugFormat("Change UserAccountControl to {0} ({1})", newUserAccountControl, disabled ? "DISABLED" : "ENABLED");
                     provisionUserResult.UserAccountControlAction = disabled
                         ? UserAccountControlAction.DisabledUser
