@@ -372,7 +372,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
             string retVal;
             if (item != null)
             {
-                retVal = ((XmlElement)(item.Node)).GetAttribute(XmlNames.Value);
+                retVal = item.Node.GetAttribute(XmlNames.Value);
             }
             else
             {
