@@ -427,7 +427,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage {
         }
 
         private void List_SelectedIndexChanged(object sender, EventArgs e) {
-            var item = (ListViewItem) m_list.SelectedItems.OfType<ListViewItem>().FirstOrDefault();
+            var item = m_list.SelectedItems.OfType<ListViewItem>().FirstOrDefault();
             bool selected = item != null;
             m_edit.Enabled = m_remove.Enabled = selected;
             bool canMoveUp = selected && item.Index > 0;
