@@ -587,9 +587,9 @@ namespace Zalmevik.DirectControl.GroupPolicy.MMC
                 if (!rdi.bScopeItem)
                 {
                     if (rdi.lParam == item.Cookie)
-                        return m_policyItems.Find(policyItem => ((IntPtr)policyItem.Cookie == lastCookie));
+                        return m_policyItems.Find(policyItem => (policyItem.Cookie == lastCookie));
 
-                    lastCookie = (IntPtr)rdi.lParam;
+                    lastCookie = rdi.lParam;
                 }
             }
         }
