@@ -577,7 +577,7 @@ namespace Zalmevik.Cloud.Mobile
                 }).Join(proxiesFromScp, proxyFromCloud => proxyFromCloud.MachineSid, proxyFromScp => proxyFromScp.MachineSid, (proxyFromCloud, proxyFromScp) => proxyFromCloud)
                 .Select(proxy => new Model.Proxy(proxy)).ToList();
 
-            string currentMachineSid = Core.ProxyLib.Account.GetComputerSid().ToString();
+            string currentMachineSid = Core.ProxyLib.Account.GetComputerSid();
             // The machine running this tool is always included, so it gets the container rights
             // even when neither source lists it.
             if (!proxies.Exists(proxy => proxy.MachineSid == currentMachineSid))
