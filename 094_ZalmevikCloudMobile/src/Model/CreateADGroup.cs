@@ -286,7 +286,7 @@ namespace Zalmevik.Cloud.Mobile.Model
                     // The group type attribute is the scope value with the high bit added by
                     // adding Int32.MinValue, so the group is created as a security group rather
                     // than a distribution group.
-                    group.Properties[AttributeType.GroupType].Set((GroupType)((int)data.GroupType + (int)Int32.MinValue));
+                    group.Properties[AttributeType.GroupType].Set((GroupType)((int)data.GroupType + Int32.MinValue));
                     group.Commit();
                     using (DirectoryEntry groupEntry = group.DirectoryEntry)
                     {
