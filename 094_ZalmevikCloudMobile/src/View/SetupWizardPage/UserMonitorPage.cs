@@ -279,7 +279,7 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
         {
             // ItemChecked also fires while rows are added during a rebuild; rows without a
             // settings Tag are ignored by the null check.
-            var lvItem = e.Item as ListViewItem;
+            var lvItem = e.Item;
             var perDomainSetting = lvItem.Tag as UserMonitorPerDomainSettings;
             if (perDomainSetting != null)
             {
