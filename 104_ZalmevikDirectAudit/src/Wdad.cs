@@ -1865,7 +1865,7 @@ namespace Zalmevik.DirectAudit
                 m_domainControllers.Clear();
 
                 DirectoryEntry rootDomainDirectoryEntry =
-                    ((Server)adForest.DomainController).RootDse.DirectoryEntry;
+                    adForest.DomainController.RootDse.DirectoryEntry;
                 rootDomainDirectoryEntry.RefreshCache();
                 m_domainControllers.Add(rootDomainDirectoryEntry);
 
