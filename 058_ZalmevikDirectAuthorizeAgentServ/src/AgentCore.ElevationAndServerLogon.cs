@@ -305,7 +305,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             switch (runAsSession.SessionType)
             {
                 case RunAsSession.Type.Application:
-                    Desktop useDesktop = GetDestkop(sessionId, runAsSession.DesktopName);
+                    Desktop useDesktop = GetDesktop(sessionId, runAsSession.DesktopName);
                     // When no network roles were selected, an empty sequence is passed instead of
                     // null.
                     ServerAudit.SendRunAsRoleAlternateUserFailure(m_roleProvider, runAsSession.CurrentUserSid, sessionId,

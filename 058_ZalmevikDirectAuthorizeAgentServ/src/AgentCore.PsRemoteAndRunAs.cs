@@ -491,7 +491,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 throw new ArgumentException("The role may not be null or empty", "request.RoleArguments");
             }
 
-            Desktop desktop = GetDestkop(clientContext.SessionId, request.DesktopName);
+            Desktop desktop = GetDesktop(clientContext.SessionId, request.DesktopName);
             if (desktop == null)
                 throw new ArgumentException(SafeFormat.Format("Unknown desktop '{0}'", request.DesktopName), "request.DesktopName");
 

@@ -70,7 +70,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             session.Dispose();
         }
 
-        private Desktop GetDestkop(int sessionId, string desktopName)
+        private Desktop GetDesktop(int sessionId, string desktopName)
         {
             return GetSession(sessionId).GetDesktop(desktopName);
         }
