@@ -184,7 +184,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 throw new RoleNotFoundException(Properties.Resources.ErrorAttemptRunAsRoleNoRoles);
         }
 
-        private void VerfiyDesktopRight(RunAsSession session)
+        private void VerifyDesktopRight(RunAsSession session)
         {
             if (!session.AllowedLocalRole(session.SelectedLocalRole) || !session.AllowedNetworklRoles(session.SelectedNetworkRoles))
                 throw new RoleNotFoundException(Properties.Resources.ErrorAttemptCreateDesktopNoRoles);

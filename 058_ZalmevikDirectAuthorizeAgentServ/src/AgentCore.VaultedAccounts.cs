@@ -91,7 +91,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                             break;
 
                         case RunAsSession.Type.Desktop:
-                            VerfiyDesktopRight(session);
+                            VerifyDesktopRight(session);
 
                             // check required authentication, it throws if any authentication is required
                             CheckAuthentication(clientContext,
