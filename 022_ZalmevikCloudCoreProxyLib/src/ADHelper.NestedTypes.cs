@@ -550,8 +550,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib {
                     // CN=<sid>,<ForeignSecurityPrincipals container> in each domain. Domains that
                     // lack an FQDN or container DN are skipped with a warning.
                     var membersDn = memberSids.Select(sid => String.Format(@"CN={0},{1}", sid, fspContainer)).ToArray();
-                    var membersGroup = GetGroupsFromDomain(domain, membersDn, attributes);
-                    return membersGroup;
+                    return GetGroupsFromDomain(domain, membersDn, attributes);
                   } else {
                     s_logger.WarnFormat("Skipped searching group that contain FSP. forestName:{0} domainName:{1} FspContainer:{2}", forestName, domain, fspContainer);
                     return Enumerable.Empty<SearchResult>();
