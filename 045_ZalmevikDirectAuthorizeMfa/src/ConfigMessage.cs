@@ -199,8 +199,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
             // The stream is read-only over the caller's array. The bytes are not copied, so the
             // array must not change during deserialization.
             MemoryStream messageStream = new MemoryStream(serializedMessage, false);
-            ConfigMessage message = DeserializeMessage(messageStream);
-            return message;
+            return DeserializeMessage(messageStream);
         }
 
         #region Serialize
