@@ -372,8 +372,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             else
                 CloudConfig.RemoveProxyCredential(request.ProxyUrl);
 
-            var reply = new SaveProxyCredentialsReply();
-            return reply;
+            return new SaveProxyCredentialsReply();
         }
 
         private LoadProxyCredentialsReply LoadProxyCredentials(ClientContext clientContext, LoadProxyCredentialsRequest request)
