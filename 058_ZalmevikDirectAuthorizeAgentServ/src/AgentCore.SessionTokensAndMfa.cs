@@ -175,8 +175,7 @@ public partial class AgentCore : IDisposable, IAgentState
             }
             accessTokenInfo = loopBackInfo.ClientAccessToken;
         }
-        var reply = new GetNetworkSessionAccessTokenReply { AccessTokenInfo = accessTokenInfo };
-        return reply;
+        return new GetNetworkSessionAccessTokenReply { AccessTokenInfo = accessTokenInfo };
     }
 
     private static SamName CreateSamName(string samName)
