@@ -316,7 +316,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 lock (m_sessions)
                 {
                     // An unknown session id returns an empty reply rather than an error.
-                    if (!m_sessions.TryGetValue((int)request.SessionID, out session))
+                    if (!m_sessions.TryGetValue(request.SessionID, out session))
                     {
                         return new GetActiveDesktopReply();
                     }
