@@ -679,7 +679,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 }
                 else
                 {
-                    foreach (var item in EnumOfflineMfaDiagnostics(((SerializableSid)request.User).ToString(), reply.Data.Users))
+                    foreach (var item in EnumOfflineMfaDiagnostics(request.User.ToString(), reply.Data.Users))
                     {
                         reply.Data.Entries.Add(item);
                     }
