@@ -453,9 +453,9 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
         {
             // Do not allow a host to specify an authorization role who has
             // a logon session SID (SECURITY_LOGON_IDS_RID) in their group list.
-            accessTokenInfo.GroupSids = new List<SidAndAttributes>(accessTokenInfo.GroupSids.Where(s => !((SerializableSid)s.Sid).ToString().StartsWith("S-1-5-5", StringComparison.OrdinalIgnoreCase)));
+            accessTokenInfo.GroupSids = new List<SidAndAttributes>(accessTokenInfo.GroupSids.Where(s => !s.Sid.ToString().StartsWith("S-1-5-5", StringComparison.OrdinalIgnoreCase)));
             // Do not allow a host to specify a role user who has the SECURITY_MANDATORY_LABEL_AUTHORITY_RID in their group list.
-            accessTokenInfo.GroupSids = new List<SidAndAttributes>(accessTokenInfo.GroupSids.Where(s => !((SerializableSid)s.Sid).ToString().StartsWith("S-1-16", StringComparison.OrdinalIgnoreCase)));
+            accessTokenInfo.GroupSids = new List<SidAndAttributes>(accessTokenInfo.GroupSids.Where(s => !s.Sid.ToString().StartsWith("S-1-16", StringComparison.OrdinalIgnoreCase)));
             // Do not allow role user to have network sid
             accessTokenInfo.GroupSids = new List<SidAndAttributes>(accessTokenInfo.GroupSids.Where(s => !s.Sid.Value.Equals(NetworkSid)));
         }
