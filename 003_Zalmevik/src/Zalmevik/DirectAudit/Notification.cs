@@ -245,9 +245,9 @@ public class Notification : System.Windows.Forms.Form {
         // 
         // TextgroupBox
         // 
-        this.TextgroupBox.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+        this.TextgroupBox.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
                     | System.Windows.Forms.AnchorStyles.Left)
-                    | System.Windows.Forms.AnchorStyles.Right)));
+                    | System.Windows.Forms.AnchorStyles.Right);
         this.TextgroupBox.Controls.Add(this.Message);
         this.TextgroupBox.Location = new System.Drawing.Point(4, 64);
         this.TextgroupBox.Name = "TextgroupBox";
@@ -257,11 +257,11 @@ public class Notification : System.Windows.Forms.Form {
         // 
         // Message
         // 
-        this.Message.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+        this.Message.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
                     | System.Windows.Forms.AnchorStyles.Left)
-                    | System.Windows.Forms.AnchorStyles.Right)));
+                    | System.Windows.Forms.AnchorStyles.Right);
         this.Message.BackColor = System.Drawing.SystemColors.Window;
-        this.Message.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+        this.Message.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
         this.Message.ForeColor = System.Drawing.SystemColors.WindowFrame;
         this.Message.ImeMode = System.Windows.Forms.ImeMode.Disable;
         this.Message.Location = new System.Drawing.Point(6, 12);
@@ -275,7 +275,7 @@ public class Notification : System.Windows.Forms.Form {
         // 
         // OK
         // 
-        this.OK.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+        this.OK.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
         this.OK.Location = new System.Drawing.Point(387, 256);
         this.OK.Name = "OK";
         this.OK.Size = new System.Drawing.Size(83, 26);
@@ -286,8 +286,8 @@ public class Notification : System.Windows.Forms.Form {
         // 
         // BannerImage
         // 
-        this.BannerImage.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
-                    | System.Windows.Forms.AnchorStyles.Right)));
+        this.BannerImage.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
+                    | System.Windows.Forms.AnchorStyles.Right);
         this.BannerImage.Enabled = false;
         this.BannerImage.Location = new System.Drawing.Point(4, 5);
         this.BannerImage.Name = "BannerImage";
@@ -298,7 +298,7 @@ public class Notification : System.Windows.Forms.Form {
         // 
         // m_dontShow
         // 
-        this.m_dontShow.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+        this.m_dontShow.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
         this.m_dontShow.AutoSize = true;
         this.m_dontShow.Location = new System.Drawing.Point(12, 262);
         this.m_dontShow.Name = "m_dontShow";
