@@ -84,7 +84,7 @@ namespace Zalmevik.DirectAudit.AuditTrail
                         // The written event ID is derived, for example category 2 and event 15
                         // give 2 * 3000 + 15 = 6015; event IDs of 3000 or more run into the next
                         // category's range.
-                        int eventID = ((int)category.CategoryID * 3000) + (int)eventDef.EventID;
+                        int eventID = (category.CategoryID * 3000) + eventDef.EventID;
                         Log.Verbose("processing  Product {0},  category  {1}, event {2}", product.Name, category.Name, eventDef.EventID);
                         AuditEventDefinitionList[GetIdentifier(product.Name, category.Name, eventDef.EventID)] = new AuditEventDefinitionObject(eventDef, eventID, product.Version);
                     }
