@@ -68,19 +68,19 @@ namespace Zalmevik.Garratia.Windows
             ar = new AccessRight();
             ar.Name = Properties.Resources.ACCESS_FULL_CONTROL;
             ar.Flags = genericBit | specificBit;
-            ar.Mask = (uint)0xF01FF;
+            ar.Mask = 0xF01FF;
             rights.Add(ar);
 
             ar = new AccessRight();
             ar.Name = Properties.Resources.ACCESS_READ;
             ar.Flags = genericBit;
-            ar.Mask = (uint)131092;
+            ar.Mask = 131092;
             rights.Add(ar);
 
             ar = new AccessRight();
             ar.Name = Properties.Resources.ACCESS_WRITE;
             ar.Flags = genericBit;
-            ar.Mask = (uint)0x28;
+            ar.Mask = 0x28;
             rights.Add(ar);
 
             ar = new AccessRight();

@@ -159,7 +159,7 @@ namespace Zalmevik.Garratia.Windows
             this.Controls.Add(this.m_nameLabel);
             this.Controls.Add(this.m_typeLabel);
             this.Controls.Add(this.m_description);
-            this.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((Byte)(0)));
+            this.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;

@@ -618,12 +618,12 @@ namespace Zalmevik.Garratia.Windows
         #region Initialization
 
         public DomainBrowser(DirectoryService ds)
-            : this(ds, BrowserScope.CrossForest, (ClassType[]) null)
+            : this(ds, BrowserScope.CrossForest, null)
         {
         }
 
         public DomainBrowser(DirectoryService ds, BrowserScope scope)
-            : this(ds, scope, (ClassType[]) null)
+            : this(ds, scope, null)
         {
         }
 
@@ -1464,7 +1464,7 @@ namespace Zalmevik.Garratia.Windows
             this.Controls.Add(this.m_okButton);
             this.Controls.Add(this.m_folderTree);
             this.Controls.Add(this.m_descLabel);
-            this.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;

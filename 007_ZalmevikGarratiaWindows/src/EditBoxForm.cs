@@ -52,7 +52,7 @@ namespace Zalmevik.Garratia.Windows
             // 
             // m_cancelButton
             // 
-            this.m_cancelButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_cancelButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
             this.m_cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.m_cancelButton.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.m_cancelButton.Location = new System.Drawing.Point(208, 64);
@@ -62,7 +62,7 @@ namespace Zalmevik.Garratia.Windows
             // 
             // m_okButton
             // 
-            this.m_okButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_okButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
             this.m_okButton.Enabled = false;
             this.m_okButton.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.m_okButton.Location = new System.Drawing.Point(120, 64);
@@ -73,8 +73,8 @@ namespace Zalmevik.Garratia.Windows
             // 
             // m_text
             // 
-            this.m_text.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_text.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
+            | System.Windows.Forms.AnchorStyles.Right);
             this.m_text.Location = new System.Drawing.Point(16, 32);
             this.m_text.Name = "m_text";
             this.m_text.Size = new System.Drawing.Size(264, 20);
@@ -84,8 +84,8 @@ namespace Zalmevik.Garratia.Windows
             // 
             // m_label
             // 
-            this.m_label.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_label.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
+            | System.Windows.Forms.AnchorStyles.Right);
             this.m_label.Location = new System.Drawing.Point(16, 16);
             this.m_label.Name = "m_label";
             this.m_label.Size = new System.Drawing.Size(264, 23);

@@ -58,8 +58,8 @@ namespace Zalmevik.Garratia.Windows
             // 
             // m_label
             // 
-            m_label.Anchor = ((AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Left) 
-                | AnchorStyles.Right)));
+            m_label.Anchor = ((AnchorStyles.Top | AnchorStyles.Left) 
+                | AnchorStyles.Right);
             m_label.Location = new System.Drawing.Point(56, 6);
             m_label.Name = "m_label";
             m_label.Size = new System.Drawing.Size(352, 74);
@@ -86,7 +86,7 @@ namespace Zalmevik.Garratia.Windows
             // 
             // m_saveAsButton
             // 
-            m_saveAsButton.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Right)));
+            m_saveAsButton.Anchor = (AnchorStyles.Top | AnchorStyles.Right);
             m_saveAsButton.DialogResult = DialogResult.Cancel;
             m_saveAsButton.Location = new System.Drawing.Point(240, 80);
             m_saveAsButton.Name = "m_saveAsButton";
@@ -97,7 +97,7 @@ namespace Zalmevik.Garratia.Windows
             // 
             // m_closeButton
             // 
-            m_closeButton.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Right)));
+            m_closeButton.Anchor = (AnchorStyles.Top | AnchorStyles.Right);
             m_closeButton.DialogResult = DialogResult.Cancel;
             m_closeButton.Location = new System.Drawing.Point(328, 80);
             m_closeButton.Name = "m_closeButton";
@@ -108,8 +108,8 @@ namespace Zalmevik.Garratia.Windows
             // 
             // m_detailPanel
             // 
-            m_detailPanel.Anchor = ((AnchorStyles)((((AnchorStyles.Top | AnchorStyles.Bottom) | AnchorStyles.Left) 
-                | AnchorStyles.Right)));
+            m_detailPanel.Anchor = (((AnchorStyles.Top | AnchorStyles.Bottom) | AnchorStyles.Left) 
+                | AnchorStyles.Right);
             m_detailPanel.Controls.Add(m_textBox);
             m_detailPanel.Location = new System.Drawing.Point(0, 112);
             m_detailPanel.Name = "m_detailPanel";
@@ -118,9 +118,9 @@ namespace Zalmevik.Garratia.Windows
             // 
             // m_textBox
             // 
-            m_textBox.Anchor = ((AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Bottom) 
+            m_textBox.Anchor = (((AnchorStyles.Top | AnchorStyles.Bottom) 
                 | AnchorStyles.Left) 
-                | AnchorStyles.Right));
+                | AnchorStyles.Right);
             m_textBox.Location = new System.Drawing.Point(8, 0);
             m_textBox.Multiline = true;
             m_textBox.Name = "m_textBox";
@@ -132,8 +132,8 @@ namespace Zalmevik.Garratia.Windows
             // 
             // m_headerPanel
             // 
-            m_headerPanel.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left) 
-                | AnchorStyles.Right));
+            m_headerPanel.Anchor = ((AnchorStyles.Top | AnchorStyles.Left) 
+                | AnchorStyles.Right);
             m_headerPanel.Controls.Add(m_pictureBox);
             m_headerPanel.Controls.Add(m_label);
             m_headerPanel.Controls.Add(m_detailsButton);

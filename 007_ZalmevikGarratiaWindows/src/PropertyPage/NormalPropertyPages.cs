@@ -49,7 +49,7 @@ namespace Zalmevik.Garratia.Windows.PropertyPage {
         void ShowWin32PropertyPages() {
             PROPSHEETHEADER propsheetHeader = new PROPSHEETHEADER();
             propsheetHeader.dwSize = (uint)Marshal.SizeOf(typeof(PROPSHEETHEADER));
-            propsheetHeader.dwFlags = (m_modal ? (uint)0 : (uint)PSH.MODELESS);
+            propsheetHeader.dwFlags = (m_modal ? 0 : (uint)PSH.MODELESS);
             propsheetHeader.hwndParent = m_owner == null ? IntPtr.Zero : m_owner.Handle;
             propsheetHeader.hInstance = IntPtr.Zero;
             propsheetHeader.iconUnion.pszIcon = IntPtr.Zero;

@@ -85,9 +85,9 @@ namespace Zalmevik.Garratia.Windows.Wizard
             // m_txtSummary
             // 
             this.m_txtSummary.AcceptsReturn = true;
-            this.m_txtSummary.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            this.m_txtSummary.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            | System.Windows.Forms.AnchorStyles.Right);
             this.m_txtSummary.BackColor = System.Drawing.SystemColors.Window;
             this.m_txtSummary.Location = new System.Drawing.Point(12, 64);
             this.m_txtSummary.Multiline = true;
@@ -100,8 +100,8 @@ namespace Zalmevik.Garratia.Windows.Wizard
             // 
             // label2
             // 
-            this.label2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.label2.Anchor = ((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right);
             this.label2.Location = new System.Drawing.Point(9, 227);
             this.label2.Name = "label2";
             this.label2.Size = new System.Drawing.Size(304, 23);
@@ -110,7 +110,7 @@ namespace Zalmevik.Garratia.Windows.Wizard
             // 
             // m_option
             // 
-            this.m_option.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.m_option.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
             this.m_option.CheckAlign = System.Drawing.ContentAlignment.TopLeft;
             this.m_option.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.m_option.Location = new System.Drawing.Point(12, 222);
