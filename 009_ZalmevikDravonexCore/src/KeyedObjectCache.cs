@@ -232,7 +232,7 @@ namespace Zalmevik.Dravonex.Core {
             foreach (KeyValuePair<KeyType, CacheType> t in m_cache) {
                 try {
                     // An entry whose expiry check throws is removed as well.
-                    if (CacheEntryExpired((IKeyedObjectCacheEntry)t.Value)) {
+                    if (CacheEntryExpired(t.Value)) {
                         removeList.Add(t.Key);
                         continue;
                     }

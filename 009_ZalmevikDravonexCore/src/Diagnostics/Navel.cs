@@ -626,8 +626,8 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
             // The perf interval is never below SAMPLE_TIME_DEFAULT seconds (5). Because the loop
             // wakes only every 5 s, drops occur on 5 s boundaries at or after the due time. For
             // example, an interval of 12 s drops roughly every 15 s.
-            TimeSpan nextPerfMonDropTime = stopWatch.Elapsed + TimeSpan.FromSeconds((double)Math.Max(PerfCounterIntervalSeconds, SAMPLE_TIME_DEFAULT));
-            TimeSpan nextFullDropTime = stopWatch.Elapsed + TimeSpan.FromMinutes((double)StandardSampleIntervalMinutes);
+            TimeSpan nextPerfMonDropTime = stopWatch.Elapsed + TimeSpan.FromSeconds(Math.Max(PerfCounterIntervalSeconds, SAMPLE_TIME_DEFAULT));
+            TimeSpan nextFullDropTime = stopWatch.Elapsed + TimeSpan.FromMinutes(StandardSampleIntervalMinutes);
 
             while (Running)
             {
@@ -647,13 +647,13 @@ namespace Zalmevik.Dravonex.Core.Diagnostics
 
                     // Deadlines are taken from the time after sampling finishes, so slow sampling
                     // pushes the next drop later rather than causing catch-up drops.
-                    nextFullDropTime = stopWatch.Elapsed + TimeSpan.FromMinutes((double)StandardSampleIntervalMinutes);
-                    nextPerfMonDropTime = stopWatch.Elapsed + TimeSpan.FromSeconds((double)Math.Max(PerfCounterIntervalSeconds, SAMPLE_TIME_DEFAULT));
+                    nextFullDropTime = stopWatch.Elapsed + TimeSpan.FromMinutes(StandardSampleIntervalMinutes);
+                    nextPerfMonDropTime = stopWatch.Elapsed + TimeSpan.FromSeconds(Math.Max(PerfCounterIntervalSeconds, SAMPLE_TIME_DEFAULT));
                 }
                 else if (stopWatch.Elapsed >= nextPerfMonDropTime)
                 {
                     Sample(s_perfmonBalls, SampleType.Perfmon, SampleFrequency.High);
-                    nextPerfMonDropTime = stopWatch.Elapsed + TimeSpan.FromSeconds((double)Math.Max(PerfCounterIntervalSeconds, SAMPLE_TIME_DEFAULT));
+                    nextPerfMonDropTime = stopWatch.Elapsed + TimeSpan.FromSeconds(Math.Max(PerfCounterIntervalSeconds, SAMPLE_TIME_DEFAULT));
                 }
             }
         }

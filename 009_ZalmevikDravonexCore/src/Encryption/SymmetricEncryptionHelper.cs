@@ -29,7 +29,7 @@ namespace Zalmevik.Dravonex.Core.Encryption
 
         public virtual byte[] Encrypt(byte[] plain)
         {
-            return Encrypt(plain, (byte)2);
+            return Encrypt(plain, 2);
         }
 
         public virtual byte[] Encrypt(byte[] plain, byte saltLength)
@@ -40,7 +40,7 @@ namespace Zalmevik.Dravonex.Core.Encryption
 
         public virtual byte[] Encrypt(byte[] plain, byte[] salt)
         {
-            return Encrypt(plain, salt, (byte)0);
+            return Encrypt(plain, salt, 0);
         }
 
         public virtual byte[] Encrypt(byte[] plain, byte[] salt, byte forceVersion)
@@ -50,7 +50,7 @@ namespace Zalmevik.Dravonex.Core.Encryption
 
         public virtual void Encrypt(Stream outputStream, Action<Stream> action)
         {
-            Encrypt(outputStream, action, (byte)2);
+            Encrypt(outputStream, action, 2);
         }
 
         public virtual void Encrypt(Stream outputStream, Action<Stream> action, byte saltLength)
@@ -61,7 +61,7 @@ namespace Zalmevik.Dravonex.Core.Encryption
 
         public virtual void Encrypt(Stream outputStream, Action<Stream> action, byte[] salt)
         {
-            Encrypt(outputStream, action, salt, (byte)0);
+            Encrypt(outputStream, action, salt, 0);
         }
 
         public virtual void Encrypt(Stream outputStream, Action<Stream> action, byte[] salt, byte forceVersion)
@@ -113,7 +113,7 @@ namespace Zalmevik.Dravonex.Core.Encryption
 
         public virtual string Encrypt(string plain)
         {
-            return Encrypt(plain, (byte)2);
+            return Encrypt(plain, 2);
         }
 
         public virtual string Encrypt(string plain, byte saltLength)
@@ -124,7 +124,7 @@ namespace Zalmevik.Dravonex.Core.Encryption
 
         public virtual string Encrypt(string plain, byte[] salt)
         {
-            return Encrypt(plain, salt, (byte)0);
+            return Encrypt(plain, salt, 0);
         }
 
         public virtual string Encrypt(string plain, byte[] salt, byte forceVersion)
