@@ -69,7 +69,7 @@ namespace Zalmevik.Dravonex.Data
         {
             // This clone copies only the top-level dictionary; nested values are shared with the
             // original.
-            return new AttributeEntity((DataEntity)this);
+            return new AttributeEntity(this);
         }
 
         #region Serialization
