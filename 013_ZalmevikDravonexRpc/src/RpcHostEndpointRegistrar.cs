@@ -136,7 +136,7 @@ namespace Zalmevik.Dravonex.Rpc
 
         public string ExecuteJsonMethod(string methodName, string callInfoJson, string argumentJson)
         {
-            return this.ExecuteJsonMethod(methodName, callInfoJson, argumentJson, null as Action<RpcContext>);
+            return this.ExecuteJsonMethod(methodName, callInfoJson, argumentJson, null);
         }
 
         public string ExecuteJsonMethod(string methodName, string callInfoJson, string argumentJson, long rpcTcpLegTimestamp)
