@@ -738,7 +738,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
 
                     if (!String.IsNullOrWhiteSpace(manager))
                     {
-                        ((DataEntity)poco.Entity).Set("managerName", manager);
+                        poco.Entity.Set("managerName", manager);
 
                         var mgrs = ctx.SearchNonPaged(manager, Zalmevik.Dravonex.Data.LDAPQueryUtils.GetUserObjectClassFilterExpressionStopGap(s_configCache[ctx.DirectoryServiceUuid].AdvancedConfigurations.Get("Core.LDAP.Search.ObjectClasses.User")), SearchScope.Base, s_allManagerAttrs);
 
@@ -749,7 +749,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                             {
                                 if (mgrs.First().Attributes[id] != null && mgrs.First().Attributes[id].Count > 0)
                                 {
-                                    ((DataEntity)poco.Entity).Set("managerName", mgrs.First().Attributes[id][0].ToString());
+                                    poco.Entity.Set("managerName", mgrs.First().Attributes[id][0].ToString());
                                     break;
                                 }
                             }
@@ -776,7 +776,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                     #pragma warning disable IDE0067
                     StringBuilder search = new StringBuilder("(|");
 
-                    var memberUidAttributes = result.Attributes["memberUid"] as DirectoryAttribute;
+                    var memberUidAttributes = result.Attributes["memberUid"];
 
                     if (memberUidAttributes != null)
                     {
@@ -830,9 +830,9 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
         {
             return LintBall.Build("LDAPProxy").Get("PopulateEntityFromSearchResult").Drop(() =>
             {
-                ((DataEntity)entity.Entity).Set("distinguishedname", result.DistinguishedName);
-                ((DataEntity)entity.Entity).Set("basedn", ctx.BaseDN);
-                ((DataEntity)entity.Entity).Set("tenant", Settings.ProxyId);
+                entity.Entity.Set("distinguishedname", result.DistinguishedName);
+                entity.Entity.Set("basedn", ctx.BaseDN);
+                entity.Entity.Set("tenant", Settings.ProxyId);
 
                 foreach (var rdn in GetRdn(result.DistinguishedName))
                 {
@@ -848,7 +848,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
 
                     if (attr.Equals(ctx.Config.UniqueIdentifier, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        ((DataEntity)entity.Entity).Set("uniqueIdentifier", ctx.Config.UniqueIdentifier);
+                        entity.Entity.Set("uniqueIdentifier", ctx.Config.UniqueIdentifier);
 
                         var largeID = "";
                         try
@@ -866,7 +866,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
 
                         if (!string.IsNullOrEmpty(largeID))
                         {
-                            ((DataEntity)entity.Entity).Set(ctx.Config.UniqueIdentifier.ToLowerInvariant(), largeID);
+                            entity.Entity.Set(ctx.Config.UniqueIdentifier.ToLowerInvariant(), largeID);
                         }
                         else
                         {
@@ -904,7 +904,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                 }
             }
 
-            ((DataEntity)entity.Entity).Set(LDAP_LAST_PASSWORD_CHANGE_DATE, passwordChangeDate);
+            entity.Entity.Set(LDAP_LAST_PASSWORD_CHANGE_DATE, passwordChangeDate);
 
             DateTime passwordExpDate = DateTime.MaxValue;
 
@@ -933,7 +933,7 @@ namespace Zalmevik.Cloud.Core.ProxyLDAP
                 }
             }
 
-            ((DataEntity)entity.Entity).Set(LDAP_PASSWORD_EXP_DATE, passwordExpDate);
+            entity.Entity.Set(LDAP_PASSWORD_EXP_DATE, passwordExpDate);
 
             return entity;
         }
