@@ -508,7 +508,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
                             // A foreign security principal is replaced by the real object found by
                             // its SID in its home domain. If that lookup fails, the key gets an
                             // error entry and no map entry.
-                            sid = ((IEnumerable<string>)entry.Properties[ATTR_objectSid]).FirstOrDefault();
+                            sid = entry.Properties[ATTR_objectSid].FirstOrDefault();
                             entry = SearchObjectBySid(sid);
                             if (entry == null)
                             {

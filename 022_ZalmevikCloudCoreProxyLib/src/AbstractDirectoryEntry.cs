@@ -48,8 +48,8 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         private IEnumerable Values(string attribute)
         {
             if (m_entry != null)
-                return m_entry.Properties.Contains(attribute) ? (IEnumerable)m_entry.Properties[attribute] : new object[0];
-            return m_result.Properties.Contains(attribute) ? (IEnumerable)m_result.Properties[attribute] : new object[0];
+                return m_entry.Properties.Contains(attribute) ? m_entry.Properties[attribute] : new object[0];
+            return m_result.Properties.Contains(attribute) ? m_result.Properties[attribute] : new object[0];
         }
 
         /// <summary>

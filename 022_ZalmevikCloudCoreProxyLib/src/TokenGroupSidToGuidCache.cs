@@ -48,7 +48,7 @@ namespace Zalmevik.Cloud.Core.ProxyLib
             // negative caching is on, otherwise the caller treats it as a miss.
             if (entry.Value == Guid.Empty)
             {
-                return Settings.UseTokenGroupsCacheForNotFoundSids ? (Guid?)entry.Value : null;
+                return Settings.UseTokenGroupsCacheForNotFoundSids ? entry.Value : null;
             }
             return entry.Value;
         }
