@@ -588,7 +588,7 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.PropertyPages
         {
             // The header is a separate native window, and its handle is needed to read and write
             // each column's format.
-            var headerHandle = SendMessage(listView.Handle, (uint)LVM_GETHEADER, IntPtr.Zero, IntPtr.Zero);
+            var headerHandle = SendMessage(listView.Handle, LVM_GETHEADER, IntPtr.Zero, IntPtr.Zero);
 
             // Loop through all column's headers,
             // clearing arrows where needed,

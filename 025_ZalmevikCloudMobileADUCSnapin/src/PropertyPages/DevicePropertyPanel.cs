@@ -205,15 +205,15 @@ namespace Zalmevik.Cloud.Mobile.ADUC.Snapin.PropertyPages
         private void InitializeComponent()
         {
             this.m_listView = new System.Windows.Forms.ListView();
-            this.m_name = ((System.Windows.Forms.ColumnHeader)(new System.Windows.Forms.ColumnHeader()));
-            this.m_value = ((System.Windows.Forms.ColumnHeader)(new System.Windows.Forms.ColumnHeader()));
+            this.m_name = new System.Windows.Forms.ColumnHeader();
+            this.m_value = new System.Windows.Forms.ColumnHeader();
 
             this.SuspendLayout();
 
             // m_listView
-            this.m_listView.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            this.m_listView.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
             | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right)));
+            | System.Windows.Forms.AnchorStyles.Right);
             this.m_listView.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.m_name,
             this.m_value});
