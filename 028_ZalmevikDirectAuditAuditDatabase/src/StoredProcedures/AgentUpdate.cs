@@ -72,7 +72,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 // The value passed for startup time is the one already computed, not the raw
                 // argument. The enum casts convert the byte inputs to AgentState and AgentType
                 // without checking the range.
-                command.Parameters.AddRange(Parameters(new Input(agentSid, collectorSid, auditMachineName, ipAddress, updateInterval, startupTime, upTimeTicks.IsNull ? (long?)null : upTimeTicks.Value, (AgentState)state, stateDescription, (AgentType)agentType))
+                command.Parameters.AddRange(Parameters(new Input(agentSid, collectorSid, auditMachineName, ipAddress, updateInterval, startupTime, upTimeTicks.IsNull ? null : upTimeTicks.Value, (AgentState)state, stateDescription, (AgentType)agentType))
                     .DefineReferenceTableColumn(Variables.AuditMachineName, Agent.AuditMachineName)
                     .DefineReferenceTableColumn(Variables.StateDescription, Agent.StateDescription));
 

@@ -129,8 +129,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                         {
                             // Vendor and version are optional; null becomes DBNull because a null
                             // parameter value would be sent as missing rather than as SQL NULL.
-                            cmdUpdate.Parameters.Add(new SqlParameter("@ProductVendor", productVendor == null ? (object)DBNull.Value : (object)productVendor));
-                            cmdUpdate.Parameters.Add(new SqlParameter("@ProductVersion", productVersion == null ? (object)DBNull.Value : (object)productVersion));
+                            cmdUpdate.Parameters.Add(new SqlParameter("@ProductVendor", productVendor == null ? DBNull.Value : productVendor));
+                            cmdUpdate.Parameters.Add(new SqlParameter("@ProductVersion", productVersion == null ? DBNull.Value : productVersion));
                             cmdUpdate.Parameters.Add(new SqlParameter("@ProductID", productID));
                             SqlContext.Pipe.ExecuteAndSend(cmdUpdate);
                         }
@@ -150,8 +150,8 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                         using (SqlCommand cmdInsert = CreateCommand(insert))
                         {
                             cmdInsert.Parameters.Add(new SqlParameter("@ProductName", productName));
-                            cmdInsert.Parameters.Add(new SqlParameter("@ProductVendor", productVendor == null ? (object)DBNull.Value : (object)productVendor));
-                            cmdInsert.Parameters.Add(new SqlParameter("@ProductVersion", productVersion == null ? (object)DBNull.Value : (object)productVersion));
+                            cmdInsert.Parameters.Add(new SqlParameter("@ProductVendor", productVendor == null ? DBNull.Value : productVendor));
+                            cmdInsert.Parameters.Add(new SqlParameter("@ProductVersion", productVersion == null ? DBNull.Value : productVersion));
                             cmdInsert.Parameters.Add(new SqlParameter("@ProductID", System.Data.SqlDbType.Int) { Direction = System.Data.ParameterDirection.Output });
                             SqlContext.Pipe.ExecuteAndSend(cmdInsert);
 

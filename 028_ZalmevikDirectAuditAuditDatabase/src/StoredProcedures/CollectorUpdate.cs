@@ -105,7 +105,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                         PortNumber = portNumber,
                         UpdateInterval = updateInterval,
                         StartupTime = startupTime,
-                        UpTimeTicks = upTimeTicks.IsNull ? (long?)null : upTimeTicks.Value,
+                        UpTimeTicks = upTimeTicks.IsNull ? null : upTimeTicks.Value,
                         State = (CollectorState)state,
                         StateDescription = stateDescription
                     }).

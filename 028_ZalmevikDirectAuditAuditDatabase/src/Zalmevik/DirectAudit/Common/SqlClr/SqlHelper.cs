@@ -337,7 +337,7 @@ namespace Zalmevik.DirectAudit.Common.SqlClr
             // trace parameter value to the SQL client
 
             SqlTrace.Trace(command.Connection, "{0} = {1}", "@" + variable, 
-                    writeUnmaskTraceValue ? (object)value : MASK_CHARACTERS);          
+                    writeUnmaskTraceValue ? value : MASK_CHARACTERS);          
         }
 
         #endregion
