@@ -168,9 +168,9 @@ namespace Zalmevik.DirectAudit.Common.Controls
             // 
             // m_list
             // 
-            this.m_list.Anchor = ( ( System.Windows.Forms.AnchorStyles )( ( ( ( System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom )
+            this.m_list.Anchor = ( ( ( System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom )
                         | System.Windows.Forms.AnchorStyles.Left )
-                        | System.Windows.Forms.AnchorStyles.Right ) ) );
+                        | System.Windows.Forms.AnchorStyles.Right );
             this.m_list.FormattingEnabled = true;
             this.m_list.Location = new System.Drawing.Point( 0, 0 );
             this.m_list.Name = "m_list";

@@ -228,8 +228,8 @@ namespace Zalmevik.DirectAudit.Common.Controls
             // 
             // m_opBox
             // 
-            this.m_opBox.Anchor = ( ( System.Windows.Forms.AnchorStyles )( ( ( System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left )
-                        | System.Windows.Forms.AnchorStyles.Right ) ) );
+            this.m_opBox.Anchor = ( ( System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left )
+                        | System.Windows.Forms.AnchorStyles.Right );
             this.m_opBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.m_opBox.FormattingEnabled = true;
             this.m_opBox.Location = new System.Drawing.Point( 8, 9 );
@@ -239,8 +239,8 @@ namespace Zalmevik.DirectAudit.Common.Controls
             // 
             // m_enumValues
             // 
-            this.m_enumValues.Anchor = ( ( System.Windows.Forms.AnchorStyles )( ( ( System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left )
-                        | System.Windows.Forms.AnchorStyles.Right ) ) );
+            this.m_enumValues.Anchor = ( ( System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left )
+                        | System.Windows.Forms.AnchorStyles.Right );
             this.m_enumValues.FormattingEnabled = true;
             this.m_enumValues.Location = new System.Drawing.Point( 8, 37 );
             this.m_enumValues.Name = "m_enumValues";

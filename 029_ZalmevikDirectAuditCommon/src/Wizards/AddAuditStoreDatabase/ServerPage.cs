@@ -296,8 +296,8 @@ namespace Zalmevik.DirectAudit.Common.Wizards.AddAuditStoreDatabase
             // 
             // m_server
             // 
-            this.m_server.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_server.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right);
             this.m_server.DefaultServerFqdn = null;
             this.m_server.Location = new System.Drawing.Point(84, 88);
             this.m_server.MaxLength = 126;

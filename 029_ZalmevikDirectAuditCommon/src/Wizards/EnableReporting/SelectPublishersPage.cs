@@ -351,7 +351,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.EnableReporting
             // 
             // m_auditStoresList
             // 
-            this.m_auditStoresList.Anchor = (System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            this.m_auditStoresList.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
                         | System.Windows.Forms.AnchorStyles.Left)
                         | System.Windows.Forms.AnchorStyles.Right);
             this.m_auditStoresList.CheckBoxes = true;

@@ -218,7 +218,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
 			// 
 			// m_browseBtn
 			// 
-			this.m_browseBtn.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+			this.m_browseBtn.Anchor = (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
 			this.m_browseBtn.ImeMode = System.Windows.Forms.ImeMode.NoControl;
 			this.m_browseBtn.Location = new System.Drawing.Point(367, 2);
 			this.m_browseBtn.Name = "m_browseBtn";
@@ -230,8 +230,8 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
 			// 
 			// m_filePath
 			// 
-			this.m_filePath.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
-						| System.Windows.Forms.AnchorStyles.Right)));
+			this.m_filePath.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
+						| System.Windows.Forms.AnchorStyles.Right);
 			this.m_filePath.Location = new System.Drawing.Point(86, 3);
 			this.m_filePath.Name = "m_filePath";
 			this.m_filePath.Size = new System.Drawing.Size(275, 20);

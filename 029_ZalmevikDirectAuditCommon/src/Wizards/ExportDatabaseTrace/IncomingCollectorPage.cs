@@ -163,7 +163,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(IncomingCollectorPage));
             this.m_collectorList = new Zalmevik.DirectAudit.Common.Controls.CustomListView();
-            this.columnHeader1 = ((System.Windows.Forms.ColumnHeader)(new System.Windows.Forms.ColumnHeader()));
+            this.columnHeader1 = new System.Windows.Forms.ColumnHeader();
             this.m_imageList = new System.Windows.Forms.ImageList(this.components);
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.m_removeCollectorButton = new System.Windows.Forms.Button();
@@ -207,9 +207,9 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
             // 
             // m_collectorList
             // 
-            this.m_collectorList.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            this.m_collectorList.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
                         | System.Windows.Forms.AnchorStyles.Left)
-                        | System.Windows.Forms.AnchorStyles.Right)));
+                        | System.Windows.Forms.AnchorStyles.Right);
             this.m_collectorList.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.columnHeader1});
             this.m_collectorList.FullRowSelect = true;
@@ -250,7 +250,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
             // 
             // m_removeCollectorButton
             // 
-            this.m_removeCollectorButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_removeCollectorButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
             this.m_removeCollectorButton.Enabled = false;
             this.m_removeCollectorButton.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.m_removeCollectorButton.Location = new System.Drawing.Point(357, 184);
@@ -263,7 +263,7 @@ namespace Zalmevik.DirectAudit.Common.Wizards.ExportDatabaseTrace
             // 
             // m_addCollectorButton
             // 
-            this.m_addCollectorButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_addCollectorButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
             this.m_addCollectorButton.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.m_addCollectorButton.Location = new System.Drawing.Point(276, 184);
             this.m_addCollectorButton.Name = "m_addCollectorButton";
