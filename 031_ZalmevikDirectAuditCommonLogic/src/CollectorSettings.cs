@@ -831,7 +831,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
             get
             {
                 return TimeSpan.FromSeconds(
-                    (double)RegistrySchema.Collector.INITIALIZATION_INTERVAL_DEFAULT);
+                    RegistrySchema.Collector.INITIALIZATION_INTERVAL_DEFAULT);
             }
         }
 
@@ -843,7 +843,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
             get
             {
                 return TimeSpan.FromSeconds(
-                    (double)RegistrySchema.Collector.UPDATE_CONFIGURATION_INTERVAL_DEFAULT);
+                    RegistrySchema.Collector.UPDATE_CONFIGURATION_INTERVAL_DEFAULT);
             }
         }
 
@@ -855,7 +855,7 @@ namespace Zalmevik.DirectAudit.Common.Logic
             get
             {
                 return TimeSpan.FromSeconds(
-                    (double)RegistrySchema.Collector.SHORT_RETRY_INTERVAL_DEFAULT);
+                    RegistrySchema.Collector.SHORT_RETRY_INTERVAL_DEFAULT);
             }
         }
 

@@ -1058,9 +1058,9 @@ namespace Zalmevik.DirectAudit.Common.Logic
                     ServerPropertyGet.Output result = StoredProcedure<ServerPropertyGet, ServerPropertyGet.Input, ServerPropertyGet.Output, ServerPropertyGet.Variables>.ExecuteNonQuery(connection.ConnectionString, new ServerPropertyGet.Input(info.Server, name));
                     Log.Information("GatewayDatabase.ServerPropertyGet result: {0}", result.Result);
                     // A null result counts as "not found", so the direct query below runs.
-                    if ((object)result.Result != null)
+                    if (result.Result != null)
                     {
-                        property = (T)(object)result.Result;
+                        property = (T)result.Result;
                         bValueFound = true;
                     }
                 }

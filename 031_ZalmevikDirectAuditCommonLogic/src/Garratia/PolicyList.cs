@@ -106,7 +106,7 @@ namespace Zalmevik.Garratia
             switch (type)
             {
                 case REG_DWORD:
-                    return size >= 4 ? (object)BitConverter.ToInt32(data, pos) : null;
+                    return size >= 4 ? BitConverter.ToInt32(data, pos) : null;
                 case REG_SZ:
                 case REG_EXPAND_SZ:
                     return Encoding.Unicode.GetString(data, pos, size).TrimEnd('\0');

@@ -26,7 +26,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.AD
         /// </summary>
         public static SqlInstanceServiceAccount Load(Connection connection, SecurityIdentifier sid)
         {
-            DirectoryObject directoryObject = ((DirectoryService)connection.ADForest).GetDirectoryObject(sid);
+            DirectoryObject directoryObject = connection.ADForest.GetDirectoryObject(sid);
             if (directoryObject == null)
             {
                 throw new ObjectNotFoundException(SafeFormat.Format("The SQL Server service account {0} is not found in Active Directory", sid.Value));

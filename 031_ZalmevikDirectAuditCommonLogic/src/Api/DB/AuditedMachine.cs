@@ -167,7 +167,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 {
                     try
                     {
-                        using (DirectoryObject obj = ((DirectoryService)(m_database.Connection.ADForest)).GetDirectoryObject(this.Sid))
+                        using (DirectoryObject obj = m_database.Connection.ADForest.GetDirectoryObject(this.Sid))
                         {
                             if (obj != null)
                             {
@@ -349,7 +349,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                             {
                                 // This is a second directory lookup by SID; a failure here is not
                                 // caught, unlike in Id.
-                                using (DirectoryObject adObject = ((DirectoryService)(m_database.Connection.ADForest)).GetDirectoryObject(this.Sid))
+                                using (DirectoryObject adObject = m_database.Connection.ADForest.GetDirectoryObject(this.Sid))
                                 {
                                     foreach (TrustedComputer system in ancestors)
                                     {
