@@ -244,7 +244,7 @@ namespace Zalmevik.DirectAudit.Configuration.Wizards.ConfigureAgent
             if (diskInfo != null)
             {
                 // E.g. 50 GB free of 200 GB gives 25.
-                return ((float)diskInfo.FreeBytesAvailable / (float)diskInfo.TotalNumberOfBytes) * 100;
+                return ((float)diskInfo.FreeBytesAvailable / diskInfo.TotalNumberOfBytes) * 100;
             }
             else
                 return 100f;

@@ -70,7 +70,7 @@ namespace Zalmevik.DirectAudit.Configuration.Wizards.ConfigureCollector
             // is not shown.
             m_installPage.Visible = string.IsNullOrEmpty(m_securedInstallation);
 
-            this.FirstWizardPage = (m_installPage.Visible) ? m_installPage : (WizardPage)m_authenPage;
+            this.FirstWizardPage = (m_installPage.Visible) ? m_installPage : m_authenPage;
             m_installPage.NextPage = m_authenPage;
             m_authenPage.NextPage = m_portPage;
             m_portPage.NextPage = m_summaryPage;

@@ -125,7 +125,7 @@ namespace Zalmevik.DirectAudit.Configuration.Wizards.ConfigureReporting
                 m_authenPage.ShowTestConnection = (mgntDb != null);
 
             }
-            this.FirstWizardPage = (m_installPage.Visible) ? m_installPage : (WizardPage)m_authenPage;
+            this.FirstWizardPage = (m_installPage.Visible) ? m_installPage : m_authenPage;
             m_installPage.NextPage = m_authenPage;
             m_authenPage.NextPage = m_summaryPage;
             m_summaryPage.NextPage = m_progressPage;
