@@ -50,19 +50,19 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
                     AuditStoreDatabaseType type = GetAuditStoreDatabaseTypeById(auditDatabaseId);
                     // Default column, replaced in each known branch below; it only matters if the
                     // branches change.
-                    Enum sessionIdColumn = (Enum)Tables.Command.SessionId;
+                    Enum sessionIdColumn = Tables.Command.SessionId;
                     string timeStampColumn;
                     // The two store layouts name the session column differently and only the
                     // combined layout stores a timestamp column, so both are picked per store
                     // type.
                     if (type == AuditStoreDatabaseType.WindowsAndUnix)
                     {
-                        sessionIdColumn = (Enum)Tables.Command.SessionId;
+                        sessionIdColumn = Tables.Command.SessionId;
                         timeStampColumn = Build(Tables.Command.TimeStamp);
                     }
                     else if (type == AuditStoreDatabaseType.Unix)
                     {
-                        sessionIdColumn = (Enum)UCommand.Session_Id;
+                        sessionIdColumn = UCommand.Session_Id;
                         // A Unix-only store has no timestamp column, so one is derived from the
                         // event Time and aliased to TimeStamp to keep the result shape the same
                         // for both layouts.

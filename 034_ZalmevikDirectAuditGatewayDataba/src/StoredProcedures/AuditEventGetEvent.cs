@@ -510,7 +510,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     {
                         // Decimal columns use MaxLength as precision with scale 0; precision must
                         // fit in a byte.
-                        recordInfo.Add(new SqlMetaData(SqlHelper.Build(column).Trim(), columnAttr.Type, (byte)columnAttr.MaxLength.Value, (byte)0));
+                        recordInfo.Add(new SqlMetaData(SqlHelper.Build(column).Trim(), columnAttr.Type, (byte)columnAttr.MaxLength.Value, 0));
                     }
                     else
                     {

@@ -644,7 +644,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                             SqlHelper.Build(column).Trim(),
                             schema.Type,
                             (byte)schema.MaxLength.Value,
-                            (byte)0
+                            0
                         ));
                     }
                     else
@@ -653,7 +653,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         schema.MaxLength.HasValue ? new SqlMetaData(
                             SqlHelper.Build(column).Trim(),
                             schema.Type,
-                            (long)schema.MaxLength.Value
+                            schema.MaxLength.Value
                         ) : new SqlMetaData(
                             SqlHelper.Build(column).Trim(),
                             schema.Type

@@ -212,8 +212,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                             command.Parameters.Add(new SqlParameter("@ParameterCount", parameterCount));
                             // A null string is sent as DBNull. A parameter whose Value is null
                             // would instead be treated by ADO.NET as not supplied.
-                            command.Parameters.Add(new SqlParameter("@EventFormatStrings", (eventFormatStrings == null ? (object)DBNull.Value : eventFormatStrings)));
-                            command.Parameters.Add(new SqlParameter("@EventParameters", (eventParameters == null ? (object)DBNull.Value : eventParameters)));
+                            command.Parameters.Add(new SqlParameter("@EventFormatStrings", (eventFormatStrings == null ? DBNull.Value : eventFormatStrings)));
+                            command.Parameters.Add(new SqlParameter("@EventParameters", (eventParameters == null ? DBNull.Value : eventParameters)));
 
                             SqlParameter paramStatus = new SqlParameter("@Status", SqlDbType.Int);
                             paramStatus.Direction = ParameterDirection.Output;

@@ -191,11 +191,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         // For Decimal, MaxLength is used as the precision and the scale is fixed
                         // at 0. For example, MaxLength 19 gives decimal(19,0).
                         if (attr.MaxLength.HasValue)
-                            list.Add(new SqlMetaData(SqlHelper.Build(column).Trim(), attr.Type, (byte)attr.MaxLength.Value, (byte)0));
+                            list.Add(new SqlMetaData(SqlHelper.Build(column).Trim(), attr.Type, (byte)attr.MaxLength.Value, 0));
                     }
                     else
                         list.Add(attr.MaxLength.HasValue ?
-                            new SqlMetaData(SqlHelper.Build(column).Trim(), attr.Type, (long)attr.MaxLength.Value) :
+                            new SqlMetaData(SqlHelper.Build(column).Trim(), attr.Type, attr.MaxLength.Value) :
                             new SqlMetaData(SqlHelper.Build(column).Trim(), attr.Type));
                 }
             }

@@ -159,7 +159,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures {
           /// MaxLength is required for decimal/numeric
           if (attribute.Type == System.Data.SqlDbType.Decimal) {
             metadata.Add(
-              new SqlMetaData(SqlHelper.Build(column).Trim(), attribute.Type, (byte)(attribute.MaxLength.Value), (byte)0)
+              new SqlMetaData(SqlHelper.Build(column).Trim(), attribute.Type, (byte)(attribute.MaxLength.Value), 0)
             );
           } else {
             metadata.Add(

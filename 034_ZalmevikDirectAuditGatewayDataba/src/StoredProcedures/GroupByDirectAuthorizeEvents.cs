@@ -166,7 +166,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 {
                     if (att.Type == SqlDbType.Decimal)
                     {
-                        metadata.Add(new SqlMetaData(SqlHelper.Build(col).Trim(), att.Type, (byte)((int)att.MaxLength), (byte)0));
+                        metadata.Add(new SqlMetaData(SqlHelper.Build(col).Trim(), att.Type, (byte)((int)att.MaxLength), 0));
                     }
                     else
                     {

@@ -212,7 +212,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         metaData.Add(new SqlMetaData(SqlHelper.Build(item).Trim(),
                             attribute.Type,
                             (byte)attribute.MaxLength.Value,
-                            (byte)0));
+                            0));
                     }
                     else
                     {

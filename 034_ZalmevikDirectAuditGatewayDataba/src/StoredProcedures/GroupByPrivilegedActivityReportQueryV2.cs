@@ -286,7 +286,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                               SqlHelper.Build(each ).Trim(),
                               attr.Type,
                               (Byte)attr.MaxLength.Value,
-                              (Byte)0));
+                              0));
                     }
                     else
                     {
@@ -296,7 +296,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                                     (
                                         SqlHelper.Build(each ).Trim(),
                                         attr.Type,
-                                        (long) attr.MaxLength.Value
+                                         attr.MaxLength.Value
                                     )
                                 : new SqlMetaData
                                     (

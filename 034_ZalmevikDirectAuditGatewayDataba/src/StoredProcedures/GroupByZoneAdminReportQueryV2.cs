@@ -266,7 +266,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     {
                         metaList.Add(new SqlMetaData(Build(column).Trim(), attr.Type,
                                                         (byte)(attr.MaxLength.Value), // precision
-                                                        (byte)0)); // scale
+                                                        0)); // scale
                     }
                     else
                     {

@@ -321,7 +321,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                             (SqlHelper.Build(column).Trim()),
                             description.Type,
                             (byte)description.MaxLength,
-                            (byte)0
+                            0
                         ));
                     }
                     else

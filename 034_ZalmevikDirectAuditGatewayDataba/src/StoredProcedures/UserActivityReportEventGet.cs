@@ -199,13 +199,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 				{
 					if (attr.Type == System.Data.SqlDbType.Decimal)
 					{
-						metadata.Add(new SqlMetaData(SqlHelper.Build(column).Trim(), attr.Type, (byte)attr.MaxLength.Value, (byte)0));
+						metadata.Add(new SqlMetaData(SqlHelper.Build(column).Trim(), attr.Type, (byte)attr.MaxLength.Value, 0));
 					}
 					else
 					{
 						metadata.Add(
 							attr.MaxLength.HasValue ?
-							new SqlMetaData(SqlHelper.Build(column).Trim(), attr.Type, (long)attr.MaxLength.Value) :
+							new SqlMetaData(SqlHelper.Build(column).Trim(), attr.Type, attr.MaxLength.Value) :
 							new SqlMetaData(SqlHelper.Build(column).Trim(), attr.Type));
 					}
 				}
