@@ -37,7 +37,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
             ipLong += ((UInt32)bytes[2]) << 8;
             ipLong += ((UInt32)bytes[1]) << 16;
             ipLong += ((UInt32)bytes[0]) << 24;
-            return (long)ipLong;
+            return ipLong;
         }
 
         /// <summary>

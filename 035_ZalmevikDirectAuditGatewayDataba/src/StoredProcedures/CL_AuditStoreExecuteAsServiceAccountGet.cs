@@ -54,7 +54,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             {
                 // Passing null for the extra parameters gives the plain connection string for the
                 // server and database.
-                string connect = GetAuditStoreDatabaseConnectionString(server, database, (string)null);
+                string connect = GetAuditStoreDatabaseConnectionString(server, database, null);
                 using (SqlConnection conn = new SqlConnection(connect))
                 {
                     conn.Open();

@@ -38,7 +38,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             if (!rights.CanPerformAudit && !rights.CanManageAuditRole)
             {
 
-                byte errorCode = (byte)127;
+                byte errorCode = 127;
                 string sqlQuery = string.Format("RAISERROR('{0}',16,{1})", "Access denied.", errorCode);
                 using (var access = SqlHelper.CreateCommand(sqlQuery))
                 {

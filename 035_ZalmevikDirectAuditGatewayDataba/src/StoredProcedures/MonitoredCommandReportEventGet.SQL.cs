@@ -219,7 +219,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                                new SqlMetaData(columnName,
                                     columnAttribute.Type,
                                     (byte)columnAttribute.MaxLength.Value,
-                                    (byte)0));
+                                    0));
                         }
                     }
                     else
@@ -229,7 +229,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         columns.Add(
                            columnAttribute.MaxLength == null ?
                            new SqlMetaData(columnName, columnAttribute.Type) :
-                           new SqlMetaData(columnName, columnAttribute.Type, (long)columnAttribute.MaxLength.Value));
+                           new SqlMetaData(columnName, columnAttribute.Type, columnAttribute.MaxLength.Value));
                     }
                 }
             }

@@ -284,7 +284,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     {
                         // when Type is decimal, we must have precision and scale, which are required in the constructor.
                         // MaxLength specify the precision in our defination, so the scale is set to 0.
-                        sqlColumns.Add(new SqlMetaData(SqlHelper.Build(column).Trim(), columnAttribute.Type, (byte)columnAttribute.MaxLength.Value, (byte)0));
+                        sqlColumns.Add(new SqlMetaData(SqlHelper.Build(column).Trim(), columnAttribute.Type, (byte)columnAttribute.MaxLength.Value, 0));
                     }
                 }
                 else

@@ -427,7 +427,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             if (!string.IsNullOrEmpty(noAuthorizationMsg))
             {
                 // State 127 marks the permission failure message.
-                byte errorstate = (byte)127;
+                byte errorstate = 127;
                 string lstrErrorstate = errorstate.ToString();
                 string msgNoSQuote = "'" + noAuthorizationMsg + "'";
 
@@ -553,7 +553,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     Dictionary<int, Enum> ordinal2Col = GetOrdinalToColumnMap(type);
                     // A target type that has group factories is parsed by its first group factory
                     // only. Otherwise the type parses its own rows.
-                    OutputFactory target = (type.GroupFactories.Count > 0) ? type.GroupFactories[0] : (OutputFactory)type;
+                    OutputFactory target = (type.GroupFactories.Count > 0) ? type.GroupFactories[0] : type;
                     // Group factory rows are aggregates, so they are sent without the duplicate
                     // check. Every other row is checked against one key set shared by all target
                     // types. A session returned by two target types is sent only once, by
