@@ -269,7 +269,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                             metaDataRecords.Add(new SqlMetaData(SqlHelper.Build(column).Trim(),
                                 colAttribute.Type,
                                 (byte)colAttribute.MaxLength.Value,
-                                (byte)0));
+                                0));
                         }
                         continue;
                     }

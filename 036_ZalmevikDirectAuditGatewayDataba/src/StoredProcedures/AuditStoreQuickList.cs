@@ -116,7 +116,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     SqlContext.Pipe.SendResultsStart(record);
                     while (dataReader.Read())
                     {
-                        record.SetValue(0, dataReader.IsDBNull(0) ? (object)DBNull.Value : dataReader.GetString(0));
+                        record.SetValue(0, dataReader.IsDBNull(0) ? DBNull.Value : dataReader.GetString(0));
                         record.SetValue(1, dataReader.GetInt32(1));
                         SqlContext.Pipe.SendResultsRow(record);
                     }
@@ -223,7 +223,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
                 using (SqlCommand command = SqlHelper.CreateCommand(connection, "AuditStoreQuickList", true))
                 {
-                    command.Parameters.Add(new SqlParameter("@DatabaseId", (object)input.DatabaseId));
+                    command.Parameters.Add(new SqlParameter("@DatabaseId", input.DatabaseId));
 
                     using (SqlDataReader dataReader = command.ExecuteReader())
                     {

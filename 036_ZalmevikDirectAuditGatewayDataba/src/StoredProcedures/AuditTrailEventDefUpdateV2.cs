@@ -237,8 +237,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                             cmd.Parameters.Add(new SqlParameter("@ParameterCount", parameterCount));
                             // A null string is sent as DBNull so the procedure receives SQL NULL.
                             // A parameter whose value is null would count as not supplied.
-                            cmd.Parameters.Add(new SqlParameter("@EventFormatStrings", eventFormatStrings == null ? (object)DBNull.Value : (object)eventFormatStrings));
-                            cmd.Parameters.Add(new SqlParameter("@EventParameters", eventParameters == null ? (object)DBNull.Value : (object)eventParameters));
+                            cmd.Parameters.Add(new SqlParameter("@EventFormatStrings", eventFormatStrings == null ? DBNull.Value : eventFormatStrings));
+                            cmd.Parameters.Add(new SqlParameter("@EventParameters", eventParameters == null ? DBNull.Value : eventParameters));
                             cmd.Parameters.Add(new SqlParameter("@Result", result));
                             cmd.Parameters.Add(new SqlParameter("@Type", type));
                             cmd.Parameters.Add(new SqlParameter("@HasRole", hasRole));

@@ -345,13 +345,13 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         // A Decimal column without MaxLength is dropped; when present, MaxLength
                         // is used as precision with scale 0 and is cast to byte.
                         if (info.MaxLength.HasValue)
-                            records.Add(new SqlMetaData(SqlHelper.Build(column).Trim(), info.Type, (byte)info.MaxLength.Value, (byte)0));
+                            records.Add(new SqlMetaData(SqlHelper.Build(column).Trim(), info.Type, (byte)info.MaxLength.Value, 0));
                     }
                     else
                     {
                         records.Add((info.MaxLength == null)
                             ? new SqlMetaData(SqlHelper.Build(column).Trim(), info.Type)
-                            : new SqlMetaData(SqlHelper.Build(column).Trim(), info.Type, (long)info.MaxLength.Value));
+                            : new SqlMetaData(SqlHelper.Build(column).Trim(), info.Type, info.MaxLength.Value));
                     }
                 }
             }

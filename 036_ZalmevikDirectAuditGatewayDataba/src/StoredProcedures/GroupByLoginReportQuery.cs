@@ -45,7 +45,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             AccessRight accessRight = new AccessRight(@"context connection=true");
             if (!accessRight.CanPerformAudit && !accessRight.CanManageAuditRole)
             {
-                byte errorCode = (byte)127;
+                byte errorCode = 127;
                 string msg = string.Format("RAISERROR('{0}',16,{1})", "Access denied.", errorCode);
                 using (SqlCommand cmd = SqlHelper.CreateCommand(msg))
                     SqlContext.Pipe.ExecuteAndSend(cmd);

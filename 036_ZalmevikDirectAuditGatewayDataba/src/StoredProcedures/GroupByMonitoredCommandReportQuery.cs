@@ -193,7 +193,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         if (columnAttribute.MaxLength.HasValue)
                         {
                             // The casts to byte truncate any MaxLength above 255.
-                            columns.Add(new SqlMetaData(SqlHelper.Build(tableColumn).Trim(), columnAttribute.Type, (byte)columnAttribute.MaxLength.Value, (byte)0));
+                            columns.Add(new SqlMetaData(SqlHelper.Build(tableColumn).Trim(), columnAttribute.Type, (byte)columnAttribute.MaxLength.Value, 0));
                         }
                     }
                     else

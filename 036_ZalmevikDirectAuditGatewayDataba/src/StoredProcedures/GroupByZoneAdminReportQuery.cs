@@ -180,7 +180,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                                     SqlHelper.Build(column).Trim(),
                                     columnAttribute.Type,
                                     (byte)columnAttribute.MaxLength.Value,
-                                    (byte)0));
+                                    0));
                         }
                     }
                     else
@@ -190,7 +190,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                                 ? new SqlMetaData(
                                     SqlHelper.Build(column).Trim(),
                                     columnAttribute.Type,
-                                    (long)columnAttribute.MaxLength.Value)
+                                    columnAttribute.MaxLength.Value)
                                 : new SqlMetaData(SqlHelper.Build(column).Trim(), columnAttribute.Type)
                             );
                     }

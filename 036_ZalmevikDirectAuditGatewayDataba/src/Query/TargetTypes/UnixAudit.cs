@@ -630,7 +630,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             {
                 // Times are marked as UTC without shifting the clock value; a missing time becomes
                 // null.
-                propertyValue = propertyValue is DateTime ? (object)DateTime.SpecifyKind((DateTime)propertyValue, DateTimeKind.Utc) : null;
+                propertyValue = propertyValue is DateTime ? DateTime.SpecifyKind((DateTime)propertyValue, DateTimeKind.Utc) : null;
             }
             else if (property.Equals(TargetType.ReviewStatus))
             {
@@ -640,7 +640,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             }
             else if (property.Equals(TargetType.EndTime))
             {
-                propertyValue = propertyValue is DateTime ? (object)DateTime.SpecifyKind((DateTime)propertyValue, DateTimeKind.Utc) : null;
+                propertyValue = propertyValue is DateTime ? DateTime.SpecifyKind((DateTime)propertyValue, DateTimeKind.Utc) : null;
             }
             else if (property.Equals(TargetType.State))
             {
@@ -649,7 +649,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             }
             else if (property.Equals(TargetType.StatusModifyTime))
             {
-                propertyValue = propertyValue is DateTime ? (object)DateTime.SpecifyKind((DateTime)propertyValue, DateTimeKind.Utc) : null;
+                propertyValue = propertyValue is DateTime ? DateTime.SpecifyKind((DateTime)propertyValue, DateTimeKind.Utc) : null;
             }
             else if (property.Equals(TargetType.IsADUser))
             {

@@ -368,7 +368,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query.TargetTypes
             else if( property.Equals(TargetType.State ))
             {
                 // A missing state becomes -1 (boxed int).
-                propertyValue = propertyValue == DBNull.Value ? (object)(-1) : propertyValue;
+                propertyValue = propertyValue == DBNull.Value ? -1 : propertyValue;
             }
             else if( property.Equals( StatusModifyTime ) )
             {
