@@ -95,7 +95,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
             CanonicalName = simpleBinaryReader.ReadString();
             // Version 1 stored a bool, so a v1 stream can only yield the values 0 or 1 of
             // AuthenticationType.
-            AuthRequired = (AuthenticationType)(version >= 2 ? simpleBinaryReader.ReadUInt16() : (ushort)Convert.ToUInt16(simpleBinaryReader.ReadBool()));
+            AuthRequired = (AuthenticationType)(version >= 2 ? simpleBinaryReader.ReadUInt16() : Convert.ToUInt16(simpleBinaryReader.ReadBool()));
         }
         #endregion
 

@@ -44,7 +44,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Common
             simpleBinaryWriter.Write(ParentZoneHandle);
             // Tenant is written as a nested Serializable, which is why a version 3 reader takes it
             // back with Read<Tenant>.
-            simpleBinaryWriter.Write((Serializable)Tenant);
+            simpleBinaryWriter.Write(Tenant);
         }
         ///<inheritdoc/>
         public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
