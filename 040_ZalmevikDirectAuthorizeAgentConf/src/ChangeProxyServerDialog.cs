@@ -160,7 +160,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
             // 
             // m_okButton
             // 
-            this.m_okButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_okButton.Anchor = ((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right));
             this.m_okButton.Location = new System.Drawing.Point(225, 93);
             this.m_okButton.Name = "m_okButton";
             this.m_okButton.Size = new System.Drawing.Size(75, 23);
@@ -171,7 +171,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
             // 
             // m_cancelButton
             // 
-            this.m_cancelButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_cancelButton.Anchor = ((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right));
             this.m_cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.m_cancelButton.Location = new System.Drawing.Point(306, 93);
             this.m_cancelButton.Name = "m_cancelButton";

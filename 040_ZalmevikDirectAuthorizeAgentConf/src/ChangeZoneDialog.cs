@@ -107,7 +107,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
                             {
                                 if (picker.SelectedObjects.Count > 0)
                                 {
-                                    var entry = (SearchResult)picker.SelectedObjects[0];
+                                    var entry = picker.SelectedObjects[0];
                                     var changeZone = new ChangeZone
                                     {
                                         AgentVersion = version,

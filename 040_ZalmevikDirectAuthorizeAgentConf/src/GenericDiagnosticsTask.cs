@@ -85,7 +85,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
             // Returns null past the end of the list. Otherwise the delegate captures index and
             // reads m_displays when it runs, so the list must not be reordered while tests
             // execute.
-            return index >= m_displays.Count ? (RunningTask)null : (e, s) => Run(e, s, this.m_displays[index]);
+            return index >= m_displays.Count ? null : (e, s) => Run(e, s, this.m_displays[index]);
         }
 
         public override void OnStart()

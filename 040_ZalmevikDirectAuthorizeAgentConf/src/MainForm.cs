@@ -110,7 +110,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
         {
             if (InvokeRequired)
             {
-                BeginInvoke((Action)UpdateControls);
+                BeginInvoke(UpdateControls);
             }
             else
             {

@@ -87,7 +87,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Config.UserControls
             // 
             // m_diagnosticsButton
             // 
-            m_diagnosticsButton.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
+            m_diagnosticsButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
             m_diagnosticsButton.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             m_diagnosticsButton.Location = new System.Drawing.Point(317, 35);
             m_diagnosticsButton.Name = "m_diagnosticsButton";
