@@ -345,10 +345,9 @@ namespace Zalmevik.DirectAuthorize.Auth.Center
 
         internal static string GetAvailableHours(TimeMap availableHours)
         {
-            // The cast compares the reference with null and bypasses any == overload on TimeMap. A
-            // null map means no restriction and shows as all hours. All enabled gives all, all
+            // A null map means no restriction and shows as all hours. All enabled gives all, all
             // disabled gives none, and a mix gives custom.
-            return (((object)availableHours == null) || availableHours.AreAllEnabled())
+            return ((availableHours == null) || availableHours.AreAllEnabled())
                        ? Properties.Resources.DzInfoAll
                        : (availableHours.AreAllDisabled()
                               ? Properties.Resources.DzInfoNone
