@@ -2273,10 +2273,9 @@ namespace Zalmevik.DirectAuthorize.Common
                 string[] domains = null;
                 try
                 {
-                    // The cast selects the string overload of the reader.
                     string comma = RegistryReader.GetMachineString(RegistrySchema.Agent.AGENT_KEY,
                        RegistrySchema.Agent.IGNORE_DOMAINS, RegistrySchema.Agent.IGNORE_DOMAINS_GP,
-                       (string)null);
+                       null);
                     // A non-empty comma-separated string takes precedence. The multi-string form
                     // is read only when the string form is missing or empty.
                     IEnumerable<string> items = string.IsNullOrEmpty(comma) ? null : comma.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -2291,7 +2290,7 @@ namespace Zalmevik.DirectAuthorize.Common
                     {
                         string[] multiDomains = RegistryReader.GetMachineMultiString(RegistrySchema.Agent.AGENT_KEY,
                            RegistrySchema.Agent.IGNORE_DOMAINS, RegistrySchema.Agent.IGNORE_DOMAINS_GP,
-                           (string[])null);
+                           null);
                         if (multiDomains != null && multiDomains.Length > 0)
                         {
                             domains = multiDomains.Select(s => s.Trim()).ToArray();

@@ -883,7 +883,7 @@ namespace Zalmevik.DirectAuthorize.Common
             {
                 // We are explicitly trying to be safe.
                 return SafeFormat.Format("(HasValue={0}, Value={1}, Exception={2}, Age={3}, WriteLocked={4})",
-                                         m_hasValue, ((object)m_value == null) ? "<none>" : m_value.ToString(), (m_error == null) ? "<none>" : m_error.ToString(), Age,
+                                         m_hasValue, (m_value == null) ? "<none>" : m_value.ToString(), (m_error == null) ? "<none>" : m_error.ToString(), Age,
                                          m_isWriteLocked);
             }
         }

@@ -88,7 +88,7 @@ namespace Zalmevik.DirectAuthorize.Common
         public static void WriteValue(RegistryKey master, string keyPath, string subKeyPath, string valueName, bool? value)
         {
             // Booleans are stored as ints 1 or 0; null deletes the value.
-            WriteUserValue(master, keyPath, subKeyPath, valueName, (value != null ? (object)(value == true ? 1 : 0) : null));
+            WriteUserValue(master, keyPath, subKeyPath, valueName, (value != null ? (value == true ? 1 : 0) : null));
         } 
         /// <summary>
         /// Read value from Reg
