@@ -1025,7 +1025,7 @@ namespace Zalmevik.DirectAuthorize.Common.UI
             // 
             // m_advancedButton
             // 
-            this.m_advancedButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.m_advancedButton.Anchor = ((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left));
             this.m_advancedButton.Location = new System.Drawing.Point(6, 733);
             this.m_advancedButton.Margin = new System.Windows.Forms.Padding(6, 3, 3, 3);
             this.m_advancedButton.Name = "m_advancedButton";
@@ -1077,9 +1077,9 @@ namespace Zalmevik.DirectAuthorize.Common.UI
             // 
             // m_localRoleList
             // 
-            this.m_localRoleList.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            this.m_localRoleList.Anchor = ((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            | System.Windows.Forms.AnchorStyles.Right));
             this.m_localRoleList.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.m_localRoleColumn,
             this.m_localZoneColumn});
@@ -1175,9 +1175,9 @@ namespace Zalmevik.DirectAuthorize.Common.UI
             // 
             // m_networkRoleList
             // 
-            this.m_networkRoleList.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            this.m_networkRoleList.Anchor = ((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            | System.Windows.Forms.AnchorStyles.Right));
             this.m_networkRoleList.CheckBoxes = true;
             this.m_networkRoleList.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.m_networkRoleColumn,
@@ -1252,8 +1252,8 @@ namespace Zalmevik.DirectAuthorize.Common.UI
             // 
             // m_roleList
             // 
-            this.m_roleList.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_roleList.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right));
             this.m_roleList.FormattingEnabled = true;
             this.m_roleList.HorizontalScrollbar = true;
             this.m_roleList.Location = new System.Drawing.Point(6, 41);
@@ -1333,8 +1333,8 @@ namespace Zalmevik.DirectAuthorize.Common.UI
             // 
             // m_useCurrentEnvironment
             // 
-            this.m_useCurrentEnvironment.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_useCurrentEnvironment.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right));
             this.m_mainLayout.SetColumnSpan(this.m_useCurrentEnvironment, 3);
             this.m_useCurrentEnvironment.Location = new System.Drawing.Point(6, 713);
             this.m_useCurrentEnvironment.Margin = new System.Windows.Forms.Padding(6, 3, 3, 0);
@@ -1346,8 +1346,8 @@ namespace Zalmevik.DirectAuthorize.Common.UI
             // 
             // m_useRestrictedToken
             // 
-            this.m_useRestrictedToken.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_useRestrictedToken.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right));
             this.m_mainLayout.SetColumnSpan(this.m_useRestrictedToken, 3);
             this.m_useRestrictedToken.Location = new System.Drawing.Point(6, 693);
             this.m_useRestrictedToken.Margin = new System.Windows.Forms.Padding(6, 3, 3, 0);
@@ -1474,8 +1474,8 @@ namespace Zalmevik.DirectAuthorize.Common.UI
             // 
             // m_mapNetworkDrives
             // 
-            this.m_mapNetworkDrives.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_mapNetworkDrives.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right));
             this.m_mapNetworkDrives.Location = new System.Drawing.Point(6, 418);
             this.m_mapNetworkDrives.Margin = new System.Windows.Forms.Padding(6, 3, 3, 0);
             this.m_mapNetworkDrives.Name = "m_mapNetworkDrives";
