@@ -171,7 +171,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
                 case DiagnosticsData.IdentityConnection.Result.Error:
                     // Error joins every message part with no separator, so the parts run together
                     // on one line.
-                    writer.WriteLine(1, "An unspecified error occurred : {0}", string.Join("", (IEnumerable<string>)data.Message));
+                    writer.WriteLine(1, "An unspecified error occurred : {0}", string.Join("", data.Message));
                     foundError = true;
                     break;
             }

@@ -144,7 +144,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
                     writer.WriteLine(1, TextZonelessOff);
                     break;
                 case Result.ExceptionFail:
-                    writer.WriteLine(1, "An unspecified error occurred : {0}", detail != null ? string.Join("", (IEnumerable<string>)detail) : data.Detail);
+                    writer.WriteLine(1, "An unspecified error occurred : {0}", detail != null ? string.Join("", detail) : data.Detail);
                     foundError = true;
                     break;
             }

@@ -143,7 +143,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
                     foundError = true;
                     break;
                 case DiagnosticsData.RolePermission.Result.Error:
-                    writer.WriteLine(1, "An unspecified error occurred : {0}", string.Join("", (IEnumerable<string>)data.Message));
+                    writer.WriteLine(1, "An unspecified error occurred : {0}", string.Join("", data.Message));
                     foundError = true;
                     break;
             }

@@ -211,9 +211,9 @@ namespace Zalmevik.DirectAuthorize.Mfa
             // 
             // m_tableLayoutPanel
             // 
-            this.m_tableLayoutPanel.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            this.m_tableLayoutPanel.Anchor = ((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            | System.Windows.Forms.AnchorStyles.Right));
             this.m_tableLayoutPanel.ColumnCount = 3;
             this.m_tableLayoutPanel.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 100F));
             this.m_tableLayoutPanel.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 143F));
@@ -239,8 +239,8 @@ namespace Zalmevik.DirectAuthorize.Mfa
             // 
             // m_cancelBtn
             // 
-            this.m_cancelBtn.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_cancelBtn.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right));
             this.m_cancelBtn.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.m_cancelBtn.Location = new System.Drawing.Point(471, 227);
             this.m_cancelBtn.Margin = new System.Windows.Forms.Padding(6, 6, 6, 6);

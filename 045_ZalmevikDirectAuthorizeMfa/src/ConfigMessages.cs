@@ -368,7 +368,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
         public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
         {
             base.Serialize(simpleBinaryWriter);
-            simpleBinaryWriter.Write((Serializable)Data);
+            simpleBinaryWriter.Write(Data);
         }
 
         public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
@@ -431,7 +431,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
         public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
         {
             base.Serialize(simpleBinaryWriter);
-            simpleBinaryWriter.Write((Serializable)Data);
+            simpleBinaryWriter.Write(Data);
         }
 
         public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
@@ -491,7 +491,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
         public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
         {
             base.Serialize(simpleBinaryWriter);
-            simpleBinaryWriter.Write((Serializable)Data);
+            simpleBinaryWriter.Write(Data);
         }
 
         public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
@@ -554,7 +554,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
         public override void Serialize(SimpleBinaryWriter simpleBinaryWriter)
         {
             base.Serialize(simpleBinaryWriter);
-            simpleBinaryWriter.Write((Serializable)Data);
+            simpleBinaryWriter.Write(Data);
         }
 
         public override void Deserialize(SimpleBinaryReader simpleBinaryReader)

@@ -32,7 +32,7 @@ namespace Zalmevik.DirectAuthorize.Mfa
         {
             base.Serialize(simpleBinaryWriter);
             // Written after the base header so the reply body follows the common message fields.
-            simpleBinaryWriter.Write((Serializable)_data);
+            simpleBinaryWriter.Write(_data);
         }
 
         public override void Deserialize(SimpleBinaryReader simpleBinaryReader)
