@@ -241,7 +241,7 @@ namespace Zalmevik.DirectAuthorize.RunVaulted.Common
             // 
             // m_cancel
             // 
-            this.m_cancel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_cancel.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right));
             this.m_cancel.Cursor = System.Windows.Forms.Cursors.Default;
             this.m_cancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.m_cancel.Location = new System.Drawing.Point(376, 213);
@@ -254,7 +254,7 @@ namespace Zalmevik.DirectAuthorize.RunVaulted.Common
             // 
             // m_ok
             // 
-            this.m_ok.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_ok.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right));
             this.m_ok.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.m_ok.Location = new System.Drawing.Point(295, 213);
             this.m_ok.Name = "m_ok";
@@ -308,8 +308,8 @@ namespace Zalmevik.DirectAuthorize.RunVaulted.Common
             // 
             // m_accountList
             // 
-            this.m_accountList.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_accountList.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right));
             this.m_accountList.DisplayMember = "DisplayName";
             this.m_accountList.FormattingEnabled = true;
             this.m_accountList.HorizontalScrollbar = true;
