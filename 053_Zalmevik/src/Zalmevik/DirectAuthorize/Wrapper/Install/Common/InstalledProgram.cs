@@ -34,7 +34,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Install.Common
                 IsWindowsInstaller = regProgram.WindowsInstaller.HasValue && regProgram.WindowsInstaller.Value == 1,
                 Name = regProgram.DisplayName,
                 Publisher = regProgram.Publisher,
-                InstallDate = !String.IsNullOrEmpty(regProgram.InstallDate) ? GetDate(regProgram.InstallDate) : (DateTime?)null,
+                InstallDate = !String.IsNullOrEmpty(regProgram.InstallDate) ? GetDate(regProgram.InstallDate) : null,
                 Size = regProgram.EstimatedSize,
                 Version = regProgram.DisplayVersion,
                 HelpLink = regProgram.HelpLink,
