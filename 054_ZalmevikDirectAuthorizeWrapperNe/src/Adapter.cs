@@ -484,8 +484,8 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.Common
                 if (adapter.SupportIpv4)
                 {
                     var p4 = props.GetIPv4Properties();
-                    adapter.InterfaceIndexV4 = p4 != null ? p4.Index : (int?)null;
-                    adapter.IsDhcpEnabledV4 = p4 != null ? p4.IsDhcpEnabled : (bool?)null;
+                    adapter.InterfaceIndexV4 = p4 != null ? p4.Index : null;
+                    adapter.IsDhcpEnabledV4 = p4 != null ? p4.IsDhcpEnabled : null;
                     adapter.AddressesV4 = v4.Select(u => u.Address).ToArray();
                     adapter.NetmasksV4 = v4.Select(u => u.IPv4Mask).ToArray();
                     adapter.GatewaysV4 = props.GatewayAddresses.Select(g => g.Address).Where(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToArray();
@@ -493,7 +493,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Network.Common
                 if (adapter.SupportIpv6)
                 {
                     var p6 = props.GetIPv6Properties();
-                    adapter.InterfaceIndexV6 = p6 != null ? p6.Index : (int?)null;
+                    adapter.InterfaceIndexV6 = p6 != null ? p6.Index : null;
                     adapter.IsDhcpEnabledV6 = v6.Count == 0 || v6.Any(u => u.PrefixOrigin == PrefixOrigin.Dhcp || u.PrefixOrigin == PrefixOrigin.RouterAdvertisement);
                     adapter.AddressesV6 = v6.Select(u => u.Address).ToArray();
                     adapter.NetmasksV6 = v6.Select(u => u.PrefixLength).ToArray();
