@@ -131,7 +131,7 @@ namespace Zalmevik.WinAgent.Config
 		/// </summary>
 		public int? SelectedIndex
 		{
-			get { return IsZoneSelected ? m_listView.SelectedIndices[0] : (int?)null; }
+			get { return IsZoneSelected ? m_listView.SelectedIndices[0] : null; }
 		}
 
 		/// <summary>
@@ -139,7 +139,7 @@ namespace Zalmevik.WinAgent.Config
 		/// </summary>
 		public ZoneInfo? SelectedZone
 		{
-			get { return SelectedIndex.HasValue ? m_zones[SelectedIndex.Value] : (ZoneInfo?)null; }
+			get { return SelectedIndex.HasValue ? m_zones[SelectedIndex.Value] : null; }
 		}
 
 		/// <summary>

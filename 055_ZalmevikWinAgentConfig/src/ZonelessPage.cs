@@ -64,9 +64,9 @@ namespace Zalmevik.WinAgent.Config
 			// 
 			// m_mfaControl
 			// 
-			this.m_mfaControl.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+			this.m_mfaControl.Anchor = ((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
 						| System.Windows.Forms.AnchorStyles.Left)
-						| System.Windows.Forms.AnchorStyles.Right)));
+						| System.Windows.Forms.AnchorStyles.Right));
 			this.m_mfaControl.Location = new System.Drawing.Point(14, 18);
 			this.m_mfaControl.Name = "m_mfaControl";
 			this.m_mfaControl.Size = new System.Drawing.Size(409, 198);
