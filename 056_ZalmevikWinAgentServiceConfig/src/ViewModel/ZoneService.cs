@@ -576,7 +576,7 @@ namespace Zalmevik.WinAgent.ServiceConfig.ViewModel
             UnenrollArguments arguments = e.Argument as UnenrollArguments;
             if (arguments != null && arguments.TenantUri != null)
             {
-                using (ConfigClient client = new ConfigClient((string)null, null))
+                using (ConfigClient client = new ConfigClient(null, null))
                 {
                     client.RemoveRadiusSettings();
                     e.Result = client.Unenroll(arguments.TenantUri, arguments.SkipCertValidation);
