@@ -306,7 +306,7 @@ namespace Zalmevik.Cloud.Tools.ConnectionTest.Gui
 
             // A null, empty or whitespace name selects the window. Otherwise results go only to
             // the XML file.
-            m_resultHandler = string.IsNullOrWhiteSpace(outputFileName) ? (ITestResultHandler)GuiResultHandler.Create(this) : LogResultHandler.Create(outputFileName);
+            m_resultHandler = string.IsNullOrWhiteSpace(outputFileName) ? GuiResultHandler.Create(this) : LogResultHandler.Create(outputFileName);
         }
 
         /// <summary>
