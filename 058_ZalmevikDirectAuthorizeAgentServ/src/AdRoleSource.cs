@@ -746,7 +746,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                         SearchFilter filter = SearchFilter.Or(filterList.ToArray());
                         using(
                             IDirectoryObjectCollection users =
-                                ((DirectoryService)forest.AdForest).Find(filter, AttributeType.ObjectSid)) {
+                                forest.AdForest.Find(filter, AttributeType.ObjectSid)) {
                             // Now process the results...
                             foreach(DirectoryObject user in users) {
                                 SerializableSid groupSid = new SerializableSid((SecurityIdentifier)user.Properties[AttributeType.ObjectSid]);
@@ -1002,7 +1002,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
             Dictionary<DistinguishedName, SecurityIdentifier> dnMap = new Dictionary<DistinguishedName, SecurityIdentifier>();
             HashSet<SecurityIdentifier> userSids = new HashSet<SecurityIdentifier>();
             using (IDirectoryObjectCollection objects =
-                ((DirectoryService)forest.AdForest).Find(filter, true, AttributeType.ObjectSid, AttributeType.ObjectClass))
+                forest.AdForest.Find(filter, true, AttributeType.ObjectSid, AttributeType.ObjectClass))
             {
                 foreach (DirectoryObject assignee in objects)
                 {
@@ -1586,7 +1586,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 {
                     Log.Verbose("Search forest {0}: {1}", forestName, filter);
                     using (IDirectoryObjectCollection objects =
-                        ((DirectoryService)adForest.AdForest).Find(filter, true, attributes))
+                        adForest.AdForest.Find(filter, true, attributes))
                     {
                         // Copy out the results...
                         int loaded = 0;

@@ -45,7 +45,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                     BindingCache.UsingForest(null, (forestName, forest) =>
                     {
                         using (DirectoryObject computer =
-                            ((DirectoryService)forest.AdForest).GetDirectoryObject(
+                            forest.AdForest.GetDirectoryObject(
                                 DistinguishedName.Get(SystemInfo.GetComputerDN())))
                         {
                             computer.SetCrammedData("CurrentDC", BindingCache.m_curDcName,
@@ -170,7 +170,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
 
                     BindingCache.UsingForest(null, (forestName, forest) =>
                     {
-                        computer = ((DirectoryService)forest.AdForest).GetDirectoryObject(
+                        computer = forest.AdForest.GetDirectoryObject(
                             DistinguishedName.Get(SystemInfo.GetComputerDN()));
                         disposeComputer = true;
                     });
@@ -617,7 +617,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 BindingCache.UsingForest(null, (forestName, forest) =>
                 {
                     using (DirectoryObject computer =
-                        ((DirectoryService)forest.AdForest).GetDirectoryObject(DistinguishedName.Get(dn)))
+                        forest.AdForest.GetDirectoryObject(DistinguishedName.Get(dn)))
                     {
                         timestampString = (string)computer.Properties[AttributeType.PostalAddress];
                     }
@@ -653,7 +653,7 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                 BindingCache.UsingForest(null, (forestName, forest) =>
                 {
                     using (DirectoryObject computer =
-                        ((DirectoryService)forest.AdForest).GetDirectoryObject(DistinguishedName.Get(dn)))
+                        forest.AdForest.GetDirectoryObject(DistinguishedName.Get(dn)))
                     {
                         // The whole attribute is replaced with one value, overwriting whatever the
                         // attribute held before.
