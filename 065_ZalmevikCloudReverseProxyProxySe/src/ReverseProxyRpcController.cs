@@ -595,7 +595,7 @@ namespace Zalmevik.Cloud.ReverseProxy.ProxyService
 
                             Navel.LintBall.Build("TcpGateway")
                                 .Get($"{connection.DestHost}/{connection.DestPort}/Tunnel/BytesRead", Lint.Style.TotalDelta)
-                                .Deposit((long)result.BytesRead.Length);
+                                .Deposit(result.BytesRead.Length);
 
                             return result;
                         }
@@ -888,7 +888,7 @@ namespace Zalmevik.Cloud.ReverseProxy.ProxyService
                                         
                                         Navel.LintBall.Build("TcpGateway")
                                         .Get($"{transportConnection.DestHost}/{transportConnection.DestPort}/Tunnel/BytesWritten", Lint.Style.TotalDelta)
-                                        .Deposit((long)write.BytesToWrite.Length);
+                                        .Deposit(write.BytesToWrite.Length);
 
                                         writeIncrementStopwatch.Stop();
                                         proxyStats.Set(ProxyStatsFields.TunnelWriteStreamTime, proxyStats.Get<int>(ProxyStatsFields.TunnelWriteStreamTime, 0) + (int)writeIncrementStopwatch.ElapsedMilliseconds);
@@ -904,7 +904,7 @@ namespace Zalmevik.Cloud.ReverseProxy.ProxyService
 
                                 Navel.LintBall.Build("TcpGateway")
                                     .Get($"{transportConnection.DestHost}/{transportConnection.DestPort}/Tunnel/BytesWritten", Lint.Style.TotalDelta)
-                                    .Deposit((long)write.BytesToWrite.Length);
+                                    .Deposit(write.BytesToWrite.Length);
 
                                 return result;
                             }
