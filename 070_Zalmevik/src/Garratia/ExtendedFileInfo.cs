@@ -43,8 +43,8 @@ namespace Zalmevik.Garratia
         /// </summary>
         public static string GetHash(HashAlgorithmType type, Stream stream)
         {
-            using (HashAlgorithm algorithm = type == HashAlgorithmType.MD5 ? (HashAlgorithm)MD5.Create()
-                : type == HashAlgorithmType.SHA1 ? (HashAlgorithm)SHA1.Create() : SHA256.Create())
+            using (HashAlgorithm algorithm = type == HashAlgorithmType.MD5 ? MD5.Create()
+                : type == HashAlgorithmType.SHA1 ? SHA1.Create() : SHA256.Create())
             {
                 return BitConverter.ToString(algorithm.ComputeHash(stream)).Replace("-", "");
             }

@@ -18,7 +18,7 @@ namespace Zalmevik.Garratia
         /// <summary>
         /// This is two bits, so a single-bit test with HasFlag needs both of them set.
         /// </summary>
-        SE_GROUP_LOGON_ID = unchecked((uint)0xC0000000),
+        SE_GROUP_LOGON_ID = unchecked(0xC0000000),
         SE_GROUP_RESOURCE = 0x20000000,
         Mandatory = SE_GROUP_MANDATORY,
         EnabledByDefault = SE_GROUP_ENABLED_BY_DEFAULT,

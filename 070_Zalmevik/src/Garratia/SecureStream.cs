@@ -59,13 +59,13 @@ namespace Zalmevik.Garratia
         public enum NegotiatePackage
         {
             /// <summary>Use whichever security package is available</summary>
-            Negotiate = (int)Credential.Package.Negotiate,
+            Negotiate = Credential.Package.Negotiate,
 
             /// <summary>Use kerberos</summary>
-            Kerberos = (int)Credential.Package.Kerberos,
+            Kerberos = Credential.Package.Kerberos,
 
             /// <summary>Use NTLM</summary>
-            NTLM = (int)Credential.Package.Ntlm,
+            NTLM = Credential.Package.Ntlm,
         }
 
         private enum Command : byte

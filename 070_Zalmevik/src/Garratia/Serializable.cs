@@ -179,7 +179,7 @@ namespace Zalmevik.Garratia
         public uint ReadUInt32() { return m_reader.ReadUInt32(); }
         public long ReadInt64() { return m_reader.ReadInt64(); }
         public Guid ReadGuid() { return new Guid(ReadExactly(16)); }
-        public DateTime? ReadDateTime() { return m_reader.ReadBoolean() ? DateTime.FromBinary(m_reader.ReadInt64()) : (DateTime?)null; }
+        public DateTime? ReadDateTime() { return m_reader.ReadBoolean() ? DateTime.FromBinary(m_reader.ReadInt64()) : null; }
         public TimeSpan ReadTimeSpan() { return new TimeSpan(m_reader.ReadInt64()); }
 
         private byte[] ReadExactly(int count)

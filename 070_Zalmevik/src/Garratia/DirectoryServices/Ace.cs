@@ -161,9 +161,9 @@ namespace Zalmevik.Garratia.DirectoryServices
 					thisObject = false;
 			}
 
-			m_scope |= thisObject ? AccessScope.ThisObjectOnly : ( AccessScope ) 0;
-			m_scope |= immediateChildren ? AccessScope.Children : ( AccessScope ) 0;
-			m_scope |= allChildren ? AccessScope.DescendentsOfChildren : ( AccessScope ) 0;
+			m_scope |= thisObject ? AccessScope.ThisObjectOnly : 0;
+			m_scope |= immediateChildren ? AccessScope.Children : 0;
+			m_scope |= allChildren ? AccessScope.DescendentsOfChildren : 0;
 
 			m_calculatedScope = true;
 		}
@@ -829,7 +829,7 @@ namespace Zalmevik.Garratia.DirectoryServices
 				// earlier allow already cleared therefore has no effect.
 				ActiveDirectoryRights aceRights = ( ActiveDirectoryRights ) ( rights & ( uint ) remainingRights );
 
-				if ( ( int ) aceRights == 0 )
+				if ( aceRights == 0 )
 					continue;
 
 				bool scopeHandled = false;
@@ -887,7 +887,7 @@ namespace Zalmevik.Garratia.DirectoryServices
 			}
 
 			// Only return true if all rights are cleared and there are no pending scopes
-			if ( ( int ) remainingRights != 0 || Array.Exists ( scopes, sc => ( uint ) sc != 0 ) )
+			if ( remainingRights != 0 || Array.Exists ( scopes, sc => ( uint ) sc != 0 ) )
 			{
 				foundRights = false;
 			}

@@ -187,7 +187,7 @@ namespace Zalmevik.Garratia.DirectoryServices
             // The security flag is bit 31 of groupType. The Int32 value is sign-extended when
             // widened to Int64, so a negative groupType such as -2147483646 keeps this bit set and
             // tests as a security group.
-            const Int64 GroupTypeSecurityGroupBit = unchecked((Int64)0x80000000);
+            const Int64 GroupTypeSecurityGroupBit = unchecked(0x80000000);
             var groupTypeAttr = AttributeType.GroupType;
 
             // A group with no groupType attribute counts as not being a security group.

@@ -1849,7 +1849,7 @@ namespace Zalmevik.Garratia.DirectoryServices
 
 				public override decimal ToDecimal(IFormatProvider provider)
 				{
-					return (decimal)this.ToInt64(provider);
+					return this.ToInt64(provider);
 				}
 
 				/// <summary>
@@ -1923,7 +1923,7 @@ namespace Zalmevik.Garratia.DirectoryServices
 
 				public override float ToSingle(IFormatProvider provider)
 				{
-					return (float)this.ToInt64(provider);
+					return this.ToInt64(provider);
 				}
 
 				public override string ToString(IFormatProvider provider)

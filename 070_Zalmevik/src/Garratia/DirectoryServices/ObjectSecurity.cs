@@ -284,9 +284,9 @@ namespace Zalmevik.Garratia.DirectoryServices
         {
             // A null attribute or class becomes Guid.Empty, which the Internal methods take as "no
             // specific target".
-            Guid attributeGuid = (attribute == (AttributeType)null)? 
+            Guid attributeGuid = (attribute == null)? 
                                     Guid.Empty : attribute.SchemaGuid;
-            Guid classGuid = (applyToClass == (ClassType)null)? Guid.Empty : applyToClass.SchemaGuid;
+            Guid classGuid = (applyToClass == null)? Guid.Empty : applyToClass.SchemaGuid;
             InternalAddAccessRule(access, attributeGuid, classGuid,
                                                 scope, sid);
         }
@@ -302,8 +302,8 @@ namespace Zalmevik.Garratia.DirectoryServices
         public void AddAccessRule(Access access, ClassType childClass, ClassType applyToClass,
                                     AccessScope scope, SecurityIdentifier sid)
         {
-            Guid childClassGuid = (childClass == (ClassType)null)? Guid.Empty : childClass.SchemaGuid;
-            Guid applyClassGuid = (applyToClass == (ClassType)null)? Guid.Empty : applyToClass.SchemaGuid;
+            Guid childClassGuid = (childClass == null)? Guid.Empty : childClass.SchemaGuid;
+            Guid applyClassGuid = (applyToClass == null)? Guid.Empty : applyToClass.SchemaGuid;
             InternalAddAccessRule(access, childClassGuid, applyClassGuid,
                                                 scope, sid);
         }
@@ -317,7 +317,7 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// <param name="sid">Trustee</param>
         public void AddAccessRule(Access access, ClassType applyToClass, AccessScope scope, SecurityIdentifier sid)
         {
-            Guid classGuid = (applyToClass == (ClassType)null)? Guid.Empty : applyToClass.SchemaGuid;
+            Guid classGuid = (applyToClass == null)? Guid.Empty : applyToClass.SchemaGuid;
 
             // Try to group rules by Guid to avoid Access mean
             // dropping by Windows autonomously
@@ -383,7 +383,7 @@ namespace Zalmevik.Garratia.DirectoryServices
                 // Extended rights recurse into the class overload with a null class, so each gets
                 // its own right-GUID rule with an empty inherited type. The remaining generic bits
                 // go into one untyped rule there.
-                AddAccessRule(access & ~(Access.ModifyPermission | Access.FullControl), (ClassType)null, scope, sid);
+                AddAccessRule(access & ~(Access.ModifyPermission | Access.FullControl), null, scope, sid);
             }
         }
 
@@ -398,9 +398,9 @@ namespace Zalmevik.Garratia.DirectoryServices
         public void RemoveAccessRule(Access access, AttributeType attribute, ClassType applyToClass,
                                                 AccessScope scope, SecurityIdentifier sid)
         {
-            Guid attributeGuid = (attribute == (AttributeType)null)? 
+            Guid attributeGuid = (attribute == null)? 
                                     Guid.Empty : attribute.SchemaGuid;
-            Guid classGuid = (applyToClass == (ClassType)null)? Guid.Empty : applyToClass.SchemaGuid;
+            Guid classGuid = (applyToClass == null)? Guid.Empty : applyToClass.SchemaGuid;
             // These overloads remove only Allow rules; Deny rules with the same target stay in
             // place.
             InternalRemoveAccessRule(access, AccessType.Allow, attributeGuid, classGuid,
@@ -418,8 +418,8 @@ namespace Zalmevik.Garratia.DirectoryServices
         public void RemoveAccessRule(Access access, ClassType childClass, ClassType applyToClass,
                                     AccessScope scope, SecurityIdentifier sid)
         {
-            Guid childClassGuid = (childClass == (ClassType)null)? Guid.Empty : childClass.SchemaGuid;
-            Guid applyClassGuid = (applyToClass == (ClassType)null)? Guid.Empty : applyToClass.SchemaGuid;
+            Guid childClassGuid = (childClass == null)? Guid.Empty : childClass.SchemaGuid;
+            Guid applyClassGuid = (applyToClass == null)? Guid.Empty : applyToClass.SchemaGuid;
             InternalRemoveAccessRule(access, AccessType.Allow, childClassGuid, applyClassGuid,
                                                 scope, sid);
         }
@@ -433,7 +433,7 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// <param name="sid">Trustee</param>
         public void RemoveAccessRule(Access access, ClassType applyToClass, AccessScope scope, SecurityIdentifier sid)
         {
-            Guid classGuid = (applyToClass == (ClassType)null)? Guid.Empty : applyToClass.SchemaGuid;
+            Guid classGuid = (applyToClass == null)? Guid.Empty : applyToClass.SchemaGuid;
 
             // Try to group rules by Guid to avoid Access mean
             // dropping by Windows autonomously
@@ -489,7 +489,7 @@ namespace Zalmevik.Garratia.DirectoryServices
             {
                 // Mirrors the add path, so a rule added through the untyped overload is removed
                 // with the same split into separate rules.
-                RemoveAccessRule(access & ~(Access.ModifyPermission | Access.FullControl), (ClassType)null, scope, sid);
+                RemoveAccessRule(access & ~(Access.ModifyPermission | Access.FullControl), null, scope, sid);
             }
         }
 
@@ -501,9 +501,9 @@ namespace Zalmevik.Garratia.DirectoryServices
         {
             // The attribute GUID wins over the child class GUID; a rule with both set is removed
             // by its attribute target.
-            Guid attributeGuid = (rule.Attribute != (AttributeType)null && rule.Attribute.SchemaGuid != Guid.Empty) ?
+            Guid attributeGuid = (rule.Attribute != null && rule.Attribute.SchemaGuid != Guid.Empty) ?
                 rule.Attribute.SchemaGuid : 
-                (rule.ChildClass != (ClassType)null && rule.ChildClass.SchemaGuid != Guid.Empty)?
+                (rule.ChildClass != null && rule.ChildClass.SchemaGuid != Guid.Empty)?
                     rule.ChildClass.SchemaGuid : Guid.Empty;
             // ApplyToClass is read without a null check, so the rule must carry a class.
             Guid classGuid = rule.ApplyToClass.SchemaGuid;
@@ -523,8 +523,8 @@ namespace Zalmevik.Garratia.DirectoryServices
         public bool AccessCheck(Access access, ClassType childClass, ClassType applyToClass,
                                 AccessScope scope, SecurityIdentifier sid)
         {
-            Guid childClassGuid = (childClass == (ClassType)null)? Guid.Empty : childClass.SchemaGuid;
-            Guid applyClassGuid = (applyToClass == (ClassType)null)? Guid.Empty : applyToClass.SchemaGuid;
+            Guid childClassGuid = (childClass == null)? Guid.Empty : childClass.SchemaGuid;
+            Guid applyClassGuid = (applyToClass == null)? Guid.Empty : applyToClass.SchemaGuid;
             return InternalAccessCheck(access, childClassGuid, applyClassGuid,
                                                 scope, sid);
 
@@ -542,9 +542,9 @@ namespace Zalmevik.Garratia.DirectoryServices
         public bool AccessCheck(Access access, AttributeType attribute, ClassType applyToClass,
                                                     AccessScope scope, SecurityIdentifier sid)
         {
-            Guid attributeGuid = (attribute == (AttributeType)null)? 
+            Guid attributeGuid = (attribute == null)? 
                                     Guid.Empty : attribute.SchemaGuid;
-            Guid classGuid = (applyToClass == (ClassType)null)? Guid.Empty : applyToClass.SchemaGuid;
+            Guid classGuid = (applyToClass == null)? Guid.Empty : applyToClass.SchemaGuid;
             return InternalAccessCheck(access, attributeGuid, classGuid,
                                                 scope, sid);
         }
@@ -559,7 +559,7 @@ namespace Zalmevik.Garratia.DirectoryServices
         /// <returns>True if specified access can be granted</returns>
         public bool AccessCheck(Access access, ClassType applyToClass, AccessScope scope, SecurityIdentifier sid)
         {
-            Guid applyClassGuid = (applyToClass == (ClassType)null)? Guid.Empty : applyToClass.SchemaGuid;
+            Guid applyClassGuid = (applyToClass == null)? Guid.Empty : applyToClass.SchemaGuid;
 
             // Try to group rules by Guid to avoid Access mean
             // dropping by Windows autonomously
@@ -627,7 +627,7 @@ namespace Zalmevik.Garratia.DirectoryServices
             {
                 // Extended rights are checked through the class overload with no class, each
                 // against its own right GUID; the remaining generic bits are checked there too.
-                result &= AccessCheck(access & ~(Access.ModifyPermission | Access.FullControl), (ClassType)null, scope, sid);
+                result &= AccessCheck(access & ~(Access.ModifyPermission | Access.FullControl), null, scope, sid);
             }
             return result;
         }

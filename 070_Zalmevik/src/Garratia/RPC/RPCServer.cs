@@ -344,7 +344,7 @@ namespace Zalmevik.Garratia.RPC
 			if (IsDataReceived(timeout))
 			{
 				byte[] buffer = new byte[ushort.MaxValue];
-				EndPoint remoteHost = (EndPoint) remoteEndPoint;
+				EndPoint remoteHost = remoteEndPoint;
 				int byteCount = RECEIVE_BUFFER_SIZE;
 				// A datagram of other than 512 bytes ends the reply. A reply that is an exact
 				// multiple of 512 bytes waits on one more read, bounded by the socket receive
