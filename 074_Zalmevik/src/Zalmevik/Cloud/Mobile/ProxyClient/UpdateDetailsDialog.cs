@@ -195,7 +195,7 @@ namespace Zalmevik.Cloud.Mobile.ProxyClient
             // m_discriptionLabel
             // 
             this.m_discriptionLabel.AutoSize = true;
-            this.m_discriptionLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 10F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.m_discriptionLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 10F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             this.m_discriptionLabel.Location = new System.Drawing.Point(3, 3);
             this.m_discriptionLabel.Margin = new System.Windows.Forms.Padding(3);
             this.m_discriptionLabel.Name = "m_discriptionLabel";
