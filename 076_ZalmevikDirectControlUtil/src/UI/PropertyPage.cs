@@ -74,42 +74,42 @@ namespace Zalmevik.DirectControl.Util.UI
         internal enum PSNRET : int { NOERROR = 0, INVALID = 1, INVALID_NOCHANGEPAGE = 2, };
         internal enum PSP : int
         {
-            DEFAULT = (int)0x0000,
-            DLGINDIRECT = (int)0x0001,
-            USEHICON = (int)0x0002,
-            USEICONID = (int)0x0004,
-            USETITLE = (int)0x0008,
-            RTLREADING = (int)0x0010,
-            HASHELP = (int)0x0020,
-            USEREFPARENT = (int)0x0040,
-            USECALLBACK = (int)0x0080,
-            PREMATURE = (int)0x0400,
-            HIDEHEADER = (int)0x0800,
-            USEHEADERTITLE = (int)0x1000,
-            USEHEADERSUBTITLE = (int)0x2000,
+            DEFAULT = 0x0000,
+            DLGINDIRECT = 0x0001,
+            USEHICON = 0x0002,
+            USEICONID = 0x0004,
+            USETITLE = 0x0008,
+            RTLREADING = 0x0010,
+            HASHELP = 0x0020,
+            USEREFPARENT = 0x0040,
+            USECALLBACK = 0x0080,
+            PREMATURE = 0x0400,
+            HIDEHEADER = 0x0800,
+            USEHEADERTITLE = 0x1000,
+            USEHEADERSUBTITLE = 0x2000,
         }
         public enum PSM : int
         {
-            SETCURSEL           = (int)(0x0400 + 101),
-            REMOVEPAGE          = (int)(0x0400 + 102),
-            ADDPAGE             = (int)(0x0400 + 103),
-            CHANGED             = (int)(0x0400 + 104),
-            UNCHANGED           = (int)(0x0400 + 109),
+            SETCURSEL           = (0x0400 + 101),
+            REMOVEPAGE          = (0x0400 + 102),
+            ADDPAGE             = (0x0400 + 103),
+            CHANGED             = (0x0400 + 104),
+            UNCHANGED           = (0x0400 + 109),
         }
         internal class PSN // : UInt32
         {
-            public const UInt32 FIRST            = unchecked((UInt32)0xffffff38);
-            public const UInt32 LAST             = unchecked((UInt32)0xfffffed5);
-            public const UInt32 SETACTIVE        = unchecked((UInt32)(0xffffff38));
-            public const UInt32 KILLACTIVE       = unchecked((UInt32)(0xffffff37));
-            public const UInt32 APPLY            = unchecked((UInt32)(0xffffff36));
-            public const UInt32 RESET            = unchecked((UInt32)(0xffffff35));
-            public const UInt32 HELP             = unchecked((UInt32)(0xffffff33));
-            public const UInt32 WIZBACK          = unchecked((UInt32)(0xffffff32));
-            public const UInt32 WIZNEXT          = unchecked((UInt32)(0xffffff31));
-            public const UInt32 WIZFINISH        = unchecked((UInt32)(0xffffff30));
-            public const UInt32 QUERYCANCEL      = unchecked((UInt32)(0xffffff2f));
-            public const UInt32 GETOBJECT        = unchecked((UInt32)(0xffffff2e));
+            public const UInt32 FIRST            = unchecked(0xffffff38);
+            public const UInt32 LAST             = unchecked(0xfffffed5);
+            public const UInt32 SETACTIVE        = unchecked(0xffffff38);
+            public const UInt32 KILLACTIVE       = unchecked(0xffffff37);
+            public const UInt32 APPLY            = unchecked(0xffffff36);
+            public const UInt32 RESET            = unchecked(0xffffff35);
+            public const UInt32 HELP             = unchecked(0xffffff33);
+            public const UInt32 WIZBACK          = unchecked(0xffffff32);
+            public const UInt32 WIZNEXT          = unchecked(0xffffff31);
+            public const UInt32 WIZFINISH        = unchecked(0xffffff30);
+            public const UInt32 QUERYCANCEL      = unchecked(0xffffff2f);
+            public const UInt32 GETOBJECT        = unchecked(0xffffff2e);
         }
         internal struct NMHDR
         {
@@ -578,7 +578,7 @@ namespace Zalmevik.DirectControl.Util.UI
                 // Without a WinForms sheet, PSM_CHANGED or PSM_UNCHANGED is sent to the native
                 // sheet, which is the parent of this page's dialog. The page dialog handle goes in
                 // wParam.
-                SendMessage(GetParent(m_parent), active?(uint)PSM.CHANGED:(uint)PSM.UNCHANGED, (uint)(IntPtr)m_parent, 0);
+                SendMessage(GetParent(m_parent), active?(uint)PSM.CHANGED:(uint)PSM.UNCHANGED, (uint)m_parent, 0);
             }
         }
         #region ApplyCallbacks
