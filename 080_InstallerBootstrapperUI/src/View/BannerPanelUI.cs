@@ -18,7 +18,7 @@ namespace InstallerBootstrapperUI.View
                 10,
                 System.Drawing.FontStyle.Bold,
                 System.Drawing.GraphicsUnit.Point,
-                (byte)0);
+                0);
         }
 
         /// <summary>

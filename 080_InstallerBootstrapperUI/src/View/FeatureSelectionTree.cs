@@ -686,8 +686,8 @@ namespace InstallerBootstrapperUI.View
             // 
             // m_treeView
             // 
-            this.m_treeView.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
-            | System.Windows.Forms.AnchorStyles.Left)));
+            this.m_treeView.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            | System.Windows.Forms.AnchorStyles.Left);
             this.m_treeView.Location = new System.Drawing.Point(13, 37);
             this.m_treeView.Name = "m_treeView";
             this.m_treeView.ShowNodeToolTips = true;
@@ -704,9 +704,9 @@ namespace InstallerBootstrapperUI.View
             // 
             // m_GroupBox
             // 
-            this.m_GroupBox.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            this.m_GroupBox.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
             | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right)));
+            | System.Windows.Forms.AnchorStyles.Right);
             this.m_GroupBox.Controls.Add(this.m_lblRequiredSpace);
             this.m_GroupBox.Controls.Add(this.m_lblFeatureDescription);
             this.m_GroupBox.Location = new System.Drawing.Point(258, 30);
@@ -717,9 +717,9 @@ namespace InstallerBootstrapperUI.View
             // 
             // m_lblRequiredSpace
             // 
-            this.m_lblRequiredSpace.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            this.m_lblRequiredSpace.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
             | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right)));
+            | System.Windows.Forms.AnchorStyles.Right);
             this.m_lblRequiredSpace.Location = new System.Drawing.Point(6, 77);
             this.m_lblRequiredSpace.Name = "m_lblRequiredSpace";
             this.m_lblRequiredSpace.Size = new System.Drawing.Size(189, 55);
@@ -728,8 +728,8 @@ namespace InstallerBootstrapperUI.View
             // 
             // m_lblFeatureDescription
             // 
-            this.m_lblFeatureDescription.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.m_lblFeatureDescription.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
+            | System.Windows.Forms.AnchorStyles.Right);
             this.m_lblFeatureDescription.Location = new System.Drawing.Point(6, 16);
             this.m_lblFeatureDescription.Name = "m_lblFeatureDescription";
             this.m_lblFeatureDescription.Size = new System.Drawing.Size(189, 47);

@@ -14,7 +14,7 @@ namespace InstallerBootstrapperUI.View
             // Same as the banner title but at 12 point regular; it must follow InitializeComponent
             // to take effect.
             m_title.Font = new System.Drawing.Font(m_title.Font.Name, 12, System.Drawing.FontStyle.Regular,
-                System.Drawing.GraphicsUnit.Point, (byte)0);
+                System.Drawing.GraphicsUnit.Point, 0);
         }
 
         /// <summary>
