@@ -78,7 +78,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI
         {
             set 
             {
-                base.PropertySheet = (Util.UI.PropertySheet)value;
+                base.PropertySheet = value;
             }
         }
 

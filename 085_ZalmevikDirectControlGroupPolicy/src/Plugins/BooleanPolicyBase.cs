@@ -59,7 +59,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins
                     SmallIcon, 
                     GetContext, 
                     new PluginBooleanPanel(ValueLabel, DefaultValue, WarningMsg), 
-                    (IPolicy)null) 
+                    null) 
                 {LabelText = LabelText, IsShowLabel = IsShowLabel},
                 new PluginExplainPage(ExplainText)
             };
@@ -105,8 +105,8 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins
         public override void WritePolicyTemplate(IPolicyTemplateCreator writer)
         {
             // The template names the same key GetContext uses, SubKeyName included.
-            writer.AddPolicy(Category, Title, string.IsNullOrEmpty(SubKeyName) ? KeyName : KeyName + "\\" + SubKeyName, ExplainText, (string)null)
-                .AddBooleanPart(EscapeAccessKey(ValueLabel), ValueName, (string)null);
+            writer.AddPolicy(Category, Title, string.IsNullOrEmpty(SubKeyName) ? KeyName : KeyName + "\\" + SubKeyName, ExplainText, null)
+                .AddBooleanPart(EscapeAccessKey(ValueLabel), ValueName, null);
         }
     }
 }

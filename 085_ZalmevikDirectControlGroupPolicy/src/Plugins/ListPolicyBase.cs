@@ -335,7 +335,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins
                 KeyName + @"\" + SubKeyName,
                 ExplainText,
                 ValueName)
-                .AddListPart(ValueLabel, (string)null, (string)null);
+                .AddListPart(ValueLabel, null, null);
         }
     }
 }

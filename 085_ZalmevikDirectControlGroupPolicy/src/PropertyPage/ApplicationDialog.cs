@@ -71,7 +71,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             AllowDisplayValues = AllowDisplayValues ?? new string[] { m_allow.Text, m_deny.Text };
 
             RegisterColumn(Zalmevik.DirectControl.GroupPolicy.UI.Properties.Resources.POLICY_APPLICATION_COLUMN_PACKAGE, m_value);
-            RegisterColumn(Zalmevik.DirectControl.GroupPolicy.UI.Properties.Resources.POLICY_APPLICATION_COLUMN_ALLOW, (IList<RadioButton>)new[] { m_allow, m_deny }, AllowDisplayValues);
+            RegisterColumn(Zalmevik.DirectControl.GroupPolicy.UI.Properties.Resources.POLICY_APPLICATION_COLUMN_ALLOW, new[] { m_allow, m_deny }, AllowDisplayValues);
 
             // m_value holds the one stored value, whichever type is chosen. It is also the first
             // list column, so existing items' Text is a name or a signature.

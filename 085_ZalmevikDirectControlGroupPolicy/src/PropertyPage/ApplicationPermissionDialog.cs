@@ -47,7 +47,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             AllowDisplayValues = AllowDisplayValues ?? new string[] { m_allow.Text, m_deny.Text };
 
             RegisterColumn(Zalmevik.DirectControl.GroupPolicy.UI.Properties.Resources.POLICY_APPLICATION_COLUMN_PERMISSION, m_permission);
-            RegisterColumn(Zalmevik.DirectControl.GroupPolicy.UI.Properties.Resources.POLICY_APPLICATION_COLUMN_ALLOW, (IList<RadioButton>)new[] { m_allow, m_deny }, AllowDisplayValues);
+            RegisterColumn(Zalmevik.DirectControl.GroupPolicy.UI.Properties.Resources.POLICY_APPLICATION_COLUMN_ALLOW, new[] { m_allow, m_deny }, AllowDisplayValues);
             
             Register(AllowKey, new[] { "1", "0" }, new[] { m_allow, m_deny }, 0);
             // The permission is stored as the selected item's text, not its index.

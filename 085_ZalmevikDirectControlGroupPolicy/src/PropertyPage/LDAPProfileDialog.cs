@@ -242,7 +242,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 
 			m_dialog.LoadData(lvi.Tag.ToString());
 
-			DialogResult result = ((Form)m_dialog).ShowDialog(this);
+			DialogResult result = m_dialog.ShowDialog(this);
 			if (result == DialogResult.OK)
 			{
 				// The row is refreshed from the sub-dialog only when it closes with OK; cancelling
@@ -257,7 +257,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 			{
 				m_dialog.LoadData(string.Empty);
 
-				DialogResult result = ((Form)m_dialog).ShowDialog(this);
+				DialogResult result = m_dialog.ShowDialog(this);
 				if (result == DialogResult.OK)
 				{
 					UpdateListItem(m_dialog.GetEncodedString());

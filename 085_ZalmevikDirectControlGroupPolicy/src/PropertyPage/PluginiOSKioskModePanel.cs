@@ -796,7 +796,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             //
             // No duplicate allowed
             //
-            if (GetListItems().Any(i => (object)i != ListItem && string.Equals(i.Text, m_permission.Text, System.StringComparison.CurrentCulture)))
+            if (GetListItems().Any(i => i != ListItem && string.Equals(i.Text, m_permission.Text, System.StringComparison.CurrentCulture)))
             {
                 Focus(m_permission);
                 MessageBox.ShowError(Resources.POLICY_APPLICATION_VALIDATE_PERMISSION_DUPLICATE);

@@ -118,7 +118,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
             Register(VALUE_PROXY_HOST, m_proxyHost, string.Empty);
             // Stored default is 80, although the designer's initial value is 1; the registered
             // default applies to new profiles.
-            Register(VALUE_PROXY_PORT, (NumericUpDown)m_proxyPort, 80);
+            Register(VALUE_PROXY_PORT, m_proxyPort, 80);
             Register(VALUE_PROXY_USERNAME, m_proxyUserName, string.Empty);
             RegisterEncrypted(VALUE_PROXY_PASSWORD, m_proxyPassword, string.Empty);
             Register(VALUE_PROXY_URL, m_proxyUrl, string.Empty);
