@@ -250,7 +250,7 @@ namespace Zalmevik.Cloud.Mobile.View
                     var groupObject = containerObject.CreateChild(GroupName, ClassType.Group);
                     groupObject.Properties[AttributeType.SamAccountName].Set(GroupName2K);
                     groupObject.Properties[AttributeType.DisplayName].Set(GroupName);
-                    groupObject.Properties[AttributeType.GroupType].Set((GroupType)((int)GroupType + (int)Int32.MinValue));
+                    groupObject.Properties[AttributeType.GroupType].Set((GroupType)((int)GroupType + Int32.MinValue));
                     groupObject.Commit();
 
                     using (var directoryEntry = groupObject.DirectoryEntry)

@@ -20,7 +20,7 @@ namespace Zalmevik.Cloud.Mobile.Model.SetupWizardModule
             Rank = 1500;
             // TWorker needs a public parameterless constructor, because Activator.CreateInstance
             // throws at runtime without one.
-            m_worker =  (IWizardProgressWorker)Activator.CreateInstance<TWorker>();
+            m_worker =  Activator.CreateInstance<TWorker>();
         }
 
         public bool AllowBack { get; set; }
@@ -61,7 +61,7 @@ namespace Zalmevik.Cloud.Mobile.Model.SetupWizardModule
         public WizardProgressPage()
         {
             Rank = 1500;
-            m_worker = (IWizardProgressWorker)Activator.CreateInstance<TWorker>();
+            m_worker = Activator.CreateInstance<TWorker>();
         }
 
         public int Rank { get; set; }

@@ -53,8 +53,8 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
       UI.SetValue(m_progressValue, 0);
       m_progressStatus.Visible = true;
       UI.SetValue(m_progressStatus, String.Empty);
-      UI.SetValue(m_errorMessage, (string)null);
-      UI.SetValue(m_errorDetails, (string)null);
+      UI.SetValue(m_errorMessage, null);
+      UI.SetValue(m_errorDetails, null);
     }
 
     protected override void TaskProgressUpdate(ProgressObject progress)

@@ -50,7 +50,7 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
                 return;
             UI.SetValue(m_webProxyOption, MyModel.UserEnabled);
             UI.SetValue(m_address, MyModel.Address);
-            UI.SetValue(m_port, (decimal)MyModel.Port);
+            UI.SetValue(m_port, MyModel.Port);
             UI.SetValue(m_username, MyModel.UserName);
             UI.SetValue(m_password, MyModel.Password);
         }
@@ -61,7 +61,7 @@ namespace Zalmevik.Cloud.Mobile.View.SetupWizardPage
                 return;
             MyModel.HandlePropertyChanged(propertyName, m => m.UserEnabled, v => UI.SetValue(m_webProxyOption, v));
             MyModel.HandlePropertyChanged(propertyName, m => m.Address, v => UI.SetValue(m_address, v));
-            MyModel.HandlePropertyChanged(propertyName, m => m.Port, v => UI.SetValue(m_port, (decimal)v));
+            MyModel.HandlePropertyChanged(propertyName, m => m.Port, v => UI.SetValue(m_port, v));
             MyModel.HandlePropertyChanged(propertyName, m => m.UserName, v => UI.SetValue(m_username, v));
             MyModel.HandlePropertyChanged(propertyName, m => m.Password, v => UI.SetValue(m_password, v));
         }
