@@ -53,9 +53,9 @@ namespace Zalmevik.Server.Common.Discovery
         /// </summary>
         protected virtual void SetFunctions()
         {
-            m_jint.SetFunction("discoveryDnToCanonicalName", (Func<string, JsInstance>)discoveryDnToCanonicalName);
-            m_jint.SetFunction("stringify", (Func<JsObject, string>)stringify);
-            m_jint.SetFunction("notYet", (Func<JsInstance>)notYet);
+            m_jint.SetFunction("discoveryDnToCanonicalName", discoveryDnToCanonicalName);
+            m_jint.SetFunction("stringify", stringify);
+            m_jint.SetFunction("notYet", notYet);
         }
 
         private JsInstance discoveryDnToCanonicalName(string dn)
