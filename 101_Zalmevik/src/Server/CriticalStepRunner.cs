@@ -74,7 +74,7 @@ namespace Zalmevik.Server
         /// <summary>
         /// Done means the result is Set and you can get correct result
         /// </summary>
-        public bool Done { get { lock (m_lock) { return (object)m_result != null; } } }
+        public bool Done { get { lock (m_lock) { return m_result != null; } } }
 
         /// <summary>
         /// InProgress means it has started and result is not done. So the result (if any) just indicate the previous critical result
@@ -92,7 +92,7 @@ namespace Zalmevik.Server
             {
                 // First writer wins. A null result never marks the step Done, so a later non-null
                 // result can still be set.
-                if ((object)m_result != null)
+                if (m_result != null)
                 {
                     s_logger.DebugFormat("Internal: SetCriticalStepResult should only be used once");
                     return ;
@@ -148,7 +148,7 @@ namespace Zalmevik.Server
                 // Abort and the stage snapshot are taken under one lock. The handler therefore
                 // sees a stage that can no longer change from NotStarted to Started.
                 this.m_abort = true;
-                s_logger.DebugFormat("Critical Step runner stage: {0}, current result: {1}", m_criticalStepStage, (object)m_result != null ? m_result.ToString() : "<None>");
+                s_logger.DebugFormat("Critical Step runner stage: {0}, current result: {1}", m_criticalStepStage, m_result != null ? m_result.ToString() : "<None>");
                 return this.m_resultHandler(this.m_criticalStepStage, this.m_result, exceptionRunning);
             }
         }

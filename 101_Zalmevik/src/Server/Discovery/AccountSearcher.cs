@@ -307,7 +307,7 @@ namespace Zalmevik.Server.Discovery
             try
             {
                 DateTime date = (DateTime)de.InvokeGet(propertyName);
-                return date == UnixEpochTime ? null : (DateTime?)date.ToUniversalTime();
+                return date == UnixEpochTime ? null : date.ToUniversalTime();
             }
             catch (System.Reflection.TargetInvocationException ex)
             {

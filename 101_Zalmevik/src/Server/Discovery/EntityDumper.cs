@@ -23,7 +23,7 @@ namespace Zalmevik.Server.Discovery
         {
             if (m_entity == null)
                 return "<null>";
-            var shown = new DataEntity(m_entity.Properties.ToDictionary(kv => kv.Key, kv => m_hidden.Contains(kv.Key) ? (object)"<hidden>" : kv.Value));
+            var shown = new DataEntity(m_entity.Properties.ToDictionary(kv => kv.Key, kv => m_hidden.Contains(kv.Key) ? "<hidden>" : kv.Value));
             return shown.Dump();
         }
     }

@@ -72,12 +72,12 @@ namespace Zalmevik.Server.Discovery
         /// </summary>
         public void DebugFormat(string format, params object[] args)
         {
-            Log(LoggingLevel.Verbose, m_outerLogger == null ? null : (LogMethod)m_outerLogger.DebugFormat, s_logger.DebugFormat, format, args);
+            Log(LoggingLevel.Verbose, m_outerLogger == null ? null : m_outerLogger.DebugFormat, s_logger.DebugFormat, format, args);
         }
 
         public void WarnFormat(string format, params object[] args)
         {
-            Log(LoggingLevel.Warning, m_outerLogger == null ? null : (LogMethod)m_outerLogger.WarnFormat, s_logger.WarnFormat, format, args);
+            Log(LoggingLevel.Warning, m_outerLogger == null ? null : m_outerLogger.WarnFormat, s_logger.WarnFormat, format, args);
         }
 
         private void Log(LoggingLevel messageLoggingLevel, LogMethod outerLogMethod, LogMethod staticLogMethod, string format, params object[] args)
