@@ -100,7 +100,7 @@ namespace Zalmevik.DirectAudit
                     SessionGuid = Guid.NewGuid(),
                     User = identity.User,
                     Audited = audited,
-                    AuditOverride = isOverrideAudit ? (bool?)audited : null,
+                    AuditOverride = isOverrideAudit ? audited : null,
                     DesktopList = new DesktopList(),
                     Desktops = new Dictionary<Guid, DesktopInfo>(),
                 };

@@ -1224,12 +1224,12 @@ namespace Zalmevik.DirectAudit
                                                             AgentSettings.ResolveHostName ? m_hostName : string.Empty,
                                                             localAdSiteName,
                                                             (long)Diagnose.OfflineStorageSizeInKB,
-                                                            (long)0,
-                                                            (long)0,
+                                                            0,
+                                                            0,
                                                             (byte)Diagnose.FreeDiskSpaceInPercentage,
-                                                            (byte)1,//watchdogController process is managed by WDAD
+                                                            1,//watchdogController process is managed by WDAD
                                                             secureDownload,
-                                                            (byte)2
+                                                            2
                                                             );
                                 m_broker.SendApplicationMessage(sessionPing.ToArray(), AgentSettings.ApplicationMessageTimeout);
                                 break;
@@ -1873,7 +1873,7 @@ namespace Zalmevik.DirectAudit
                 {
                     try
                     {
-                        DirectoryEntry domainControllerDirectoryEntry = ((NamingContext)domain).DirectoryObject.DirectoryEntry;
+                        DirectoryEntry domainControllerDirectoryEntry = domain.DirectoryObject.DirectoryEntry;
                         domainControllerDirectoryEntry.RefreshCache();
                         m_domainControllers.Add(domainControllerDirectoryEntry);
 
