@@ -357,9 +357,9 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App
             // 
             // tableLayoutPanel1
             // 
-            this.tableLayoutPanel1.Anchor = ((AnchorStyles)((((AnchorStyles.Top | AnchorStyles.Bottom)
+            this.tableLayoutPanel1.Anchor = (((AnchorStyles.Top | AnchorStyles.Bottom)
                 | AnchorStyles.Left)
-                | AnchorStyles.Right)));
+                | AnchorStyles.Right);
             this.tableLayoutPanel1.ColumnCount = 1;
             this.tableLayoutPanel1.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
             this.tableLayoutPanel1.Controls.Add(this.m_featureView, 0, 2);

@@ -220,7 +220,7 @@ namespace Zalmevik.DirectAuthorize.Wrapper.Feature.App.WizardBase
 			// 
 			resources.ApplyResources(this.m_headerTitle, "m_headerTitle");
 			this.m_headerTitle.BackColor = System.Drawing.Color.Transparent;
-			this.m_headerTitle.ForeColor = System.Drawing.Color.FromArgb(((System.Byte)(19)), ((System.Byte)(112)), ((System.Byte)(171)));
+			this.m_headerTitle.ForeColor = System.Drawing.Color.FromArgb(19, 112, 171);
 			this.m_headerTitle.Name = "m_headerTitle";
 			this.m_helpProvider.SetShowHelp(this.m_headerTitle, ((bool)(resources.GetObject("m_headerTitle.ShowHelp"))));
 			// 
