@@ -45,7 +45,7 @@ namespace BurnHost
             foreach (var variable in m_bundle.Elements("Variable"))
             {
                 var value = (string)variable.Attribute("Value");
-                m_variables[(string)variable.Attribute("Id")] = (string)variable.Attribute("Type") == "numeric" ? (object)long.Parse(value) : Format(value);
+                m_variables[(string)variable.Attribute("Id")] = (string)variable.Attribute("Type") == "numeric" ? long.Parse(value) : Format(value);
             }
         }
 
