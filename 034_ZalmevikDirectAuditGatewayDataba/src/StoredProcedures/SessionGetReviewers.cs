@@ -44,6 +44,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         {
             CheckVersion(clientVersion);
 
+            if (!CanReadAuditTrail(sessionId, auditDatabaseId))
+            {
+                RaiseUnauthorizedException("You have no permission to read this session");
+            }
+
             string connString = GetAuditStoreDatabaseConnectionString(auditDatabaseId);
             using (SqlConnection connection = new SqlConnection(connString))
             {

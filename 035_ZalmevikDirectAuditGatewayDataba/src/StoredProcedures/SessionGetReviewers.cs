@@ -23,6 +23,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // Check the client version against assembly version
             CheckVersion(clientVersion);
 
+            if (!CanReadAuditTrail(sessionId, auditDatabaseId))
+            {
+                RaiseUnauthorizedException("You have no permission to read this session");
+            }
+
             string connectionString = GetAuditStoreDatabaseConnectionString(auditDatabaseId);
 
             // Get database connection

@@ -12,6 +12,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 		{
 			CheckVersion(clientVersion);
 
+			if (!CanReadAuditTrail(sessionId, auditDatabaseId))
+			{
+				RaiseUnauthorizedException("You have no permission to read this session");
+			}
+
 			try
 			{
 				var connectionString = GetAuditStoreDatabaseConnectionString(auditDatabaseId);

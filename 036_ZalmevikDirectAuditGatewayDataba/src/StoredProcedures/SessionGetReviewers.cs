@@ -57,6 +57,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         {
             CheckVersion(clientVersion);
 
+            if (!CanReadAuditTrail(sessionId, auditDatabaseId))
+            {
+                RaiseUnauthorizedException("You have no permission to read this session");
+            }
+
             string auditStroeConnectionString = GetAuditStoreDatabaseConnectionString(auditDatabaseId);
             using (var auditStoreConnection = new SqlConnection(auditStroeConnectionString))
             {
