@@ -56,6 +56,12 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			int queryId)            
 		{
             CheckVersion(clientVersion);
+
+			if (!CanReadQuery(queryId))
+			{
+				RaiseUnauthorizedException("You have no permission to execute QueryPermissionList stored procedure.");
+			}
+
 			// The query id is passed as a SQL parameter bound to the QueryId variable, not
 			// concatenated into the SQL text.
 			var cmd = Build(
@@ -70,8 +76,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			using (var sql = CreateCommand(cmd))
 			{
 				sql.Parameters.AddRange(Parameters(new Input(queryId)));
-				// The rows go straight to the client. No access check is made in this procedure
-				// beyond the version check.
+				// The rows go straight to the client.
 				SqlContext.Pipe.ExecuteAndSend(sql);
 			}
 		}

@@ -65,6 +65,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // The client version is checked before any query runs.
             CheckVersion(clientVersion);
 
+            if (!CanReadQuery(queryId))
+            {
+                RaiseUnauthorizedException("You have no permission to execute QueryPermissionList stored procedure.");
+            }
+
             // The rows are sent straight to the caller in TrusteeSid, TrusteeType, QueryId,
             // AccessRight order, matching the Output column mappings 0 to 3.
             string sql = Build(

@@ -53,6 +53,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // runs.
             CheckVersion(clientVersion);
 
+            if (!CanReadQuery(queryId))
+            {
+                RaiseUnauthorizedException("You have no permission to execute QueryPermissionList stored procedure.");
+            }
+
             string sql = Build(
                  "SELECT", List(Tables.QueryPermission.TrusteeSid,
                                 Tables.QueryPermission.TrusteeType,
@@ -68,7 +73,6 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             {
                 cmd.Parameters.AddRange(Parameters(new Input(queryId)));
                 // ExecuteAndSend streams the rows to the client; no result set is built in memory.
-                // No permission check is made here, unlike add and remove.
                 SqlContext.Pipe.ExecuteAndSend(cmd);
             }
 
