@@ -46,7 +46,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // The version and permission checks come first, so they run before any connection to
             // the audit store database is opened.
             CheckVersion(clientVersion);
-            if (!CanManageAuditStore(auditStoreId))
+            if (!CanManageAuditStore(auditStoreId) || !CanManageAuditStoreDatabase(auditStoreDatabaseId))
             {
                 // The message names this procedure. Keep it in step if the procedure is renamed.
                 RaiseUnauthorizedException("You have no permission to execute UnixSessionAdd stored procedure.");
@@ -57,8 +57,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             try
             {
                 // The connection string is looked up from auditStoreDatabaseId, not auditStoreId.
-                // The permission check above covers the audit store id only, so the two ids are
-                // taken from the caller as given.
+                // The permission check above covers both ids.
                 using (SqlConnection connection = new SqlConnection(GetAuditStoreDatabaseConnectionString(auditStoreDatabaseId)))
                 {
                     connection.Open();

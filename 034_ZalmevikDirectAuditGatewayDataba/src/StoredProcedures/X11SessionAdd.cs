@@ -47,7 +47,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // Same ordering as UnixSessionAdd. Version and permission are checked before the audit
             // store database is contacted.
             CheckVersion(clientVersion);
-            if (!CanManageAuditStore(auditStoreId))
+            if (!CanManageAuditStore(auditStoreId) || !CanManageAuditStoreDatabase(auditStoreDatabaseId))
             {
                 // The message names this procedure. Keep it in step if the procedure is renamed.
                 RaiseUnauthorizedException("You do not have permission to execute X11SessionAdd stored procedure.");
@@ -57,8 +57,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // SqlNullValueException, which escapes without RaiseError.
             try
             {
-                // The target database comes from auditStoreDatabaseId, while permission was
-                // checked against auditStoreId. Both are taken from the caller as given.
+                // The target database comes from auditStoreDatabaseId; permission was checked
+                // against both ids.
                 using (SqlConnection connection = new SqlConnection(GetAuditStoreDatabaseConnectionString(auditStoreDatabaseId)))
                 {
                     connection.Open();

@@ -34,7 +34,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
       // Permission is judged on the audit store as a whole, not on the session, so any caller who
       // can manage the store may set the capture format of any session in it.
-      if (!CanManageAuditStore(auditStoreId))
+      if (!CanManageAuditStore(auditStoreId) || !CanManageAuditStoreDatabase(auditStoreDatabaseId))
       {
         RaiseUnauthorizedException("You do not have permission to execute X11SessionAddCaptureFormat stored procedure.");
       }

@@ -195,7 +195,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 		{
             CheckVersion(clientVersion);
 
-            if (!CanManageAuditStore(auditStoreId))
+            if (!CanManageAuditStore(auditStoreId) || !CanManageAuditStoreDatabase(auditStoreDatabaseId))
             {
                 RaiseUnauthorizedException("You have no permission to execute UnixSessionAdd stored procedure.");
             }

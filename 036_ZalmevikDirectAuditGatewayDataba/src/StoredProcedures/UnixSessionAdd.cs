@@ -197,9 +197,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			// permission lookup or connection is attempted.
 			CheckVersion(clientVersion);
 
-			// Rights are checked against auditStoreId, but the connection is chosen by
-			// auditStoreDatabaseId. The check does not relate the two.
-			if (!CanManageAuditStore(auditStoreId))
+			// Rights are checked against auditStoreId and against the store that
+			// auditStoreDatabaseId, which chooses the connection, belongs to.
+			if (!CanManageAuditStore(auditStoreId) || !CanManageAuditStoreDatabase(auditStoreDatabaseId))
 			{
 				RaiseUnauthorizedException("You have no permission to execute UnixSessionAdd stored procedure.");
 			}

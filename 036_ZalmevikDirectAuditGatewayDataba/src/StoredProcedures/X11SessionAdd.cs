@@ -196,8 +196,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 		#endregion Input structure..
 
 		/// <summary>
-		/// Executes as LocalSystem, so CanManageAuditStore is the only authorisation applied before
-		/// writing.
+		/// Executes as LocalSystem, so CanManageAuditStore and CanManageAuditStoreDatabase are the
+		/// only authorisation applied before writing.
 		/// </summary>
 		[StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
 		public static void StoredProcedure(string clientVersion,
@@ -208,9 +208,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 			// attempt.
 			CheckVersion(clientVersion);
 
-			// Permission is evaluated for auditStoreId only. The target database is chosen
-			// independently by auditStoreDatabaseId.
-			if (!CanManageAuditStore(auditStoreId))
+			// Permission is evaluated for auditStoreId and for auditStoreDatabaseId, which
+			// chooses the target database.
+			if (!CanManageAuditStore(auditStoreId) || !CanManageAuditStoreDatabase(auditStoreDatabaseId))
 			{
 				RaiseUnauthorizedException("You do not have permission to execute X11SessionAdd stored procedure.");
 			}

@@ -24,7 +24,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
     {
       CheckVersion(clientVersion);
 
-      if (!CanManageAuditStore(auditStoreId))
+      if (!CanManageAuditStore(auditStoreId) || !CanManageAuditStoreDatabase(auditStoreDatabaseId))
       {
         RaiseUnauthorizedException("You do not have permission to execute X11SessionAddCaptureFormat stored procedure.");
       }
