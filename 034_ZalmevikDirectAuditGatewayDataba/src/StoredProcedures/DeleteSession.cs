@@ -58,8 +58,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         [StoredProcedure(ExecuteAs = WellKnownSidType.LocalSystemSid, ExecuteBy = "user")]
         public static void StoredProcedure(string clientVersion, int auditDatabaseId, Guid sessionId, Boolean checkVersion, Boolean checkPermission, out Int32 count)
         {
-            // The caller can turn off the version and permission checks, for example when this
-            // procedure is called internally rather than by a client.
+            // The caller can turn off the version check, and the database owner the permission
+            // check, for example when this procedure is called internally rather than by a client.
             if (checkVersion)
             {
                 CheckVersion(clientVersion);
@@ -67,7 +67,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
             count = 0;
 
-            if (checkPermission)
+            if (checkPermission || !IsDatabaseOwner)
             {
                 // CanDeleteAuditTrail has three results: false means no permission, which raises
                 // an error; null means return with count 0 and nothing deleted; true means go

@@ -48,7 +48,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                 CheckVersion(clientVersion);
             count = 0;
 
-            if( checkPermission )
+            if( checkPermission || !IsDatabaseOwner )
             {
                 bool? canDeleteSession = CanDeleteAuditTrail( sessionId, auditDatabaseId );
                 if( canDeleteSession == false )
