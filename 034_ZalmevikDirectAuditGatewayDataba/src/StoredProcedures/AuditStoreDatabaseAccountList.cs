@@ -74,6 +74,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         {
             CheckVersion(clientVersion);
 
+            if (!CanManageAuditStoreDatabaseSQLLogin(databaseId))
+            {
+                RaiseUnauthorizedException("You have no permission to execute AuditStoreDatabaseAccountList stored procedure.");
+            }
+
             try
             {
                 string connectionString = GetAuditStoreDatabaseConnectionString(databaseId);

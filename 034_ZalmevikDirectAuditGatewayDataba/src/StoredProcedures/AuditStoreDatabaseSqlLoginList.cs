@@ -13,6 +13,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         {
             CheckVersion(clientVersion);
 
+            if (!CanManageAuditStoreDatabaseSQLLogin(databaseId))
+            {
+                RaiseUnauthorizedException("You have no permission to execute AuditStoreDatabaseSqlLoginList stored procedure.");
+            }
+
             try
             {
                 string connectionString = GetAuditStoreDatabaseConnectionString(databaseId);

@@ -39,6 +39,12 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         public static void StoredProcedure(string clientVersion, Int32 databaseId, out System.Int32 traceId, out System.Boolean enabled)
         {
             CheckVersion(clientVersion);
+
+            if (!CanManageAuditStoreDatabaseTrace(databaseId))
+            {
+                RaiseUnauthorizedException("You have no permission to execute AuditStoreDatabaseTraceGetStatus stored procedure.");
+            }
+
             traceId = 0;
             enabled = false;
             

@@ -23,6 +23,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         {
             CheckVersion(clientVersion);
 
+            if (!CanManageAuditStoreDatabaseSQLLogin(databaseId))
+            {
+                RaiseUnauthorizedException("You have no permission to execute AuditStoreDatabaseAccountList stored procedure.");
+            }
+
             try
             {
                 var connectionString = GetAuditStoreDatabaseConnectionString(databaseId);

@@ -49,6 +49,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         {
             CheckVersion(clientVersion);
 
+            if (!CanManageAuditStoreDatabaseTrace(databaseId))
+            {
+                RaiseUnauthorizedException("You have no permission to execute AuditStoreDatabaseTraceGetStatus stored procedure.");
+            }
+
             traceId = 0;
             enabled = false;
 
