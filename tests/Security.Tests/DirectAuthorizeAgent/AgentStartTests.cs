@@ -121,19 +121,23 @@ namespace Security.Tests.DirectAuthorizeAgent
         /// <summary>
         /// The role source and agent as AgentServer.Start makes them, waited on until the start has
         /// set the state. XmlRoleSource's constructor asks the Windows ADSystemInfo COM object for
-        /// the domain; where there is none (Mono: no ole32), the source is made over the same
-        /// document as the constructor would, with no domain.
+        /// the domain; where there is none, the source is made over the same document as the
+        /// constructor would, with no domain. Mono has no ole32, and creating the COM object there
+        /// aborts the process instead of throwing, so on Unix a role file is read that way at once.
         /// </summary>
         private static AgentCore StartAgent()
         {
             IRoleSource roleSource;
+            string roleFile = AgentSettings.XmlRoleStubFilePath;
             try
             {
-                roleSource = (IRoleSource)typeof(AgentServer).GetMethod("CreateRoleSource", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                roleSource = !string.IsNullOrEmpty(roleFile) && Environment.OSVersion.Platform == PlatformID.Unix
+                    ? RoleFileSource(File.ReadAllText(roleFile))
+                    : (IRoleSource)typeof(AgentServer).GetMethod("CreateRoleSource", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             }
             catch (TargetInvocationException e) when (e.InnerException.StackTrace.Contains("XmlRoleSource..ctor"))
             {
-                roleSource = RoleFileSource(File.ReadAllText(AgentSettings.XmlRoleStubFilePath));
+                roleSource = RoleFileSource(File.ReadAllText(roleFile));
             }
             var core = new AgentCore(roleSource ?? new AdRoleSource());
             for (int i = 0; i < 300 && core.GetAgentState() == AgentState.Initializing; i++)
