@@ -297,6 +297,33 @@ namespace Zalmevik.DirectAudit.GatewayDatabase
         }
 
         /// <summary>
+        /// The id of the audit store that holds the database of this server and name.
+        /// </summary>
+        protected static int GetAuditStoreId(string server, string database)
+        {
+            string sql = Build(
+                "SELECT", AuditStoreDatabase.AuditStoreId,
+                "FROM", typeof(AuditStoreDatabase),
+                "WHERE", AuditStoreDatabase.Server, "=", "@server",
+                "AND", AuditStoreDatabase.Database, "=", "@database");
+
+            using (var connection = new SqlConnection(SqlHelper.ContextConnectionString))
+            {
+                connection.Open();
+                using (var command = SqlHelper.CreateCommand(connection, sql))
+                {
+                    command.Parameters.Add(new SqlParameter("@server", server));
+                    command.Parameters.Add(new SqlParameter("@database", database));
+                    using (var reader = command.ExecuteReader(CommandBehavior.SingleRow))
+                    {
+                        reader.Read();
+                        return (int)reader[0];
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Whether the session is stored in the audit store database.
         /// </summary>
         protected internal static bool SessionExists(Guid sessionId, int auditDatabaseId)

@@ -32,32 +32,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             CheckVersion(clientVersion);
 
             // Verify that current user has permission to manage audit store
-            int auditStoreId;
-            string prerequisiteQuery = Build(
-                 "SELECT", AuditStoreDatabase.AuditStoreId,
-                 "FROM", typeof(AuditStoreDatabase),
-                 "WHERE", AuditStoreDatabase.Server, "=", "@server",
-                 "AND", AuditStoreDatabase.Database, "=", "@database");
-
-            using (SqlConnection conn = new SqlConnection("context connection=true"))
-            {
-                conn.Open();
-                using (SqlCommand cmd = SqlHelper.CreateCommand(conn, prerequisiteQuery))
-                {
-                    cmd.Parameters.Add(new SqlParameter("@server", server));
-                    cmd.Parameters.Add(new SqlParameter("@database", database));
-
-                    using (SqlDataReader sqlReader = cmd.ExecuteReader(CommandBehavior.SingleRow))
-                    {
-                        sqlReader.Read();
-                        auditStoreId = (int)sqlReader[0];
-                    }
-
-                    SqlTrace.Trace(conn, "Result: {0}", auditStoreId);
-                }
-            }
-
-            if (!CanManageAuditStore(auditStoreId))
+            if (!CanManageAuditStore(GetAuditStoreId(server, database)))
             {
                 RaiseUnauthorizedException(
                     "You have no permission to execute AuditStoreDatabaseInstallationUpdateV1 stored procedure.");

@@ -59,33 +59,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             AuditStoreDatabaseInstallationUpdateV1.CheckVersion(clientVersion);
 
             // verify that the caller may manage the audit store of this database
-            var query = AuditStoreDatabaseInstallationUpdateV1.Build(
-                "SELECT", Zalmevik.DirectAudit.GatewayDatabase.Tables.AuditStoreDatabase.AuditStoreId, "FROM", typeof(Zalmevik.DirectAudit.GatewayDatabase.Tables.AuditStoreDatabase),
-                "WHERE", Zalmevik.DirectAudit.GatewayDatabase.Tables.AuditStoreDatabase.Server, "=", "@server", "AND",
-                Zalmevik.DirectAudit.GatewayDatabase.Tables.AuditStoreDatabase.Database, "=", "@database"
-            );
-
-            int auditStoreId;
-            using (var context = new SqlConnection("context connection=true"))
-            {
-                context.Open();
-
-                using (var command = SqlHelper.CreateCommand(context, query))
-                {
-                    command.Parameters.Add(new SqlParameter("@server", server));
-                    command.Parameters.Add(new SqlParameter("@database", database));
-
-                    using (var reader = command.ExecuteReader(CommandBehavior.SingleRow))
-                    {
-                        reader.Read();
-                        auditStoreId = (int)reader[0];
-                    }
-
-                    SqlTrace.Trace(context, "Result: {0}", auditStoreId);
-                }
-            }
-
-            if (!AuditStoreDatabaseInstallationUpdateV1.CanManageAuditStore(auditStoreId))
+            if (!AuditStoreDatabaseInstallationUpdateV1.CanManageAuditStore(AuditStoreDatabaseInstallationUpdateV1.GetAuditStoreId(server, database)))
             {
                 AuditStoreDatabaseInstallationUpdateV1.RaiseUnauthorizedException("You have no permission to execute AuditStoreDatabaseInstallationUpdateV1 stored procedure.");
             }
