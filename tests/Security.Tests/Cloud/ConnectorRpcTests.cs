@@ -60,7 +60,7 @@ namespace Security.Tests.Cloud
             string dir = Path.Combine(Path.GetTempPath(), "connector-test-certs");
             Directory.CreateDirectory(dir);
             string cert = Path.Combine(dir, "cloud.der");
-            if (!File.Exists(cert))
+            if (!File.Exists(cert) || new X509Certificate2(cert).NotAfter < DateTime.Now.AddHours(1))
             {
                 File.WriteAllText(Path.Combine(dir, "ext.cnf"), "extendedKeyUsage=1.3.6.1.4.1.37744.1.1\nbasicConstraints=CA:FALSE\n");
                 Run(dir, "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=ConnectorTestRoot -keyout root.key -out root.pem -addext basicConstraints=critical,CA:TRUE -addext keyUsage=keyCertSign,cRLSign");

@@ -45,6 +45,7 @@ namespace Security.Tests.DirectAuthorizeAgent
 
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), "dzagent-start-" + Guid.NewGuid().ToString("N"));
         private readonly string m_cacheDirectory;
+        private string m_roleFile;
 
         public AgentStartTests()
         {
@@ -116,6 +117,7 @@ namespace Security.Tests.DirectAuthorizeAgent
             File.WriteAllText(path, RoleFile);
             AgentSettings.XmlRoleStubFilePath = path;
             AgentSettings.Zone = "Lab";
+            m_roleFile = path;
         }
 
         /// <summary>
@@ -124,11 +126,15 @@ namespace Security.Tests.DirectAuthorizeAgent
         /// the domain; where there is none, the source is made over the same document as the
         /// constructor would, with no domain. Mono has no ole32, and creating the COM object there
         /// aborts the process instead of throwing, so on Unix a role file is read that way at once.
+        /// Mono's registry can lose a value that two threads read at once (one thread's close of
+        /// the key drops the other's), and the start reads settings on several threads: the role
+        /// file is the one this test set, and a joined agent that did not connect checks its zone
+        /// once more, as it does after the zone check interval.
         /// </summary>
-        private static AgentCore StartAgent()
+        private AgentCore StartAgent()
         {
             IRoleSource roleSource;
-            string roleFile = AgentSettings.XmlRoleStubFilePath;
+            string roleFile = m_roleFile;
             try
             {
                 roleSource = !string.IsNullOrEmpty(roleFile) && Environment.OSVersion.Platform == PlatformID.Unix
@@ -142,6 +148,12 @@ namespace Security.Tests.DirectAuthorizeAgent
             var core = new AgentCore(roleSource ?? new AdRoleSource());
             for (int i = 0; i < 300 && core.GetAgentState() == AgentState.Initializing; i++)
                 Thread.Sleep(100);
+            if (roleFile != null && core.GetAgentState() != AgentState.Connected)
+            {
+                core.CheckZoneConfiguration();
+                for (int i = 0; i < 300 && core.GetAgentState() != AgentState.Connected; i++)
+                    Thread.Sleep(100);
+            }
             return core;
         }
 

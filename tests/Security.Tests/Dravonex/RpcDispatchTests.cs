@@ -72,6 +72,8 @@ namespace Security.Tests.Dravonex
         /// </summary>
         public RpcDispatchTests()
         {
+            // The registrar finds controllers once, in the assemblies loaded then: load the connector's first.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Security.Tests.Cloud.ConnectorRpcTests).TypeHandle);
             CustomSecurityContext.Current.Certificates.Add(new X509Certificate2(Convert.FromBase64String(CloudCertificate)));
         }
 
