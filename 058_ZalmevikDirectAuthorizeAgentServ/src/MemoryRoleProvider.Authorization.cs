@@ -139,10 +139,20 @@ namespace Zalmevik.DirectAuthorize.Agent.Service
                     return m_mfaRequiredCache[userSid].Item1;
                 }
             }
-            // On a cache miss the check is done with no group SIDs, so only assignments made
-            // directly to the user are considered. The result is then cached, and later cached
-            // lookups return it even for users whose groups would have required MFA.
-            return IsMfaRequiredForLogin(userSid, new List<SecurityIdentifier> ());
+            // On a cache miss the check is done with the user's group SIDs from the token info, so
+            // a role assigned to one of the user's groups counts as well. The result is then cached.
+            // Where the token info cannot be had, only assignments made directly to the user count,
+            // so the caller's failure audit still names the user.
+            List<SecurityIdentifier> userSids;
+            try
+            {
+                userSids = GetUserSids(userSid, AgentSettings.CacheExpiration, true);
+            }
+            catch (Exception)
+            {
+                userSids = new List<SecurityIdentifier>();
+            }
+            return IsMfaRequiredForLogin(userSid, userSids);
         }
 
         public bool IsMfaRequiredForLogin(SecurityIdentifier userSid, List<SecurityIdentifier> groupSids)
