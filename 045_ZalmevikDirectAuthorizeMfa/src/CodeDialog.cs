@@ -80,9 +80,6 @@ namespace Zalmevik.DirectAuthorize.Mfa
         }
        private void m_codeWorker_DoWork(object sender,DoWorkEventArgs e)
         {
-            // Set before waiting so the pending completion handler skips its result and the code
-            // request's answer is the one reported.
-            codeRunning = true;
             // Blocks until the pending worker's completion handler has run, so the code request
             // never overlaps the pending request. That handler sets the event on every path,
             // including cancel and error.
@@ -169,6 +166,10 @@ namespace Zalmevik.DirectAuthorize.Mfa
             // Disabled so a second code worker cannot start and Cancel cannot close the dialog
             // while the code request runs.
             m_nextBtn.Enabled = m_cancelBtn.Enabled = m_textBox.Enabled = false;
+            // Set here on the UI thread, before the pending request is cancelled, so the pending
+            // completion handler (also on the UI thread) always skips its result and the code
+            // request's answer is the one reported.
+            codeRunning = true;
             m_codeWorker.RunWorkerAsync(m_textBox.Text.Trim());
             // Cancelled after the code worker is started, so the pending request can end and
             // release m_mres for the code worker.
