@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
+using Zalmevik.Garratia;
 using Security.Tests.Windows;
 using Zalmevik.DirectAudit.Common.Controls;
 using Zalmevik.DirectAudit.Common.Dialogs;
@@ -272,6 +273,42 @@ namespace Security.Tests.DirectAudit
             Assert.Empty(AuditEventMetaData.GetAllEventRoles(connection, databases));
             Assert.ThrowsAny<DirectAuditException>(() =>
                 AuditEventMetaData.LookupCategoryEventIds(connection, databases, new List<string> { "Login Event" }, null, "Failed"));
+        }
+
+        [Fact]
+        public void RoleLoader_AsksEachAuditStoreDatabaseOnceForItsRoles()
+        {
+            Connection connection = UnreachableManagementDatabase();
+            Database[] databases = { new AuditDatabase(3), new AuditDatabase(4) };
+            object loader = Activator.CreateInstance(typeof(AuditEventCriteria).GetNestedType("RoleDataLoader", BindingFlags.NonPublic), true);
+            MethodInfo run = loader.GetType().GetMethod("Run", BindingFlags.Instance | BindingFlags.NonPublic);
+            // Each database asked for its roles fails, and each failure is logged once.
+            int asked = 0;
+            RawTrace handler = (type, global, operation, method, format, args) =>
+            {
+                if (method != null && method.Name == "LoadAllEventRoles" && format.StartsWith("Failed to retrieve data from db"))
+                {
+                    asked++;
+                }
+            };
+            LoggingLevel old = Log.LoggingLevel;
+            // Raw handlers that other parts loaded into this test process set the level from log4net: set them aside.
+            FieldInfo rawField = typeof(Log).GetField("RawTraceListeners", BindingFlags.Static | BindingFlags.NonPublic);
+            object others = rawField.GetValue(null);
+            rawField.SetValue(null, null);
+            Log.RawTraceListeners += handler;
+            try
+            {
+                Log.LoggingLevel = LoggingLevel.Warning;
+                run.Invoke(loader, new object[] { new object[] { connection, databases } });
+            }
+            finally
+            {
+                Log.LoggingLevel = old;
+                rawField.SetValue(null, others);
+            }
+
+            Assert.Equal(databases.Length, asked);
         }
     }
 }

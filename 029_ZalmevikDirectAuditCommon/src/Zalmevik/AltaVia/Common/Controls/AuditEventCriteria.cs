@@ -171,7 +171,7 @@ namespace Zalmevik.DirectAudit.Common.Controls
                     {
                         try
                         {
-                            var roles = AuditEventMetaData.GetAllEventRoles(connection, databases);
+                            var roles = AuditEventMetaData.GetAllEventRoles(connection, new Database[] { db });
 
                             foreach (string role in roles)
                             {
