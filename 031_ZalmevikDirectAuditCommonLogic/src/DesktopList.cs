@@ -84,9 +84,6 @@ namespace Zalmevik.DirectAudit.Common.Logic
                 // The count includes any entries the caller's dictionary held before this call,
                 // not only the desktops added here.
                 Log.Verbose("Total number of new desktops {0},  ", newDesktopList.Count);
-                // From here on, the caller's reference points at dList itself, so whatever was
-                // filled in above is no longer what the caller receives.
-                newDesktopList = dList;
 
                 //Find Desktop deleted. 
                 Log.Verbose("Deleted Desktops");

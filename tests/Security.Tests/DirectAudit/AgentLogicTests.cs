@@ -3,6 +3,7 @@ extern alias audit;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 using Zalmevik.DirectAudit.Common.Dz;
 using Zalmevik.DirectAudit.Common.Logic;
@@ -147,15 +148,22 @@ namespace Security.Tests.DirectAudit
         }
 
         [Fact]
-        public void DesktopList_KeepsTheNewListAndHandsItBack()
+        public void DesktopList_KeepsTheNewListAndHandsBackOnlyTheDesktopsItDidNotKnow()
         {
             Guid a = Guid.NewGuid(), b = Guid.NewGuid();
             var first = new Dictionary<Guid, DesktopInfo> { { a, new DesktopInfo(a, "Default") } };
             var list = new DesktopList(first);
-            var second = new Dictionary<Guid, DesktopInfo> { { b, new DesktopInfo(b, "Secure") } };
+            var second = new Dictionary<Guid, DesktopInfo> { { a, new DesktopInfo(a, "Default") }, { b, new DesktopInfo(b, "Secure") } };
             Dictionary<Guid, DesktopInfo> added = null;
             Assert.True(list.UpdateDesktopList(second, ref added));
-            Assert.Same(second, added);
+            Assert.Equal(new[] { b }, added.Keys.ToArray());
+            Assert.Equal("Secure", added[b].Name);
+            Assert.NotSame(second[b], added[b]);
+
+            // The second list is now the known one: updating with it again finds nothing new.
+            Dictionary<Guid, DesktopInfo> addedAgain = null;
+            Assert.True(list.UpdateDesktopList(second, ref addedAgain));
+            Assert.Empty(addedAgain);
         }
     }
 }
