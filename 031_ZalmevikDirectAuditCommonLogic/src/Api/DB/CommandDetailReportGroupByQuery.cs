@@ -109,12 +109,12 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             {
                 foreach (var commandFilter in CommandFilters)
                 {
-                    // A NotFilter contributes only its inner predicate, so the negation is not
-                    // carried into the clause.
+                    // A NotFilter contributes its inner predicate wrapped in not(...), so the
+                    // negation is carried into the clause.
                     var predicate = commandFilter is NotFilter ? ((NotFilter)commandFilter).Filter : (Predicate)commandFilter;
                     // Each clause is prefixed with "command", then joined with ';'; no filters
                     // gives an empty string.
-                    commandFilterClause.Add(string.Format("{0} {1}", "command", predicate.ToAql(false)));
+                    commandFilterClause.Add(string.Format(commandFilter is NotFilter ? "not({0} {1})" : "{0} {1}", "command", predicate.ToAql(false)));
                 }
             }
             var combinedCommandFilterClause = string.Join(";", commandFilterClause);

@@ -216,8 +216,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 foreach (Filter filter in this.CommandFilters)
                 {
                     Predicate predicate;
-                    // A NotFilter is unwrapped and its inner predicate used, so the negation
-                    // itself is not carried into the condition string.
+                    // A NotFilter is unwrapped and its inner predicate used; the negation is
+                    // carried into the condition string as not(...).
                     if (filter is NotFilter)
                     {
                         predicate = ((NotFilter)filter).Filter;
@@ -227,8 +227,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                         predicate = filter;
                     }
                     // Each condition is prefixed with the column name, so a predicate rendered as
-                    // "like 'ls'" is sent as "command like 'ls'".
-                    commandConditions.Add(string.Format("{0} {1}", "command", predicate.ToAql(false)));
+                    // "like 'ls'" is sent as "command like 'ls'", or "not(command like 'ls')".
+                    commandConditions.Add(string.Format((filter is NotFilter) ? "not({0} {1})" : "{0} {1}", "command", predicate.ToAql(false)));
                 }
             }
 

@@ -112,12 +112,12 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             {
                 foreach (var fileNameFilter in FileNameFilters)
                 {
-                    // A NotFilter is reduced to its inner predicate; the negation is not part of
-                    // the clause text.
+                    // A NotFilter is reduced to its inner predicate; the negation is kept as
+                    // not(...) around the clause text.
                     var predicate = fileNameFilter is NotFilter ? ((NotFilter)fileNameFilter).Filter : (Predicate)fileNameFilter;
                     // Unlike the command reports, file name clauses get no field prefix; they are
                     // joined with ';' and give an empty string when none are set.
-                    fileNameFilterClause.Add(predicate.ToAql(false));
+                    fileNameFilterClause.Add(string.Format(fileNameFilter is NotFilter ? "not({0})" : "{0}", predicate.ToAql(false)));
                 }
             }
             var combinedFileNameFilterClause = string.Join(";", fileNameFilterClause);

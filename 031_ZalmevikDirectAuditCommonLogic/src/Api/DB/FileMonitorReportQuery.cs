@@ -254,9 +254,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             {
                 foreach (Filter filter in this.FileNameFilters)
                 {
-                    // A NotFilter is unwrapped and its inner predicate used, so the negation
-                    // itself is dropped from the condition string; only the inner predicate's AQL
-                    // is sent.
+                    // A NotFilter is unwrapped and its inner predicate used; the negation is sent
+                    // as not(...) around the inner predicate's AQL.
                     Predicate predicate;
                     if (filter is NotFilter)
                     {
@@ -266,7 +265,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                     {
                         predicate = filter;
                     }
-                    fileNameConditions.Add(predicate.ToAql(false));
+                    fileNameConditions.Add(string.Format((filter is NotFilter) ? "not({0})" : "{0}", predicate.ToAql(false)));
                 }
             }
 

@@ -110,12 +110,12 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             {
                 foreach (var commandFilter in CommandFilters)
                 {
-                    // A NotFilter is reduced to its inner predicate, so only the predicate text
-                    // reaches the query and the negation is not carried over.
+                    // A NotFilter is reduced to its inner predicate, and the clause is wrapped in
+                    // not(...) so the negation is carried over.
                     var predicate = commandFilter is NotFilter ? ((NotFilter)commandFilter).Filter : (Predicate)commandFilter;
                     // Each clause is prefixed with "command"; clauses are joined with ';', which
                     // yields an empty string when there are no filters.
-                    commandFilterClause.Add(string.Format("{0} {1}", "command", predicate.ToAql(false)));
+                    commandFilterClause.Add(string.Format(commandFilter is NotFilter ? "not({0} {1})" : "{0} {1}", "command", predicate.ToAql(false)));
                 }
             }
             var combinedCommandFilterClause = string.Join(";", commandFilterClause);

@@ -110,10 +110,10 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             {
                 foreach (var commandFilter in CommandFilters)
                 {
-                    // A NotFilter is reduced to its inner predicate, so the exclusion itself is
-                    // not sent.
+                    // A NotFilter is reduced to its inner predicate, and the exclusion is sent as
+                    // not(...).
                     var predicate = commandFilter is NotFilter ? ((NotFilter)commandFilter).Filter : (Predicate)commandFilter;
-                    commandFilterClause.Add(string.Format("{0} {1}", "command", predicate.ToAql(false)));
+                    commandFilterClause.Add(string.Format(commandFilter is NotFilter ? "not({0} {1})" : "{0} {1}", "command", predicate.ToAql(false)));
                 }
             }
             // Clauses joined with ';', for example "command a;command b"; an empty list gives an
