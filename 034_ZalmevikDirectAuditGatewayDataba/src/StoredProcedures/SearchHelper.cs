@@ -353,7 +353,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     {
                         foreach (Filter filter in notFiltersAndPredicates[keyword])
                         {
-                            var predicate = filter as Predicate;
+                            // A not(...) criterion comes as a NotFilter around its predicate;
+                            // each copy below is negated the same way.
+                            var predicate = (filter is NotFilter) ? (Predicate)((NotFilter)filter).Filter : (Predicate)filter;
                             string value = predicate.ToAql(false);
                             foreach (PredicateFactory factory in factories)
                             {
@@ -361,7 +363,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                                 newFilter.ChangeFactory(factory);
                                 newFilter.Populate(value);
 
-                                orFilters.Filters.Add(newFilter);
+                                orFilters.Filters.Add((filter is NotFilter) ? new NotFilter { Filter = newFilter } : (Filter)newFilter);
                             }
                         }
                     }

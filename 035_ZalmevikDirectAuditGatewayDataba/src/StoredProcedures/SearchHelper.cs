@@ -429,7 +429,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     {
                         foreach (var filter in notFilters[keyword])
                         {
-                            var predicate = filter as Predicate;
+                            // A not(...) criterion comes as a NotFilter around its predicate;
+                            // each clone below is negated the same way.
+                            var predicate = (filter is NotFilter) ? (Predicate)((NotFilter)filter).Filter : (Predicate)filter;
                             // The predicate's own AQL text is read once. Each clone is then
                             // repopulated from it under its new factory.
                             var clause = predicate.ToAql(false);
@@ -438,7 +440,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                                 var clone = predicate.Clone() as Predicate;
                                 clone.ChangeFactory(factory);
                                 clone.Populate(clause); 
-                                orFilter.Filters.Add(clone);
+                                orFilter.Filters.Add((filter is NotFilter) ? new NotFilter { Filter = clone } : (Filter)clone);
                             }
                         }
 

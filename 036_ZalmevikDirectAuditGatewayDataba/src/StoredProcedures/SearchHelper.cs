@@ -366,7 +366,9 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     if(notFilters.ContainsKey(keyword)) {
                         List<Filter> filters = notFilters[keyword];
                         foreach(Filter filter in filters) {
-                            Predicate predicate = filter as Predicate;
+                            // A not(...) criterion comes as a NotFilter around its predicate;
+                            // each copy made below is negated the same way.
+                            Predicate predicate = (filter is NotFilter) ? (Predicate)((NotFilter)filter).Filter : (Predicate)filter;
                             string columnName = predicate.ToAql(false);
 
                             //Duplicate one predicate for each factory, then generate related SQL statement for 
@@ -376,7 +378,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                                 newPredicate.ChangeFactory(factory);
                                 newPredicate.Populate(columnName);
 
-                                orFilter.Filters.Add(newPredicate);
+                                orFilter.Filters.Add((filter is NotFilter) ? new NotFilter { Filter = newPredicate } : (Filter)newPredicate);
                             }
 
                         }
