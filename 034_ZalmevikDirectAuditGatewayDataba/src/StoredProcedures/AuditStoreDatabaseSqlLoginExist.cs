@@ -12,6 +12,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         {
             CheckVersion(clientVersion);
 
+            if (!CanManageAuditStoreDatabaseSQLLogin(databaseId))
+            {
+                RaiseUnauthorizedException("You have no permission to execute AuditStoreDatabaseSqlLoginExist stored procedure.");
+            }
+
             // Innitialize the output parameter.
             exist = false;
 
