@@ -823,8 +823,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
                             foreach (TargetType type in m_targetTypes.Values)
                             {
                                 // For an unprefixed field, a parse failure for one type does not
-                                // end the loop. Because valid is set on each pass, the outcome of
-                                // the last type decides whether the query is rejected.
+                                // end the loop. The criterion is valid if at least one type
+                                // accepts it.
                                 try
                                 {
                                     Predicate predicate = CreatePredicate(item, type.Keyword, predicateKey, debug, isAuditEvent);
@@ -878,7 +878,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.Query
                                 }
                                 catch (AqlBadFormatException)
                                 {
-                                    valid = false;
+                                    // This type rejects the field; valid keeps what the other types set.
                                 }
                             }
                         }

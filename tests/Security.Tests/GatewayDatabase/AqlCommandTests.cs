@@ -52,6 +52,17 @@ namespace Security.Tests.GatewayDatabase
         }
 
         [Theory]
+        [InlineData("type= shellui; type= wingui; filename = \"a\"")]
+        [InlineData("type= wingui; type= shellui; filename = \"a\"")]
+        public void AnEventCriterionOnAFieldOfOneTypeOnlyIsAcceptedInEitherTypeOrder(string aql)
+        {
+            // filename is a Unix session field: wingui rejects it, shellui accepts it.
+            AqlCommand command = AqlCommand.Parse(aql, true);
+
+            Assert.Equal(new[] { "shellui", "wingui" }, command.TargetTypes.Select(t => t.Keyword).OrderBy(k => k).ToArray());
+        }
+
+        [Theory]
         [InlineData("wingui")]
         [InlineData("shellui")]
         public void ASessionWithoutAnAccountShowsItsUserAsTheAccount(string keyword)
