@@ -135,6 +135,91 @@ namespace Security.Tests.Garratia
         }
 
         [Fact]
+        public void Telnet_RunAfterConnectReturnsTheCommandOutput()
+        {
+            // The client dials the telnet port itself, so the stand-in shell listens there on loopback.
+            var listener = new TcpListener(IPAddress.Loopback, 23);
+            listener.Start();
+            var shell = new Thread(() => FakeTelnetShell(listener)) { IsBackground = true };
+            shell.Start();
+            var telnet = new Zalmevik.NetIO.Telnet.Telnet("127.0.0.1", "tester", "secret", 10000, TextWriter.Null, null);
+            try
+            {
+                telnet.Connect();
+                string stdOut = null, stdErr = null;
+                var run = System.Threading.Tasks.Task.Run(() => telnet.Run("uname", ref stdOut, ref stdErr));
+
+                Assert.True(run.Wait(20000), "Run did not return");
+                Assert.True(run.Result);
+                Assert.Equal("Linux", stdOut);
+            }
+            finally
+            {
+                telnet.Close();
+                listener.Stop();
+            }
+        }
+
+        // A minimal line-mode shell: asks for login and password, echoes each line, answers the
+        // few commands the client sends, and ends every reply with its prompt (PS1 sets it).
+        private static void FakeTelnetShell(TcpListener listener)
+        {
+            try
+            {
+                ServeTelnetShell(listener);
+            }
+            catch (Exception e) when (e is IOException || e is SocketException || e is ObjectDisposedException)
+            {
+                // The client hung up or the test stopped the listener.
+            }
+        }
+
+        private static void ServeTelnetShell(TcpListener listener)
+        {
+            using (var client = listener.AcceptTcpClient())
+            using (var stream = client.GetStream())
+            {
+                void Write(string text) { byte[] b = Encoding.ASCII.GetBytes(text); stream.Write(b, 0, b.Length); }
+                string ReadLine()
+                {
+                    var line = new StringBuilder();
+                    int c;
+                    while ((c = stream.ReadByte()) != -1)
+                    {
+                        if (c == '\r' || c == '\n' || c == 0)
+                        {
+                            if (line.Length > 0) return line.ToString();
+                            continue;
+                        }
+                        line.Append((char)c);
+                    }
+                    return null;
+                }
+
+                Write("login: ");
+                ReadLine();
+                Write("Password: ");
+                ReadLine();
+                Write("\r\nWelcome\r\n$ ");
+                string prompt = "$ ";
+                string command;
+                while ((command = ReadLine()) != null)
+                {
+                    string output = "";
+                    if (command.StartsWith("PS1="))
+                        prompt = command.Substring(4);
+                    else if (command.StartsWith("ps -p"))
+                        output = "bash\r\n";
+                    else if (command == "echo $?")
+                        output = "0\r\n";
+                    else if (command == "uname")
+                        output = "Linux\r\n";
+                    Write(command + "\r\n" + output + prompt);
+                }
+            }
+        }
+
+        [Fact]
         public void Log_WritesEnabledLevelsToListenersAndRawHandlers()
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));

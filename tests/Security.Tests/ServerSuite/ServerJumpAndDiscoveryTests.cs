@@ -95,6 +95,44 @@ namespace Security.Tests.ServerSuite
             Assert.Contains("PortCheckTimeout", reply["Result"]["LogEntryList"].ToString());
         }
 
+        /// <summary>
+        /// A search read one system per page: the second page continues the same enumeration, and
+        /// what the searcher logs while reading it comes back with that page.
+        /// </summary>
+        [Fact]
+        public void PortScanDiscovery_LaterPageCarriesItsOwnLogEntries()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int open = ((IPEndPoint)listener.LocalEndpoint).Port;
+            try
+            {
+                var bucket = LoopbackScan(
+                    "function miniProbeSystem(ip, credentials, options) {" +
+                    "  if (!discoveryIsPortOpen(ip, '" + open + "')) return null;" +
+                    "  return { System: { Name: 'loopback-host' } };" +
+                    "}",
+                    new DataEntity().Set("WorkerCount", 1).Set("PortCheckTimeout", "00:00:02").Set("VerboseLoggingEnabled", true));
+                bucket.PageSize = 1;
+
+                JObject first = Call(typeof(IDiscoveryCloudToProxy).FullName, "PagedDiscoverSystems", FromCloud(), bucket);
+                Assert.True(first["Exception"].Type == JTokenType.Null, first.ToString());
+                Assert.True((bool)first["Result"]["Continues"], first.ToString());
+                Assert.Single((JArray)first["Result"]["Results"]["$values"]);
+
+                bucket.SearchId = (string)first["Result"]["SearchId"];
+                JObject second = Call(typeof(IDiscoveryCloudToProxy).FullName, "PagedDiscoverSystems", FromCloud(), bucket);
+
+                Assert.True(second["Exception"].Type == JTokenType.Null, second.ToString());
+                Assert.False((bool)second["Result"]["Continues"], second.ToString());
+                Assert.Contains("no more systems", second["Result"]["LogEntryList"].ToString());
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         [Fact]
         public void RoboTyperConnect_WithNoSshServerIsRefused()
         {

@@ -673,9 +673,9 @@ namespace Zalmevik.NetIO.Telnet
 		}
 
 		/// <summary>
-		/// The output comes from Response and the status from a second "echo $?" run. A status of 0
-		/// puts the output in StdOut; anything else puts it in StdErr. int.Parse throws if the echo
-		/// reply is not a number.
+		/// The output is what arrives before the shell prompt and the status comes from a second
+		/// "echo $?" run. A status of 0 puts the output in StdOut; anything else puts it in StdErr.
+		/// int.Parse throws if the echo reply is not a number.
 		/// </summary>
 		public bool Run(string cmd, ref string StdOut, ref string StdErr)
 		{
@@ -683,21 +683,21 @@ namespace Zalmevik.NetIO.Telnet
 			if (!bConnect || !state.Socket.Connected)
 			  	throw new TelnetException("Connection is not established...");
 
-			// Response is cleared and the event reset before each send, so the earlier command's
-			// output cannot leak into this one.
 			Response.Remove(0, Response.Length);
 			commandDone.Reset();
 			
 			if (!cmd.EndsWith("\r\n"))
 				cmd += "\r\n";
 			DispatchMessage (cmd);
-			commandDone.WaitOne();
-			string strTemp = GetResponse(Response.ToString());
+			// The reply is read from the stream up to the shell prompt; Before holds the echoed
+			// command line and the output.
+			WaitForPrompt();
+			string strTemp = GetResponse(Before);
 			commandDone.Reset();
 			Response.Remove(0, Response.Length);
 		    SendEcho();
-			commandDone.WaitOne();
-			int i = int.Parse(GetResponse(Response.ToString()));
+			WaitForPrompt();
+			int i = int.Parse(GetResponse(Before));
 			if (i==0)
 			{
 			  	StdOut = strTemp;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using log4net;
 using Zalmevik.Server.Interface;
+using Zalmevik.Cloud.Core.Interfaces;
 
 namespace Zalmevik.Server.Discovery
 {
@@ -68,6 +69,11 @@ namespace Zalmevik.Server.Discovery
             public bool HasMore { get; private set; }
 
             public T[] CurrentPage { get; private set; }
+
+            /// <summary>
+            /// Log entries the search writes while it runs, kept until a page's caller takes them.
+            /// </summary>
+            public List<LogEntry> LogEntries { get; } = new List<LogEntry>();
 
             /// <summary>
             /// Reads up to pageSize results (all, when pageSize is 0 or less), stopping early once

@@ -135,12 +135,14 @@ namespace Zalmevik.Server.Discovery
                 LogEntries = new List<string>(),
                 LogEntryList = new List<LogEntry>()
             };
+            CachedSearches<DataEntity>.CachedSearch cached = null;
             try
             {
-                // Here it's OK to pass result.LogEntryList to sut since no more change to its reference
-                var cached = s_cachedSystemSearches.AddOrGetPagedSearch(
+                // The searcher logs into the cached search's own list, since later pages continue
+                // the same enumeration; each call hands on the entries written so far.
+                cached = s_cachedSystemSearches.AddOrGetPagedSearch(
                     bucket,
-                    () => GetSystemSearcher(bucket, result.LogEntryList).FindAll());
+                    () => GetSystemSearcher(bucket, cached.LogEntries).FindAll());
 
                 // Get the next page of results. We may get less than requested or even zero, but HasMore will be false if there are no more results.
                 cached.MoveNext(bucket.PageSize, bucket.TimeoutSeconds);
@@ -183,6 +185,17 @@ namespace Zalmevik.Server.Discovery
                 {
                     s_logger.WarnFormat("PagedDiscoverSystems failed: {0}", e);
                     throw;
+                }
+            }
+            finally
+            {
+                if (cached != null)
+                {
+                    lock (cached.LogEntries)
+                    {
+                        result.LogEntryList.AddRange(cached.LogEntries);
+                        cached.LogEntries.Clear();
+                    }
                 }
             }
 

@@ -87,7 +87,7 @@ namespace Zalmevik.Garratia.Netio.Ssh
 
         /// <summary>
         /// Collects the output and exit status of one exec channel and lets the caller block until
-        /// the remote side sends EOF.
+        /// the channel closes, which comes after the exit status.
         /// </summary>
         class ExecChannelHandler : ISSHChannelEventReceiver
         {
@@ -99,7 +99,7 @@ namespace Zalmevik.Garratia.Netio.Ssh
             internal ExecChannelHandler ()
             {
                 m_output = new StringBuilder();
-                // Starts unsignalled; only OnChannelEOF sets it.
+                // Starts unsignalled; only OnChannelClosed sets it.
                 m_done = new EventWaitHandle ( false, EventResetMode.ManualReset );
             }
 
@@ -123,11 +123,11 @@ namespace Zalmevik.Garratia.Netio.Ssh
                     // Closes this side of the channel when the remote side closes it.
                     m_channel.Close();
                 }
+                m_done.Set();
             }
 
             public void OnChannelEOF()
             {
-                m_done.Set();
             }
 
             public void OnExtendedData(int type, byte[] data)
@@ -157,9 +157,9 @@ namespace Zalmevik.Garratia.Netio.Ssh
             public void WaitDone ( int timeout )
             {
                 // The result of WaitOne is not checked, so with a finite timeout a return does not
-                // by itself mean EOF arrived.
+                // by itself mean the channel closed.
                 m_done.WaitOne ( timeout, false );
-                // The manual-reset event stays set after EOF until this call, so an EOF that
+                // The manual-reset event stays set after the close until this call, so a close that
                 // arrives before the wait is not missed. Resetting lets the handler be waited on
                 // again.
                 m_done.Reset();
@@ -376,8 +376,8 @@ namespace Zalmevik.Garratia.Netio.Ssh
             // Connect must have succeeded first, because m_connection is null until then.
             m_connection.Exec ( h, command );
 
-            // Completion is signalled by the remote EOF, not by channel close, and -1 waits with
-            // no timeout. If no exit status is reported, ExitCode stays 0.
+            // Completion is signalled by the channel close, which follows the exit status, and -1
+            // waits with no timeout. If no exit status is reported, ExitCode stays 0.
             h.WaitDone ( -1 );
             return new ExecutionResult ( h.Output, h.ExitCode );
         }
