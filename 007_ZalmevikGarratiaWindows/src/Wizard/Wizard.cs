@@ -113,6 +113,11 @@ namespace Zalmevik.Garratia.Windows.Wizard
             {
                 if( components != null )
                     components.Dispose();
+                // The header controls leave the control tree when the first page is placed, so
+                // the form no longer disposes them itself.
+                m_headerIcon.Dispose();
+                m_headerTitle.Dispose();
+                m_headerDescription.Dispose();
             }
             base.Dispose( disposing );
         }

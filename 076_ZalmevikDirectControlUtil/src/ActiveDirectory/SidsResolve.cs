@@ -501,14 +501,14 @@ namespace Zalmevik.DirectControl.Util.ActiveDirectory
                     {
                         foreach (SearchResult sr in result)
                         {
-                            SidsResolveResult src = new SidsResolveResult();
                             ResultPropertyValueCollection propValue = DirectoryEntryEx.GetProperties(sr, "sIDHistory");
-                            // An object can carry several history SIDs; all matching queued ones
-                            // are reported, but they share one result object.
+                            // An object can carry several history SIDs; each matching queued one
+                            // is reported in its own result object.
                             foreach (var item in propValue)
                             {
                                 if (searchSids.Contains(new SecurityIdentifier((Byte[])item, 0)))
                                 {
+                                    SidsResolveResult src = new SidsResolveResult();
                                     SecurityIdentifier sid = new SecurityIdentifier((Byte[])item, 0);
                                     //Assemble the results
                                     src.Sid = sid;

@@ -110,12 +110,12 @@ namespace Zalmevik.Cloud.Mobile.View
             // is empty and nothing changes.
             var pages = this.m_pages.SkipWhile(p => p != currentPage)
                                     .Skip(1);
-            // The next visible page is chosen before the progress pages are made visible. A hidden
-            // progress page right after the current one is therefore passed over here.
-            var next = pages.Where(p => p.Visible).FirstOrDefault();
             // Sets every later progress page visible. The seed is true and each step returns the
             // value it just assigned, so the result always stays true.
             pages.OfType<ProgressPage>().Aggregate(true, (visible, page) => page.Visible = visible);
+            // The next visible page is chosen after the progress pages are made visible, so a
+            // progress page right after the current one counts as the next page.
+            var next = pages.Where(p => p.Visible).FirstOrDefault();
             if (next != null)
             {
                 // Marks the action as done when the next visible page has no page after it.

@@ -141,6 +141,21 @@ namespace Security.Tests.Windows
         }
 
         [Fact]
+        public void Dispose_ReleasesTheHeaderControlsAfterTheWizardWasShown()
+        {
+            List<string> seen;
+            WizardPage[] pages;
+            Wizard wizard = Build(out seen, out pages);
+            Control title = wizard.Controls.Find("m_headerTitle", true)[0];
+
+            ModalDriver.Drive(f => f == wizard, f => ModalDriver.Find<Button>(f, "m_cancelButton").PerformClick());
+
+            Assert.Equal(DialogResult.Cancel, wizard.ShowWizardDialog());
+            wizard.Dispose();
+            Assert.True(title.IsDisposed);
+        }
+
+        [Fact]
         public void ProgressHandler_MovesTheBarToTheReportedValue()
         {
             WizardProgressPage progress = new WizardProgressPage();
