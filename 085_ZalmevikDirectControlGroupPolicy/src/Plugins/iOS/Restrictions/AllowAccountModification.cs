@@ -20,7 +20,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.iOS.Restrictions
         /// </summary>
         public override string Id
         {
-            get { return "676F58A1-6DCF-48C2-A9B8-49DE8B4A61D9}"; }
+            get { return "{676F58A1-6DCF-48C2-A9B8-49DE8B4A61D9}"; }
         }
 
         /// <summary>

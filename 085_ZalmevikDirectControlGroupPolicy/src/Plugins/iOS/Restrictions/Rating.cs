@@ -69,7 +69,7 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.Plugins.iOS.Restrictions
         /// </summary>
         protected override PolicyContext GetContext(RegistryKey regKey)
         {
-            return new BooleanPolicyContext(regKey, VALUE_NAME, new[]
+            return new StringPolicyContext(regKey, VALUE_NAME, new[]
             {
                 VALUE_MOVIE,
                 VALUE_TV,
