@@ -121,35 +121,55 @@ namespace Zalmevik.DirectControl.GroupPolicy.UI.PropertyPage
 
                 string path = dialog.FileName;
                 System.IO.FileInfo info = new System.IO.FileInfo(path);
-                // Name and size are set before the content is read.
+                try
+                {
+                    if (m_fileType == FileType.PlainText)
+                    {
+                        // Text without a byte order mark is read as UTF-8 when it is valid UTF-8,
+                        // else in the system ANSI code page.
+                        byte[] raw = System.IO.File.ReadAllBytes(path);
+                        System.Text.Encoding encoding = System.Text.Encoding.UTF8;
+                        try
+                        {
+                            new System.Text.UTF8Encoding(false, true).GetCharCount(raw);
+                        }
+                        catch (System.Text.DecoderFallbackException)
+                        {
+                            encoding = System.Text.Encoding.Default;
+                        }
+                        using (System.IO.StreamReader reader = new System.IO.StreamReader(new System.IO.MemoryStream(raw), encoding))
+                        {
+                            // The text is re-encoded in the system ANSI code page. The stored
+                            // bytes are that encoding, not the file's raw bytes.
+                            byte[] bytes = System.Text.Encoding.Default.GetBytes(reader.ReadToEnd());
+                            m_value = Convert.ToBase64String(bytes);
+                        }
+                    }
+                    else if (m_fileType == FileType.Binary)
+                    {
+                        using (System.IO.FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                        {
+                            using (System.IO.BinaryReader reader = new System.IO.BinaryReader(stream))
+                            {
+                                // Convert.ToInt32 throws OverflowException for files over int.MaxValue
+                                // bytes.
+                                byte[] bytes = reader.ReadBytes(Convert.ToInt32(stream.Length));
+                                m_value = Convert.ToBase64String(bytes);
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException)
+                {
+                    // A file that cannot be read leaves name, size and content as they were.
+                    Zalmevik.Garratia.Windows.MessageBox.ShowError(path, ex);
+                    return;
+                }
+                // Name and size are set once the content has been read.
                 FileName = info.Name;
                 // Integer division truncates: 5000 bytes gives "4 KB (5000 bytes)", and files
                 // under 1024 bytes show 0 KB.
                 FileSize = string.Format("{0} KB ({1} bytes)", (info.Length / 1024), info.Length);
-                if (m_fileType == FileType.PlainText)
-                {
-                    using (System.IO.StreamReader reader = new System.IO.StreamReader(path))
-                    {
-                        // StreamReader decodes the file, then the text is re-encoded in the system
-                        // ANSI code page. The stored bytes are that encoding, not the file's raw
-                        // bytes.
-                        byte[] bytes = System.Text.Encoding.Default.GetBytes(reader.ReadToEnd());
-                        m_value = Convert.ToBase64String(bytes);
-                    }
-                }
-                else if (m_fileType == FileType.Binary)
-                {
-                    using (System.IO.FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
-                    {
-                        using (System.IO.BinaryReader reader = new System.IO.BinaryReader(stream))
-                        {
-                            // Convert.ToInt32 throws OverflowException for files over int.MaxValue
-                            // bytes.
-                            byte[] bytes = reader.ReadBytes(Convert.ToInt32(stream.Length));
-                            m_value = Convert.ToBase64String(bytes);
-                        }
-                    }
-                }
                 // Raised once, after name, size and content have all been updated.
                 OnChanged(sender, e);
             }
