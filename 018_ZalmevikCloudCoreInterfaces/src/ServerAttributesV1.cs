@@ -56,7 +56,7 @@ namespace Zalmevik.Cloud.Core.Interfaces
         [JsonProperty(Required = Required.Always)]
         public virtual bool UsePagedSearch { get; set; }
 
-        [JsonProperty(Required = Required.Always)]
+        [JsonProperty(Required = Required.AllowNull)]
         public virtual string UniqueIdentifier { get; set; }
 
         #endregion

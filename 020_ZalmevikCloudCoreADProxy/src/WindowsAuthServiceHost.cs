@@ -116,7 +116,8 @@ namespace Zalmevik.Cloud.Core.ADProxy
 
             // Clean up SSL certificate: We must not just blindly attempt removing ANY certificate but only those WE added earlier! 
             var queryResult = HttpSslCertHelper.QuerySslEndpoint(new IPEndPoint(IPAddress.Any, s_sslPort));
-            if (string.IsNullOrWhiteSpace(queryResult.Item1))
+            if (string.IsNullOrWhiteSpace(queryResult.Item1) ||
+                !string.Equals(queryResult.Item1, Settings.HostCertThumbprint, StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }

@@ -667,15 +667,15 @@ namespace Zalmevik.Cloud.Core.ProxyLib
         /// <summary>
         /// Get RootDSE.
         /// </summary>
+        /// <param name="domainName">Domain whose domain controller is read.</param>
         /// <returns>
         /// A RootDseDesc instance
         /// </returns>
-        public static RootDseDesc GetRootDse(SPHelperContext context)
+        public static RootDseDesc GetRootDse(SPHelperContext context, string domainName)
         {
-            // The domain passed is null, so UseLdapConnection throws before any request is sent.
             RootDseDesc rootDSE = null;
 
-            UseLdapConnection(context, null, (connection) =>
+            UseLdapConnection(context, domainName, (connection) =>
             {
                 // A null base DN with Base scope reads the RootDSE. The indexers throw if an
                 // attribute is absent from the entry.

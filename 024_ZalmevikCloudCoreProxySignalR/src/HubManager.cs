@@ -390,14 +390,15 @@ namespace Zalmevik.Cloud.Core.ProxySignalR
         }
 
         /// <summary>
-        /// Returns null unless the incoming connection is currently connected; names not set up at
-        /// creation get a proxy added on first request.
+        /// Returns null unless the incoming connection is currently connected; a started connection
+        /// takes no new proxies, so names not set up at creation also get null.
         /// </summary>
         public static IHubProxy GetHubProxyIncoming(string name)
         {
             if ((s_hubIncoming == null) || (s_hubIncoming.State != ConnectionState.Connected))
                 return null;
-            return s_hubsIncoming.GetOrAdd(name, n => s_hubIncoming.CreateHubProxy(name));
+            IHubProxy proxy;
+            return s_hubsIncoming.TryGetValue(name, out proxy) ? proxy : null;
         }
         public static IHubProxy GetHubProxyOutgoing(string name)
         {
@@ -406,7 +407,8 @@ namespace Zalmevik.Cloud.Core.ProxySignalR
             {
                 if ((s_hubOutgoing == null) || (s_hubOutgoing.State != ConnectionState.Connected))
                     return null;
-                return s_hubsOutgoing.GetOrAdd(name, n => s_hubOutgoing.CreateHubProxy(name));
+                IHubProxy proxy;
+                return s_hubsOutgoing.TryGetValue(name, out proxy) ? proxy : null;
             }
             else
                 return GetHubProxyIncoming(name);

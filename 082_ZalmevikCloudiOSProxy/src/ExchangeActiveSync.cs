@@ -47,9 +47,7 @@ namespace Zalmevik.Cloud.iOS.Proxy
             }
             else if (server.AuthType == ActiveSyncServerAuthType.Kerberos)
             {
-                // The Kerberos setting maps to Basic here; a change to this mapping changes what
-                // is sent to the server for every Kerberos-configured server.
-                m_connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
+                m_connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Kerberos;
             }
             else
             {

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Zalmevik.Cloud.Core.Interfaces;
+using Zalmevik.Dravonex.Data;
 using Zalmevik.Dravonex.Rpc;
 
 namespace Security.Tests.Cloud
@@ -33,6 +35,16 @@ namespace Security.Tests.Cloud
 
             var group = ConnectorRpcTests.Call(iface, "GetGroup", cloud, "ds-b", "admins");
             Assert.Contains("There is no configuration for Directory Service: ds-b", group["Exception"].ToString());
+        }
+
+        [Fact]
+        public void ServerAttributesOfARecordWithoutServerTypeSerialize()
+        {
+            var attributes = new ServerAttributesV1(new DataEntity());
+
+            var back = JsonConvert.DeserializeObject<ServerAttributesV1>(JsonConvert.SerializeObject(attributes));
+
+            Assert.Equal(attributes, back);
         }
     }
 }
