@@ -82,8 +82,8 @@ namespace Zalmevik.DirectAudit.AuditTrail
                         tcpConnection.Dispose();
                     }
 
-                    // The port is recorded before connecting, so Reconnect does not retry a port
-                    // that failed until the port value changes.
+                    // The port is recorded before connecting; while unconnected, Reconnect still
+                    // retries it.
                     m_CurrentPort = port;
 #pragma warning disable
                     TcpClient t = new TcpClient(m_hostName, port);
@@ -180,8 +180,8 @@ namespace Zalmevik.DirectAudit.AuditTrail
             int clientPort = Helper.CurrentAgentPort;
             Log.Verbose("New Agent Port# : {0}", clientPort);
 
-            // A zero port is ignored, as is the port already in use.
-            if (m_CurrentPort != clientPort && clientPort != 0)
+            // A zero port is ignored, as is the port already connected.
+            if ((m_CurrentPort != clientPort || !Initialized) && clientPort != 0)
                 CreateConnection(clientPort);
         }
 

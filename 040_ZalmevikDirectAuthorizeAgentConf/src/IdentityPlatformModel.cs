@@ -321,12 +321,21 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
         }
 
         private Uri m_newTenant = null;
+        private string m_newTenantId = null;
         private void EnrollWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
             // Only the worker currently held in the field does the work, so a superseded worker
             // that still raises DoWork finishes with no effect.
             if (worker != m_enrolleWorker) return;
+
+            // change from GP to local, once the new tenant has passed validation.
+            if (AgentSettings.ComputerScp == null)
+            {
+                AgentSettings.ZonelessTenantUrl = m_newTenant.OriginalString;
+
+                AgentSettings.ZonelessTenantId = m_newTenantId;
+            }
 
             // CancellationToken is built from the worker but is not passed to Enroll, so a cancel
             // request only shows up as e.Cancelled or an OperationCanceledException afterwards.
@@ -487,18 +496,11 @@ namespace Zalmevik.DirectAuthorize.Agent.Config
         {
             try
             {
-                // A copy of the URL is kept for the workers, so later changes to newTenant do not
-                // affect them. A null or malformed URL lands in the catch below, and no worker is
-                // started.
+                // A copy of the URL and id is kept for the workers, so later changes to newTenant
+                // do not affect them. A null or malformed URL lands in the catch below, and no
+                // worker is started.
                 m_newTenant = new Uri(newTenant.Url.OriginalString);
-
-                // change from GP to local.
-                if (AgentSettings.ComputerScp == null)
-                {
-                    AgentSettings.ZonelessTenantUrl = newTenant.Url.OriginalString;
-
-                    AgentSettings.ZonelessTenantId = newTenant.Id;
-                }
+                m_newTenantId = newTenant.Id;
 
                 m_validateWorker = new BackgroundWorker();
                 m_validateWorker.WorkerSupportsCancellation = true;

@@ -18,13 +18,14 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
         /// <summary>
         /// Reads the editor in row 0 of the panel. SetCurrentControl always adds the criteria
         /// control before the description label, so the editor is Controls[0] once an attribute has
-        /// been selected.
+        /// been selected; with no attribute to select there is no editor, and reading throws
+        /// InvalidOperationException.
         /// </summary>
         public string Criteria
         {
             get
             {
-                CriteriaBase ctrl = (CriteriaBase)(m_criteriaTableLayoutPanel.Controls[0]);
+                CriteriaBase ctrl = m_criteriaTableLayoutPanel.Controls[0] as CriteriaBase;
                 if (ctrl is AlertStringCriteria)
                 {
                     return ((AlertStringCriteria)ctrl).Criteria;
@@ -149,9 +150,10 @@ namespace Zalmevik.DirectAudit.Common.Dialogs
 
         private void m_btnOK_Click(object sender, EventArgs e)
         {
-            // If validation fails the dialog stays open. Enter also comes here through
-            // AcceptButton.
-            if (((CriteriaBase)this.m_criteriaTableLayoutPanel.Controls[0]).ValidateCriteria())
+            // If validation fails, or no attribute holds an editor, the dialog stays open. Enter
+            // also comes here through AcceptButton.
+            CriteriaBase ctrl = this.m_criteriaTableLayoutPanel.Controls[0] as CriteriaBase;
+            if (ctrl != null && ctrl.ValidateCriteria())
             {
                 this.DialogResult = DialogResult.OK;
                 this.Close();

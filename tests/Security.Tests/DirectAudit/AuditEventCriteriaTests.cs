@@ -275,6 +275,19 @@ namespace Security.Tests.DirectAudit
                 AuditEventMetaData.LookupCategoryEventIds(connection, databases, new List<string> { "Login Event" }, null, "Failed"));
         }
 
+        // No audit store database answers when the event metadata is first loaded: the caller is
+        // told, and the failed load is not kept, so the next call asks the databases again.
+        [Fact]
+        public void AuditEventMetaData_AFirstLoadNoDatabaseAnswersIsReportedAndNotKept()
+        {
+            typeof(AuditEventMetaData).GetField("DataLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            Connection connection = UnreachableManagementDatabase();
+            Database[] databases = { new AuditDatabase(3) };
+
+            Assert.ThrowsAny<DirectAuditException>(() => AuditEventMetaData.GetAllEventGroups(connection, databases, true));
+            Assert.ThrowsAny<DirectAuditException>(() => AuditEventMetaData.GetAllEventGroups(connection, databases, true));
+        }
+
         [Fact]
         public void RoleLoader_AsksEachAuditStoreDatabaseOnceForItsRoles()
         {

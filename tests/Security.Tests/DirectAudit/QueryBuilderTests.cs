@@ -289,6 +289,35 @@ namespace Security.Tests.DirectAudit
             Assert.Equal("SELECT * FROM dbo.AlertLogins WHERE UserName<>'svc_backup' AND Port>1024", AlertQuery.AlertQueryToSql(builder.Query));
         }
 
+        // A data source that lists no data elements: the dialog offers no attribute, so OK has no
+        // criteria to check and leaves the dialog open.
+        [Fact]
+        public void AddAlertCriteria_OK_WithNoAttributeToPickLeavesTheDialogOpen()
+        {
+            Exception failure = null;
+            DialogResult afterOk = DialogResult.OK;
+            using (AddAlertCriteria dialog = new AddAlertCriteria(null, new QueryDataElement[0]))
+            {
+                ModalDriver.Drive(f => f == dialog, f =>
+                {
+                    try
+                    {
+                        ModalDriver.Find<Button>(f, "m_btnOK").PerformClick();
+                        afterOk = f.DialogResult;
+                    }
+                    catch (Exception e)
+                    {
+                        failure = e;
+                    }
+                    f.Close();
+                });
+                dialog.ShowDialog();
+            }
+
+            Assert.Null(failure);
+            Assert.Equal(DialogResult.None, afterOk);
+        }
+
         [Theory]
         [InlineData(true, "User is \"svc backup\"", "svc backup")]
         [InlineData(false, "Port is 1024", "1024")]

@@ -48,9 +48,9 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             // returned collections.
             lock (allEventGroups)
             {
-                // Set only after all four loaders return. Each loader logs its failures and never
-                // throws, so the flag is set even after a failed load, and the cache is never
-                // retried for the life of the process.
+                // Set only after all four loaders return. The group, category and parameter
+                // loaders throw when no database answers, so a failed load leaves the flag unset
+                // and the next call loads again.
                 if (!DataLoaded)
                 {
                     // This order matters. LoadAllEventParamsData walks the category keys filled by
@@ -173,7 +173,6 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                                     connection.ConnectionString,
                                     new GatewayDatabase.StoredProcedures.AuditEventGetEventGroups.Input(
                                         database.Id, true));
-                            allDatabasesFailed = false;
                             foreach (var cur in spOutputAll)
                             {
                                 // Get all event groups info
@@ -188,6 +187,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                                     allEventGroupDescMap.Add(cur.EventGroup, cur.EventGroupDescription);
                                 }
                             }
+                            // Set after the rows are read; Execute runs the query only as they are read.
+                            allDatabasesFailed = false;
 
                             IEnumerable<GatewayDatabase.StoredProcedures.AuditEventGetEventGroups.Output> spOutput =
                                 StoredProcedure<GatewayDatabase.StoredProcedures.AuditEventGetEventGroups,
@@ -197,7 +198,6 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                                     connection.ConnectionString,
                                     new GatewayDatabase.StoredProcedures.AuditEventGetEventGroups.Input(
                                         database.Id, false));
-                            allDatabasesFailed = false;
                             foreach (var cur in spOutput)
                             {
                                 // only visible event groups are displayed
@@ -206,6 +206,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                                     allVisibleEventGroups.Add(cur.EventGroup);
                                 }
                             }
+                            allDatabasesFailed = false;
                         }
                         // handle sql exception
                         catch (System.Data.SqlClient.SqlException se)
@@ -233,14 +234,14 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                 // pass the exception to the upper layer so it can take care of it 
                 if (allDatabasesFailed && createException != null)
                 {
-                    // This is caught by the outer catch below and only logged at verbose level, so
-                    // callers see empty lists rather than an error.
+                    // The outer catch below logs it and passes it on to the caller.
                     throw createException;
                 }
             }
             catch (Exception e)
             {
                 Log.Verbose("Exception: {0}", e);
+                throw;
             }
         }
 
@@ -326,8 +327,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                             }
                         }
                         // Set once the rows are read: Execute runs the query only as they are read.
-                        // Unlike the loaders, this method is not wrapped in an outer catch, so the
-                        // rethrow below does reach the caller.
+                        // This method is not wrapped in an outer catch, so the rethrow below
+                        // reaches the caller directly.
                         allDatabasesFailed = false;
                     }
                     // handle sql exception
@@ -385,7 +386,6 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                                 connection.ConnectionString,
                                 new GatewayDatabase.StoredProcedures.AuditEventLookupEventCategoryAndId.Input(
                                     null, null, -1, database.Id));
-                            allDatabasesFailed = false;
                         
                             // If get data, data will be returned as the sequence like: Zone Admin, Zone Admin, Unix, Unix, Unix...
                             // For event types, sorted by category and eventid
@@ -404,6 +404,8 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
                                     dictAllCategoryEventIds[cur.Category].Add(cur.EventId);
                                 }
                             }
+                            // Set after the rows are read; Execute runs the query only as they are read.
+                            allDatabasesFailed = false;
                         }
                         // handle sql exception
                         catch(System.Data.SqlClient.SqlException se)
@@ -434,6 +436,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             catch (Exception e)
             {
                 Log.Verbose("Exception: {0}", e);
+                throw;
             }
         }
 
@@ -537,6 +540,7 @@ namespace Zalmevik.DirectAudit.Common.Logic.Api.DB
             catch (Exception e)
             {
                 Log.Verbose("Exception: {0}", e);
+                throw;
             }
         }
 
