@@ -71,11 +71,14 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                     return;
                 }
 
-                // The context connection runs on the caller's own session and transaction. Writes
-                // made before a failed step stay in that transaction, and no step here rolls them
-                // back.
+                // The steps run in one transaction on the context connection, so a failed status or an
+                // exception in any step undoes the rows written or deleted by the earlier steps.
                 using (SqlConnection conn = new SqlConnection(@"context connection=true")) {
                     conn.Open();
+                    using (SqlCommand command = new SqlCommand("BEGIN TRANSACTION " + AuditTrailEventDefTransaction, conn)) {
+                        command.ExecuteNonQuery();
+                    }
+                    bool completed = false;
                  
                     try {
                         //
@@ -174,11 +177,18 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                         if (status != status_Success) {
                             return;
                         }
+                        completed = true;
                     }
                     catch (SqlException) {
                         // The exception is rethrown unchanged so that the outer handler can set
                         // the status and still let the caller see the SQL error.
                         throw;
+                    }
+                    finally {
+                        string end = completed ? "COMMIT TRANSACTION " : "IF @@TRANCOUNT > 0 ROLLBACK TRANSACTION ";
+                        using (SqlCommand command = new SqlCommand(end + AuditTrailEventDefTransaction, conn)) {
+                            command.ExecuteNonQuery();
+                        }
                     }
                 }
             }
