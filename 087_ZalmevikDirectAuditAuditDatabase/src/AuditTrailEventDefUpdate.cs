@@ -1,4 +1,5 @@
 using System.Data.SqlClient;
+using System.Transactions;
 
 namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {
@@ -71,14 +72,11 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                     return;
                 }
 
-                // The steps run in one transaction on the context connection, so a failed status or an
-                // exception in any step undoes the rows written or deleted by the earlier steps.
+                // The steps run in one transaction scope, so a failed step or an exception rolls
+                // back the rows that the earlier steps wrote or deleted.
+                using (TransactionScope scope = new TransactionScope())
                 using (SqlConnection conn = new SqlConnection(@"context connection=true")) {
                     conn.Open();
-                    using (SqlCommand command = new SqlCommand("BEGIN TRANSACTION " + AuditTrailEventDefTransaction, conn)) {
-                        command.ExecuteNonQuery();
-                    }
-                    bool completed = false;
                  
                     try {
                         //
@@ -177,18 +175,12 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                         if (status != status_Success) {
                             return;
                         }
-                        completed = true;
+                        scope.Complete();
                     }
                     catch (SqlException) {
                         // The exception is rethrown unchanged so that the outer handler can set
                         // the status and still let the caller see the SQL error.
                         throw;
-                    }
-                    finally {
-                        string end = completed ? "COMMIT TRANSACTION " : "IF @@TRANCOUNT > 0 ROLLBACK TRANSACTION ";
-                        using (SqlCommand command = new SqlCommand(end + AuditTrailEventDefTransaction, conn)) {
-                            command.ExecuteNonQuery();
-                        }
                     }
                 }
             }

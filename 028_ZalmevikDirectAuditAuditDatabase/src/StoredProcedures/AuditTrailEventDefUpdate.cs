@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.Security.Principal;
+using System.Transactions;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Database;
 using Zalmevik.DirectAudit.DataStorage;
@@ -136,88 +137,73 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 status = ValidateEventDefinitions(productName, productVendor, productVersion, category, eventID, eventName, level, parameterCount, eventFormatStrings, eventParameters);
                 if (status != status_Success) return;
 
-                // The steps run in one transaction on the context connection, so a failed status or an
-                // exception in any step undoes the rows written or deleted by the earlier steps.
+                // The steps run in one transaction scope, so an early return or an exception rolls
+                // back the rows that the earlier steps wrote or deleted.
+                using (TransactionScope scope = new TransactionScope())
                 using (SqlConnection conn = new SqlConnection("context connection=true"))
                 {
                     conn.Open();
-                    using (SqlCommand command = new SqlCommand("BEGIN TRANSACTION " + AuditTrailEventDefTransaction, conn))
-                    {
-                        command.ExecuteNonQuery();
-                    }
-                    bool completed = false;
-                    try
-                    {
-                        //Insert or Update this product
-                        AuditTrailProductInsertUpdate.Input insertProduct = new AuditTrailProductInsertUpdate.Input(productName, productVendor, productVersion);
-                        AuditTrailProductInsertUpdate.Output out_ProductId = AuditTrailProductInsertUpdate.ExecuteNonQuery(conn, insertProduct);
+                    //Insert or Update this product
+                    AuditTrailProductInsertUpdate.Input insertProduct = new AuditTrailProductInsertUpdate.Input(productName, productVendor, productVersion);
+                    AuditTrailProductInsertUpdate.Output out_ProductId = AuditTrailProductInsertUpdate.ExecuteNonQuery(conn, insertProduct);
 
-                        //check status
-                        status = out_ProductId.Status;
-                        // The product step must succeed first, because its productID is the key for
-                        // the category.
-                        if (status != status_Success) return;
+                    //check status
+                    status = out_ProductId.Status;
+                    // The product step must succeed first, because its productID is the key for
+                    // the category.
+                    if (status != status_Success) return;
 
-                        //Insert or Update this category    
-                        AuditTrailCategoryInsertUpdate.Input insertCategory = new AuditTrailCategoryInsertUpdate.Input(out_ProductId.productID, category);
-                        AuditTrailCategoryInsertUpdate.Output out_categoryID = AuditTrailCategoryInsertUpdate.ExecuteNonQuery(conn, insertCategory);
+                    //Insert or Update this category    
+                    AuditTrailCategoryInsertUpdate.Input insertCategory = new AuditTrailCategoryInsertUpdate.Input(out_ProductId.productID, category);
+                    AuditTrailCategoryInsertUpdate.Output out_categoryID = AuditTrailCategoryInsertUpdate.ExecuteNonQuery(conn, insertCategory);
 
-                        //check status
-                        status = out_categoryID.Status;
-                        if (status != status_Success) return;
+                    //check status
+                    status = out_categoryID.Status;
+                    if (status != status_Success) return;
                     
-                        //Insert or Update a BaseAuditEvent for this event    
-                        BaseAuditTrailEventInsertUpdate.Input baseEvent = new BaseAuditTrailEventInsertUpdate.Input(out_categoryID.CategoryID, eventID, level, parameterCount, eventName);
-                        // The base event's ID is the key that the parameter and format string rows
-                        // below are tied to.
-                        BaseAuditTrailEventInsertUpdate.Output out_BaseId = BaseAuditTrailEventInsertUpdate.ExecuteNonQuery(conn, baseEvent);
+                    //Insert or Update a BaseAuditEvent for this event    
+                    BaseAuditTrailEventInsertUpdate.Input baseEvent = new BaseAuditTrailEventInsertUpdate.Input(out_categoryID.CategoryID, eventID, level, parameterCount, eventName);
+                    // The base event's ID is the key that the parameter and format string rows
+                    // below are tied to.
+                    BaseAuditTrailEventInsertUpdate.Output out_BaseId = BaseAuditTrailEventInsertUpdate.ExecuteNonQuery(conn, baseEvent);
 
-                        //check status
-                        status = out_BaseId.Status;
-                        if (status != status_Success) return;
+                    //check status
+                    status = out_BaseId.Status;
+                    if (status != status_Success) return;
                     
-                        //Insert or Update the parameter definitions
-                        AuditParameterDelete.Input deleteParms = new AuditParameterDelete.Input(out_BaseId.ID);
-                        // Existing parameter definitions are deleted before the XML insert, so the new
-                        // set replaces the old one instead of being added to it.
-                        AuditParameterDelete.Output out_deleteParms = AuditParameterDelete.ExecuteNonQuery(conn, deleteParms);
+                    //Insert or Update the parameter definitions
+                    AuditParameterDelete.Input deleteParms = new AuditParameterDelete.Input(out_BaseId.ID);
+                    // Existing parameter definitions are deleted before the XML insert, so the new
+                    // set replaces the old one instead of being added to it.
+                    AuditParameterDelete.Output out_deleteParms = AuditParameterDelete.ExecuteNonQuery(conn, deleteParms);
 
-                        //check status
-                        status = out_deleteParms.Status;
-                        if (status != status_Success) return;
+                    //check status
+                    status = out_deleteParms.Status;
+                    if (status != status_Success) return;
 
-                        AuditParametersXMLInsert.Input insertParms = new AuditParametersXMLInsert.Input(out_BaseId.ID, eventParameters);
-                        AuditParametersXMLInsert.Output out_insertParms = AuditParametersXMLInsert.ExecuteNonQuery(conn, insertParms);
+                    AuditParametersXMLInsert.Input insertParms = new AuditParametersXMLInsert.Input(out_BaseId.ID, eventParameters);
+                    AuditParametersXMLInsert.Output out_insertParms = AuditParametersXMLInsert.ExecuteNonQuery(conn, insertParms);
 
-                        //check status
-                        status = out_insertParms.Status;
-                        if (status != status_Success) return;
+                    //check status
+                    status = out_insertParms.Status;
+                    if (status != status_Success) return;
                     
-                        //Insert or Update format strings for this event
-                        AuditEventStringsDelete.Input deleteStrings = new AuditEventStringsDelete.Input(out_BaseId.ID);
-                        // The delete-then-insert pattern also replaces all format strings for the
-                        // event, across every locale the XML supplies.
-                        AuditEventStringsDelete.Output out_deleteStrings = AuditEventStringsDelete.ExecuteNonQuery(conn, deleteStrings);
+                    //Insert or Update format strings for this event
+                    AuditEventStringsDelete.Input deleteStrings = new AuditEventStringsDelete.Input(out_BaseId.ID);
+                    // The delete-then-insert pattern also replaces all format strings for the
+                    // event, across every locale the XML supplies.
+                    AuditEventStringsDelete.Output out_deleteStrings = AuditEventStringsDelete.ExecuteNonQuery(conn, deleteStrings);
 
-                        //check status
-                        status = out_deleteStrings.Status;
-                        if (status != status_Success) return;
+                    //check status
+                    status = out_deleteStrings.Status;
+                    if (status != status_Success) return;
 
-                        AuditEventStringsXmlInsert.Input insertStrings = new AuditEventStringsXmlInsert.Input(out_BaseId.ID, eventFormatStrings);
-                        AuditEventStringsXmlInsert.Output out_insertStrings = AuditEventStringsXmlInsert.ExecuteNonQuery(conn, insertStrings);
-                        //check status
-                        status = out_insertStrings.Status;
-                        if (status != status_Success) return;
-                        completed = true;
-                    }
-                    finally
-                    {
-                        string end = completed ? "COMMIT TRANSACTION " : "IF @@TRANCOUNT > 0 ROLLBACK TRANSACTION ";
-                        using (SqlCommand command = new SqlCommand(end + AuditTrailEventDefTransaction, conn))
-                        {
-                            command.ExecuteNonQuery();
-                        }
-                    }
+                    AuditEventStringsXmlInsert.Input insertStrings = new AuditEventStringsXmlInsert.Input(out_BaseId.ID, eventFormatStrings);
+                    AuditEventStringsXmlInsert.Output out_insertStrings = AuditEventStringsXmlInsert.ExecuteNonQuery(conn, insertStrings);
+                    //check status
+                    status = out_insertStrings.Status;
+                    if (status != status_Success) return;
+                    scope.Complete();
                 }
 
             }

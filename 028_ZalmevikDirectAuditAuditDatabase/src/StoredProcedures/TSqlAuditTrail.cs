@@ -7,6 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Security;
 using System.Security.Principal;
 using System.Text;
+using System.Transactions;
 using System.Xml;
 using Zalmevik.DirectAudit.AuditDatabase.Tables;
 using Zalmevik.DirectAudit.Common.SqlClr;
@@ -420,86 +421,71 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 if (status != status_Success)
                     return;
 
-                // The steps run in one transaction on the context connection, so a failed status or an
-                // exception in any step undoes the rows written or deleted by the earlier steps.
+                // The steps run in one transaction scope, so an early return or an exception rolls
+                // back the rows that the earlier steps wrote or deleted.
+                using (TransactionScope scope = new TransactionScope())
                 using (SqlConnection connection = new SqlConnection("context connection=true"))
                 {
                     connection.Open();
-                    using (SqlCommand command = new SqlCommand("BEGIN TRANSACTION " + AuditTrailEventDefTransaction, connection))
-                    {
-                        command.ExecuteNonQuery();
-                    }
-                    bool completed = false;
-                    try
-                    {
-                        AuditTrailProductInsertUpdate.Input PrdInput = new AuditTrailProductInsertUpdate.Input(productName, productVendor, productVersion);
+                    AuditTrailProductInsertUpdate.Input PrdInput = new AuditTrailProductInsertUpdate.Input(productName, productVendor, productVersion);
 
-                        AuditTrailProductInsertUpdate.Output PrdOutput =
-                            StoredProcedure<AuditTrailProductInsertUpdate, AuditTrailProductInsertUpdate.Input, AuditTrailProductInsertUpdate.Output, AuditTrailProductInsertUpdate.Variables>.ExecuteNonQuery(connection, PrdInput);
+                    AuditTrailProductInsertUpdate.Output PrdOutput =
+                        StoredProcedure<AuditTrailProductInsertUpdate, AuditTrailProductInsertUpdate.Input, AuditTrailProductInsertUpdate.Output, AuditTrailProductInsertUpdate.Variables>.ExecuteNonQuery(connection, PrdInput);
                     
-                        status = PrdOutput.Status;
-                        if (status != status_Success)
-                            return;
+                    status = PrdOutput.Status;
+                    if (status != status_Success)
+                        return;
 
-                        // The category is tied to the product id returned by the previous step, so
-                        // this step only runs after the product succeeds.
-                        AuditTrailCategoryInsertUpdate.Input CateInput = new AuditTrailCategoryInsertUpdate.Input(PrdOutput.productID, category);
-                        AuditTrailCategoryInsertUpdate.Output CateOutput =
-                            StoredProcedure<AuditTrailCategoryInsertUpdate, AuditTrailCategoryInsertUpdate.Input, AuditTrailCategoryInsertUpdate.Output, AuditTrailCategoryInsertUpdate.Variables>.ExecuteNonQuery(connection, CateInput);
+                    // The category is tied to the product id returned by the previous step, so
+                    // this step only runs after the product succeeds.
+                    AuditTrailCategoryInsertUpdate.Input CateInput = new AuditTrailCategoryInsertUpdate.Input(PrdOutput.productID, category);
+                    AuditTrailCategoryInsertUpdate.Output CateOutput =
+                        StoredProcedure<AuditTrailCategoryInsertUpdate, AuditTrailCategoryInsertUpdate.Input, AuditTrailCategoryInsertUpdate.Output, AuditTrailCategoryInsertUpdate.Variables>.ExecuteNonQuery(connection, CateInput);
 
-                        status = CateOutput.Status;
-                        if (status != status_Success)
-                            return;
+                    status = CateOutput.Status;
+                    if (status != status_Success)
+                        return;
 
-                        // The event is saved under the category id just resolved; its returned ID keys
-                        // every parameter and string step that follows.
-                        BaseAuditTrailEventInsertUpdateV2.Input eventInput = new BaseAuditTrailEventInsertUpdateV2.Input(CateOutput.CategoryID, eventID, level, parameterCount, eventName, result, type, hasRole);
-                        BaseAuditTrailEventInsertUpdateV2.Output eventOutput = StoredProcedure<BaseAuditTrailEventInsertUpdateV2, BaseAuditTrailEventInsertUpdateV2.Input, BaseAuditTrailEventInsertUpdateV2.Output, BaseAuditTrailEventInsertUpdateV2.Variables>.ExecuteNonQuery(connection, eventInput);
-                        status = eventOutput.Status;
-                        if (status != status_Success)
-                            return;
+                    // The event is saved under the category id just resolved; its returned ID keys
+                    // every parameter and string step that follows.
+                    BaseAuditTrailEventInsertUpdateV2.Input eventInput = new BaseAuditTrailEventInsertUpdateV2.Input(CateOutput.CategoryID, eventID, level, parameterCount, eventName, result, type, hasRole);
+                    BaseAuditTrailEventInsertUpdateV2.Output eventOutput = StoredProcedure<BaseAuditTrailEventInsertUpdateV2, BaseAuditTrailEventInsertUpdateV2.Input, BaseAuditTrailEventInsertUpdateV2.Output, BaseAuditTrailEventInsertUpdateV2.Variables>.ExecuteNonQuery(connection, eventInput);
+                    status = eventOutput.Status;
+                    if (status != status_Success)
+                        return;
 
-                        // Existing parameters for the event are deleted first, so the insert that
-                        // follows replaces the whole set rather than adding to it.
-                        AuditParameterDelete.Input paramDelInput = new AuditParameterDelete.Input(eventOutput.ID);
-                        AuditParameterDelete.Output paramDelOutput = StoredProcedure<AuditParameterDelete, AuditParameterDelete.Input, AuditParameterDelete.Output, AuditParameterDelete.Variables>.ExecuteNonQuery(connection, paramDelInput);
-                        status = paramDelOutput.Status;
-                        if (status != status_Success)
-                            return;
+                    // Existing parameters for the event are deleted first, so the insert that
+                    // follows replaces the whole set rather than adding to it.
+                    AuditParameterDelete.Input paramDelInput = new AuditParameterDelete.Input(eventOutput.ID);
+                    AuditParameterDelete.Output paramDelOutput = StoredProcedure<AuditParameterDelete, AuditParameterDelete.Input, AuditParameterDelete.Output, AuditParameterDelete.Variables>.ExecuteNonQuery(connection, paramDelInput);
+                    status = paramDelOutput.Status;
+                    if (status != status_Success)
+                        return;
                     
-                        AuditParametersXMLInsert.Input paramInput = new AuditParametersXMLInsert.Input(eventOutput.ID, eventParameters);
-                        AuditParametersXMLInsert.Output paramOutput =
-                            StoredProcedure<AuditParametersXMLInsert, AuditParametersXMLInsert.Input, AuditParametersXMLInsert.Output, AuditParametersXMLInsert.Variables>.ExecuteNonQuery(connection, paramInput);
+                    AuditParametersXMLInsert.Input paramInput = new AuditParametersXMLInsert.Input(eventOutput.ID, eventParameters);
+                    AuditParametersXMLInsert.Output paramOutput =
+                        StoredProcedure<AuditParametersXMLInsert, AuditParametersXMLInsert.Input, AuditParametersXMLInsert.Output, AuditParametersXMLInsert.Variables>.ExecuteNonQuery(connection, paramInput);
                     
-                        status = paramOutput.Status;
-                        if (status != status_Success)
-                            return;
+                    status = paramOutput.Status;
+                    if (status != status_Success)
+                        return;
 
-                        // Strings for the event are likewise deleted before insert, so the stored
-                        // strings always match the latest format strings passed in.
-                        AuditEventStringsDelete.Input strDelInput = new AuditEventStringsDelete.Input(eventOutput.ID);
-                        AuditEventStringsDelete.Output strDelOutput =
-                            StoredProcedure<AuditEventStringsDelete, AuditEventStringsDelete.Input, AuditEventStringsDelete.Output, AuditEventStringsDelete.Variables>.ExecuteNonQuery(connection, strDelInput);
-                        status = strDelOutput.Status;
-                        if (status != status_Success)
-                            return;
+                    // Strings for the event are likewise deleted before insert, so the stored
+                    // strings always match the latest format strings passed in.
+                    AuditEventStringsDelete.Input strDelInput = new AuditEventStringsDelete.Input(eventOutput.ID);
+                    AuditEventStringsDelete.Output strDelOutput =
+                        StoredProcedure<AuditEventStringsDelete, AuditEventStringsDelete.Input, AuditEventStringsDelete.Output, AuditEventStringsDelete.Variables>.ExecuteNonQuery(connection, strDelInput);
+                    status = strDelOutput.Status;
+                    if (status != status_Success)
+                        return;
 
-                        AuditEventStringsXmlInsert.Input xmlInput = new AuditEventStringsXmlInsert.Input(eventOutput.ID, eventFormatStrings);
+                    AuditEventStringsXmlInsert.Input xmlInput = new AuditEventStringsXmlInsert.Input(eventOutput.ID, eventFormatStrings);
 
-                        AuditEventStringsXmlInsert.Output xmlOutput = StoredProcedure<AuditEventStringsXmlInsert, AuditEventStringsXmlInsert.Input, AuditEventStringsXmlInsert.Output, AuditEventStringsXmlInsert.Variables>.ExecuteNonQuery(connection, xmlInput);
-                        status = xmlOutput.Status;
-                        if (status != status_Success)
-                            return;
-                        completed = true;
-                    }
-                    finally
-                    {
-                        string end = completed ? "COMMIT TRANSACTION " : "IF @@TRANCOUNT > 0 ROLLBACK TRANSACTION ";
-                        using (SqlCommand command = new SqlCommand(end + AuditTrailEventDefTransaction, connection))
-                        {
-                            command.ExecuteNonQuery();
-                        }
-                    }
+                    AuditEventStringsXmlInsert.Output xmlOutput = StoredProcedure<AuditEventStringsXmlInsert, AuditEventStringsXmlInsert.Input, AuditEventStringsXmlInsert.Output, AuditEventStringsXmlInsert.Variables>.ExecuteNonQuery(connection, xmlInput);
+                    status = xmlOutput.Status;
+                    if (status != status_Success)
+                        return;
+                    scope.Complete();
                 }
             }
             catch (SqlException)
