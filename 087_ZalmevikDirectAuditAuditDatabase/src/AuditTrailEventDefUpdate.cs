@@ -1,4 +1,5 @@
 using System.Data.SqlClient;
+using System.Transactions;
 
 namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
 {
@@ -71,9 +72,9 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                     return;
                 }
 
-                // The context connection runs on the caller's own session and transaction. Writes
-                // made before a failed step stay in that transaction, and no step here rolls them
-                // back.
+                // The steps run in one transaction scope, so a failed step or an exception rolls
+                // back the rows that the earlier steps wrote or deleted.
+                using (TransactionScope scope = new TransactionScope())
                 using (SqlConnection conn = new SqlConnection(@"context connection=true")) {
                     conn.Open();
                  
@@ -174,6 +175,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                         if (status != status_Success) {
                             return;
                         }
+                        scope.Complete();
                     }
                     catch (SqlException) {
                         // The exception is rethrown unchanged so that the outer handler can set

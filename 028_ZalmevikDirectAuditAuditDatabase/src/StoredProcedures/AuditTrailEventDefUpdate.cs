@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.Security.Principal;
+using System.Transactions;
 using Microsoft.SqlServer.Server;
 using Zalmevik.DirectAudit.Database;
 using Zalmevik.DirectAudit.DataStorage;
@@ -136,8 +137,9 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 status = ValidateEventDefinitions(productName, productVendor, productVersion, category, eventID, eventName, level, parameterCount, eventFormatStrings, eventParameters);
                 if (status != status_Success) return;
 
-                // Each step returns as soon as it fails, and earlier writes are not undone here.
-                // They stay in the caller's transaction through the context connection.
+                // The steps run in one transaction scope, so an early return or an exception rolls
+                // back the rows that the earlier steps wrote or deleted.
+                using (TransactionScope scope = new TransactionScope())
                 using (SqlConnection conn = new SqlConnection("context connection=true"))
                 {
                     conn.Open();
@@ -201,6 +203,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                     //check status
                     status = out_insertStrings.Status;
                     if (status != status_Success) return;
+                    scope.Complete();
                 }
 
             }

@@ -7,6 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Security;
 using System.Security.Principal;
 using System.Text;
+using System.Transactions;
 using System.Xml;
 using Zalmevik.DirectAudit.AuditDatabase.Tables;
 using Zalmevik.DirectAudit.Common.SqlClr;
@@ -420,9 +421,9 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                 if (status != status_Success)
                     return;
 
-                // The steps run one after another on the context connection with no transaction
-                // opened here, so an early return leaves the rows written by earlier steps in
-                // place.
+                // The steps run in one transaction scope, so an early return or an exception rolls
+                // back the rows that the earlier steps wrote or deleted.
+                using (TransactionScope scope = new TransactionScope())
                 using (SqlConnection connection = new SqlConnection("context connection=true"))
                 {
                     connection.Open();
@@ -484,6 +485,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
                     status = xmlOutput.Status;
                     if (status != status_Success)
                         return;
+                    scope.Complete();
                 }
             }
             catch (SqlException)
