@@ -49,7 +49,7 @@ namespace Security.Tests.DirectAuthorizeAgent
 
         public AgentStartTests()
         {
-            Registry.LocalMachine.DeleteSubKeyTree(AgentKey, false);
+            DeleteAgentKey();
             m_cacheDirectory = Path.Combine(m_dir, "cache");
             Directory.CreateDirectory(m_dir);
             AgentSettings.CacheDirectory = m_cacheDirectory;
@@ -57,8 +57,22 @@ namespace Security.Tests.DirectAuthorizeAgent
 
         public void Dispose()
         {
-            Registry.LocalMachine.DeleteSubKeyTree(AgentKey, false);
+            DeleteAgentKey();
             Directory.Delete(m_dir, true);
+        }
+
+        // Mono's registry can take a key that another thread closes at that moment for one marked
+        // for deletion; the delete is then tried once more.
+        private static void DeleteAgentKey()
+        {
+            try
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(AgentKey, false);
+            }
+            catch (IOException)
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(AgentKey, false);
+            }
         }
 
         [Fact]

@@ -25,6 +25,9 @@ namespace Security.Tests.GroupPolicy
         {
             string file = Path.Combine(Path.GetTempPath(), "locked_" + Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllText(file, "profile");
+            // The dialog opens on the desktop folder, which a fresh machine may not have.
+            string desktop = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR");
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Path.GetTempPath());
             try
             {
                 using (var panel = new PluginFilePanel(FileType.PlainText))
@@ -33,7 +36,7 @@ namespace Security.Tests.GroupPolicy
                     TextBox name = ModalDriver.Find<TextBox>(panel, "m_text");
                     string before = name.Text;
                     string error = null;
-                    ModalDriver.Drive(f => f.GetType().Name != "MessageBoxForm", fileDialog =>
+                    ModalDriver.Drive(f => f.GetType().Name == "DialogForm", fileDialog =>
                     {
                         ModalDriver.Drive(f => f.GetType().Name == "MessageBoxForm", box => { error = box.Text; box.Close(); });
                         ModalDriver.All(fileDialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
@@ -49,6 +52,7 @@ namespace Security.Tests.GroupPolicy
             }
             finally
             {
+                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desktop);
                 File.Delete(file);
             }
         }
