@@ -364,10 +364,10 @@ namespace Zalmevik.DirectAuthorize.Common
             private static extern UInt32 LsaOpenPolicy(ref LSA_UNICODE_STRING SystemName, ref LSA_OBJECT_ATTRIBUTES ObjectAttributes, int DesiredAccess, out IntPtr PolicyHandle);
 
             [DllImport("advapi32.dll", SetLastError = true)]
-            private static extern long LsaAddAccountRights(IntPtr PolicyHandle, IntPtr AccountSid, LSA_UNICODE_STRING[] UserRights, long CountOfRights);
+            private static extern UInt32 LsaAddAccountRights(IntPtr PolicyHandle, IntPtr AccountSid, LSA_UNICODE_STRING[] UserRights, UInt32 CountOfRights);
 
             [DllImport("advapi32.dll", SetLastError = true)]
-            private static extern long LsaRemoveAccountRights(IntPtr PolicyHandle, IntPtr AccountSid, bool AllRights, LSA_UNICODE_STRING[] UserRights, long CountOfRights);
+            private static extern UInt32 LsaRemoveAccountRights(IntPtr PolicyHandle, IntPtr AccountSid, bool AllRights, LSA_UNICODE_STRING[] UserRights, UInt32 CountOfRights);
 
             [DllImport("advapi32")]
             public static extern void FreeSid(IntPtr pSid);
@@ -392,7 +392,7 @@ namespace Zalmevik.DirectAuthorize.Common
             private static extern int GetLastError();
 
             [DllImport("advapi32.dll")]
-            private static extern long LsaNtStatusToWinError(long status);
+            private static extern UInt32 LsaNtStatusToWinError(UInt32 status);
 
             public long SetRight(string accountName, string privilegeName)
             {

@@ -22,7 +22,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
         }
 
         public enum Variables {
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             SystemTime
         }
 

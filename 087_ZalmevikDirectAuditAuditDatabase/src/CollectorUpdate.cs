@@ -154,34 +154,34 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures
         /// </summary>
         public enum Variables
         {
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             CollectorSid,
 
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             CollectorName,
 
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             IPAddress,
 
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             PortNumber,
 
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             UpdateInterval,
 
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             StartupTime,
 
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             UpTimeTicks,
 
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             State,
 
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             StateDescription,
 
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count
         }
     }

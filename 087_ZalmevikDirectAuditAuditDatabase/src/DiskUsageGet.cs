@@ -33,7 +33,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
         }
 
         public enum Variables {
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Size
         }
     }

@@ -41,7 +41,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
         }
 
         public enum Variables {
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Size
         }
     }

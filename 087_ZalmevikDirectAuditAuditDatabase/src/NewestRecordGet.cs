@@ -46,9 +46,9 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
         }
 
         public enum Variables {
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             StartTime
         }
     }

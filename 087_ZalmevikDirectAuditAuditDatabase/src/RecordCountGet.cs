@@ -34,7 +34,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
         }
 
         public enum Variables {
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count
         }
     }

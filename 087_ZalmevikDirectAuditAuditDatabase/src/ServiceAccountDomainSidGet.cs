@@ -24,7 +24,7 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
         }
 
         public enum Variables {
-            [Variable(Direction.Out)]  Sid
+            [Variable(Direction.Output)]  Sid
         }
     }
 }

@@ -67,10 +67,10 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
         }
 
         public enum Variables {
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             SessionId,
 
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count
         }
     }

@@ -30,13 +30,13 @@ namespace Zalmevik.DirectAudit.AuditDatabase.StoredProcedures {
 		}
         
 		public enum Variables {
-			[Variable(Direction.In)]
+			[Variable(Direction.Input)]
 			SessionId,
 
-			[Variable(Direction.In)]
+			[Variable(Direction.Input)]
 			Comment,
 
-			[Variable(Direction.Out)]
+			[Variable(Direction.Output)]
 			Count
 		}
 

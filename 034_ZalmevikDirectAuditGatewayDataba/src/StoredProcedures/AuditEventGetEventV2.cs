@@ -419,9 +419,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                                     ")");
             }
 
-            // construct right part of select sql statement without sort condition
+            // construct right part of select sql statement without sort condition; the copies
+            // that are INTERSECTed below are not cut, the TOP applies to their intersection
             string SubSql = SqlHelper.Build(
-                                "SELECT DISTINCT TOP (65536)",
+                                eventParamsSql.Count > 0 ? "SELECT DISTINCT" : "SELECT DISTINCT TOP (65536)",
                                 select,
                                 "FROM",
                                 typeof(AuditTrailEvent),
@@ -491,10 +492,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             StringBuilder auditTrailEventSql = new StringBuilder();
             // Each role or parameter filter gets its own copy of the base SELECT, and the copies
             // are INTERSECTed. An event must therefore match every filter, even though each one is
-            // checked against a single parameter row. Two filters produce two full copies.
+            // checked against a single parameter row. Two filters produce two full copies. The
+            // intersection is named after AuditTrailEvent, so the ORDER BY below still applies.
             if (eventParamsSql.Count > 0)
             {
-                auditTrailEventSql.Append("(");
+                auditTrailEventSql.Append("SELECT TOP (65536) * FROM (");
                 for (int i = 0; i < eventParamsSql.Count; i++)
                 {
                     auditTrailEventSql.Append("(");
@@ -507,7 +509,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                     }
                 }
 
-                auditTrailEventSql.Append(")");
+                auditTrailEventSql.Append(SqlHelper.Build(") AS", typeof(AuditTrailEvent)));
             }
             else
             {

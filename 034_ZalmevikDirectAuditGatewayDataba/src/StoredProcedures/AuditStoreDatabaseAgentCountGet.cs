@@ -160,10 +160,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             /// Out members are paired with the OutputMapping fields in Output; adding or reordering
             /// members shifts that pairing.
             /// </summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             ConnectedCount,
 
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             DisconnectedCount,
 
             #endregion

@@ -163,7 +163,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             /// The Out direction must match the output parameter added to the command, and
             /// Output.Count maps to this member's value.
             /// </summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
 
             #endregion

@@ -125,19 +125,19 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
         public enum Variables
         {
             /// <summary>Database ID.</summary>
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             DatabaseId,
 
             /// <summary>Login name.</summary>
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             UserName,
 
             /// <summary>True if this is a Windows account.</summary>
-            [Variable(Direction.In)]
+            [Variable(Direction.Input)]
             IsWindowsAuthentication,
 
             /// <summary>Number of account.</summary>
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
         };
     }

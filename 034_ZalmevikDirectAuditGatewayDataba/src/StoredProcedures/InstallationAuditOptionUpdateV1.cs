@@ -65,7 +65,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [Variable(Direction.InputOutput)]
             DisableSelfDelete,
 
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
         }
 

@@ -31,7 +31,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public enum Variables
         {
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Result,
         }
 

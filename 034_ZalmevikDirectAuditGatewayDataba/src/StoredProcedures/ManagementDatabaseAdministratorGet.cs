@@ -39,10 +39,10 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public enum Variables
         {
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
 
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             TrusteeSid,
         }
 

@@ -51,7 +51,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             [Variable(Direction.InputOutput)]
             TrusteeSid,
 
-            [Variable(Direction.Out)]
+            [Variable(Direction.Output)]
             Count,
         }
 

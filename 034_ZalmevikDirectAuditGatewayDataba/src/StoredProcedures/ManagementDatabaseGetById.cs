@@ -80,11 +80,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public enum Variables
         {
-            [Variable(Direction.In)]                                Id,
-            [Variable(Direction.Out)]                               Guid,
-            [Variable(Direction.Out)]                               Server,
-            [Variable(Direction.Out)]                               Database,
-            [Variable(Direction.Out)]                               Count,
+            [Variable(Direction.Input)]                                Id,
+            [Variable(Direction.Output)]                               Guid,
+            [Variable(Direction.Output)]                               Server,
+            [Variable(Direction.Output)]                               Database,
+            [Variable(Direction.Output)]                               Count,
         }
     }
 }

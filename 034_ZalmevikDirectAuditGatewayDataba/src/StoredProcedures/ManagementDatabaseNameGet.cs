@@ -47,8 +47,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public enum Variables
         {
-            [Variable(Direction.Out)]                           Name,
-            [Variable(Direction.Out)]                           Count,
+            [Variable(Direction.Output)]                           Name,
+            [Variable(Direction.Output)]                           Count,
         }
     }
 }

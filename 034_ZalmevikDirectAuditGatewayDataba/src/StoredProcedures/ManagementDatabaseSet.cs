@@ -93,11 +93,11 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
 
         public enum Variables
         {
-            [Variable(Direction.In)]                            Guid,
-            [Variable(Direction.In)]                            Server,
-            [Variable(Direction.In)]                            Database,
-            [Variable(Direction.Out)]                           Id,
-            [Variable(Direction.Out)]                           Count,
+            [Variable(Direction.Input)]                            Guid,
+            [Variable(Direction.Input)]                            Server,
+            [Variable(Direction.Input)]                            Database,
+            [Variable(Direction.Output)]                           Id,
+            [Variable(Direction.Output)]                           Count,
         }
     }
 }

@@ -265,7 +265,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             string datetimeSql = SearchHelper.BuildTimeSearchConiditionSql(AuditTrailEvent.EventTime, datetime, false);
 
             string singleSql = SqlHelper.Build(
-                "SELECT DISTINCT TOP (65536)", selectClause,
+                intersectClause.Count > 0 ? "SELECT DISTINCT" : "SELECT DISTINCT TOP (65536)", selectClause, // the TOP of an INTERSECT applies to the intersection
                 "FROM", typeof(AuditTrailEvent),
                 "INNER JOIN", typeof(BaseAuditTrailEvent),
                     "ON", AuditTrailEvent.Id, "=", BaseAuditTrailEvent.Id,
@@ -304,7 +304,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             // one joined row would need a single parameter to match every name at once.
             if (intersectClause.Count > 0)
             {
-                sqlSb.Append("(");
+                sqlSb.Append("SELECT TOP (65536) * FROM (");
                 for (int i = 0; i < intersectClause.Count; i++)
                 {
                     sqlSb.Append("(");
@@ -317,7 +317,7 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
                         sqlSb.Append(" INTERSECT ");
                     }
                 }
-                sqlSb.Append(")");
+                sqlSb.Append(SqlHelper.Build(") AS", typeof(AuditTrailEvent)));
             }
             else
             {
@@ -325,7 +325,8 @@ namespace Zalmevik.DirectAudit.GatewayDatabase.StoredProcedures
             }
 
             // ORDER BY is appended once after the whole INTERSECT expression, so the ordering
-            // applies to the combined result, not to each branch.
+            // applies to the combined result, not to each branch. The intersection is named after
+            // AuditTrailEvent, so its column name still resolves.
             sqlSb.Append(strOrderby);
 
             System.Data.SqlClient.SqlConnection conn = null;

@@ -14,6 +14,7 @@ namespace Zalmevik.Proxy.NetIO.Telnet
     class Ftp:NetShellBase, INetFileTransfer, IDisposable
     {
         private string m_remotePath = ".";
+        private string m_loginPath = ".";
         private string m_remoteFileName = "";
         private string m_server;
         private string m_username;
@@ -135,10 +136,16 @@ namespace Zalmevik.Proxy.NetIO.Telnet
                 if (clientSocket != null && clientSocket.Connected) clientSocket.Close();
                 throw new FtpException("FTP could not connect to remote server", ex);
             }
-            // loggedin is set only after authentication. ChangeDir then reapplies RemotePath, so a
-            // reconnect returns to the previous directory.
+            // loggedin is set only after authentication. The directory the server starts in is
+            // kept for relative destinations; ChangeDir then reapplies RemotePath, so a reconnect
+            // returns to the previous directory.
             loggedin = true;
             Zalmevik.Garratia.Log.Information("FtpClient: Connected to " + m_server);
+            sendCommand("PWD");
+            if (resultCode == 257)
+            {
+                m_loginPath = message.Split('"')[1];
+            }
             ChangeDir(RemotePath);
         }
 
@@ -241,14 +248,19 @@ namespace Zalmevik.Proxy.NetIO.Telnet
         }
 
         /// <summary>
-        /// Example: dest "out\logs\a.txt" gives RemotePath "out/logs" and RemoteFileName "a.txt".
-        /// If dest has no file name part, RemoteFileName keeps its earlier value.
+        /// Example: dest "out\logs\a.txt" gives RemotePath "out/logs" under the login directory and
+        /// RemoteFileName "a.txt"; a bare file name stays in the current directory. If dest has no
+        /// file name part, RemoteFileName keeps its earlier value.
         /// </summary>
         public void SendFile(string source, string dest, bool ascii)
         {
             AsciiMode = ascii;
             RemotePath = Path.GetDirectoryName(dest);
             RemotePath = RemotePath.Replace('\\', '/');
+            if (RemotePath.Length > 0 && !RemotePath.StartsWith("/"))
+            {
+                RemotePath = m_loginPath.TrimEnd('/') + "/" + RemotePath;
+            }
             ChangeDir(RemotePath);
             if (!Path.GetFileName(dest).Equals(""))
             {
